@@ -1,0 +1,8 @@
+namespace jalridex.mdcs.common;
+
+public interface IDeploymentProvider
+{
+    string DeploymentId { get; }
+
+    void SetDeploymentId(string deploymentId);
+}

@@ -1,0 +1,6 @@
+namespace jalridex.mdcs.common;
+
+public interface IMultiTenant
+{
+    string TenantId { get; init; }
+}

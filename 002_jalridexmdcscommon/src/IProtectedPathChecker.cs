@@ -1,0 +1,6 @@
+namespace jalridex.mdcs.common;
+
+public interface IProtectedPathChecker
+{
+    void ThrowIfProtected(string path);
+}

@@ -1,0 +1,13 @@
+namespace jalridex.mdcs.common
+{
+    public sealed class ManagedAesFactory:IManagedAesFactory
+    {
+        private readonly byte[] _defaultIv = new byte[] { 0xDF, 0x55, 0x50, 0xE7, 0x75, 0x9A, 0x40, 0xBA, 0x5C, 0xD2, 0x7C, 0x20, 0x0F, 0x26, 0xEA, 0xCE };
+
+        public IManagedAes CreateManagedAes()
+        {
+            var obf = new NaiveObfuscator(ObfuscatingMethod.Trump);
+            return new ManagedAes(new SaltedCryptoKey(obf.Get, 32, _defaultIv));
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace jalridex.mdcs.models;
+
+public enum ApiKeyLogAction
+{
+    Add,
+    Update,
+    Delete
+}

@@ -1,0 +1,8 @@
+namespace jalridex.mdcs.models;
+
+public enum BlobType
+{
+    Block,
+    Page,
+    Append
+}

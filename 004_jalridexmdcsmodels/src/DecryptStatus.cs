@@ -1,0 +1,11 @@
+namespace jalridex.mdcs.models;
+
+/// <summary>
+/// NotStarted is 0, the default.
+/// </summary>
+public enum DecryptStatus
+{
+    NotStarted,
+    InProgress,
+    Completed
+}

@@ -1,0 +1,12 @@
+namespace jalridex.mdcs.models;
+
+public enum EmailNotificationLogType
+{
+    ReportGenerated,
+    NewUserRegistered,
+    NewUserRequestProcessed,
+    ResetPassword,
+    ResetPasswordCompleted,
+    BlockedFile,
+    UpdatedUser
+}

@@ -1,0 +1,6 @@
+namespace jalridex.mdcs.models;
+
+public enum ExternalLoggerType
+{
+    UdpSyslog
+}

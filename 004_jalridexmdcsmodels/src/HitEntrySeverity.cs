@@ -1,0 +1,7 @@
+namespace jalridex.mdcs.models;
+
+public enum HitEntrySeverity
+{
+    Detected,
+    Suspicious
+}

@@ -1,0 +1,7 @@
+namespace jalridex.mdcs.models;
+
+public enum ImportExportAction
+{
+    Import,
+    Export
+}

@@ -1,0 +1,8 @@
+namespace jalridex.mdcs.models;
+
+public enum LicenseAction
+{
+    OnlineActivation,
+    OfflineActivation,
+    Deactivation
+}

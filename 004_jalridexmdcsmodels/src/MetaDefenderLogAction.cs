@@ -1,0 +1,8 @@
+namespace jalridex.mdcs.models;
+
+public enum MetaDefenderLogAction
+{
+    Add,
+    Update,
+    Delete
+}

@@ -1,0 +1,15 @@
+namespace jalridex.mdcs.models;
+
+/// <summary>
+/// Success is 0, so an unset result reads as Success.
+/// </summary>
+public enum ModifyExternalLoggerLogResult
+{
+    Success,
+    Failed,
+    FailedAlreadyExists,
+    FailedAlreadyEnabledDisabled,
+    FailedToTest,
+    FailedToNotFound,
+    FailedNumberOfIntegrationsExceeded
+}

@@ -1,0 +1,10 @@
+namespace jalridex.mdcs.models;
+
+public enum PostActionType
+{
+    FileTagging,
+    DeepCdr,
+    BlockedFileRemediation,
+    SanitizedFileRemediation,
+    AllowedFileRemediation
+}

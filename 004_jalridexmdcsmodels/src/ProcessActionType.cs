@@ -1,0 +1,9 @@
+namespace jalridex.mdcs.models;
+
+public enum ProcessActionType
+{
+    Started,
+    Completed,
+    Failed,
+    Cancelled
+}

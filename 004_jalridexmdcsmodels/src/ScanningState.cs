@@ -1,0 +1,10 @@
+namespace jalridex.mdcs.models;
+
+public enum ScanningState
+{
+    NotStarted,
+    Running,
+    Cancelled,
+    Failed,
+    Completed
+}

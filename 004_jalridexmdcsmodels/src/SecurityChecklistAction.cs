@@ -1,0 +1,9 @@
+namespace jalridex.mdcs.models;
+
+public enum SecurityChecklistAction
+{
+    Verify,
+    Enable,
+    Disable,
+    EnableAllItems
+}

@@ -1,0 +1,14 @@
+namespace jalridex.mdcs.models;
+
+/// <summary>
+/// Success is 0, so an unset result reads as Success.
+/// </summary>
+public enum SecurityChecklistItemLogResult
+{
+    Success,
+    CannotRetrieveItem,
+    StorageNotFound,
+    StorageNotOfTypeAmazonS3,
+    ChecklistNotFound,
+    ChecklistNotEnabled
+}

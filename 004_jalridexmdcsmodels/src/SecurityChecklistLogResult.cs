@@ -1,0 +1,11 @@
+namespace jalridex.mdcs.models;
+
+/// <summary>
+/// Success is 0, so an unset result reads as Success.
+/// </summary>
+public enum SecurityChecklistLogResult
+{
+    Success,
+    Failed,
+    FailedToCheckStorage
+}

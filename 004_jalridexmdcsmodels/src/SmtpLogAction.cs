@@ -1,0 +1,8 @@
+namespace jalridex.mdcs.models;
+
+public enum SmtpLogAction
+{
+    Enable,
+    Disable,
+    Update
+}

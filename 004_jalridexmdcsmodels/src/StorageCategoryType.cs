@@ -1,0 +1,8 @@
+namespace jalridex.mdcs.models;
+
+public enum StorageCategoryType
+{
+    Local,
+    Cloud,
+    Object,
+}

@@ -1,0 +1,10 @@
+namespace jalridex.mdcs.models;
+
+public enum StorageProtocolType
+{
+    Smb,
+    GraphSdk,
+    BoxSdk,
+    AwsSdk,
+    AzureBlobSdk
+}

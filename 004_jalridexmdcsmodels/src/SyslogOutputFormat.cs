@@ -1,0 +1,6 @@
+namespace jalridex.mdcs.models;
+
+public enum SyslogOutputFormat
+{
+    RFC5424,
+}

@@ -1,0 +1,11 @@
+namespace jalridex.mdcs.models;
+
+public enum UserLogAction
+{
+    Create,
+    Register,
+    UpdateRole,
+    Remove,
+    Update,
+    ResetPassword
+}

@@ -1,0 +1,57 @@
+using Amazon;
+using Amazon.KeyManagementService;
+using Amazon.Runtime;
+using Amazon.S3;
+using Amazon.SecretsManager;
+
+namespace jalridex.mdcs.amazon;
+
+internal static class AmazonS3ConfigExtensions
+{
+    /// <summary>
+    /// When the URL map is null or its S3 entry is blank, the region system name is used; otherwise
+    /// the custom URL is used. A non-null map must contain the S3 key, or the indexer throws
+    /// KeyNotFoundException.
+    /// </summary>
+    internal static ClientConfig ConfigureS3Endpoint(this AmazonS3Config config, AmazonSdkCredentialsMessage storageCredentials)
+    {
+        if (storageCredentials.ServiceUrl == null ||
+            string.IsNullOrWhiteSpace(storageCredentials.ServiceUrl[ServiceUrlConstants.S3ServiceUrl]))
+            config.RegionEndpoint = RegionEndpoint.GetBySystemName(storageCredentials.RegionEndpoint);
+        else
+            config.ServiceURL = storageCredentials.ServiceUrl[ServiceUrlConstants.S3ServiceUrl];
+
+        // Set in both branches, so path-style addressing applies to AWS regions and custom
+        // endpoints alike.
+        config.ForcePathStyle = storageCredentials.UsePathStyleAddressing;
+
+        // The same instance is returned, mutated in place.
+        return config;
+    }
+
+    internal static ClientConfig ConfigureSecretsManagerEndpoint(this AmazonSecretsManagerConfig config,
+        AmazonSdkCredentialsMessage storageCredentials)
+    {
+        // Same fallback rule as the S3 method, keyed by the Secrets Manager entry.
+        if (storageCredentials.ServiceUrl == null ||
+            string.IsNullOrWhiteSpace(storageCredentials.ServiceUrl[ServiceUrlConstants.SecretsManagerServiceUrl]))
+            config.RegionEndpoint = RegionEndpoint.GetBySystemName(storageCredentials.RegionEndpoint);
+        else
+            config.ServiceURL = storageCredentials.ServiceUrl[ServiceUrlConstants.SecretsManagerServiceUrl];
+
+        return config;
+    }
+
+    internal static ClientConfig ConfigureKmsEndpoint(this AmazonKeyManagementServiceConfig config,
+        AmazonSdkCredentialsMessage storageCredentials)
+    {
+        // Same fallback rule, keyed by the KMS entry.
+        if (storageCredentials.ServiceUrl == null ||
+            string.IsNullOrWhiteSpace(storageCredentials.ServiceUrl[ServiceUrlConstants.KmsServiceUrl]))
+            config.RegionEndpoint = RegionEndpoint.GetBySystemName(storageCredentials.RegionEndpoint);
+        else
+            config.ServiceURL = storageCredentials.ServiceUrl[ServiceUrlConstants.KmsServiceUrl];
+
+        return config;
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using jalridex.mdcs.messages;
+
+namespace jalridex.mdcs.amazon
+{
+    public interface IPresignedUrlService
+    {
+        /// <summary>
+        /// Returns a GET link for the object at key in bucketName, signed with the supplied
+        /// credentials.
+        /// </summary>
+        Task<Uri> GeneratePreSignedUrl(AmazonSdkCredentialsMessage credentials, string bucketName, string key, CancellationToken cancellationToken = default);
+    }
+}

@@ -1,0 +1,15 @@
+namespace jalridex.mdcs.api.gateway;
+
+using MediatR;
+
+using jalridex.mdcs.api.gateway.EventHandlers.IntegrationEvents;
+using jalridex.mdcs.common;
+
+
+/// <summary>
+/// Add request carrying Azure Files settings, with the account key not yet encrypted.
+/// </summary>
+internal sealed class AddAzureFilesStorageCommandRequest : AddStorageCommandRequest
+{
+    public AzureFilesStorageParameters StorageParameters { get; init; }
+}

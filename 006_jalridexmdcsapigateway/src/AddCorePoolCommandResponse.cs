@@ -1,0 +1,25 @@
+using jalridex.mdcs.models;
+
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.Serialization;
+
+namespace jalridex.mdcs.api.gateway;
+
+[DataContract]
+public sealed class AddCorePoolCommandResponse : RestResponse
+{
+    /// <summary>
+    /// Success is 0, so a response built without setting Result counts as a success.
+    /// </summary>
+    internal enum ResultType
+    {
+        Success = 0,
+        FailedToAddCorePoolNameAlreadyExists,
+        FailedToAddCorePool
+    }
+
+    [ExcludeFromCodeCoverage]
+    internal ResultType Result { get; init; }
+
+    internal CorePool CorePool { get; init; }
+}

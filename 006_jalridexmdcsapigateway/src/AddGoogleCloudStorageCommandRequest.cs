@@ -1,0 +1,15 @@
+namespace jalridex.mdcs.api.gateway;
+
+using MediatR;
+
+using jalridex.mdcs.api.gateway.EventHandlers.IntegrationEvents;
+using jalridex.mdcs.common;
+
+
+/// <summary>
+/// Add request carrying Google Cloud settings, including the uploaded credentials file.
+/// </summary>
+internal sealed class AddGoogleCloudStorageCommandRequest : AddStorageCommandRequest
+{
+    public GoogleCloudStorageParameters StorageParameters { get; init; }
+}

@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace jalridex.mdcs.api.gateway;
+
+/// <summary>
+/// Response model
+/// </summary>
+[DataContract]
+public sealed class AddMetaDefenderCoreCommandResponse : AddOrUpdateMetaDefenderCoreCommandResponse
+{
+}

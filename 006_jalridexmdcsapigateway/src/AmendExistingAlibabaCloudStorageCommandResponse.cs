@@ -1,0 +1,11 @@
+namespace jalridex.mdcs.api.gateway;
+
+using jalridex.mdcs.models;
+
+
+/// <summary>
+/// Adds nothing to its base class; it exists so the Alibaba Cloud amend result has its own type.
+/// </summary>
+internal sealed class AmendExistingAlibabaCloudStorageCommandResponse : AmendExistingStorageCommandResponse
+{
+}

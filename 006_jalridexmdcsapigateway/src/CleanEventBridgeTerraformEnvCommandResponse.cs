@@ -1,0 +1,9 @@
+using System.Runtime.Serialization;
+
+namespace jalridex.mdcs.api.gateway
+{
+    [DataContract]
+    sealed class CleanEventBridgeTerraformEnvCommandResponse : RestResponse
+    {
+    }
+}

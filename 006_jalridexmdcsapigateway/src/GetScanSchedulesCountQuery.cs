@@ -1,0 +1,49 @@
+namespace jalridex.mdcs.api.gateway
+{
+    using jalridex.mdcs.data.layer;
+    using System;
+    using System.Threading;
+    using System.Threading.Tasks;
+    using Models = jalridex.mdcs.models;
+
+    /// <summary>
+    /// Returns how many scan schedules one storage has.
+    /// </summary>
+    internal sealed class GetScanSchedulesCountQuery : IGetScanSchedulesCountQuery
+    {
+        #region Private members
+
+        private readonly IStorageProvider _storageProvider;
+        private readonly string _storageId;
+
+        #endregion
+
+        #region Constructors
+
+        public GetScanSchedulesCountQuery(IStorageProvider storageProvider, string storageId)
+        {
+            _storageProvider = storageProvider ?? throw new ArgumentNullException(nameof(storageProvider));
+            _storageId = storageId ?? throw new ArgumentNullException(nameof(storageId));
+        }
+
+        #endregion
+
+        #region Public methods
+
+        public async Task<GetScanSchedulesCountDto> Execute(CancellationToken cancellationToken = default)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+
+            // The storage and its schedule list are used without null checks; a missing storage or
+            // list throws instead of reporting zero.
+            Models.Storage storage = await _storageProvider.GetById(_storageId, cancellationToken).ConfigureAwait(false);
+
+            return new GetScanSchedulesCountDto
+            {
+                ScanSchedulesCount = storage.ScanConfig.ScanSchedules.Count
+            };
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,17 @@
+namespace jalridex.mdcs.api.gateway;
+
+using jalridex.mdcs.models;
+
+
+/// <summary>
+/// Protocol, category and vendor must all match; any one mismatched field makes the type invalid.
+/// </summary>
+internal sealed class GoogleCloudStorageTypeValidator : IStorageTypeValidator
+{
+    public bool IsStorageTypeValid(StorageType storageType)
+    {
+        return storageType.ProtocolType == StorageProtocolType.GoogleCloudStorageProtocol
+            && storageType.CategoryType == StorageCategoryType.StorageApiType
+            && storageType.VendorType == StorageVendorType.GoogleCloudStorage;
+    }
+}

@@ -1,0 +1,21 @@
+using System.Security;
+
+using jalridex.mdcs.models;
+using jalridex.mdcs.signalravents;
+
+using jalridex.mdcs.signalrclient;
+using System.Threading;
+using jalridex.mdcs.common;
+using System.Threading.Tasks;
+
+
+namespace jalridex.mdcs.api.gateway
+{
+    internal interface ICdrRevertBroadcaster
+    {
+        /// <summary>
+        /// Pushes decrypt progress for a file revert to connected SignalR clients.
+        /// </summary>
+        Task SendDecryptStatus(FileDecryptionSignalREvent fileDecryptionSignalREvent, CancellationToken cancellationToken = default);
+    }
+}

@@ -1,0 +1,10 @@
+namespace jalridex.mdcs.api.gateway
+{
+  public interface IVersionQueryFactory
+  {
+    /// <summary>
+    /// Takes no arguments.
+    /// </summary>
+    IGetBuildVersionDtoQuery GetBuildVersionDtoQuery();
+  }
+}

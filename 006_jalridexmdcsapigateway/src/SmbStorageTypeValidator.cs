@@ -1,0 +1,18 @@
+using jalridex.mdcs.models;
+
+namespace jalridex.mdcs.api.gateway
+{
+    internal sealed class SmbStorageTypeValidator : IStorageTypeValidator
+    {
+        /// <summary>
+        /// SMB checks only the protocol and vendor; any category is accepted. The vendor may be
+        /// Unc, Samba or NetApp.
+        /// </summary>
+        public bool IsStorageTypeValid(StorageType storageType) =>
+            storageType.ProtocolType == StorageProtocolType.Smb &&
+            storageType.VendorType is
+                StorageVendorType.Unc or
+                StorageVendorType.Samba or
+                StorageVendorType.NetApp;
+    }
+}

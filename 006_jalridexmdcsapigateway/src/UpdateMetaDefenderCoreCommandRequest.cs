@@ -1,0 +1,8 @@
+namespace jalridex.mdcs.api.gateway;
+
+/// <summary>
+///     Send Update model
+/// </summary>
+public sealed class UpdateMetaDefenderCoreCommandRequest : AddOrUpdateMetaDefenderCoreCommandRequestBase
+{
+}

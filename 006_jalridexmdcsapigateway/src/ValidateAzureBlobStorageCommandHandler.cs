@@ -1,0 +1,34 @@
+using JetBrains.Annotations;
+using MediatR;
+using jalridex.mdcs.models;
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace jalridex.mdcs.api.gateway
+{
+    /// <summary>
+    /// Checks that an Azure Blob storage can be reached, using a validator built by the factory.
+    /// </summary>
+    [UsedImplicitly]
+    internal sealed class ValidateAzureBlobStorageCommandHandler : IRequestHandler<ValidateAzureBlobStorageCommandRequest, StorageValidationResult>
+    {
+        private readonly IStorageValidatorFactory _storageValidatorFactory;
+
+        public ValidateAzureBlobStorageCommandHandler(IStorageValidatorFactory storageValidatorFactory) =>
+            _storageValidatorFactory = storageValidatorFactory ?? throw new ArgumentNullException(nameof(storageValidatorFactory));
+
+        public async Task<StorageValidationResult> Handle(ValidateAzureBlobStorageCommandRequest request, CancellationToken cancellationToken = default)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+
+            // The cast throws InvalidCastException when the request carries a storage that is not
+            // AzureBlobStorage, so callers must pair the request with the matching storage type.
+            IStorageValidator validator = _storageValidatorFactory.CreateAzureBlobValidator((AzureBlobStorage) request.Storage);
+
+            StorageValidationResult result = await validator.TestIfStorageIsValid(cancellationToken).ConfigureAwait(false);
+
+            return result;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using jalridex.mdcs.models;
+
+namespace jalridex.mdcs.box;
+
+public interface IBoxClientFactory
+{
+    /// <summary>
+    /// The credentials may be null.
+    /// </summary>
+    Task<IBoxClient> CreateAdminClient(BoxCredentials? storageCredentials, CancellationToken cancellationToken = default);
+    /// <summary>
+    /// Builds a client acting as the given user, derived from an admin client.
+    /// </summary>
+    Task<IBoxClient> CreateUserClient(string userId, IBoxClient adminClient, CancellationToken cancellationToken = default);
+}

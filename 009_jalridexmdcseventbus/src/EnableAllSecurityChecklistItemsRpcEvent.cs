@@ -1,0 +1,9 @@
+using System.Runtime.Serialization;
+
+namespace jalridex.mdcs.eventbus;
+
+[DataContract]
+public sealed class EnableAllSecurityChecklistItemsRpcEvent : EventBusInternalMessage
+{
+    [DataMember(Name = "StorageId")] public string StorageId { get; set; }
+}

@@ -1,0 +1,10 @@
+using System.Runtime.Serialization;
+
+namespace jalridex.mdcs.eventbus;
+
+[DataContract]
+public sealed class ScanStoppedEvent : EventBusInternalMessage
+{
+    [DataMember(Name = "ScanId")]
+    public string ScanId { get; set; }
+}

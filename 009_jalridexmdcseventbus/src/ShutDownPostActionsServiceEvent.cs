@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace jalridex.mdcs.eventbus;
+
+[DataContract]
+public sealed class ShutDownPostActionsServiceEvent: EventBusInternalMessage
+{
+    [DataMember(Name = "Reason")]
+    public string Reason { get; set; }
+
+}

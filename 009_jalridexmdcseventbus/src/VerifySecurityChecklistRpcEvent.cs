@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace jalridex.mdcs.eventbus;
+
+[DataContract]
+public sealed class VerifySecurityChecklistRpcEvent: EventBusInternalMessage
+{
+    [DataMember(Name = "StorageId")]
+    public string StorageId { get; set; }
+
+}

@@ -1,0 +1,17 @@
+using System.Runtime.Serialization;
+
+namespace jalridex.mdcs.import.data
+{
+    [DataContract]
+    public enum MoveDeleteRemediationHandlingTypeLegacy212
+    {
+        /// <summary>
+        /// Member order fixes the numbers, Delete = 0 and Move = 1, so reordering changes stored
+        /// choices.
+        /// </summary>
+        [DataMember]
+        Delete,
+        [DataMember]
+        Move
+    }
+}

@@ -1,0 +1,10 @@
+namespace jalridex.mdcs.job.dispatcher;
+
+[Serializable]
+public sealed class GetStorageByIdRequest
+{
+    /// <summary>
+    /// Nullable, so a request may arrive without an id.
+    /// </summary>
+    public string? StorageId { get; set; }
+}

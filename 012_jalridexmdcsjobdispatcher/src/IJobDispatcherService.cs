@@ -1,0 +1,12 @@
+using System.Threading.Tasks;
+using jalridex.mdss.core.infrastructure;
+
+namespace jalridex.mdcs.job.dispatcher;
+
+/// <summary>
+/// Entry point called once the host has started.
+/// </summary>
+internal interface IJobDispatcherService
+{
+    Task OnStarted(CancellationToken cancellationToken);
+}

@@ -1,0 +1,14 @@
+using MediatR;
+using Jalridex.Mdcs.Common;
+
+namespace Jalridex.Mdcs.Job.Dispatcher;
+
+/// <summary>
+/// Multi-tenant variant of a job that runs once; AutoReset false means the base does not reschedule
+/// it after the first run.
+/// </summary>
+internal abstract class OneTimeMultiTenantJob : MultiTenantJob
+{
+    protected OneTimeMultiTenantJob(IMediator mediator, ITenantProvider tenantProvider) : base(mediator, tenantProvider) { }
+    protected override bool AutoReset => false;
+}

@@ -1,0 +1,107 @@
+using MediatR;
+using Jalridex.Mdss.Database.Common;
+using Jalridex.Mdss.Eventbus.Common;
+using Jalridex.Mdss.Core.Infrastructure;
+using Serilog;
+using Jalridex.Mdcs.Common;
+
+namespace Jalridex.Mdcs.Job.Dispatcher;
+
+internal sealed class ReportsRetentionJob : MultiTenantJob, IReportsRetentionJob
+{
+    private readonly IRetentionConfigRepository _retentionConfigRepository;
+    private readonly IEventBusService _eventBus;
+    private readonly IEventBusTenantProvider _eventBusTenantProvider;
+
+    public ReportsRetentionJob(
+        IRetentionConfigRepository retentionConfigRepository,
+        IEventBusService eventBus,
+        IMediator mediator,
+        ITenantProvider tenantProvider,
+        IEventBusTenantProvider eventBusTenantProvider 
+    ) : base(mediator, tenantProvider)
+    {
+        _retentionConfigRepository = retentionConfigRepository;
+        _eventBus = eventBus;
+        _eventBusTenantProvider = eventBusTenantProvider;
+    }
+
+    protected override TimeSpan RunInterval => TimeSpan.FromHours(6);
+
+    protected override string JobName => nameof(ReportsRetentionJob);
+
+    protected override bool UseSemaphore => true;
+
+    protected override async Task DoJob(CancellationToken cancellationToken)
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+        using var _ = TimeMeasure.Start(GetJobTemplateLog());
+        await Execute(cancellationToken);
+    }
+
+    private async Task Execute(CancellationToken cancellationToken)
+    {
+        var retentionConfig = await _retentionConfigRepository.Find(cancellationToken: cancellationToken);
+        // Zero or negative retention disables deletion entirely.
+        if (retentionConfig.TimeRetentionInDay <= 0)
+            return;
+
+        Log.Information("Starting cleanup of scans older than {HistoricalDays} days",
+            retentionConfig.TimeRetentionInDay);
+
+        // Calculate the cutoff date (current date - retention days)
+        var retentionDate = DateTime.UtcNow.AddDays(-retentionConfig.TimeRetentionInDay).StartOfDay();
+
+        // Get jobs older than retention period
+        var olderScans = await _eventBus.GetScanEvents(new GetScanRequestDto
+        {
+            ReceivedTime = new TimeRangeFilter
+            {
+                InValue = new TimeRangeValue
+                {
+                    TimeRange = Mdss.Core.Infrastructure.TimeRange.Custom,
+                    ToTime = retentionDate
+                }
+            },
+            NotIncludeParentFileId = true
+        }, -1, cancellationToken);
+
+        await DeleteOldScans(olderScans.Scans, retentionDate, cancellationToken);
+    }
+
+    private async Task DeleteOldScans(IEnumerable<ScanDto> olderScans, 
+        DateTime retentionDate, 
+        CancellationToken cancellationToken)
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+        try
+        {
+            // All old scans go in one event attributed to a System user; ForceDelete false leaves
+            // the final deletion decision to the receiver. An empty list is still published.
+            await _eventBus.PublishDeleteScanEvent(new DeleteScanEvent
+            {
+                UserInfo = new UserInfo
+                {
+                    UserId = "System",
+                    UserName = "System"
+                },
+                Scans = new List<ScanDeleteInformation>(olderScans.Select(o => new ScanDeleteInformation
+                {
+                    ScanId = o.Id,
+                    DeleteHandling = new DeleteHandling
+                    {
+                        RetentionDateTime = retentionDate,
+                        ScanType = o.ScanType,
+                        ForceDelete = false
+                    }
+                })),
+                TenantId = _eventBusTenantProvider.TenantId
+            }, cancellationToken);
+        }
+        catch (Exception ex) when (ex is not OperationCanceledException)
+        {
+            // Errors are logged and swallowed so the tenant loop continues.
+            Log.Error(ex, "Failed to delete old scans");
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using jalridex.mdss.core.infrastructure;
+using System.Diagnostics.CodeAnalysis;
+
+namespace jalridex.mdcs.job.dispatcher
+{
+    /// <summary>
+    /// Settings payload for a Syslog logger over UDP. It carries the same four fields as the TCP
+    /// variant, so a change to one usually has to be made in the other.
+    /// </summary>
+    [Serializable]
+    [ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Events")]
+    public sealed class SyslogUdpConnectionSettingsRpcMessage:ExternalLoggerConnectionSettingsRpcMessage
+    {
+        /// <summary>
+        /// Host only. The port is sent separately in Port.
+        /// </summary>
+        public string ServerAddress { get; set; }
+
+        public int Port { get; set; }
+
+        public SyslogFacility Facility { get; set; }
+
+        public SyslogOutputFormat Format { get; set; }
+        /// <summary>
+        /// The parameterless constructor lets the message be built empty and filled by setters, as
+        /// deserializers do.
+        /// </summary>
+        public SyslogUdpConnectionSettingsRpcMessage()
+        {
+        }
+    }
+}

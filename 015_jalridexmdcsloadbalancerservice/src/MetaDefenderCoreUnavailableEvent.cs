@@ -1,0 +1,13 @@
+using jalridex.mdss.eventbus.common;
+using System.Runtime.Serialization;
+
+namespace jalridex.mdcs.load.balancer.service
+{
+    [DataContract]
+    public sealed class MetaDefenderCoreUnavailableEvent : EventBusInternalMessage
+    {
+        [DataMember(Name = "MetaDefenderCoreId")] public string MetaDefenderCoreId { get; set; }
+        [DataMember(Name = "ObjectDiscoveredEvent")] public ObjectDiscoveredEvent ObjectDiscoveredEvent { get; set; }
+
+    }
+}

@@ -1,0 +1,37 @@
+using jalridex.mdss.eventbus.common;
+
+using jalridex.mdcs.models;
+
+using static jalridex.mdcs.models.DeepCdrLog;
+
+namespace jalridex.mdcs.logging.client;
+
+/// <summary>
+/// Deep Cdr Log Service (Log events related to DeepCDR)
+/// </summary>
+public sealed class DeepCdrLogService : LogService, IDeepCdrLogService
+{
+    /// <summary>
+    /// Only one event is logged here, and the caller supplies the exact DeepCdr action.
+    /// </summary>
+    public DeepCdrLogService(IEventBusFactory eventBusFactory)
+        : base(eventBusFactory)
+    {
+    }
+
+    /// <summary>
+    /// Log revert encrypted file event
+    /// </summary>
+    /// <param name="file"></param>
+    /// <param name="user"></param>
+    /// <param name="isSuccess"></param>
+    /// <param name="cancellationToken"></param>
+    /// <returns></returns>
+    public async Task LogRevertEncryptedFile(jalridex.mdcs.models.File file, User user, bool isSuccess, DeepCdrLogAction deepCdrLogAction, CancellationToken cancellationToken = default)
+    {
+        // The level comes only from isSuccess: true gives INFO, false gives ERROR, and no other
+        // level can be produced here.
+        DeepCdrLogInfo deepCdrLogInfo = CreateLog(file, deepCdrLogAction, user, isSuccess ? AuditLogLevel.INFO : AuditLogLevel.ERROR);
+        await PublishAddLogEvent(deepCdrLogInfo, cancellationToken).ConfigureAwait(false);
+    }
+}

@@ -1,0 +1,16 @@
+using jalridex.mdss.core.infrastructure;
+
+namespace jalridex.mdcs.logging.client;
+
+/// <summary>
+/// Covers only the no-email reset path, and only the acting user is recorded, not the account that
+/// was reset.
+/// </summary>
+public interface IUserLogService
+{
+    /// <summary>
+    /// Logs the event of resetting the password of a user that has no email.
+    /// </summary>
+    /// <param name="currentUser">The user who is performing the reset password action.</param>
+    Task LogResetUserPassword(UserDto currentUser, CancellationToken cancellationToken = default);
+}

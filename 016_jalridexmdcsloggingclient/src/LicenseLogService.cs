@@ -1,0 +1,29 @@
+using jalridex.mdss.eventbus.common;
+using jalridex.mdcs.models;
+using System;
+using System.Threading.Tasks;
+
+using static jalridex.mdcs.models.LicenseLog;
+
+namespace jalridex.mdcs.logging.client
+{
+    /// <summary>
+    /// License service with a single event, always logged at INFO.
+    /// </summary>
+    public sealed class LicenseLogService : LogService, ILicenseLogService
+    {
+        public LicenseLogService(IEventBusFactory eventBusFactory) 
+            : base(eventBusFactory)
+        {
+        }
+
+        /// <summary>
+        /// The level is fixed to INFO whatever the license action is.
+        /// </summary>
+        public async Task LogLicenseStatus(LicenseAction action, User user, CancellationToken cancellationToken = default)
+        {
+            LicenseLogInfo licenseLogInfo = CreateLog(action, user, AuditLogLevel.INFO);
+            await PublishAddLogEvent(licenseLogInfo, cancellationToken).ConfigureAwait(false);
+        }
+    }
+}

@@ -1,0 +1,1 @@
+namespace jalridex.mdcs.scanning;

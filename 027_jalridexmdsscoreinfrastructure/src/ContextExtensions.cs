@@ -1,0 +1,24 @@
+using jalridex.mdss.core.application.Contracts;
+using jalridex.mdss.core.domain.Models;
+
+namespace jalridex.mdss.core.infrastructure
+{
+    public static class ContextExtensions
+    {
+        public static Result ToResponse(this Result result)
+        {
+            // On failure, only IsSucceed, Message and InternalCode are copied; successes return
+            // the same instance.
+            if (result.IsFailed)
+            {
+                return new Result
+                {
+                    IsSucceed = result.IsSucceed,
+                    Message = result.Message,
+                    InternalCode = result.InternalCode
+                };
+            }
+            return result;
+        }
+    }
+}

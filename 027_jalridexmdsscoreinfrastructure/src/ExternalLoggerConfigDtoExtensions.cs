@@ -1,0 +1,57 @@
+namespace jalridex.mdss.core.infrastructure;
+
+public static class ExternalLoggerConfigDtoExtensions
+{
+    /// <summary>
+    /// Compares only the enabled flag; settings are checked separately.
+    /// </summary>
+    public static bool HasEnabledStatusChanged(ExternalLoggerConfigDto current, ExternalLoggerConfigDto updated)
+    {
+        return current.IsEnabled != updated.IsEnabled;
+    }
+
+    /// <summary>
+    /// Returns false when either side has no settings, so adding or removing settings is not
+    /// reported as a change.
+    /// </summary>
+    public static bool HasConnectionSettingsChanged(ExternalLoggerConfigDto current, ExternalLoggerConfigDto updated)
+    {
+        return current.ConnectionSettings != null &&
+               updated.ConnectionSettings != null &&
+               ConnectionSettingsChanged(current.ConnectionSettings, updated.ConnectionSettings);
+    }
+
+    private static bool ConnectionSettingsChanged(ExternalLoggerConnectionSettingsDto current, ExternalLoggerConnectionSettingsDto updated)
+    {
+        // A change of transport type, or any TCP settings, falls to the default arm and reports no
+        // change.
+        return current switch
+        {
+            SyslogUdpConnectionSettingsDto currentSyslogUdp when updated is SyslogUdpConnectionSettingsDto updatedSyslogUdp =>
+                HasSyslogConnectionSettingsChanged(currentSyslogUdp, updatedSyslogUdp),
+
+            KafkaConnectionSettingsDto currentKafka when updated is KafkaConnectionSettingsDto updatedKafka =>
+                HasKafkaConnectionSettingsChanged(currentKafka, updatedKafka),
+
+            _ => false
+        };
+    }
+
+    private static bool HasSyslogConnectionSettingsChanged(SyslogUdpConnectionSettingsDto currentSyslogUdp,
+        SyslogUdpConnectionSettingsDto updatedSyslogUdp)
+    {
+        // ServerAddress uses ordinal string equality through the == operator.
+        return currentSyslogUdp.ServerAddress != updatedSyslogUdp.ServerAddress
+               || currentSyslogUdp.Port != updatedSyslogUdp.Port
+               || currentSyslogUdp.Facility != updatedSyslogUdp.Facility
+               || currentSyslogUdp.Format != updatedSyslogUdp.Format;
+    }
+
+    private static bool HasKafkaConnectionSettingsChanged(KafkaConnectionSettingsDto currentKafka,
+        KafkaConnectionSettingsDto updatedKafka)
+    {
+        return currentKafka.ServerAddressWithPortList != updatedKafka.ServerAddressWithPortList
+               || currentKafka.Topic != updatedKafka.Topic
+               || currentKafka.Configuration != updatedKafka.Configuration;
+    }
+}

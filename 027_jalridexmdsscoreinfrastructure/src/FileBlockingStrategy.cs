@@ -1,0 +1,11 @@
+namespace jalridex.mdss.core.infrastructure;
+
+/// <summary>
+/// Strict is 0 and therefore the default strategy.
+/// </summary>
+public enum FileBlockingStrategy
+{
+    Strict,
+
+    Configurable
+}

@@ -1,0 +1,10 @@
+namespace jalridex.mdss.core.infrastructure;
+
+/// <summary>
+/// Import is 0 and the default.
+/// </summary>
+public enum ImportExportAction
+{
+    Import,
+    Export,
+}

@@ -1,0 +1,11 @@
+namespace jalridex.mdss.core.infrastructure;
+
+/// <summary>
+/// Allowed is 0, so an unassigned status reads as Allowed rather than NotScanned.
+/// </summary>
+public enum PostProcessedObjectStatus
+{
+    Allowed,
+    Blocked,
+    NotScanned
+}

@@ -1,0 +1,19 @@
+namespace jalridex.mdss.core.infrastructure;
+
+public enum ProcessingState
+{
+    /// <summary>
+    /// File is waiting for scan, in scan queue
+    /// </summary>
+    InProgress,
+    Failed,
+    Canceled,
+    /// <summary>
+    /// completed, not always successfully
+    /// </summary>
+    Available,
+    /// <summary>
+    /// Available is 3 and FailedRemediation 4; InProgress 0 is the default.
+    /// </summary>
+    FailedRemediation,
+}

@@ -1,0 +1,10 @@
+namespace jalridex.mdss.core.infrastructure;
+
+/// <summary>
+/// Same order as RealTimeHandlingTypeDto; Polling is 0 in both.
+/// </summary>
+public enum RealTimeHandlingType
+{
+    Polling, 
+    EventBased
+}

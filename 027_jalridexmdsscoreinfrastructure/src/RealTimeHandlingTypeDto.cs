@@ -1,0 +1,9 @@
+namespace jalridex.mdss.core.infrastructure;
+
+/// <summary>
+/// Mirrors RealTimeHandlingType value for value.
+/// </summary>
+public enum RealTimeHandlingTypeDto
+{
+    Polling, EventBased
+}

@@ -1,0 +1,13 @@
+namespace jalridex.mdss.core.infrastructure;
+
+/// <summary>
+/// How to remediate files. Configured per Remediation.
+/// <see cref="NotApplicable"/> is meant to be used only for <see cref="RemediationType.DeleteEmptyFoldersRemediation"/>.
+/// </summary>
+public enum RemediationHandlingType
+{
+    /// <summary>
+    /// Delete is 0, so default(RemediationHandlingType) is Delete.
+    /// </summary>
+    Delete, Move, Copy, Keep, NotApplicable = 999
+}

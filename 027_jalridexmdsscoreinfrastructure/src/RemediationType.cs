@@ -1,0 +1,34 @@
+namespace jalridex.mdss.core.infrastructure;
+
+/// <summary>
+/// What to do ith files based on policy:
+/// <list type="bullet">
+/// <item><see cref="FileTagging"/></item>
+/// <item><see cref="DeepCdr"/></item>
+/// <item><see cref="BlockedFileRemediation"/></item>
+/// <item><see cref="AllowedSanitizedFileRemediation"/></item>
+/// <item><see cref="AllowedFileRemediation"/></item>
+/// <item><see cref="BlockedSanitizedFileRemediation"/></item>
+/// <item><see cref="DeleteEmptyFoldersRemediation"/></item>
+/// <item><see cref="ScanFileVersions"/></item>
+/// </list>
+/// </summary>
+public enum RemediationType
+{
+    /// <summary>
+    /// Implicit values 0 to 8 with FileTagging as default; new kinds go at the end. These numbers
+    /// differ from the similarly named LogType automation entries.
+    /// </summary>
+    FileTagging,
+    DeepCdr,
+    BlockedFileRemediation,
+    AllowedSanitizedFileRemediation,
+    AllowedFileRemediation,
+    BlockedSanitizedFileRemediation,
+    DeleteEmptyFoldersRemediation,
+    ScanFileVersions,
+    /// <summary>
+    /// DiscoveredFileRemediation is 8.
+    /// </summary>
+    DiscoveredFileRemediation,
+}

@@ -1,0 +1,10 @@
+namespace jalridex.mdss.core.infrastructure;
+
+/// <summary>
+/// MdCore is 0 and the default.
+/// </summary>
+public enum ScanInstanceTypeDto
+{
+    MdCore,
+    MdCloud
+}

@@ -1,0 +1,9 @@
+namespace jalridex.mdss.core.infrastructure;
+
+/// <summary>
+/// Unknown is 0, so an unset status reads as Unknown, not Disabled.
+/// </summary>
+public enum TechnologyStatusDto
+{
+    Unknown, Disabled, Enabled 
+}

@@ -1,0 +1,7 @@
+namespace jalridex.mdss.core.infrastructure;
+
+[Serializable]
+public sealed class UserRequestNotificationsConfigDto
+{
+    public bool IsEnabled { get; set; }
+}

@@ -1,0 +1,33 @@
+namespace jalridex.mdss.discovery
+{
+    public static class DiscoveryInformationExtensions
+    {
+        /// <summary>
+        /// Returns null for anything that is not an object request, and also when the type is
+        /// Undefined, so callers treat Undefined the same as absent.
+        /// </summary>
+        public static ObjectDiscoveryType? GetObjectDiscoveryType(this DiscoveryInformation discoveryInformation)
+        {
+            if (discoveryInformation is ObjectDiscoveryInformation objectDiscoveryInformation)
+            {
+                return objectDiscoveryInformation.ObjectDiscoveryType == ObjectDiscoveryType.Undefined ? null : objectDiscoveryInformation.ObjectDiscoveryType;
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Returns the directory details for directory requests and an empty string for every other
+        /// kind, never null.
+        /// </summary>
+        public static string? GetFolderDetails(this DiscoveryInformation discoveryInformation)
+        {
+            if (discoveryInformation is DirectoryDiscoveryInformation directoryDiscoveryInformation)
+            {
+                return directoryDiscoveryInformation.DirectoryDetails;
+            }
+
+            return String.Empty;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace jalridex.mdss.discovery;
+
+/// <summary>
+/// Level a discovery run works at.
+/// </summary>
+public enum DiscoveryMode
+{
+    Storage = 0,
+    Directory = 1,
+    Object = 2,
+    Database = 3
+}

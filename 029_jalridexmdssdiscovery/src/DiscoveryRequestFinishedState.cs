@@ -1,0 +1,15 @@
+namespace jalridex.mdss.discovery;
+
+/// <summary>
+/// Detailed outcome of a finished discovery request.
+/// </summary>
+public enum DiscoveryRequestFinishedState
+{
+    NotApplicable = 0,
+    Cancelled = 1,
+    StorageDiscoveryCompleted = 2,
+    DirectoryDiscoveryCompleted = 3,
+    StorageDiscoveryFailed = 4,
+    DirectoryDiscoveryFailed = 5,
+    DiscoveryFinished = 6
+}

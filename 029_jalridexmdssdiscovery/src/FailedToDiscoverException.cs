@@ -1,0 +1,6 @@
+namespace jalridex.mdss.discovery;
+
+public class FailedToDiscoverException : Exception
+{
+    public FailedToDiscoverException() { }
+}

@@ -1,0 +1,10 @@
+namespace jalridex.mdss.discovery;
+
+[Serializable]
+public sealed class GetStorageByIdRequest
+{
+    /// <summary>
+    /// This is nullable, so a request may be sent without an id.
+    /// </summary>
+    public string? StorageId { get; set; }
+}

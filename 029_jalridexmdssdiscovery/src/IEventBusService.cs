@@ -1,0 +1,33 @@
+namespace jalridex.mdss.discovery;
+
+using eventbus.common;
+using common;
+
+/// <summary>
+/// Event bus operations the discovery service subscribes to and publishes.
+/// </summary>
+public interface IEventBusService
+{
+    /// <summary>
+    /// Callbacks receive the event and a cancellation token.
+    /// </summary>
+    Task SubscribeToRequestDiscoveryEvent(Func<RequestDiscoveryEvent, CancellationToken, Task> callbackFunction,
+        CancellationToken cancellationToken = default);
+
+    Task SubscribeToScanStoppedEvent(Func<ScanStoppedEvent, CancellationToken, Task> callbackFunction,
+        CancellationToken cancellationToken = default);
+    
+    Task PublishDiscoveryRequestFinished(DiscoveryRequestFinishedEvent message,
+        CancellationToken cancellationToken = default);
+
+    /// <summary>
+    /// scanProcessFlow may be null.
+    /// </summary>
+    Task PublishObjectDiscoveryFinishedEvent(ObjectDiscoveryFinishedEvent message, ScanProcessFlowMessage? scanProcessFlow,
+        CancellationToken cancellationToken = default);
+    
+    Task PublishObjectDiscoveryFailedEvent(ObjectDiscoveryFailedEvent message, CancellationToken cancellationToken = default);
+    
+    Task SubscribeToReconfigureTelemetryEvent(Func<ReconfigureTelemetryEvent, CancellationToken, Task> callbackFunction,
+        CancellationToken cancellationToken = default);
+}

@@ -1,0 +1,10 @@
+using jalridex.mdss.common;
+namespace jalridex.mdss.discovery;
+
+/// <summary>
+/// Adds publishing of discovery requests.
+/// </summary>
+public interface IEventBusServiceWithRequestDiscovery : IEventBusService
+{
+    Task PublishRequestDiscoveryEvent(RequestDiscoveryEvent message, CancellationToken cancellationToken = default);
+}

@@ -1,0 +1,11 @@
+namespace jalridex.mdss.discovery;
+
+/// <summary>
+/// Context in which an object was discovered.
+/// </summary>
+public enum ObjectDiscoveryType
+{
+    Discovery = 0,
+    Rediscovery = 1,
+    OnDemand = 2,
+}

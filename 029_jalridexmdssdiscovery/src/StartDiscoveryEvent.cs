@@ -1,0 +1,29 @@
+using jalridex.mdss.eventbus.common;
+
+namespace jalridex.mdss.discovery;
+
+/// <summary>
+/// Published on "start_discovery" in the discovery exchange; DiscoveryRequestFinishedEvent also
+/// nests these for subfolders.
+/// </summary>
+[Serializable]
+public sealed class StartDiscoveryEvent : EventBusInternalMessage
+{
+    /// <summary>
+    /// The ID of the scan that triggered this discovery
+    /// </summary>
+    public required string ScanId { get; set; }
+
+    /// <summary>
+    /// Contains information about the discovery <see cref="DiscoveryScope"/>,
+    /// the <see cref="DiscoveryType"/> and the <see cref="DiscoveryMode"/>.
+    /// Also contains information about the discovery configurations and exclusions.
+    /// </summary>
+    public required DiscoveryInformation DiscoveryInformation { get; set; }
+
+    /// <summary>
+    /// Any additional property available on the workflow should be stored on this property,
+    /// which needs to be sent as <see cref="DiscoveryInformation.AdditionalProperties"/>
+    /// </summary>
+    public string? AdditionalProperties { get; set; }
+}

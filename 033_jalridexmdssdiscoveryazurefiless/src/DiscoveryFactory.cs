@@ -1,0 +1,42 @@
+using jalridex.mdss.azurefiles;
+
+namespace jalridex.mdss.discovery.azurefiles.service
+{
+    internal sealed class DiscoveryFactory : IDiscoveryFactory
+    {
+        private readonly IAzureFilesClientFactory _azureFilesClientFactory;
+        private readonly IObjectsRetriever _objectsRetriever;
+        private readonly IObjectDiscoveredHandler _objectDiscoveredHandler;
+        private readonly ISingleObjectRetriever _singleObjectRetriever;
+        private readonly IRtpDiscoveryFactory _rtpDiscoveryFactory;
+
+        public DiscoveryFactory(
+            IAzureFilesClientFactory azureFilesClientFactory,
+            IObjectsRetriever objectsRetriever,
+            IObjectDiscoveredHandler objectDiscoveredHandler,
+            ISingleObjectRetriever singleObjectRetriever,
+            IRtpDiscoveryFactory rtpDiscoveryFactory)
+        {
+            _azureFilesClientFactory = azureFilesClientFactory ?? throw new ArgumentNullException(nameof(azureFilesClientFactory));
+            _objectsRetriever = objectsRetriever ?? throw new ArgumentNullException(nameof(objectsRetriever));
+            _objectDiscoveredHandler = objectDiscoveredHandler ?? throw new ArgumentNullException(nameof(objectDiscoveredHandler));
+            _singleObjectRetriever = singleObjectRetriever ?? throw new ArgumentNullException(nameof(singleObjectRetriever));
+            _rtpDiscoveryFactory = rtpDiscoveryFactory ?? throw new ArgumentNullException(nameof(rtpDiscoveryFactory));
+        }
+
+        /// <summary>
+        /// The rediscovery arm comes first, so a single-object rediscovery wins over any scan type.
+        /// Unknown scan types throw ArgumentOutOfRangeException. Each call builds a new strategy.
+        /// </summary>
+        public IDiscovery CreateDiscoveryStrategy(ScanTypeMessage scanType,
+            DiscoveryInformation discoveryInformation) => scanType switch
+            {
+                _ when discoveryInformation.IsObjectRediscovery() => new Rediscovery(_azureFilesClientFactory,
+                    _singleObjectRetriever, _objectDiscoveredHandler),
+                ScanTypeMessage.Scan or ScanTypeMessage.Rescan => new RegularDiscovery(_azureFilesClientFactory,
+                    _objectsRetriever, _objectDiscoveredHandler),
+                ScanTypeMessage.RealTime => new RtpDiscovery(_rtpDiscoveryFactory),
+                _ => throw new ArgumentOutOfRangeException(nameof(scanType), scanType, null)
+            };
+    }
+}

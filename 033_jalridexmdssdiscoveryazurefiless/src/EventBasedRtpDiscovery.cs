@@ -1,0 +1,6 @@
+namespace jalridex.mdss.discovery.azurefiles.service
+{
+    internal sealed partial class EventBasedRtpDiscovery : IRtpDiscovery
+    {
+    }
+}

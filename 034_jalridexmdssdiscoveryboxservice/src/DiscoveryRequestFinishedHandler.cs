@@ -1,0 +1,47 @@
+namespace jalridex.mdss.discovery.box.service;
+
+/// <summary>
+/// Publishes the finished notice for a request and then queues one discovery job per listed
+/// subfolder.
+/// </summary>
+internal sealed class DiscoveryRequestFinishedHandler : IDiscoveryRequestFinishedHandler
+{
+    private readonly IEventBusService _eventBusService;
+
+    public DiscoveryRequestFinishedHandler(IEventBusService eventBusService)
+    {
+        _eventBusService = eventBusService ?? throw new ArgumentNullException(nameof(eventBusService));
+    }
+
+    public async Task HandleDiscoveryRequestFinished(
+        ScanMessage scanMessage,
+        DiscoveryRequestFinishedInformation discoveryRequestFinishedInformation,
+        CancellationToken cancellationToken = default)
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+
+        var message = new DiscoveryRequestFinishedEvent(
+            scanMessage.Id,
+            scanMessage.ExecutionId,
+            discoveryRequestFinishedInformation);
+
+        // The finished notice goes out before any child job is queued; cancellation partway
+        // through the loop leaves only some subfolders queued.
+        await _eventBusService.PublishDiscoveryRequestFinished(message, cancellationToken)
+            .ConfigureAwait(false);
+
+        foreach (string subFolder in discoveryRequestFinishedInformation.SubFolders)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+
+            // Each subfolder string becomes the directory of a new job under the same scan and
+            // execution ids.
+            DirectoryDiscoveryInformation discoveryInformation =
+                new(subFolder, scanMessage.ExecutionId, DiscoveryStorageProtocolType.Box);
+            StartDiscoveryEvent startDiscoveryEvent = new(scanMessage.Id, discoveryInformation);
+
+            await _eventBusService.RePublishStartDiscoveryEvent(startDiscoveryEvent, cancellationToken)
+                .ConfigureAwait(false);
+        }
+    }
+}

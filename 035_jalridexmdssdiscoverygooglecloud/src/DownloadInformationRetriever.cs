@@ -1,0 +1,42 @@
+using jalridex.mdcs.common;
+using jalridex.mdss.googlecloud;
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace jalridex.mdss.discovery.googlecloud.service
+{
+    internal sealed class DownloadInformationRetriever : IDownloadInformationRetriever
+    {
+        private readonly IPresignedUrlService _presignedUrlService;
+
+        public DownloadInformationRetriever(IPresignedUrlService presignedUrlService)
+        {
+            _presignedUrlService = presignedUrlService ?? throw new ArgumentNullException(nameof(presignedUrlService));
+        }
+
+
+        /// <summary>
+        /// objectMetadata is used as the object name for signing.
+        /// </summary>
+        public async Task<DownloadObjectInformation> Get(StorageMessage storageMessage,
+            string objectMetadata, CancellationToken cancellationToken = default)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            try
+            {
+                // The cast throws when the message is not a GoogleCloudStorageMessage, and that
+                // error is wrapped below like any other failure.
+                var googleCloudStorageMessage = (GoogleCloudStorageMessage)storageMessage;
+                return new RestDownloadObjectInformation(await _presignedUrlService.GeneratePreSignedUrl(
+                    googleCloudStorageMessage.GoogleCloudStorageCredentials,
+                    googleCloudStorageMessage.GoogleCloudStorageSource.BucketName, objectMetadata, 
+                    cancellationToken).ConfigureAwait(false));
+            }
+            catch (Exception exception)
+            {
+                throw new DownloadInformationRetrieveException("Could not retrieve download information", exception);
+            }
+        }
+    }
+}

@@ -1,0 +1,33 @@
+namespace jalridex.mdss.discovery.onedrive.service
+{
+    /// <summary>
+    /// Reports a finished folder and queues one follow-up scan for each subfolder it found.
+    /// </summary>
+    internal sealed class DiscoveryRequestFinishedHandler : IDiscoveryRequestFinishedHandler
+    {
+        public DiscoveryRequestFinishedHandler(IEventBusService eventBusService)
+        {
+            _eventBusService = eventBusService ?? throw new ArgumentNullException(nameof(eventBusService));
+        }
+
+        public async Task HandleDiscoveryRequestFinished(ScanMessage scanMessage, DiscoveryRequestFinishedInformation discoveryRequestFinishedInformation, CancellationToken cancellationToken = default)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+
+            // The finished event goes out before any subfolder is queued. If queuing later fails
+            // partway, the folder is still reported, but some subfolders may be left unscanned.
+            await _eventBusService.PublishDiscoveryRequestFinished(new DiscoveryRequestFinishedEvent(scanMessage.Id, scanMessage.ExecutionId, discoveryRequestFinishedInformation), cancellationToken).ConfigureAwait(false);
+
+            // Each subfolder keeps the parent's scan id and execution id, so every follow-up scan
+            // counts as part of the same run. An empty list queues nothing.
+            foreach (string subFolderWebUrl in discoveryRequestFinishedInformation.SubFolders)
+            {
+                cancellationToken.ThrowIfCancellationRequested();
+                DirectoryDiscoveryInformation directoryDiscoveryInformation = new DirectoryDiscoveryInformation(subFolderWebUrl, scanMessage.ExecutionId, DiscoveryStorageProtocolType.ONEDRIVE);
+                await _eventBusService.RePublishStartDiscoveryEvent(new StartDiscoveryEvent(scanMessage.Id, directoryDiscoveryInformation), cancellationToken).ConfigureAwait(false);
+            }
+        }
+
+        private readonly IEventBusService _eventBusService;
+    }
+}

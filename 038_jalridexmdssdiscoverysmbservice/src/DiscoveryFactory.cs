@@ -1,0 +1,50 @@
+using jalridex.mdss.grpc.client;
+
+namespace jalridex.mdss.discovery.smb.service;
+
+internal sealed class DiscoveryFactory : IDiscoveryFactory
+{
+    private readonly IGrpcClientFactory _clientFactory;
+    private readonly IObjectsRetriever _objectsRetriever;
+    private readonly IObjectDiscoveryHandler _objectDiscoveryHandler;
+    private readonly ISingleObjectRetriever _singleObjectRetriever;
+    private readonly IRtpDiscoveryFactory _rtpDiscoveryFactory;
+
+    /// <summary>
+    /// Every dependency is required; a null fails at construction, not later when a strategy is
+    /// built.
+    /// </summary>
+    public DiscoveryFactory(
+        IGrpcClientFactory clientFactory,
+        IObjectsRetriever objectsRetriever,
+        IObjectDiscoveryHandler objectDiscoveryHandler,
+        ISingleObjectRetriever singleObjectRetriever,
+        IRtpDiscoveryFactory rtpDiscoveryFactory)
+    {
+        _clientFactory = clientFactory ?? throw new ArgumentNullException(nameof(clientFactory));
+        _objectsRetriever = objectsRetriever ?? throw new ArgumentNullException(nameof(objectsRetriever));
+        _objectDiscoveryHandler = objectDiscoveryHandler ?? throw new ArgumentNullException(nameof(objectDiscoveryHandler));
+        _singleObjectRetriever = singleObjectRetriever ?? throw new ArgumentNullException(nameof(singleObjectRetriever));
+        _rtpDiscoveryFactory = rtpDiscoveryFactory ?? throw new ArgumentNullException(nameof(rtpDiscoveryFactory));
+    }
+
+    /// <summary>
+    /// Picks the discovery for one request. Single-object rediscovery is checked before the scan
+    /// type, so it also applies during real-time scans.
+    /// </summary>
+    public IDiscovery CreateDiscoveryStrategy(ScanTypeMessage scanType, DiscoveryInformation discoveryInformation)
+    {
+        if (discoveryInformation.IsObjectRediscovery())
+            return new Rediscovery(_clientFactory, _singleObjectRetriever, _objectDiscoveryHandler);
+
+        // A real-time init walks the share like a regular scan. Only continuous real-time scanning
+        // goes to the real-time factory, and unknown values throw.
+        return scanType switch
+        {
+            ScanTypeMessage.Regular or ScanTypeMessage.RealTimeInit => new RegularDiscovery(_clientFactory,
+                _objectsRetriever, _objectDiscoveryHandler),
+            ScanTypeMessage.RealTimeContinuous => new RtpDiscovery(_rtpDiscoveryFactory),
+            _ => throw new ArgumentOutOfRangeException(nameof(scanType), scanType, null)
+        };
+    }
+}

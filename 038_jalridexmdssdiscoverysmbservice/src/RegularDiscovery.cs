@@ -1,0 +1,89 @@
+using jalridex.mdss.discovery;
+using jalridex.mdss.grpc.client;
+using Serilog;
+
+namespace jalridex.mdss.discovery.smb.service;
+
+/// <summary>
+/// Walks the folder named in the request, handling each retrieved batch as it arrives and
+/// collecting subfolders so the caller can visit them later.
+/// </summary>
+internal sealed class RegularDiscovery : IDiscovery
+{
+    private readonly IGrpcClientFactory _clientFactory;
+    private readonly IObjectsRetriever _objectsRetriever;
+    private readonly IObjectDiscoveryHandler _objectDiscoveryHandler;
+
+    public RegularDiscovery(IGrpcClientFactory clientFactory, IObjectsRetriever objectsRetriever,
+        IObjectDiscoveryHandler objectDiscoveryHandler)
+    {
+        _clientFactory = clientFactory ?? throw new ArgumentNullException(nameof(clientFactory));
+        _objectsRetriever = objectsRetriever ?? throw new ArgumentNullException(nameof(objectsRetriever));
+        _objectDiscoveryHandler = objectDiscoveryHandler ?? throw new ArgumentNullException(nameof(objectDiscoveryHandler));
+    }
+
+    public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(
+        StorageMessage storageMessage, ScanMessage scanMessage, DiscoveryInformation discoveryInformation,
+        CancellationToken cancellationToken = default)
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+
+        var smbStorage = (SmbStorageMessage) storageMessage;
+
+        var client = _clientFactory.CreateGrpcDiscoveryClient(smbStorage.GrpcCredentials, smbStorage.GrpcSource);
+
+        await using (client)
+        {
+            List<string> subFolders = new();
+            try
+            {
+                await foreach (var (smbObjects, subFodlers) in _objectsRetriever.GetObjects(client,
+                                   discoveryInformation, cancellationToken))
+                {
+                    // Cancellation is checked per batch and per object. OperationCanceledException
+                    // passes through unwrapped.
+                    cancellationToken.ThrowIfCancellationRequested();
+
+                    subFolders.AddRange(subFodlers);
+
+                    foreach (var smbObject in smbObjects)
+                    {
+                        cancellationToken.ThrowIfCancellationRequested();
+
+                        // A failed object is logged and skipped, and the rest of the batch
+                        // continues.
+                        try
+                        {
+                            await _objectDiscoveryHandler.HandleDiscoveredObject(smbObject, smbStorage, scanMessage,
+                                    ObjectDiscoveryType.Manual, cancellationToken)
+                                .ConfigureAwait(false);
+                        }
+                        catch (ObjectDiscoveryException ex)
+                        {
+                            var storageMessageLogData = storageMessage.GetLogInfo();
+                            var objectInformationLogData = smbObject.GetLogInfo();
+                            var scanMessageLogData = scanMessage.GetLogInfo();
+
+                            Log.Error(ex,
+                                "Exception while processing SMB object " + objectInformationLogData.Template +
+                                " from storage " +
+                                storageMessageLogData.Template + " of scan " + scanMessageLogData.Template, objectInformationLogData.DataObjects.Concat(storageMessageLogData.DataObjects).Concat(scanMessageLogData.DataObjects).ToArray());
+                        }
+                    }
+                }
+            }
+            catch (Exception e) when (e is not OperationCanceledException)
+            {
+                // Any other failure, including one from the retriever, is wrapped in
+                // DiscoveryException. Cancellation is rethrown as is, so callers can tell the two
+                // apart.
+                throw new DiscoveryException($"Exception while discovering storage {storageMessage.Name}", e);
+            }
+
+            // The finished state is derived from the request. Folder details and the collected
+            // subfolders tell the caller what was visited and what remains.
+            return new DiscoveryRequestFinishedInformation(
+                discoveryInformation.GetDiscoveryRequestFinishedState(DiscoveryRequestFinishedBasicState.Completed), discoveryInformation.GetFolderDetails(), subFolders);
+        }
+    }
+}

@@ -1,0 +1,26 @@
+namespace jalridex.mdss.discovery.smb.service;
+
+internal sealed class RtpDiscovery : IDiscovery
+{
+    private readonly IRtpDiscoveryFactory _rtpDiscoveryFactory;
+
+    public RtpDiscovery(IRtpDiscoveryFactory rtpDiscoveryFactory)
+    {
+        _rtpDiscoveryFactory = rtpDiscoveryFactory ?? throw new ArgumentNullException(nameof(rtpDiscoveryFactory));
+    }
+
+    /// <summary>
+    /// The handling type is read from storageMessage.ScanConfig.RealTimeScanConfig, so a null
+    /// config there throws NullReferenceException before discovery starts.
+    /// </summary>
+    public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(
+        StorageMessage storageMessage, ScanMessage scanMessage,
+        DiscoveryInformation discoveryInformation, CancellationToken cancellationToken = default)
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+
+        return await _rtpDiscoveryFactory
+            .CreateRtpDiscovery(storageMessage.ScanConfig.RealTimeScanConfig.HandlingType).StartRealTimeDiscovery(
+                storageMessage, scanMessage, discoveryInformation, cancellationToken).ConfigureAwait(false);
+    }
+}

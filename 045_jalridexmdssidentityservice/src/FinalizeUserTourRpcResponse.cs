@@ -1,0 +1,13 @@
+using System.Diagnostics.CodeAnalysis;
+using jalridex.mdss.core.infrastructure;
+using jalridex.mdss.eventbus.common;
+
+namespace jalridex.mdss.identity.service;
+
+[Serializable]
+[ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Responses")]
+public sealed class FinalizeUserTourRpcResponse : RpcResponse
+{
+    public string? UserId { get; set; }
+    public IEnumerable<UserTourDto>? UserTours { get; init; }
+}

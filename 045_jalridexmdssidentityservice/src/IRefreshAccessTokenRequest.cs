@@ -1,0 +1,12 @@
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace jalridex.mdss.identity.service;
+
+public interface IRefreshAccessTokenRequest
+{
+    /// <summary>
+    /// A refresh needs both the current access token and the refresh token.
+    /// </summary>
+    Task<RefreshAccessTokenResponse> Execute(string accessToken, string refreshToken, CancellationToken cancellationToken = default);
+}

@@ -1,0 +1,11 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace jalridex.mdss.identity.service;
+
+[SuppressMessage("Performance", "MA0048:File name must match type name", Justification = "Service endpoint")]
+[Serializable]
+[ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Responses")]
+internal sealed class UpdateApiKeyCommandResponse : HandlerResponse
+{
+    public ApiKeyDto? UpdatedApiKey { get; init; }
+}

@@ -1,0 +1,14 @@
+using jalridex.mdss.core.infrastructure;
+using jalridex.mdss.eventbus.common;
+
+namespace jalridex.mdss.identity.service;
+
+[Serializable]
+[System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Responses")]
+internal sealed class UpdateUserRpcResponse : RpcResponse
+{
+    /// <summary>
+    /// Defaults to null, so readers must check it before using the user.
+    /// </summary>
+    public UserDto? UpdatedUser { get; set; } = null;
+}

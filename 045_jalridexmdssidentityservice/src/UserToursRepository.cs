@@ -1,0 +1,77 @@
+using System.Diagnostics.CodeAnalysis;
+using Microsoft.EntityFrameworkCore;
+using jalridex.mdcs.common;
+using jalridex.mdss.core.infrastructure;
+namespace jalridex.mdss.identity.service;
+
+[ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Repositories")]
+internal sealed class UserToursRepository : IUserToursRepository
+{
+    #region Dependency injection and constructor
+    private IdentityDbContext _dbContext;
+    private readonly ITenantProvider _tenantProvider;
+
+    public UserToursRepository(IdentityDbContext dbContext, ITenantProvider tenantProvider)
+    {
+        _dbContext = dbContext;
+        _tenantProvider = tenantProvider;
+    }
+
+    #endregion Dependency injection and constructor
+
+    /// <inheritdoc />
+    public async Task<IEnumerable<UserTour>> GetUserTours(string userId, CancellationToken cancellationToken = default)
+    {
+        // Returns an empty list when the user has no tour rows.
+        var userTours = await _dbContext.UserTours
+            .Where(t => t.UserId == userId)
+            .AsNoTracking()
+            .ToListAsync(cancellationToken);
+
+        return userTours;
+    }
+
+    /// <inheritdoc />
+    public async Task<bool> UpsertUserTour(string userId, UserTourType userTourType, CancellationToken cancellationToken = default)
+    {
+        // This lookup is tracked, so changes to the row found here are saved by SaveChangesAsync
+        // below.
+        var userTour = await _dbContext.UserTours
+             .Where(ut => ut.UserId == userId && ut.Tour == userTourType)
+             .FirstOrDefaultAsync(cancellationToken);
+
+        var user = await _dbContext.Users
+            .FindAsync(new object[] { userId }, cancellationToken);
+
+        // A missing user, or a user with no tenant, writes nothing, because a new tour row needs a
+        // tenant id.
+        if (user?.TenantId is null)
+        {
+            return false;
+        }
+
+        // Whether a row is found or created, the tour ends up dismissed: an existing row gets
+        // ShowTour set to false.
+        if (userTour is not null)
+        {
+            userTour.ShowTour = false;
+            userTour.UpdatedBy = userId;
+            _dbContext.Update(userTour);
+        }
+        else
+        {
+            var inserted = new UserTour
+            {
+                UserId = userId,
+                Tour = userTourType,
+                TenantId = user.TenantId.Value,
+                InsertedBy = userId
+            };
+            _dbContext.UserTours.Add(inserted);
+        }
+
+        // Returns false when nothing was written.
+        var rowsAffected = await _dbContext.SaveChangesAsync(cancellationToken);
+        return rowsAffected > 0;
+    }
+}

@@ -1,0 +1,5 @@
+using jalridex.mdcs.common;
+
+namespace jalridex.mdss.ocm;
+
+public sealed class EnrollmentPipelineCommandResponse : HandlerResponse;

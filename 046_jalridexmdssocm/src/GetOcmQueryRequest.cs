@@ -1,0 +1,5 @@
+using MediatR;
+
+namespace jalridex.mdss.ocm;
+
+public sealed class GetOcmQueryRequest : IRequest<GetOcmQueryResponse>;

@@ -1,0 +1,17 @@
+namespace jalridex.mdss.ocm;
+
+/// <summary>
+/// Values are explicit, starting at 1; keep existing numbers unchanged if they are stored or
+/// exchanged.
+/// </summary>
+public enum VPackConfigType
+{
+    ScanConfigs = 1,
+    StorageConfigs = 2,
+    SmtpConfigs = 3,
+    NotificationConfigs = 4,
+    RetentionConfigs = 5,
+    ExternalLoggerConfigs = 6,
+    UserConfigs = 7,
+    LicenseConfigs = 8,
+}

@@ -1,0 +1,24 @@
+using MediatR;
+using JALRIDEX.MDCS.Common;
+
+namespace JALRIDEX.MDSS.Remediations.AmazonSdk.Service;
+
+/// <summary>
+/// Input for encryption; all three arguments are required and a null one throws at construction.
+/// </summary>
+internal sealed class EncryptObjectCommandRequest : IRequest<EncryptObjectCommandResponse>
+{
+    public EncryptObjectCommandRequest(ObjectMessage objectMessage, string tempObjectPath, Stream objectStream)
+    {
+        ObjectMessage = objectMessage ?? throw new ArgumentNullException(nameof(objectMessage));
+        TempObjectPath = tempObjectPath ?? throw new ArgumentNullException(nameof(tempObjectPath));
+        ObjectStream = objectStream ?? throw new ArgumentNullException(nameof(objectStream));
+    }
+
+    public ObjectMessage ObjectMessage { get; }
+    /// <summary>
+    /// Path of an existing temp file that receives the encrypted content.
+    /// </summary>
+    public string TempObjectPath { get; }
+    public Stream ObjectStream { get; }
+}

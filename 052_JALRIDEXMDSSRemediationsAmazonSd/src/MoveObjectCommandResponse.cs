@@ -1,0 +1,10 @@
+namespace JALRIDEX.MDSS.Remediations.AmazonSdk.Service;
+
+/// <summary>
+/// Exception is set only when the result is Error.
+/// </summary>
+internal sealed class MoveObjectCommandResponse
+{
+    public RemediationResult RemediationResult { get; init; }
+    public Exception Exception { get; init; }
+}

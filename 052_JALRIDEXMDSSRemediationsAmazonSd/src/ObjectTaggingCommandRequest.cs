@@ -1,0 +1,25 @@
+using MediatR;
+using JALRIDEX.MDCS.Common;
+
+namespace JALRIDEX.MDSS.Remediations.AmazonSdk.Service;
+
+/// <summary>
+/// Input for tagging; the timestamp is required as a preformatted string and is used as a tag value
+/// unchanged.
+/// </summary>
+internal sealed class ObjectTaggingCommandRequest : IRequest<ObjectTaggingCommandResponse>
+{
+    public ObjectTaggingCommandRequest(StorageMessage storage, string timestamp, ObjectMessage objectMessage, ScanResultCore scanResultCore)
+    {
+        Storage = storage ?? throw new ArgumentNullException(nameof(storage));
+        Timestamp = timestamp ?? throw new ArgumentNullException(nameof(timestamp));
+        ObjectMessage = objectMessage ?? throw new ArgumentNullException(nameof(objectMessage));
+        // A value type, so there is no null check.
+        ScanResultCore = scanResultCore;
+    }
+
+    public StorageMessage Storage { get; }
+    public string Timestamp { get; }
+    public ObjectMessage ObjectMessage { get; }
+    public ScanResultCore ScanResultCore { get; }
+}

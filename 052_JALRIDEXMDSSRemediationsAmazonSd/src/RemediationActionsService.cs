@@ -1,0 +1,412 @@
+using MediatR;
+using jalridex.mdcs.common.SerializerSettings;
+using jalridex.mdcs.downloader.Downloader;
+using jalridex.mdss.eventbus.common;
+using jalridex.mdss.remediations.amazonsdk.service.Handlers.CreateSdkClient;
+using jalridex.mdss.remediations.amazonsdk.service.Handlers.DeleteObject;
+using jalridex.mdss.remediations.amazonsdk.service.Handlers.GetObjectDownloadData;
+using jalridex.mdss.remediations.amazonsdk.service.Handlers.MoveObject;
+using jalridex.mdss.remediations.amazonsdk.service.Handlers.ObjectTagging;
+using jalridex.mdss.remediations.sanitization.Sanitizer;
+using jalridex.mdss.remediations.deepcdr.DeepCdrObjectHandling;
+using jalridex.mdss.remediations.deepcdr.DeepCdrObjectHandling.ObjectData;
+using Serilog;
+using jalridex.mdcs.common;
+
+namespace jalridex.mdss.remediations.amazonsdk.service
+{
+    /// <summary>
+    /// Subscribes to scanning-system events and runs the matching storage action for each object,
+    /// reporting every outcome back on the event bus. All collaborators are required; the
+    /// constructor rejects nulls.
+    /// </summary>
+    internal sealed class RemediationActionsService : IRemediationActionsService
+    {
+        private readonly IEventBusService _eventBus;
+	    private readonly ICancellationEventHandler _cancellationEventHandler;
+	    private readonly IObjectInformationBuilder _objectInformationBuilder;
+        private readonly IMediator _mediator;
+        private readonly ISanitizer _sanitizer;
+        private readonly IDeepCdrObjectHandlingFactory _deepCdrObjectHandlingFactory;
+
+        public RemediationActionsService(IEventBusService eventBus,
+	        ICancellationEventHandler cancellationEventHandler,
+	        IObjectInformationBuilder objectInformationBuilder,
+	        IMediator mediator,
+            ISanitizer sanitizer,
+            IDeepCdrObjectHandlingFactory deepCdrObjectHandlingFactory)
+	    {
+	        _eventBus = eventBus ?? throw new ArgumentNullException(nameof(eventBus));
+	        _cancellationEventHandler = cancellationEventHandler ?? throw new ArgumentNullException(nameof(cancellationEventHandler));
+	        _objectInformationBuilder = objectInformationBuilder ?? throw new ArgumentNullException(nameof(objectInformationBuilder));
+	        _mediator = mediator ?? throw new ArgumentNullException(nameof(mediator));
+	        _sanitizer = sanitizer ?? throw new ArgumentNullException(nameof(sanitizer));
+	        _deepCdrObjectHandlingFactory = deepCdrObjectHandlingFactory ?? throw new ArgumentNullException(nameof(deepCdrObjectHandlingFactory));
+	    }
+
+        public async Task OnStarted(CancellationToken cancellationToken = default)
+        {
+            await _eventBus.SubscribeToScanStoppedEvent(ScanStoppedEventHandler, cancellationToken)
+                .ConfigureAwait(false);
+
+            await _eventBus.SubscribeToGetObjectInformationRpcEvent(GetObjectInformationRpcEventHandler, cancellationToken)
+                .ConfigureAwait(false);
+
+	        await _eventBus.SubscribeToRemediationActionStartEvent(RemediationActionStartEventHandler, cancellationToken)
+		        .ConfigureAwait(false);
+
+
+            await _eventBus.SubscribeToRollbackOnSourceRpcEvent(RollbackActionRpcEventHandler, cancellationToken)
+                .ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Handles one remediation request. Every path that gets past message parsing publishes
+        /// exactly one completed event, and the object's cancellation entry is always removed
+        /// afterwards.
+        /// </summary>
+        private async Task RemediationActionStartEventHandler(RemediationActionStartEvent remediationActionStartEvent, CancellationToken cancellationToken)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+
+            RemediationActionResult? result = null;
+            ObjectMessage object_message;
+            ScanMessage scanMessage;
+            AmazonSdkStorageMessage storageMessage;
+            var remediationMetadata = remediationActionStartEvent.RemediationMetadata;
+            try
+            {
+                (object_message, scanMessage, storageMessage) = DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage, AmazonSdkStorageMessage>(remediationActionStartEvent.ObjectMetadata, remediationActionStartEvent.ScanMetadata, remediationActionStartEvent.StorageMetadata);
+	        }
+            catch(FailedToCreateMessagesException failedToCreateMessagesException)
+            {
+                Log.Error(failedToCreateMessagesException, "Failed to execute remediation {remediationType} for {storageProtocolType}.", remediationActionStartEvent.Action, remediationActionStartEvent.StorageProtocolType);
+
+                result = new RemediationActionResult { RemediationError = failedToCreateMessagesException.ToRemediationError(), RemediationResult = RemediationResult.Failed };
+                await PublishRemediationActionCompletedEvent(remediationActionStartEvent, result, remediationMetadata, cancellationToken).ConfigureAwait(false);
+                // Returning is required here because object_message is unassigned, so the finally
+                // block below could not remove its entry.
+                return;
+            }
+
+            // The source is keyed by event Id and ScanId, which lets a stopped scan reach this
+            // action. Actions take its token rather than the incoming one so that per-scan stops
+            // can interrupt them.
+            var cancellationTokenSource = _cancellationEventHandler.RegisterCancellationTokenSource(remediationActionStartEvent.Id, object_message.ScanId, cancellationToken);
+            var logInfo = object_message.GetLogInfo();
+
+            try
+            {
+	            // Each case either sets result and breaks or throws. Throws are turned into a
+	            // Failed or Cancelled result by the catch blocks, so result is set before finally
+	            // runs.
+	            switch (remediationActionStartEvent.Action)
+	            {
+                    case RemediationActionType.Sanitize:
+			        {
+                        var remediationMessage = JsonParser<ObjectSanitizationEventData>.Deserialize(remediationActionStartEvent.RemediationMetadata);
+		                if (remediationMessage == null)
+		                {
+			                throw new FailedToCreateMessagesException();
+		                }
+
+                        var preProcessValidationResult = remediationMessage.PreProcessResult;
+
+                        // A missing PreProcessResult counts as continue. Any other pre-process
+                        // outcome is reported as it stands, without sanitizing or rolling back.
+                        if (preProcessValidationResult is { Result: not PreProcessRemediationResult.ContinueRemediation })
+                        {
+                            result = new RemediationActionResult
+                            {
+                                RemediationResult = preProcessValidationResult.Result,
+                                RemediationError = preProcessValidationResult.RemediationError
+                            };
+                            break;
+                        }
+
+                        // The source storage defaults to the target storage and is replaced only
+                        // when the metadata carries its own source storage description.
+                        StorageMessage sourceStorageMessage = storageMessage;
+                        if (remediationMessage.SourceStorageMetadata != null)
+                        {
+                            sourceStorageMessage = JsonParser<StorageMessage>.Deserialize(remediationMessage.SourceStorageMetadata);
+                            if (sourceStorageMessage == null)
+                            {
+                                throw new FailedToCreateMessagesException();
+                            }
+                        }
+
+                        var sanitizedObjectMessage = JsonParser<ObjectMessage>.Deserialize(remediationMessage.SanitizedObjectMetadata);
+		                if (sanitizedObjectMessage == null)
+		                {
+			                throw new FailedToCreateMessagesException();
+		                }
+
+                        var sanitizationData = new SanitizerData(object_message, sanitizedObjectMessage!, storageMessage, scanMessage, remediationMessage.MetaDefenderCoreApiKey, remediationMessage.MetaDefenderCoreUrl,
+				                remediationMessage.ScanDataId, remediationMessage.CoreSessionCookie, sourceStorageMessage, remediationMessage.CdrConvertedName);
+		                var sanitizationResult = await _sanitizer.Sanitize(sanitizationData, cancellationTokenSource.Token).ConfigureAwait(false);
+
+		                result = new RemediationActionResult
+		                {
+			                RemediationError = sanitizationResult.Exception.ToRemediationError(),
+			                RemediationResult = sanitizationResult.RemediationResult,
+                            ShouldRollback = sanitizationResult.RemediationResult != 0
+                        };
+		                break;
+			        }
+		            case RemediationActionType.DeepCdr:
+			        case RemediationActionType.DeepCdrAndSerialize:
+			        case RemediationActionType.DeepCdrAndObserve:
+			        {
+		                var deepCdrObjectData = JsonParser<ObjectDeepCdrEventData>.Deserialize(remediationActionStartEvent.RemediationMetadata);
+		                if (deepCdrObjectData == null)
+		                {
+			                throw new FailedToCreateMessagesException();
+		                }
+
+                        // The handling strategy comes from the storage scan configuration, so the
+                        // same three action types can behave differently per storage.
+                        var deepCdrHandlingResult = await _deepCdrObjectHandlingFactory
+                                                            .Create(storageMessage.ScanConfig.PostActionsScanConfig.DeepCdrConfig.DeepCdrObjectHandlingType, new DeepCdrHandlingData(object_message, storageMessage, scanMessage, deepCdrObjectData.CdrConvertedName))
+                                                            .Execute(cancellationTokenSource.Token).ConfigureAwait(false);
+
+                        result = new RemediationActionResult
+			        {
+				        RemediationError = deepCdrHandlingResult.Exception.ToRemediationError(),
+				        RemediationResult = deepCdrHandlingResult.RemediationResult,
+                        ShouldRollback = RollbackHelpers.CanDoRollback(remediationActionStartEvent.RetryCount)
+                    };
+			        break;
+			        }
+                    case RemediationActionType.MoveInfected:
+                    case RemediationActionType.MoveSuspicious:
+                    case RemediationActionType.Move:
+                    {
+                        var deserializedData = JsonParser<ObjectMoveEventData>.Deserialize(remediationActionStartEvent.RemediationMetadata);
+
+                        if (deserializedData == null)
+                        {
+                            throw new FailedToCreateMessagesException();
+                        }
+
+                        // The first parse is used only to read the source storage, whose protocol
+                        // type is needed to parse the move data properly.
+                        var sourceStorageMessage = JsonParser<StorageMessage>.Deserialize(deserializedData.SourceStorageMetadata);
+
+                        if (sourceStorageMessage == null)
+                        {
+                            throw new FailedToCreateMessagesException();
+                        }
+
+                        // The move data is parsed again with the source protocol type, because the
+                        // download information it carries depends on that protocol.
+                        deserializedData = ObjectMoveEventDataHelper.ExtractObjectMoveEventData(remediationActionStartEvent.RemediationMetadata, sourceStorageMessage.StorageType.ProtocolType);
+
+                        var moveObjectMessage = new MoveObjectCommandRequest(sourceStorageMessage, storageMessage, object_message, scanMessage, deserializedData.ObjectDownloadInformation, deserializedData.OriginalObjectPath);
+                        var moveObjectCommandResponse = await _mediator.Send(moveObjectMessage, cancellationTokenSource.Token).ConfigureAwait(false);
+
+                        result = new RemediationActionResult
+                        {
+                            RemediationError = moveObjectCommandResponse.Exception.ToRemediationError(),
+                            RemediationResult = moveObjectCommandResponse.RemediationResult
+                        };
+                        break;
+                    }
+                    case RemediationActionType.Delete:
+                    {
+                        var deleteObjectMessage = new DeleteObjectCommandRequest(storageMessage, object_message);
+                        var deleteObjectCommandResponse = await _mediator.Send(deleteObjectMessage, cancellationTokenSource.Token).ConfigureAwait(false);
+
+                        result = new RemediationActionResult
+                        {
+                            RemediationError = deleteObjectCommandResponse.Exception.ToRemediationError(),
+                            RemediationResult = deleteObjectCommandResponse.RemediationResult
+                        };
+                        break;
+                    }
+                    case RemediationActionType.Tag:
+                    {
+                        // RemediationMetadata should be a json message; we attempt to parse it as such
+                        var tagMetadata = JsonParser<ObjectTaggingStartEventData>.Deserialize(remediationActionStartEvent.RemediationMetadata);
+                        if (tagMetadata is null)
+                            throw new FailedToCreateMessagesException();
+
+                        // The tag request carries the scan result and timestamp from the metadata
+                        // so they can be written as object tags.
+                        var tagCommandRequest = new ObjectTaggingCommandRequest(storageMessage, tagMetadata.Timestamp, object_message, tagMetadata.ScanResultCore);
+                        var tagCommandResponse = await _mediator.Send(tagCommandRequest, cancellationToken).ConfigureAwait(false);
+
+                        result = new RemediationActionResult
+                        {
+                            RemediationResult = tagCommandResponse.RemediationResult,
+                            RemediationError = tagCommandResponse.Exception.ToRemediationError()
+                        };
+                        // The completion metadata echoes the scan result and timestamp, and adds
+                        // whether the tagging should not be retried.
+                        var completedMetadata = JsonParser<ObjectTaggingCompletedEventData>.Serialize(new ObjectTaggingCompletedEventData(tagMetadata.ScanResultCore, tagMetadata.Timestamp, tagCommandResponse.ShouldNotRetry));
+                        if (completedMetadata is null)
+                            throw new FailedToCreateMessagesException();
+                        // For tagging only, the completed event carries this new metadata. Every
+                        // other action sends back the metadata it received.
+                        remediationMetadata = completedMetadata;
+                        break;
+                    }
+		            default:
+		                // An unknown action type lands in the general catch below and is reported
+		                // as Failed.
+		                throw new ArgumentOutOfRangeException(nameof(remediationActionStartEvent.Action));
+	            }
+
+	        }
+            catch (OperationCanceledException operationCanceledException)
+            {
+                // A cancellation is reported as Cancelled instead of Failed, so the receiver can
+                // tell a stopped scan from an error.
+                Log.Information(operationCanceledException, $"Remediation cancelled for object {logInfo.Template}.", logInfo.DataObjects);
+
+                // If the remediation operation got cancelled we should set the state to canceled
+                result = new RemediationActionResult
+                {
+                    RemediationResult = RemediationResult.Cancelled,
+                    RemediationError = operationCanceledException.ToRemediationError()
+                };
+            }
+            catch (FailedToCreateMessagesException failedToCreateMessagesException)
+            {
+                Log.Error(failedToCreateMessagesException, "Failed to execute remediation {remediationType} for {storageProtocolType}.", remediationActionStartEvent.Action, remediationActionStartEvent.StorageProtocolType);
+
+                result = new RemediationActionResult { RemediationError = failedToCreateMessagesException.ToRemediationError(), RemediationResult = RemediationResult.Failed };
+            }
+            catch (Exception exception)
+            {
+                Log.Error(exception, $"Failed to execute remediation for object {logInfo.Template}.", logInfo.DataObjects);
+
+                result = new RemediationActionResult { RemediationError = exception.ToRemediationError(), RemediationResult = RemediationResult.Failed };
+            }
+            finally
+            {
+                if (result != null)
+                {
+                    // CancellationToken.None is passed so the outcome is still published after a
+                    // cancellation. With the cancelled token, the check at the start of the
+                    // publish method would throw and no completed event would go out.
+                    await PublishRemediationActionCompletedEvent(remediationActionStartEvent, result, remediationMetadata, CancellationToken.None).ConfigureAwait(false);
+                }
+
+                // The entry must always be removed, or finished actions would stay in the map
+                // until their scan stops.
+                _cancellationEventHandler.RemoveCtFromCancellationMap(object_message.ScanId, remediationActionStartEvent.Id, false);
+            }
+        }
+
+        /// <summary>
+        /// Builds the completed event from the start event's identity fields plus the result. The
+        /// storage metadata is passed through unchanged.
+        /// </summary>
+        private async Task PublishRemediationActionCompletedEvent(RemediationActionStartEvent remediationActionStartEvent, RemediationActionResult result, string? metadata, CancellationToken cancellationToken)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+
+            await _eventBus.PublishRemediationActionCompletedEvent(new RemediationActionCompletedEvent(remediationActionStartEvent.ObjectId, remediationActionStartEvent.Action, metadata,
+		            remediationActionStartEvent.RetryCount, result.RemediationError, result.RemediationResult, remediationActionStartEvent.StorageMetadata,
+		            remediationActionStartEvent.StorageProtocolType, result.ShouldRollback), cancellationToken)
+		        .ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Returns the download details for one object. Parse failures and exceptions give a Failed
+        /// response instead of throwing back to the caller.
+        /// </summary>
+        private async Task<GetObjectInformationResponse> GetObjectInformationRpcEventHandler(GetObjectInformationRpcEvent getObjectInformationRpcEvent, CancellationToken cancellationToken)
+        {
+	        cancellationToken.ThrowIfCancellationRequested();
+
+	        try
+	        {
+		        var objectMessage = JsonParser<GetObjectInformation>.Deserialize(getObjectInformationRpcEvent.ObjectMetadata);
+		        var storageMessage = JsonParser<AmazonSdkStorageMessage>.Deserialize(getObjectInformationRpcEvent.StorageMetadata);
+		        if (objectMessage is null || storageMessage is null)
+		        {
+			        GetObjectInformationResponse getObjectInformationResponse = new GetObjectInformationResponse();
+			        getObjectInformationResponse.Result = RpcResponse.ResultType.Failed;
+			        return await Task.FromResult(getObjectInformationResponse);
+		        }
+
+		        GetObjectInformationResponse getObjectInformationResponse2 = new GetObjectInformationResponse();
+		        getObjectInformationResponse2.Result = RpcResponse.ResultType.Success;
+		        // A missing object path is passed as an empty string rather than null.
+		        getObjectInformationResponse2.DownloadObjectInformation = await _objectInformationBuilder.CreateSdkDownloadObjectInformation(objectMessage.ObjectPath ?? string.Empty, storageMessage);
+		        return await Task.FromResult(getObjectInformationResponse2);
+	        }
+	        catch (Exception e)
+	        {
+		        Log.Error(e, "Failed to get object download information");
+
+		        GetObjectInformationResponse getObjectInformationResponse = new GetObjectInformationResponse();
+		        getObjectInformationResponse.Result = RpcResponse.ResultType.Failed;
+		        return getObjectInformationResponse;
+	        }
+        }
+
+        /// <summary>
+        /// Stopping a scan removes every cancellation entry registered under its ScanId, which
+        /// covers all of that scan's in-flight actions at once.
+        /// </summary>
+        private Task ScanStoppedEventHandler(ScanStoppedEvent stoppedEvent, CancellationToken cancellationToken)
+        {
+	        cancellationToken.ThrowIfCancellationRequested();
+
+	        _cancellationEventHandler.RemoveAllCtFromCancellationMap(stoppedEvent.ScanId, true);
+
+	        return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Restores the original object. Unlike the start handler, this returns a response instead
+        /// of publishing an event.
+        /// </summary>
+        private async Task<RollbackToOriginalRpcResponse> RollbackActionRpcEventHandler(RollbackToOriginalRpcEvent rollbackToOriginalRpcEvent, CancellationToken cancellationToken)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+
+            ObjectMessage objectMessage;
+            ScanMessage scanMessage;
+            AmazonSdkStorageMessage storageMessage;
+
+            try
+            {
+                (objectMessage, scanMessage, storageMessage) = DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage, AmazonSdkStorageMessage>( rollbackToOriginalRpcEvent.ObjectMetadata, rollbackToOriginalRpcEvent.ScanMetadata, rollbackToOriginalRpcEvent.StorageMetadata);
+            }
+            catch (FailedToCreateMessagesException ex)
+            {
+                // Only parse failures are caught here. Errors from the identity lookup or the
+                // rollback command reach the caller.
+                Log.Error(ex, "Failed to execute rollback for {storageProtocolType}.", rollbackToOriginalRpcEvent.StorageProtocolType);
+
+                return new RollbackToOriginalRpcResponse { Result = RpcResponse.ResultType.Failed };
+            }
+
+            // The object's stored identity is looked up by path, hash, storage, processing type
+            // and last-modified time, so the rollback can be matched to the recorded object.
+            var getObjectIdentityResponse = await _eventBus.PublishRpc<ObjectIdentityDbEventRpcResponse>(
+                new ObjectIdentityDbRpcEvent(
+                    ObjectIdentityDbEventType.Get,
+                    JsonParser<GetObjectIdentityDbRequest>.Serialize(new GetObjectIdentityDbRequest(
+                        new ObjectIdentityQueryData(objectMessage.Path, objectMessage.Hash, storageMessage.Id, scanMessage.GetProcessingType(), objectMessage.LastModified)))),
+                cancellationToken).ConfigureAwait(false);
+
+            // The rollback target name is derived from the current name and the CDR-converted
+            // name.
+            var rollbackCommandRequest = new RollbackToOriginalCommandRequest(objectMessage, storageMessage, RenameObjectHelpers.GetRollbackObjectName(objectMessage.Name, rollbackToOriginalRpcEvent.CdrConvertedName),
+                getObjectIdentityResponse.ObjectIdentityId, scanMessage.GetProcessingType());
+            var rollbackCommandResponse = await _mediator.Send(rollbackCommandRequest, cancellationToken).ConfigureAwait(false);
+
+            // Any result other than Success, including Cancelled, is reported as Failed.
+            var rpcResult = rollbackCommandResponse.RemediationResult == RemediationResult.Success
+                                ? RpcResponse.ResultType.Success
+                                : RpcResponse.ResultType.Failed;
+
+            return new RollbackToOriginalRpcResponse { Result = rpcResult };
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using MediatR;
+
+namespace jalridex.mdss.remediations.box.service
+{
+    internal sealed class DecryptObjectCommandRequest : IRequest<DecryptObjectCommandResponse>
+    {
+        /// <summary>
+        /// All three arguments are required, and a null throws at construction. TempObjectPath
+        /// names an existing file that the handler opens.
+        /// </summary>
+        public DecryptObjectCommandRequest(ObjectMessage objectMessage, string tempObjectPath, Stream objectStream)
+        {
+            ObjectMessage = objectMessage ?? throw new ArgumentNullException(nameof(objectMessage));
+            TempObjectPath = tempObjectPath ?? throw new ArgumentNullException(nameof(tempObjectPath));
+            ObjectStream = objectStream ?? throw new ArgumentNullException(nameof(objectStream));
+        }
+        
+        public ObjectMessage ObjectMessage { get; }
+        public string TempObjectPath { get; }
+        public Stream ObjectStream { get; }
+
+    }
+}

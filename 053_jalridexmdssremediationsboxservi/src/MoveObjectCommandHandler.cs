@@ -1,0 +1,131 @@
+using MediatR;
+using jalridex.mdcs.common;
+using jalridex.mdss.eventbus.common;
+using Serilog;
+
+namespace jalridex.mdss.remediations.box.service
+{
+    internal class MoveObjectCommandHandler : IRequestHandler<MoveObjectCommandRequest, MoveObjectCommandResponse>
+    {
+        private readonly IMediator _mediator;
+        private readonly IEventBusService _eventBusService;
+
+        public MoveObjectCommandHandler(IMediator mediator, IEventBusService eventBusService)
+        {
+            _mediator = mediator ?? throw new ArgumentNullException(nameof(mediator));
+            _eventBusService = eventBusService ?? throw new ArgumentNullException(nameof(eventBusService));
+        }
+
+        /// <summary>
+        /// The order is download, upload, identity lookup, action record, then metadata copy. A
+        /// failure in any of the first three returns Failure and skips the rest. The download
+        /// stream is always disposed in the finally.
+        /// </summary>
+        public async Task<MoveObjectCommandResponse> Handle(MoveObjectCommandRequest request, CancellationToken cancellationToken)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+
+            DownloadObjectCommandResponse downloadObjectCommandResponse = await _mediator.Send<DownloadObjectCommandResponse>(new DownloadObjectCommandRequest(request.SourceStorage, request.SourceObject, request.ObjectDownloadInformation), cancellationToken).ConfigureAwait(false);
+
+            try
+            {
+                if (downloadObjectCommandResponse.RemediationResult != RemediationResult.Success)
+                {
+                    return new MoveObjectCommandResponse
+                    {
+                        RemediationResult = RemediationResult.Failure,
+                        Exception = downloadObjectCommandResponse.Exception
+                    };
+                }
+
+                // Name may hold a relative path. For example, Name "a/b.txt" gives "b.txt", Path
+                // ".../b.txt" becomes ".../a/b.txt", and then Name is set to "b.txt". Replace
+                // changes every occurrence of that last segment in the path.
+                string objectPath = request.SourceObject.Path;
+                string oldObjectName = request.SourceObject.Name.Split('/').Last();
+                objectPath = objectPath.Replace(oldObjectName, request.SourceObject.Name);
+                // This mutates the request's object, so later steps see only the short name.
+                request.SourceObject.Name = oldObjectName;
+
+                UploadObjectCommandResponse uploadResult = await _mediator.Send<UploadObjectCommandResponse>(
+                    new UploadObjectCommandRequest(downloadObjectCommandResponse.DownloadStream, request.SourceObject, request.DestinationStorage, objectPath,
+                       request.SourceStorage, request.BoxUploadInfo), cancellationToken).ConfigureAwait(false);
+                
+                if (uploadResult.RemediationResult != RemediationResult.Success)
+                {
+                    return new MoveObjectCommandResponse
+                    {
+                        RemediationResult = RemediationResult.Failure,
+                        Exception = uploadResult.Exception
+                    };
+                }
+            
+                // The identity is looked up by the original path, not the rewritten one, together
+                // with hash, storage, processing type and last-modified time.
+                ObjectIdentityDbEventRpcResponse getObjectIdentityDbResponse = await _eventBusService.PublishRpc<ObjectIdentityDbEventRpcResponse>(
+                    new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.GetObjectIdentity,
+                        JsonParser<GetObjectIdentityDbRequest>.Serialize(
+                            new GetObjectIdentityDbRequest(new ObjectIdentityQueryData(request.OriginalObjectPath,
+                                request.SourceObject.Hash, request.SourceStorage.Id,
+                                request.Scan.GetProcessingType(), request.SourceObject.LastModified)))),
+                    cancellationToken).ConfigureAwait(false);
+
+                if (getObjectIdentityDbResponse.Result != RpcResponse.ResultType.Success)
+                {
+                    return new MoveObjectCommandResponse
+                    {
+                        RemediationResult = RemediationResult.Failure,
+                        Exception = new ArgumentNullException(nameof(getObjectIdentityDbResponse), "Object identity missing for " + request.OriginalObjectPath)
+                    };
+                }
+
+                // The result of the action update is not checked, so a failed update still ends in
+                // Success.
+                await _eventBusService.PublishRpc<ObjectIdentityDbEventRpcResponse>(
+                    new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.UpdateObjectIdentityActions,
+                        JsonParser<UpdateObjectIdentityActionsDbRequest>.Serialize(
+                            new UpdateObjectIdentityActionsDbRequest(
+                                getObjectIdentityDbResponse.ObjectIdentityId,
+                                new RemediationDetails(DateTime.UtcNow, uploadResult.UploadObjectResult.Path,
+                                    RemediationType.Move)))), cancellationToken).ConfigureAwait(false);
+
+                // A metadata copy failure is only logged and does not change the move result.
+                await TryCopyObjectMetadata(request.SourceStorage, request.DestinationStorage, request.SourceObject, uploadResult, cancellationToken).ConfigureAwait(false);
+                
+                return new MoveObjectCommandResponse
+                {
+                    RemediationResult = RemediationResult.Success,
+                };
+            }
+            finally
+            {
+                await downloadObjectCommandResponse.DisposeAsync();
+            }
+        }
+
+        private async Task TryCopyObjectMetadata(StorageMessage sourceStorageMessage, StorageMessage destinationStorageMessage, ObjectMessage originalObjectMessage, UploadObjectCommandResponse uploadResponse, CancellationToken cancellationToken)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+
+            // Skipped entirely when the storage pair cannot carry metadata.
+            if (!CopyObjectMetadataHelper.CanCopyMetadata(sourceStorageMessage, destinationStorageMessage)) return;
+
+            var uploadedObjectMessage = UploadObjectHelper.CopyObjectMessage(originalObjectMessage, uploadResponse.UploadObjectResult);
+
+            // A null copy of the uploaded object skips the metadata copy silently.
+            if (uploadedObjectMessage != null)
+            {
+                CopyObjectMetadataCommandResponse copyObjectMetadataResponse = await _mediator.Send<CopyObjectMetadataCommandResponse>(
+                    new CopyObjectMetadataCommandRequest(sourceStorageMessage, destinationStorageMessage, originalObjectMessage, uploadedObjectMessage), cancellationToken).ConfigureAwait(false);
+
+                if (copyObjectMetadataResponse.RemediationResult != RemediationResult.Success)
+                {
+                    var objMessageLogInfo = originalObjectMessage.GetLogInfo();
+
+                    Log.Error($"Failed to copy metadata from object {objMessageLogInfo.Template}.",
+                        objMessageLogInfo.DataObjects);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,506 @@
+using MediatR;
+using jalridex.mdcs.common;
+using jalridex.mdcs.remediations;
+using jalridex.mdss.eventbus.common;
+using jalridex.mdss.remediations.commands.handlers;
+using jalridex.mdss.remediations.interfaces;
+using jalridex.mdss.remediations.services;
+using Serilog;
+
+namespace jalridex.mdss.remediations.box.service
+{
+    /// <summary>
+    /// Handles the bus events for one worker: scan stops, download-information requests,
+    /// remediation starts and rollback requests. Every remediation start that gets past the guard
+    /// leads to exactly one completed event, whether it succeeded, failed or was cancelled.
+    /// </summary>
+    internal sealed class RemediationActionsService : IRemediationActionsService
+    {
+        private readonly IEventBusService _eventBus;
+        private readonly ICancellationEventHandler _cancellationEventHandler;
+        private readonly IObjectInformationBuilder _objectInformationBuilder;
+        private readonly IMediator _mediator;
+        private readonly ISanitizer _sanitizer;
+        private readonly IDeepCdrObjectHandlingFactory _deepCdrObjectHandlingFactory;
+
+        public RemediationActionsService(IEventBusService eventBus, ICancellationEventHandler cancellationEventHandler,
+            IObjectInformationBuilder objectInformationBuilder, IMediator mediator, ISanitizer sanitizer,
+            IDeepCdrObjectHandlingFactory deepCdrObjectHandlingFactory)
+        {
+            _eventBus = eventBus ?? throw new ArgumentNullException(nameof(eventBus));
+            _cancellationEventHandler =
+                cancellationEventHandler ?? throw new ArgumentNullException(nameof(cancellationEventHandler));
+            _objectInformationBuilder = objectInformationBuilder ??
+                                        throw new ArgumentNullException(nameof(objectInformationBuilder));
+            _mediator = mediator ?? throw new ArgumentNullException(nameof(mediator));
+            _sanitizer = sanitizer ?? throw new ArgumentNullException(nameof(sanitizer));
+            _deepCdrObjectHandlingFactory =
+                deepCdrObjectHandlingFactory ?? throw new ArgumentNullException(nameof(deepCdrObjectHandlingFactory));
+        }
+
+        public async Task OnStarted(CancellationToken cancellationToken = default)
+        {
+            await _eventBus.SubscribeToScanStoppedEvent(ScanStoppedEventHandler, cancellationToken)
+                .ConfigureAwait(false);
+            await _eventBus
+                .SubscribeToGetObjectInformationRpcEvent(GetDownloadObjectInformationRpcEventHandler, cancellationToken)
+                .ConfigureAwait(false);
+            await _eventBus
+                .SubscribeToRemediationActionStartEvent(RemediationActionStartEventHandler, cancellationToken)
+                .ConfigureAwait(false);
+            await _eventBus
+                .SubscribeToRollbackOnSourceRpcEvent(RollbackActionRpcEventHandler, cancellationToken)
+                .ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Cancels and removes every token registered for the stopped scan, so remediations still
+        /// running for it see their combined token fire.
+        /// </summary>
+        private Task ScanStoppedEventHandler(ScanStoppedEvent stoppedEvent, CancellationToken cancellationToken)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+
+            _cancellationEventHandler.RemoveAllCtFromCancellationMap(stoppedEvent.ScanId, true);
+
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// RPC handler. Every failure, including bad JSON or a null parse result, turns into an
+        /// Error response instead of an exception, so the caller always gets an answer.
+        /// </summary>
+        private async Task<GetObjectInformationResponse> GetDownloadObjectInformationRpcEventHandler(
+            GetObjectInformationRpcEvent getObjectInformationRpcEvent, CancellationToken cancellationToken)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            try
+            {
+                var objectInformation =
+                    JsonParser<GetObjectInformation>.Deserialize(getObjectInformationRpcEvent.ObjectMetadata);
+
+                var boxStorageMessage =
+                    JsonParser<BoxStorageMessage>.Deserialize(getObjectInformationRpcEvent.StorageMetadata);
+
+                if (objectInformation == null || boxStorageMessage == null)
+                {
+                    return new GetObjectInformationResponse { Result = RpcResponse.ResultType.Error };
+                }
+
+                // A missing ObjectStorageMetadata is passed on as an empty string, not null.
+                return new GetObjectInformationResponse
+                {
+                    Result = RpcResponse.ResultType.Successful,
+                    DownloadObjectInformation =
+                        await _objectInformationBuilder.CreateSdkDownloadObjectInformation(objectInformation.ObjectStorageMetadata ?? string.Empty, boxStorageMessage,
+                            cancellationToken)
+                };
+            }
+            catch (Exception e)
+            {
+                Log.Error(e, "Failed to get object download information");
+                return new GetObjectInformationResponse { Result = RpcResponse.ResultType.Error };
+            }
+        }
+
+        private async Task RemediationActionStartEventHandler(
+            RemediationActionStartEvent remediationActionStartEvent,
+            CancellationToken cancellationToken)
+        {
+            // This is the only exit before anything is registered or any completed event is
+            // published for this start event.
+            cancellationToken.ThrowIfCancellationRequested();
+
+            RemediationActionResult? remediationActionResult = null;
+            var metadata = remediationActionStartEvent.RemediationMetadata;
+
+            ObjectMessage objectMessage;
+            ScanMessage scanMessage;
+            BoxStorageMessage storageMessage;
+            // The three messages must parse before a cancellation token can be registered, because
+            // registration needs objectMessage.ScanId.
+            try
+            {
+                (objectMessage, scanMessage, storageMessage) =
+                    DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage, BoxStorageMessage>(
+                        remediationActionStartEvent.ObjectMetadata,
+                        remediationActionStartEvent.ScanMetadata,
+                        remediationActionStartEvent.StorageMetadata);
+            }
+            catch (FailedToCreateMessagesException e)
+            {
+                Log.Error(e, "Failed to execute remediation {remediationType} for {storageProtocolType}.",
+                    remediationActionStartEvent.Action, remediationActionStartEvent.StorageProtocolType);
+                remediationActionResult = new RemediationActionResult
+                {
+                    RemediationError = e.ToRemediationError(),
+                    RemediationResult = RemediationResult.Failed
+                };
+
+                // Nothing has been registered in the cancellation map yet, so this path publishes
+                // and returns without the cleanup in the finally block.
+                await PublishRemediationActionCompletedEvent(remediationActionStartEvent, remediationActionResult,
+                        metadata, cancellationToken)
+                    .ConfigureAwait(false);
+                return;
+            }
+
+            // The returned source is linked to the bus token and keyed by event Id and ScanId, so
+            // a scan-stopped event can cancel this action. The finally block must remove the same
+            // key pair.
+            var combinedTokenSource = _cancellationEventHandler.RegisterCancellationTokenSource(
+                remediationActionStartEvent.Id,
+                objectMessage.ScanId, cancellationToken);
+
+            var objMessageLogInfo = objectMessage.GetLogInfo();
+
+            try
+            {
+                // TagObject and any unknown action throw here. The general catch below turns them
+                // into a Failed result, so they are still reported.
+                remediationActionResult = remediationActionStartEvent.Action switch
+                {
+                    RemediationActionType.TagObject => throw new NotImplementedException("Object tagging is not supported by Box storage"),
+                    RemediationActionType.Sanitize => await StartSanitization(remediationActionStartEvent,
+                        storageMessage, objectMessage, scanMessage, combinedTokenSource.Token).ConfigureAwait(false),
+                    RemediationActionType.DeepCdrDocument => await StartDeepCdrHandling(
+                        remediationActionStartEvent, storageMessage, objectMessage, scanMessage,
+                        combinedTokenSource.Token).ConfigureAwait(false),
+                    RemediationActionType.DeepCdrImage => await StartDeepCdrHandling(remediationActionStartEvent,
+                        storageMessage, objectMessage, scanMessage, combinedTokenSource.Token).ConfigureAwait(false),
+                    RemediationActionType.DeepCdrDrawing => await StartDeepCdrHandling(remediationActionStartEvent,
+                        storageMessage, objectMessage, scanMessage, combinedTokenSource.Token).ConfigureAwait(false),
+                    RemediationActionType.MoveSanitized => await StartMoveObject(remediationActionStartEvent,
+                        storageMessage, objectMessage, scanMessage, combinedTokenSource.Token).ConfigureAwait(false),
+                    RemediationActionType.MoveAllowed => await StartMoveObject(remediationActionStartEvent,
+                        storageMessage, objectMessage, scanMessage, combinedTokenSource.Token).ConfigureAwait(false),
+                    RemediationActionType.MoveBlocked => await StartMoveObject(remediationActionStartEvent,
+                        storageMessage, objectMessage, scanMessage, combinedTokenSource.Token).ConfigureAwait(false),
+                    RemediationActionType.Delete => await StartDelete(storageMessage, objectMessage,
+                        combinedTokenSource.Token).ConfigureAwait(false),
+                    _ => throw new ArgumentOutOfRangeException(nameof(remediationActionStartEvent.Action))
+                };
+            }
+            catch (OperationCanceledException e)
+            {
+                Log.Information(e, "Remediation cancelled for object " + objMessageLogInfo.Template + ".",
+                    objMessageLogInfo.DataObjects);
+                // Cancellation is reported as Failed, the same as any other error, and is logged
+                // at Information level.
+                remediationActionResult = GetErrorResult(e);
+            }
+            catch (FailedToCreateMessagesException e)
+            {
+                Log.Error(e, "Failed to execute remediation {remediationType} for {storageProtocolType}.",
+                    remediationActionStartEvent.Action, remediationActionStartEvent.StorageProtocolType);
+                remediationActionResult = GetErrorResult(e);
+            }
+            catch (Exception e)
+            {
+                Log.Error(e, "Failed to execute remediation for object " + objMessageLogInfo.Template + ".",
+                    objMessageLogInfo.DataObjects);
+                remediationActionResult = GetErrorResult(e);
+            }
+            finally
+            {
+                // Every path through the try assigns a result, so this check only skips publishing
+                // if an exception escapes the catch blocks themselves.
+                if (remediationActionResult != null)
+                {
+                    //The original token may already be cancelled, so the completed event is published with a non-cancellable one
+                    await PublishRemediationActionCompletedEvent(remediationActionStartEvent, remediationActionResult,
+                            metadata, CancellationToken.None)
+                        .ConfigureAwait(false);
+                }
+
+                // This removal runs even when publishing fails, so no entry is left behind in the
+                // cancellation map for this event.
+                _cancellationEventHandler.RemoveCtFromCancellationMap(objectMessage.ScanId,
+                    remediationActionStartEvent.Id,
+                    false);
+            }
+        }
+
+        /// <summary>
+        /// A pre-process outcome other than Success is passed back unchanged, without sanitizing
+        /// and without asking for a rollback.
+        /// </summary>
+        private async Task<RemediationActionResult> StartSanitization(
+            RemediationActionStartEvent remediationActionStartEvent, StorageMessage storageMessage,
+            ObjectMessage objectMessage, ScanMessage scanMessage, CancellationToken token)
+        {
+            var objectSanitizationEventData =
+                GetEventData<ObjectSanitizationEventData>(remediationActionStartEvent);
+
+            var preProcessResult = objectSanitizationEventData.PreProcessResult;
+
+            if (preProcessResult != null && preProcessResult.Result != PreProcessRemediationResult.Success)
+            {
+                return new RemediationActionResult
+                {
+                    RemediationResult = preProcessResult.Result,
+                    RemediationError = preProcessResult.RemediationError
+                };
+            }
+
+            var sourceStorage = GetSourceStorage(storageMessage, objectSanitizationEventData);
+            var sanitizedObjectMessage = GetSanitizedObjectMessage(objectSanitizationEventData);
+
+            var result = await GetSanitizationResult(objectMessage, sanitizedObjectMessage, storageMessage,
+                sourceStorage, scanMessage, objectSanitizationEventData, token).ConfigureAwait(false);
+
+            // Any outcome other than Success asks for a rollback, whatever the retry count.
+            return new RemediationActionResult
+            {
+                RemediationError = result.Exception.ToRemediationError(),
+                RemediationResult = result.RemediationResult,
+                ShouldRollback = result.RemediationResult != RemediationResult.Success
+            };
+        }
+
+        /// <summary>
+        /// The handling strategy is chosen from the scan's DeepCdr configuration. Unlike
+        /// sanitization, whether to roll back depends only on the retry count, not on the outcome.
+        /// </summary>
+        private async Task<RemediationActionResult> StartDeepCdrHandling(
+            RemediationActionStartEvent remediationActionStartEvent,
+            StorageMessage storageMessage, ObjectMessage objectMessage, ScanMessage scanMessage,
+            CancellationToken token)
+        {
+            var objectDeepCdrEventData = GetEventData<ObjectDeepCdrEventData>(remediationActionStartEvent);
+
+            var result = await _deepCdrObjectHandlingFactory.Create(storageMessage.ScanConfig.PostActionsScanConfig
+                        .DeepCdrConfig.DeepCdrObjectHandlingType,
+                    new DeepCdrHandlingData(objectMessage, storageMessage, scanMessage,
+                        objectDeepCdrEventData.CdrConvertedName)).Execute(token)
+                .ConfigureAwait(false);
+
+            return new RemediationActionResult
+            {
+                RemediationError = result.Exception.ToRemediationError(),
+                RemediationResult = result.RemediationResult,
+                ShouldRollback = RollbackHelpers.CanDoRollback(remediationActionStartEvent.RetryCount)
+            };
+        }
+
+        /// <summary>
+        /// Builds a move command for MoveSanitized, MoveAllowed or MoveBlocked. The upload user
+        /// comes from the configuration branch that matches the action.
+        /// </summary>
+        private async Task<RemediationActionResult> StartMoveObject(
+            RemediationActionStartEvent remediationActionStartEvent,
+            BoxStorageMessage storageMessage, ObjectMessage objectMessage, ScanMessage scanMessage,
+            CancellationToken token)
+        {
+            var objectMoveEventData =
+                GetEventData<ObjectMoveEventData>(remediationActionStartEvent);
+
+            // The source storage is parsed first because its protocol type decides how the
+            // metadata is parsed again, with ExtractObjectMoveEventData, for the download
+            // information and original path.
+            var sourceStorage = GetStorageMessage(objectMoveEventData);
+
+            objectMoveEventData = ObjectMoveEventDataHelper.ExtractObjectMoveEventData(
+                remediationActionStartEvent.RemediationMetadata,
+                sourceStorage.StorageType.ProtocolType);
+
+            // The user ID is read from the source storage's scan configuration, not from the Box
+            // storage message.
+            var response = await _mediator.Send(
+                    new MoveObjectCommandRequest(sourceStorage, storageMessage, objectMessage,
+                        scanMessage, objectMoveEventData.ObjectDownloadInformation, objectMoveEventData.OriginalObjectPath,
+                        GetBoxUploadInfo(sourceStorage, remediationActionStartEvent.Action)),
+                    token)
+                .ConfigureAwait(false);
+
+            return new RemediationActionResult
+            {
+                RemediationError = response.Exception.ToRemediationError(),
+                RemediationResult = response.RemediationResult
+            };
+        }
+
+        private async Task<RemediationActionResult> StartDelete(StorageMessage storageMessage,
+            ObjectMessage objectMessage, CancellationToken token)
+        {
+            var response = await _mediator
+                .Send(
+                    new DeleteObjectCommandRequest(storageMessage, objectMessage),
+                    token).ConfigureAwait(false);
+
+            return new RemediationActionResult
+            {
+                RemediationError = response.Exception.ToRemediationError(),
+                RemediationResult = response.RemediationResult
+            };
+        }
+
+        private async Task<SanitizationResult> GetSanitizationResult(ObjectMessage objectMessage,
+            ObjectMessage sanitizedObjectMessage, StorageMessage storageMessage, StorageMessage sourceStorage,
+            ScanMessage scanMessage,
+            ObjectSanitizationEventData objectSanitizationEventData, CancellationToken token)
+        {
+            return await _sanitizer.Sanitize(
+                new SanitizerData(objectMessage, sanitizedObjectMessage, storageMessage, scanMessage,
+                    objectSanitizationEventData.MetaDefenderCoreApiKey, objectSanitizationEventData.MetaDefenderCoreUrl,
+                    objectSanitizationEventData.ScanDataId, objectSanitizationEventData.CoreSessionCookie,
+                    sourceStorage, objectSanitizationEventData.CdrConvertedName),
+                token).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// A null parse result becomes FailedToCreateMessagesException, which the start handler
+        /// logs with the action and protocol type.
+        /// </summary>
+        private static StorageMessage GetStorageMessage(ObjectMoveEventData objectMoveEventData)
+        {
+            var storageMessage = JsonParser<StorageMessage>.Deserialize(
+                objectMoveEventData.SourceStorageMetadata,
+                new BoxStorageMessageConverter());
+
+            if (storageMessage == null) throw new FailedToCreateMessagesException();
+
+            return storageMessage;
+        }
+
+        /// <summary>
+        /// If there is no separate source metadata, the target storage is also used as the source.
+        /// </summary>
+        private static StorageMessage GetSourceStorage(StorageMessage storageMessage,
+            ObjectSanitizationEventData objectSanitizationEventData)
+        {
+            var sourceStorage = storageMessage;
+            if (objectSanitizationEventData.SourceStorageMetadata != null)
+            {
+                sourceStorage = JsonParser<StorageMessage>.Deserialize(
+                    objectSanitizationEventData.SourceStorageMetadata,
+                    new BoxStorageMessageConverter());
+                if (sourceStorage == null) throw new FailedToCreateMessagesException();
+            }
+
+            return sourceStorage;
+        }
+
+        private static ObjectMessage GetSanitizedObjectMessage(
+            ObjectSanitizationEventData objectSanitizationEventData)
+        {
+            var sanitizedObjectMessage =
+                JsonParser<ObjectMessage>.Deserialize(objectSanitizationEventData.SanitizedObjectMetadata);
+
+            if (sanitizedObjectMessage == null) throw new FailedToCreateMessagesException();
+
+            return sanitizedObjectMessage;
+        }
+
+        /// <summary>
+        /// Parses RemediationMetadata as the event-data type for the action. A JSON null throws
+        /// instead of returning a default.
+        /// </summary>
+        private static T GetEventData<T>(RemediationActionStartEvent remediationActionStartEvent)
+        {
+            var eventData =
+                JsonParser<T>.Deserialize(remediationActionStartEvent.RemediationMetadata);
+            if (eventData == null) throw new FailedToCreateMessagesException();
+
+            return eventData;
+        }
+
+        /// <summary>
+        /// RPC handler that restores an original. It looks up the object's identity ID over the bus
+        /// first and then renames the object back using that ID. Any result other than Success is
+        /// reported as Error.
+        /// </summary>
+        private async Task<RollbackToOriginalRpcResponse> RollbackActionRpcEventHandler(
+            RollbackToOriginalRpcEvent rollbackToOriginalRpcEvent,
+            CancellationToken cancellationToken)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+
+            ObjectMessage objectMessage;
+            ScanMessage scanMessage;
+            BoxStorageMessage storageMessage;
+            try
+            {
+                (objectMessage, scanMessage, storageMessage) =
+                    DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage, BoxStorageMessage>(
+                        rollbackToOriginalRpcEvent.ObjectMetadata,
+                        rollbackToOriginalRpcEvent.ScanMetadata,
+                        rollbackToOriginalRpcEvent.StorageMetadata);
+            }
+            catch (FailedToCreateMessagesException e)
+            {
+                Log.Error(e, "Failed to execute rollback for {storageProtocolType}.",
+                    rollbackToOriginalRpcEvent.StorageProtocolType);
+                return new RollbackToOriginalRpcResponse { Result = RpcResponse.ResultType.Error };
+            }
+
+            // Exceptions from this call or the command below are not caught here.
+            var objectIdentityDbEventRpcResponse = await _eventBus.PublishRpc<ObjectIdentityDbEventRpcResponse>(
+                new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.GetObjectIdentity,
+                    JsonParser<GetObjectIdentityDbRequest>.Serialize(new GetObjectIdentityDbRequest(
+                        new ObjectIdentityQueryData(objectMessage.Path, objectMessage.Hash,
+                            storageMessage.Id,
+                            scanMessage.GetProcessingType(),
+                            objectMessage.LastModified)))), cancellationToken)
+                .ConfigureAwait(false);
+
+            var result = await _mediator.Send(new RollbackToOriginalCommandRequest(
+                    objectMessage, storageMessage,
+                    RenameObjectHelpers.GetRollbackObjectName(objectMessage.Name,
+                        rollbackToOriginalRpcEvent.CdrConvertedName),
+                    objectIdentityDbEventRpcResponse.ObjectIdentityId, scanMessage.GetProcessingType()), cancellationToken)
+                .ConfigureAwait(false);
+
+            return result.RemediationResult == RemediationResult.Success
+                ? new RollbackToOriginalRpcResponse { Result = RpcResponse.ResultType.Successful }
+                : new RollbackToOriginalRpcResponse { Result = RpcResponse.ResultType.Error };
+        }
+
+        /// <summary>
+        /// Only the three move actions are valid here. Any other action throws.
+        /// </summary>
+        private static BoxUploadInfo GetBoxUploadInfo(StorageMessage storageMessage,
+            RemediationActionType remediationAction)
+        {
+            return remediationAction switch
+            {
+                RemediationActionType.MoveSanitized => new BoxUploadInfo(
+                    storageMessage.ScanConfig.PostActionsScanConfig.MoveDeleteRemediationConfig
+                        .SanitizedObjectRemediationConfig.MoveRemediationConfig.UserId),
+                RemediationActionType.MoveAllowed => new BoxUploadInfo(storageMessage.ScanConfig
+                    .PostActionsScanConfig.MoveDeleteRemediationConfig.AllowedObjectRemediationConfig
+                    .MoveRemediationConfig.UserId),
+                RemediationActionType.MoveBlocked => new BoxUploadInfo(storageMessage.ScanConfig
+                    .PostActionsScanConfig.MoveDeleteRemediationConfig.BlockedObjectRemediationConfig
+                    .MoveRemediationConfig.UserId),
+                _ => throw new ArgumentOutOfRangeException(nameof(remediationAction))
+            };
+        }
+
+        private async Task PublishRemediationActionCompletedEvent(
+            RemediationActionStartEvent remediationActionStartEvent, RemediationActionResult result, string metadata,
+            CancellationToken cancellationToken)
+        {
+            // When called from the finally block with CancellationToken.None, this check never
+            // throws.
+            cancellationToken.ThrowIfCancellationRequested();
+
+            await _eventBus.PublishRemediationActionCompletedEvent(new RemediationActionCompletedEvent(
+                    remediationActionStartEvent.ObjectId,
+                    remediationActionStartEvent.Action, metadata,
+                    remediationActionStartEvent.RetryCount, result.RemediationError,
+                    result.RemediationResult, remediationActionStartEvent.StorageMetadata,
+                    remediationActionStartEvent.StorageProtocolType, result.ShouldRollback), cancellationToken)
+                .ConfigureAwait(false);
+        }
+
+        private static RemediationActionResult GetErrorResult(Exception exception)
+        {
+            return new RemediationActionResult
+            {
+                RemediationError = exception.ToRemediationError(),
+                RemediationResult = RemediationResult.Failed
+            };
+        }
+    }
+}

@@ -1,0 +1,5 @@
+namespace jalridex.mdss.remediations.service;
+internal interface IRemediationsService
+{
+    Task OnStarted(CancellationToken cancellationToken);
+}

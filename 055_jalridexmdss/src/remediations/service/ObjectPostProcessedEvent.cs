@@ -1,0 +1,23 @@
+using jalridex.mdss.eventbus.common;
+using jalridex.mdcs.models;
+using System.Runtime.Serialization;
+
+namespace jalridex.mdss.remediations.service
+{
+    /// <summary>
+    /// The event that will be triggered when a file reaches a specific phase during the scanning process.
+    /// </summary>
+    [DataContract]
+    public sealed class ObjectPostProcessedEvent : ObjectEvent
+    {
+        /// <summary>
+        /// The explicit names tie these fields to the message contract. SourceStorageId may be
+        /// null.
+        /// </summary>
+        [DataMember(Name = "PostProcessedFileStatus")]
+        public PostProcessedObjectStatus PostProcessedFileStatus { get; set; }
+
+        [DataMember(Name = "SourceStorageId")]
+        public string? SourceStorageId { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace jalridex.mdss.storages;
+
+/// <summary>
+/// Startup hook for the accounts service.
+/// </summary>
+public interface IAccountsService
+{
+    Task OnStarted(CancellationToken cancellationToken = default);
+}

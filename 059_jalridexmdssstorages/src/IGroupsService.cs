@@ -1,0 +1,9 @@
+namespace jalridex.mdss.storages;
+
+/// <summary>
+/// Startup hook for the groups service.
+/// </summary>
+public interface IGroupsService
+{
+    Task OnStarted(CancellationToken cancellationToken = default);
+}

@@ -1,0 +1,17 @@
+using jalridex.mdss.eventbus.common;
+using System;
+using System.Collections.Generic;
+
+namespace jalridex.mdss.storages;
+
+[Serializable]
+public sealed class ProcessAccountStorageUnitsEvent : EventBusInternalMessage
+{
+    public required string Credentials { get; set; }
+    public required string GroupId { get; set; }
+    public required string AccountId { get; set; }
+    /// <summary>
+    /// Storage units of one account to be processed together.
+    /// </summary>
+    public required IEnumerable<StorageMessage> Storages { get; set; }
+}

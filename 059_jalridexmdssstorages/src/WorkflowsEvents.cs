@@ -1,0 +1,28 @@
+using System.Diagnostics.CodeAnalysis;
+using jalridex.mdss.eventbus.common;
+
+namespace jalridex.mdss.storages;
+
+/// <summary>
+/// Event names and routing settings for workflow messages.
+/// </summary>
+[ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Events")]
+public static class WorkflowsEvents
+{
+    public const string GetMultipleWorkflow = nameof(GetMultipleWorkflowEvent);
+    private const string WorkflowExchange = "workflow";
+
+    /// <summary>
+    /// Throws KeyNotFoundException for a key that is not in the table.
+    /// </summary>
+    public static EventBusOptions GetOptions(string key) => Options[key];
+
+    public static EventBusOptions GetDirectEventBusOptions(string queueName, string exchange, string routingKey) =>
+        new(queueName, exchange, "direct",
+            routingKey, new QueueOptions(false, false, false, false, null));
+
+    private static readonly Dictionary<string, EventBusOptions> Options = new()
+    {
+        { GetMultipleWorkflow, GetDirectEventBusOptions("get_workflows_queue", "workflow", "get_workflows") }
+    };
+}

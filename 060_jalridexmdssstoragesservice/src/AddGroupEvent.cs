@@ -1,0 +1,12 @@
+using System.Diagnostics.CodeAnalysis;
+
+using jalridex.mdss.eventbus.common;
+
+namespace jalridex.mdss.storages.service;
+
+[Serializable]
+[ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Requests")]
+public class AddGroupEvent : EventBusInternalLogMessage
+{
+    public required GroupInformation GroupInformation { get; set; }
+}

@@ -1,0 +1,17 @@
+using System.Diagnostics.CodeAnalysis;
+
+using jalridex.mdss.eventbus.common;
+
+namespace jalridex.mdss.storages.service;
+
+[Serializable]
+[ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Events")]
+public class DataReEncryptionAcknowledgedEvent : EventBusInternalMessage
+{
+    public required string Id { get; set; }
+    public required string SagaId { get; set; }
+    public required string ServiceName { get; set; }
+    public required bool IsSuccess { get; set; }
+    public string? ErrorMessage { get; set; }
+    public required string NewKey { get; set; }
+}

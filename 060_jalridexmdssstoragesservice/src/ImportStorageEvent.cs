@@ -1,0 +1,13 @@
+using System.Diagnostics.CodeAnalysis;
+
+using jalridex.mdss.eventbus.common;
+
+namespace jalridex.mdss.storages.service;
+
+[Serializable]
+[ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Requests")]
+public sealed class ImportStorageEvent : EventBusInternalLogMessage
+{
+    public required string RequestUserId { get; set; }
+    public required string StorageMetadata { get; set; }
+}

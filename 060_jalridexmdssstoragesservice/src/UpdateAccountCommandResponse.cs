@@ -1,0 +1,15 @@
+using jalridex.mdcs.common;
+using jalridex.mdss.core.infrastructure;
+using System.Diagnostics.CodeAnalysis;
+
+namespace jalridex.mdss.storages.service;
+
+[ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Responses")]
+[Serializable]
+public sealed class UpdateAccountCommandResponse : HandlerResponse
+{
+    /// <summary>
+    /// Set only on success, from the saved account.
+    /// </summary>
+    public AccountDto UpdatedAccount { get; init; }
+}

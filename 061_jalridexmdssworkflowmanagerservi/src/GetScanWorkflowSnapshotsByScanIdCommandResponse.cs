@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+using jalridex.mdss.core.infrastructure;
+
+namespace jalridex.mdss.workflowmanager.service;
+
+internal sealed class GetScanWorkflowSnapshotsByScanIdCommandResponse : mdcs.common.HandlerResponse
+{
+    public IEnumerable<ScanWorkflowSnapshotDto> ScanWorkflowSnapshots { get; init; }
+}

@@ -1,0 +1,9 @@
+namespace jalridex.mdss.workflowmanager.service;
+
+internal interface IScanManagerService
+{
+    /// <summary>
+    /// Starts scan management; stops with cancellationToken.
+    /// </summary>
+    Task Start(CancellationToken cancellationToken);
+}

@@ -1,0 +1,10 @@
+namespace jalridex.mdss.workflowmanager.service
+{
+    /// <summary>
+    /// Hook that runs once the host has started the workflow manager.
+    /// </summary>
+    internal interface IWorkflowManagerService
+    {
+        Task OnStarted(CancellationToken cancellationToken);
+    }
+}

@@ -1,0 +1,11 @@
+using System.Diagnostics.CodeAnalysis;
+using jalridex.mdss.eventbus.common;
+
+namespace jalridex.mdss.workflowmanager.service;
+
+/// <summary>
+/// Response for importing a scan instance.
+/// </summary>
+[ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Responses")]
+[Serializable]
+internal sealed class ImportScanInstanceRpcResponse : RpcResponse;

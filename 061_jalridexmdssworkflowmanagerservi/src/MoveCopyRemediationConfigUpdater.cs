@@ -1,0 +1,93 @@
+using jalridex.mdss.caching;
+using jalridex.mdss.core.infrastructure;
+
+namespace jalridex.mdss.workflowmanager.service
+{
+    /// <summary>
+    /// Rewrites MoveCopy remediation configurations in one workflow and invalidates the affected
+    /// cache entries.
+    /// </summary>
+    internal sealed class MoveCopyRemediationConfigUpdater(
+        IRemediationsRepository remediationsRepository,
+        ICachedProviderFactory cachedProviderFactory,
+        ICacheServiceFactory cacheServiceFactory)
+    {
+        #region Declarations
+
+        readonly ICacheServiceFactory _cacheServiceFactory = cacheServiceFactory;
+        readonly IExtendedCachedProvider<WorkflowCacheDto, Workflow> _workflowCachedProvider = cachedProviderFactory.CreateWorkflowCachedProvider();
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Updates MoveCopy remediation configurations within a workflow using the provided predicate and transform functions.
+        /// </summary>
+        /// <param name="targetId">The target workflow ID.</param>
+        /// <param name="shouldUpdate">Predicate to determine if a config should be updated.</param>
+        /// <param name="createUpdatedConfig">Function to create the updated configuration.</param>
+        /// <param name="targetName">Name of the target being updated.</param>
+        /// <param name="cancellationToken">Cancellation token.</param>
+        public async Task Update(
+            string targetId,
+            Func<MoveCopyRemediationConfigDto, bool> shouldUpdate,
+            Func<MoveCopyRemediationConfigDto, MoveCopyRemediationConfigDto?> createUpdatedConfig,
+            string targetName,
+            CancellationToken cancellationToken)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+
+            var cacheHashService = _cacheServiceFactory.GetCacheHashService(CacheGlobals.CachedOperationsDB);
+
+            var remediations = await remediationsRepository.GetByWorkflowId(targetId, cancellationToken);
+
+            // Only move or copy remediations with a configuration are considered; others are left
+            // untouched.
+            var moveCopyRemediations = remediations
+                .Where(r => r.Configuration is not null && r.HandlingType.IsTypeMoveOrCopy())
+                .ToList();
+
+            var hashedIdsToInvalidate = new HashSet<string>();
+
+            foreach (var moveCopyRemediation in moveCopyRemediations)
+            {
+                var config = moveCopyRemediation.Configuration.Deserialize<MoveCopyRemediationConfigDto>();
+                // Configurations that fail to deserialise are skipped silently.
+                if (config is null || !shouldUpdate(config))
+                {
+                    continue;
+                }
+
+                // The id is queued before transforming, so a null transform result still
+                // invalidates the entry without saving anything.
+                hashedIdsToInvalidate.Add(moveCopyRemediation.Id);
+
+                var updatedConfig = createUpdatedConfig(config);
+                if (updatedConfig is null)
+                {
+                    continue;
+                }
+
+                moveCopyRemediation.Configuration = updatedConfig.Serialize();
+
+                // Each remediation is saved on its own; a failure part way leaves earlier updates
+                // written.
+                await remediationsRepository.Update(moveCopyRemediation, cancellationToken);
+            }
+
+            // The workflow entry is invalidated only when at least one configuration matched.
+            if (hashedIdsToInvalidate.Count > 0)
+            {
+                foreach (var id in hashedIdsToInvalidate)
+                {
+                    await _workflowCachedProvider.InvalidateEntry(id, cancellationToken);
+                }
+
+                await _workflowCachedProvider.InvalidateEntry(targetId, cancellationToken);
+            }
+        }
+        #endregion
+ 
+    }
+}

@@ -1,0 +1,12 @@
+using jalridex.mdcs.common;
+using System.Diagnostics.CodeAnalysis;
+
+namespace jalridex.mdss.workflowmanager.service
+{
+    /// <summary>
+    /// Carries only the shared result fields.
+    /// </summary>
+    [Serializable]
+    [ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Responses")]
+    public sealed class StorageUpdatedNotificationResponse : HandlerResponse;
+}

@@ -1,0 +1,5 @@
+namespace jalridex.mdss.workflowmanager.service;
+
+internal sealed class UpdateStatisticsScanWorkflowSnapshotCommandResponse : mdcs.common.HandlerResponse
+{
+}

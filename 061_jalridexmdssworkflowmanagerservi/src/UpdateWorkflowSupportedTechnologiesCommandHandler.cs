@@ -1,0 +1,57 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using MediatR;
+using jalridex.mdss.database.utility;
+using jalridex.mdcs.common;
+
+namespace jalridex.mdss.workflowmanager.service;
+
+internal sealed class UpdateWorkflowSupportedTechnologiesCommandHandler : IRequestHandler<UpdateWorkflowSupportedTechnologiesCommandRequest,
+    UpdateWorkflowSupportedTechnologiesCommandResponse>
+{
+    private readonly IExtendedCachedProvider<WorkflowCacheDto, Workflow> _workflowCachedProvider;
+    private readonly IWorkflowTechnologiesLogService _logService;
+
+    public UpdateWorkflowSupportedTechnologiesCommandHandler(
+        ICachedProviderFactory cachedProviderFactory,
+        IWorkflowTechnologiesLogService logService)
+    {
+        _workflowCachedProvider = cachedProviderFactory.CreateWorkflowCachedProvider();
+        _logService = logService ?? throw new ArgumentNullException(nameof(logService));
+    }
+
+    /// <summary>
+    /// Overwrites the stored supported technologies with the request value, then logs the change.
+    /// </summary>
+    public async Task<UpdateWorkflowSupportedTechnologiesCommandResponse> Handle(
+        UpdateWorkflowSupportedTechnologiesCommandRequest request,
+        CancellationToken cancellationToken)
+    {
+        var workflowUpdateResult = await _workflowCachedProvider.ExecuteUpdateCommand(request.WorkflowId,
+            new WorkflowUpdateDefinition().Update(wkf => wkf.SupportedTechnologies, 
+                request.SupportedTechnologies), cancellationToken);
+        // Nothing is logged when the write fails, so the log only records changes that were
+        // stored.
+        if (!workflowUpdateResult)
+        {
+            return new UpdateWorkflowSupportedTechnologiesCommandResponse
+            {
+                Result = HandlerResponse.ResultType.Error,
+                ResponseKey = "REST_API_MSG_AN_ERROR_OCCURRED",
+                ResponseMessage = "We couldn't update the workflow supported technologies. Please try again later."
+            };
+        }
+
+        // Only FromInspection is copied into the logged value.
+        await _logService.LogAction(request.WorkflowId,
+            new WorkflowSupportedTechnologies { FromInspection = request.SupportedTechnologies.FromInspection },
+            cancellationToken);
+        return new UpdateWorkflowSupportedTechnologiesCommandResponse
+        {
+            Result = HandlerResponse.ResultType.Success,
+            ResponseKey = "REST_API_MSG_SUCCESS",
+            ResponseMessage = "Successful request"
+        };
+    }
+}

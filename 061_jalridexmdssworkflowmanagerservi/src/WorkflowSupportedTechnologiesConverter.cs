@@ -1,0 +1,70 @@
+using jalridex.mdss.core.infrastructure;
+
+namespace jalridex.mdss.workflowmanager.service;
+
+/// <summary>
+/// Maps the four technology statuses in both directions. A null container maps to null, but each of
+/// Dlp, DeepCdr, SandBox and Metascan must be present or the mapping throws.
+/// </summary>
+internal static class WorkflowSupportedTechnologiesConverter
+{
+    public static WorkflowSupportedTechnologiesDto ConvertToDto(this WorkflowSupportedTechnologies technologies)
+    {
+        if (technologies == null)
+        {
+            return null;
+        }
+
+        var dto = new WorkflowSupportedTechnologiesDto
+        {
+            Dlp = new SupportedTechnologyDto
+            {
+                Status = technologies.Dlp.Status,
+            },
+            DeepCdr = new SupportedTechnologyDto
+            {
+                Status = technologies.DeepCdr.Status,
+            },
+            SandBox = new SupportedTechnologyDto
+            {
+                Status = technologies.SandBox.Status,
+            },
+            Metascan = new SupportedTechnologyDto
+            {
+                Status = technologies.Metascan.Status,
+            },
+        };
+
+        return dto;
+    }
+
+    public static WorkflowSupportedTechnologies ConvertToEntity(this WorkflowSupportedTechnologiesDto technologies)
+    {
+        if (technologies == null)
+        {
+            return null;
+        }
+
+        var entity = new WorkflowSupportedTechnologies
+        {
+            Dlp = new SupportedTechnology
+            {
+                Status = technologies.Dlp.Status,
+            },
+            DeepCdr = new SupportedTechnology
+            {
+                Status = technologies.DeepCdr.Status,
+            },
+            SandBox = new SupportedTechnology
+            {
+                Status = technologies.SandBox.Status,
+            },
+            Metascan = new SupportedTechnology
+            {
+                Status = technologies.Metascan.Status,
+            },
+        };
+
+        return entity;
+    }
+}
