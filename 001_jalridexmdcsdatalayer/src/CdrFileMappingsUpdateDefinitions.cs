@@ -1,5 +1,5 @@
 using MongoDB.Driver;
-using jalridex.mdcs.common.Exceptions;
+using jalridex.mdcs.common.Classes.Exceptions;
 using jalridex.mdcs.models;
 
 namespace jalridex.mdcs.data.layer;

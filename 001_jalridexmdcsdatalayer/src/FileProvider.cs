@@ -1,6 +1,7 @@
 using MongoDB.Driver;
 using jalridex.mdcs.common;
 using jalridex.mdcs.models;
+using File = jalridex.mdcs.models.File;
 using Polly;
 using System;
 using System.Collections.Generic;
@@ -62,7 +63,7 @@ public sealed class FileProvider : IFileProvider
     public async Task<File> GetTheSmallestFileInProgressByDiscoveryOrder(string scanId, CancellationToken cancellationToken = default)
     {
         var foundFiles = await _database.GetAllPagedByFilterAndSort(
-            FilterScanProcessingStateByValue(scanId, ProcessingState.Pending),
+            FilterScanProcessingStateByValue(scanId, ProcessingState.InProgress),
             SortByOldestFileAndBySmallestOne(),
             0,
             1,
@@ -130,7 +131,7 @@ public sealed class FileProvider : IFileProvider
     public Task<long> GetPendingFilesCount(string scanId, CancellationToken cancellationToken = default)
     {
         return _database.CountByFilter(
-            FilterScanProcessingStateByValue(scanId, ProcessingState.Pending),
+            FilterScanProcessingStateByValue(scanId, ProcessingState.InProgress),
             "files",
             cancellationToken
         );
@@ -208,10 +209,7 @@ public sealed class FileProvider : IFileProvider
         return Builders<File>.Filter.And(
             Builders<File>.Filter.Eq(file => file.Path, filePath),
             Builders<File>.Filter.Eq(file => file.Hash, hash),
-            Builders<File>.Filter.Or(
-                FilesWithProcessingState(ProcessingState.SuccessfulResult),
-                FilesWithProcessingState(ProcessingState.PartialResult),
-                FilesWithProcessingState(ProcessingState.FailedResult)));
+            FilesWithProcessingState(ProcessingState.Available));
     }
 
     /// <summary>

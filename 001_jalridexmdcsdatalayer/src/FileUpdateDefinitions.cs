@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using MongoDB.Driver;
 using jalridex.mdcs.models;
+using File = jalridex.mdcs.models.File;
 
 namespace jalridex.mdcs.data.layer;
 
@@ -180,7 +181,7 @@ public static class FileUpdateDefinitions
     public static UpdateDefinition<File> FileProcessingFailedUpdateDefinitions(DateTime processingFailedTime)
     {
         return Builders<File>.Update.Combine(ProcessingFailedTime(processingFailedTime), 
-            ProcessingStateUpdateDefinition(ProcessingState.ProcessingFailed), 
+            ProcessingStateUpdateDefinition(ProcessingState.Failed), 
             IncreaseProcessingRetryCount());
     }
     

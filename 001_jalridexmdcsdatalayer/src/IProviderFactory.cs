@@ -26,5 +26,7 @@ namespace jalridex.mdcs.data.layer
         IResetTokenProvider ResetTokenProvider { get; }
         IApiKeyProvider ApiKeyProvider { get; }
         IScanCacheProvider ScanCacheProvider { get; }
+        IObjectIdentityProvider ObjectIdentityProvider { get; }
+        ISsoConfigProvider SsoConfigProvider { get; }
     }
 }

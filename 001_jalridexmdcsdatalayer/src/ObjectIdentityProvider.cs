@@ -44,7 +44,7 @@ namespace jalridex.mdcs.data.layer
         /// </summary>
         public async Task<ObjectIdentity> Get(string objectPath, string storageFileHash, string storageId, DateTime lastModifiedTime, ProcessingType processingType, CancellationToken cancellationToken = default)
         {
-            return await _database.GetOneByFilter<ObjectIdentity>(FilterGetObjectIdentity(objectPath, storageFileHash, storageId, lastModifiedTime, processingType), "object_identities", cancellationToken).ConfigureAwait(false);
+            return await _database.GetOneByFilter<ObjectIdentity>(FilterGetObjectIdentity(objectPath, storageFileHash, storageId, lastModifiedTime, processingType), "object_identities", null, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -59,7 +59,7 @@ namespace jalridex.mdcs.data.layer
         /// Pages are ordered by Id so that consecutive pages neither repeat nor skip records.
         /// </summary>
         public IAsyncEnumerable<IEnumerable<ObjectIdentity>> GetAllPaginated(int pageSize = 1000, CancellationToken cancellationToken = default)
-            => _database.GetAllByFilterPaginated<ObjectIdentity>(Builders<ObjectIdentity>.Filter.Empty, "object_identities", pageSize, nameof(ObjectIdentity.Id), cancellationToken);
+            => _database.GetAllByFilterPaginated<ObjectIdentity>(Builders<ObjectIdentity>.Filter.Empty, "object_identities", pageSize, cancellationToken);
 
 
         /// <summary>

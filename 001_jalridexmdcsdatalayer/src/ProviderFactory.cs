@@ -42,5 +42,7 @@ namespace jalridex.mdcs.data.layer
         public IResetTokenProvider ResetTokenProvider => new ResetTokenProvider(_database);
         public IApiKeyProvider ApiKeyProvider => new ApiKeyProvider(_database);
         public IScanCacheProvider ScanCacheProvider => new ScanCacheProvider(_database);
+        public IObjectIdentityProvider ObjectIdentityProvider => new ObjectIdentityProvider(_database);
+        public ISsoConfigProvider SsoConfigProvider => new SsoConfigProvider(_database);
     }
 }

@@ -31,7 +31,7 @@ public sealed class ScanCacheManager : IScanCacheManager
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        // Only finished or aborted hash and file scans keep a stored cache; for others nothing is
+        // Only finished or aborted instant and scheduled scans keep a stored cache; for others nothing is
         // written and false is returned.
         if (ShouldHaveCache(scan) == false)
         {
@@ -119,7 +119,7 @@ public sealed class ScanCacheManager : IScanCacheManager
     /// </summary>
     private static bool ShouldHaveCache(Scan scan)
     {
-        return scan.ScanningState is ScanningState.Completed or ScanningState.AbortedByCustomer or ScanningState.AbortedByAdmin
-            && scan.ScanType is ScanType.Hash or ScanType.File;
+        return scan.ScanningState is ScanningState.Completed or ScanningState.Cancelled
+            && scan.ScanType is ScanType.Instant or ScanType.Scheduled;
     }
 }

@@ -127,14 +127,14 @@ namespace jalridex.mdcs.data.layer
             // caller's list, so later changes to the list show through. If a storage's VendorType
             // and runtime class disagree, Cast throws InvalidCastException only when that sequence
             // is enumerated.
-            var boxStorages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.BOX).Cast<BoxStorage>();
-            var amazonS3Storages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.AMAZONS3).Cast<AmazonS3Storage>();
-            var s3CompatibleStorages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.S3COMPATIBLE).Cast<S3CompatibleStorage>();
-            var oneDriveStorages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.ONEDRIVE).Cast<OneDriveStorage>();
-            var azureBlobStorages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.AZUREBLOB).Cast<AzureBlobStorage>();
-            var azureFilesStorages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.AZUREFILES).Cast<AzureFilesStorage>();
-            var dellIsilonStorages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.DELLISILON).Cast<DellIsilonStorage>();
-            var smbStorages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.SMB).Cast<SmbStorage>();
+            var boxStorages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.Box).Cast<BoxStorage>();
+            var amazonS3Storages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.AmazonS3).Cast<AmazonS3Storage>();
+            var s3CompatibleStorages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.S3Compatible).Cast<S3CompatibleStorage>();
+            var oneDriveStorages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.OneDrive).Cast<OneDriveStorage>();
+            var azureBlobStorages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.AzureBlob).Cast<AzureBlobStorage>();
+            var azureFilesStorages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.AzureFiles).Cast<AzureFilesStorage>();
+            var dellIsilonStorages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.DellIsilon).Cast<DellIsilonStorage>();
+            var smbStorages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.SmbCompatible).Cast<SmbStorage>();
             return (boxStorages, amazonS3Storages, s3CompatibleStorages, oneDriveStorages, azureBlobStorages, azureFilesStorages, dellIsilonStorages, smbStorages);
         }
     }

@@ -31,6 +31,15 @@ namespace jalridex.mdcs.data.layer
         /// Hash and salt are written in one update so a stored hash is never left paired with the
         /// old salt.
         /// </summary>
+        /// <summary>
+        /// The fields an identity provider owns; password and account security stay as stored.
+        /// </summary>
+        public static UpdateDefinition<User> SsoUserProperties(User user)
+        {
+            return Builders<User>.Update.Combine(Email(user.Email), FullName(user.FullName), Role(user.Role))
+                .Set(e => e.UserName, user.UserName);
+        }
+
         public static UpdateDefinition<User> UserUpdatePasswordDefinition(byte[] passwordHash, byte[] passwordSalt)
         {
             return Builders<User>.Update.Combine(new[]

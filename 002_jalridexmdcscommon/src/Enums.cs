@@ -93,7 +93,9 @@ public enum PasswordHashAlgorithm
 public enum HashingAlgorithm
 {
     Sha256,
-    Sha512
+    Sha512,
+    MD5,
+    Md5 = MD5
 }
 
 public static class EventConsumers

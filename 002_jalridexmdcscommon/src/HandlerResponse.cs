@@ -17,7 +17,28 @@ public class HandlerResponse
 
         InternalError = 2, //Handler lacks the ability to satisfy this request due to infrastructure error/bug
 
-        NotFound = 3 //Resource was not found
+        NotFound = 3, //Resource was not found
+
+        // The other spellings that handlers use for the same four results.
+        Ok = Success, OK = Success, SUCCESS = Success, Succeeded = Success, Successful = Success, Valid = Success,
+        ERROR = Error, Failed = Error, FAILED = Error, Failure = Error, Fail = Error, FAIL = Error, OperationFailed = Error,
+        InternalServerError = InternalError, Exception = InternalError, Fatal = InternalError,
+        NOT_FOUND = NotFound, ResultFailedNotFound = NotFound, Fail_NotFound = NotFound,
+
+        ValidationError = 4, //The request itself is not valid
+        Invalid = ValidationError, INVALID = ValidationError, InvalidInput = ValidationError,
+        BadRequest = ValidationError, Fail_BadRequest = ValidationError,
+        UNAUTHORIZED = 5,
+        NetworkError = 6,
+        NotEnabled = 7,
+        FailedButContinue = 8,
+        Retriable = 9,
+        Conflict = 10,
+        Cancel = 11,
+        Warning = 12,
+        NoData = 13,
+        FailedNoRetry = 14,
+        Deleting = 15
     }
     public ResultType Result { get; set; }
 

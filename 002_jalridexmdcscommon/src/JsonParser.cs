@@ -20,6 +20,46 @@ namespace jalridex.mdcs.common
             }
         }
 
+        public static T? Deserialize(System.Text.Json.JsonElement data, System.Text.Json.JsonSerializerOptions? options = null) =>
+            System.Text.Json.JsonSerializer.Deserialize<T>(data, options);
+
+        /// <summary>
+        /// The value of the property with this exact name: an object's own property comes before
+        /// those nested in it. Null when there is none or the text is not JSON.
+        /// </summary>
+        public static System.Text.Json.Nodes.JsonNode? FindToken(string propertyName, string json)
+        {
+            try
+            {
+                return Find(System.Text.Json.Nodes.JsonNode.Parse(json), propertyName);
+            }
+            catch (System.Text.Json.JsonException)
+            {
+                return null;
+            }
+        }
+
+        private static System.Text.Json.Nodes.JsonNode? Find(System.Text.Json.Nodes.JsonNode? node, string propertyName)
+        {
+            switch (node)
+            {
+                case System.Text.Json.Nodes.JsonObject jsonObject:
+                    if (jsonObject.TryGetPropertyValue(propertyName, out var own))
+                        return own;
+                    foreach (var (_, value) in jsonObject)
+                        if (Find(value, propertyName) is { } found)
+                            return found;
+                    break;
+                case System.Text.Json.Nodes.JsonArray jsonArray:
+                    foreach (var item in jsonArray)
+                        if (Find(item, propertyName) is { } found)
+                            return found;
+                    break;
+            }
+
+            return null;
+        }
+
         public static string? Serialize(T data, JsonSerializerSettings? options = null)
         {
             // A caught SerializationException is logged and turns into null, so callers must be

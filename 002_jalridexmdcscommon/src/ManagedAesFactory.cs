@@ -9,5 +9,9 @@ namespace jalridex.mdcs.common
             var obf = new NaiveObfuscator(ObfuscatingMethod.Trump);
             return new ManagedAes(new SaltedCryptoKey(obf.Get, 32, _defaultIv));
         }
+
+        public IManagedAes CreateManagedAes(string key) => new ManagedAes(new SaltedCryptoKey(key, 32, _defaultIv));
+
+        public IManagedAes CreateManagedAesUsingObfuscatedKey() => CreateManagedAes();
     }
 }

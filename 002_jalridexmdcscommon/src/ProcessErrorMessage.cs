@@ -48,7 +48,7 @@ public static class ProcessErrorMessage
             PropertyNamingPolicy = JsonNamingPolicy.CamelCase
         };
 
-        // Property names are camelCase; if serializing gives null the entry is an empty string.
-        return JsonParser<ProcessError>.Serialize(jsonError, options) ?? string.Empty;
+        // Property names are camelCase.
+        return JsonSerializer.Serialize(jsonError, options);
     }
 }

@@ -1,3 +1,4 @@
+using System.Diagnostics.CodeAnalysis;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using Serilog;
@@ -97,6 +98,18 @@ public sealed class FtpDownloadObjectInformation : DownloadObjectInformation
 [Serializable]
 public sealed class GrpcDownloadObjectInformation : DownloadObjectInformation
 {
+    public GrpcDownloadObjectInformation() { }
+
+    [SetsRequiredMembers]
+    public GrpcDownloadObjectInformation(string objectPath, string credentialsMessage, string sourceMessage, long length = 0)
+    {
+        Protocol = DownloadProtocol.Grpc;
+        Length = length;
+        ObjectPath = objectPath;
+        CredentialsMessage = credentialsMessage;
+        SourceMessage = sourceMessage;
+    }
+
     public required string ObjectPath { get; init; }
     public required string CredentialsMessage { get; init; }
     public required string SourceMessage { get; init; }
@@ -119,6 +132,17 @@ public sealed class OracleSdkDownloadObjectInformation : DownloadObjectInformati
 [Serializable]
 public sealed class RestDownloadObjectInformation : DownloadObjectInformation
 {
+    public RestDownloadObjectInformation() { }
+
+    [SetsRequiredMembers]
+    public RestDownloadObjectInformation(Uri downloadEndpoint, long length = 0)
+    {
+        Protocol = DownloadProtocol.Rest;
+        Length = length;
+        DownloadEndpoint = downloadEndpoint;
+        Headers = new Dictionary<string, string>();
+    }
+
     public Uri DownloadEndpoint { get; init; }
     public IDictionary<string, string> Headers { get; init; }
 }

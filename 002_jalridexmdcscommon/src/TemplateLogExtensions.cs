@@ -10,7 +10,7 @@ public sealed class TemplateLog
     /// The data objects are copied into an array once, so the template can be rendered more than
     /// once.
     /// </summary>
-    public TemplateLog(string template, IEnumerable<object> dataObjects)
+    public TemplateLog(string template, params IEnumerable<object> dataObjects)
     {
         Template = template ?? throw new ArgumentNullException(nameof(template));
         DataObjects = dataObjects.ToArray();

@@ -12,7 +12,7 @@ public sealed class ApiKeyLog : AuditLog
         {
             UserId = user.Id,
             UserName = user.UserName,
-            LogAuditLogLevel = result == ApiKeyLogResult.Success ? AuditLogLevel.Information : AuditLogLevel.Error,
+            LogAuditLogLevel = result == ApiKeyLogResult.Success ? AuditLogLevel.Info : AuditLogLevel.Error,
             Category = CategoryType.Settings,
             LogType = GetLogTypeBasedOnAction(action),
             Details = GetDetails(apiKey, action, user, result),

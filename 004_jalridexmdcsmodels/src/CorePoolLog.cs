@@ -12,7 +12,7 @@ public sealed class CorePoolLog : AuditLog
         {
             UserId = user.Id,
             UserName = user.UserName,
-            LogAuditLogLevel = result == CorePoolLogResult.Success ? AuditLogLevel.Information : AuditLogLevel.Error,
+            LogAuditLogLevel = result == CorePoolLogResult.Success ? AuditLogLevel.Info : AuditLogLevel.Error,
             Category = CategoryType.Settings,
             LogType = GetLogTypeBasedOnAction(action),
             Details = GetDetails(corePool, action, user, result),

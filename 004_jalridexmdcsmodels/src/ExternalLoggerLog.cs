@@ -16,7 +16,7 @@ public sealed class ExternalLoggerLog : AuditLog
         {
             UserId = user.Id,
             UserName = user.UserName,
-            LogAuditLogLevel = result == ModifyExternalLoggerLogResult.Success ? AuditLogLevel.Information : AuditLogLevel.Error,
+            LogAuditLogLevel = result == ModifyExternalLoggerLogResult.Success ? AuditLogLevel.Info : AuditLogLevel.Error,
             Category = CategoryType.Settings,
             LogType = GetLogTypeBasedOnAction(logAction),
             Details = GetDetails(externalLoggerServerDetails, isEnabled, logAction, user, result),

@@ -9,6 +9,7 @@ public enum LogType
 {
     FileDiscovered,
     FileScanned,
+    FileDiscoveryFailed,
     ProcessStarted = 100,
     ProcessCompleted,
     ProcessCancelled,
@@ -67,5 +68,6 @@ public enum LogType
     DataRetention = 1100,
     ApiKeyAdd = 1200,
     ApiKeyUpdate,
-    ApiKeyDelete
+    ApiKeyDelete,
+    SsoConfiguration = 1300
 }

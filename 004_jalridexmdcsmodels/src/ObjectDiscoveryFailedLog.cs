@@ -20,7 +20,7 @@ public sealed class ObjectDiscoveryFailedLog : AuditLog
             Category = CategoryType.Processes,
             LogType = LogType.FileDiscoveryFailed,
             LogAuditLogLevel = auditLogLevel,
-            Details = $"Unable to discover object with ID {objectId} with path {objectPath} from storage {storage.GetLogInfo().GetRenderedMessage()} by scan {scan.GetLogInfo().GetRenderedMessage()}{GetRealTimeScanConfigHandlingType(scan, storage)}. Reason: {failedReason}",
+            Details = $"Unable to discover object with ID {objectId} with path {objectPath} from storage {storage.GetLogInfo()} by scan {scan.GetLogInfo()}{GetRealTimeScanConfigHandlingType(scan, storage)}. Reason: {failedReason}",
             TimeStamp = DateTime.UtcNow
         };
 

@@ -27,6 +27,6 @@ public sealed class ObjectScannedLog : AuditLog
     /// </summary>
     private static String GetDetails(File file, Storage storage, Scan scan, AuditLogLevel auditLogLevel) =>
         auditLogLevel != AuditLogLevel.Error
-            ? $"Object {file.GetLogInfo().GetRenderedMessage()} from storage {storage.GetLogInfo().GetRenderedMessage()} was successfully scanned by scan {scan.GetLogInfo().GetRenderedMessage()}."
-            : $"Unable to scan object {file.GetLogInfo().GetRenderedMessage()} from storage {storage.GetLogInfo().GetRenderedMessage()} by scan {scan.GetLogInfo().GetRenderedMessage()}.";
+            ? $"Object {file.GetLogInfo()} from storage {storage.GetLogInfo()} was successfully scanned by scan {scan.GetLogInfo()}."
+            : $"Unable to scan object {file.GetLogInfo()} from storage {storage.GetLogInfo()} by scan {scan.GetLogInfo()}.";
 }

@@ -1,5 +1,5 @@
 using MongoDB.Bson.Serialization.Attributes;
-using jalridex.mdcs.models.CommonData.Enums;
+using jalridex.mdcs.models;
 
 namespace jalridex.mdcs.models;
 

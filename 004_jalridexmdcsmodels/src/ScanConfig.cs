@@ -10,11 +10,13 @@ namespace jalridex.mdcs.models
         {
             NewFilesScanConfig = new NewFilesScanConfig { };
             PostActionsScanConfig = new PostActionsScanConfig();
+            RealTimeScanConfig = new RealTimeScanConfig();
             ScanSchedules = new List<ScanSchedule>();
         }
 
         public NewFilesScanConfig NewFilesScanConfig { get; set; }
         public PostActionsScanConfig PostActionsScanConfig { get; set; }
+        public RealTimeScanConfig RealTimeScanConfig { get; set; }
 
         /// <summary>
         /// Stored as a BSON ObjectId, so a non-null value must be a valid 24-hex-digit id or

@@ -8,5 +8,6 @@ public enum ScanType
     Instant,
     Scheduled,
     NewFiles,
-    ProcessFile
+    ProcessFile,
+    RealTime = NewFiles
 }

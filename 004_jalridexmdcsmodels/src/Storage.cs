@@ -8,7 +8,7 @@ namespace jalridex.mdcs.models;
 /// subclass.
 /// </summary>
 [BsonDiscriminator(RootClass = true)]
-[BsonKnownTypes(typeof(AmazonS3Storage), typeof(S3CompatibleStorage), typeof(OneDriveStorage), typeof(BoxStorage), typeof(AzureFilesStorage), typeof(DellIsilonStorage), typeof(SmbCompatibleStorage), typeof(AzureBlobStorage))]
+[BsonKnownTypes(typeof(AmazonS3Storage), typeof(S3CompatibleStorage), typeof(OneDriveStorage), typeof(BoxStorage), typeof(AzureFilesStorage), typeof(DellIsilonStorage), typeof(SmbCompatibleStorage), typeof(AzureBlobStorage), typeof(AlibabaCloudStorage), typeof(GoogleCloudStorage))]
 public abstract class Storage
 {
     /// <summary>

@@ -30,6 +30,8 @@ namespace jalridex.mdcs.models
 				StorageVendorType.SmbCompatible => CreateStorageWithType<SmbCompatibleStorage>(name, scanConfig, storageId, storageCredentials, storageSource),
 				StorageVendorType.Box => CreateStorageWithType<BoxStorage>(name, scanConfig, storageId, storageCredentials, storageSource),
 				StorageVendorType.AzureBlob => CreateStorageWithType<AzureBlobStorage>(name, scanConfig, storageId, storageCredentials, storageSource),
+				StorageVendorType.AlibabaCloud => CreateStorageWithType<AlibabaCloudStorage>(name, scanConfig, storageId, storageCredentials, storageSource),
+				StorageVendorType.GoogleCloud => CreateStorageWithType<GoogleCloudStorage>(name, scanConfig, storageId, storageCredentials, storageSource),
 				_ => throw new ArgumentOutOfRangeException(nameof(storageVendorType), storageVendorType, null),
 			};
 		}

@@ -6,5 +6,8 @@ public enum StorageProtocolType
     GraphSdk,
     BoxSdk,
     AwsSdk,
-    AzureBlobSdk
+    AzureBlobSdk,
+    AlibabaCloudSdk,
+    GoogleCloudSdk,
+    AzureFilesSdk
 }

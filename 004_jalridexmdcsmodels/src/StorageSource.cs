@@ -6,7 +6,7 @@ namespace jalridex.mdcs.models;
 /// Lists every subtype so the Mongo driver can rebuild the right source class from its stored
 /// discriminator.
 /// </summary>
-[BsonKnownTypes(typeof(AmazonS3Source), typeof(OneDriveSource), typeof(SmbSource), typeof(BoxSource), typeof(AzureBlobSource))]
+[BsonKnownTypes(typeof(AmazonS3Source), typeof(OneDriveSource), typeof(SmbSource), typeof(BoxSource), typeof(AzureBlobSource), typeof(AzureFilesSource), typeof(AlibabaCloudSource), typeof(GoogleCloudSource))]
 public abstract class StorageSource
 {
     /// <summary>

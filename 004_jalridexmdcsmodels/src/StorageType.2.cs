@@ -6,7 +6,7 @@ namespace jalridex.mdcs.models;
 /// RootClass lets the stored type record load back as the right subclass.
 /// </summary>
 [BsonDiscriminator(RootClass = true)]
-[BsonKnownTypes(typeof(AmazonS3StorageType), typeof(AzureFilesStorageType), typeof(BoxStorageType), typeof(DellIsilonStorageType), typeof(OneDriveStorageType), typeof(S3CompatibleStorageType), typeof(SmbCompatibleStorageType), typeof(AzureBlobStorageType))]
+[BsonKnownTypes(typeof(AmazonS3StorageType), typeof(AzureFilesStorageType), typeof(BoxStorageType), typeof(DellIsilonStorageType), typeof(OneDriveStorageType), typeof(S3CompatibleStorageType), typeof(SmbCompatibleStorageType), typeof(AzureBlobStorageType), typeof(AlibabaCloudStorageType), typeof(GoogleCloudStorageType))]
 public abstract class StorageType
 {
     /// <summary>

@@ -16,7 +16,7 @@ namespace jalridex.mdcs.models
     {
         public override string Name { get; set; } = "Azure Files";
         public override StorageCategoryType CategoryType { get; set; } = StorageCategoryType.Cloud;
-        public override StorageProtocolType ProtocolType { get; set; }
+        public override StorageProtocolType ProtocolType { get; set; } = StorageProtocolType.AzureFilesSdk;
         public override StorageVendorType VendorType { get; set; } = StorageVendorType.AzureFiles;
     }
 

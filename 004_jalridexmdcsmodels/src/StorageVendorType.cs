@@ -13,4 +13,6 @@ public enum StorageVendorType
     SmbCompatible,
     S3Compatible,
     AzureBlob,
+    AlibabaCloud,
+    GoogleCloud,
 }

@@ -1,5 +1,6 @@
 using System;
 using Box.V2;
+using Box.V2.Auth;
 using Box.V2.Config;
 using Box.V2.Managers;
 
@@ -35,6 +36,7 @@ namespace jalridex.mdcs.box
         /// client.
         /// </summary>
         public IBoxConfig Config => _boxClient.Config;
+        public IAuthRepository AuthRepository => _boxClient.Auth;
         public BoxUsersManager UsersManager => _boxClient.UsersManager;
         public BoxGroupsManager GroupsManager => _boxClient.GroupsManager;
 

@@ -55,6 +55,27 @@ namespace jalridex.mdcs.box
                 .ConfigureAwait(continueOnCapturedContext: false);
         }
 
+        public Task<IBoxClient> CreateAdminClient(BoxCredentialsMessage storageCredentials,
+            CancellationToken cancellationToken = default)
+        {
+            return CreateAdminClient(new BoxCredentials
+            {
+                ClientId = storageCredentials.ClientId,
+                ClientSecret = storageCredentials.ClientSecret,
+                EnterpriseId = storageCredentials.EnterpriseId,
+                PrivateKey = storageCredentials.PrivateKey,
+                JwtPrivateKeyPassword = storageCredentials.JwtPrivateKeyPassword,
+                JwtPublicKeyId = storageCredentials.JwtPublicKeyId
+            }, cancellationToken);
+        }
+
+        public async Task<IBoxClient> CreateUserClient(BoxCredentialsMessage storageCredentials, string userId,
+            CancellationToken cancellationToken = default)
+        {
+            var adminClient = await CreateAdminClient(storageCredentials, cancellationToken).ConfigureAwait(false);
+            return await CreateUserClient(userId, adminClient, cancellationToken).ConfigureAwait(false);
+        }
+
         /// <summary>
         /// A new AES instance is made per call and the value is read as Base64 ciphertext decoded
         /// to UTF-8 text.

@@ -47,7 +47,8 @@ namespace jalridex.mdcs.box
             // Box API as given.
             _userClient = userClient ?? throw new ArgumentNullException(nameof(userClient));
             _folderId = folderId ?? throw new ArgumentNullException(nameof(folderId));
-            _fields = fields ?? throw new ArgumentNullException(nameof(fields));
+            // Null fields (the default of IBoxItemsRequests.GetFolderItems) asks for the default fields.
+            _fields = fields;
             _limit = limit;
             _offset = offset;
         }

@@ -1,3 +1,4 @@
+using Box.V2.Auth;
 using Box.V2.Config;
 using Box.V2.Managers;
 
@@ -6,6 +7,10 @@ namespace jalridex.mdcs.box;
 public interface IBoxClient
 {
     IBoxConfig Config { get; }
+    /// <summary>
+    /// Holds the session whose access token a download link carries.
+    /// </summary>
+    IAuthRepository AuthRepository { get; }
     /// <summary>
     /// The user retrievers reach the API only through this manager.
     /// </summary>

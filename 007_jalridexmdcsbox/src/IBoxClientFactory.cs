@@ -12,4 +12,9 @@ public interface IBoxClientFactory
     /// Builds a client acting as the given user, derived from an admin client.
     /// </summary>
     Task<IBoxClient> CreateUserClient(string userId, IBoxClient adminClient, CancellationToken cancellationToken = default);
+    /// <summary>
+    /// The same, from the credentials a storage message carries (encrypted as stored).
+    /// </summary>
+    Task<IBoxClient> CreateAdminClient(BoxCredentialsMessage storageCredentials, CancellationToken cancellationToken = default);
+    Task<IBoxClient> CreateUserClient(BoxCredentialsMessage storageCredentials, string userId, CancellationToken cancellationToken = default);
 }

@@ -8,7 +8,7 @@ public interface IBoxUsersRequests
     /// An exact match on the current user's name or login returns only that user.
     /// </summary>
     Task<IEnumerable<BoxUser>> RetrieveFilteredBoxUsers(IBoxClient boxClient,
-        string? userNameFilter = null, uint limit = 100, CancellationToken cancellation = default);
+        string? userNameFilter = null, uint maxUsers = 100, CancellationToken cancellation = default);
 
     Task<IEnumerable<BoxUser>> GetFilteredEnterpriseUsers(
         IBoxClient boxClient, string filter, uint limit = 100, CancellationToken cancellation = default);

@@ -207,6 +207,7 @@ internal abstract class CacheBaseService
          case ExpirationType.None:
             break;
          case ExpirationType.Absolute:
+         case ExpirationType.Sliding:
             await SetCacheItemExpiration(key, cacheOptions.ExpirationTimeSpan, cancellationToken);
             break;
          default:
@@ -225,6 +226,7 @@ internal abstract class CacheBaseService
          case ExpirationType.None:
             break;
          case ExpirationType.Absolute:
+         case ExpirationType.Sliding:
             await SetHashCacheItemExpiration(key, name, cacheOptions.ExpirationTimeSpan, cancellationToken);
             break;
          default:

@@ -1,4 +1,4 @@
-using jalridex.mdss.caching.Interfaces;
+using jalridex.mdss.caching;
 using StackExchange.Redis;
 
 namespace jalridex.mdss.caching;

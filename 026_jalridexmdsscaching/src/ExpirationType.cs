@@ -6,5 +6,18 @@ namespace jalridex.mdss.caching;
 public enum ExpirationType
 {
     None = 0,
-    Absolute = 1
+    Absolute = 1,
+    /// <summary>
+    /// Set like Absolute on write; the Get...SlideExpiration reads re-apply the span.
+    /// </summary>
+    Sliding = 2,
+    Slide = Sliding,
+    NoExpiration = None,
+    NoExpiry = None,
+    AbsoluteExpiration = Absolute,
+    AbsoluteTimer = Absolute,
+    Relative = Absolute,
+    Time = Absolute,
+    LastSet = Absolute,
+    PerItem = Absolute
 }

@@ -12,7 +12,7 @@ public sealed class ApiKeyLog : LogMessageDto
 		{
 			UserId = user.Id,
 			UserName = user.UserName,
-			LogAuditLogLevel = result == ApiKeyLogResult.Success ? AuditLogLevel.LogLevelInformation : AuditLogLevel.LogLevelError,
+			LogAuditLogLevel = result == ApiKeyLogResult.Success ? AuditLogLevel.Info : AuditLogLevel.Error,
 			Category = CategoryType.Settings,
 			LogType = GetLogTypeBasedOnAction(action),
 			TimeStamp = DateTime.UtcNow,

@@ -21,10 +21,10 @@ public sealed class CertificateLog : LogMessageDto
 	}
 	private static LogTemplate GetTemplateAndDetails(CertificateLogType logType, CertificateLogAction action, UserDto user)
 	{
-		// HttpsToggle is the only log type handled; any other throws NotImplementedException.
+		// SslCertificate is the only log type handled; any other throws NotImplementedException.
 		return logType switch
 		{
-			CertificateLogType.HttpsToggle => new LogTemplate()
+			CertificateLogType.SslCertificate => new LogTemplate()
 			{
 				Template = "HTTPS was {ActionMessage} by {User}.",
 				Tokens = [GetAction(action), user.GetNiceName()]

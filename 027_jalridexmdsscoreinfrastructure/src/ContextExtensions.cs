@@ -1,5 +1,4 @@
-using jalridex.mdss.core.application.Contracts;
-using jalridex.mdss.core.domain.Models;
+using jalridex.mdss.core.infrastructure;
 
 namespace jalridex.mdss.core.infrastructure
 {

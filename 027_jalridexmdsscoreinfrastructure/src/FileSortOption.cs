@@ -11,5 +11,6 @@ public enum FileSortOption
     Result,
     ScanAllResultI,
     ScanResultICount,
-    VulnerabilityCount
+    VulnerabilityCount,
+    SandboxVerdict
 }

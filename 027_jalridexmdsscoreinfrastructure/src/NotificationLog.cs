@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using jalridex.mdcs.common;
-using jalridex.mdss.core.prims;
+using jalridex.mdss.core.infrastructure;
 
 namespace jalridex.mdss.core.infrastructure {
     public sealed class NotificationLog : LogMessageDto {

@@ -1,6 +1,6 @@
 using System;
 using jalridex.mdcs.common;
-using jalridex.mdss.core.prims;
+using jalridex.mdss.core.infrastructure;
 
 namespace jalridex.mdss.core.infrastructure {
     /// <summary>

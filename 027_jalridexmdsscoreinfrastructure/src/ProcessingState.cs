@@ -16,4 +16,5 @@ public enum ProcessingState
     /// Available is 3 and FailedRemediation 4; InProgress 0 is the default.
     /// </summary>
     FailedRemediation,
+    Pending,
 }

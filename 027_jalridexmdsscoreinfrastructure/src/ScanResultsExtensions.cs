@@ -1,3 +1,5 @@
+using jalridex.mdcs.common;
+
 namespace jalridex.mdss.core.infrastructure;
 
 public static class ScanResultsExtensions
@@ -8,7 +10,7 @@ public static class ScanResultsExtensions
     /// </summary>
     public static int GetNumberOfInfectedEngines(this ScanResults scanResults)
     {
-        return scanResults.ScanDetails?.Count(scanDetail => scanDetail.ScanResultI == ScanResultI.Infected && !string.IsNullOrWhiteSpace(scanDetail.ThreatFound)) ?? 0;
+        return scanResults.ScanDetails?.Count(scanDetail => scanDetail.ScanResultI == (int)ScanInstanceResultI.Infected && !string.IsNullOrWhiteSpace(scanDetail.ThreatFound)) ?? 0;
     }
 
     public static Dictionary<string, string> GetAvNameAndThreatFound(this ScanResults scanResults)

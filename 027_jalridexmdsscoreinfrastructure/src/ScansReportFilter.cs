@@ -133,8 +133,8 @@ public sealed class ScansReportSortDefinition
 	{
 		// The default used when no custom order is supplied is newest scans first, by start time.
 		CustomSortOrder = customSortOrder ?? new CustomScanSortDto(
-			new(ScanSortOptionDto.StartTime),
-			new(SortingOrderDto.Descending));
+			[ScanSortOptionDto.StartTime],
+			[SortingOrderDto.Descending]);
 	}
 
 	/// <summary>

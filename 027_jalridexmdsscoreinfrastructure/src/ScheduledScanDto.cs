@@ -23,3 +23,9 @@ public sealed class ScheduledScanDto
     public string? AdditionalProperties { get; set; }
     public string? TenantId { get; set; }
 }
+
+public static class ScheduledScanDtoExtensions
+{
+    public static TemplateLog GetScanScheduleLogInfo(this ScheduledScanDto scheduledScan) =>
+        new("(name: {scanScheduleName}, id: {scanScheduleId})", [scheduledScan.Name, scheduledScan.Id]);
+}

@@ -51,6 +51,8 @@ public enum AuditLogLevel
     Info,
     Warn,
     Error,
+    Information = Info,
+    Warning = Warn,
 }
 
 public enum AuthTokenType

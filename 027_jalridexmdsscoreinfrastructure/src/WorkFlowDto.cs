@@ -1,5 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using System.Diagnostics.CodeAnalysis;
+using jalridex.mdcs.common;
 
 namespace jalridex.mdss.core.infrastructure
 {
@@ -56,5 +57,13 @@ namespace jalridex.mdss.core.infrastructure
             current.ScanPool?.HideSensitiveData();
             current.FailOverScanPool?.HideSensitiveData();
         }
+
+        /// <summary>
+        /// Without an Id only the name is logged; whitespace counts as missing.
+        /// </summary>
+        public static TemplateLog GetWorkflowLogInfo(this WorkflowDto workflow) =>
+            string.IsNullOrWhiteSpace(workflow.Id)
+                ? new TemplateLog("Workflow (Name: {WorkflowName}) ", [workflow.Name])
+                : new TemplateLog("Workflow (Id: {WorkflowId}; Name: {WorkflowName}) ", [workflow.Id, workflow.Name]);
     }
 }

@@ -14,7 +14,7 @@ public sealed class CustomFileSort : ICustomSort<File, FileSortOption>
     public IEnumerable<FileSortOption> SortBy { get; }
     public IEnumerable<SortingOrder> SortOrder { get; }
 
-    IOrderedQueryable<File> ICustomSort<File, FileSortOption>.GetSortDefinition(IQueryable<File> filter)
+    public IOrderedQueryable<File> GetSortDefinition(IQueryable<File> filter)
     {
         // A null SortBy gives the same default ordering as an empty one.
         if (SortBy is null)

@@ -13,10 +13,6 @@ public class DailyScanStats : IAuditable, IMultiTenant
 {
     // Basic fields
     public required string Id { get; init; }
-    /// <summary>
-    /// Date is part of the unique key together with TenantId and ScanId, so a second row for the
-    /// same day, tenant and scan is rejected.
-    /// </summary>
     public required DateTime Date { get; init; }
 
     public long? ProcessingStateCanceledCount { get; init; }
@@ -51,9 +47,6 @@ public class DailyScanStats : IAuditable, IMultiTenant
 
     // Tenant scoped properties
     public string TenantId { get; init; } = null!;
-    /// <summary>
-    /// ScanId is part of the unique key, so it has to be set before the row is saved.
-    /// </summary>
     public string ScanId { get; init; } = null!;
 
     public long? ScannedFilesCount { get; set; }
@@ -123,65 +116,3 @@ public class DailyScanStats : IAuditable, IMultiTenant
     }
 }
 
-
-[ExcludeFromCodeCoverage(Justification = "Repository related")]
-internal sealed class DailyScanStatsEntityTypeConfiguration : IEntityTypeConfiguration<DailyScanStats>
-{
-    public void Configure(EntityTypeBuilder<DailyScanStats> builder)
-    {
-        builder.ToTable("daily_scan_stats");
-
-        // Primary Key
-        builder.HasKey(f => f.Id);
-
-        // Unique Indexes
-        builder.HasIndex(f => new {f.Date, f.TenantId, f.ScanId})
-                .IsUnique();
-
-        // Properties configuration
-        builder.Property(f => f.Id);
-        builder.Property(f => f.Date).IsRequired();
-        builder.Property(f => f.ScannedFilesCount);
-        builder.Property(f => f.TotalFilesCount);
-        builder.Property(f => f.TotalFilesSize);
-        builder.Property(f => f.ProcessingStateCanceledCount);
-        builder.Property(f => f.ProcessingStateCanceledSize);
-        builder.Property(f => f.ProcessingStateInProgressFilesCount);
-        builder.Property(f => f.ProcessingStateInProgressFilesSize);
-        builder.Property(f => f.ProcessingStateFailedCount);
-        builder.Property(f => f.ProcessingStateFailedSize);
-        builder.Property(f => f.ScanResultProcessInfoAllowedFilesCount);
-        builder.Property(f => f.ScanResultProcessInfoAllowedFilesSize);
-        builder.Property(f => f.ScanResultProcessInfoBlockedFilesCount);
-        builder.Property(f => f.ScanResultProcessInfoBlockedFilesSize);
-        builder.Property(f => f.ScanResultProcessInfoProcessedFilesCount);
-        builder.Property(f => f.ScanResultProcessInfoProcessedFilesSize);
-        builder.Property(f => f.ScanResultProcessInfoInfectedFilesCount);
-        builder.Property(f => f.ScanResultProcessInfoFilesWithVulnerabilitiesCount);
-        builder.Property(f => f.ScanResultProcessInfoFilesWithSensitiveDataCount);
-        builder.Property(f => f.ScanResultFileScanInfoFilesBlockedBySandboxCount);
-        builder.Property(f => f.DocumentsFilesCount);
-        builder.Property(f => f.DocumentsEncryptedFilesCount);
-        builder.Property(f => f.DiskImageFilesCount);
-        builder.Property(f => f.AudioVideoFilesCount);
-        builder.Property(f => f.OpenSSlEncryptedFilesCount);
-        builder.Property(f => f.ArchivesFilesCount);
-        builder.Property(f => f.ApplicationFilesCount);
-        builder.Property(f => f.PdfFilesCount);
-        builder.Property(f => f.TextFilesCount);
-        builder.Property(f => f.MailFilesCount);
-        builder.Property(f => f.OtherFilesCount);
-        builder.Property(f => f.ExecutablesFilesCount);
-        builder.Property(f => f.GraphicalFilesCount);
-        builder.Property(f => f.SkippedFilesScanCount);
-        builder.Property(f => f.FailedRemediationFilesCount);
-        builder.Property(f => f.SanitizedFilesCount);
-        builder.Property(f => f.RemediatedFilesCount);
-        builder.Property(f => f.FailedSanitizedFilesCount);
-        builder.Property(f => f.TenantId);
-        builder.Property(f => f.ScanId);
-        // The audit timestamps are required in the table even though the properties are nullable.
-        builder.Property(f => f.CreatedAt).IsRequired();
-        builder.Property(f => f.LastUpdated).IsRequired();
-    }
-}

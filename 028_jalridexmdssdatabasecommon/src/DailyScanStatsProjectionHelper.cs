@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using jalridex.mdcs.common;
-using jalridex.mdss.database.common.Model;
+using jalridex.mdss.database.common;
 
 namespace jalridex.mdss.database.common;
 

@@ -7,8 +7,8 @@ using jalridex.mdcs.common;
 using Serilog;
 using Serilog.Events;
 using System.Linq.Expressions;
-using jalridex.mdss.common.Enumerations;
-using File = jalridex.mdss.database.common.Models.Files.File;
+using jalridex.mdss.core.infrastructure;
+using File = jalridex.mdss.database.common.File;
 
 namespace jalridex.mdss.database.common;
 

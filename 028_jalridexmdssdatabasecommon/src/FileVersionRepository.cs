@@ -1,8 +1,8 @@
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using jalridex.mdcs.common;
-using jalridex.mdss.database.common.Models;
-using jalridex.mdss.database.common.Models.Objects;
+using jalridex.mdss.database.common;
+using jalridex.mdss.core.infrastructure;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq.Expressions;
 

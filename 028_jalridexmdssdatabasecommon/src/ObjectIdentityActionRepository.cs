@@ -2,7 +2,7 @@ using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using Npgsql;
 using jalridex.mdcs.common;
-using jalridex.mdss.database.common.Models.Objects;
+using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
 using Serilog;
 using System.Diagnostics;

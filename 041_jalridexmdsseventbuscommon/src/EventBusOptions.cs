@@ -11,7 +11,7 @@ public sealed class EventBusOptions
     private static readonly TimeSpan RpcShortTimeout = TimeSpan.FromSeconds(90);
 
     public EventBusOptions(string queueName, string exchange, string exchangeType, string routingKey,
-        QueueOptions queueOptions, TimeSpan? rpcTimeout = null)
+        QueueOptions? queueOptions = null, TimeSpan? rpcTimeout = null)
     {
         RoutingKey = routingKey ?? throw new ArgumentNullException(nameof(routingKey));
         QueueName = queueName ?? throw new ArgumentNullException(nameof(queueName));
@@ -19,7 +19,7 @@ public sealed class EventBusOptions
         ExchangeType = exchangeType ?? throw new ArgumentNullException(nameof(exchangeType));
         // Without a timeout, requests use the short 90-second default.
         RpcTimeout = rpcTimeout ?? RpcShortTimeout;
-        QueueOptions = queueOptions;
+        QueueOptions = queueOptions ?? new QueueOptions();
     }
 
     internal string RoutingKey { get; }
@@ -39,8 +39,7 @@ public sealed class EventBusOptions
             exchange: exchange,
             exchangeType: "fanout",
             routingKey: string.Empty,
-            queueOptions: new QueueOptions(durable: false, exclusive: false, autoDelete: false, singleConsumer: false,
-                priority: null)
+            queueOptions: new QueueOptions(durable: false, exclusive: false, autoDelete: false)
         );
     }
 

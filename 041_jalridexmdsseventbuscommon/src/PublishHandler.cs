@@ -54,7 +54,7 @@ public sealed class PublishHandler : IAsyncDisposable
         // so that we know that there's at least one queue waiting for our message
         if (!_channelConfigurationHelper.IsQueueInitialized(options.QueueName))
         {
-            await _channelConfigurationHelper.DeclareExchangeAndQueues(options, cancellationToken: cancellationToken);
+            await _channelConfigurationHelper.DeclareExchangeAndQueues(options, bindQueue: true, cancellationToken: cancellationToken);
             _channelConfigurationHelper.SetQueueInitialized(options.QueueName, true);
         }
 
@@ -134,7 +134,7 @@ public sealed class PublishHandler : IAsyncDisposable
                     if (context is RabbitMqContext rabbitMqContext)
                     {
                         await _channelConfigurationHelper.DeclareExchangeAndQueues(
-                            rabbitMqContext.EventBusOptions);
+                            rabbitMqContext.EventBusOptions, bindQueue: true);
                     }
                 }
 

@@ -71,7 +71,7 @@ public sealed class PublishRpcHandler : IAsyncDisposable
         // both get past this check and declare twice.
         if (!_queueHelper.IsQueueInitialized(options.QueueName))
         {
-            await _queueHelper.DeclareExchangeAndQueues(options, autoDelete: false, cancellationToken);
+            await _queueHelper.DeclareExchangeAndQueues(options, bindQueue: true, cancellationToken: cancellationToken);
             _queueHelper.SetQueueInitialized(options.QueueName, isInitialized: true);
         }
 
@@ -179,7 +179,7 @@ public sealed class PublishRpcHandler : IAsyncDisposable
 
         try
         {
-            ReadOnlyMemory<byte> body = message.GetBodyFromMessage();
+            ReadOnlyMemory<byte> body = EventBus.GetBodyFromMessage(message);
 
             // For matching queue names, the routing key is used as is. For all other names, the
             // priority is appended, for example "orders" with High becomes "orders_High".
@@ -227,7 +227,7 @@ public sealed class PublishRpcHandler : IAsyncDisposable
             // The task has already completed here, so this await does not block. The result is
             // always the byte array set in Consumer_ReceivedAsync.
             ReadOnlySpan<byte> responseBytes = (byte[])await tcs.Task;
-            return responseBytes.GetMessageFromBody<TResponse>();
+            return EventBus.GetMessageFromBody<TResponse>(responseBytes);
         }
 
         if (cancellationToken.IsCancellationRequested)

@@ -3,13 +3,14 @@ using System.Collections.Generic;
 namespace jalridex.mdss.eventbus.common;
 
 /// <summary>
-/// The defaults give a durable, shared, persistent queue whose deliveries are auto-acknowledged.
+/// The defaults give a durable, shared, persistent queue whose deliveries are acknowledged after
+/// the callback (the subscribers always ack, requeue or discard, which an auto-ack delivery does not allow).
 /// </summary>
 public class QueueOptions(
     bool durable = true,
     bool exclusive = false,
     bool autoDelete = false,
-    bool autoAcknowledge = true,
+    bool autoAcknowledge = false,
    IDictionary<string, object>? arguments = null)
 {
     internal bool AutoAcknowledge { get; } = autoAcknowledge;

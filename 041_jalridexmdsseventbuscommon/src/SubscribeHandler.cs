@@ -78,10 +78,10 @@ public sealed class SubscribeHandler : IAsyncDisposable
     {
         cancellationToken.ThrowIfCancellationRequested();
         
-        // Exchange, queues and dead-letter queue are declared only the first time a queue name is
+        // Exchange and queues are declared and bound only the first time a queue name is
         // seen by the configuration helper.
         if (!_channelConfigurationHelper.IsQueueInitialized(options.QueueName)) {
-            await _channelConfigurationHelper.DeclareExchangeAndQueues(options, declareDeadLetter: true, cancellationToken);
+            await _channelConfigurationHelper.DeclareExchangeAndQueues(options, bindQueue: true, cancellationToken);
             _channelConfigurationHelper.SetQueueInitialized(options.QueueName, true);
         }
         
@@ -232,8 +232,8 @@ public sealed class SubscribeHandler : IAsyncDisposable
             await ConsumerScalingHelper.CancelAndRecreateConsumers(
                 _consumerRegistry,
                 GetChannelFromPriority,
-                logPrefix: "",
-                newCount: newPrefetchCount,
+                consumerKindLabel: "",
+                newPrefetchCount: newPrefetchCount,
                 ct);
         }
         finally
@@ -265,7 +265,7 @@ public sealed class SubscribeHandler : IAsyncDisposable
                 _consumerRegistry,
                 priority => newPriorityToConsumers[priority],
                 GetChannelFromPriority,
-                logPrefix: "",
+                consumerKindLabel: "",
                 cancellationToken);
         }
         finally

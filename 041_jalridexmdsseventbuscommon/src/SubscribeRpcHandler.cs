@@ -77,7 +77,7 @@ public sealed class SubscribeRpcHandler : IAsyncDisposable
         cancellationToken.ThrowIfCancellationRequested();
         
         if (!_channelConfigurationHelper.IsQueueInitialized(options.QueueName)) {
-            await _channelConfigurationHelper.DeclareExchangeAndQueues(options, declareDeadLetter: true, cancellationToken);
+            await _channelConfigurationHelper.DeclareExchangeAndQueues(options, bindQueue: true, cancellationToken);
             _channelConfigurationHelper.SetQueueInitialized(options.QueueName, true);
         }
         
@@ -246,7 +246,7 @@ public sealed class SubscribeRpcHandler : IAsyncDisposable
                 _rpcConsumerRegistry,
                 priority => GetBaseConsumersForPriority(priority) * newRpcMultiplier,
                 GetChannelFromPriority,
-                logPrefix: "RPC",
+                consumerKindLabel: "RPC",
                 cancellationToken);
         }
         finally

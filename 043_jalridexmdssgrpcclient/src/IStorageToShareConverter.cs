@@ -1,5 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
-using Share = jalridex.mdss.common.Share;
+using Share = jalridex.mdss.grpc.client.Share;
 
 namespace jalridex.mdss.grpc.client;
 

@@ -1,5 +1,5 @@
 using System;
-using jalridex.mdcs.common.mdss;
+using jalridex.mdcs.common;
 
 namespace jalridex.mdss.grpc.client;
 

@@ -12,7 +12,6 @@ using OpenTelemetry.Trace;
 using Serilog;
 using System.Runtime.ExceptionServices;
 using Npgsql;
-using RabbitMQ.Client.OpenTelemetry;
 using StackExchange.Redis;
 
 namespace jalridex.mdss.optel;

@@ -49,7 +49,7 @@ public class ReEncryptionSagaRepository : IReEncryptionSagaRepository
     {
         // True if any saga has status InProgress; newer rotations can be refused while this holds,
         // whatever its start time.
-        return await _infrastructureDbContext.ReEncryptionSagas.AnyAsync(s => s.Status == SagaStatus.InProgress, cancellationToken);
+        return await _infrastructureDbContext.ReEncryptionSagas.AnyAsync(s => s.Status == ReEncryptionSagaStatus.InProgress, cancellationToken);
     }
 
     public async Task<List<ReEncryptionSaga>> GetStuckSagas(DateTime cutoffTime, CancellationToken cancellationToken = default)
@@ -58,7 +58,7 @@ public class ReEncryptionSagaRepository : IReEncryptionSagaRepository
         // cutoff; finished or failed sagas never appear. The cutoff is compared to StartTime as
         // given, so caller and stored times must share one clock kind.
         return await _infrastructureDbContext.ReEncryptionSagas
-            .Where(saga => saga.Status == SagaStatus.InProgress && saga.StartTime < cutoffTime)
+            .Where(saga => saga.Status == ReEncryptionSagaStatus.InProgress && saga.StartTime < cutoffTime)
             .ToListAsync(cancellationToken);
     }
 }

@@ -1,5 +1,4 @@
-using jalridex.mdss.core.domain.Models.DocumentModel;
-using jalridex.mdss.core.domain.Models;
+using jalridex.mdss.core.infrastructure;
 using System;
 using System.Collections.Generic;
 using System.Linq;

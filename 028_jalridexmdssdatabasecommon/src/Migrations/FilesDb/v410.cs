@@ -10,8 +10,6 @@ using System.Collections.Generic;
 namespace jalridex.mdss.database.common.Migrations.FilesDb
 {
     /// <inheritdoc />
-    [DbContext(typeof(FilesDbContext))]
-    [Migration("20250923115941_v4.1.0")]
     public partial class v410 : Migration
     {
         /// <inheritdoc />

@@ -65,7 +65,7 @@ namespace jalridex.optel
             }
         }
 
-        public void AddEvent(string eventName, params (string Key, object Value)[] attributes)
+        public void AddEvent(string eventName, params (string key, object value)[] attributes)
         {
             ThrowIfDisposed();
 

@@ -1,4 +1,6 @@
-namespace jalridex.mdss.core.infrastructure;
+using jalridex.mdss.core.infrastructure;
+
+namespace jalridex.mdcs.scanning;
 
 public static class CoreEngineRestMapper
 {

@@ -1,0 +1,8 @@
+# Environment for running Security's programs and tests against the local servers: `source .ci/env.sh`.
+_root=$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)
+export POSTGRESQL_URL="${POSTGRESQL_URL:-Host=127.0.0.1;Port=5432;Database=mdss;Username=postgres;Password=postgres}"
+export RABBITMQ_HOST="${RABBITMQ_HOST:-127.0.0.1}"
+export RABBITMQ_URI="${RABBITMQ_URI:-amqp://guest:guest@127.0.0.1:5672/}"
+export REDIS_HOST="${REDIS_HOST:-127.0.0.1}"
+export MONGO_URL="${MONGO_URL:-127.0.0.1}"
+[ -n "${MDSS_AES_PASSPHRASE:-}" ] || export MDSS_AES_PASSPHRASE="$(cat "$_root/.local/aes-passphrase" 2>/dev/null)"

@@ -1,0 +1,42 @@
+#!/usr/bin/env bash
+# Starts the local servers Security needs (PostgreSQL, RabbitMQ, Redis) on loopback, installing them when missing.
+# Idempotent: what already runs is left alone. Used by CI, the tests and the README's start commands.
+set -euo pipefail
+here=$(cd "$(dirname "$0")/.." && pwd)
+
+need=()
+command -v pg_ctlcluster >/dev/null || need+=(postgresql)
+command -v redis-server >/dev/null || need+=(redis-server)
+command -v rabbitmq-server >/dev/null || need+=(rabbitmq-server)
+if [ ${#need[@]} -gt 0 ]; then
+  apt-get update -qq >/dev/null
+  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
+fi
+
+# PostgreSQL 15: user postgres / password postgres, database mdss
+ver=$(ls /usr/lib/postgresql | sort -n | tail -1)
+pg_lsclusters -h | grep -q "^$ver main" || pg_createcluster "$ver" main >/dev/null
+pg_lsclusters -h | awk -v v="$ver" '$1==v && $2=="main" {print $4}' | grep -q online || pg_ctlcluster "$ver" main start
+for i in $(seq 30); do pg_isready -h 127.0.0.1 -q && break; sleep 1; done
+su postgres -c "psql -qc \"ALTER USER postgres PASSWORD 'postgres'\"" >/dev/null
+su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname='mdss'\"" | grep -q 1 || su postgres -c "createdb mdss"
+
+# Redis
+redis-cli -h 127.0.0.1 ping >/dev/null 2>&1 || redis-server --bind 127.0.0.1 --daemonize yes >/dev/null
+
+# RabbitMQ (guest/guest on loopback)
+if ! rabbitmq-diagnostics -q ping >/dev/null 2>&1; then
+  rabbitmq-server -detached >/dev/null 2>&1 || true
+  for i in $(seq 60); do rabbitmq-diagnostics -q ping >/dev/null 2>&1 && break; sleep 2; done
+fi
+
+# The AES pass-phrase (see README): a random value once per machine, kept in an ignored local file.
+mkdir -p "$here/.local"
+[ -s "$here/.local/aes-passphrase" ] || head -c 32 /dev/urandom | base64 > "$here/.local/aes-passphrase"
+# MongoDB stand-in (stubs/MongoServer), in memory, on 127.0.0.1:27017
+if ! (exec 3<>/dev/tcp/127.0.0.1/27017) 2>/dev/null; then
+  dotnet build -v q -nologo "$here/stubs/MongoServer/MongoServer.csproj" -o "$here/.local/mongoserver" >/dev/null
+  nohup dotnet "$here/.local/mongoserver/MongoServer.dll" 27017 >"$here/.local/mongoserver.log" 2>&1 &
+  for i in $(seq 30); do (exec 3<>/dev/tcp/127.0.0.1/27017) 2>/dev/null && break; sleep 1; done
+fi
+echo "servers up"

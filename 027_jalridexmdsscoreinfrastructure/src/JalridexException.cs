@@ -1,0 +1,3 @@
+namespace jalridex.mdss.core.infrastructure;
+
+public class JalridexException(string message) : Exception(message);

@@ -1,0 +1,88 @@
+using jalridex.mdcs.common;
+using jalridex.mdss.eventbus.common;
+using Xunit;
+
+namespace jalridex.mdss.eventbus.common.Tests;
+
+/// <summary>
+/// Runs against the local RabbitMQ (RABBITMQ_URI, else amqp://localhost:5672). The bus is never
+/// disposed: closing its connection ends the process by design.
+/// </summary>
+public class EventBusTests
+{
+    private static readonly EventBusFactory Factory = new();
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
+
+    public class TextEvent : EventBusInternalMessage
+    {
+        public string Text { get; set; } = "";
+    }
+
+    public class TextResponse : RpcResponse
+    {
+        public string Text { get; set; } = "";
+    }
+
+    private static Task<EventBus> Bus() => Factory.CreateEventBus(new EventBusConfig());
+
+    private static EventBusOptions NewDirectOptions(out string queue)
+    {
+        var name = "test_" + Guid.NewGuid().ToString("N");
+        queue = name + "_queue";
+        var expires = new Dictionary<string, object> { ["x-expires"] = 60_000 };
+        return new EventBusOptions(queue, name, "direct", name, new QueueOptions(durable: false, arguments: expires));
+    }
+
+    [Fact]
+    public async Task PublishedEvent_WaitsInItsPriorityQueue_UntilSubscribed()
+    {
+        var bus = await Bus();
+        var options = NewDirectOptions(out var queue);
+
+        await bus.Publish(new TextEvent { TenantId = "t", Text = "hello", MessagePriority = MessagePriority.High }, options);
+        await Task.Delay(500);
+
+        Assert.Equal(1, await bus.GetNumberOfMessagesInQueue(queue, MessagePriority.High));
+        Assert.Equal(0, await bus.GetNumberOfMessagesInQueue(queue, MessagePriority.Low));
+
+        var received = new TaskCompletionSource<string>();
+        await bus.Subscribe<TextEvent>(options, (e, _) => { received.TrySetResult(e.Text); return Task.CompletedTask; });
+        Assert.Equal("hello", await received.Task.WaitAsync(Wait));
+    }
+
+    [Fact]
+    public async Task RpcRequest_GetsTheSubscribersResponse()
+    {
+        var bus = await Bus();
+        var options = NewDirectOptions(out _);
+        await bus.SubscribeRpc<TextEvent, TextResponse>(options,
+            (e, _) => Task.FromResult(new TextResponse { Result = RpcResponse.ResultType.Success, Text = e.Text + "!" }));
+
+        var response = await bus.PublishRpc<TextEvent, TextResponse>(
+            new TextEvent { TenantId = "t", Text = "ping", MessagePriority = MessagePriority.Medium }, options);
+
+        Assert.Equal(RpcResponse.ResultType.Success, response.Result);
+        Assert.Equal("ping!", response.Text);
+    }
+
+    [Fact]
+    public async Task RequeueException_HasTheEventDeliveredAgain()
+    {
+        var bus = await Bus();
+        var options = NewDirectOptions(out _);
+        var calls = 0;
+        var secondDelivery = new TaskCompletionSource();
+        await bus.Subscribe<TextEvent>(options, (_, _) =>
+        {
+            if (Interlocked.Increment(ref calls) == 1)
+                throw new RequeueException("not yet", new TimeoutException());
+            secondDelivery.TrySetResult();
+            return Task.CompletedTask;
+        });
+
+        await bus.Publish(new TextEvent { TenantId = "t", Text = "retry", MessagePriority = MessagePriority.Low }, options);
+
+        await secondDelivery.Task.WaitAsync(Wait);
+        Assert.Equal(2, calls);
+    }
+}
