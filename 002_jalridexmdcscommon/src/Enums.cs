@@ -33,7 +33,9 @@ public enum ProcessErrorType
 public enum SortingOrder
 {
     Ascending,
-    Descending
+    Descending,
+    Asc = Ascending,
+    Desc = Descending
 }
 
 // These must be in alignment with MdCore

@@ -80,6 +80,12 @@ public sealed class AzureBlobClientFactory : IAzureBlobClientFactory
         return blobContainerClient.GetBlobClient(blobName);
     }
 
+    public BlobContainerClient GetBlobContainerClient(AzureBlobCredentialsMessage azureBlobCredentials, string containerName) =>
+        GetBlobContainerClient(azureBlobCredentials.ToAzureBlobCredentials(), containerName);
+
+    public BlobClient GetBlobClient(AzureBlobCredentialsMessage azureBlobCredentials, string? containerName, string blobName) =>
+        GetBlobClient(azureBlobCredentials.ToAzureBlobCredentials(), containerName, blobName);
+
     /// <summary>
     /// Creates and configures a BlockBlobClient instance.
     /// </summary>

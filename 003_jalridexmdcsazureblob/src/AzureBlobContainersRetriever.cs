@@ -27,7 +27,7 @@ public sealed class AzureBlobContainersRetriever : IStorageLocationsRetriever
     {
         try
         {
-            IList<BlobContainerItem> containerItems = await _azureBlobRequestsFactory.CreateContainerRequest()
+            IEnumerable<BlobContainerItem> containerItems = await _azureBlobRequestsFactory.CreateContainerRequest()
                 .ListContainers(_azureBlobStorage.StorageCredentials, filter, cancellationToken)
                 .ConfigureAwait(false);
 
@@ -54,7 +54,7 @@ public sealed class AzureBlobContainersRetriever : IStorageLocationsRetriever
 
         try
         {
-            IList<BlobContainerItem> containers = await _azureBlobRequestsFactory.CreateContainerRequest()
+            IEnumerable<BlobContainerItem> containers = await _azureBlobRequestsFactory.CreateContainerRequest()
                 .ListContainers(_azureBlobStorage.StorageCredentials, containerName, cancellationToken)
                 .ConfigureAwait(false);
 

@@ -3,6 +3,8 @@ using Azure.Core;
 using Azure.Storage.Blobs;
 using Azure.Storage.Blobs.Models;
 using Azure.Storage.Blobs.Specialized;
+using jalridex.mdcs.models;
+using BlobType = Azure.Storage.Blobs.Models.BlobType;
 
 namespace jalridex.mdcs.azureblob
 {
@@ -36,6 +38,11 @@ namespace jalridex.mdcs.azureblob
 
         [DataMember]
         public string? StorageAccount { get; set; }
+
+        public AzureBlobCredentials ToAzureBlobCredentials() => new()
+        {
+            TenantId = TenantId, ClientId = ClientId, ClientSecret = ClientSecret, StorageAccount = StorageAccount
+        };
     }
 
     [DataContract]

@@ -71,11 +71,11 @@ public static class BlobItemExtensions
         // unknown value throws.
         return item.Properties.BlobType switch
         {
-            Azure.Storage.Blobs.Models.BlobType.Block => models.BlobType.BlockBlob,
-            Azure.Storage.Blobs.Models.BlobType.Page => models.BlobType.PageBlob,
-            Azure.Storage.Blobs.Models.BlobType.Append => models.BlobType.AppendBlob,
+            Azure.Storage.Blobs.Models.BlobType.Block => models.BlobType.Block,
+            Azure.Storage.Blobs.Models.BlobType.Page => models.BlobType.Page,
+            Azure.Storage.Blobs.Models.BlobType.Append => models.BlobType.Append,
             // by default BlockBlob if BlobType not set
-            null => models.BlobType.BlockBlob,
+            null => models.BlobType.Block,
             _ => throw new ArgumentOutOfRangeException("BlobType")
         };
     }

@@ -42,9 +42,9 @@ public static class BlobPropertiesExtensions
         // Unlike the BlobItem version, this has no null fallback; any value not listed throws.
         return blobProperties.BlobType switch
         {
-            Azure.Storage.Blobs.Models.BlobType.Block => models.BlobType.BlockBlob,
-            Azure.Storage.Blobs.Models.BlobType.Page => models.BlobType.PageBlob,
-            Azure.Storage.Blobs.Models.BlobType.Append => models.BlobType.AppendBlob,
+            Azure.Storage.Blobs.Models.BlobType.Block => models.BlobType.Block,
+            Azure.Storage.Blobs.Models.BlobType.Page => models.BlobType.Page,
+            Azure.Storage.Blobs.Models.BlobType.Append => models.BlobType.Append,
             _ => throw new ArgumentOutOfRangeException("BlobType")
         };
     }

@@ -17,11 +17,11 @@ public sealed class BlobUploadRequestsFactory : IBlobUploadRequestsFactory
         // non-seekable streams fail here.
         return blobUploadParameters.BlobType switch
         {
-            models.BlobType.BlockBlob => blobUploadParameters.Stream.Length <= AzureBlobSettings.UploadBlockBlobInOneOperationLimitInBytes
+            models.BlobType.Block => blobUploadParameters.Stream.Length <= AzureBlobSettings.UploadBlockBlobInOneOperationLimitInBytes
                 ? new OneOperationBlobUploader(azureBlobClientFactory, blobUploadParameters)
                 : new BlockBlobUploader(azureBlobClientFactory, blobUploadParameters),
-            models.BlobType.PageBlob => new PageBlobUploader(azureBlobClientFactory, blobUploadParameters),
-            models.BlobType.AppendBlob => new AppendBlobUploader(azureBlobClientFactory, blobUploadParameters),
+            models.BlobType.Page => new PageBlobUploader(azureBlobClientFactory, blobUploadParameters),
+            models.BlobType.Append => new AppendBlobUploader(azureBlobClientFactory, blobUploadParameters),
             _ => throw new ArgumentOutOfRangeException(nameof(blobUploadParameters.BlobType), blobUploadParameters.BlobType, null),
         };
     }

@@ -2,6 +2,7 @@ using Azure;
 using Azure.Storage.Blobs.Models;
 using jalridex.mdcs.common;
 using jalridex.mdcs.models;
+using BlobType = Azure.Storage.Blobs.Models.BlobType;
 
 namespace jalridex.mdcs.azureblob;
 

@@ -35,6 +35,13 @@ namespace jalridex.mdcs.azureblob
         BlobClient GetBlobClient( AzureBlobCredentials azureBlobCredentials, string containerName, string blobName );
 
         /// <summary>
+        /// The same clients for the credentials as the storage messages carry them (client secret encrypted).
+        /// </summary>
+        BlobContainerClient GetBlobContainerClient( AzureBlobCredentialsMessage azureBlobCredentials, string containerName );
+
+        BlobClient GetBlobClient( AzureBlobCredentialsMessage azureBlobCredentials, string? containerName, string blobName );
+
+        /// <summary>
         /// Creates a new instance of the <see cref="BlockBlobClient"/> class.
         /// </summary>
         /// <param name="azureBlobCredentials">The Azure Blob credentials.</param>

@@ -85,7 +85,7 @@ namespace jalridex.mdss.database.common
                 var sanitized = SanitizeLikePattern(SearchFilter);
                 // ILIKE is PostgreSQL's case-insensitive LIKE; the sanitized text is wrapped in %
                 // so it matches anywhere in the name, e.g. "rep" matches "Q1_Report.pdf".
-                filters.Add(s => EF.Functions.ILike(s.Name, $"%{sanitized}%"));
+                filters.Add(s => EF.Functions.ILike(s.Name, $"%{sanitized}%", "\\"));
             }
         }
 
@@ -97,8 +97,8 @@ namespace jalridex.mdss.database.common
         {
             // Backslash must be doubled first; otherwise the backslashes added for %, _ and [
             // would be escaped again. Example: "a_b" becomes "a\_b", which ILIKE matches only as
-            // the literal text "a_b". PostgreSQL uses backslash as the default LIKE escape, so no
-            // ESCAPE clause is needed.
+            // the literal text "a_b". The query names backslash as the ESCAPE character, because
+            // EF Core's ILike otherwise sends ESCAPE ''.
             return input.Replace("\\", "\\\\")
                         .Replace("%", "\\%")
                         .Replace("_", "\\_")

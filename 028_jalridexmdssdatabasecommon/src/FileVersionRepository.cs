@@ -2,7 +2,7 @@ using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using jalridex.mdcs.common;
 using jalridex.mdss.database.common;
-using jalridex.mdss.core.infrastructure;
+using Microsoft.EntityFrameworkCore.Query;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq.Expressions;
 

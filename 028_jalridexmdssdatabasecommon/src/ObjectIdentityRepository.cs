@@ -2,7 +2,7 @@ using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using Npgsql;
 using jalridex.mdcs.common;
-using jalridex.mdss.core.infrastructure;
+using Microsoft.EntityFrameworkCore.Query;
 using Serilog;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;

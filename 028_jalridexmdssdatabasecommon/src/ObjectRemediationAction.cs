@@ -1,6 +1,9 @@
 using System.Diagnostics.CodeAnalysis;
 using jalridex.mdcs.common;
 
+// Written without nullable annotations: its plain string properties are optional columns.
+#nullable disable
+
 namespace jalridex.mdss.database.common;
 
 /// <summary>

@@ -1,7 +1,7 @@
 namespace jalridex.mdss.discovery;
 
 using eventbus.common;
-using common;
+using jalridex.mdcs.common;
 
 /// <summary>
 /// Event bus operations the discovery service subscribes to and publishes.

@@ -1,4 +1,4 @@
-using jalridex.mdss.common;
+using jalridex.mdcs.common;
 namespace jalridex.mdss.discovery;
 
 /// <summary>

@@ -45,10 +45,14 @@ namespace jalridex.mdss.eventbus
 
         public const string ShutDownRemediationsService = "ShutDownRemediationsServiceEvent";
 
+        public const string FilePostProcessedEvent = "FilePostProcessedEvent";
+        public const string GetTelemetryConfig = "GetTelemetryConfigEvent";
+        public const string LicenseDataApi = "LicenseDataApiEvent";
+
         /// <summary>
         /// A collection initializer fills this map by calling Add, so two constants with equal
-        /// values would throw the first time Events is touched. Every route uses a "direct"
-        /// exchange, which delivers on an exact routing-key match. Several events share one
+        /// values would throw the first time Events is touched. Every route but FilePostProcessedEvent
+        /// (a fanout shared by competing consumers) uses a "direct" exchange, which delivers on an exact routing-key match. Several events share one
         /// exchange and are told apart only by their key, so a key reused on the same exchange
         /// would deliver to both bound queues. Queue names are chosen separately from keys.
         /// </summary>
@@ -81,6 +85,9 @@ namespace jalridex.mdss.eventbus
             },
             { ObjectPostProcessedEvent, new EventBusOptions("object_post_processed_queue", "remediations_notification", "direct", "object_post_processed")},
             { ShutDownRemediationsService, new EventBusOptions("shutdown_queue", "gateway_remediations", "direct", "shutdown_remediations_service")},
+            { FilePostProcessedEvent, EventBusOptions.ForFanoutCompetingConsumer(QueuesManagement.FilePostProcessedQueue, "file_post_processed_exchange") },
+            { GetTelemetryConfig, new EventBusOptions(QueuesManagement.GetTelemetryConfigQueue, "job_dispatcher", "direct", "get_telemetry_config") },
+            { LicenseDataApi, new EventBusOptions(QueuesManagement.LicenceDataApiQueue, "dispatcher_gateway", "direct", "license_data_api") },
         };
 
         /// <summary>
@@ -88,5 +95,15 @@ namespace jalridex.mdss.eventbus
         /// ArgumentNullException. There is no default route.
         /// </summary>
         public static EventBusOptions GetOptions(string key) => Options[key];
+
+        /// <summary>
+        /// Each consumer group gets its own queue on the fanout, so every service instance
+        /// receives every broadcast.
+        /// </summary>
+        public static EventBusOptions GetReconfigureTelemetryFanoutEventOptions(string consumerGroupName) =>
+            EventBusOptions.ForFanoutSubscriber(consumerGroupName, QueuesManagement.ReconfigureTelemetryFanoutExchange, new FanoutSubscriberQueueOptions());
+
+        public static EventBusOptions GetReconfigureEventBusFanoutEventOptions(string consumerGroupName) =>
+            EventBusOptions.ForFanoutSubscriber(consumerGroupName, QueuesManagement.ReconfigureEventBusFanoutExchange, new FanoutSubscriberQueueOptions());
     }
 }

@@ -75,7 +75,13 @@ public class RpcResponse
         /// <summary>
         /// Requested resource was not found
         /// </summary>
-        NotFound
+        NotFound,
+
+        // Other names the services use for the same four results.
+        Ok = Success, OK = Success, SUCCESS = Success, Successful = Success, Succeeded = Success, Succeed = Success, ResultOk = Success,
+        Failed = Error, Failure = Error, Fail = Error, Unsuccessful = Error, ResultFailed = Error,
+        Unhandled = InternalError, InternalServerError = InternalError, ServerError = InternalError,
+        FailedNotFound = NotFound, DataNotFound = NotFound
     }
 
     /// <summary>

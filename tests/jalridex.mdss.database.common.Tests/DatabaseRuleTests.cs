@@ -84,13 +84,13 @@ public sealed class DatabaseRuleTests(DatabaseFixture fx)
             .BuildProjection(scanId, Day);
 
         Assert.Equal(Day, projection.Date);
-        Assert.Equal((2, 120), (projection.TotalFilesCount, projection.TotalFilesSize));
-        Assert.Equal((1, 1), (projection.ScannedFilesCount, projection.SkippedFilesCount));
+        Assert.Equal((2L, 120L), (projection.TotalFilesCount, projection.TotalFilesSize));
+        Assert.Equal((1L, 1L), (projection.ScannedFilesCount, projection.SkippedFilesCount));
         Assert.Equal((1L, 1L, 0L), (projection.ScanFilesDistribution.PdfFilesCount!.Value, projection.ScanFilesDistribution.TextFilesCount!.Value, projection.ScanFilesDistribution.OtherFilesCount!.Value));
-        Assert.Equal((1, 100), (projection.ScanResultProcessInfoBlockedFilesCountProjection, projection.ScanResultProcessInfoBlockedFilesSizeProjection));
-        Assert.Equal((1, 20), (projection.ScanResultProcessInfoAllowedFilesCountProjection, projection.ScanResultProcessInfoAllowedFilesSizeProjection));
-        Assert.Equal((1, 1), (projection.ScanResultProcessInfoInfectedFilesCountProjection, projection.ScanResultFileScanInfoFilesBlockedBySandboxCountProjection));
-        Assert.Equal((1, 5), (projection.ProcessingStateFailedCount, projection.ProcessingStateFailedSize));
+        Assert.Equal((1L, 100L), (projection.ScanResultProcessInfoBlockedFilesCountProjection, projection.ScanResultProcessInfoBlockedFilesSizeProjection));
+        Assert.Equal((1L, 20L), (projection.ScanResultProcessInfoAllowedFilesCountProjection, projection.ScanResultProcessInfoAllowedFilesSizeProjection));
+        Assert.Equal((1L, 1L), (projection.ScanResultProcessInfoInfectedFilesCountProjection, projection.ScanResultFileScanInfoFilesBlockedBySandboxCountProjection));
+        Assert.Equal((1L, 5L), (projection.ProcessingStateFailedCount, projection.ProcessingStateFailedSize));
     }
 
     [Fact]

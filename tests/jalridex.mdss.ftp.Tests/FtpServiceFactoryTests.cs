@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using jalridex.mdss.ftp;
 using Xunit;
 
@@ -19,12 +17,7 @@ public class FtpServiceFactoryTests
     [Fact]
     public async Task ValidateConnection_ReportsFalseWhenNoServerListens()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-
-        var service = new FtpServiceFactory().CreateFtpService("127.0.0.1", closedPort.ToString(), "user", "secret");
+        var service = new FtpServiceFactory().CreateFtpService("127.0.0.1", VsftpdServer.FreePort().ToString(), "user", "secret");
 
         Assert.False(await service.ValidateConnection());
     }
