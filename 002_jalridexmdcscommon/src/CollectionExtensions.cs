@@ -1,4 +1,3 @@
-using System.Linq.Expressions;
 using Newtonsoft.Json;
 
 namespace jalridex.mdcs.common;
@@ -6,8 +5,6 @@ namespace jalridex.mdcs.common;
 public static class CollectionExtensions
 {
     public static bool IsNullOrWhiteSpace(this string? value) => string.IsNullOrWhiteSpace(value);
-
-    public static bool IsNullOrEmpty(this string? value) => string.IsNullOrEmpty(value);
 
     /// <summary>
     /// Runs the action on every item; for a JToken these are its children, for a dictionary its
@@ -75,21 +72,5 @@ public static class CollectionExtensions
 
         var settings = SerializationHelper.DefaultWithTypeNameHandling;
         return JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(source, typeof(T), settings), settings)!;
-    }
-
-    /// <summary>
-    /// Chains two expressions of the form x => x.A(...): the result applies first, then second,
-    /// e.g. two SetProperty call chains become one.
-    /// </summary>
-    public static Expression<Func<T, T>> Combine<T>(this Expression<Func<T, T>> first, Expression<Func<T, T>> second)
-    {
-        var body = new ParameterReplacer(second.Parameters[0], first.Body).Visit(second.Body);
-        return Expression.Lambda<Func<T, T>>(body, first.Parameters);
-    }
-
-    private sealed class ParameterReplacer(ParameterExpression parameter, Expression replacement) : ExpressionVisitor
-    {
-        protected override Expression VisitParameter(ParameterExpression node) =>
-            node == parameter ? replacement : base.VisitParameter(node);
     }
 }

@@ -14,7 +14,10 @@ public enum DownloadProtocol
     Sdk,
     DockerImage,
     RestNoSize,
-    RestNetworkCredentials
+    RestNetworkCredentials,
+    CloudAzure,
+    Cloudflare,
+    Token = RestNetworkCredentials
 }
 
 public enum MessagePriority
@@ -22,12 +25,14 @@ public enum MessagePriority
     Low = 0,
     Medium = 1,
     High = 2,
+    Instant = 3,
 }
 
 public enum ProcessErrorType
 {
     Discovery, 
     Scanning,
+    Internal,
 }
 
 public enum SortingOrder
@@ -80,8 +85,24 @@ public enum ScanInstanceResultI
     BlockedVerdictbyCoo = 42,
     UnknownVerdictbyCoo = 43,
     
+    // The same verdicts as spelled by the remediation service.
+    NoThreat = NoThreatDetected,
+    SuspiciousVerdictBySandbox = SuspiciousVerdictbySandbox,
+    LikelyMaliciousVerdictBySandbox = LikelyMaliciousVerdictbySandbox,
+    MaliciousVerdictBySandbox = MaliciousVerdictbySandbox,
+    BlockedVerdictBySandbox = BlockedVerdictbySandbox,
+    BlockedVerdictByDeepCdr = BlockedVerdictbyDeepCdr,
+    VulnerableVerdictBySBOM = VulnerableVerdictbySbom,
+    NonVulnerableVerdictBySBOM = NonVulnerableVerdictbySbom,
+    BlockedVerdictBySBOM = BlockedVerdictbySbom,
+    BlockedByPostAction = BlockedbyPostAction,
+    AllowedVerdictByCoo = AllowedVerdictbyCoo,
+    BlockedVerdictByCoo = BlockedVerdictbyCoo,
+    UnknownVerdictByCoo = UnknownVerdictbyCoo,
+
     InProgress = 255,
     //> 1000 MdSvc-only:
+    Error = 1000,                                   // Unable to scan
     SkipProcessingFastSymlink = 1014,
     NullResult = 9999,
 }
@@ -89,7 +110,10 @@ public enum ScanInstanceResultI
 public enum PasswordHashAlgorithm
 {
     HmacSha512,
-    Pbkdf2
+    Pbkdf2,
+    Sha256Legacy,
+    Scrypt,
+    Argon2id
 }
 
 public enum HashingAlgorithm

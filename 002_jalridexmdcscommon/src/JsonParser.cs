@@ -23,6 +23,9 @@ namespace jalridex.mdcs.common
         public static T? Deserialize(System.Text.Json.JsonElement data, System.Text.Json.JsonSerializerOptions? options = null) =>
             System.Text.Json.JsonSerializer.Deserialize<T>(data, options);
 
+        public static System.Text.Json.JsonElement SerializeToElement(T data, System.Text.Json.JsonSerializerOptions? options = null) =>
+            System.Text.Json.JsonSerializer.SerializeToElement(data, options);
+
         /// <summary>
         /// The value of the property with this exact name: an object's own property comes before
         /// those nested in it. Null when there is none or the text is not JSON.

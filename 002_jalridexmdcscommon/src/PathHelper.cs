@@ -9,7 +9,7 @@ public static class PathHelper
 {
     private const int NotFoundIndex = -1;
 
-    public static string GetExtensionWithoutDot(string filePath)
+    public static string GetExtensionWithoutDot(this string filePath)
     {
         try
         {
@@ -41,9 +41,21 @@ public static class PathHelper
         var isValid = !fileName.Any(c => invalidCharsOnBothSystems.Contains(c));
         return isValid;
     }
+    public static bool IsObjectNameValid(string objectName) => IsFileNameValid(objectName);
+
+    /// <summary>
+    /// Writes every '/' and '\' of the path as the given separator; a null path gives "".
+    /// </summary>
+    public static string NormalizePathSeparator(string? path, char pathSeparator) => pathSeparator switch
+    {
+        '/' => (path ?? string.Empty).Replace('\\', '/'),
+        '\\' => (path ?? string.Empty).Replace('/', '\\'),
+        _ => throw new ArgumentOutOfRangeException(nameof(pathSeparator))
+    };
+
     private static IEnumerable<char> InvalidCharsOnWindowsButNotOnLinux =>  new[] { '|', '\\', '"', '/', '?', ':', '>', '<', '*' };
 
-    public static string PrefixPath(string prefix, string path, char pathSeparator)
+    public static string PrefixPath(this string prefix, string path, char pathSeparator = '/')
     {
         if(string.IsNullOrWhiteSpace(path))
         {

@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using System.Net;
+using System.Net.Security;
 
 namespace jalridex.mdcs.common;
 
@@ -27,7 +28,37 @@ public interface IRestClientFactory
     IRestClient GetHttpClient(CertificateValidationType certificateValidationType);
 }
 
-public sealed class RestClientFactory(IHttpClientFactory? httpClientFactory = null) : IRestClientFactory
+public interface IHttpClientHandlerFactory
+{
+    HttpClientHandler CreateHandler(CertificateValidationType certificateValidationType);
+}
+
+public sealed class HttpClientHandlerFactory : IHttpClientHandlerFactory
+{
+    /// <summary>
+    /// A handler that keeps cookies and checks server certificates as the type says; Default and
+    /// SaveCertificate keep the normal check.
+    /// </summary>
+    public HttpClientHandler CreateHandler(CertificateValidationType certificateValidationType) => new()
+    {
+        UseCookies = true,
+        CookieContainer = new CookieContainer(),
+        ServerCertificateCustomValidationCallback = certificateValidationType switch
+        {
+            CertificateValidationType.IgnoreChainErrors => (_, _, _, errors) =>
+                errors is SslPolicyErrors.None or SslPolicyErrors.RemoteCertificateChainErrors,
+            CertificateValidationType.IgnoreAllErrors => (_, _, _, _) => true,
+            _ => null
+        }
+    };
+}
+
+/// <summary>
+/// Clients are shared per validation type across factory instances, so a transient factory does
+/// not open new connections each time.
+/// </summary>
+public sealed class RestClientFactory(IHttpClientHandlerFactory httpClientHandlerFactory, IHttpClientFactory? httpClientFactory = null)
+    : IRestClientFactory
 {
     private static readonly ConcurrentDictionary<CertificateValidationType, RestClient> Clients = new();
 
@@ -36,7 +67,7 @@ public sealed class RestClientFactory(IHttpClientFactory? httpClientFactory = nu
         .CreateClient(name);
 
     public IRestClient GetHttpClient(CertificateValidationType certificateValidationType) =>
-        Clients.GetOrAdd(certificateValidationType, type => new RestClient(type));
+        Clients.GetOrAdd(certificateValidationType, type => new RestClient(httpClientHandlerFactory.CreateHandler(type)));
 }
 
 /// <summary>
@@ -44,19 +75,12 @@ public sealed class RestClientFactory(IHttpClientFactory? httpClientFactory = nu
 /// </summary>
 internal sealed class RestClient : IRestClient
 {
-    private readonly CookieContainer _cookies = new();
+    private readonly CookieContainer _cookies;
     private readonly HttpClient _httpClient;
 
-    public RestClient(CertificateValidationType certificateValidationType)
+    public RestClient(HttpClientHandler handler)
     {
-        var handler = new HttpClientHandler { CookieContainer = _cookies, UseCookies = true };
-        handler.ServerCertificateCustomValidationCallback = certificateValidationType switch
-        {
-            CertificateValidationType.IgnoreChainErrors => (_, _, _, errors) =>
-                errors is System.Net.Security.SslPolicyErrors.None or System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors,
-            CertificateValidationType.IgnoreAllErrors => (_, _, _, _) => true,
-            _ => null
-        };
+        _cookies = handler.CookieContainer;
         _httpClient = new HttpClient(handler) { Timeout = Timeout.InfiniteTimeSpan };
     }
 

@@ -1,8 +1,11 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using Amazon.Extensions.S3.Encryption;
+using Amazon.Extensions.S3.Encryption.Primitives;
 using Amazon.Runtime;
 using Amazon.S3;
+using Amazon.SecretsManager;
 using Amazon.SecurityToken;
 using Amazon.SecurityToken.Model;
 using jalridex.mdcs.common;
@@ -62,6 +65,24 @@ namespace jalridex.mdcs.amazon
 
             return new AmazonS3Client(basicCredentials, amazonS3Config);
         }
+
+        public AmazonS3Client CreateAmazonS3Client(AmazonSdkCredentialsMessage credentials, CancellationToken cancellationToken = default) =>
+            GetClient(new GetAmazonClient(), new S3ClientSetupInformation(credentials), cancellationToken).GetAwaiter().GetResult();
+
+        public Task<IAmazonSecretsManager> CreateAmazonSecretsManager(AmazonSdkCredentialsMessage credentials, CancellationToken cancellationToken = default) =>
+            GetClient(new GetAmazonSecretManagerClient(), new S3ClientSetupInformation(credentials), cancellationToken);
+
+        public Task<AmazonS3EncryptionClientV2> CreateAmazonEncryptionClientV2(AmazonSdkCredentialsMessage credentials,
+            EncryptionMaterials encryptionMaterials, CancellationToken cancellationToken = default) =>
+            GetClient(new GetAmazonEncryptedClient(), new S3EncryptedClientSetupInformation(credentials,
+                new EncryptionMaterialsV2(encryptionMaterials.KmsKeyId, (KmsType)encryptionMaterials.KmsType, encryptionMaterials.EncryptionContext)),
+                cancellationToken);
+
+        private static Task<T> GetClient<T>(IGetAmazonClient<T> getAmazonClient, S3ClientSetupInformation setupInformation,
+            CancellationToken cancellationToken) where T : IAmazonService =>
+            setupInformation.CredentialsMessage.UseIamRole
+                ? getAmazonClient.GetClientUsingIamRole(setupInformation, cancellationToken)
+                : getAmazonClient.GetClientUsingBasicCredentials(setupInformation, cancellationToken);
 
         /// <summary>
         /// Decrypts the stored AWS secret access key.

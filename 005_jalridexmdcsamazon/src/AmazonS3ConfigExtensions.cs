@@ -13,7 +13,7 @@ internal static class AmazonS3ConfigExtensions
     /// the custom URL is used. A non-null map must contain the S3 key, or the indexer throws
     /// KeyNotFoundException.
     /// </summary>
-    internal static ClientConfig ConfigureS3Endpoint(this AmazonS3Config config, AmazonSdkCredentialsMessage storageCredentials)
+    internal static T ConfigureS3Endpoint<T>(this T config, AmazonSdkCredentialsMessage storageCredentials) where T : AmazonS3Config
     {
         if (storageCredentials.ServiceUrl == null ||
             string.IsNullOrWhiteSpace(storageCredentials.ServiceUrl[ServiceUrlConstants.S3ServiceUrl]))
@@ -29,8 +29,8 @@ internal static class AmazonS3ConfigExtensions
         return config;
     }
 
-    internal static ClientConfig ConfigureSecretsManagerEndpoint(this AmazonSecretsManagerConfig config,
-        AmazonSdkCredentialsMessage storageCredentials)
+    internal static T ConfigureSecretsManagerEndpoint<T>(this T config,
+        AmazonSdkCredentialsMessage storageCredentials) where T : AmazonSecretsManagerConfig
     {
         // Same fallback rule as the S3 method, keyed by the Secrets Manager entry.
         if (storageCredentials.ServiceUrl == null ||
@@ -42,8 +42,8 @@ internal static class AmazonS3ConfigExtensions
         return config;
     }
 
-    internal static ClientConfig ConfigureKmsEndpoint(this AmazonKeyManagementServiceConfig config,
-        AmazonSdkCredentialsMessage storageCredentials)
+    internal static T ConfigureKmsEndpoint<T>(this T config,
+        AmazonSdkCredentialsMessage storageCredentials) where T : AmazonKeyManagementServiceConfig
     {
         // Same fallback rule, keyed by the KMS entry.
         if (storageCredentials.ServiceUrl == null ||

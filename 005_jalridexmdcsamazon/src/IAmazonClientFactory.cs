@@ -1,5 +1,7 @@
 using System.Threading;
+using Amazon.Extensions.S3.Encryption;
 using Amazon.S3;
+using Amazon.SecretsManager;
 using jalridex.mdcs.models;
 
 namespace jalridex.mdcs.amazon
@@ -15,5 +17,16 @@ namespace jalridex.mdcs.amazon
         /// <param name="storageCredentials">Amazon credentials</param>
         /// <returns>An <see cref="AmazonS3Client"/> object containing the specified credentials.</returns>
         AmazonS3Client CreateAmazonS3Client(StorageCredentials storageCredentials, CancellationToken cancellationToken = default);
+
+        /// <summary>
+        /// Clients for the credentials as the storage messages carry them (secret in clear), through the IAM role
+        /// (optionally assuming AssumeRoleArn) when UseIamRole is set, else through the access key pair.
+        /// </summary>
+        AmazonS3Client CreateAmazonS3Client(AmazonSdkCredentialsMessage credentials, CancellationToken cancellationToken = default);
+
+        Task<IAmazonSecretsManager> CreateAmazonSecretsManager(AmazonSdkCredentialsMessage credentials, CancellationToken cancellationToken = default);
+
+        Task<AmazonS3EncryptionClientV2> CreateAmazonEncryptionClientV2(AmazonSdkCredentialsMessage credentials,
+            EncryptionMaterials encryptionMaterials, CancellationToken cancellationToken = default);
     }
 }

@@ -3,8 +3,6 @@ using System.Threading;
 using Amazon.S3;
 using Amazon.S3.Model;
 using System.Threading.Tasks;
-using jalridex.mdcs.amazon.S3;
-using jalridex.mdcs.messages;
 
 namespace jalridex.mdcs.amazon
 {

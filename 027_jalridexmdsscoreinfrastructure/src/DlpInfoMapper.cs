@@ -18,9 +18,8 @@ internal static class DlpInfoMapper
 
         if (dlpInfo.Hits is not null)
         {
-            // Round-trips the hits through JSON so any incoming shape can be inspected as a
-            // JsonElement.
-            var hits = JsonParser<JsonElement>.Deserialize(JsonParser<object>.Serialize(dlpInfo.Hits));
+            // Serializes the hits to a JsonElement so any incoming shape can be inspected.
+            var hits = JsonParser<object>.SerializeToElement(dlpInfo.Hits);
 
             IDictionary<string, object?> hitExpandoData = new ExpandoObject();
 

@@ -1,9 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using jalridex.mdcs.common;
 
-// Written without nullable annotations: its plain string properties are optional columns.
-#nullable disable
-
 namespace jalridex.mdss.database.common;
 
 /// <summary>
@@ -19,11 +16,11 @@ public class ObjectIdentityAction : IAuditable, IMultiTenant
     /// Optional together with the hash below; both must be set or both left null for the composite
     /// foreign key.
     /// </summary>
-    public string LinkedObjectIdentityId { get; set; }
-    public string LinkedObjectIdentityHash { get; set; }
+    public string? LinkedObjectIdentityId { get; set; }
+    public string? LinkedObjectIdentityHash { get; set; }
     public required ObjectAction ActionCategory { get; set; }
     public required DateTime Date { get; set; } 
-    public string Path { get; set; }
+    public string? Path { get; set; }
     public IdentityActionRemediationType? Remediation { get; set; }
     /// <summary>
     /// Nullable here, but the mapping makes both audit columns required.
@@ -34,6 +31,6 @@ public class ObjectIdentityAction : IAuditable, IMultiTenant
     public string TenantId { get; init; }
     
     public ObjectIdentity ObjectIdentity { get; set; }
-    public ObjectIdentity LinkedObjectIdentity { get; set; }
+    public ObjectIdentity? LinkedObjectIdentity { get; set; }
     
 }

@@ -1,9 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using jalridex.mdcs.common;
 
-// Written without nullable annotations: its plain string properties are optional columns.
-#nullable disable
-
 namespace jalridex.mdss.database.common;
 
 /// <summary>
@@ -23,10 +20,10 @@ public sealed class ObjectRemediationAction : IAuditable, IMultiTenant
     /// <summary>
     /// Persisted as a JSON array; may be null.
     /// </summary>
-    public IList<string> Exceptions { get; set; }
+    public IList<string>? Exceptions { get; set; }
     public required string FileId { get; set; }
     public required DateTime FileScanCompletedTime { get; set; }
-    public string RemediationId { get; set; }
+    public string? RemediationId { get; set; }
 
     public DateTime? CreatedAt { get; set; } 
     public DateTime? LastUpdated { get; set; }

@@ -24,6 +24,7 @@ public static class DiscoveryEvents
     /// This is a plain literal rather than nameof, so it does not follow any renamed class.
     /// </summary>
     public const string FolderDiscovery = "StartFolderDiscoveryEvent";
+    public const string StartFolderDiscoveryEvent = FolderDiscovery;
     public const string DiscoveryRequestFinished = nameof(DiscoveryRequestFinishedEvent);
 
     public const string ObjectDiscoveryFinished = nameof(ObjectDiscoveryFinishedEvent);
@@ -103,6 +104,10 @@ public static class DiscoveryEvents
     public const string GetScan = "GetScanEvent";
 
     public const string UpdateScan = "UpdateScanEvent";
+
+    // The discovery service looks these up by nameof, which gives the key itself.
+    public const string GetScanEvent = GetScan;
+    public const string UpdateScanEvent = UpdateScan;
 
     public const string ObjectNotScanned = nameof(ObjectNotScannedEvent);
     public const string ObjectReadyForScan = "ObjectReadyForScanEvent";

@@ -5,7 +5,9 @@ namespace jalridex.mdss.discovery;
 /// </summary>
 public enum ObjectDiscoveryType
 {
+    Undefined = -1,
     Discovery = 0,
     Rediscovery = 1,
     OnDemand = 2,
+    ScanJobObject = 3,
 }

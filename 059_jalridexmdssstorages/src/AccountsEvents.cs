@@ -63,10 +63,11 @@ public static class AccountsEvents
 
     /// <summary>
     /// Builds a direct exchange binding with default queue options; public, unlike the same helper
-    /// in the other event classes.
+    /// in the other event classes. Callers name the arguments routingKey (the queue name),
+    /// exchangeTypeName (the exchange) and eventName (the routing key).
     /// </summary>
-    public static EventBusOptions GetDirectEventBusOptions(string queueName, string exchange, string routingKey)
+    public static EventBusOptions GetDirectEventBusOptions(string routingKey, string exchangeTypeName, string eventName)
     {
-        return new EventBusOptions(queueName, exchange, "direct", routingKey, new QueueOptions(), null);
+        return new EventBusOptions(routingKey, exchangeTypeName, "direct", eventName, new QueueOptions(), null);
     }
 }

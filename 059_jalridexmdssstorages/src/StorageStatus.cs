@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
+using StorageStatusType = jalridex.mdss.storages.StatusType;
 
 namespace jalridex.mdss.storages;
 

@@ -4,6 +4,7 @@ using jalridex.mdss.eventbus.common;
 using jalridex.mdss.optel;
 using Serilog;
 using jalridex.mdcs.common;
+using EnvironmentVariable = jalridex.mdss.caching.EnvironmentVariable;
 
 namespace jalridex.mdss.storages;
 

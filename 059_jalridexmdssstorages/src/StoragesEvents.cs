@@ -27,7 +27,7 @@ public static class StoragesEvents
     /// The value is "TestStoragesEvent" and it has no entry in the options table, so GetOptions
     /// with it throws.
     /// </summary>
-    public const string TestStorages = nameof(TestStoragesEvent);
+    public const string TestStorages = "TestStoragesEvent";
     public const string ValidateStoragePartitionEvent = nameof(ValidateStoragePartitionEvent);
     public const string StartAutodiscoveryJobOnDemandEvent = nameof(StartAutodiscoveryJobOnDemandEvent);
     public const string StorageUpdatedEvent = nameof(StorageUpdatedEvent);
@@ -57,7 +57,7 @@ public static class StoragesEvents
     /// The value is "GetTelemetryConfigEvent"; its route points at the "job_dispatcher" exchange
     /// rather than "storages".
     /// </summary>
-    public const string GetTelemetryConfig = nameof(GetTelemetryConfigEvent);
+    public const string GetTelemetryConfig = "GetTelemetryConfigEvent";
 
     /// <summary>
     /// Throws KeyNotFoundException for any key not listed in the table below, such as TestStorages
@@ -67,10 +67,12 @@ public static class StoragesEvents
 
     /// <summary>
     /// Builds a direct-exchange binding; every queue option is false with no extra arguments.
+    /// Callers name the arguments routingKey (the queue name), exchangeTypeName (the exchange) and
+    /// eventName (the routing key).
     /// </summary>
-    public static EventBusOptions GetDirectEventBusOptions(string queueName, string exchange, string routingKey) =>
-        new(queueName, exchange, "direct",
-            routingKey, new QueueOptions(false, false, false, false, null));
+    public static EventBusOptions GetDirectEventBusOptions(string routingKey, string exchangeTypeName, string eventName) =>
+        new(routingKey, exchangeTypeName, "direct",
+            eventName, new QueueOptions(false, false, false, false, null));
 
     /// <summary>
     /// Each subscriber passes its own base queue name so that every instance gets its own copy of

@@ -9,7 +9,7 @@ namespace jalridex.mdss.storages;
 [ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Events")]
 public static class WorkflowsEvents
 {
-    public const string GetMultipleWorkflow = nameof(GetMultipleWorkflowEvent);
+    public const string GetMultipleWorkflow = "GetMultipleWorkflowEvent";
     private const string WorkflowExchange = "workflow";
 
     /// <summary>

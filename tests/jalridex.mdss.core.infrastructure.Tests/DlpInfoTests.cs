@@ -37,4 +37,17 @@ public class DlpInfoTests
 
         Assert.Equal(expected, new CoreScanResultDto { DataId = "d", DlpInfo = dlpInfo }.GetTotalDlpHitsCount());
     }
+
+    [Fact]
+    public void EngineHits_AreMappedPerCategory()
+    {
+        var rest = JsonSerializer.Deserialize<DlpInfoRest>(
+            """{"hits":{"ccn":{"display_name":"CCN","hits":[{"after":"a","before":"b","hit":"4111","certainty":"High","certainty_score":90,"severity":"Suspicious"}]}},"verdict":1}""");
+
+        var hits = (IDictionary<string, object?>)DlpInfoMapper.MapToDlpInfo(rest)!.Hits!;
+
+        var ccn = Assert.IsType<DlpInfoHit>(hits["ccn"]);
+        Assert.Equal("CCN", ccn.DisplayName);
+        Assert.Equal(HitEntrySeverity.Suspicious, ccn.Hits!.Single().Severity);
+    }
 }

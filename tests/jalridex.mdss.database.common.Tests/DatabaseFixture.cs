@@ -39,6 +39,9 @@ public sealed class DatabaseFixture : IAsyncLifetime
         await files.Database.EnsureSchemaAsync();
         await using var common = Common("setup");
         await common.Database.EnsureSchemaAsync();
+        // Same tables as CommonDbContext: all exist, so nothing is created twice.
+        await using var crossTenant = CrossTenant();
+        await crossTenant.Database.EnsureSchemaAsync();
     }
 
     public async Task DisposeAsync()
