@@ -33,10 +33,29 @@ fi
 # The AES pass-phrase (see README): a random value once per machine, kept in an ignored local file.
 mkdir -p "$here/.local"
 [ -s "$here/.local/aes-passphrase" ] || head -c 32 /dev/urandom | base64 > "$here/.local/aes-passphrase"
+up() { (exec 3<>/dev/tcp/127.0.0.1/$1) 2>/dev/null; }
+wait_up() { for i in $(seq 30); do up "$1" && return; sleep 1; done; }
+
+# S3, STS, KMS and Secrets Manager: moto_server on 127.0.0.1:5000 (flask_cors from Debian, alone on PYTHONPATH)
+if ! up 5000; then
+  python3 -c 'import flask_cors' 2>/dev/null || [ -d /usr/lib/python3/dist-packages/flask_cors ] || {
+    apt-get update -qq >/dev/null; DEBIAN_FRONTEND=noninteractive apt-get install -y -qq python3-flask-cors >/dev/null; }
+  mkdir -p "$here/.local/pyextra"; ln -sfn /usr/lib/python3/dist-packages/flask_cors "$here/.local/pyextra/flask_cors"
+  PYTHONPATH="$here/.local/pyextra" nohup moto_server -H 127.0.0.1 -p 5000 >"$here/.local/moto.log" 2>&1 &
+  wait_up 5000
+fi
+
+# Azure Blob: azurite on 127.0.0.1:10000
+if ! up 10000; then
+  command -v azurite-blob >/dev/null || npm install -g azurite >/dev/null 2>&1
+  nohup azurite-blob --blobHost 127.0.0.1 --location "$here/.local/azurite" --skipApiVersionCheck >"$here/.local/azurite.log" 2>&1 &
+  wait_up 10000
+fi
+
 # MongoDB stand-in (stubs/MongoServer), in memory, on 127.0.0.1:27017
-if ! (exec 3<>/dev/tcp/127.0.0.1/27017) 2>/dev/null; then
+if ! up 27017; then
   dotnet build -v q -nologo "$here/stubs/MongoServer/MongoServer.csproj" -o "$here/.local/mongoserver" >/dev/null
   nohup dotnet "$here/.local/mongoserver/MongoServer.dll" 27017 >"$here/.local/mongoserver.log" 2>&1 &
-  for i in $(seq 30); do (exec 3<>/dev/tcp/127.0.0.1/27017) 2>/dev/null && break; sleep 1; done
+  wait_up 27017
 fi
 echo "servers up"

@@ -25,7 +25,6 @@ public enum MessagePriority
     Low = 0,
     Medium = 1,
     High = 2,
-    Instant = 3,
 }
 
 public enum ProcessErrorType

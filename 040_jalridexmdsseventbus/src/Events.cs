@@ -86,7 +86,8 @@ namespace jalridex.mdss.eventbus
             { ObjectPostProcessedEvent, new EventBusOptions("object_post_processed_queue", "remediations_notification", "direct", "object_post_processed")},
             { ShutDownRemediationsService, new EventBusOptions("shutdown_queue", "gateway_remediations", "direct", "shutdown_remediations_service")},
             { FilePostProcessedEvent, EventBusOptions.ForFanoutCompetingConsumer(QueuesManagement.FilePostProcessedQueue, "file_post_processed_exchange") },
-            { GetTelemetryConfig, new EventBusOptions(QueuesManagement.GetTelemetryConfigQueue, "job_dispatcher", "direct", "get_telemetry_config") },
+            // Declared non-durable, as the job dispatcher declares it; a durable declare of the same exchange is refused.
+            { GetTelemetryConfig, new EventBusOptions(QueuesManagement.GetTelemetryConfigQueue, "job_dispatcher", "direct", "get_telemetry_config", new QueueOptions(false, false, false, false, null)) },
             { LicenseDataApi, new EventBusOptions(QueuesManagement.LicenceDataApiQueue, "dispatcher_gateway", "direct", "license_data_api") },
         };
 

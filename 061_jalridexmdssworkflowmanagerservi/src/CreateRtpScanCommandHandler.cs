@@ -200,7 +200,7 @@ namespace jalridex.mdss.workflowmanager.service
                 ScanScheduleId = null,
                 ScanType = ScanType.RealTimeScan,
                 StartTime = DateTime.UtcNow,
-                Priority = MessagePriority.Instant,
+                Priority = MessagePriority.High,
                 ScanPartition = request.ScanPartition,
                 AdditionalProperties = request.AdditionalProperties,
                 WorkflowId = request.WorkflowId,

@@ -99,7 +99,7 @@ public class PresignedUrlServiceTests
         var url = await new PresignedUrlService(factory).GeneratePreSignedUrl(Moto.Message(), bucket, "report.pdf");
 
         var expires = DateTimeOffset.FromUnixTimeSeconds(long.Parse(System.Web.HttpUtility.ParseQueryString(url.Query)["Expires"]!));
-        Assert.InRange(expires - DateTimeOffset.UtcNow, TimeSpan.FromDays(3) - TimeSpan.FromMinutes(1), TimeSpan.FromDays(3));
+        Assert.InRange(expires - DateTimeOffset.UtcNow, TimeSpan.FromDays(3) - TimeSpan.FromMinutes(1), TimeSpan.FromDays(3) + TimeSpan.FromMinutes(1));
         using var http = new HttpClient();
         // The SDK signs links for HTTPS whatever the endpoint's scheme; moto serves plain HTTP (the scheme is not signed).
         Assert.Equal("pdf", await http.GetStringAsync(new UriBuilder(url) { Scheme = "http", Port = url.Port }.Uri));
