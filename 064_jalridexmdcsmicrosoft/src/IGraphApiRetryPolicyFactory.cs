@@ -1,0 +1,8 @@
+using Polly;
+
+namespace jalridex.mdcs.microsoft;
+
+public interface IGraphApiRetryPolicyFactory
+{
+    IAsyncPolicy CreateRetryPolicy();
+}
