@@ -18,16 +18,16 @@ namespace jalridex.mdcs.eventbus
 
         private readonly IConnection _connection;
 
-        private readonly IModel _consumerChannel;
+        private readonly IChannel _consumerChannel;
 
         internal EventBus(IConnection connection, ushort prefetchCount)
         {
             _connection = connection ?? throw new ArgumentNullException(nameof(connection));
-            _consumerChannel = _connection.CreateModel();
+            _consumerChannel = _connection.CreateChannelAsync().GetAwaiter().GetResult();
 
             //Set How Many Message Would Be Read And Delivered From Queue Before Next Incoming From Producer.
             //https://www.codemag.com/article/1811062/What%E2%80%99s-New-in-RabbitMQ
-            _consumerChannel.BasicQos(0, prefetchCount, false);
+            _consumerChannel.BasicQosAsync(0, prefetchCount, false).GetAwaiter().GetResult();
             ServiceLogger.Log(LoggerName.MDCSWebService,
                 $"RabbitMq Prefetch: {prefetchCount}");
         }
@@ -40,39 +40,40 @@ namespace jalridex.mdcs.eventbus
         /// <param name="cancellationToken"></param>
         /// <typeparam name="TResponse">The type of the response message</typeparam>
         /// <returns>The response from the service for the message</returns>
-        public Task<TResponse> PublishRpc<TResponse>(EventBusInternalMessage message, EventBusOptions options,
+        public async Task<TResponse> PublishRpc<TResponse>(EventBusInternalMessage message, EventBusOptions options,
             CancellationToken cancellationToken = default)
             where TResponse : RpcResponse, new()
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            using var channel = _connection.CreateModel();
-            SetChannelOptions(options, channel);
+            await using var channel = await _connection.CreateChannelAsync(cancellationToken: cancellationToken).ConfigureAwait(false);
+            await SetChannelOptions(options, channel).ConfigureAwait(false);
 
             var respQueue = new BlockingCollection<ReadOnlyMemory<byte>>();
             try
             {
-                var replyQueueName = channel.QueueDeclare().QueueName;
-                var consumer = new EventingBasicConsumer(channel);
+                var replyQueueName = (await channel.QueueDeclareAsync(cancellationToken: cancellationToken).ConfigureAwait(false)).QueueName;
+                var consumer = new AsyncEventingBasicConsumer(channel);
 
                 var correlationId = Guid.NewGuid().ToString();
-                var properties = channel.CreateBasicProperties();
+                var properties = new BasicProperties();
                 properties.CorrelationId = correlationId;
                 properties.ReplyTo = replyQueueName;
 
-                consumer.Received += (_, ea) =>
+                consumer.ReceivedAsync += (_, ea) =>
                 {
-                    if (!string.Equals(ea.BasicProperties.CorrelationId, correlationId)) return;
+                    if (!string.Equals(ea.BasicProperties.CorrelationId, correlationId)) return Task.CompletedTask;
 
-                    if (!respQueue.TryAdd(ea.Body, Timeout))
+                    if (!respQueue.TryAdd(ea.Body.ToArray(), Timeout))
                         ServiceLogger.LogError(LoggerName.MDCSWebService,
                             $"Failed to add response to response queue (correlationId: {correlationId} replyQueue: {replyQueueName})");
+                    return Task.CompletedTask;
                 };
 
                 var body = GetBodyFromMessage(message);
 
-                channel.BasicPublish(options.Exchange, options.RoutingKey, properties, body);
-                channel.BasicConsume(consumer, replyQueueName, true);
+                await channel.BasicPublishAsync(options.Exchange, options.RoutingKey, false, properties, body, cancellationToken).ConfigureAwait(false);
+                await channel.BasicConsumeAsync(replyQueueName, true, consumer, cancellationToken).ConfigureAwait(false);
 
                 //This is a blocking call
                 if (!respQueue.TryTake(out var result, Timeout))
@@ -83,10 +84,10 @@ namespace jalridex.mdcs.eventbus
                         ResponseKey = UiLocalizationKey.FailedToCommunicateWithDestinationService,
                         ResponseMessage = UiLocalizationMessage.FailedToCommunicateWithDestinationService
                     };
-                    return Task.FromResult(timeoutResponse);
+                    return timeoutResponse;
                 }
 
-                return Task.FromResult(GetMessageFromBody<TResponse>(result.Span));
+                return GetMessageFromBody<TResponse>(result.Span);
             }
             finally
             {
@@ -101,12 +102,12 @@ namespace jalridex.mdcs.eventbus
             where TMessage : EventBusInternalMessage
             where TResponse : RpcResponse
         {
-            SetChannelOptions(options, _consumerChannel);
+            await SetChannelOptions(options, _consumerChannel).ConfigureAwait(false);
 
-            _consumerChannel.QueueBind(options.QueueName, options.Exchange, options.RoutingKey, options.Arguments);
+            await _consumerChannel.QueueBindAsync(options.QueueName, options.Exchange, options.RoutingKey, options.Arguments, cancellationToken: cancellationToken).ConfigureAwait(false);
 
-            var rpcConsumer = new EventingBasicConsumer(_consumerChannel);
-            rpcConsumer.Received += async (_, ea) =>
+            var rpcConsumer = new AsyncEventingBasicConsumer(_consumerChannel);
+            rpcConsumer.ReceivedAsync += async (_, ea) =>
             {
                 try
                 {
@@ -117,24 +118,21 @@ namespace jalridex.mdcs.eventbus
                         ;
 
                     var replyProperties = ea.BasicProperties;
-                    var responseProperties = _consumerChannel.CreateBasicProperties();
-                    responseProperties.CorrelationId = replyProperties.CorrelationId;
+                    var responseProperties = new BasicProperties { CorrelationId = replyProperties.CorrelationId };
 
                     var responseBodyAsByte = GetBodyFromMessage(response);
 
-                    _consumerChannel.BasicPublish("", replyProperties.ReplyTo, responseProperties, responseBodyAsByte);
-                    _consumerChannel.BasicAck(ea.DeliveryTag, false);
+                    await _consumerChannel.BasicPublishAsync("", replyProperties.ReplyTo, false, responseProperties, responseBodyAsByte).ConfigureAwait(false);
+                    await _consumerChannel.BasicAckAsync(ea.DeliveryTag, false).ConfigureAwait(false);
                 }
                 catch
                 {
-                    _consumerChannel.BasicNack(ea.DeliveryTag, false, true);
+                    await _consumerChannel.BasicNackAsync(ea.DeliveryTag, false, true).ConfigureAwait(false);
                     throw;
                 }
             };
 
-            _consumerChannel.BasicConsume(options.QueueName, options.AutoAcknowledge, rpcConsumer);
-
-            await Task.CompletedTask;
+            await _consumerChannel.BasicConsumeAsync(options.QueueName, options.AutoAcknowledge, rpcConsumer, cancellationToken).ConfigureAwait(false);
         }
 
         public async Task Publish<T>(T message, EventBusOptions options,
@@ -142,28 +140,26 @@ namespace jalridex.mdcs.eventbus
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            using (var channel = _connection.CreateModel())
+            await using (var channel = await _connection.CreateChannelAsync(cancellationToken: cancellationToken).ConfigureAwait(false))
             {
-                SetChannelOptions(options, channel);
+                await SetChannelOptions(options, channel).ConfigureAwait(false);
 
                 var body = GetBodyFromMessage(message);
-                channel.BasicPublish(options.Exchange, options.RoutingKey, null, body);
+                await channel.BasicPublishAsync(options.Exchange, options.RoutingKey, body, cancellationToken).ConfigureAwait(false);
             }
-
-            await Task.CompletedTask;
         }
 
         public async Task Subscribe<T>(EventBusOptions options,
             Func<T, CancellationToken, Task> callbackFunction,
             CancellationToken cancellationToken = default) where T : EventBusInternalMessage
         {
-            SetChannelOptions(options, _consumerChannel);
+            await SetChannelOptions(options, _consumerChannel).ConfigureAwait(false);
 
-            _consumerChannel.QueueBind(options.QueueName, options.Exchange, options.RoutingKey, options.Arguments);
+            await _consumerChannel.QueueBindAsync(options.QueueName, options.Exchange, options.RoutingKey, options.Arguments, cancellationToken: cancellationToken).ConfigureAwait(false);
 
-            var consumer = new EventingBasicConsumer(_consumerChannel);
+            var consumer = new AsyncEventingBasicConsumer(_consumerChannel);
 
-            consumer.Received += async (_, ea) =>
+            consumer.ReceivedAsync += async (_, ea) =>
             {
                 var message = GetMessageFromBody<T>(ea.Body.Span);
                 try
@@ -173,30 +169,28 @@ namespace jalridex.mdcs.eventbus
                         .ConfigureAwait(false)
                         ;
 
-                    _consumerChannel.BasicAck(ea.DeliveryTag, false);
+                    await _consumerChannel.BasicAckAsync(ea.DeliveryTag, false).ConfigureAwait(false);
                 }
                 catch
                 {
-                    _consumerChannel.BasicNack(ea.DeliveryTag, false, true);
+                    await _consumerChannel.BasicNackAsync(ea.DeliveryTag, false, true).ConfigureAwait(false);
                     throw;
                 }
             };
 
-            _consumerChannel.BasicConsume(options.QueueName, options.AutoAcknowledge, consumer);
-
-            await Task.CompletedTask;
+            await _consumerChannel.BasicConsumeAsync(options.QueueName, options.AutoAcknowledge, consumer, cancellationToken).ConfigureAwait(false);
         }
 
-        private static void SetChannelOptions(EventBusOptions options, IModel channel)
+        private static async Task SetChannelOptions(EventBusOptions options, IChannel channel)
         {
-            channel.QueueDeclare(
+            await channel.QueueDeclareAsync(
                 options.QueueName,
                 options.Durable,
                 options.Exclusive,
                 options.AutoDelete,
                 options.Arguments);
 
-            channel.ExchangeDeclare(
+            await channel.ExchangeDeclareAsync(
                 options.Exchange,
                 options.ExchangeType,
                 options.Durable,
@@ -227,7 +221,7 @@ namespace jalridex.mdcs.eventbus
         {
             if (_connection is { })
             {
-                _connection.Close();
+                _connection.CloseAsync().GetAwaiter().GetResult();
                 //this also disposes all channels that were opened with the connection
                 _connection.Dispose();
             }

@@ -11,11 +11,10 @@ public sealed class EventBusFactory : IEventBusFactory
         var connectionFactory = new ConnectionFactory
         {
             HostName = hostName ?? "localhost",
-            Port = port ?? AmqpTcpEndpoint.UseDefaultPort,
-            DispatchConsumersAsync = false
+            Port = port ?? AmqpTcpEndpoint.UseDefaultPort
         };
 
-        _eventBus = new EventBus(connectionFactory.CreateConnection(), prefetchCount);
+        _eventBus = new EventBus(connectionFactory.CreateConnectionAsync().GetAwaiter().GetResult(), prefetchCount);
         return _eventBus;
     }
 

@@ -8,7 +8,7 @@ public sealed class EventBusOptions
     public EventBusOptions(string queueName,
         string exchange, string exchangeType, string routingKey,
         bool durable = true, bool exclusive = false,
-        bool autoDelete = false, bool autoAcknowledge = true,
+        bool autoDelete = false, bool autoAcknowledge = false,
         IDictionary<string, object> arguments = null)
     {
         QueueName = queueName ?? throw new ArgumentNullException(nameof(queueName));

@@ -15,9 +15,6 @@ namespace jalridex.mdcs.eventbus
 		/// the dictionary initializer throw when the type first loads.
 		/// </summary>
 		public const string FileDiscovered = "FileDiscoveredEvent";
-		/// <summary>
-		/// DiscoveryError has no entry in Options, so GetOptions(DiscoveryError) throws.
-		/// </summary>
 		public const string DiscoveryError = "DiscoveryErrorEvent";
 		public const string StartDiscovery = "StartDiscoveryEvent";
 		public const string DiscoveryStopped = "DiscoveryStoppedEvent";
@@ -60,6 +57,16 @@ namespace jalridex.mdcs.eventbus
 		public const string CleanTerraformEnvironment = "CleanTerraformEnvironment";
 		public const string GetTerraformScript = "GetTerraformScript";
 
+		public static class Names
+		{
+			public const string FileScannedEvent = FileScanned;
+			public const string FailedToScanFileEvent = FailedToScanFile;
+			public const string ShutDownPostActionsServiceEvent = ShutDownPostActionsService;
+			public const string FilePostProcessedEvent = Events.FilePostProcessedEvent;
+			public const string RevertEncryptedFileStart = Events.RevertEncryptedFileStart;
+			public const string RevertEncryptedFileComplete = Events.RevertEncryptedFileComplete;
+		}
+
 		/// <summary>
 		/// Every entry uses a direct exchange, so a queue gets a message only when the routing key
 		/// matches its binding exactly. Several events share one exchange and differ only in queue
@@ -99,6 +106,10 @@ namespace jalridex.mdcs.eventbus
 			{
 				FileDiscovered,
 				new EventBusOptions("file_discovered_queue", "discovery_load_balancer", "direct", "file_discovered")
+			},
+			{
+				DiscoveryError,
+				new EventBusOptions("discovery_error_queue", "discovery_load_balancer", "direct", "discovery_error")
 			},
 			{
 				FileScanned,

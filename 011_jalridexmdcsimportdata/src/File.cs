@@ -770,7 +770,7 @@ namespace jalridex.mdcs.import.data
     /// code-built objects. Id, ClientId and Name are init-only.
     /// </summary>
     [DataContract]
-    public class StorageImportRequest
+    public record StorageImportRequest
     {
         [DataMember]
         public ScanConfig ScanConfig { get; init; } = new ScanConfig();
@@ -790,7 +790,7 @@ namespace jalridex.mdcs.import.data
     /// Represents an Azure Blob storage resource.
     /// </summary>
     [DataContract]
-    public sealed class AzureBlobStorageImportRequest : StorageImportRequest
+    public sealed record AzureBlobStorageImportRequest : StorageImportRequest
     {
         [DataMember]
         public AzureBlobStorageType AzureBlobStorageType { get; init; }
@@ -807,7 +807,7 @@ namespace jalridex.mdcs.import.data
     /// Represents an SMB compatible storage resource.
     /// </summary>
     [DataContract]
-    public sealed class SmbStorageImportRequest : StorageImportRequest
+    public sealed record SmbStorageImportRequest : StorageImportRequest
     {
         [DataMember]
         public SmbCompatibleStorageType SmbCompatibleStorageType { get; init; }
@@ -824,7 +824,7 @@ namespace jalridex.mdcs.import.data
     /// Represents a Dell Isilon storage resource.
     /// </summary>
     [DataContract]
-    public sealed class DellIsilonStorageImportRequest : StorageImportRequest
+    public sealed record DellIsilonStorageImportRequest : StorageImportRequest
     {
         [DataMember]
         public DellIsilonStorageType DellIsilonStorageType { get; init; }

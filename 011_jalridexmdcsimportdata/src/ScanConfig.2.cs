@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using jalridex.mdcs.common.Base;
+using jalridex.mdcs.common;
 using jalridex.mdcs.models;
 
 namespace jalridex.mdcs.import.data

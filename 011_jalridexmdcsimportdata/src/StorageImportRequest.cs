@@ -1,5 +1,5 @@
 using System.Runtime.Serialization;
-using jalridex.mdcs.common.Base;
+using jalridex.mdcs.common;
 using jalridex.mdcs.models;
 
 namespace jalridex.mdcs.import.data

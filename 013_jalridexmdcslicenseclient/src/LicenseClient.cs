@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Google.Protobuf.WellKnownTypes;
+using Grpc.Core;
 
 namespace jalridex.mdcs.license.client
 {
@@ -23,48 +24,80 @@ namespace jalridex.mdcs.license.client
         /// activationKey is passed through unchecked, so a null key makes the protobuf setter throw
         /// before any call is made.
         /// </summary>
-        public async Task<ActivationResponse> ActivateOnline(string activationKey, CancellationToken cancellationToken = default)
-        {
-            var client = _licenseClientFactory.CreateLicensingClient();
-
-            return await client.OnlineActivationAsync(new OnlineActivationRequest()
+        public Task<ActivationResponse> ActivateOnline(string activationKey, CancellationToken cancellationToken = default) =>
+            ActivateOnline(new OnlineActivationRequest()
             {
                 ActivationKey = activationKey
-            }, cancellationToken: cancellationToken);
-        }
+            }, cancellationToken);
 
-        public async Task<ActivationResponse> ActivateOffline(string licenseContent, CancellationToken cancellationToken = default)
+        public async Task<ActivationResponse> ActivateOnline(OnlineActivationRequest request, CancellationToken cancellationToken = default)
         {
             var client = _licenseClientFactory.CreateLicensingClient();
 
-            return await client.OfflineActivationAsync(new OfflineActivationRequest()
+            return await client.OnlineActivationAsync(request, cancellationToken: cancellationToken);
+        }
+
+        public Task<ActivationResponse> ActivateOffline(string licenseContent, CancellationToken cancellationToken = default) =>
+            ActivateOffline(new OfflineActivationRequest()
             {
                 LicenseContent = licenseContent
-            }, cancellationToken: cancellationToken);
-        }
+            }, cancellationToken);
 
-        public async Task<LicenseResponse> GetLicense(CancellationToken cancellationToken = default)
+        public async Task<ActivationResponse> ActivateOffline(OfflineActivationRequest request, CancellationToken cancellationToken = default)
         {
             var client = _licenseClientFactory.CreateLicensingClient();
 
-            return await client.GetLicenseAsync(new Empty(), cancellationToken: cancellationToken);
+            return await client.OfflineActivationAsync(request, cancellationToken: cancellationToken);
         }
 
-        public async Task<DeactivationResponse> Deactivate(CancellationToken cancellationToken = default)
+        public Task<LicenseResponse> GetLicense(CancellationToken cancellationToken = default) =>
+            GetLicense(new GetLicenseRequest(), cancellationToken);
+
+        /// <summary>
+        /// The service answers NotFound when no licence is stored; that comes back as null.
+        /// </summary>
+        public async Task<LicenseResponse> GetLicense(GetLicenseRequest request, CancellationToken cancellationToken = default)
         {
             var client = _licenseClientFactory.CreateLicensingClient();
 
-            return await client.DeactivationAsync(new Empty(), cancellationToken: cancellationToken);
+            try
+            {
+                return await client.GetLicenseAsync(request, cancellationToken: cancellationToken);
+            }
+            catch (RpcException exception) when (exception.StatusCode == StatusCode.NotFound)
+            {
+                return null;
+            }
         }
 
-        public async Task<LicenseValidationResponse> Validate(CancellationToken cancellationToken = default)
+        public Task<DeactivationResponse> Deactivate(CancellationToken cancellationToken = default) =>
+            Deactivate(new DeactivationRequest(), cancellationToken);
+
+        public async Task<DeactivationResponse> Deactivate(DeactivationRequest request, CancellationToken cancellationToken = default)
+        {
+            var client = _licenseClientFactory.CreateLicensingClient();
+
+            return await client.DeactivationAsync(request, cancellationToken: cancellationToken);
+        }
+
+        public Task<LicenseValidationResponse> Validate(CancellationToken cancellationToken = default) =>
+            Validate(new ValidateLicenseRequest(), cancellationToken);
+
+        public async Task<LicenseValidationResponse> Validate(ValidateLicenseRequest request, CancellationToken cancellationToken = default)
         {
             // Fails fast before a channel is built; the other methods leave cancellation to the
             // gRPC call.
             cancellationToken.ThrowIfCancellationRequested();
 
             var client = _licenseClientFactory.CreateLicensingClient();
-            return await client.ValidateLicenseAsync(new Empty(), cancellationToken: cancellationToken);
+            return await client.ValidateLicenseAsync(request, cancellationToken: cancellationToken);
+        }
+
+        public async Task<DeploymentIdResponse> GetCurrentDeploymentId(CancellationToken cancellationToken = default)
+        {
+            var client = _licenseClientFactory.CreateLicensingClient();
+
+            return await client.GetCurrentDeploymentIdAsync(new Empty(), cancellationToken: cancellationToken);
         }
     }
 }

@@ -1,3 +1,5 @@
+using jalridex.mdss.eventbus.common;
+
 namespace jalridex.mdcs.license.client;
 
 /// <summary>

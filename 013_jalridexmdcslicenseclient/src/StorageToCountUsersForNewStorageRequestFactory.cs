@@ -15,21 +15,21 @@ namespace jalridex.mdcs.license.client
         {
             switch (storageType.ProtocolType)
             {                
-                case StorageProtocolType.AmazonS3:
+                case StorageProtocolType.AwsSdk:
                     return new AmazonS3StorageToCountUsersForNewStorageRequestConverter();
-                case StorageProtocolType.OneDrive:
+                case StorageProtocolType.GraphSdk:
                     return new OneDriveStorageToCountUsersForNewStorageRequestConverter();                
-                case StorageProtocolType.Box:
+                case StorageProtocolType.BoxSdk:
                     return new BoxStorageToCountUsersForNewStorageRequestConverter();
                 case StorageProtocolType.Smb:
                     return new SmbStorageToCountUsersForNewStorageRequestConverter();               
-                case StorageProtocolType.AzureBlob:
+                case StorageProtocolType.AzureBlobSdk:
                     return new AzureBlobStorageToCountUsersForNewStorageRequestConverter();
-                case StorageProtocolType.AlibabaCloud:
+                case StorageProtocolType.AlibabaCloudSdk:
                     return new AlibabaCloudStorageToCountUsersForNewStorageRequestConverter();
-                case StorageProtocolType.GoogleCloud:
+                case StorageProtocolType.GoogleCloudSdk:
                     return new GoogleCloudStorageToCountUsersForNewStorageRequestConverter();
-                case StorageProtocolType.AzureFileStorage:
+                case StorageProtocolType.AzureFilesSdk:
                     return new AzureFilesStorageToCountUsersForNewStorageRequestConverter();
                 default:
                     throw new ArgumentOutOfRangeException(nameof(storageType));

@@ -94,7 +94,7 @@ public sealed class ScanStatsGenerator : IScanStatsGenerator
                 ScanId = scan.Id,
                 StartIndex = offset,
                 Count = FilePageCount,
-                SortingOrder = SortingOrder.ByOrderIndex
+                SortingOrder = SortingOrder.Ascending
             };
             var files = (await _fileProvider.GetAllPagedFilteredAndSorted(fileEnumerationFilter, cancellationToken)
                 .ConfigureAwait(false)).ToList();
@@ -218,7 +218,7 @@ public sealed class ScanStatsGenerator : IScanStatsGenerator
                 ScanId = scan.Id,
                 StartIndex = offset,
                 Count = FilePageCount,
-                SortingOrder = SortingOrder.ByOrderIndex
+                SortingOrder = SortingOrder.Ascending
             };
 
             var files = (await _fileProvider.GetAllPagedFilteredAndSorted(fileEnumerationFilter, cancellationToken)
@@ -227,7 +227,9 @@ public sealed class ScanStatsGenerator : IScanStatsGenerator
             {
                 // Files whose metadata does not give an owner are skipped and count toward no
                 // account.
-                var objectOwner = JsonParser<ObjectOwner>.Deserialize(file.ObjectStorageMetadata);
+                var objectOwner = file.FileOwner is { } owner
+                    ? new ObjectOwner { UserId = owner.UserId, FullName = owner.FullName, UserName = owner.UserName, EmailAddress = owner.EmailAddress }
+                    : null;
                 if (objectOwner != null)
                 {
                     if (highRiskAccounts.ContainsKey(objectOwner.UserId))

@@ -6,7 +6,6 @@ using Amazon.S3.Model;
 
 using jalridex.mdcs.amazon;
 using jalridex.mdcs.common;
-using jalridex.mdcs.common.exceptions;
 using jalridex.mdss.ftp;
 using jalridex.mdss.grpc.client;
 
@@ -221,16 +220,16 @@ namespace jalridex.mdss.downloader
                                                                                  },
                                                                                  cancellationToken);
 
-            // The secret string is used as the key material, with an empty context dictionary and
-            // StorageMode.None.
+            // The secret string is used as the KMS key id, with an empty context dictionary and the
+            // default KMS type.
             var encryptionMaterials =
-                new jalridex.mdcs.amazon.EncryptionMaterials(secretsResponse.SecretString, new Dictionary<string, string>(), StorageMode.None);
+                new jalridex.mdcs.amazon.EncryptionMaterials(secretsResponse.SecretString, new Dictionary<string, string>());
 
             return await _amazonClientFactory.CreateAmazonEncryptionClientV2(amazonSdkCredentialsMessage, encryptionMaterials, cancellationToken);
         }
 
         private async Task<AmazonS3Client> ConfigureAmazonS3Client(AmazonSdkCredentialsMessage amazonSdkCredentialsMessage, CancellationToken cancellationToken) =>
-            await _amazonClientFactory.CreateAmazonS3Client(amazonSdkCredentialsMessage, cancellationToken);
+            _amazonClientFactory.CreateAmazonS3Client(amazonSdkCredentialsMessage, cancellationToken);
 
         /// <summary>
         /// The numbers only pick a name for the 503 log message; a value not listed here shows up

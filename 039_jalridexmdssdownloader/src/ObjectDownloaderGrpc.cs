@@ -1,7 +1,6 @@
 using Grpc.Core;
 
 using jalridex.mdcs.common;
-using jalridex.mdcs.common.exceptions;
 using jalridex.mdss.grpc.client;
 
 using System;

@@ -64,6 +64,7 @@ internal static class Program
             await conn.OpenAsync();
             await Console.Out.WriteLineAsync("Connected successfully.");
 
+            await scope.ServiceProvider.GetRequiredService<CommonDbContext>().Database.EnsureSchemaAsync();
             await EnsureSettingsTableExists(conn);
             
             var settingsRepo = scope.ServiceProvider.GetRequiredService<ISettingsRepository>();

@@ -1,0 +1,9 @@
+using jalridex.mdcs.models;
+
+namespace jalridex.mdcs.license.client
+{
+    public interface IStorageToCountUsersForNewStorageRequestFactory
+    {
+        IStorageToCountUsersForNewStorageRequestConverter CreateStorageToCountUsersForNewStorageRequestConverter(StorageType storageType);
+    }
+}

@@ -1,0 +1,8 @@
+using Polly;
+
+namespace jalridex.mdcs.smb.client;
+
+public interface ISmbApiRetryPolicyFactory
+{
+    IAsyncPolicy CreateRetryPolicy();
+}
