@@ -9,6 +9,7 @@ command -v pg_ctlcluster >/dev/null || need+=(postgresql)
 command -v redis-server >/dev/null || need+=(redis-server)
 command -v rabbitmq-server >/dev/null || need+=(rabbitmq-server)
 [ -x /usr/sbin/vsftpd ] || need+=(vsftpd)
+command -v smbd >/dev/null || need+=(samba)
 if [ ${#need[@]} -gt 0 ]; then
   apt-get update -qq >/dev/null
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
@@ -51,6 +52,34 @@ if ! up 10000; then
   command -v azurite-blob >/dev/null || npm install -g azurite >/dev/null 2>&1
   nohup azurite-blob --blobHost 127.0.0.1 --location "$here/.local/azurite" --skipApiVersionCheck >"$here/.local/azurite.log" 2>&1 &
   wait_up 10000
+fi
+
+# SMB: a samba share "mdss" on 127.0.0.1:445 (user root, password mdss) over .local/smb/share
+if ! up 445; then
+  smb="$here/.local/smb"; mkdir -p "$smb"/share "$smb"/private "$smb"/lock "$smb"/state "$smb"/cache "$smb"/run "$smb"/log
+  cat > "$smb/smb.conf" <<CONF
+[global]
+  server role = standalone server
+  interfaces = 127.0.0.1
+  bind interfaces only = yes
+  smb ports = 445
+  disable netbios = yes
+  server min protocol = SMB2
+  private dir = $smb/private
+  lock directory = $smb/lock
+  state directory = $smb/state
+  cache directory = $smb/cache
+  pid directory = $smb/run
+  ncalrpc dir = $smb/run/ncalrpc
+  log file = $smb/log/smbd.log
+  passdb backend = tdbsam:$smb/private/passdb.tdb
+[mdss]
+  path = $smb/share
+  read only = no
+CONF
+  (echo mdss; echo mdss) | smbpasswd -c "$smb/smb.conf" -s -a root >/dev/null
+  smbd -D -s "$smb/smb.conf"
+  wait_up 445
 fi
 
 # MongoDB stand-in (stubs/MongoServer), in memory, on 127.0.0.1:27017

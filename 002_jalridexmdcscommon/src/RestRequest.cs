@@ -10,4 +10,6 @@ public class RestRequest : HttpRequestMessage
     public RestRequest(HttpMethod method, Uri requestUri) : base(method, requestUri) { }
 
     public Guid RequestId { get; } = Guid.NewGuid();
+
+    public void AddHeader(string name, string value) => Headers.TryAddWithoutValidation(name, value);
 }

@@ -20,6 +20,8 @@ public abstract class Storage
 
     public string Name { get; set; }
 
+    public string ClientId { get; set; }
+
 #nullable enable    
     /// <summary>
     /// May be null; subclasses cast it to their own source type.

@@ -84,8 +84,8 @@ namespace jalridex.mdcs.file.operations
         }
 
         /// <summary>
-        /// Builds the download error text, logs it and returns it. Known S3 error codes replace the
-        /// generic text. When both checks fail the bucket and key message stays.
+        /// Builds the download error text, logs it and returns it. A missing key replaces the
+        /// generic text; otherwise the bucket and key message stays.
         /// </summary>
         private static string GetStreamHookErrorMessage(AmazonS3FileDownloadInformation amazonS3FileDownloadInformation,
             Exception exception)
@@ -94,10 +94,7 @@ namespace jalridex.mdcs.file.operations
             var errorMessage = $"GetStreamHook: Error encountered when retrieving object " +
                                $"{amazonS3FileDownloadInformation.KeyName} from bucket {amazonS3FileDownloadInformation.BucketName}";
 
-            if (amazonServiceException?.ToErrorCode() == AmazonServiceExceptionCode.ObjectKeyNameStartsWithForwardSlash)
-                errorMessage = "GetStreamHook: Folder shouldn't contain './' or '../' in its name because it will be confusing in terms of navigation for the sdk.";
-
-            if (amazonServiceException?.ToErrorCode() == AmazonServiceExceptionCode.ObjectDoesntExist)
+            if (amazonServiceException?.ToErrorCode() == AmazonServiceExceptionCode.NoSuchKey)
                 errorMessage = $"GetStreamHook: The file {amazonS3FileDownloadInformation.KeyName} does not exist.";
 
             ServiceLogger.LogException(LoggerName.FileOperations,
@@ -210,7 +207,7 @@ namespace jalridex.mdcs.file.operations
             }
             catch (AmazonServiceException ase)
             {
-                if (ase.ToErrorCode() == AmazonServiceExceptionCode.ObjectDoesntExist)
+                if (ase.ToErrorCode() == AmazonServiceExceptionCode.NoSuchKey)
                     return;
 
                 ServiceLogger.LogError(LoggerName.FileOperations,

@@ -79,7 +79,7 @@ internal sealed class BoxFileOperationsService : FileOperationsService
     try
     {
       var adminBoxClient = await _boxClientFactory
-        .CreateAdminClient(fileUploadInformation.Storage.StorageCredentials, cancellationToken)
+        .CreateAdminClient((BoxCredentials)fileUploadInformation.Storage.StorageCredentials, cancellationToken)
         .ConfigureAwait(false);
 
       var userClient = await _boxClientFactory
@@ -285,7 +285,7 @@ internal sealed class BoxFileOperationsService : FileOperationsService
     try
     {
       var adminBoxClient = await _boxClientFactory
-        .CreateAdminClient(fileDeleteInformation.StorageCredentials, cancellationToken)
+        .CreateAdminClient((BoxCredentials)fileDeleteInformation.StorageCredentials, cancellationToken)
         .ConfigureAwait(false);
 
       var userClient = await _boxClientFactory
@@ -343,7 +343,7 @@ internal sealed class BoxFileOperationsService : FileOperationsService
     try
     {
       var adminBoxClient = await _boxClientFactory
-        .CreateAdminClient(fileRenameInformation.StorageCredentials, cancellationToken)
+        .CreateAdminClient((BoxCredentials)fileRenameInformation.StorageCredentials, cancellationToken)
         .ConfigureAwait(false);
 
       var userClient = await _boxClientFactory

@@ -25,18 +25,18 @@ public sealed class FileInformationBuilderFactory : IFileInformationBuilderFacto
 
 	public IFileInformationBuilder CreateFileInformationBuilder(StorageType storageType)
 	{
-		// Only the vendor kind decides the builder. DigitalOceanSpaces reuses the Amazon builder
+		// Only the vendor kind decides the builder. S3-compatible storages reuse the Amazon builder
 		// because both go through the S3 source and credential types, and every SMB-style vendor
-		// shares one generic builder typed by its storage class.
+		// shares one generic builder typed by its storage class. Azure Files is no SMB storage and
+		// has no file operations here.
 		return storageType.VendorType switch
 		{
-			StorageVendorType.Amazon => new AmazonFileInformationBuilder(),
-			StorageVendorType.DigitalOceanSpaces => new AmazonFileInformationBuilder(),
+			StorageVendorType.AmazonS3 => new AmazonFileInformationBuilder(),
+			StorageVendorType.S3Compatible => new AmazonFileInformationBuilder(),
 			StorageVendorType.OneDrive => new OneDriveFileInformationBuilder(),
 			StorageVendorType.Box => new BoxFileInformationBuilder(_boxClientFactory, _boxRequestsFactory),
 			StorageVendorType.DellIsilon => new SmbFileInformationBuilder<DellIsilonStorage>(),
-			StorageVendorType.AzureFiles => new SmbFileInformationBuilder<AzureFilesStorage>(),
-			StorageVendorType.Smb => new SmbFileInformationBuilder<SmbCompatibleStorage>(),
+			StorageVendorType.SmbCompatible => new SmbFileInformationBuilder<SmbCompatibleStorage>(),
 			StorageVendorType.AzureBlob => new AzureBlobFileInformationBuilder(),
 
 			_ => throw new ArgumentOutOfRangeException(nameof(storageType), storageType, null)

@@ -73,14 +73,14 @@ public sealed class FileOperationsServiceFactory : IFileOperationsServiceFactory
         IFileOperationsService fileOperationsService;
         switch (storageType.ProtocolType)
         {
-            case StorageProtocolType.Amazon:
+            case StorageProtocolType.AwsSdk:
                 // The Amazon, Box and SMB client factories are built here on each call, each from
                 // the shared AES factory.
                 var amazonClientFactory = new AmazonClientFactory(_managedAesFactory);
                 fileOperationsService = new AmazonS3FileOperationsService(amazonClientFactory, _fileInformationBuilderFactory, _fileApi);
                 break;
 
-            case StorageProtocolType.OneDrive:
+            case StorageProtocolType.GraphSdk:
                 fileOperationsService = new OneDriveFileOperationsService(_graphServiceClientFactory,
                     _driveRequestsFactory,
                     _driveItemsRequestsFactory,
@@ -88,21 +88,21 @@ public sealed class FileOperationsServiceFactory : IFileOperationsServiceFactory
                     _fileInformationBuilderFactory, _fileApi);
                 break;
 
-            case StorageProtocolType.Box:
+            case StorageProtocolType.BoxSdk:
                 var boxClientFactory = new BoxClientFactory(_managedAesFactory, _boxRetryPolicyFactory);
                 // Box items requests are obtained from the requests factory at this point rather
                 // than kept as a field.
                 fileOperationsService = new BoxFileOperationsService(boxClientFactory, _fileInformationBuilderFactory, _fileApi, _boxMetadataCloner, _boxFileOperationsRequestsFactory, _boxRequestsFactory.CreateBoxItemsRequests());
                 break;
 
-            case StorageProtocolType.SMB:
+            case StorageProtocolType.Smb:
                 // SMB receives the file API through its client factory, while Amazon and Box get
                 // it directly.
                 var smbClientFactory = new SmbClientFactory(_managedAesFactory, _fileApi, _smbApiRetryPolicyFactory);
                 fileOperationsService = new SmbFileOperationsService(smbClientFactory, _fileInformationBuilderFactory);
                 break;
 
-            case StorageProtocolType.AzureBlob:
+            case StorageProtocolType.AzureBlobSdk:
                 // Azure Blob gets the file API only through the requests factory built here.
                 var azureBlobRequestsFactory = new AzureBlobRequestsFactory(_azureBlobClientFactory, _fileApi, _blobUploadRequestsFactory);
                 fileOperationsService = new AzureBlobFileOperationsService(azureBlobRequestsFactory, _fileInformationBuilderFactory);

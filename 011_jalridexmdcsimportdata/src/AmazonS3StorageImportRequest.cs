@@ -12,11 +12,11 @@ public sealed record AmazonS3StorageImportRequest : StorageImportRequest
     public AmazonS3StorageType AmazonS3StorageType { get; init; }
 
     /// <summary>
-    /// Shares AmazonSdkCredentials with the S3-compatible request; a change here also alters that
+    /// Shares AmazonS3Credentials with the S3-compatible request; a change here also alters that
     /// contract.
     /// </summary>
     [DataMember]
-    public AmazonSdkCredentials AmazonS3Credentials { get; init; }
+    public AmazonS3Credentials AmazonS3Credentials { get; init; }
 
     [DataMember]
     public AmazonS3Source AmazonS3Source { get; init; }

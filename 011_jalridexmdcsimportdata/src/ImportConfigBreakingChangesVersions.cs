@@ -2,6 +2,10 @@ namespace jalridex.mdcs.import.data;
 
 internal static class ImportConfigBreakingChangesVersions
 {
+    public static readonly Version Version211 = new(2, 1, 1);
+    public static readonly Version Version212 = new(2, 1, 2);
+    public static readonly Version Version213 = new(2, 1, 3);
+    public static readonly Version Version214 = new(2, 1, 4);
     public static readonly Version Version217 = new(2, 1, 7);
     public static readonly Version Version222 = new(2, 2, 2);
     public static readonly Version Version223 = new(2, 2, 3);

@@ -137,7 +137,7 @@ namespace jalridex.mdcs.import.data
                                 ShouldTreatFilesWithSensitiveDataAsBlocked = scanConfig.PostActionsScanConfig.MoveDeleteRemediationConfig.ShouldTreatFilesWithSensitiveDataAsBlocked,
                                 ShouldTreatFilesWithVulnerabilitiesAsBlocked = scanConfig.PostActionsScanConfig.MoveDeleteRemediationConfig.ShouldTreatFilesWithVulnerabilitiesAsBlocked
                             },
-                            BlockingStrategy = FileBlockingStrategy.ConfigurableBlocking,
+                            BlockingStrategy = FileBlockingStrategy.Configurable,
                             AllowedFileRemediationConfig = new AllowedFileRemediationConfigLegacy212()
                             {
                                 IsEnabled = scanConfig.PostActionsScanConfig.MoveDeleteRemediationConfig.IsAllowedFileRemediationPostActionEnabled,

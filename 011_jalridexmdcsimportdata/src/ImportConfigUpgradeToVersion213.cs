@@ -179,7 +179,7 @@ namespace jalridex.mdcs.import.data
                                         .BlockedFileRemediationConfig.MoveRemediationStorageConfig.UserId,
                                     LocationId = null
                                 },
-                                BlockedFileHandlingType = scanConfig.PostActionsScanConfig
+                                BlockedFileHandlingType = (MoveDeleteRemediationHandlingType)scanConfig.PostActionsScanConfig
                                     .MoveDeleteRemediationConfig.BlockedFileRemediationConfig.BlockedFileHandlingType
                             }
                         }
@@ -190,7 +190,7 @@ namespace jalridex.mdcs.import.data
             };
 
             storage.ScanConfig.PostActionsScanConfig.FileTaggingConfig =
-                storage.StorageType.ProtocolType == StorageProtocolType.File ? CreateFileTaggingConfig(scanConfig.PostActionsScanConfig.IsTaggingPostActionEnabled) : null;
+                storage.StorageType.ProtocolType == StorageProtocolType.Smb ? CreateFileTaggingConfig(scanConfig.PostActionsScanConfig.IsTaggingPostActionEnabled) : null;
 
             return storage;
         }

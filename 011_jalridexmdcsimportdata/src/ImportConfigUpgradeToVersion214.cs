@@ -27,14 +27,14 @@ namespace jalridex.mdcs.import.data
 
             var importConfigLegacy = new ImportExportSettingsLegacy214
             {
-                BoxStorages = CreateBoxStorages(importConfigLegacy213?.Storages?.Where(o => (StorageVendorType)o.StorageType.VendorType == StorageVendorType.BoxStorage), metaDefenderCoreLegacies, corePools),
+                BoxStorages = CreateBoxStorages(importConfigLegacy213?.Storages?.Where(o => (StorageVendorType)o.StorageType.VendorType == StorageVendorType.Box), metaDefenderCoreLegacies, corePools),
                 AmazonS3Storages = CreateAmazonS3Storages(importConfigLegacy213?.Storages?.Where(o => (StorageVendorType)o.StorageType.VendorType == StorageVendorType.AmazonS3), metaDefenderCoreLegacies, corePools),
                 S3CompatibleStorages = CreateS3CompatibleStorages(importConfigLegacy213?.Storages?.Where(o => (StorageVendorType)o.StorageType.VendorType == StorageVendorType.S3Compatible), metaDefenderCoreLegacies, corePools),
                 OneDriveStorages = CreateOneDriveStorages(importConfigLegacy213?.Storages?.Where(o => (StorageVendorType)o.StorageType.VendorType == StorageVendorType.OneDrive), metaDefenderCoreLegacies, corePools),
-                AzureBlobStorages = CreateAzureBlobStorages(importConfigLegacy213?.Storages?.Where(o => (StorageVendorType)o.StorageType.VendorType == StorageVendorType.AzureBlobStorage), metaDefenderCoreLegacies, corePools),
+                AzureBlobStorages = CreateAzureBlobStorages(importConfigLegacy213?.Storages?.Where(o => (StorageVendorType)o.StorageType.VendorType == StorageVendorType.AzureBlob), metaDefenderCoreLegacies, corePools),
                 AzureFilesStorages = CreateAzureFilesStorages(importConfigLegacy213?.Storages?.Where(o => (StorageVendorType)o.StorageType.VendorType == StorageVendorType.AzureFiles), metaDefenderCoreLegacies, corePools),
                 DellIsilonStorages = CreateDellIsilonStorages(importConfigLegacy213?.Storages?.Where(o => (StorageVendorType)o.StorageType.VendorType == StorageVendorType.DellIsilon), metaDefenderCoreLegacies, corePools),
-                SmbStorages = CreateSmbStorages(importConfigLegacy213?.Storages?.Where(o => (StorageVendorType)o.StorageType.VendorType == StorageVendorType.SMB), metaDefenderCoreLegacies, corePools),
+                SmbStorages = CreateSmbStorages(importConfigLegacy213?.Storages?.Where(o => (StorageVendorType)o.StorageType.VendorType == StorageVendorType.SmbCompatible), metaDefenderCoreLegacies, corePools),
                 CorePools = corePools,
                 MetaDefenderCores = metaDefenderCoreLegacies,
                 ActivationKey = GetValueFromExtraProperty<string>(importConfigLegacy213, "ActivationKey"),

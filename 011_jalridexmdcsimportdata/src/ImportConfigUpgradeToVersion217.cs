@@ -484,7 +484,7 @@ namespace jalridex.mdcs.import.data
                     IsEnabled = emailNotificationsConfigLegacy214.IsReportGeneratedNotificationEnabled,
                     RecipientsType = emailNotificationsConfigLegacy214.ReportRecipientsType switch
                     {
-                        ReportRecipientsTypeLegacy214.AllUsers => GeneratedReportNotificationsRecipientsType.AllUsers,
+                        ReportRecipientsTypeLegacy214.AllUsers => GeneratedReportNotificationsRecipientsType.AllRegisteredUsers,
                         ReportRecipientsTypeLegacy214.OwnerOnly => GeneratedReportNotificationsRecipientsType.OwnerOnly,
                         _ => throw new ArgumentOutOfRangeException(nameof(ReportRecipientsTypeLegacy214)),
                     }
@@ -495,7 +495,7 @@ namespace jalridex.mdcs.import.data
                 },
                 BlockedFileNotificationsConfig = new BlockedFileNotificationsConfigLegacy217()
                 {
-                    RecipientsType = BlockedFileNotificationsRecipientsType.AllUsers,
+                    RecipientsType = BlockedFileNotificationsRecipientsType.AllRegisteredUsers,
                     IsEnabled = false
                 }
             };

@@ -510,7 +510,7 @@ public sealed class ImportConfigUpgradeToVersion312 : IImportConfigUpgrade
         {
             IsEnabled = scanConfigLegacy.RealTimeScanConfig.IsEnabled,
             StartDate = scanConfigLegacy.RealTimeScanConfig.StartDate,
-            HandlingType = models.RealTimeHandlingType.Remediation,
+            HandlingType = models.RealTimeHandlingType.Polling,
         },
         PostActionsScanConfig = new PostActionsScanConfigLegacy312()
         {

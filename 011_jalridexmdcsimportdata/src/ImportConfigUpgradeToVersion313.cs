@@ -61,7 +61,7 @@ public sealed class ImportConfigUpgradeToVersion313 : LegacyToCurrentSettingsUpg
         {
             // This changes the legacy object in place, and that same instance is reused as the new
             // storage type below.
-            o.AzureFilesStorageType.ProtocolType = StorageProtocolType.AzureFiles;
+            o.AzureFilesStorageType.ProtocolType = StorageProtocolType.AzureFilesSdk;
             
             var currentAzureFilesStorageImportRequest = new AzureFilesStorageImportRequest()
             {

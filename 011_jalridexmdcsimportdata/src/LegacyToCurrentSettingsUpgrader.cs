@@ -57,7 +57,7 @@ public class LegacyToCurrentSettingsUpgrader
         {
             AmazonS3StorageImportRequest request = new()
             {
-                AmazonS3Credentials = new AmazonSdkCredentials
+                AmazonS3Credentials = new AmazonS3Credentials
                 {
                     ServiceUrl = o.AmazonS3Credentials.ServiceUrl,
                     AccessKeyId = o.AmazonS3Credentials.AccessKeyId,
@@ -85,7 +85,7 @@ public class LegacyToCurrentSettingsUpgrader
 
     /// <summary>
     /// The S3-compatible credentials copy only the URL, keys and region. UseIamRole and
-    /// AssumeRoleArn are left at the defaults of AmazonSdkCredentials.
+    /// AssumeRoleArn are left at the defaults of AmazonS3Credentials.
     /// </summary>
     protected static IEnumerable<S3CompatibleStorageImportRequest> CreateS3CompatibleStorageImportRequests(
         IEnumerable<S3CompatibleStorageImportRequestLegacy312> enumerableStorageImportRequestLegacy)
@@ -95,7 +95,7 @@ public class LegacyToCurrentSettingsUpgrader
         {
             S3CompatibleStorageImportRequest request = new()
             {
-                S3CompatibleCredentials = new AmazonSdkCredentials
+                S3CompatibleCredentials = new AmazonS3Credentials
                 {
                     ServiceUrl = o.S3CompatibleCredentials.ServiceUrl,
                     AccessKeyId = o.S3CompatibleCredentials.AccessKeyId,
@@ -350,7 +350,7 @@ public class LegacyToCurrentSettingsUpgrader
                 IsEnabled = scanConfigLegacy.RealTimeScanConfig.IsEnabled,
                 StartDate = scanConfigLegacy.RealTimeScanConfig.StartDate,
                 HandlingType = scanConfigLegacy.RealTimeScanConfig.IsEnabled
-                    ? RealTimeHandlingType.QuarantineFileHandlingType
+                    ? RealTimeHandlingType.Polling
                     : default
             },
             PostActionsScanConfig = new PostActionsScanConfig

@@ -19,7 +19,7 @@ public sealed record S3CompatibleStorageImportRequest : StorageImportRequest
     /// types affect both S3 contracts.
     /// </summary>
     [DataMember]
-    public AmazonSdkCredentials S3CompatibleCredentials { get; init; }
+    public AmazonS3Credentials S3CompatibleCredentials { get; init; }
 
     [DataMember]
     public AmazonS3Source S3CompatibleSource { get; init; }

@@ -12,10 +12,10 @@ internal static class StoragePropertyTypesParser
         var storageProtocolTypes = new Dictionary<StorageProtocolType, Type>
         {
             { StorageProtocolType.Smb, typeof(SmbSource) },
-            { StorageProtocolType.OneDrive, typeof(OneDriveSource) },
-            { StorageProtocolType.Box, typeof(BoxSource) },
-            { StorageProtocolType.AmazonS3, typeof(AmazonS3Source) },
-            { StorageProtocolType.AzureBlob, typeof(AzureBlobSource) }
+            { StorageProtocolType.GraphSdk, typeof(OneDriveSource) },
+            { StorageProtocolType.BoxSdk, typeof(BoxSource) },
+            { StorageProtocolType.AwsSdk, typeof(AmazonS3Source) },
+            { StorageProtocolType.AzureBlobSdk, typeof(AzureBlobSource) }
         };
 
         foreach (var (_, type) in storageProtocolTypes.Where(o => o.Key == GetStorageProtocolTypeValue(current)))
@@ -29,10 +29,10 @@ internal static class StoragePropertyTypesParser
         var storageProtocolTypes = new Dictionary<StorageProtocolType, Type>
         {
             { StorageProtocolType.Smb, typeof(SmbCredentials) },
-            { StorageProtocolType.OneDrive, typeof(OneDriveCredentials) },
-            { StorageProtocolType.Box, typeof(BoxCredentials) },
-            { StorageProtocolType.AmazonS3, typeof(AmazonS3Credentials) },
-            { StorageProtocolType.AzureBlob, typeof(AzureBlobCredentials) }
+            { StorageProtocolType.GraphSdk, typeof(OneDriveCredentials) },
+            { StorageProtocolType.BoxSdk, typeof(BoxCredentials) },
+            { StorageProtocolType.AwsSdk, typeof(AmazonS3Credentials) },
+            { StorageProtocolType.AzureBlobSdk, typeof(AzureBlobCredentials) }
         };
 
         foreach (var (_, type) in storageProtocolTypes.Where(o => o.Key == GetStorageProtocolTypeValue(current)))

@@ -6,12 +6,12 @@ namespace jalridex.mdcs.license.client
     {
         /// <summary>
         /// Unlike its sibling converters, this casts the credentials and source objects rather than
-        /// the storage. They must be AmazonSdkCredentials and AmazonS3Source whatever the storage
+        /// the storage. They must be AmazonS3Credentials and AmazonS3Source whatever the storage
         /// subtype, or the cast throws InvalidCastException.
         /// </summary>
         public CountUsersForNewStorageRequest Convert(jalridex.mdcs.models.Storage storage)
         {
-            var amazonSdkCredentials = (jalridex.mdcs.models.AmazonSdkCredentials)storage.StorageCredentials;
+            var amazonSdkCredentials = (jalridex.mdcs.models.AmazonS3Credentials)storage.StorageCredentials;
             // SecretAccessKey and AccessKeyId get no empty-string fallback, so a null in either
             // makes the protobuf setter throw.
             var amazonCredentialsMessage = new CountUsersForNewStorageRequest.Types.AmazonCredentialsMessage
@@ -37,7 +37,7 @@ namespace jalridex.mdcs.license.client
                     AmazonCredentials = amazonCredentialsMessage
                 },
                 Name = storage.Name ?? String.Empty,
-                StorageVendorType = storage.StorageType.VendorType
+                StorageVendorType = (StorageVendorTypeMessage)storage.StorageType.VendorType
             };
 
             return countUsersRequest;

@@ -36,7 +36,7 @@ namespace jalridex.mdcs.license.client
                     AzureBlobCredentials = azureBlobCredentialsMessage
                 },
                 Name = storage.Name ?? String.Empty,
-                StorageVendorType = storage.StorageType.VendorType
+                StorageVendorType = (StorageVendorTypeMessage)storage.StorageType.VendorType
             };
 
             return countUsersRequest;

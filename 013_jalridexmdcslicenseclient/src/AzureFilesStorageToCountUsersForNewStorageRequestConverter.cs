@@ -35,7 +35,7 @@ namespace jalridex.mdcs.license.client
                     AzureFilesCredentials = azureFilesCredentialsMessage
                 },
                 Name = storage.Name ?? String.Empty,
-                StorageVendorType = storage.StorageType.VendorType
+                StorageVendorType = (StorageVendorTypeMessage)storage.StorageType.VendorType
             };
 
             return countUsersRequest;

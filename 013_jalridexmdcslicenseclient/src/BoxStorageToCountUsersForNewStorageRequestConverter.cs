@@ -42,7 +42,7 @@ namespace jalridex.mdcs.license.client
                     BoxSource = boxSourceMessage
                 },
                 Name = storage.Name ?? String.Empty,
-                StorageVendorType = storage.StorageType.VendorType
+                StorageVendorType = (StorageVendorTypeMessage)storage.StorageType.VendorType
             };
 
             return countUsersRequest;

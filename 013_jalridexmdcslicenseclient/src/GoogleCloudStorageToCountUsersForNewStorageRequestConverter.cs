@@ -33,7 +33,7 @@ namespace jalridex.mdcs.license.client
                     GoogleCloudCredentials = googleCloudCredentialsMessage
                 },
                 Name = storage.Name ?? String.Empty,
-                StorageVendorType = storage.StorageType.VendorType
+                StorageVendorType = (StorageVendorTypeMessage)storage.StorageType.VendorType
             };
 
             return countUsersRequest;

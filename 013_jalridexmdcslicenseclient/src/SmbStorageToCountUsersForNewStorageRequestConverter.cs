@@ -34,7 +34,7 @@ namespace jalridex.mdcs.license.client
                     SmbCredentials = smbCredentialsMessage
                 },
                 Name = storage.Name ?? String.Empty,
-                StorageVendorType = storage.StorageType.VendorType
+                StorageVendorType = (StorageVendorTypeMessage)storage.StorageType.VendorType
             };
 
             return countUsersRequest;

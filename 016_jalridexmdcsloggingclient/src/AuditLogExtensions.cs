@@ -17,4 +17,25 @@ internal static class AuditLogExtensions
         tokens.Tokens = [log.Category, log.LogType, .. log.LogTemplate.Tokens];
         return new(tokens.Template, tokens.Tokens);
     }
+
+    /// <summary>
+    /// The older enums carry the newer ones' numbers, apart from the two log types and the category
+    /// the newer enums hold under other numbers. Details is already rendered text, so it goes in
+    /// as a literal token.
+    /// </summary>
+    internal static LogMessageDto ToLogMessageDto(this jalridex.mdcs.models.AuditLog log) => new()
+    {
+        LogAuditLogLevel = (AuditLogLevel)log.LogAuditLogLevel,
+        LogType = log.LogType switch
+        {
+            jalridex.mdcs.models.LogType.FileSanitizedEncryptedOriginal => LogType.FileSanitizedEncryptedOriginal,
+            jalridex.mdcs.models.LogType.ReportRemoved => LogType.ReportRemoved,
+            var logType => (LogType)logType
+        },
+        Category = log.Category == jalridex.mdcs.models.CategoryType.Reports ? CategoryType.Reports : (CategoryType)log.Category,
+        UserId = log.UserId,
+        UserName = log.UserName,
+        TimeStamp = log.TimeStamp,
+        LogTemplate = new LogTemplate { Template = "{Details:l}", Tokens = [log.Details] }
+    };
 }

@@ -13,7 +13,7 @@ public sealed class CertificateLogService
     public async Task LogSslCertificate(UserDto user, CertificateLogAction logAction, CancellationToken cancellationToken = default)
     {
         // Only SSL certificates are logged, always at Info, whatever action the caller passes.
-        var log = CertificateLog.CreateLog(CertificateLogType.Ssl, logAction, user, AuditLogLevel.Info);
+        var log = CertificateLog.CreateLog(CertificateLogType.SslCertificate, logAction, user, AuditLogLevel.Info);
         await PublishAddLogEvent(log, cancellationToken);
     }
 }

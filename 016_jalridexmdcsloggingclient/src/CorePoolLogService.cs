@@ -14,8 +14,8 @@ public sealed class CorePoolLogService : LogService, ICorePoolLogService
     /// Each service only builds a log entry with the model's static CreateLog and hands it to the
     /// base PublishAddLogEvent, so the event bus factory is passed straight through to LogService.
     /// </summary>
-    public CorePoolLogService(IEventBusFactory eventBusFactory)
-        : base(eventBusFactory)
+    public CorePoolLogService(IEventBusFactory eventBusFactory, IEventBusTenantProvider eventBusTenantProvider)
+        : base(eventBusFactory, eventBusTenantProvider)
     {
     }
 
@@ -31,7 +31,7 @@ public sealed class CorePoolLogService : LogService, ICorePoolLogService
     {
         // The action is fixed here, so the caller chooses only the result; a failed add is still
         // logged as an add.
-        CorePoolLogInfo corePoolLogInfo = CreateLog(corePool, CorePoolLogAction.AddCorePool, user, result);
+        CorePoolLog corePoolLogInfo = CreateLog(corePool, CorePoolLogAction.Add, user, result);
         await PublishAddLogEvent(corePoolLogInfo, cancellationToken).ConfigureAwait(false);
     }
 
@@ -46,7 +46,7 @@ public sealed class CorePoolLogService : LogService, ICorePoolLogService
     public async Task LogUpdateCorePool(CorePool corePool, User user, CorePoolLogResult result, CancellationToken cancellationToken = default)
     {
         // Same shape as the add log, differing only in the UpdateCorePool action.
-        CorePoolLogInfo corePoolLogInfo = CreateLog(corePool, CorePoolLogAction.UpdateCorePool, user, result);
+        CorePoolLog corePoolLogInfo = CreateLog(corePool, CorePoolLogAction.Update, user, result);
         await PublishAddLogEvent(corePoolLogInfo, cancellationToken).ConfigureAwait(false);
     }
 
@@ -61,7 +61,7 @@ public sealed class CorePoolLogService : LogService, ICorePoolLogService
     public async Task LogRemoveCorePool(CorePool corePool, User user, CorePoolLogResult result, CancellationToken cancellationToken = default)
     {
         // Same shape as the add log, differing only in the RemoveCorePool action.
-        CorePoolLogInfo corePoolLogInfo = CreateLog(corePool, CorePoolLogAction.RemoveCorePool, user, result);
+        CorePoolLog corePoolLogInfo = CreateLog(corePool, CorePoolLogAction.Delete, user, result);
         await PublishAddLogEvent(corePoolLogInfo, cancellationToken).ConfigureAwait(false);
     }
 }

@@ -14,7 +14,7 @@ public sealed class DataRetentionLogService(
     {
         // Enabling or disabling carries no day count, so 0 is passed as the days value.
         await PublishAddLogEvent(DataRetentionLog.CreateLog(
-            isEnabled ? DataRetentionLog.DataRetentionAction.Enable : DataRetentionLog.DataRetentionAction.Disable,
+            isEnabled ? DataRetentionLog.DataRetentionAction.EnableReportRetention : DataRetentionLog.DataRetentionAction.DisableReportRetention,
             user,
             logLevel,
             0), cancellationToken);

@@ -14,24 +14,24 @@ public sealed class DeepCdrLogService : LogService, IDeepCdrLogService
     /// <summary>
     /// Only one event is logged here, and the caller supplies the exact DeepCdr action.
     /// </summary>
-    public DeepCdrLogService(IEventBusFactory eventBusFactory)
-        : base(eventBusFactory)
+    public DeepCdrLogService(IEventBusFactory eventBusFactory, IEventBusTenantProvider eventBusTenantProvider)
+        : base(eventBusFactory, eventBusTenantProvider)
     {
     }
 
     /// <summary>
     /// Log revert encrypted file event
     /// </summary>
-    /// <param name="file"></param>
+    /// <param name="filePath"></param>
     /// <param name="user"></param>
     /// <param name="isSuccess"></param>
     /// <param name="cancellationToken"></param>
     /// <returns></returns>
-    public async Task LogRevertEncryptedFile(jalridex.mdcs.models.File file, User user, bool isSuccess, DeepCdrLogAction deepCdrLogAction, CancellationToken cancellationToken = default)
+    public async Task LogRevertEncryptedFile(string filePath, User user, bool isSuccess, DeepCdrLogAction deepCdrLogAction, CancellationToken cancellationToken = default)
     {
         // The level comes only from isSuccess: true gives INFO, false gives ERROR, and no other
         // level can be produced here.
-        DeepCdrLogInfo deepCdrLogInfo = CreateLog(file, deepCdrLogAction, user, isSuccess ? AuditLogLevel.INFO : AuditLogLevel.ERROR);
+        DeepCdrLog deepCdrLogInfo = CreateLog(filePath, deepCdrLogAction, user, isSuccess ? AuditLogLevel.Info : AuditLogLevel.Error);
         await PublishAddLogEvent(deepCdrLogInfo, cancellationToken).ConfigureAwait(false);
     }
 }

@@ -12,7 +12,7 @@ public sealed class EncryptionLogService(
         // Key generation is logged as Start, then either Completed or Failed. The request argument
         // is null because key entries carry no request.
         var log = EncryptionLog.CreateLog(
-            EncryptionLogType.Key,
+            EncryptionLogType.KeyGeneration,
             EncryptionLogAction.Completed,
             user, AuditLogLevel.Info,
             null);
@@ -24,7 +24,7 @@ public sealed class EncryptionLogService(
     {
         // Failed is the only key action logged at Error. Start and Completed use Info.
         var log = EncryptionLog.CreateLog(
-            EncryptionLogType.Key,
+            EncryptionLogType.KeyGeneration,
             EncryptionLogAction.Failed,
             user, AuditLogLevel.Error,
             null);
@@ -35,8 +35,8 @@ public sealed class EncryptionLogService(
     public async Task LogKeyGenerationStarted(UserDto user, CancellationToken cancellationToken = default)
     {
         var log = EncryptionLog.CreateLog(
-            EncryptionLogType.Key,
-            EncryptionLogAction.Start,
+            EncryptionLogType.KeyGeneration,
+            EncryptionLogAction.Started,
             user, AuditLogLevel.Info,
             null);
 
@@ -48,7 +48,7 @@ public sealed class EncryptionLogService(
         // Request entries use the Completed action at Info and carry the request string, unlike
         // key-generation entries.
         var log = EncryptionLog.CreateLog(
-            EncryptionLogType.Request,
+            EncryptionLogType.RequestCancelledEncryptionInProgress,
             EncryptionLogAction.Completed,
             user, AuditLogLevel.Info,
             request);

@@ -14,8 +14,8 @@ public sealed class FilePostActionLogService : LogService, IFilePostActionLogSer
     /// <summary>
     /// Success and failure share one CreateLog call and differ only in the audit level passed.
     /// </summary>
-    public FilePostActionLogService(IEventBusFactory eventBusFactory)
-        : base(eventBusFactory)
+    public FilePostActionLogService(IEventBusFactory eventBusFactory, IEventBusTenantProvider eventBusTenantProvider)
+        : base(eventBusFactory, eventBusTenantProvider)
     {
     }
 
@@ -30,7 +30,7 @@ public sealed class FilePostActionLogService : LogService, IFilePostActionLogSer
     public async Task LogPostActionAppliedSuccessfully(jalridex.mdcs.models.File file, Storage storage, Scan scan, PostActionType postAction, CancellationToken cancellationToken = default)
     {
         // A successful post action is always recorded at INFO.
-        PostActionLogInfo postActionLogInfo = CreateLog(file, storage, scan, postAction, AuditLogLevel.INFO);
+        PostActionLog postActionLogInfo = CreateLog(file, storage, scan, postAction, AuditLogLevel.Info);
         await PublishAddLogEvent(postActionLogInfo, cancellationToken).ConfigureAwait(false);
     }
 
@@ -46,7 +46,7 @@ public sealed class FilePostActionLogService : LogService, IFilePostActionLogSer
     {
         // A failed post action is always recorded at ERROR, with the same fields as the success
         // log.
-        PostActionLogInfo postActionLogInfo = CreateLog(file, storage, scan, postAction, AuditLogLevel.ERROR);
+        PostActionLog postActionLogInfo = CreateLog(file, storage, scan, postAction, AuditLogLevel.Error);
         await PublishAddLogEvent(postActionLogInfo, cancellationToken).ConfigureAwait(false);
     }
 }

@@ -14,8 +14,8 @@ public sealed class FileTaggingLogService : LogService, IFileTaggingLogService
     /// The two success methods fix the result to SUCCEED, while the failure method takes the result
     /// from the caller.
     /// </summary>
-    public FileTaggingLogService(IEventBusFactory eventBusFactory)
-        : base(eventBusFactory)
+    public FileTaggingLogService(IEventBusFactory eventBusFactory, IEventBusTenantProvider eventBusTenantProvider)
+        : base(eventBusFactory, eventBusTenantProvider)
     {
     }
 
@@ -32,7 +32,7 @@ public sealed class FileTaggingLogService : LogService, IFileTaggingLogService
     {
         // No tag type is passed here, so this entry carries only the config, action, storage and
         // user.
-        FileTaggingLogInfo fileTaggingLogInfo = CreateLog(fileTaggingConfig, UpdateScanConfigLogResult.SUCCEED, action, storage, user);
+        FileTaggingLog fileTaggingLogInfo = CreateLog(fileTaggingConfig, UpdateScanConfigLogResult.Success, action, storage, user);
         await PublishAddLogEvent(fileTaggingLogInfo, cancellationToken).ConfigureAwait(false);
     }
 
@@ -48,7 +48,7 @@ public sealed class FileTaggingLogService : LogService, IFileTaggingLogService
     public async Task LogSuccessfulTagUpdate(FileTaggingConfig fileTaggingConfig, User user, Storage storage, FileTaggingAction action, FileTagType fileTagType, CancellationToken cancellationToken = default)
     {
         // Differs from the enable/disable log only by adding the tag type to the entry.
-        FileTaggingLogInfo fileTaggingLogInfo = CreateLog(fileTaggingConfig, UpdateScanConfigLogResult.SUCCEED, action, storage, user, fileTagType);
+        FileTaggingLog fileTaggingLogInfo = CreateLog(fileTaggingConfig, UpdateScanConfigLogResult.Success, action, storage, user, fileTagType);
         await PublishAddLogEvent(fileTaggingLogInfo, cancellationToken).ConfigureAwait(false);
     }
 
@@ -65,7 +65,7 @@ public sealed class FileTaggingLogService : LogService, IFileTaggingLogService
     {
        // The action is always UPDATE here, whatever operation failed; only the result tells
        // failures apart.
-       FileTaggingLogInfo fileTaggingLogInfo = CreateLog(fileTaggingConfig, result, FileTaggingAction.UPDATE, storage, user);
+       FileTaggingLog fileTaggingLogInfo = CreateLog(fileTaggingConfig, result, FileTaggingAction.UpdateFailed, storage, user);
         await PublishAddLogEvent(fileTaggingLogInfo, cancellationToken).ConfigureAwait(false);
     }
 }

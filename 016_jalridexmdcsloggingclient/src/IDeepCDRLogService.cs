@@ -9,10 +9,10 @@ public interface IDeepCdrLogService
     /// <summary>
     /// Log encrypted file revert event
     /// </summary>
-    /// <param name="file"></param>
+    /// <param name="filePath"></param>
     /// <param name="user"></param>
     /// <param name="isSuccess"></param>
     /// <param name="cancellationToken"></param>
     /// <returns></returns>
-    Task LogRevertEncryptedFile(jalridex.mdcs.models.File file, User user, bool isSuccess, DeepCdrLog.DeepCdrLogAction deepCdrLogAction, CancellationToken cancellationToken = default);
+    Task LogRevertEncryptedFile(string filePath, User user, bool isSuccess, DeepCdrLog.DeepCdrLogAction deepCdrLogAction, CancellationToken cancellationToken = default);
 }

@@ -102,4 +102,10 @@ public interface IProcessLogService
     /// <param name="folderPaths">Deleted folder paths.</param>
     /// <param name="cancellationToken">Cancellation token.</param>
     Task LogDeletedEmptyFolders(NewStorage storage, ScanDto scan, IEnumerable<string> folderPaths, CancellationToken cancellationToken = default);
+
+    // The older discovery service logs with jalridex.mdcs.models entries; an exception makes the
+    // process entry an Error.
+    Task LogProcessStatus(jalridex.mdcs.models.Storage storage, jalridex.mdcs.models.Scan scan, jalridex.mdcs.models.ProcessActionType actionType, Exception ex, CancellationToken cancellationToken = default);
+    Task LogFileDiscoveredEvent(jalridex.mdcs.models.File file, jalridex.mdcs.models.Scan scan, jalridex.mdcs.models.Storage storage, CancellationToken cancellationToken = default);
+    Task LogObjectDiscoveredEventFailed(jalridex.mdcs.models.File file, jalridex.mdcs.models.Scan scan, jalridex.mdcs.models.Storage storage, CancellationToken cancellationToken = default);
 }

@@ -44,7 +44,7 @@ namespace jalridex.mdcs.logging.client
         /// <param name="user"></param>
         /// <param name="cancellationToken"></param>
         /// <returns></returns>
-        Task LogRtpScan(RealTimeScanConfig rtpScanConfig, RtpScanLog.RtpScanAction action, Storage storage, User user, CancellationToken cancellationToken = default);
+        Task LogRtpScan(NewFilesScanConfig rtpScanConfig, RtpScanLog.RtpScanAction action, Storage storage, User user, CancellationToken cancellationToken = default);
 
         /// <summary>
         /// Log Deep CDR event

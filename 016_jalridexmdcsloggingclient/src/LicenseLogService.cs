@@ -12,8 +12,8 @@ namespace jalridex.mdcs.logging.client
     /// </summary>
     public sealed class LicenseLogService : LogService, ILicenseLogService
     {
-        public LicenseLogService(IEventBusFactory eventBusFactory) 
-            : base(eventBusFactory)
+        public LicenseLogService(IEventBusFactory eventBusFactory, IEventBusTenantProvider eventBusTenantProvider) 
+            : base(eventBusFactory, eventBusTenantProvider)
         {
         }
 
@@ -22,7 +22,7 @@ namespace jalridex.mdcs.logging.client
         /// </summary>
         public async Task LogLicenseStatus(LicenseAction action, User user, CancellationToken cancellationToken = default)
         {
-            LicenseLogInfo licenseLogInfo = CreateLog(action, user, AuditLogLevel.INFO);
+            LicenseLog licenseLogInfo = CreateLog(action, user, AuditLogLevel.Info);
             await PublishAddLogEvent(licenseLogInfo, cancellationToken).ConfigureAwait(false);
         }
     }

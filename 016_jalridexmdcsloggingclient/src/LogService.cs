@@ -23,6 +23,12 @@ public class LogService
         _eventBusTenantProvider = eventBusTenantProvider ?? throw new ArgumentNullException(nameof(eventBusTenantProvider));
     }
 
+    /// <summary>
+    /// The older services build jalridex.mdcs.models audit entries; they travel as LogMessageDto.
+    /// </summary>
+    protected Task PublishAddLogEvent(jalridex.mdcs.models.AuditLog log, CancellationToken cancellationToken) =>
+        PublishAddLogEvent(log.ToLogMessageDto(), cancellationToken);
+
     protected async Task PublishAddLogEvent(LogMessageDto log, CancellationToken cancellationToken)
     {
         // This check sits outside the try, so an already-cancelled token reaches the caller

@@ -16,8 +16,8 @@ namespace jalridex.mdcs.logging.client
         /// Each method fixes its own action and passes the core, its pool, the user and the
         /// caller's result into one CreateLog call.
         /// </summary>
-        public MetaDefenderCoreLogService(IEventBusFactory eventBusFactory)
-            : base(eventBusFactory)
+        public MetaDefenderCoreLogService(IEventBusFactory eventBusFactory, IEventBusTenantProvider eventBusTenantProvider)
+            : base(eventBusFactory, eventBusTenantProvider)
         {
         }
 
@@ -34,7 +34,7 @@ namespace jalridex.mdcs.logging.client
         {
             // The pool is logged next to the core so the entry shows which pool the core was added
             // to.
-            MetaDefenderCoreLogInfo metaDefenderCoreLogInfo = CreateLog(metadefenderCore, corePool, MetaDefenderLogAction.ADD_METADEFENDER_CORE, user, result);
+            MetaDefenderCoreLog metaDefenderCoreLogInfo = CreateLog(metadefenderCore, corePool, MetaDefenderLogAction.Add, user, result);
             await PublishAddLogEvent(metaDefenderCoreLogInfo, cancellationToken).ConfigureAwait(false);
         }
 
@@ -50,7 +50,7 @@ namespace jalridex.mdcs.logging.client
         public async Task LogUpdateMetaDefenderCore(MetaDefenderCore metadefenderCore, CorePool corePool, User user, MetaDefenderLogResult result, CancellationToken cancellationToken = default)
         {
             // Same fields as the add log, with the UPDATE action.
-            MetaDefenderCoreLogInfo metaDefenderCoreLogInfo = CreateLog(metadefenderCore, corePool, MetaDefenderLogAction.UPDATE_METADEFENDER_CORE, user, result);
+            MetaDefenderCoreLog metaDefenderCoreLogInfo = CreateLog(metadefenderCore, corePool, MetaDefenderLogAction.Update, user, result);
             await PublishAddLogEvent(metaDefenderCoreLogInfo, cancellationToken).ConfigureAwait(false);
         }
 
@@ -66,7 +66,7 @@ namespace jalridex.mdcs.logging.client
         public async Task LogRemoveMetaDefenderCore(MetaDefenderCore metadefenderCore, CorePool corePool, User user, MetaDefenderLogResult result, CancellationToken cancellationToken = default)
         {
             // Same fields as the add log, with the REMOVE action.
-            MetaDefenderCoreLogInfo metaDefenderCoreLogInfo = CreateLog(metadefenderCore, corePool, MetaDefenderLogAction.REMOVE_METADEFENDER_CORE, user, result);
+            MetaDefenderCoreLog metaDefenderCoreLogInfo = CreateLog(metadefenderCore, corePool, MetaDefenderLogAction.Delete, user, result);
             await PublishAddLogEvent(metaDefenderCoreLogInfo, cancellationToken).ConfigureAwait(false);
         }
     }

@@ -16,7 +16,7 @@ public sealed class NotificationLogService(
     {
         // The flag maps to enable or disable. The entry is always Info, since this method logs
         // only the new state.
-        var log = NotificationLog.CreateLog(NotificationSetting.ReportNotification, isGeneratedReportNotificationsEnabled ? NotificationLogAction.enable : NotificationLogAction.disable,
+        var log = NotificationLog.CreateLog(NotificationSetting.ReportGenerated, isGeneratedReportNotificationsEnabled ? NotificationLogAction.Enable : NotificationLogAction.Disable,
             user, AuditLogLevel.Info);
 
         await PublishAddLogEvent(log, cancellationToken);
@@ -27,7 +27,7 @@ public sealed class NotificationLogService(
     {
         // Recipient changes are logged as a single update action, with no detail of which
         // recipients changed.
-        var log = NotificationLog.CreateLog(NotificationSetting.ReportNotificationRecipients, NotificationLogAction.update,
+        var log = NotificationLog.CreateLog(NotificationSetting.GeneratedReportRecipients, NotificationLogAction.Update,
             user, AuditLogLevel.Info);
 
         await PublishAddLogEvent(log, cancellationToken);
@@ -39,7 +39,7 @@ public sealed class NotificationLogService(
     public async Task LogUserRequestNotificationsEnabledDisabled(UserDto user, bool isNewUserRequestNotificationsEnabled, CancellationToken cancellationToken = default)
     {
         // New-user request notifications are recorded under the AccessNotification setting.
-        var log = NotificationLog.CreateLog(NotificationSetting.AccessNotification, isNewUserRequestNotificationsEnabled ? NotificationLogAction.enable : NotificationLogAction.disable,
+        var log = NotificationLog.CreateLog(NotificationSetting.UserRequest, isNewUserRequestNotificationsEnabled ? NotificationLogAction.Enable : NotificationLogAction.Disable,
             user, AuditLogLevel.Info);
 
         await PublishAddLogEvent(log, cancellationToken);
@@ -52,7 +52,7 @@ public sealed class NotificationLogService(
     {
         // Blocked-file settings and their recipients are separate settings, so their entries stay
         // apart.
-        var log = NotificationLog.CreateLog(NotificationSetting.BlockedFileNotification, isBlockedFileNotificationsEnabled ? NotificationLogAction.enable : NotificationLogAction.disable,
+        var log = NotificationLog.CreateLog(NotificationSetting.BlockedFile, isBlockedFileNotificationsEnabled ? NotificationLogAction.Enable : NotificationLogAction.Disable,
             user, AuditLogLevel.Info);
 
         await PublishAddLogEvent(log, cancellationToken);
@@ -61,7 +61,7 @@ public sealed class NotificationLogService(
     /// <inheritdoc />
     public async Task LogBlockedFileNotificationsRecipientsUpdated(UserDto user, CancellationToken cancellationToken = default)
     {
-        var log = NotificationLog.CreateLog(NotificationSetting.BlockedFileNotificationRecipients, NotificationLogAction.update,
+        var log = NotificationLog.CreateLog(NotificationSetting.BlockedFileRecipients, NotificationLogAction.Update,
             user, AuditLogLevel.Info);
 
         await PublishAddLogEvent(log, cancellationToken);
@@ -74,7 +74,7 @@ public sealed class NotificationLogService(
     {
         // This method shares the ScanCompletedNotification setting with the update method below.
         // Only the action tells enable or disable from update.
-        var log = NotificationLog.CreateLog(NotificationSetting.ScanCompletedNotification, isScanCompletedNotificationsEnabled ? NotificationLogAction.enable : NotificationLogAction.disable,
+        var log = NotificationLog.CreateLog(NotificationSetting.ScanCompleted, isScanCompletedNotificationsEnabled ? NotificationLogAction.Enable : NotificationLogAction.Disable,
             user, AuditLogLevel.Info);
 
         await PublishAddLogEvent(log, cancellationToken);
@@ -87,7 +87,7 @@ public sealed class NotificationLogService(
     {
         // FileScannedNotification is a different setting from RabbitMqFileScannedNotification
         // further down.
-        var log = NotificationLog.CreateLog(NotificationSetting.FileScannedNotification, isFileScannedNotificationsEnabled ? NotificationLogAction.enable : NotificationLogAction.disable,
+        var log = NotificationLog.CreateLog(NotificationSetting.FileScannedConfiguration, isFileScannedNotificationsEnabled ? NotificationLogAction.Enable : NotificationLogAction.Disable,
             user, AuditLogLevel.Info);
 
         await PublishAddLogEvent(log, cancellationToken);
@@ -99,7 +99,7 @@ public sealed class NotificationLogService(
     public async Task LogScanCompletedNotificationsUpdated(UserDto user, CancellationToken cancellationToken = default)
     {
         // Logged as update under the same setting used by the enable/disable entry above.
-        var log = NotificationLog.CreateLog(NotificationSetting.ScanCompletedNotification, NotificationLogAction.update,
+        var log = NotificationLog.CreateLog(NotificationSetting.ScanCompleted, NotificationLogAction.Update,
             user, AuditLogLevel.Info);
 
         await PublishAddLogEvent(log, cancellationToken);
@@ -111,7 +111,7 @@ public sealed class NotificationLogService(
     {
         // Failed updates to email, webhook and RabbitMQ settings are logged at Error with the
         // update action.
-        var log = NotificationLog.CreateLog(NotificationSetting.EmailNotification, NotificationLogAction.update, user, AuditLogLevel.Error);
+        var log = NotificationLog.CreateLog(NotificationSetting.EmailUpdated, NotificationLogAction.Update, user, AuditLogLevel.Error);
         
         await PublishAddLogEvent(log, cancellationToken);
     }
@@ -131,7 +131,7 @@ public sealed class NotificationLogService(
     /// <inheritdoc />
     public async Task LogUpdateWebhookNotificationsSettingsFailed(UserDto user, CancellationToken cancellationToken = default)
     {
-        var log = NotificationLog.CreateLog(NotificationSetting.WebhookNotification, NotificationLogAction.update, user, AuditLogLevel.Error);
+        var log = NotificationLog.CreateLog(NotificationSetting.WebhookUpdated, NotificationLogAction.Update, user, AuditLogLevel.Error);
         
         await PublishAddLogEvent(log, cancellationToken);
     }
@@ -152,7 +152,7 @@ public sealed class NotificationLogService(
     /// <inheritdoc />
     public async Task LogUpdateRabbitMqNotificationsSettingsFailed(UserDto user, CancellationToken cancellationToken = default)
     {
-        var log = NotificationLog.CreateLog(NotificationSetting.RabbitMqNotification, NotificationLogAction.update, user, AuditLogLevel.Error);
+        var log = NotificationLog.CreateLog(NotificationSetting.RabbitMqUpdated, NotificationLogAction.Update, user, AuditLogLevel.Error);
 
         await PublishAddLogEvent(log, cancellationToken);
     }
@@ -174,7 +174,7 @@ public sealed class NotificationLogService(
     {
         // The flag maps to enable or disable, always at Info, as for the other notification
         // switches.
-        var log = NotificationLog.CreateLog(NotificationSetting.RabbitMqFileScannedNotification, isFileScannedNotificationsEnabled ? NotificationLogAction.enable : NotificationLogAction.disable,
+        var log = NotificationLog.CreateLog(NotificationSetting.RabbitMqFileScannedConfiguration, isFileScannedNotificationsEnabled ? NotificationLogAction.Enable : NotificationLogAction.Disable,
             user, AuditLogLevel.Info);
 
         await PublishAddLogEvent(log, cancellationToken);
@@ -185,7 +185,7 @@ public sealed class NotificationLogService(
     {
         // The caller picks the action, so any NotificationLogAction can be recorded here, always
         // at Info.
-        var log = NotificationLog.CreateLog(NotificationSetting.RabbitMqFileScannedNotification, notificationLogAction, user, AuditLogLevel.Info);
+        var log = NotificationLog.CreateLog(NotificationSetting.RabbitMqFileScannedConfiguration, notificationLogAction, user, AuditLogLevel.Info);
 
         await PublishAddLogEvent(log, cancellationToken);
     }

@@ -4,6 +4,7 @@ using jalridex.mdss.eventbus.common;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using Models = jalridex.mdcs.models;
 
 namespace jalridex.mdcs.logging.client;
 
@@ -38,7 +39,7 @@ public sealed class ProcessLogService : LogService, IProcessLogService
     public async Task LogFileDiscoveryFinishedEvent(FileDto file, ScanDto scan, NewStorage storage,
         CancellationToken cancellationToken = default)
     {
-        var log = ObjectDiscoveryLog.CreateLog(storage, scan, file, AuditLogLevel.Information);
+        var log = ObjectDiscoveryFinishedLog.CreateLog(storage, scan, file, AuditLogLevel.Information);
 
         await PublishAddLogEvent(log, cancellationToken);
     }
@@ -53,10 +54,10 @@ public sealed class ProcessLogService : LogService, IProcessLogService
     public async Task LogProcessStatus(NewStorage storage, ScanDto scan,
         ProcessActionType actionType, CancellationToken cancellationToken = default)
     {
-        // Stop is the only action logged as Error. Every other action, including any added later,
+        // Stopped is the only action logged as Error. Every other action, including any added later,
         // falls back to Information.
         var auditLogLevel = AuditLogLevel.Information;
-        if (actionType == ProcessActionType.Stop)
+        if (actionType == ProcessActionType.Stopped)
         {
             auditLogLevel = AuditLogLevel.Error;
         }
@@ -79,9 +80,9 @@ public sealed class ProcessLogService : LogService, IProcessLogService
         var log = new LogMessageDto
         {
             LogAuditLogLevel = AuditLogLevel.Information,
-            Category = CategoryType.None,
+            Category = CategoryType.ScanActivities,
             LogTemplate = new LogTemplate() { Template = $"File {logInfo.Template} has been cancelled", Tokens = logInfo.DataObjects },
-            LogType = LogType.ProcessManual,
+            LogType = LogType.FileCancelled,
             TimeStamp = System.DateTime.UtcNow,
             UserId = userId,
             UserName = userName
@@ -99,4 +100,14 @@ public sealed class ProcessLogService : LogService, IProcessLogService
         // once rather than stored in the task.
         return PublishAddLogEvent(log, cancellationToken);
     }
+
+    public Task LogProcessStatus(Models.Storage storage, Models.Scan scan, Models.ProcessActionType actionType, System.Exception ex,
+        CancellationToken cancellationToken = default) =>
+        PublishAddLogEvent(Models.ProcessLog.CreateLog(storage, scan, actionType, ex == null ? Models.AuditLogLevel.Info : Models.AuditLogLevel.Error, ex), cancellationToken);
+
+    public Task LogFileDiscoveredEvent(Models.File file, Models.Scan scan, Models.Storage storage, CancellationToken cancellationToken = default) =>
+        PublishAddLogEvent(Models.FileDiscoveredLog.CreateLog(storage, scan, file, Models.AuditLogLevel.Info), cancellationToken);
+
+    public Task LogObjectDiscoveredEventFailed(Models.File file, Models.Scan scan, Models.Storage storage, CancellationToken cancellationToken = default) =>
+        PublishAddLogEvent(Models.FileDiscoveredLog.CreateLog(storage, scan, file, Models.AuditLogLevel.Error), cancellationToken);
 }

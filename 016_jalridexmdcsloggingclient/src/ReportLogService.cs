@@ -14,8 +14,8 @@ namespace jalridex.mdcs.logging.client
         /// <summary>
         /// Removing many scans produces one entry, not one per scan.
         /// </summary>
-        public ReportLogService(IEventBusFactory eventBusFactory)
-            : base(eventBusFactory)
+        public ReportLogService(IEventBusFactory eventBusFactory, IEventBusTenantProvider eventBusTenantProvider)
+            : base(eventBusFactory, eventBusTenantProvider)
         {
         }
 

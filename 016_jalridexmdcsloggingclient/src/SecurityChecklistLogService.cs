@@ -16,8 +16,8 @@ namespace jalridex.mdcs.logging.client
         /// Unlike most services here, both methods let the caller choose the audit level as well as
         /// the result.
         /// </summary>
-        public SecurityChecklistLogService(IEventBusFactory eventBusFactory)
-            : base(eventBusFactory)
+        public SecurityChecklistLogService(IEventBusFactory eventBusFactory, IEventBusTenantProvider eventBusTenantProvider)
+            : base(eventBusFactory, eventBusTenantProvider)
         {
         }
 
@@ -36,7 +36,7 @@ namespace jalridex.mdcs.logging.client
         {
             // Item updates use the nested SecurityChecklistItemLog factory, not the checklist-wide
             // one used below.
-            SecurityChecklistItemLogInfo logInfo = SecurityChecklistItemLog.CreateLog(storage, itemTitle, itemAction, user, logLevel, result);
+            SecurityChecklistItemLog logInfo = SecurityChecklistItemLog.CreateLog(storage, itemTitle, itemAction, user, logLevel, result);
             await PublishAddLogEvent(logInfo, cancellationToken).ConfigureAwait(false);
         }
 
@@ -54,7 +54,7 @@ namespace jalridex.mdcs.logging.client
         {
             // Checklist-wide actions use SecurityChecklistLog.CreateLog, brought in by the static
             // using.
-            SecurityChecklistLogInfo logInfo = CreateLog(storage, user, logLevel, action, result);
+            SecurityChecklistLog logInfo = CreateLog(storage, user, logLevel, action, result);
             await PublishAddLogEvent(logInfo, cancellationToken).ConfigureAwait(false);
         }
     }

@@ -17,7 +17,7 @@ public sealed class SmtpLogService : LogService, ISmtpLogService
 
     public async Task LogUpdateSmtpConfigSuccess(UserDto user, CancellationToken cancellationToken = default)
     {
-        var log = SmtpLog.CreateLog(SmtpLogAction.Config, user, AuditLogLevel.Information);
+        var log = SmtpLog.CreateLog(SmtpLogAction.Update, user, AuditLogLevel.Information);
 
         await PublishAddLogEvent(log, cancellationToken);
     }
@@ -25,7 +25,7 @@ public sealed class SmtpLogService : LogService, ISmtpLogService
     public async Task LogUpdateSmtpConfigFailed(UserDto user, CancellationToken cancellationToken = default)
     {
         // This is identical to the success entry apart from the Error level.
-        var log = SmtpLog.CreateLog(SmtpLogAction.Config, user, AuditLogLevel.Error);
+        var log = SmtpLog.CreateLog(SmtpLogAction.Update, user, AuditLogLevel.Error);
 
         await PublishAddLogEvent(log, cancellationToken);
     }

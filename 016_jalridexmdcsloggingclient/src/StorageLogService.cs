@@ -19,8 +19,8 @@ namespace jalridex.mdcs.logging.client
         /// Every storage-related event here is logged at INFO; no method in this service takes a
         /// result or a level.
         /// </summary>
-        public StorageLogService(IEventBusFactory eventBusFactory)
-            : base(eventBusFactory)
+        public StorageLogService(IEventBusFactory eventBusFactory, IEventBusTenantProvider eventBusTenantProvider)
+            : base(eventBusFactory, eventBusTenantProvider)
         { 
         }
 
@@ -35,7 +35,7 @@ namespace jalridex.mdcs.logging.client
         {
             // The static usings bring in several CreateLog overloads, and the argument types
             // decide which one is called; this call uses the storage one.
-            StorageLogInfo StorageLogInfo = CreateLog(storage, StorageLogAction.ADD, user, AuditLogLevel.INFO);
+            StorageLog StorageLogInfo = CreateLog(storage, StorageLogAction.Add, user, AuditLogLevel.Info);
             await PublishAddLogEvent(StorageLogInfo, cancellationToken).ConfigureAwait(false);
         }
 
@@ -49,7 +49,7 @@ namespace jalridex.mdcs.logging.client
         public async Task LogUpdateStorage(jalridex.mdcs.models.Storage storage, User user, CancellationToken cancellationToken = default)
         {
             // Updates are recorded with the EDIT action.
-            StorageLogInfo StorageLogInfo = CreateLog(storage, StorageLogAction.EDIT, user, AuditLogLevel.INFO);
+            StorageLog StorageLogInfo = CreateLog(storage, StorageLogAction.Update, user, AuditLogLevel.Info);
            
             // Publishing waits until the entry is fully built.
             await PublishAddLogEvent(StorageLogInfo, cancellationToken).ConfigureAwait(false);
@@ -65,7 +65,7 @@ namespace jalridex.mdcs.logging.client
         public async Task LogRemoveStorage(jalridex.mdcs.models.Storage storage, User user, CancellationToken cancellationToken = default)
         {
             // Removal is recorded with the DELETE action, always at INFO.
-            StorageLogInfo StorageLogInfo = CreateLog(storage, StorageLogAction.DELETE, user, AuditLogLevel.INFO);
+            StorageLog StorageLogInfo = CreateLog(storage, StorageLogAction.Delete, user, AuditLogLevel.Info);
             await PublishAddLogEvent(StorageLogInfo, cancellationToken).ConfigureAwait(false);
         }
 
@@ -78,10 +78,10 @@ namespace jalridex.mdcs.logging.client
         /// <param name="user"></param>
         /// <param name="cancellationToken"></param>
         /// <returns></returns>
-        public async Task LogRtpScan(RealTimeScanConfig rtpScanConfig, RtpScanAction action, Storage storage, User user, CancellationToken cancellationToken = default)
+        public async Task LogRtpScan(NewFilesScanConfig rtpScanConfig, RtpScanAction action, Storage storage, User user, CancellationToken cancellationToken = default)
         {
             // The first argument's type selects the RtpScanLog overload.
-            RtpScanLogInfo rtpScanLogInfo = CreateLog(rtpScanConfig, action, storage, user, AuditLogLevel.INFO);
+            RtpScanLog rtpScanLogInfo = CreateLog(rtpScanConfig, action, storage, user, AuditLogLevel.Info);
             await PublishAddLogEvent(rtpScanLogInfo, cancellationToken).ConfigureAwait(false);
         }
 
@@ -97,7 +97,7 @@ namespace jalridex.mdcs.logging.client
         public async Task LogDeepCdr(DeepCdrConfig deepCdrConfig, DeepCdrAction action, Storage storage, User user, CancellationToken cancellationToken = default)
         {
             // The DeepCdrConfig argument selects the DeepCdrRemediationLog overload.
-            DeepCdrRemediationLogInfo deepCdrRemediationLogInfo = CreateLog(deepCdrConfig, action, storage, user, AuditLogLevel.INFO);
+            DeepCdrRemediationLog deepCdrRemediationLogInfo = CreateLog(deepCdrConfig, action, storage, user, AuditLogLevel.Info);
             await PublishAddLogEvent(deepCdrRemediationLogInfo, cancellationToken).ConfigureAwait(false);
         }
 
@@ -114,7 +114,7 @@ namespace jalridex.mdcs.logging.client
         public async Task LogMoveDelete(MoveDeleteRemediationConfig moveDeleteRemediationConfig, MoveDeleteAction action, Storage storage, string? storageToMoveFiles, User user, CancellationToken cancellationToken = default)
         {
             // storageToMoveFiles may be null and is passed on unchanged.
-            MoveDeleteLogInfo moveDeleteLogInfo = CreateLog(moveDeleteRemediationConfig, action, storage, storageToMoveFiles, user, AuditLogLevel.INFO);
+            MoveDeleteLog moveDeleteLogInfo = CreateLog(moveDeleteRemediationConfig, action, storage, storageToMoveFiles, user, AuditLogLevel.Info);
             await PublishAddLogEvent(moveDeleteLogInfo, cancellationToken).ConfigureAwait(false);
         }
     }

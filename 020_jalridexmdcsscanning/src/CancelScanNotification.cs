@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Flurl;
 using MediatR;
 using jalridex.mdcs.common;
+using jalridex.mdss.core.infrastructure;
 using Serilog;
 
 namespace jalridex.mdcs.scanning;

@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using jalridex.mdcs.models;
+using jalridex.mdss.core.infrastructure;
 
 namespace jalridex.mdcs.scanning
 {
@@ -38,6 +38,13 @@ namespace jalridex.mdcs.scanning
         public VulnerabilityInfo VulnerabilityInfo { get; set; }
 
         /// <summary>
+        /// Engines that took part in the scan, grouped by engine type (sent when the upload asked for
+        /// engine statistics).
+        /// </summary>
+        [JsonProperty(PropertyName = "engines")]
+        public System.Collections.Generic.Dictionary<string, System.Collections.Generic.IEnumerable<CoreEnginesRest>> Engines { get; set; }
+
+        /// <summary>
         /// Carries no JsonProperty, so it is never filled from or written to the server's JSON; the
         /// caller has to set it after deserializing.
         /// </summary>
@@ -54,9 +61,9 @@ namespace jalridex.mdcs.scanning
         /// its mapper as null, so the mappers decide how missing sections appear in the shared
         /// model.
         /// </summary>
-        public CoreScanResult ToCoreScanResult()
+        public CoreScanResultDto ToCoreScanResult()
         {
-            return new CoreScanResult()
+            return new CoreScanResultDto()
             {
                 DataId = DataId,
                 DlpInfo = DlpInfoMapper.MapToDlpInfo(DlpInfo),
@@ -65,7 +72,8 @@ namespace jalridex.mdcs.scanning
                 ProcessInfo = ProcessInfoMapper.MapToProcessInfo(ProcessInfo),
                 ScanResults = ScanResultsMapper.MapToScanResults(ScanResults),
                 VulnerabilityInfo = VulnerabilityInfoMapper.MapToVulnerabilityInfo(VulnerabilityInfo),
-                SessionCookie = SessionCookie
+                SessionCookie = SessionCookie,
+                CoreEngines = Engines is null ? null : CoreEngineRestMapper.MapToCoreEngines(Engines).ToList()
             };
         }
     }
@@ -210,6 +218,9 @@ namespace jalridex.mdcs.scanning
         [JsonProperty(PropertyName = "total_avs")]
         public int TotalAvs { get; set; }
 
+        [JsonProperty(PropertyName = "total_detections")]
+        public int? TotalDetections { get; set; }
+
         [JsonProperty(PropertyName = "progress_percentage")]
         public int ProgressPercentage { get; set; }
 
@@ -260,6 +271,9 @@ namespace jalridex.mdcs.scanning
 
         [JsonProperty(PropertyName = "files_extracted_count")]
         public int? FilesExtractedCount { get; set; }
+
+        [JsonProperty(PropertyName = "total_extracted_files")]
+        public int? TotalExtractedFiles { get; set; }
     }
 
     public sealed class FilesInArchive
@@ -520,7 +534,10 @@ namespace jalridex.mdcs.scanning
 
     public sealed class DlpInfo
     {
-        [JsonProperty(PropertyName = "hits"), JsonConverter(typeof(DlpInfoConverter))]
+        /// <summary>
+        /// Kept as the raw JSON object (category name to hit list); DlpInfoMapper reads it.
+        /// </summary>
+        [JsonProperty(PropertyName = "hits")]
         public object Hits { get; set; }
 
         [JsonProperty(PropertyName = "verdict")]

@@ -13,13 +13,13 @@ namespace jalridex.mdcs.scanning
     [Serializable]
     public class ScanInstanceHealthStatus
     {
-        [JsonPropertyName("statuses")]
+        [JsonPropertyName("statuses"), Newtonsoft.Json.JsonProperty("statuses")]
         public List<Status> Stats { get; set; }
 
-        [JsonPropertyName("license")]
+        [JsonPropertyName("license"), Newtonsoft.Json.JsonProperty("license")]
         public License LicenseStatus { get; set; }
         
-        [JsonPropertyName("scan_queue")]
+        [JsonPropertyName("scan_queue"), Newtonsoft.Json.JsonProperty("scan_queue")]
         public ScanQueue ScanQueue { get; set; }
         
     }
@@ -35,7 +35,7 @@ namespace jalridex.mdcs.scanning
         {
         }
 
-        [JsonPropertyName("status")]
+        [JsonPropertyName("status"), Newtonsoft.Json.JsonProperty("status")]
         public string Status { get; set; }
     }
 }

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Text.Json.Serialization;
 using jalridex.mdcs.common;
 using jalridex.mdss.downloader;
+using jalridex.mdss.core.infrastructure;
+using System.Diagnostics.CodeAnalysis;
 
 namespace jalridex.mdcs.scanning;
 
@@ -13,6 +15,22 @@ namespace jalridex.mdcs.scanning;
 [Serializable]
 public sealed class ScanRequest
 {
+    public ScanRequest()
+    {
+    }
+
+    /// <summary>
+    /// A request for one ad-hoc upload through <see cref="IScan"/>, which sends <see cref="Content"/>.
+    /// </summary>
+    [SetsRequiredMembers]
+    public ScanRequest(string scanUrl)
+    {
+        ScanUrl = scanUrl;
+        Filename = string.Empty;
+        WorkflowRules = [];
+        FileId = string.Empty;
+    }
+
     public required string ScanUrl { get; init; }
 
     /// <summary>
@@ -43,5 +61,10 @@ public sealed class ScanRequest
     public string? StorageId { get; init; }
     public string? ScanInstanceId { get; init; }
     public ScanInstanceTypeDto? ScanInstanceType { get; init; }
+
+    [JsonIgnore]
+    public Stream? Content { get; init; }
+    public long ContentLength { get; init; }
+    public string? WorkflowRule { get; init; }
     public string? ScanId { get; init; }
 }

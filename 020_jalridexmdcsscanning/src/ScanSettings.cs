@@ -8,4 +8,9 @@ namespace jalridex.mdcs.scanning;
 public sealed class ScanSettings
 {
     public TimeSpan ScanTimeout { get; init; }
+    /// <summary>
+    /// Pause between two polls for the scan result.
+    /// </summary>
+    public int ScanProgressPauseMs { get; init; }
+    public bool DebugScanResultJson { get; init; }
 }

@@ -1,3 +1,5 @@
+using jalridex.mdcs.common;
+
 namespace jalridex.mdcs.scanning;
 
 /// <summary>

@@ -1,4 +1,5 @@
 using jalridex.mdcs.common;
+using jalridex.mdss.core.infrastructure;
 
 namespace jalridex.mdcs.scanning;
 

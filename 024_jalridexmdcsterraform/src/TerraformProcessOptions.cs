@@ -9,11 +9,12 @@ public sealed record TerraformProcessOptions
 
     internal EventBridgeTerraformProcessMetadata GetProcessMetadata()
     {
-        // Only EventBridge runs are handled; other kinds throw, and metadata of another type fails
-        // the cast.
+        // Only EventBridge runs are handled (the service stores its EventBridge scripts as
+        // DeployingTerraform); other kinds throw, and metadata of another type fails the cast.
         return TerraformProcessType switch
         {
-            TerraformProcessType.EventBridge => (EventBridgeTerraformProcessMetadata)ProcessMetadata,
+            TerraformProcessType.EventBridge or TerraformProcessType.DeployingTerraform
+                => (EventBridgeTerraformProcessMetadata)ProcessMetadata,
             _ => throw new ArgumentOutOfRangeException()
         };
     }

@@ -17,5 +17,6 @@ public enum CategoryType
     AccountUnits = 10,
     Remediations = 11,
     Workflows = 12,
-    Abac = 13
+    Abac = 13,
+    Reports = 14
 }

@@ -32,6 +32,8 @@ public enum LogType
 
     ProcessFailed = 103,
 
+    ProcessStopped = 104,
+
     #endregion
 
     #region Remediation Actions (200-299)
@@ -80,6 +82,8 @@ public enum LogType
     DiscoveredFileKept = 220,
 
     SanitizedFileDeleted = 221,
+
+    FileSanitizedEncryptedOriginal = 222,
 
     #endregion
 
@@ -284,6 +288,8 @@ public enum LogType
     #region Report Management (1700-1799)
 
     ReportGenerated = 1700,
+
+    ReportRemoved = 1701,
 
     #endregion
 

@@ -8,5 +8,6 @@ public enum ProcessActionType
     Started,
     Completed,
     Failed,
-    Cancelled
+    Cancelled,
+    Stopped
 }

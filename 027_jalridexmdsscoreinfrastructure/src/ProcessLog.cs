@@ -37,7 +37,7 @@ public sealed class ProcessLog : LogMessageDto
     }
 
     /// <summary>
-    /// Only the four known actions map to a log type; any other value throws rather than writing an
+    /// Only the known actions map to a log type; any other value throws rather than writing an
     /// untyped entry.
     /// </summary>
     private static LogType GetLogType(ProcessActionType processActionType) => processActionType switch
@@ -46,6 +46,7 @@ public sealed class ProcessLog : LogMessageDto
         ProcessActionType.Completed => LogType.ProcessCompleted,
         ProcessActionType.Failed => LogType.ProcessFailed,
         ProcessActionType.Cancelled => LogType.ProcessCancelled,
+        ProcessActionType.Stopped => LogType.ProcessStopped,
         _ => throw new ArgumentOutOfRangeException(nameof(processActionType), processActionType, null),
     };
 }

@@ -545,7 +545,7 @@ public sealed class Cm10ApiClient : ICm10ApiClient
 
     // ── License ───────────────────────────────────────────────────────────────
 
-    public async Task<(string content, string hash)?> GetLicenseAsync(
+    public async Task<(string Content, string Hash)?> GetLicenseAsync(
         string serverApi,
         string agentToken,
         CancellationToken ct)
@@ -756,7 +756,7 @@ public sealed class Cm10ApiClient : ICm10ApiClient
     /// string with an application/json content type is sent instead.
     /// </summary>
     private static void SetJsonBody<T>(RestRequest requestMessage, T body) =>
-        requestMessage.Content = new StringContent(JsonParser<T>.Serialize(body!, CamelCaseOptions) ?? string.Empty, new MediaTypeHeaderValue("application/json"));
+        requestMessage.Content = new StringContent(JsonSerializer.Serialize(body, CamelCaseOptions) ?? string.Empty, new MediaTypeHeaderValue("application/json"));
 
     /// <summary>
     /// Maps a failed response onto the two signals callers act on. A 401 always throws

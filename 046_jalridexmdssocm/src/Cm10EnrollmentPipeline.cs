@@ -143,7 +143,7 @@ public sealed class Cm10EnrollmentPipeline : ICm10EnrollmentPipeline
     {
         try
         {
-            var response = await this.cm10ApiClient.SendHeartbeatAsync(serverApi, agentToken, lastOcmCfgHash: null, lastVpackHash: null, cancellationToken);
+            var response = await this.cm10ApiClient.SendHeartbeatAsync(serverApi, agentToken, confHash: null, vconfHash: null, cancellationToken);
             if (response is null)
                 Serilog.Log.Warning("EnrollmentPipeline: Initial heartbeat returned null — hashes will be populated on first job cycle");
             return response;

@@ -11,6 +11,7 @@ public sealed class Cm10InfoResponse
     /// Maps the snake_case key "cm_version".
     /// </summary>
     [JsonPropertyName("cm_version")]
+    [Newtonsoft.Json.JsonProperty("cm_version")]
     public string? CmVersion { get; init; }
 
     public string? Platform { get; init; }

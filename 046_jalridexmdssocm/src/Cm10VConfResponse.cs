@@ -13,6 +13,7 @@ public sealed class Cm10VConfResponse
     /// Maps the snake_case key "hashes_dif".
     /// </summary>
     [JsonPropertyName("hashes_dif")]
+    [Newtonsoft.Json.JsonProperty("hashes_dif")]
     public IEnumerable<Cm10SlotHash>? HashesDif { get; init; }
 }
 

@@ -262,7 +262,7 @@ public sealed class Cm8ApiClient : ICm8ApiClient
         // Configs are sent in camelCase as CM8 expects; a null serialization result is sent as an
         // empty body rather than failing locally.
         requestMessage.Content = new StringContent(
-            JsonParser<OcmConfigs>.Serialize(config, CamelCaseOptions) ?? string.Empty,
+            JsonSerializer.Serialize(config, CamelCaseOptions) ?? string.Empty,
             new MediaTypeHeaderValue(JsonMediaType));
         try
         {

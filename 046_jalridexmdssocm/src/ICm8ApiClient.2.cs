@@ -57,3 +57,13 @@ public interface ICm8ApiClient
     Task<string?> PutLicenseStatusAsync(
         string serverApi, string apiKey, string deploymentId, bool isValid, string licenseContent, CancellationToken ct);
 }
+
+/// <summary>
+/// Result of a CM8 enrollment. Only the API key is always present.
+/// </summary>
+public sealed class Cm8EnrollResponse
+{
+    public required string ApiKey { get; init; }
+
+    public string? Version { get; init; }
+}

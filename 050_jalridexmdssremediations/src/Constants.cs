@@ -37,7 +37,13 @@ public enum RemediationActionType
     MovedDiscovered,
     CopyDiscovered,
     KeepDiscovered,
-    DeleteSanitized
+    DeleteSanitized,
+    CopiedOriginal,
+    CopiedOriginalAfterQuarantine,
+    KeptOriginal,
+    KeptOriginalAfterQuarantine,
+    MoveAllowedAfterQuarantine,
+    SanitizationFailed
 }
 
 /// <summary>

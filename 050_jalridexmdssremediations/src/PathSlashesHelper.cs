@@ -5,12 +5,12 @@ using System.Security.Cryptography;
 namespace jalridex.mdss.remediations;
 public static class PathSlashesHelper {
 	/// <summary>
-	/// Cifs paths use backslashes and every other protocol uses forward slashes, for example "a/b"
-	/// becomes "a\b" on Cifs.
+	/// SMB (CIFS) paths use backslashes and every other protocol uses forward slashes, for example
+	/// "a/b" becomes "a\b" on SMB.
 	/// </summary>
 	public static string FixPath(this string objectName, ProtocolType protocolType) {
 		switch (protocolType) {
-			case ProtocolType.Cifs:
+			case ProtocolType.Smb:
 				if (objectName.Contains('/')) {
 					return objectName.Replace('/', '\\');
 				}

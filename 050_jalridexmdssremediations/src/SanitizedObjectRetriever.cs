@@ -4,7 +4,6 @@ using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using jalridex.mdcs.common;
-using jalridex.mdss.encryption.sisl;
 
 namespace jalridex.mdss.remediations;
 

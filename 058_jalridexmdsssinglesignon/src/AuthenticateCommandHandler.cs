@@ -48,7 +48,7 @@ public class AuthenticateCommandHandler : IRequestHandler<AuthenticateCommandReq
             var provider = Enum.Parse<SingleSignOnProvider>(authProviderClaim.Value, true);
             var userIdentifierClaim = provider switch
             {
-                SingleSignOnProvider.Idp => userIdentity.Claims.FirstOrDefault(o => o.Type == "http://schemas.microsoft.com/identity/claims/objectidentifier") ?? throw new SsoAuthPropertiesException("User identifier not found"),
+                SingleSignOnProvider.Azure => userIdentity.Claims.FirstOrDefault(o => o.Type == "http://schemas.microsoft.com/identity/claims/objectidentifier") ?? throw new SsoAuthPropertiesException("User identifier not found"),
                 SingleSignOnProvider.Auth0 => userIdentity.Claims.FirstOrDefault(o => o.HasClaimType("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier")) ?? throw new SsoAuthPropertiesException("User identifier not found"),
                 SingleSignOnProvider.Okta => userIdentity.Claims.FirstOrDefault(o => o.HasClaimType("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier")) ?? throw new SsoAuthPropertiesException("User identifier not found"),
                 _ => throw new SsoAuthPropertiesException("Provider not supported")
@@ -72,7 +72,7 @@ public class AuthenticateCommandHandler : IRequestHandler<AuthenticateCommandReq
 
             var emailClaim = userIdentity.Claims.FirstOrDefault(o => o.HasClaimType("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/emailaddress")) ?? throw new SsoAuthPropertiesException("Email not found");
             // The role name is matched case-insensitively here, but GetRoleClaim has already
-            // required an exact-case Admin or Reader.
+            // required an exact-case Administrator or ReadOnlyAdministrator.
             var resultParse = Enum.TryParse(typeof(UserRole), roleClaim.Value, true, out var role);
             if (!resultParse || role == null)
             {
@@ -166,20 +166,20 @@ public class AuthenticateCommandHandler : IRequestHandler<AuthenticateCommandReq
     }
 
     /// <summary>
-    /// Admin wins over Reader when both are present; any other value is ignored, and null means no
+    /// Administrator wins over ReadOnlyAdministrator when both are present; any other value is ignored, and null means no
     /// usable role.
     /// </summary>
     private static Claim? GetRoleClaim(IReadOnlyCollection<Claim> rolesClaim)
     {
-        // Ordinal, case-sensitive match, so "admin" does not count.
-        if (rolesClaim.Any(o => string.Equals(o.Value, nameof(UserRole.Admin))))
+        // Ordinal, case-sensitive match, so "administrator" does not count.
+        if (rolesClaim.Any(o => string.Equals(o.Value, nameof(UserRole.Administrator))))
         {
-            return rolesClaim.First(o => string.Equals(o.Value, nameof(UserRole.Admin)));
+            return rolesClaim.First(o => string.Equals(o.Value, nameof(UserRole.Administrator)));
         }
 
-        if (rolesClaim.Any(o => string.Equals(o.Value, nameof(UserRole.Reader))))
+        if (rolesClaim.Any(o => string.Equals(o.Value, nameof(UserRole.ReadOnlyAdministrator))))
         {
-            return rolesClaim.First(o => string.Equals(o.Value, nameof(UserRole.Reader)));
+            return rolesClaim.First(o => string.Equals(o.Value, nameof(UserRole.ReadOnlyAdministrator)));
         }
 
         return null;

@@ -11,6 +11,7 @@ public class Response
     public enum ResultType
     {
         Success = 0,
+        Ok = Success,
         Error = 1
     }
 

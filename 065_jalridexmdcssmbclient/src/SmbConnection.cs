@@ -76,7 +76,8 @@ internal sealed class SmbConnection : IDisposable
         var handle = Open(path, AccessMask.GENERIC_READ, CreateDisposition.FILE_OPEN, CreateOptions.FILE_NON_DIRECTORY_FILE);
         try
         {
-            for (long offset = 0; ; offset += 0)
+            long offset = 0;
+            while (true)
             {
                 var status = _fileStore.ReadFile(out var data, handle, offset, (int)_client.MaxReadSize);
                 if (status == NTStatus.STATUS_END_OF_FILE || (status == NTStatus.STATUS_SUCCESS && data.Length == 0))

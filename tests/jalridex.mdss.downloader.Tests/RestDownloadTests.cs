@@ -54,20 +54,22 @@ public sealed class RestDownloadTests : IDisposable
 
     private static async Task<string> ReadAll(ContentData content)
     {
-        await using var stream = ((StreamContentData)content).Content;
-        return await new StreamReader(stream).ReadToEndAsync();
+        await using (content)
+        {
+            return await content.ToHttpContent().ReadAsStringAsync();
+        }
     }
 
     [Fact]
     public async Task Rest_download_streams_the_body_with_the_given_headers()
     {
-        var info = new RestDownloadObjectInformation(new Uri(_prefix + "files/report.pdf"), 42);
+        var info = new RestDownloadObjectInformation(new Uri(_prefix + "files/report.pdf"), 14);
         info.Headers["X-Tenant"] = "t1";
 
         var content = await _factory.CreateObjectDownloader(info).DownloadObject(info);
 
         Assert.Equal(ObjectContentDataStatus.Valid, content.ObjectContentDataStatus);
-        Assert.Equal(42, content.Length);
+        Assert.Equal(14, content.Length);
         Assert.Equal("report.pdf|t1|", await ReadAll(content));
     }
 
@@ -85,7 +87,7 @@ public sealed class RestDownloadTests : IDisposable
         var info = new RestNetworkCredentialsDownloadObjectInformation
         {
             Protocol = DownloadProtocol.Token,
-            Length = 5,
+            Length = 25,
             DownloadEndpoint = new Uri(_prefix + "files/a.txt"),
             Headers = new Dictionary<string, string> { ["Username"] = "user", ["Password"] = "pass" }
         };

@@ -2,7 +2,7 @@ using Microsoft.Graph.Models;
 
 namespace jalridex.mdcs.microsoft;
 
-public static class DriveItemExtensions
+public static class DriveItemPathExtensions
 {
     /// <summary>
     /// The parent's Graph path joined with the name, e.g. "/drive/root:/Docs/a.txt"; just the name
