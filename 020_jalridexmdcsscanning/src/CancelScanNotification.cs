@@ -43,7 +43,7 @@ public class CancelScanNotificationHandler(IHttpClientFactory restClientFactory)
         {
             using var responseMessage = await restClient.SendAsync(httpRequestMessage, cancellationToken);
             var stringContent = await responseMessage.Content.ReadAsStringAsync(cancellationToken);
-            var scanResult = JsonParser<ScanInstanceRequestResult>.Deserialize(stringContent, new ScanInstanceRequestResultConverter());
+            var scanResult = ScanInstanceRequestResultConverter.Deserialize(stringContent);
             if (scanResult is { HasError: true } && !string.IsNullOrWhiteSpace(scanResult.Error))
             {
                 // The error value goes first in the argument array because its placeholder comes

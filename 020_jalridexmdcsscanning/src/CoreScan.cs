@@ -50,11 +50,14 @@ namespace jalridex.mdcs.scanning
 
             var restClient = _restClientFactory.GetHttpClient(EnvironmentVariable.MdCoreCertificateValidationType);
             var requestMessage = CreateRequest();
+            // ScanTimeout limits the upload here and also bounds the polling loop later.
+            using var uploadTimeout = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+            uploadTimeout.CancelAfter(_scanSettings.ScanTimeout);
 
             try
             {
                 using (TimeMeasure.Start(new TemplateLog(InitiateScanLog + _objectTemplateLog.Template, _objectTemplateLog.DataObjects)))
-                using (var responseMessage = await restClient.SendAsync(requestMessage, HttpCompletionOption.ResponseContentRead, _progressHandler, cancellationToken)
+                using (var responseMessage = await restClient.SendAsync(requestMessage, HttpCompletionOption.ResponseContentRead, _progressHandler, uploadTimeout.Token)
                     .ConfigureAwait(false))
                 {
                     if (responseMessage.Content == null)
@@ -215,8 +218,6 @@ namespace jalridex.mdcs.scanning
             requestMessage.Content = new StreamContent(_scanRequest.Content);
             requestMessage.Content.Headers.ContentLength = _scanRequest.ContentLength;
             requestMessage.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
-            // ScanTimeout limits the upload here and also bounds the polling loop later.
-            requestMessage.Timeout = _scanSettings.ScanTimeout;
 
             return requestMessage;
         }
@@ -230,7 +231,7 @@ namespace jalridex.mdcs.scanning
             // scheme of ScanUrl. Otherwise they come from ScanUrl/file/{dataId}.
             var url = string.IsNullOrEmpty(initScanResult.RestIp)
                     ? _scanRequest.ScanUrl.Combine("file", initScanResult.DataId)
-                    : UriUtils.Build(_scanRequest.ScanUrl.Scheme, initScanResult.RestIp, "file", initScanResult.DataId);
+                    : UriUtils.Build(new Uri(_scanRequest.ScanUrl).Scheme, initScanResult.RestIp, "file", initScanResult.DataId);
 
             var getScanResultLog = ScannerGetScanResult + " - Url {url}" + _objectTemplateLog.Template;
             using var timer = TimeMeasure.Start(new TemplateLog(getScanResultLog, new[] { url }

@@ -1,4 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
+using jalridex.mdcs.common;
 
 namespace jalridex.mdcs.scanning;
 
@@ -32,6 +33,7 @@ public static class EnvironmentVariable
     private const string ArchiveNodeCompletionRetryDelaySecondsEnvName = "ARCHIVE_NODE_COMPLETION_RETRY_DELAY_SECONDS";
     private const string ArchivePerformanceModeEnvName = "ARCHIVE_PERFORMANCE_MODE";
     private const string ArchiveHandoffMaxNodesEnvName = "ARCHIVE_HANDOFF_MAX_NODES";
+    private const string MdCoreCertificateValidationTypeEnvName = "MD_CORE_CERTIFICATE_VALIDATION";
     private const int DefaultRetryTimeInSeconds = 30;
     private const int DefaultArchiveNodeCompletionRetryDelaySeconds = 10;
     private const int DefaultScanningRetryCount = 3;
@@ -77,6 +79,7 @@ public static class EnvironmentVariable
     public static int ArchiveNodeCompletionRetryDelaySeconds { get; }
     public static bool ArchivePerformanceMode { get; }
     public static int ArchiveHandoffMaxNodes { get; }
+    public static CertificateValidationType MdCoreCertificateValidationType { get; }
 
     static EnvironmentVariable()
     {
@@ -101,6 +104,10 @@ public static class EnvironmentVariable
         MultiTenantEnabled = GetMultiTenantEnabled();
         ArchiveNodeCompletionRetryDelaySeconds = GetArchiveNodeCompletionRetryDelaySeconds();
         ArchiveHandoffMaxNodes = GetArchiveHandoffMaxNodes();
+        var certificateValidation = Environment.GetEnvironmentVariable(MdCoreCertificateValidationTypeEnvName);
+        MdCoreCertificateValidationType = certificateValidation.IsNullOrWhiteSpace()
+            ? CertificateValidationType.Default
+            : GenericParser.ParseToEnum<CertificateValidationType>(certificateValidation);
         // A missing DOTNET_ENVIRONMENT counts as not development. Both "Development" and "dev"
         // match, ignoring case.
         var dotNetEnv = Environment.GetEnvironmentVariable("DOTNET_ENVIRONMENT") ?? string.Empty;

@@ -122,7 +122,7 @@ namespace jalridex.mdcs.scanning
                 {
                     // May be null when the file's scan details lack this engine. The definition
                     // time then becomes empty.
-                    EngineResult? engineFromScanResult = request.File.ScanResult?.ScanResults?.ScanDetails?.Find((EngineResult e) => e.EngId == engine.Key);
+                    jalridex.mdss.core.infrastructure.EngineResult? engineFromScanResult = request.File.ScanResult?.ScanResults?.ScanDetails?.Find((jalridex.mdss.core.infrastructure.EngineResult e) => e.EngId == engine.Key);
                     return new CoreEngine
                     {
                         EngineId = engine.Key,
@@ -134,7 +134,7 @@ namespace jalridex.mdcs.scanning
                 });
         }
 
-        private static string GetDefinitionTime(EngineResult? engineFromScanResult)
+        private static string GetDefinitionTime(jalridex.mdss.core.infrastructure.EngineResult? engineFromScanResult)
         {
             return !string.IsNullOrWhiteSpace(engineFromScanResult?.DefTime)
                 ? engineFromScanResult.DefTime

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Sockets;
+using jalridex.mdcs.common;
 
 namespace jalridex.mdcs.scanning;
 

@@ -68,8 +68,7 @@ public class InitiateScanCommandHandler : IRequestHandler<InitiateScanCommandReq
                 }
 
                 var initiateScanResult = await httpResponseMessage.Content.ReadAsStringAsync(cancellationToken);
-                var scanInstanceRequestResult = JsonParser<ScanInstanceRequestResult>.Deserialize(
-                    initiateScanResult, new ScanInstanceRequestResultConverter());
+                var scanInstanceRequestResult = ScanInstanceRequestResultConverter.Deserialize(initiateScanResult);
 
                 // A body that parses to null is treated as an error; the scan id is never guessed.
                 if (scanInstanceRequestResult is null)

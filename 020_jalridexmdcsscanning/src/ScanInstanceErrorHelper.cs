@@ -1,6 +1,7 @@
 using System.Net;
 using jalridex.mdcs.common;
 using jalridex.mdss.caching;
+using jalridex.mdss.core.infrastructure;
 using Serilog;
 
 namespace jalridex.mdcs.scanning;
@@ -30,8 +31,7 @@ public static class ScanInstanceErrorHelper
         // The body is read once and then reused for parsing, logging and the exception text.
         var responseString = await responseMessage.Content.ReadAsStringAsync(cancellationToken);
         var cacheHashService = cacheServiceFactory.CreateHashService();
-        var scanInstanceResult = JsonParser<ScanInstanceRequestResult>.Deserialize(
-            responseString, new ScanInstanceRequestResultConverter());
+        var scanInstanceResult = ScanInstanceRequestResultConverter.Deserialize(responseString);
 
         // A null result means the body could not be parsed as a scan instance result. Only this
         // path returns Failed rather than FailedButContinue.

@@ -7,6 +7,23 @@ namespace jalridex.mdcs.scanning;
 
 internal sealed class ScanInstanceRequestResultConverter : JsonConverter<ScanInstanceRequestResult>
 {
+    private static readonly JsonSerializerOptions Options = new() { Converters = { new ScanInstanceRequestResultConverter() } };
+
+    /// <summary>
+    /// A body that is not such a JSON object (an HTML error page from a proxy, say) gives null.
+    /// </summary>
+    public static ScanInstanceRequestResult? Deserialize(string json)
+    {
+        try
+        {
+            return JsonSerializer.Deserialize<ScanInstanceRequestResult>(json, Options);
+        }
+        catch (Exception e) when (e is JsonException or InvalidOperationException)
+        {
+            return null;
+        }
+    }
+
     public override void Write(Utf8JsonWriter writer, ScanInstanceRequestResult value, JsonSerializerOptions options) => JsonSerializer.Serialize(writer, value, options);
 
     /// <summary>

@@ -5,5 +5,5 @@ namespace jalridex.mdss.core.infrastructure;
 /// </summary>
 public enum TechnologyStatusDto
 {
-    Unknown, Disabled, Enabled 
+    Unknown, Disabled, Enabled, Available, NotSupported
 }

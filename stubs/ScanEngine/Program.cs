@@ -1,0 +1,222 @@
+// Stands in for the scanning engine's REST API (the routes the scanning library calls), for local
+// runs and tests. Listens on 127.0.0.1:<port> (first argument, else SCAN_ENGINE_PORT, else 8008).
+// Every uploaded file is hashed and judged from its own bytes: content holding the EICAR anti-virus
+// test string is infected, anything else has no threat. Results are kept in memory.
+// When SCAN_ENGINE_APIKEY is set, requests must carry it in the "apikey" header.
+using System.Collections.Concurrent;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace ScanEngine;
+
+public static class Program
+{
+    private const string EngineId = "stand-in-av";
+    private const string EngineName = "StandInAV";
+    private const string EngineVersion = "1.0.0";
+
+    // Split so that the source file itself carries no complete test signature.
+    private static readonly byte[] Eicar = Encoding.ASCII.GetBytes(
+        @"X5O!P%@AP[4\PZX54(P^)7CC)7}$" + "EICAR-STANDARD-ANTIVIRUS-TEST-FILE!$H+H*");
+
+    private static readonly DateTime DefinitionTime = DateTime.UtcNow.Date;
+    private static readonly ConcurrentDictionary<string, Scan> Scans = new();
+
+    public static void Main(string[] args)
+    {
+        var port = args.Length > 0 ? int.Parse(args[0])
+            : int.TryParse(Environment.GetEnvironmentVariable("SCAN_ENGINE_PORT"), out var p) ? p : 8008;
+        var apiKey = Environment.GetEnvironmentVariable("SCAN_ENGINE_APIKEY");
+
+        var builder = WebApplication.CreateSlimBuilder();
+        builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
+        builder.Logging.SetMinimumLevel(LogLevel.Warning);
+        var app = builder.Build();
+
+        app.Use(async (context, next) =>
+        {
+            if (!string.IsNullOrEmpty(apiKey) && context.Request.Headers["apikey"] != apiKey
+                && context.Request.Path != "/version" && context.Request.Path != "/apiversion" && context.Request.Path != "/readyz")
+            {
+                context.Response.StatusCode = StatusCodes.Status401Unauthorized;
+                await context.Response.WriteAsJsonAsync(new Dictionary<string, object> { ["err"] = "Invalid apikey" });
+                return;
+            }
+
+            await next(context);
+        });
+
+        app.MapPost("/file", async (HttpRequest request) =>
+        {
+            using var body = new MemoryStream();
+            await request.Body.CopyToAsync(body);
+            var headers = request.Headers;
+            var scan = Scan.Of(body.ToArray(), Uri.UnescapeDataString(headers["filename"].ToString()), headers["rule"].ToString(),
+                headers["user_agent"].ToString(), headers["engine_stat"] == "1");
+            Scans[scan.DataId] = scan;
+            return Results.Json(new Dictionary<string, object> { ["data_id"] = scan.DataId });
+        });
+
+        app.MapGet("/file/{dataId}", (string dataId) =>
+            Scans.TryGetValue(dataId, out var scan) ? Results.Json(scan.Report()) : NotFound(dataId));
+
+        app.MapPost("/file/{dataId}/cancel", (string dataId) =>
+            Scans.ContainsKey(dataId) ? Results.Json(new Dictionary<string, object> { ["data_id"] = dataId }) : NotFound(dataId));
+
+        app.MapGet("/hash/{hash}", (string hash) =>
+            Scans.Values.FirstOrDefault(s => s.Hashes.Contains(hash.ToLowerInvariant())) is { } scan
+                ? Results.Json(scan.Report())
+                : Results.Json(new Dictionary<string, object> { [hash.ToUpperInvariant()] = "Not Found" }, statusCode: 404));
+
+        app.MapGet("/apiversion", () => Results.Json(new Dictionary<string, object> { ["version"] = "v4" }));
+        app.MapGet("/version", () => Results.Json(new Dictionary<string, object> { ["version"] = EngineVersion, ["product_id"] = "scan-engine-stand-in" }));
+        app.MapGet("/stat/packages", () => Results.Json(new[] { EngineStatus() }));
+        app.MapGet("/readyz", () => Results.Json(new Dictionary<string, object>
+        {
+            ["scan_queue"] = new Dictionary<string, object> { ["number_in_queue"] = 0 }
+        }));
+        app.MapGet("/stat/nodes", (HttpRequest request) =>
+        {
+            var memory = GC.GetGCMemoryInfo();
+            var disk = new DriveInfo(Path.GetPathRoot(Path.GetTempPath())!);
+            return Results.Json(new Dictionary<string, object>
+            {
+                ["statuses"] = new[]
+                {
+                    new Dictionary<string, object>
+                    {
+                        ["address"] = $"{request.Scheme}://{request.Host}",
+                        ["scan_queue"] = 0,
+                        ["total_mem"] = memory.TotalAvailableMemoryBytes,
+                        ["available_mem"] = memory.TotalAvailableMemoryBytes - memory.MemoryLoadBytes,
+                        ["total_disk_space"] = disk.TotalSize,
+                        ["free_disk_space"] = disk.AvailableFreeSpace
+                    }
+                }
+            });
+        });
+        app.MapGet("/file/rules", () => Results.Json(new[]
+        {
+            new Dictionary<string, object>
+            {
+                ["name"] = "multiscan",
+                ["max_file_size"] = 0,
+                ["global_timeout"] = new Dictionary<string, object> { ["enabled"] = false, ["value"] = 0 }
+            }
+        }));
+
+        app.Run();
+    }
+
+    private static IResult NotFound(string dataId) =>
+        Results.Json(new Dictionary<string, object> { ["err"] = $"Unknown data_id {dataId}" }, statusCode: 404);
+
+    private static Dictionary<string, object> EngineStatus() => new()
+    {
+        ["eng_id"] = EngineId,
+        ["eng_name"] = EngineName,
+        ["eng_ver"] = EngineVersion,
+        ["eng_type"] = "av",
+        ["engine_type"] = "av",
+        ["type"] = "av",
+        ["db_ver"] = DefinitionTime.ToString("yyyyMMdd"),
+        ["def_time"] = DefinitionTime.ToString("O"),
+        ["download_time"] = DefinitionTime.ToString("O"),
+        ["download_progress"] = 100,
+        ["active"] = true,
+        ["abandoned"] = false,
+        ["pinned"] = false,
+        ["state"] = "production"
+    };
+
+    private sealed record Scan(string DataId, string FileName, string Rule, string UserAgent, bool WithEngines,
+        long Size, string Md5, string Sha1, string Sha256, (string Category, string Description, string Extension) Type,
+        bool Infected, DateTime Started, TimeSpan Took)
+    {
+        public string[] Hashes => [Md5, Sha1, Sha256];
+
+        public static Scan Of(byte[] content, string fileName, string rule, string userAgent, bool withEngines)
+        {
+            var started = DateTime.UtcNow;
+            var infected = content.AsSpan().IndexOf(Eicar) >= 0;
+            return new Scan(Guid.NewGuid().ToString("N"), fileName, rule, userAgent, withEngines, content.LongLength,
+                Convert.ToHexStringLower(MD5.HashData(content)), Convert.ToHexStringLower(SHA1.HashData(content)),
+                Convert.ToHexStringLower(SHA256.HashData(content)), TypeOf(content), infected, started, DateTime.UtcNow - started);
+        }
+
+        public Dictionary<string, object?> Report()
+        {
+            var verdict = Infected ? 1 : 0;
+            var report = new Dictionary<string, object?>
+            {
+                ["data_id"] = DataId,
+                ["scanned_on"] = EngineName,
+                ["file_info"] = new Dictionary<string, object?>
+                {
+                    ["file_size"] = Size,
+                    ["upload_timestamp"] = Started.ToString("O"),
+                    ["md5"] = Md5,
+                    ["sha1"] = Sha1,
+                    ["sha256"] = Sha256,
+                    ["file_type_category"] = Type.Category,
+                    ["file_type_description"] = Type.Description,
+                    ["file_type_extension"] = Type.Extension,
+                    ["display_name"] = FileName
+                },
+                ["scan_results"] = new Dictionary<string, object?>
+                {
+                    ["data_id"] = DataId,
+                    ["scan_details"] = new Dictionary<string, object?>
+                    {
+                        [EngineName] = new Dictionary<string, object?>
+                        {
+                            ["threat_found"] = Infected ? "EICAR-Test-File" : string.Empty,
+                            ["scan_result_i"] = verdict,
+                            ["def_time"] = DefinitionTime.ToString("O"),
+                            ["scan_time"] = (int)Took.TotalMilliseconds,
+                            ["wait_time"] = 0,
+                            ["eng_id"] = EngineId
+                        }
+                    },
+                    ["scan_all_result_i"] = verdict,
+                    ["scan_all_result_a"] = Infected ? "Infected" : "No Threat Detected",
+                    ["start_time"] = Started.ToString("O"),
+                    ["total_time"] = (int)Took.TotalMilliseconds,
+                    ["total_avs"] = 1,
+                    ["total_detections"] = verdict,
+                    ["progress_percentage"] = 100
+                },
+                ["process_info"] = new Dictionary<string, object?>
+                {
+                    ["progress_percentage"] = 100,
+                    ["result"] = Infected ? "Blocked" : "Allowed",
+                    ["blocked_reason"] = Infected ? "Infected" : string.Empty,
+                    ["profile"] = Rule,
+                    ["user_agent"] = UserAgent,
+                    ["file_type_skipped_scan"] = false,
+                    ["processing_time"] = (int)Took.TotalMilliseconds,
+                    ["queue_time"] = 0,
+                    ["post_processing"] = new Dictionary<string, object?> { ["actions_ran"] = string.Empty, ["actions_failed"] = string.Empty }
+                }
+            };
+            if (WithEngines)
+            {
+                report["engines"] = new Dictionary<string, object> { ["av"] = new[] { EngineStatus() } };
+            }
+
+            return report;
+        }
+
+        private static (string, string, string) TypeOf(byte[] content)
+        {
+            var span = content.AsSpan();
+            if (span.StartsWith("%PDF"u8)) return ("D", "Adobe Portable Document Format (PDF)", "pdf");
+            if (span.StartsWith("PK\u0003\u0004"u8)) return ("A", "ZIP compressed archive", "zip");
+            if (span.StartsWith("MZ"u8)) return ("AP", "Windows executable", "exe");
+            if (span.StartsWith((byte[])[0x89, 0x50, 0x4E, 0x47])) return ("G", "Portable Network Graphics", "png");
+            return content.All(b => b is >= 0x20 and < 0x7f or (byte)'\r' or (byte)'\n' or (byte)'\t')
+                ? ("T", "ASCII text", "txt")
+                : ("OTHER", "Binary data", "bin");
+        }
+    }
+}
