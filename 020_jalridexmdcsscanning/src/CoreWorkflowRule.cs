@@ -10,19 +10,19 @@ namespace jalridex.mdcs.scanning;
 [Serializable]
 public sealed class CoreWorkflowRule
 {
-    [JsonPropertyName("global_timeout")]
+    [JsonPropertyName("global_timeout"), Newtonsoft.Json.JsonProperty("global_timeout")]
     public required GlobalTimeout GlobalTimeout { get; init; }
-    [JsonPropertyName("max_file_size")]
+    [JsonPropertyName("max_file_size"), Newtonsoft.Json.JsonProperty("max_file_size")]
     public required long MaxFileSize { get; init; }
-    [JsonPropertyName("name")]
+    [JsonPropertyName("name"), Newtonsoft.Json.JsonProperty("name")]
     public required string Name { get; init; }
 }
 
 [Serializable]
 public sealed class GlobalTimeout
 {
-    [JsonPropertyName("enabled")]
+    [JsonPropertyName("enabled"), Newtonsoft.Json.JsonProperty("enabled")]
     public required bool Enabled { get; init; }
-    [JsonPropertyName("value")]
+    [JsonPropertyName("value"), Newtonsoft.Json.JsonProperty("value")]
     public required int Value { get; init; }
 }

@@ -199,7 +199,18 @@ public sealed class ValidateMdCoreApikeyAndLicenseHandler(IHttpClientFactory res
         /// Treats a parse that yields an Undefined element as invalid JSON.
         /// </summary>
         private static bool IsValidJson(string strInput)
-            => JsonParser<System.Text.Json.JsonElement>.Deserialize(strInput).ValueKind != System.Text.Json.JsonValueKind.Undefined;
+        {
+            // Parsed with System.Text.Json: JsonParser's string overload reads through Json.NET, which cannot fill a JsonElement.
+            try
+            {
+                using var document = System.Text.Json.JsonDocument.Parse(strInput);
+                return document.RootElement.ValueKind != System.Text.Json.JsonValueKind.Undefined;
+            }
+            catch (System.Text.Json.JsonException)
+            {
+                return false;
+            }
+        }
     }
 
 public sealed class ValidateMdCoreApikeyAndLicenseResponse : HandlerResponse;

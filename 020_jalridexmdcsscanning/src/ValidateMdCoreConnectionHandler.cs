@@ -159,7 +159,18 @@ public sealed class ValidateMdCoreConnectionHandler : IRequestHandler<ValidateMd
         => needles.Any(n => fullExceptionMessage.Contains(n, StringComparison.OrdinalIgnoreCase));
 
     private static bool IsValidJson(string strInput)
-        => JsonParser<System.Text.Json.JsonElement>.Deserialize(strInput).ValueKind != System.Text.Json.JsonValueKind.Undefined;
+    {
+        // Parsed with System.Text.Json: JsonParser's string overload reads through Json.NET, which cannot fill a JsonElement.
+        try
+        {
+            using var document = System.Text.Json.JsonDocument.Parse(strInput);
+            return document.RootElement.ValueKind != System.Text.Json.JsonValueKind.Undefined;
+        }
+        catch (System.Text.Json.JsonException)
+        {
+            return false;
+        }
+    }
 
     private static bool IsVersionResponseReceivedFromMdCore(HttpResponseMessage responseMessage, string responseString)
     {

@@ -1,6 +1,6 @@
 using MediatR;
 using jalridex.mdcs.common;
-using jalridex.mdcs.scanning.extensions;
+using jalridex.mdcs.scanning;
 using jalridex.mdcs.scanning.service;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.database.common;

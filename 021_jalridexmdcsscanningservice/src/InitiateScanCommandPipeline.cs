@@ -10,7 +10,7 @@ using jalridex.mdcs.scanning.service.core;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.downloader;
 using jalridex.mdss.optel;
-using jalridex.mdss.encryption.sisl;
+using jalridex.mdss.remediations;
 
 namespace jalridex.mdcs.scanning.service;
 
