@@ -32,9 +32,10 @@ if ! rabbitmq-diagnostics -q ping >/dev/null 2>&1; then
   for i in $(seq 60); do rabbitmq-diagnostics -q ping >/dev/null 2>&1 && break; sleep 2; done
 fi
 
-# The AES pass-phrase (see README): a random value once per machine, kept in an ignored local file.
+# The AES pass-phrase and the SISL key (see README): a random value once per machine, kept in an ignored local file.
 mkdir -p "$here/.local"
 [ -s "$here/.local/aes-passphrase" ] || head -c 32 /dev/urandom | base64 > "$here/.local/aes-passphrase"
+[ -s "$here/.local/sisl-key" ] || head -c 32 /dev/urandom | base64 > "$here/.local/sisl-key"
 up() { (exec 3<>/dev/tcp/127.0.0.1/$1) 2>/dev/null; }
 wait_up() { for i in $(seq 30); do up "$1" && return; sleep 1; done; }
 

@@ -26,6 +26,15 @@ namespace jalridex.mdcs.common
         public static System.Text.Json.JsonElement SerializeToElement(T data, System.Text.Json.JsonSerializerOptions? options = null) =>
             System.Text.Json.JsonSerializer.SerializeToElement(data, options);
 
+        public static System.Text.Json.JsonDocument SerializeToDocument(T data, System.Text.Json.JsonSerializerOptions? options = null) =>
+            System.Text.Json.JsonSerializer.SerializeToDocument(data, options);
+
+        public static T? Deserialize(System.Text.Json.JsonDocument data, System.Text.Json.Serialization.JsonConverter converter) =>
+            System.Text.Json.JsonSerializer.Deserialize<T>(data, new System.Text.Json.JsonSerializerOptions { Converters = { converter } });
+
+        public static IEnumerable<System.Text.Json.JsonElement> SerializeCollection(IEnumerable<T> data, System.Text.Json.JsonSerializerOptions? options = null) =>
+            data.Select(item => SerializeToElement(item, options)).ToList();
+
         /// <summary>
         /// The value of the property with this exact name: an object's own property comes before
         /// those nested in it. Null when there is none or the text is not JSON.

@@ -138,7 +138,7 @@ internal abstract class AzureBlobDiscovery : StorageDiscovery
 			Path = item.Path,
 			Hash = item.Hash,
 			Size = item.Size,
-			ProcessingState = ProcessingState.Discovered,
+			ProcessingState = ProcessingState.InProgress,
 			Created = item.CreatedDate,
 			LastModified = item.LastModifiedDate,
 			DiscoveryStarted = DateTime.UtcNow,

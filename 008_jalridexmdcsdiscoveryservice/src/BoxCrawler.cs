@@ -114,8 +114,8 @@ internal sealed class BoxCrawler : IBoxCrawler
 		BoxProcessorInput boxProcessorInput;
 		switch (scan.ScanType)
 		{
-		case ScanType.OnDemand:
-		case ScanType.Retry:
+		case ScanType.Instant:
+		case ScanType.Scheduled:
 			boxProcessorInput = new BoxRegularDiscoveryProcessorInput
 			{
 				BoxItemList = itemList,
@@ -124,7 +124,7 @@ internal sealed class BoxCrawler : IBoxCrawler
 				Scan = scan
 			};
 			break;
-		case ScanType.Rtp:
+		case ScanType.NewFiles:
 			boxProcessorInput = new BoxRtpDiscoveryProcessorInput(this.LogAggregator)
 			{
 				BoxItemList = itemList,
@@ -134,7 +134,7 @@ internal sealed class BoxCrawler : IBoxCrawler
 			};
 			break;
 		// Webhook scans enqueue nothing here; any scan type not listed throws.
-		case ScanType.Webhook:
+		case ScanType.ProcessFile:
 			boxProcessorInput = null;
 			break;
 		default:

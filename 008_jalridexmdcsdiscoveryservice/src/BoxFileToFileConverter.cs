@@ -1,5 +1,7 @@
 using jalridex.mdcs.box;
 
+using File = jalridex.mdcs.models.File;
+
 namespace jalridex.mdcs.discovery.service;
 
 /// <summary>
@@ -29,7 +31,7 @@ internal static class BoxFileToFileConverter
             Path = item.GetFullPath(),
             Hash = item.Sha1,
             Size = item.Size ?? default,
-            ProcessingState = ProcessingState.Discovered,
+            ProcessingState = ProcessingState.InProgress,
             Created = item.CreatedAt ?? DateTimeHelper.MinValueUtc,
             LastModified = item.ModifiedAt ?? DateTimeHelper.MinValueUtc,
             DiscoveryStarted = DateTime.UtcNow,

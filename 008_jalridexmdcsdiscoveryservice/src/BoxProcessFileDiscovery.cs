@@ -1,6 +1,8 @@
 using MongoDB.Driver;
 using jalridex.mdcs.box;
 
+using File = jalridex.mdcs.models.File;
+
 namespace jalridex.mdcs.discovery.service;
 
 /// <summary>

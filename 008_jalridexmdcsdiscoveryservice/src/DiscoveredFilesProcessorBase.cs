@@ -1,3 +1,5 @@
+using File = jalridex.mdcs.models.File;
+
 namespace jalridex.mdcs.discovery.service;
 
 /// <summary>

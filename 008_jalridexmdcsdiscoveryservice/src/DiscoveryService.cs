@@ -222,13 +222,13 @@ namespace jalridex.mdcs.discovery.service
         private async Task HandleDiscoveryCancelledException(DiscoveryData discoveryData)
         {
             await _scanProvider.Update(discoveryData.Scan.Id,
-                ScanUpdateDefinitions.DiscoveryState(DiscoveryState.Canceled)).ConfigureAwait(false);
+                ScanUpdateDefinitions.DiscoveryState(DiscoveryState.Cancelled)).ConfigureAwait(false);
 
             await _scanProvider.Update(discoveryData.Scan.Id,
-                ScanUpdateDefinitions.ScanningState(ScanningState.Canceled)).ConfigureAwait(false);
+                ScanUpdateDefinitions.ScanningState(ScanningState.Cancelled)).ConfigureAwait(false);
 
             await _processLogService.LogProcessStatus(discoveryData.Storage, discoveryData.Scan,
-                ProcessActionType.Canceled).ConfigureAwait(false);
+                ProcessActionType.Cancelled).ConfigureAwait(false);
 
             await _scanCacheManager.Set(discoveryData.Scan).ConfigureAwait(false);
         }
@@ -343,7 +343,7 @@ namespace jalridex.mdcs.discovery.service
             // Only the discovery state is set to Canceled here. The scanning state is left as it
             // was.
             await _scanProvider.Update(message.ScanId,
-                ScanUpdateDefinitions.DiscoveryState(DiscoveryState.Canceled), cancellationToken).ConfigureAwait(false);
+                ScanUpdateDefinitions.DiscoveryState(DiscoveryState.Cancelled), cancellationToken).ConfigureAwait(false);
         }
 
         private static async Task ShutDownService(ShutDownDiscoveryServiceEvent message,
@@ -365,7 +365,7 @@ namespace jalridex.mdcs.discovery.service
 
             foreach (var storage in storages)
             {
-                var newFileScan = await _scanProvider.GetOneByScanTypeAndStorage(storage.Id, ScanType.ScanNewFiles,
+                var newFileScan = await _scanProvider.GetOneByScanTypeAndStorage(storage.Id, ScanType.NewFiles,
                                 cancellationToken)
                     .ConfigureAwait(false);
                 if (newFileScan == null)

@@ -3,10 +3,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using jalridex.mdcs.common;
 using jalridex.mdcs.data.layer;
-using jalridex.mdcs.common.exceptions;
+using jalridex.mdcs.common;
 using jalridex.mdcs.logging.client;
 using jalridex.mdcs.models;
 using jalridex.mdcs.microsoft;
+
+using File = jalridex.mdcs.models.File;
 
 namespace jalridex.mdcs.discovery.service
 {
@@ -202,7 +204,7 @@ namespace jalridex.mdcs.discovery.service
                 Path = file.File.Path,
                 Hash = file.File.Hash,
                 Size = file.File.Size,
-                ProcessingState = ProcessingState.Unprocessed,
+                ProcessingState = ProcessingState.InProgress,
                 Created = file.DriveItem.CreatedDateTime?.DateTime ?? DateTimeHelper.MinValueUtc,
                 LastModified = file.DriveItem.LastModifiedDateTime?.DateTime ?? DateTimeHelper.MinValueUtc,
                 DiscoveryStarted = System.DateTime.UtcNow,

@@ -1,4 +1,4 @@
-using Microsoft.Graph;
+using Microsoft.Graph.Models;
 using jalridex.mdcs.common;
 using jalridex.mdcs.microsoft;
 using jalridex.mdcs.models;
@@ -78,7 +78,7 @@ internal sealed class OneDriveGroupExplorer : OneDriveExplorer, IOneDriveGroupEx
         cancellationToken.ThrowIfCancellationRequested();
         // The member's OData type decides which endpoint loads its full details; group, user and
         // site are the only types handled.
-        switch (entity.ODataType)
+        switch (entity.OdataType)
         {
             case GroupODataType:
                 var group = await _groupsRequestsFactory.GetGroupById(entity.Id, _storageCredentials).

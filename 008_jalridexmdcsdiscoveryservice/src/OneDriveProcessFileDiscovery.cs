@@ -5,6 +5,8 @@ using jalridex.mdcs.logging.client;
 using jalridex.mdcs.models;
 using jalridex.mdcs.microsoft;
 
+using File = jalridex.mdcs.models.File;
+
 namespace jalridex.mdcs.discovery.service
 {
     // ReSharper disable once InconsistentNaming

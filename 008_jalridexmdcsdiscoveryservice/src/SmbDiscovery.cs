@@ -6,6 +6,8 @@ using jalridex.mdcs.logging.client;
 using jalridex.mdcs.models;
 using jalridex.mdcs.smb.client;
 
+using File = jalridex.mdcs.models.File;
+
 namespace jalridex.mdcs.discovery.service;
 
 /// <summary>
@@ -81,7 +83,7 @@ internal abstract class SmbDiscovery : StorageDiscovery
             Path = item.Path,
             Hash = item.Hash,
             Size = item.Size,
-            ProcessingState = ProcessingState.Undefined,
+            ProcessingState = ProcessingState.InProgress,
             Created = item.CreatedDate,
             LastModified = item.LastModifiedDate,
             DiscoveryStarted = DateTime.UtcNow,

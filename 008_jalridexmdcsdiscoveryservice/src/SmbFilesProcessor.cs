@@ -8,6 +8,8 @@ using jalridex.mdcs.logging.client;
 using jalridex.mdcs.models;
 using MongoDB.Driver;
 
+using File = jalridex.mdcs.models.File;
+
 namespace jalridex.mdcs.discovery.service;
 
 /// <summary>
@@ -151,7 +153,7 @@ internal sealed class SmbFilesProcessor : DiscoveredFilesProcessorBase<SmbFile>,
             Path = item.Path,
             Hash = item.Hash,
             Size = item.Size,
-            ProcessingState = ProcessingState.Undefined,
+            ProcessingState = ProcessingState.InProgress,
             Created = item.CreatedDate,
             LastModified = item.LastModifiedDate,
             DiscoveryStarted = DateTime.UtcNow,

@@ -4,6 +4,8 @@ using jalridex.mdcs.logging.client;
 using jalridex.mdcs.models;
 using jalridex.mdcs.smb.client;
 
+using File = jalridex.mdcs.models.File;
+
 namespace jalridex.mdcs.discovery.service;
 
 /// <summary>

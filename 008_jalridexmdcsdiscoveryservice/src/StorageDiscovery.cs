@@ -10,6 +10,8 @@ using jalridex.mdcs.data.layer;
 using jalridex.mdcs.logging.client;
 using jalridex.mdcs.models;
 
+using File = jalridex.mdcs.models.File;
+
 namespace jalridex.mdcs.discovery.service;
 
 /// <summary>
@@ -83,8 +85,8 @@ internal abstract class StorageDiscovery : IStorageDiscovery
             // Both states move to InProgress in one update, so readers never see discovery running
             // while scanning is not.
             await _scanProvider.Update(scan.Id, Builders<Scan>.Update.Combine(
-                    ScanUpdateDefinitions.DiscoveryState(DiscoveryState.InProgress),
-                    ScanUpdateDefinitions.ScanningState(ScanningState.InProgress)), cancellationToken)
+                    ScanUpdateDefinitions.DiscoveryState(DiscoveryState.Running),
+                    ScanUpdateDefinitions.ScanningState(ScanningState.Running)), cancellationToken)
                 .ConfigureAwait(false);
         }
         catch (Exception ex)
@@ -93,7 +95,7 @@ internal abstract class StorageDiscovery : IStorageDiscovery
             // the exception is not rethrown to the caller.
             ServiceLogger.LogException(LoggerName.Console, "An error has occurred while discovering storage " + storage.Name, ex, LogLevel.Error);
             await SetScanProcessToFailed(scan, cancellationToken).ConfigureAwait(false);
-            await ProcessLogService.LogProcessStatus(storage, scan, ProcessActionType.Error, ex, cancellationToken).ConfigureAwait(false);
+            await ProcessLogService.LogProcessStatus(storage, scan, ProcessActionType.Failed, ex, cancellationToken).ConfigureAwait(false);
         }  
     }
 
@@ -108,8 +110,8 @@ internal abstract class StorageDiscovery : IStorageDiscovery
         if (string.IsNullOrWhiteSpace(corePoolId)) throw new ArgumentNullException(nameof(storage.ScanConfig.CorePoolId));
 
         await _scanProvider.Update(scan.Id, Builders<Scan>.Update.Combine(
-                ScanUpdateDefinitions.DiscoveryState(DiscoveryState.InProgress),
-                ScanUpdateDefinitions.ScanningState(ScanningState.InProgress)), cancellationToken)
+                ScanUpdateDefinitions.DiscoveryState(DiscoveryState.Running),
+                ScanUpdateDefinitions.ScanningState(ScanningState.Running)), cancellationToken)
             .ConfigureAwait(false);
 
         // Dry runs get no Started process log entry, but they still get Error entries if discovery
@@ -141,14 +143,14 @@ internal abstract class StorageDiscovery : IStorageDiscovery
             ServiceLogger.LogException(LoggerName.Console, "Discovering storage " + storage.Name + " has failed:", ex, LogLevel.Error);
             await SetScanProcessToFailed(scan, cancellationToken).ConfigureAwait(false);
             await ProcessLogService
-                .LogProcessStatus(storage, scan, ProcessActionType.Error, ex, cancellationToken)
+                .LogProcessStatus(storage, scan, ProcessActionType.Failed, ex, cancellationToken)
                 .ConfigureAwait(false);
         }
         catch (Exception ex)
         {
             ServiceLogger.LogException(LoggerName.Console, "An error has occurred while discovering storage " + storage.Name, ex, LogLevel.Error);
             await SetScanProcessToFailed(scan, cancellationToken).ConfigureAwait(false);
-            await ProcessLogService.LogProcessStatus(storage, scan, ProcessActionType.Error, ex, cancellationToken)
+            await ProcessLogService.LogProcessStatus(storage, scan, ProcessActionType.Failed, ex, cancellationToken)
                 .ConfigureAwait(false);
         }
     }
@@ -221,8 +223,8 @@ internal abstract class StorageDiscovery : IStorageDiscovery
 
         // These are two separate updates, not one combined update, so a failure between them can
         // leave discovery InProgress while scanning is unchanged.
-        await UpdateScanDiscoveryState(scan, DiscoveryState.InProgress, cancellationToken).ConfigureAwait(false);
-        await UpdateScanningState(scan, ScanningState.InProgress, cancellationToken)
+        await UpdateScanDiscoveryState(scan, DiscoveryState.Running, cancellationToken).ConfigureAwait(false);
+        await UpdateScanningState(scan, ScanningState.Running, cancellationToken)
             .ConfigureAwait(false);
 
         try
@@ -316,7 +318,7 @@ internal abstract class StorageDiscovery : IStorageDiscovery
     }
 
     /// <summary>
-    /// The file is reset to ProcessingState.None before the event is published, so the consumer
+    /// The file is reset to ProcessingState.InProgress before the event is published, so the consumer
     /// sees a fresh record. If the publish fails, the file stays reset but no event is sent.
     /// </summary>
     private async Task ResetFileProcessingAndPublishEvent(FileBase file, string corePoolId, CancellationToken cancellationToken = default)
@@ -324,7 +326,7 @@ internal abstract class StorageDiscovery : IStorageDiscovery
         await FileProvider
             .Update(file.Id, Builders<File>.Update.Combine(
                     FileUpdateDefinitions.ResetUploadAndScanProgress(),
-                    FileUpdateDefinitions.ProcessingStateUpdateDefinition(ProcessingState.None)),
+                    FileUpdateDefinitions.ProcessingStateUpdateDefinition(ProcessingState.InProgress)),
                 cancellationToken)
             .ConfigureAwait(false);
 

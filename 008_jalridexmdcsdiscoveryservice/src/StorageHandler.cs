@@ -40,7 +40,7 @@ internal abstract class StorageHandler : IStorageHandler
         var storage = discoveryData.Storage;
         // Periodic real-time discovery runs only when new-file scanning is enabled and its
         // handling type is Periodic; otherwise this logs and returns without error.
-        if (!IsRealTimeEnabled(storage, NewFilesHandlingType.Periodic))
+        if (!IsRealTimeEnabled(storage, NewFilesHandlingType.Polling))
         {
             return;
         }
@@ -55,7 +55,7 @@ internal abstract class StorageHandler : IStorageHandler
         var storage = discoveryData.Storage;
         // The event-driven path needs the EventDriven handling type, so one storage never runs
         // both real-time kinds.
-        if (!IsRealTimeEnabled(storage, NewFilesHandlingType.EventDriven))
+        if (!IsRealTimeEnabled(storage, NewFilesHandlingType.EventBased))
         {
             return;
         }

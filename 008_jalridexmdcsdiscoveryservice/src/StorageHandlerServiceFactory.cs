@@ -37,11 +37,11 @@ namespace jalridex.mdcs.discovery.service
             // storage throws ArgumentOutOfRangeException instead of getting a handler.
             return storage.StorageType.ProtocolType switch
             {
-                StorageProtocolType.s3 => new AmazonS3FactoryWrapper(_awsSdkDiscoveryFactory),
-                StorageProtocolType.onedrive => new OneDriveFactoryWrapper(_oneDriveDiscoveryFactory),
-                StorageProtocolType.box => new BoxFactoryWrapper(_boxDiscoveryFactory),
-                StorageProtocolType.smb => new SmbFactoryWrapper(_smbDiscoveryFactory),
-                StorageProtocolType.azureblob => new AzureBlobFactoryWrapper(_azureBlobDiscoveryFactory),
+                StorageProtocolType.AwsSdk => new AmazonS3FactoryWrapper(_awsSdkDiscoveryFactory),
+                StorageProtocolType.GraphSdk => new OneDriveFactoryWrapper(_oneDriveDiscoveryFactory),
+                StorageProtocolType.BoxSdk => new BoxFactoryWrapper(_boxDiscoveryFactory),
+                StorageProtocolType.Smb => new SmbFactoryWrapper(_smbDiscoveryFactory),
+                StorageProtocolType.AzureBlobSdk => new AzureBlobFactoryWrapper(_azureBlobDiscoveryFactory),
                 _ => throw new ArgumentOutOfRangeException(nameof(storage))
             };
         }

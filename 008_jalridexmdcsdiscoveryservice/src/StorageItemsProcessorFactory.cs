@@ -38,11 +38,11 @@ namespace jalridex.mdcs.discovery.service
             // smb that is not an SmbStorage throws InvalidCastException.
             return storage.StorageType.ProtocolType switch
             {
-                StorageProtocolType.smb => new SmbFilesProcessor(_eventBusService, _fileIdentityServiceFactory,
+                StorageProtocolType.Smb => new SmbFilesProcessor(_eventBusService, _fileIdentityServiceFactory,
                     _fileProvider, _processLogService, (SmbStorage)storage),
-                StorageProtocolType.box => new BoxItemsProcessor(_eventBusService, _fileIdentityServiceFactory, _fileProvider,
+                StorageProtocolType.BoxSdk => new BoxItemsProcessor(_eventBusService, _fileIdentityServiceFactory, _fileProvider,
                     _processLogService, (BoxStorage)storage),
-                StorageProtocolType.onedrive or StorageProtocolType.azureblob or StorageProtocolType.s3 =>
+                StorageProtocolType.GraphSdk or StorageProtocolType.AzureBlobSdk or StorageProtocolType.AwsSdk =>
                     throw new NotImplementedException(),
                 _ => throw new ArgumentOutOfRangeException()
             };

@@ -25,7 +25,7 @@ namespace jalridex.mdcs.load.balancer.service
                 corePoolProvider ?? throw new ArgumentNullException(nameof(corePoolProvider));
             _metaDefenderCoreProvider = metaDefenderCoreProvider ?? throw new ArgumentNullException(nameof(metaDefenderCoreProvider));
             _cacheHashService = (cacheServiceFactory ?? throw new ArgumentNullException(nameof(cacheServiceFactory)))
-                .CreateHashService(3);
+                .CreateHashService();
         }
 
         public async Task InitializeLoadBalancers(CancellationToken cancellationToken = default)

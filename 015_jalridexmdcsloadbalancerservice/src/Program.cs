@@ -42,37 +42,38 @@ namespace jalridex.mdcs.load.balancer.service
             AppDomain.CurrentDomain.ProcessExit += async (_, _) => { await Shutdown().ConfigureAwait(false); };
         }
 
-        private static void ConfigureCache(IServiceCollection services)
+        internal static void ConfigureCache(IServiceCollection services)
         {
             ConfigurationOptions redisOptions = ConfigurationOptions.Parse(CacheServerSettings.GetCacheConnectionString());
             redisOptions.SyncTimeout = 10000;
             IConnectionMultiplexer connectionMultiplexer = ConnectionMultiplexer.Connect(redisOptions);
 
             services.AddSingleton(connectionMultiplexer);
+            services.AddSingleton<ICacheWrapper, CacheWrapper>();
             services.AddTransient<ICacheServiceRetryPolicy, CacheServiceRetryPolicy>();
             services.AddTransient<ICacheServiceFactory, CacheServiceFactory>();
         }
 
-        private static void ConfigureDbProviders(IServiceCollection services)
+        internal static void ConfigureDbProviders(IServiceCollection services)
         {
-            services.AddTransient<IDatabase, MongoDatabase>();
+            services.AddTransient<jalridex.mdcs.data.layer.IDatabase, MongoDatabase>();
             services.AddSingleton<ICorePoolProvider, CorePoolProvider>();
             services.AddSingleton<IFileProvider, FileProvider>();
             services.AddSingleton<IMetaDefenderCoreProvider, MetaDefenderCoreProvider>();
         }
 
-        private static void ConfigureEventBus(IServiceCollection services)
+        internal static void ConfigureEventBus(IServiceCollection services)
         {
             services.AddSingleton<IEventBusFactory, EventBusFactory>();
             services.AddSingleton<IEventBusService, EventBusService>();
         }
 
-        private static void ConfigureLoadBalancers(IServiceCollection services)
+        internal static void ConfigureLoadBalancers(IServiceCollection services)
         {
             services.AddSingleton<ICorePoolLoadBalancerManager, CorePoolLoadBalancerManager>();
         }
 
-        private static void ConfigureUtils(IServiceCollection services)
+        internal static void ConfigureUtils(IServiceCollection services)
         {
             services.AddTransient<IGenericProviderRetryPolicy, GenericProviderRetryPolicy>();
         }

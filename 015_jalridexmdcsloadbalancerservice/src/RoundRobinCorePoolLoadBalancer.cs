@@ -122,6 +122,6 @@ namespace jalridex.mdcs.load.balancer.service
         }
 
         private async Task<bool> IsUnavailable(string mdCoreId, CancellationToken cancellationToken)
-            => await _cacheHashService.IsInCache(MetaDefenderCoreUnavailablePrefix + mdCoreId, cancellationToken).ConfigureAwait(false);
+            => await _cacheHashService.CacheItemKeyExists(MetaDefenderCoreUnavailablePrefix + mdCoreId, cancellationToken).ConfigureAwait(false);
     }
 }

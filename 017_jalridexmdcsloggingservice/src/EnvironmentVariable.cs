@@ -18,6 +18,7 @@ public static class EnvironmentVariable
 
     public static string ProductName { get; }
     public static bool PerformanceMode { get; }
+    public static bool MultiTenantEnabled { get; } = bool.TryParse(Environment.GetEnvironmentVariable("MULTI_TENANT_ENABLED"), out var enabled) && enabled;
 
     static EnvironmentVariable()
     {

@@ -17,8 +17,8 @@ internal sealed class ExternalLoggerConfigComparer(ExternalLoggerType type) : IE
         // An unknown logger type makes every pair unequal, even a logger compared with itself.
         return type switch
         {
-            ExternalLoggerType.Syslog => AreUdpSyslogConnectionSettingsEqual(JsonParser<SyslogUdpConnectionSettings>.Deserialize(x.ConnectionSettings.RootElement), JsonParser<SyslogUdpConnectionSettings>.Deserialize(y.ConnectionSettings.RootElement)),
-            ExternalLoggerType.SyslogTcpTls or ExternalLoggerType.SyslogTcp => AreTcpSyslogConnectionSettingsEqual(JsonParser<SyslogTcpConnectionSettings>.Deserialize(x.ConnectionSettings.RootElement), JsonParser<SyslogTcpConnectionSettings>.Deserialize(y.ConnectionSettings.RootElement)),
+            ExternalLoggerType.UdpSyslog => AreUdpSyslogConnectionSettingsEqual(JsonParser<SyslogUdpConnectionSettings>.Deserialize(x.ConnectionSettings.RootElement), JsonParser<SyslogUdpConnectionSettings>.Deserialize(y.ConnectionSettings.RootElement)),
+            ExternalLoggerType.TcpSyslogWithTls or ExternalLoggerType.TcpSyslog => AreTcpSyslogConnectionSettingsEqual(JsonParser<SyslogTcpConnectionSettings>.Deserialize(x.ConnectionSettings.RootElement), JsonParser<SyslogTcpConnectionSettings>.Deserialize(y.ConnectionSettings.RootElement)),
             ExternalLoggerType.Kafka => AreKafkaConnectionSettingsEqual(JsonParser<KafkaConnectionSettings>.Deserialize(x.ConnectionSettings.RootElement), JsonParser<KafkaConnectionSettings>.Deserialize(y.ConnectionSettings.RootElement)),
             _ => false
         };

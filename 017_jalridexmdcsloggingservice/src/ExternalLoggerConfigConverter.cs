@@ -3,6 +3,7 @@ using jalridex.mdcs.common;
 using jalridex.mdss.core.infrastructure;
 using Serilog.Sinks.Syslog;
 using Confluent.Kafka;
+using jalridex.mdss.eventbus;
 using ExternalLoggerConfig = jalridex.mdcs.logging.service.ExternalLogger;
 
 namespace jalridex.mdcs.logging.service;
@@ -33,7 +34,7 @@ internal static class ExternalLoggerConfigConverter
     {
         switch (externalLoggerType)
         {
-            case ExternalLoggerType.Syslog:
+            case ExternalLoggerType.UdpSyslog:
             {
                 SyslogUdpConnectionSettings? syslogUdpConnectionSettings = JsonParser<SyslogUdpConnectionSettings>.Deserialize(externalLoggerConnectionSettings.RootElement);
 
@@ -66,8 +67,8 @@ internal static class ExternalLoggerConfigConverter
             }
             // TLS and plain TCP use the same settings class and message; the logger type alone
             // tells them apart.
-            case ExternalLoggerType.SyslogTcpTls:
-            case ExternalLoggerType.SyslogTcp:
+            case ExternalLoggerType.TcpSyslogWithTls:
+            case ExternalLoggerType.TcpSyslog:
             {
                 SyslogTcpConnectionSettings? syslogTcpConnectionSettings = JsonParser<SyslogTcpConnectionSettings>.Deserialize(externalLoggerConnectionSettings.RootElement);
 
@@ -133,7 +134,7 @@ internal static class ExternalLoggerConfigConverter
     {
         switch (externalLoggerType)
         {
-            case ExternalLoggerType.Syslog:
+            case ExternalLoggerType.UdpSyslog:
             {
                 SyslogUdpConnectionSettingsRpcMessage? syslogUdpConnectionSettingsRpcMessage = externalLoggerConnectionSettingsRpcMessage as SyslogUdpConnectionSettingsRpcMessage;
 
@@ -166,8 +167,8 @@ internal static class ExternalLoggerConfigConverter
 
                 return JsonParser<KafkaConnectionSettings>.SerializeToDocument(kafkaConnectionSettings);
             }
-            case ExternalLoggerType.SyslogTcpTls:
-            case ExternalLoggerType.SyslogTcp:
+            case ExternalLoggerType.TcpSyslogWithTls:
+            case ExternalLoggerType.TcpSyslog:
             {
                 SyslogTcpConnectionSettingsRpcMessage? syslogTcpConnectionSettingsRpcMessage = externalLoggerConnectionSettingsRpcMessage as SyslogTcpConnectionSettingsRpcMessage;
 
@@ -226,13 +227,13 @@ internal static class ExternalLoggerConfigConverter
     }
 
     /// <summary>
-    /// Only CEF v0 is supported; any other format throws.
+    /// Only RFC5424 is supported; any other format throws.
     /// </summary>
     internal static SyslogFormat ConvertToSyslogFormat(SyslogOutputFormat syslogOutputFormat)
     {
         return syslogOutputFormat switch
         {
-            SyslogOutputFormat.CefV0 => SyslogFormat.RFC5424, //RFC5424 is closer to CEF tuple due to service based syslog should include Hostname, Service Name
+            SyslogOutputFormat.RFC5424 => SyslogFormat.RFC5424, //RFC5424 is closer to CEF tuple due to service based syslog should include Hostname, Service Name
             _ => throw new ArgumentOutOfRangeException(nameof(syslogOutputFormat), syslogOutputFormat, null)
         };
     }

@@ -13,16 +13,16 @@ internal sealed class ExternalLoggerConnectionTesterFactory : IExternalLoggerCon
         // ArgumentOutOfRangeException.
         switch (externalLogger.LoggerType)
         {
-            case ExternalLoggerType.SyslogUdp:
+            case ExternalLoggerType.UdpSyslog:
                 var currentSyslogUdpConnectionSettings = JsonParser<SyslogUdpConnectionSettings>.Deserialize(externalLogger.ConnectionSettings.RootElement);
                 return new UdpSyslogConnectionTester(currentSyslogUdpConnectionSettings.ServerAddress, currentSyslogUdpConnectionSettings.Port);
             case ExternalLoggerType.Kafka:
                 // The Kafka tester takes no settings, so ConnectionSettings is not read for this
                 // type.
                 return new KafkaConnectionTester();
-            case ExternalLoggerType.SyslogTcp:
+            case ExternalLoggerType.TcpSyslog:
             // Plain TCP and TLS share one settings shape and the same tester.
-            case ExternalLoggerType.SyslogTcpTls:
+            case ExternalLoggerType.TcpSyslogWithTls:
                 var currentSyslogTcpConnectionSettings = JsonParser<SyslogTcpConnectionSettings>.Deserialize(externalLogger.ConnectionSettings.RootElement);
                 return new TcpSyslogConnectionTester(currentSyslogTcpConnectionSettings.ServerAddress, currentSyslogTcpConnectionSettings.Port);
             default:

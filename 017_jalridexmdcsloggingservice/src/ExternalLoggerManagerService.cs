@@ -228,37 +228,37 @@ internal sealed class ExternalLoggerManagerService : IExternalLoggerManagerServi
                 // read often only changes through InvalidateCache.
                 IEnumerable<ExternalLogger> allExternalLoggerConfig = type switch
                 {
-                    ExternalLoggerType.ExternalSyslog =>
+                    ExternalLoggerType.UdpSyslog =>
                         await _cacheHashService.GetFromCacheOrComputeValue(
-                            cacheKey: $"MDSS-Cache-External-Loggers.{tenantId}_{type}",
+                            key: $"MDSS-Cache-External-Loggers.{tenantId}_{type}",
                             cacheOptions: new CacheOptions
                             {
                                 ExpirationType = ExpirationType.Sliding,
                                 ExpirationTimeSpan = TimeSpan.FromDays(20)
                             },
-                            valueFactory: GetEnabledSyslogConfigurationsFromDb(type),
+                            objectSettingFunction: GetEnabledSyslogConfigurationsFromDb(type),
                             cancellationToken
                         ),
-                    ExternalLoggerType.ExternalSiem =>
+                    ExternalLoggerType.TcpSyslog or ExternalLoggerType.TcpSyslogWithTls =>
                         await _cacheHashService.GetFromCacheOrComputeValue(
-                            cacheKey: $"MDSS-Cache-External-Loggers.{tenantId}_{type}",
+                            key: $"MDSS-Cache-External-Loggers.{tenantId}_{type}",
                             cacheOptions: new CacheOptions
                             {
                                 ExpirationType = ExpirationType.Sliding,
                                 ExpirationTimeSpan = TimeSpan.FromDays(20)
                             },
-                            valueFactory: GetEnabledSyslogConfigurationsFromDb(type),
+                            objectSettingFunction: GetEnabledSyslogConfigurationsFromDb(type),
                             cancellationToken
                         ),
-                    ExternalLoggerType.ExternalKafka or ExternalLoggerType.ExternalAmazonS3 =>
+                    ExternalLoggerType.Kafka =>
                         await _cacheHashService.GetFromCacheOrComputeValue(
-                            cacheKey: $"MDSS-Cache-External-Loggers.{tenantId}_{type}",
+                            key: $"MDSS-Cache-External-Loggers.{tenantId}_{type}",
                             cacheOptions: new CacheOptions
                             {
                                 ExpirationType = ExpirationType.Sliding,
                                 ExpirationTimeSpan = TimeSpan.FromDays(20)
                             },
-                            valueFactory: GetEnabledSyslogConfigurationsFromDb(type),
+                            objectSettingFunction: GetEnabledSyslogConfigurationsFromDb(type),
                             cancellationToken
                         ),
                     _ => throw new InvalidEnumArgumentException("loggerType")

@@ -1,6 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using jalridex.mdss.core.infrastructure;
-using jalridex.mdss.database.common.abstractions.partitioning;
+using jalridex.mdss.database.common;
 using Serilog;
 using System.Collections.Generic;
 

@@ -24,34 +24,34 @@ internal static class SerilogLogConverter
     }
 
     /// <summary>
-    /// Serilog has six levels and audit levels four, so Verbose and Debug share Info, and Error and
-    /// Fatal share Critical.
+    /// Serilog has six levels and audit levels four, so Verbose and Debug share Debug, and Error and
+    /// Fatal share Error.
     /// </summary>
     private static AuditLogLevel ConvertLogEventLevelToAuditLogLevel(LogEventLevel logEventLevel)
     {
         return logEventLevel switch
         {
-            LogEventLevel.Verbose => AuditLogLevel.Info,
-            LogEventLevel.Debug => AuditLogLevel.Info, //We receive only audit log messages, debug messages are at a lower level
-            LogEventLevel.Information => AuditLogLevel.Audit,
-            LogEventLevel.Warning => AuditLogLevel.Error,
-            LogEventLevel.Error => AuditLogLevel.Critical,
-            LogEventLevel.Fatal => AuditLogLevel.Critical,
+            LogEventLevel.Verbose => AuditLogLevel.Debug,
+            LogEventLevel.Debug => AuditLogLevel.Debug, //We receive only audit log messages, debug messages are at a lower level
+            LogEventLevel.Information => AuditLogLevel.Info,
+            LogEventLevel.Warning => AuditLogLevel.Warn,
+            LogEventLevel.Error => AuditLogLevel.Error,
+            LogEventLevel.Fatal => AuditLogLevel.Error,
             _ => throw new ArgumentOutOfRangeException(nameof(logEventLevel), logEventLevel, null)
         };
     }
 
     /// <summary>
-    /// Mapping back cannot restore Verbose or Fatal: Info becomes Debug and Critical becomes Error.
+    /// Mapping back cannot restore Verbose or Fatal.
     /// </summary>
     internal static LogEventLevel ConvertAuditLogLevelToLogEventLevel(AuditLogLevel auditLogLevel)
     {
         return auditLogLevel switch
         {
-            AuditLogLevel.Info => LogEventLevel.Debug,
-            AuditLogLevel.Audit => LogEventLevel.Information,
-            AuditLogLevel.Error => LogEventLevel.Warning,
-            AuditLogLevel.Critical => LogEventLevel.Error,
+            AuditLogLevel.Debug => LogEventLevel.Debug,
+            AuditLogLevel.Info => LogEventLevel.Information,
+            AuditLogLevel.Warn => LogEventLevel.Warning,
+            AuditLogLevel.Error => LogEventLevel.Error,
             _ => throw new ArgumentOutOfRangeException(nameof(auditLogLevel), auditLogLevel, null)
         };
     }

@@ -155,18 +155,18 @@ internal sealed class SerilogLogRepository : ISerilogLogRepository
 
             switch (type)
             {
-                case AuditLogFilter.AuditLogFilterType.Level:
+                case AuditLogFilter.AuditLogFilterType.LogLevelFilter:
                     // int.Parse throws FormatException or OverflowException on a non-numeric
                     // value. The audit level is mapped to a Serilog level before the comparison.
                     query = query.Where(log => (int)log.Level == (int)SerilogLogConverter.ConvertAuditLogLevelToLogEventLevel((AuditLogLevel)int.Parse(value, System.Globalization.CultureInfo.InvariantCulture)));
                     break;
-                case AuditLogFilter.AuditLogFilterType.Category:
+                case AuditLogFilter.AuditLogFilterType.CategoryTypeFilter:
                     query = query.Where(log => (int?)log.Category == (int?)(CategoryType)int.Parse(value, System.Globalization.CultureInfo.InvariantCulture));
                     break;
-                case AuditLogFilter.AuditLogFilterType.Type:
+                case AuditLogFilter.AuditLogFilterType.LogTypeFilter:
                     query = query.Where(log => (int?)log.LogType == (int?)(LogType)int.Parse(value, System.Globalization.CultureInfo.InvariantCulture));
                     break;
-                case AuditLogFilter.AuditLogFilterType.Message:
+                case AuditLogFilter.AuditLogFilterType.SearchTextFilter:
                     // The value is wrapped as %value%, giving a case-insensitive contains. A % or
                     // _ typed by the user still acts as a wildcard.
                     query = query.Where(log => EF.Functions.ILike(log.RenderedMessage, string.Format("%{0}%", value)));

@@ -61,16 +61,16 @@ internal sealed class SerilogLoggerBuilder : ISerilogLoggerBuilder
 
             switch (externalLogger.LoggerType)
             {
-                case ExternalLoggerType.SyslogUdp:
+                case ExternalLoggerType.UdpSyslog:
                     ConfigureUdpSyslogLogger(configuration, externalLogger);
                     break;
                 case ExternalLoggerType.Kafka:
                     ConfigureKafkaLogger(configuration, externalLogger);
                     break;
-                case ExternalLoggerType.SyslogTcp:
+                case ExternalLoggerType.TcpSyslog:
                     ConfigureTcpSyslogLogger(configuration, externalLogger, false);
                     break;
-                case ExternalLoggerType.SyslogTcpTls:
+                case ExternalLoggerType.TcpSyslogWithTls:
                     ConfigureTcpSyslogLogger(configuration, externalLogger, true);
                     break;
                 default:

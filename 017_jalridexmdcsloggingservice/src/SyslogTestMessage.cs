@@ -13,7 +13,7 @@ namespace jalridex.mdcs.logging.service
         internal string Message { get; init; }
         internal DateTime DateStamp { get; init; }
         internal SyslogLevel Level { get; init; } = SyslogLevel.Informational;
-        internal SyslogFacility Facility { get; init; } = SyslogFacility.UserLevelMessages;
+        internal SyslogFacility Facility { get; init; } = SyslogFacility.User;
         internal string HostName { get; init; }
         internal string PidOfCurrentProcess { get; init; }
 

@@ -10,4 +10,7 @@ public enum DiscoveryState
     Cancelled,
     Failed,
     Completed,
+    InProgress = Running,
+    Canceled = Cancelled,
+    Stopped = 5
 }

@@ -17,5 +17,18 @@ public enum FileTypeCategoryDto
     OpenSslEncrypted,
     Pdf,
     Text,
-    MailMessage
+    MailMessage,
+    OTHER = Other,
+    A = Archive,
+    AP = Application,
+    D = Document,
+    D_ENC = EncryptedDocument,
+    E = Executable,
+    G = Graphical,
+    I = DiskImage,
+    M = AudioVideo,
+    OPENSSL_ENC = OpenSslEncrypted,
+    P = Pdf,
+    T = Text,
+    Z = MailMessage
 }

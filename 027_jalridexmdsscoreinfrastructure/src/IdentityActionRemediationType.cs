@@ -9,5 +9,9 @@ public enum IdentityActionRemediationType
     /// <summary>
     /// Identity Referenced file was copied to another repo
     /// </summary>
-    Copied = 7
+    Copied = 7,
+    Move = Moved,
+    Delete = Deleted,
+    CDRSanitized = Sanitized,
+    General = 8,
 }

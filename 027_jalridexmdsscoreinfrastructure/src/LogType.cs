@@ -355,7 +355,25 @@ public enum LogType
     AbacRoleDeleted = 2403,
     AbacPermissionAssigned = 2410,
     AbacPermissionRemoved = 2411,
-    AbacRolesReplaced = 2412
+    AbacRolesReplaced = 2412,
 
     #endregion
+    AllowedFileRemediationMove = AllowedFileMoved,
+    AllowedFileRemediationCopy = AllowedFileCopied,
+    AllowedFileRemediationDelete = AllowedFileDeleted,
+    AllowedFileRemediationAcknowledge = AllowedFileKept,
+    BlockedFileRemediationMove = BlockedFileMoved,
+    BlockedFileRemediationCopy = BlockedFileCopied,
+    BlockedFileRemediationDelete = BlockedFileDeleted,
+    BlockedFileRemediationAcknowledge = BlockedFileKept,
+    SanitizedFileRemediationMove = SanitizedFileMoved,
+    SanitizedFileRemediationCopy = SanitizedFileCopied,
+    SanitizedFileRemediationDelete = SanitizedFileDeleted,
+    SanitizedFileRemediationAcknowledge = SanitizedFileKept,
+    DiscoveredFileRemediationMove = DiscoveredFileMoved,
+    DiscoveredFileRemediationCopy = DiscoveredFileCopied,
+    DiscoveredFileRemediationDelete = DiscoveredFileDeleted,
+    DiscoveredFileRemediationAcknowledge = DiscoveredFileKept,
+    FileRemediationsTagsApplied = FileTagged,
+    ScanFileVersionsPerformed = FileVersionsScanned,
 }

@@ -10,5 +10,9 @@ public enum MissingPrerequisite
     Scan,
     ScanInstance,
     Workflow,
-    Account
+    Account,
+    Files = File,
+    Scans = Scan,
+    Storages = Storage,
+    Accounts = Account,
 }

@@ -5,5 +5,7 @@ namespace jalridex.mdss.core.infrastructure;
 /// </summary>
 public enum ObjectAction
 {
-    Discover, Scan, Remediation
+    Discover, Scan, Remediation,
+    None = Discover,
+    Remediate = Remediation,
 }

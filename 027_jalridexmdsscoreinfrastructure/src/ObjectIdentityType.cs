@@ -33,4 +33,10 @@ public enum ObjectIdentityType
     /// Pinned at 99, clear of the counted values.
     /// </summary>
     TemporaryObject = 99,
+    Default = Original,
+    CDRBlock = CdrSanitized,
+    NativeOffice = 2,
+    CDRContents = 3,
+    Deleted = CdrDeleted,
+    AutoAnalysis = 10,
 }

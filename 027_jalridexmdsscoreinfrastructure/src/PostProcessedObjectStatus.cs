@@ -7,5 +7,7 @@ public enum PostProcessedObjectStatus
 {
     Allowed,
     Blocked,
-    NotScanned
+    NotScanned,
+    Clean = Allowed,
+    Moved = 3,
 }

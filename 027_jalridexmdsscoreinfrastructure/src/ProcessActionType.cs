@@ -9,5 +9,6 @@ public enum ProcessActionType
     Completed,
     Failed,
     Cancelled,
-    Stopped
+    Stopped,
+    Empty = Started
 }

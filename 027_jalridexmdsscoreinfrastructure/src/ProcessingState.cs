@@ -17,4 +17,12 @@ public enum ProcessingState
     /// </summary>
     FailedRemediation,
     Pending,
+    DISCOVERED = Pending,
+    Queued = InProgress,
+    SCAN_COMPLETED = Available,
+    FailedProcessing = Failed,
+    ProcessingFailed = Failed,
+    ProcessingAvailable = Available,
+    ProcessingAvailableWithRemediationFailures = FailedRemediation,
+    ProcessingCancelled = Canceled,
 }

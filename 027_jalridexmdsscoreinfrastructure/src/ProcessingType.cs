@@ -6,5 +6,9 @@ namespace jalridex.mdss.core.infrastructure;
 public enum ProcessingType
 {
     OnDemand,
-    RealTime
+    RealTime,
+    Initial,
+    Repeated,
+    Scan,
+    Rescan
 }

@@ -5,5 +5,6 @@ namespace jalridex.mdss.core.infrastructure;
 /// </summary>
 public enum RealTimeHandlingTypeDto
 {
-    Polling, EventBased
+    Polling, EventBased,
+    Notification = EventBased
 }

@@ -9,5 +9,10 @@ public enum RemediationHandlingType
     /// <summary>
     /// Delete is 0, so default(RemediationHandlingType) is Delete.
     /// </summary>
-    Delete, Move, Copy, Keep, NotApplicable = 999
+    Delete, Move, Copy, Keep, NotApplicable = 999,
+    AcknowledgeOnly = Keep,
+    None = NotApplicable,
+    CreateSanitizedCopy = 4,
+    Notify,
+    Skip,
 }

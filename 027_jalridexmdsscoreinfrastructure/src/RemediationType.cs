@@ -31,4 +31,23 @@ public enum RemediationType
     /// DiscoveredFileRemediation is 8.
     /// </summary>
     DiscoveredFileRemediation,
+    DeleteEmptyFolder = DeleteEmptyFoldersRemediation,
+    Tagging = FileTagging,
+    Tag = FileTagging,
+    Blocked = BlockedFileRemediation,
+    Block = BlockedFileRemediation,
+    Allowed = AllowedFileRemediation,
+    Allow = AllowedFileRemediation,
+    Discovered = DiscoveredFileRemediation,
+    DiscoveryHandle = DiscoveredFileRemediation,
+    CopyMoveOnly = DiscoveredFileRemediation,
+    FileVersion = ScanFileVersions,
+    Sanitize = DeepCdr,
+    Sanitized = DeepCdr,
+    AntiMalware = DeepCdr,
+    Manual = 9,
+    NoPostAction,
+    MetaAv,
+    CleanUpRetentionPeriodExpiredObjects,
+    AllowAfterScanFileVersions,
 }

@@ -8,4 +8,6 @@ public enum ResultI
     Allowed,
     Blocked,
     Processing,
+    Clean = Allowed,
+    Infected = Blocked,
 }

@@ -6,5 +6,8 @@ namespace jalridex.mdss.core.infrastructure;
 public enum ScanProcessFlowDto
 {
     WithScanning,
-    WithoutScanning
+    WithoutScanning,
+    DiscoveryOnly = WithoutScanning,
+    Sanitization = 10,
+    MoveThenDropAccessibility,
 }

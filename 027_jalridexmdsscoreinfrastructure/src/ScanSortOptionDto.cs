@@ -8,4 +8,6 @@ public enum ScanSortOptionDto
     StartTime,
     Name,
     WorkflowId,
+    ScanStartTime = StartTime,
+    LastScanStart = StartTime,
 }

@@ -8,4 +8,8 @@ public enum ScanType
     Instant,
     Scheduled,
     RealTime,
+    FirstShot,
+    Full,
+    RePostDiscovery,
+    ScanJob
 }

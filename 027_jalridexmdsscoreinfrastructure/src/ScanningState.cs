@@ -10,4 +10,8 @@ public enum ScanningState
     Cancelled,
     Failed,
     Completed,
+    InProgress = Running,
+    Canceled = Cancelled,
+    StopRequested = 10,
+    Cancelling = StopRequested,
 }

@@ -53,6 +53,7 @@ public enum AuditLogLevel
     Error,
     Information = Info,
     Warning = Warn,
+    Critical = 4,
 }
 
 public enum AuthTokenType

@@ -39,5 +39,7 @@ public enum StorageProtocolType
     NexusBinarySdk,
     GiteaSdk,
     HarborSdk,
-
+    Auto = 1000,
+    None,
+    SefsProtocol,
 }

@@ -12,8 +12,8 @@ namespace jalridex.mdss.database.common;
 /// Creates on a PostgreSQL database the tables of a context's model that it lacks, with their keys
 /// and indexes; tables that exist are left as they are, so every context sharing the database can
 /// run it at start. files is partitioned by month of ScanCompletedTime (one partition for all earlier
-/// dates, then the current and 35 following months, named as DatabasePartitioningJob names them) and
-/// object_identity by hash of Id into object_identity_hash_0 … _9. When a context's tables are all
+/// dates, then the current and 35 following months, named as DatabasePartitioningJob names them), logs
+/// (017's audit log) the same way by month of Timestamp, and object_identity by hash of Id into object_identity_hash_0 … _9. When a context's tables are all
 /// new, its migrations are recorded as applied, since the tables already have their final shape.
 /// </summary>
 public static class DatabaseSchema
@@ -26,6 +26,7 @@ public static class DatabaseSchema
     private static readonly Dictionary<string, string> PartitionKeys = new()
     {
         ["files"] = "RANGE (\"ScanCompletedTime\")",
+        ["logs"] = "RANGE (\"Timestamp\")",
         ["object_identity"] = "HASH (\"Id\")"
     };
 
@@ -53,8 +54,8 @@ public static class DatabaseSchema
                     foreach (var command in sqlGenerator.Generate([operation], model))
                         await ExecuteAsync(database, WithPartitioning(operation, command.CommandText), cancellationToken);
 
-                    if (operation is CreateTableOperation { Name: "files" })
-                        await CreateFilesPartitionsAsync(database, DateTime.UtcNow, cancellationToken);
+                    if (operation is CreateTableOperation { Name: "files" or "logs" } monthly)
+                        await CreateMonthlyPartitionsAsync(database, monthly.Name, DateTime.UtcNow, cancellationToken);
                     else if (operation is CreateTableOperation { Name: "object_identity" })
                         for (var i = 0; i < ObjectIdentityPartitions; i++)
                             await ExecuteAsync(database,
@@ -86,16 +87,16 @@ public static class DatabaseSchema
             ? sql.TrimEnd().TrimEnd(';') + $" PARTITION BY {key};"
             : sql;
 
-    private static async Task CreateFilesPartitionsAsync(DatabaseFacade database, DateTime now, CancellationToken cancellationToken)
+    private static async Task CreateMonthlyPartitionsAsync(DatabaseFacade database, string table, DateTime now, CancellationToken cancellationToken)
     {
         var first = new DateTime(now.Year, now.Month, 1, 0, 0, 0, DateTimeKind.Utc);
         await ExecuteAsync(database,
-            $"CREATE TABLE \"{FilesStartPartition}\" PARTITION OF files FOR VALUES FROM (MINVALUE) TO ('{first.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)}')",
+            $"CREATE TABLE \"{table}_0001_01\" PARTITION OF \"{table}\" FOR VALUES FROM (MINVALUE) TO ('{first.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)}')",
             cancellationToken);
         for (var month = first; month < first.AddMonths(MonthsAhead); month = month.AddMonths(1))
             await ExecuteAsync(database,
-                string.Format(CultureInfo.InvariantCulture, "CREATE TABLE \"files_{0:yyyy_MM}\" PARTITION OF files FOR VALUES FROM ('{0:yyyy-MM-dd}') TO ('{1:yyyy-MM-dd}')",
-                    month, month.AddMonths(1)),
+                string.Format(CultureInfo.InvariantCulture, "CREATE TABLE \"{2}_{0:yyyy_MM}\" PARTITION OF \"{2}\" FOR VALUES FROM ('{0:yyyy-MM-dd}') TO ('{1:yyyy-MM-dd}')",
+                    month, month.AddMonths(1), table),
                 cancellationToken);
     }
 

@@ -8,5 +8,11 @@ public enum DiscoveryMode
     Storage = 0,
     Directory = 1,
     Object = 2,
-    Database = 3
+    Database = 3,
+    FullDiscovery = Storage,
+    OnDemand = Directory,
+    OnDemandFile = Object,
+    OnDemandFiltered = Database,
+    WebHookObject = Object,
+    Resume = 4
 }

@@ -11,5 +11,10 @@ public enum DiscoveryRequestFinishedState
     DirectoryDiscoveryCompleted = 3,
     StorageDiscoveryFailed = 4,
     DirectoryDiscoveryFailed = 5,
-    DiscoveryFinished = 6
+    DiscoveryFinished = 6,
+    Failed = StorageDiscoveryFailed,
+    Aborted = Cancelled,
+    Stopped = Cancelled,
+    Running = 7,
+    TimedOut = 8
 }

@@ -11,7 +11,7 @@ using System.Diagnostics;
 using AccountDto = jalridex.mdss.core.infrastructure.AccountDto;
 using ProcessActionType = jalridex.mdss.core.infrastructure.ProcessActionType;
 using ScanningState = jalridex.mdss.core.infrastructure.ScanningState;
-using StorageProtocolType = jalridex.mdss.eventbus.common.StorageProtocolType;
+using StorageProtocolType = jalridex.mdss.discovery.StorageProtocolType;
 
 namespace jalridex.mdss.discovery.service;
 

@@ -1,14 +1,8 @@
 using MediatR;
-using jalridex.mdss.core.application.Features.ScanWorkflowSnapshots.Queries.GetScanWorkflowSnapshotById;
-using jalridex.mdss.core.domain;
 using jalridex.mdss.core.infrastructure;
-using jalridex.mdss.storage;
 using jalridex.mdss.eventbus.common;
 using jalridex.optel;
 using Serilog;
-using GetScanQueryHandler = jalridex.mdss.core.application.Features.Scans.Queries.GetScanById.GetScanQueryHandler;
-using GetScanRequest = jalridex.mdss.core.application.Features.Scans.Queries.GetScanById.GetScanQuery;
-using GetScanWorkflowSnapshotByIdHandler = jalridex.mdss.core.application.Features.ScanWorkflowSnapshots.Queries.GetScanWorkflowSnapshotById.GetScanWorkflowSnapshotByIdQueryHandler;
 
 namespace jalridex.mdss.discovery.service;
 

@@ -1,8 +1,5 @@
 using MediatR;
-using jalridex.mdss.core.application.Features.DownloadInformations.Commands.GenerateObjectDownloadInformation;
 using jalridex.mdss.core.infrastructure;
-using jalridex.mdss.core.utils.Constants;
-using jalridex.mdss.storage;
 using jalridex.mdss.eventbus.common;
 using jalridex.optel;
 using Serilog;

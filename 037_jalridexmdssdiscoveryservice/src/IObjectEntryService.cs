@@ -1,20 +1,8 @@
 using MediatR;
-using jalridex.mdss.core.application.Features.FileAndObject.Commands.AddOrUpdateFile;
-using jalridex.mdss.core.application.Features.FileVersions.Commands.AddFileVersionToScan;
-using jalridex.mdss.core.domain;
-using jalridex.mdss.core.domain.Entities;
 using jalridex.mdss.core.infrastructure;
-using jalridex.mdss.core.utils;
-using jalridex.mdss.core.utils.Constants;
 using jalridex.mdss.database.common;
 using Serilog;
 using Serilog.Context;
-using GetFileByIdHandler = jalridex.mdss.core.application.Features.Files.Queries.GetFileById.GetFileByIdQueryHandler;
-using GetFileByIdRequest = jalridex.mdss.core.application.Features.Files.Queries.GetFileById.GetFileByIdQuery;
-using GetFileByObjectIdentityIdAndScanIdHandler = jalridex.mdss.core.application.Features.Files.Queries.GetFileByObjectIdentityIdAndScanId.GetFileByObjectIdentityIdAndScanIdQueryHandler;
-using GetFileByObjectIdentityIdAndScanIdRequest = jalridex.mdss.core.application.Features.Files.Queries.GetFileByObjectIdentityIdAndScanId.GetFileByObjectIdentityIdAndScanIdQuery;
-using GetFileByProperties = jalridex.mdss.core.application.Features.Files.Queries.GetFileByProperties.GetFileByPropertiesQueryHandler;
-using GetFileByPropertiesQuery = jalridex.mdss.core.application.Features.Files.Queries.GetFileByProperties.GetFileByPropertiesQuery;
 
 namespace jalridex.mdss.discovery.service;
 

@@ -1,4 +1,5 @@
 using jalridex.mdss.database.common;
+using File = jalridex.mdss.database.common.File;
 using jalridex.mdss.core.infrastructure;
 
 namespace jalridex.mdss.discovery.service;

@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Microsoft.Extensions.Logging;
+using LogLevel = Microsoft.Extensions.Logging.LogLevel;
 using jalridex.mdcs.common;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;

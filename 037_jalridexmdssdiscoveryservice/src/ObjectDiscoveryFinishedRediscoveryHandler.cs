@@ -7,6 +7,7 @@ using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.database.common;
 using jalridex.mdss.eventbus.common;
 using jalridex.mdss.optel;
+using ObjectType = jalridex.mdss.discovery.ObjectType;
 using Serilog;
 
 /// <summary>

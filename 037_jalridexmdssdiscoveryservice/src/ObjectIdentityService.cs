@@ -76,7 +76,7 @@ internal sealed class ObjectIdentityService : IObjectIdentityService
             StorageObjectHash = objectInformation.Hash,
             TenantId = scan.TenantId,
             LastModifiedTime = objectInformation.LastModified.ToUniversalTime(), // Use this server timezone when getting file time from smb
-            Type = jalridex.mdss.database.common.ObjectIdentityType.Default,
+            Type = jalridex.mdss.core.infrastructure.ObjectIdentityType.Default,
             ProcessingType = processingType
         };
 
@@ -322,7 +322,7 @@ internal sealed class ObjectIdentityService : IObjectIdentityService
                     // This compares against the database.common enum, while the other checks here
                     // use core.infrastructure, because the repository returns that model directly.
                     return linkedIdentity.ObjectIdentityActions.LastOrDefault()?.Remediation ==
-                           jalridex.mdss.database.common.IdentityActionRemediationType.Delete;
+                           jalridex.mdss.core.infrastructure.IdentityActionRemediationType.Delete;
                 }
             }
         }

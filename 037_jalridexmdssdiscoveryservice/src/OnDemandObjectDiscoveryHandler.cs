@@ -1,4 +1,5 @@
 using Microsoft.Extensions.Logging;
+using LogLevel = Microsoft.Extensions.Logging.LogLevel;
 using jalridex.mdss.eventbus.common;
 using jalridex.mdcs.common;
 using jalridex.mdss.core.infrastructure;

@@ -31,7 +31,7 @@ public sealed class ScanCachedProvider(
 
         var scanRequest = new GetScanEvent
         {
-            Filter = new GetScanEventFilter { ScanId = id },
+            Filter = new GetScanEventFilter { ScanId = [id] },
             QueryToCall = GetScanQueryToCall.GetById,
             TenantId = _eventBusTenantProvider.TenantId
         };

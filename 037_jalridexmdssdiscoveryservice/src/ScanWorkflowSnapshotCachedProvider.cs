@@ -17,6 +17,9 @@ internal sealed class ScanWorkflowSnapshotCachedProvider(
     private readonly IEventBusService _eventBusService = eventBusService;
     private readonly IEventBusTenantProvider _eventBusTenantProvider = eventBusTenantProvider;
 
+    public Task<ScanWorkflowSnapshotDto> GetById(string id, CancellationToken cancellationToken) =>
+        _cacheServiceFactory.CreateHashService().Get<ScanWorkflowSnapshotDto>($"ScanWorkflowSnapshots-{id}", cancellationToken);
+
     public async Task<IEnumerable<ScanWorkflowSnapshotDto>?> GetByScanId(
         string scanId,
         CancellationToken cancellationToken)

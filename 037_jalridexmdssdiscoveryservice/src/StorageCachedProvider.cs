@@ -31,7 +31,7 @@ internal sealed class StorageCachedProvider(
         // request object first.
         var request = new StorageDbQueryEvent
         {
-            DbQueryType = DbQueryType.Get,
+            DbQueryType = DbQueryType.GetById,
             Content = JsonParser<GetStorageByIdRequest>.SerializeToElement(new GetStorageByIdRequest(id)),
             TenantId = _eventBusTenantProvider.TenantId
         };

@@ -1,6 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using jalridex.mdcs.common;
-using jalridex.mdss.core.database;
+using jalridex.mdss.database.common;
 using jalridex.mdss.core.infrastructure;
 using Polly;
 using Polly.Contrib.WaitAndRetry;

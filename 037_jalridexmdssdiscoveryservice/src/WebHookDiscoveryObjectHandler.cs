@@ -1,4 +1,5 @@
 using Microsoft.Extensions.Logging;
+using LogLevel = Microsoft.Extensions.Logging.LogLevel;
 using jalridex.mdss.eventbus.common;
 using System.Text.Json;
 using System.Diagnostics.CodeAnalysis;

@@ -81,7 +81,11 @@ public class RpcResponse
         Ok = Success, OK = Success, SUCCESS = Success, Successful = Success, Succeeded = Success, Succeed = Success, ResultOk = Success,
         Failed = Error, Failure = Error, Fail = Error, Unsuccessful = Error, ResultFailed = Error,
         Unhandled = InternalError, InternalServerError = InternalError, ServerError = InternalError,
-        FailedNotFound = NotFound, DataNotFound = NotFound
+        FailedNotFound = NotFound, DataNotFound = NotFound,
+        None = Success,
+
+        // The number of HandlerResponse.ResultType.Cancel, so a cancelled handler result keeps its meaning.
+        Cancelled = 11
     }
 
     /// <summary>

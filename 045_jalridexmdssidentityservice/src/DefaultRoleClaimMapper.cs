@@ -7,7 +7,7 @@ namespace jalridex.mdss.identity.service;
 
 internal sealed class DefaultRoleClaimMapper : IDefaultRoleClaimMapper
 {
-    public IEnumerable<Claim> Map(IEnumerable<Claim> originalClaims, SingleSignOnProvider ssoProvider, string adminRoleName, string readOnlyRoleName, string? tenantId)
+    public IEnumerable<Claim> Map(IEnumerable<Claim> originalClaims, SingleSignOnProvider? ssoProvider, string adminRoleName, string readOnlyRoleName, string? tenantId)
     {
         // Map user roles.
         List<Claim> claims = originalClaims.ToList();

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using MediatR;
 using jalridex.mdcs.common;
-using jalridex.mdss.database.common.Interfaces;
+using jalridex.mdss.database.common;
 
 namespace jalridex.mdss.identity.service;
 

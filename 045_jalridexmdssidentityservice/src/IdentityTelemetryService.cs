@@ -1,10 +1,10 @@
-using JALRIDEX.MDSS.Caching;
-using JALRIDEX.MDCS.Common;
-using JALRIDEX.MDSS.Optel;
+using jalridex.mdss.caching;
+using jalridex.mdcs.common;
+using jalridex.mdss.optel;
 using Serilog;
-using JALRIDEX.MDSS.EventBus;
+using jalridex.mdss.eventbus;
 
-namespace JALRIDEX.MDSS.Identity.Service;
+namespace jalridex.mdss.identity.service;
 
 /// <summary>
 /// Waits for job dispatching, then records the deployment ID and applies telemetry settings once;

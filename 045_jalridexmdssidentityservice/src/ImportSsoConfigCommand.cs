@@ -4,8 +4,6 @@ using jalridex.mdss.database.common;
 using jalridex.mdss.eventbus.common;
 using jalridex.mdss.eventbus;
 using jalridex.mdss.optel;
-using jalridex.mdss.telemetry;
-using static jalridex.mdss.optel.OptelMetricMeter;
 
 namespace jalridex.mdss.identity.service;
 

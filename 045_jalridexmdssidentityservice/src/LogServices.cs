@@ -1,7 +1,7 @@
 using jalridex.mdcs.common;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
-using jalridex.platform.logging.client;
+using jalridex.mdcs.logging.client;
 
 namespace jalridex.mdss.identity.service;
 

@@ -1,10 +1,10 @@
-using JALRIDEX.MDCS.Common;
-using JALRIDEX.MDSS.EventBus;
-using JALRIDEX.MDSS.EventBus.Common;
+using jalridex.mdcs.common;
+using jalridex.mdss.eventbus;
+using jalridex.mdss.eventbus.common;
 using MediatR;
 using Serilog;
 
-namespace JALRIDEX.MDSS.Identity.Service;
+namespace jalridex.mdss.identity.service;
 
 /// <summary>
 /// Answers refresh-token RPCs from the message bus; each request gets its own DI scope so scoped

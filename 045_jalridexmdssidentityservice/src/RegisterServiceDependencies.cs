@@ -15,7 +15,7 @@ using jalridex.mdss.eventbus;
 using jalridex.mdss.eventbus.common;
 using jalridex.mdss.optel;
 using jalridex.mdss.singlesignon;
-using jalridex.platform.logging.client;
+using jalridex.mdcs.logging.client;
 using System.Diagnostics.CodeAnalysis;
 using System.Net;
 using System.Reflection;

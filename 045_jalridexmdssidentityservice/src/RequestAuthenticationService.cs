@@ -1,11 +1,11 @@
-using JALRIDEX.MDCS.Common;
-using JALRIDEX.MDSS.EventBus;
-using JALRIDEX.MDSS.EventBus.Common;
-using JALRIDEX.MDSS.Singlesignon;
+using jalridex.mdcs.common;
+using jalridex.mdss.eventbus;
+using jalridex.mdss.eventbus.common;
+using jalridex.mdss.singlesignon;
 using MediatR;
 using Serilog;
 
-namespace JALRIDEX.MDSS.Identity.Service;
+namespace jalridex.mdss.identity.service;
 
 /// <summary>
 /// Answers authentication and access-token refresh RPCs from the bus, turning every failure into an

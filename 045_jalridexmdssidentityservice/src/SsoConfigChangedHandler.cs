@@ -2,7 +2,6 @@ using MediatR;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.database.common;
 using jalridex.mdss.eventbus;
-using jalridex.mdss.identity.service.Authentication.Settings.SSO;
 using Serilog;
 using System;
 using System.Threading;

@@ -10,7 +10,6 @@ using Microsoft.Extensions.Configuration;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdcs.common;
 using jalridex.mdss.eventbus;
-using jalridex.mdss.identity.service.Authentication.Settings.SSO;
 using jalridex.mdss.singlesignon;
 using Serilog;
 

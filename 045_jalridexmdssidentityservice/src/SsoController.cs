@@ -11,7 +11,6 @@ using Microsoft.AspNetCore.Authorization;
 using jalridex.mdcs.common;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.database.common;
-using jalridex.mdss.identity.infrastructure;
 using jalridex.mdss.singlesignon;
 using Serilog;
 

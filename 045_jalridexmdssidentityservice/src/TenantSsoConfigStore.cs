@@ -17,9 +17,9 @@ internal sealed class TenantSsoConfigStore : ITenantSsoConfigStore
     /// back a DTO.
     /// </summary>
     private readonly jalridex.mdss.database.common.ISsoConfigRepository _ssoConfigRepository;
-    private readonly jalridex.mdss.database.common.IManagedAesFactory _managedAesFactory;
+    private readonly IManagedAesFactory _managedAesFactory;
 
-    public TenantSsoConfigStore(jalridex.mdss.database.common.ISsoConfigRepository ssoConfigRepository, jalridex.mdss.database.common.IManagedAesFactory managedAesFactory)
+    public TenantSsoConfigStore(jalridex.mdss.database.common.ISsoConfigRepository ssoConfigRepository, IManagedAesFactory managedAesFactory)
     {
         _ssoConfigRepository = ssoConfigRepository ?? throw new ArgumentNullException(nameof(ssoConfigRepository));
         _managedAesFactory = managedAesFactory ?? throw new ArgumentNullException(nameof(managedAesFactory));

@@ -3,7 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using MediatR;
 using jalridex.mdcs.common;
-using jalridex.mdss.database.common.Entities;
+using jalridex.mdss.database.common;
 
 namespace jalridex.mdss.identity.service;
 

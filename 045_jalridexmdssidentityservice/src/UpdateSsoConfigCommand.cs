@@ -6,9 +6,7 @@ using jalridex.mdss.eventbus.common;
 using jalridex.mdss.eventbus;
 using jalridex.mdss.optel;
 using jalridex.mdss.singlesignon;
-using jalridex.mdss.telemetry;
 using System.Diagnostics.CodeAnalysis;
-using static jalridex.mdss.optel.OptelMetricMeter;
 
 namespace jalridex.mdss.identity.service;
 

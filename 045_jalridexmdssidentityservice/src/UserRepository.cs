@@ -203,7 +203,7 @@ UPDATE {Tables.TenantsTable} SET ""UpdatedBy"" = {{0}} WHERE ""UpdatedBy"" = {{1
     /// Returns one page of users plus the count of every row matching the filters, so callers can
     /// work out the number of pages.
     /// </summary>
-    public async Task<(IEnumerable<User> Users, int totalCount)> GetFilteredUsersAsync(
+    public async Task<(IEnumerable<User> Users, int TotalCount)> GetFilteredUsersAsync(
     GetUsersQueryRequest request,
     CancellationToken cancellationToken = default)
     {

@@ -43,7 +43,20 @@ public enum RemediationActionType
     KeptOriginal,
     KeptOriginalAfterQuarantine,
     MoveAllowedAfterQuarantine,
-    SanitizationFailed
+    SanitizationFailed,
+    AllowedMove = MoveAllowed,
+    AllowedCopy = CopyAllowed,
+    AllowedKeep = KeepAllowed,
+    BlockedObjectCopyFailed = CopyBlocked,
+    BlockedObjectMoveFailed = MoveBlocked,
+    BlockedObjectIsaBackupFailed = CopySanitized,
+    Delete = DeleteOriginal,
+    DiscoveryObjectCopied = CopyDiscovered,
+    DiscoveryObjectMoved = MovedDiscovered,
+    DiscoveryObjectDeleted = DeleteOriginal,
+    DiscoveryObjectIsaBackup = CopySanitized,
+    RemoveFromListSending = 100,
+    RemoveFromListDownload = 101,
 }
 
 /// <summary>
@@ -98,7 +111,9 @@ public enum RemediationResult
 {
     Success,
     Error,
-    Cancelled
+    Cancelled,
+    Successful = Success,
+    Failed = Error,
 }
 
 /// <summary>
@@ -115,7 +130,9 @@ public enum ObjectIdentityType
     /// Set to 8, leaving 7 unused after RollbackToOriginal at 6.
     /// </summary>
     CdrMoved = 8,
-    TemporaryObject = 99
+    TemporaryObject = 99,
+    Deleted = CdrDeleted,
+    AutoAnalysis = 10,
 }
 
 /// <summary>
@@ -178,7 +195,10 @@ public enum RemediationScheduleState
     NotScheduled,
     Scheduled,
     Cancelled,
-    Aborted
+    Aborted,
+    RemediationPending = Scheduled,
+    RemediationsCompleted = NotScheduled,
+    IgnoreRemediate = Aborted,
 }
 
 public enum ScanInstanceType
@@ -347,7 +367,8 @@ public enum IdentityActionRemediationType
     Renamed,
     TemporaryObject,
     Sanitized,
-    Copied = 7
+    Copied = 7,
+    General = 8,
 }
 
 public enum PreProcessRemediationResult
@@ -371,12 +392,19 @@ public enum ObjectIdentityDbEventType
     UpdateObjectIdentityActionsDbRequest,
     DeleteObjectIdentityDbRequest,
     UpdateObjectIdentityDbRequest,
-    UpdateObjectIdentityAndActionsDbRequest
+    UpdateObjectIdentityAndActionsDbRequest,
+    GetObjectIdentityDbRequestRpc = GetObjectIdentityDbRequest,
+    CreateObjectIdentityDbRequestRpc = CreateAndLinkObjectIdentityDbRequest,
+    AddRemediationActionToObjectIdentityDbRequestRpc = UpdateObjectIdentityActionsDbRequest,
+    DeleteObjectIdentityDbRequestRpc = DeleteObjectIdentityDbRequest,
+    UpdateObjectIdentityDbRequestRpc = UpdateObjectIdentityDbRequest,
+    UpdateObjectIdentityAndActionsRequestRpc = UpdateObjectIdentityAndActionsDbRequest,
 }
 
 public enum ObjectInformationDbEventType
 {
-    UpdateObjectInformationDbRequest
+    UpdateObjectInformationDbRequest,
+    UpdateObjectInformationDbRequestRpc = UpdateObjectInformationDbRequest,
 }
 
 public enum TagType

@@ -1,3 +1,4 @@
+using jalridex.mdcs.common;
 using System.Diagnostics.CodeAnalysis;
 using Microsoft.Extensions.DependencyInjection;
 using jalridex.mdss.core.infrastructure;

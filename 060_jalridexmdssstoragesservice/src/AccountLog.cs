@@ -17,10 +17,10 @@ internal sealed class AccountLog : LogMessageDto
         UserId = string.IsNullOrWhiteSpace(user.UserId) ? "System" : user.UserId,
         UserName = string.IsNullOrWhiteSpace(user.UserName) ? "System" : user.UserName,
         LogAuditLogLevel = logAuditLogLevel,
-        Category = CategoryType.Account,
+        Category = CategoryType.AccountUnits,
         LogType = GetLogTypeBasedOnAction(action),
         TimeStamp = DateTime.UtcNow,
-        LogTemplate = GetTemplateAndDetails(account, action, user, logAuditLogLevel == AuditLogLevel.Failed ? "could not be" : "was")
+        LogTemplate = GetTemplateAndDetails(account, action, user, logAuditLogLevel == AuditLogLevel.Error ? "could not be" : "was")
     };
 
     private static LogTemplate GetTemplateAndDetails(AccountDto account, AccountLogAction action, UserInfo user, string auditLevelMessage) =>
@@ -31,9 +31,9 @@ internal sealed class AccountLog : LogMessageDto
 
     private static LogType GetLogTypeBasedOnAction(AccountLogAction action) => action switch
     {
-        AccountLogAction.Add => LogType.AddAccount,
-        AccountLogAction.Update => LogType.UpdateAccount,
-        AccountLogAction.Delete => LogType.DeleteAccount,
+        AccountLogAction.Add => LogType.AccountAdded,
+        AccountLogAction.Update => LogType.AccountUpdated,
+        AccountLogAction.Delete => LogType.AccountRemoved,
         _ => throw new ArgumentOutOfRangeException(nameof(action)),
     };
 

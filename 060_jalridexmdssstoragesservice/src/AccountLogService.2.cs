@@ -1,4 +1,4 @@
-using jalridex.mdcs.common.Mdss;
+using jalridex.mdcs.common;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
 using jalridex.mdss.optel;

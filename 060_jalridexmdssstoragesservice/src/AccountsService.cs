@@ -64,7 +64,7 @@ internal sealed class AccountsService : IAccountsService
             // Account is whatever the handler returned.
             return new AddAccountRpcResponse()
             {
-                Result = response.Result,
+                Result = (RpcResponse.ResultType)response.Result,
                 ResponseKey = response.ResponseKey,
                 ResponseMessage = response.ResponseMessage,
                 Account = response.Account
@@ -111,7 +111,7 @@ internal sealed class AccountsService : IAccountsService
             {
                 return new UpdateAccountRpcResponse
                 {
-                    Result = response.Result,
+                    Result = (RpcResponse.ResultType)response.Result,
                     ResponseKey = response.ResponseKey,
                     ResponseMessage = response.ResponseMessage,
                     ResponseMessageParams = response.ResponseMessageParams
@@ -177,7 +177,7 @@ internal sealed class AccountsService : IAccountsService
                 } :
                  new DeleteAccountRpcResponse()
                 {
-                    Result = response.Result,
+                    Result = (RpcResponse.ResultType)response.Result,
                     ResponseKey = response.ResponseKey,
                     ResponseMessage = response.ResponseMessage
                 };
@@ -220,7 +220,7 @@ internal sealed class AccountsService : IAccountsService
                 }
                 : new ImportAccountRpcResponse
                 {
-                    Result = response.Result,
+                    Result = (RpcResponse.ResultType)response.Result,
                     ResponseKey = response.ResponseKey,
                     ResponseMessage = response.ResponseMessage
                 };
@@ -267,7 +267,7 @@ internal sealed class AccountsService : IAccountsService
                 }
                 : new AccountDbQueryRpcResponse
                 {
-                    Result = response.Result,
+                    Result = (RpcResponse.ResultType)response.Result,
                     ResponseKey = response.ResponseKey,
                     ResponseMessage = response.ResponseMessage
                 };
@@ -304,7 +304,7 @@ internal sealed class AccountsService : IAccountsService
             // VendorType are copied even when the result is not Ok.
             return new EnumerateAccountAvailableStorageUnitsRequestRpcResponse()
             {
-                Result = response.Result,
+                Result = (RpcResponse.ResultType)response.Result,
                 ResponseKey = response.ResponseKey,
                 ResponseMessage = response.ResponseMessage,
                 ContentCollection = response.ContentCollection,

@@ -78,7 +78,7 @@ internal sealed class AddStorageEventCommandHandler : IRequestHandler<AddStorage
             // The message defaults to empty so the log template always gets a value for its last
             // placeholder.
             Log.Error("Received error while validating storage " + storageLogInfo.Template + ". Error: {errorMessage}.", [.. storageLogInfo.DataObjects, rpcResponse.ResponseMessage ?? string.Empty]);
-            return CreateErrorResponse(rpcResponse.Result, rpcResponse.ResponseKey, rpcResponse.ResponseMessage);
+            return CreateErrorResponse((HandlerResponse.ResultType)rpcResponse.Result, rpcResponse.ResponseKey, rpcResponse.ResponseMessage);
         }
         
         // The validator's returned storage message, not the request, is what gets persisted.

@@ -246,13 +246,13 @@ namespace jalridex.mdss.storages.service
             // The connection test is a request/response call; its outcome decides the status saved
             // with the storage.
             TestingStorageConnectionRpcResponse testingStorageConnectionRpcResponse = await _eventBusService.PublishTestingStorageConnectionRpcEvent(CreateTestingStorageConnectionEvent(validateStorageFinishedEvent, newStorageSql, accountMessage, tenantId), cancellationToken);
-            if (testingStorageConnectionRpcResponse.Result != AsyncResponse.ResultType.Success || testingStorageConnectionRpcResponse.StorageMessage == null)
+            if (testingStorageConnectionRpcResponse.Result != RpcResponse.ResultType.Success || testingStorageConnectionRpcResponse.StorageMessage == null)
             {
                 Log.Error("Storage cannot be tested. Error: {ErrorMessage}.", testingStorageConnectionRpcResponse.ResponseMessage);
 
                 // A failed connection test does not stop the save: the storage is still stored,
                 // marked Disconnected, with the response key kept as its status message.
-                newStorageSql.Status = StorageStatusType.Disconnected;
+                newStorageSql.Status = StorageStatusType.Error;
                 newStorageSql.StatusMessage = testingStorageConnectionRpcResponse.ResponseKey;
             }
             else
@@ -260,7 +260,7 @@ namespace jalridex.mdss.storages.service
                 // Functionality reported by the live connection test replaces the value that came
                 // from validation.
                 newStorageSql.StorageFunctionality = testingStorageConnectionRpcResponse.StorageMessage.StorageFunctionality;
-                newStorageSql.Status = StorageStatusType.Connected;
+                newStorageSql.Status = StorageStatusType.Operational;
                 newStorageSql.StatusMessage = string.Empty;
             }
 
@@ -331,17 +331,17 @@ namespace jalridex.mdss.storages.service
             var tenantId = context.EventBusTenantProvider.TenantId;
 
             TestingStorageConnectionRpcResponse testingStorageConnectionRpcResponse = await _eventBusService.PublishTestingStorageConnectionRpcEvent(CreateTestingStorageConnectionEvent(validateStorageFinishedEvent, newStorageSql, accountMessage, tenantId), cancellationToken);
-            if (testingStorageConnectionRpcResponse.Result != AsyncResponse.ResultType.Success || testingStorageConnectionRpcResponse.StorageMessage == null)
+            if (testingStorageConnectionRpcResponse.Result != RpcResponse.ResultType.Success || testingStorageConnectionRpcResponse.StorageMessage == null)
             {
                 Log.Error("Storage cannot be tested. Error: {ErrorMessage}.", testingStorageConnectionRpcResponse.ResponseMessage);
 
-                newStorageSql.Status = StorageStatusType.Disconnected;
+                newStorageSql.Status = StorageStatusType.Error;
                 newStorageSql.StatusMessage = testingStorageConnectionRpcResponse.ResponseKey;
             }
             else
             {
                 newStorageSql.StorageFunctionality = testingStorageConnectionRpcResponse.StorageMessage.StorageFunctionality;
-                newStorageSql.Status = StorageStatusType.Connected;
+                newStorageSql.Status = StorageStatusType.Operational;
                 newStorageSql.StatusMessage = string.Empty;
             }
 
@@ -403,7 +403,7 @@ namespace jalridex.mdss.storages.service
                 StorageFunctionality = validateStorageFinishedEvent.StorageMessage.StorageFunctionality,
                 Id = validateStorageFinishedEvent.StorageMessage.Id,
 
-                Status = StorageStatusType.Unknown,
+                Status = StorageStatusType.NotTested,
 
                 GroupId = validateStorageFinishedEvent.GroupId,
                 AccountId = validateStorageFinishedEvent.AccountId

@@ -2,10 +2,8 @@ using MediatR;
 using jalridex.mdcs.common;
 using jalridex.mdss.caching;
 using jalridex.mdss.core.infrastructure;
-using jalridex.mdss.storages.infrastructure;
 using jalridex.mdss.eventbus.common;
 using Serilog;
-using jalridex.mdss.storages.infrastructure.Mappers;
 
 namespace jalridex.mdss.storages.service;
 

@@ -9,6 +9,7 @@ using System.Linq;
 using System.Text.Json;
 
 namespace jalridex.mdss.storages.service;
+using WorkflowDto = jalridex.mdss.core.infrastructure.WorkflowDto;
 
 /// <summary>
 /// Deletes one storage, rejecting the request if it is missing, its protocol type is disabled, or
@@ -150,7 +151,7 @@ internal sealed class DeleteStorageCommandHandler(
     {
         return new DeleteStorageCommandResponse
         {
-            Result = response.Result,
+            Result = (HandlerResponse.ResultType)response.Result,
             ResponseKey = response.ResponseKey,
             ResponseMessage = response.ResponseMessage,
             ResponseMessageParams = response.ResponseMessageParams ?? []
@@ -193,7 +194,7 @@ internal sealed class DeleteStorageCommandHandler(
     /// </summary>
     private static (bool Success, DeleteStorageCommandResponse? Response) ValidateWorkflow(WorkflowDto workflow, string storageId)
     {
-        var remediations = workflow.Remediations.Where(x => x.HandlingType == RemediationHandlingType.MoveToDestination || x.HandlingType == RemediationHandlingType.CopyToDestination);
+        var remediations = workflow.Remediations.Where(x => x.HandlingType == RemediationHandlingType.Move || x.HandlingType == RemediationHandlingType.Copy);
         foreach (var remediation in remediations)
         {
             var moveCopyRemediationConfig = JsonParser<MoveCopyRemediationConfigDto>.Deserialize(remediation.Configuration);

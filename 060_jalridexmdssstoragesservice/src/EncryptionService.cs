@@ -256,7 +256,7 @@ internal sealed class EncryptionService(
     var dbContext = scope.ServiceProvider.GetRequiredService<StoragesDbContext>();
     // Copies the re-encrypted values over the live Credentials column for this tenant before the
     // temporary column is dropped; reversing the two calls would lose the new values.
-    await dbContext.MoveColumnDataAsync<string>(AccountsTableName, CredentialsTempColumnName, CredentialsColumnName, null, tenantId, cancellationToken);
+    await dbContext.MoveColumnDataAsync(AccountsTableName, CredentialsTempColumnName, CredentialsColumnName, null, tenantId, cancellationToken);
     await dbContext.RemoveTemporaryColumnAsync(AccountsTableName, CredentialsTempColumnName, cancellationToken);
   }
 

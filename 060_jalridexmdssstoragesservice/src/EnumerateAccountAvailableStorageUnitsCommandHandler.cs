@@ -3,7 +3,6 @@ using Microsoft.Extensions.DependencyInjection;
 using jalridex.mdcs.common;
 using jalridex.mdss.database.common;
 using jalridex.mdss.eventbus.common;
-using jalridex.mdss.storages.infrastructure;
 using System.Text.Json;
 
 namespace jalridex.mdss.storages.service;
@@ -87,7 +86,7 @@ internal sealed class EnumerateAccountAvailableStorageUnitsCommandHandler : IReq
         {
             return new EnumerateAccountAvailableStorageUnitsCommandResponse()
             {
-                Result = enumerateAccountAvailableStorageUnitsRpcResponse.Result,
+                Result = (HandlerResponse.ResultType)enumerateAccountAvailableStorageUnitsRpcResponse.Result,
                 ResponseKey = enumerateAccountAvailableStorageUnitsRpcResponse.ResponseKey,
                 ResponseMessage = enumerateAccountAvailableStorageUnitsRpcResponse.ResponseMessage
             };
@@ -109,7 +108,7 @@ internal sealed class EnumerateAccountAvailableStorageUnitsCommandHandler : IReq
 
         return new EnumerateAccountAvailableStorageUnitsCommandResponse()
         {
-            Result = enumerateAccountAvailableStorageUnitsRpcResponse.Result,
+            Result = (HandlerResponse.ResultType)enumerateAccountAvailableStorageUnitsRpcResponse.Result,
             ResponseKey = enumerateAccountAvailableStorageUnitsRpcResponse.ResponseKey,
             ResponseMessage = enumerateAccountAvailableStorageUnitsRpcResponse.ResponseMessage,
             ContentCollection = enumerateAccountAvailableStorageUnitsRpcResponse.ContentCollection,
@@ -140,10 +139,10 @@ internal sealed class EnumerateAccountAvailableStorageUnitsCommandHandler : IReq
 
         vendorType = account.ProtocolType switch
         {
-            ProtocolType.AwsS3 => (VendorType?)VendorType.AwsS3,
-            ProtocolType.AzureBlobStorageGen1 => (VendorType?)VendorType.AzureStorageBlobContainerGen1,
-            ProtocolType.SmbFile => (VendorType?)VendorType.Smb,
-            ProtocolType.Ftps => (VendorType?)VendorType.Ftps,
+            ProtocolType.AwsSdk => (VendorType?)VendorType.AmazonS3,
+            ProtocolType.AzureBlobSdk => (VendorType?)VendorType.AzureBlob,
+            ProtocolType.Smb => (VendorType?)VendorType.SmbCompatible,
+            ProtocolType.Ftp => (VendorType?)VendorType.Ftp,
             _ => null
         };
 

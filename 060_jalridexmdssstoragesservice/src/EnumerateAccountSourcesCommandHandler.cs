@@ -112,7 +112,7 @@ internal sealed class EnumerateAccountSourcesCommandHandler(
 
         return new EnumerateAccountSourcesCommandResponse
         {
-            Result = eventResponse.Result,
+            Result = (HandlerResponse.ResultType)eventResponse.Result,
             ResponseKey = eventResponse.ResponseKey,
             ResponseMessage = eventResponse.ResponseMessage,
             Sources = eventResponse.Sources

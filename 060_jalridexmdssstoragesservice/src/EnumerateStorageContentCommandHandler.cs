@@ -1,11 +1,10 @@
 using MediatR;
-using Jalridex.MDss.Storages.Service.Infrastructure.Events;
-using Jalridex.MDcs.Common;
-using Jalridex.MDss.Core.Infrastructure;
-using Jalridex.MDss.Cache;
-using Jalridex.MDss.EventBus.Common;
+using jalridex.mdcs.common;
+using jalridex.mdss.core.infrastructure;
+using jalridex.mdss.caching;
+using jalridex.mdss.eventbus.common;
 
-namespace Jalridex.MDss.Storages.Service;
+namespace jalridex.mdss.storages.service;
 /// <summary>
 /// Handles one content listing request: looks up the storage and its owning account, checks the
 /// protocol is enabled, then forwards the request to a remote worker over the event bus and waits
@@ -76,7 +75,7 @@ internal sealed class EnumerateStorageContentCommandHandler : IRequestHandler<En
         {
             AccountMessage = new AccountMessage { Credentials = accountDto.Credentials },
             ProtocolType = protocolType,
-            Storage = MDcs.Common.JsonParser<NewStorage>.Serialize(storageSql.ToDto()) ?? string.Empty,
+            Storage = mdcs.common.JsonParser<NewStorage>.Serialize(storageSql.ToDto()) ?? string.Empty,
             Content = request.Content,
             TenantId = _eventBusTenantProvider.TenantId
         };
@@ -86,7 +85,7 @@ internal sealed class EnumerateStorageContentCommandHandler : IRequestHandler<En
 
         var response = new EnumerateStorageContentCommandResponse
         {
-            Result = rpcResponse.Result,
+            Result = (HandlerResponse.ResultType)rpcResponse.Result,
             ResponseKey = rpcResponse.ResponseKey,
             ResponseMessage = rpcResponse.ResponseMessage,
             ContentCollection = rpcResponse.Result == RpcResponse.ResultType.Success ? rpcResponse.ContentCollection : null

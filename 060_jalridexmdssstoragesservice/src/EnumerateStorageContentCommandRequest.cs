@@ -2,7 +2,7 @@ using MediatR;
 using System.Diagnostics.CodeAnalysis;
 using System.Text.Json;
 
-namespace Jalridex.MDss.Storages.Service;
+namespace jalridex.mdss.storages.service;
 
 [Serializable]
 [ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Requests")]

@@ -1,11 +1,11 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Text.Json;
 
-namespace Jalridex.MDss.Storages.Service;
+namespace jalridex.mdss.storages.service;
 
 [Serializable]
 [ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Responses")]
-public sealed class EnumerateStorageContentCommandResponse : MDcs.Common.HandlerResponse
+public sealed class EnumerateStorageContentCommandResponse : mdcs.common.HandlerResponse
 {
     /// <summary>
     /// Null unless the worker reported success.

@@ -1,6 +1,4 @@
-using jalridex.mdss.database.common.Interface;
 using jalridex.mdss.eventbus.common;
-using jalridex.mdss.storages.service.Models.ScanStorageDto;
 using System.Diagnostics.CodeAnalysis;
 
 namespace jalridex.mdss.storages.service;

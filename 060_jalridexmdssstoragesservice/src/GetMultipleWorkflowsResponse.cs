@@ -3,6 +3,7 @@ using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
 
 namespace jalridex.mdss.storages.service;
+using WorkflowDto = jalridex.mdss.core.infrastructure.WorkflowDto;
 
 [Serializable]
 [ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Responses")]

@@ -1,11 +1,11 @@
 using System.ComponentModel;
-using Jalridex.MDcs.Common;
+using jalridex.mdcs.common;
 using MediatR;
-using Jalridex.MDss.Core.Infrastructure;
+using jalridex.mdss.core.infrastructure;
 using Serilog;
-using Jalridex.MDss.Cache;
+using jalridex.mdss.caching;
 
-namespace Jalridex.MDss.Storages.Service;
+namespace jalridex.mdss.storages.service;
 
 /// <summary>
 /// Answers every storage query through one request type; DbQueryType selects the operation and

@@ -2,7 +2,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Text.Json;
 using MediatR;
 
-namespace Jalridex.MDss.Storages.Service;
+namespace jalridex.mdss.storages.service;
 
 [Serializable]
 [ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Requests")]

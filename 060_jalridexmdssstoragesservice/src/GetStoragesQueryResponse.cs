@@ -1,12 +1,12 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Text.Json;
-using Jalridex.MDss.Core.Infrastructure;
+using jalridex.mdss.core.infrastructure;
 
-namespace Jalridex.MDss.Storages.Service;
+namespace jalridex.mdss.storages.service;
 
 [Serializable]
 [ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Responses")]
-public sealed class GetStoragesQueryResponse : MDcs.Common.HandlerResponse
+public sealed class GetStoragesQueryResponse : mdcs.common.HandlerResponse
 {
     /// <summary>
     /// Filled by the enumerate queries, with one element per storage.

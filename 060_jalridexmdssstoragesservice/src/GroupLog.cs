@@ -17,10 +17,10 @@ internal sealed class GroupLog : LogMessageDto
         UserId = string.IsNullOrWhiteSpace(user.UserId) ? "System" : user.UserId,
         UserName = string.IsNullOrWhiteSpace(user.UserName) ? "System" : user.UserName,
         LogAuditLogLevel = logAuditLogLevel,
-        Category = CategoryType.Groups,
+        Category = CategoryType.GroupUnits,
         LogType = GetLogTypeBasedOnAction(action),
         TimeStamp = DateTime.UtcNow,
-        LogTemplate = GetTemplateAndDetails(groupDto, action, user, logAuditLogLevel == AuditLogLevel.Failed ? "could not be" : "was")
+        LogTemplate = GetTemplateAndDetails(groupDto, action, user, logAuditLogLevel == AuditLogLevel.Error ? "could not be" : "was")
     };
 
     private static LogTemplate GetTemplateAndDetails(GroupDto groupDto, GroupLogAction action, UserInfo user, string auditLevelMessage) =>
@@ -32,9 +32,9 @@ internal sealed class GroupLog : LogMessageDto
 
     private static LogType GetLogTypeBasedOnAction(GroupLogAction action) => action switch
     {
-        GroupLogAction.Add => LogType.AddGroup,
-        GroupLogAction.Update => LogType.UpdateGroup,
-        GroupLogAction.Delete => LogType.DeleteGroup,
+        GroupLogAction.Add => LogType.GroupAdded,
+        GroupLogAction.Update => LogType.GroupUpdated,
+        GroupLogAction.Delete => LogType.GroupRemoved,
         _ => throw new ArgumentOutOfRangeException(nameof(action)),
     };
 

@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using MediatR;
-using jalridex.mdss.storages.commands;
 using jalridex.mdss.eventbus.common;
 using Serilog;
 using jalridex.mdcs.common;

@@ -1,4 +1,4 @@
-using jalridex.mdcs.common.Mdss;
+using jalridex.mdcs.common;
 using jalridex.mdcs.logging.client;
 using jalridex.mdss.caching;
 using jalridex.mdss.core.infrastructure;

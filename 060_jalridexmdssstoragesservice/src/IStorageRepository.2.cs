@@ -1,5 +1,5 @@
 using System.Linq.Expressions;
-using jalridex.mdss.database.common.util;
+using jalridex.mdss.database.common;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Query;
 

@@ -6,6 +6,7 @@ using jalridex.mdss.database.common;
 using jalridex.mdss.eventbus.common;
 using System.Diagnostics.CodeAnalysis;
 using static jalridex.mdss.storages.service.StoragesExtensions;
+using LogLevel = Microsoft.Extensions.Logging.LogLevel;
 
 namespace jalridex.mdss.storages.service
 {

@@ -1,8 +1,6 @@
 using MediatR;
 using jalridex.mdcs.common;
 using jalridex.mdss.eventbus.common;
-using jalridex.mdss.storages.infrastructure;
-using jalridex.mdss.storages.infrastructure.Mappers;
 
 namespace jalridex.mdss.storages.service;
 

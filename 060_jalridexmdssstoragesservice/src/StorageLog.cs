@@ -19,10 +19,10 @@ namespace jalridex.mdss.storages.service
                 UserId = user == null ? "System" : user.UserId,
                 UserName = user == null ? "System" : user.UserName,
                 LogAuditLogLevel = logAuditLogLevel,
-                Category = CategoryType.StorageManagement,
+                Category = CategoryType.StorageUnits,
                 LogType = GetLogTypeBasedOnAction(action),
                 TimeStamp = DateTime.UtcNow,
-                LogTemplate = GetTemplateAndDetails(storage, action, user!, logAuditLogLevel != AuditLogLevel.FailureOnly ? "was" : "could not be")
+                LogTemplate = GetTemplateAndDetails(storage, action, user!, logAuditLogLevel != AuditLogLevel.Error ? "was" : "could not be")
             };
         }
 
@@ -50,9 +50,9 @@ namespace jalridex.mdss.storages.service
         /// </summary>
         private static LogType GetLogTypeBasedOnAction(StorageLogAction action) => action switch
         {
-            StorageLogAction.Add => LogType.AddStorage,
-            StorageLogAction.Update => LogType.UpdateStorage,
-            StorageLogAction.Delete => LogType.DeleteStorage,
+            StorageLogAction.Add => LogType.StorageAdded,
+            StorageLogAction.Update => LogType.StorageUpdated,
+            StorageLogAction.Delete => LogType.StorageRemoved,
             _ => throw new ArgumentOutOfRangeException(nameof(action)),
         };
 

@@ -102,7 +102,7 @@ internal sealed class StorageRepository : IStorageRepository
     /// Unlike Update, success only means the statement ran. Zero matched rows still gives success
     /// true, so callers must check rows themselves.
     /// </summary>
-    public async Task<(bool success, int rows)> UpdateWithCount(string storageId, Expression<Func<SetPropertyCalls<StorageSql>, SetPropertyCalls<StorageSql>>> updateDefinition, CancellationToken cancellationToken = default)
+    public async Task<(bool success, int updatedCount)> UpdateWithCount(string storageId, Expression<Func<SetPropertyCalls<StorageSql>, SetPropertyCalls<StorageSql>>> updateDefinition, CancellationToken cancellationToken = default)
     {
         var rows = await _storagesDbContext.Storages
              .Where(u => u.Id == storageId)
@@ -172,8 +172,8 @@ internal sealed class StorageRepository : IStorageRepository
         // instead of returning an unsorted page.
         query = storageEnumerationFilter.SortingOrder switch
         {
-            SortingOrderDto.AscendingByName => query.OrderBy(s => s.Name),
-            SortingOrderDto.DescendingByName => query.OrderByDescending(s => s.Name),
+            SortingOrderDto.Ascending => query.OrderBy(s => s.Name),
+            SortingOrderDto.Descending => query.OrderByDescending(s => s.Name),
             _ => throw new ArgumentException(nameof(storageEnumerationFilter.SortingOrder)),
         };
 

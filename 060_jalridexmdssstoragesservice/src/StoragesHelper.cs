@@ -33,7 +33,7 @@ internal static class StoragesHelper
         VendorType = storageType.VendorType,
         GroupId = groupId,
         AccountId = accountId,
-        Status = StorageStatusType.Unknown,
+        Status = StorageStatusType.NotTested,
         ClientId = Guid.CreateVersion7().ToString(),
         Id = Guid.CreateVersion7().ToString(),
         DefaultWorkflowId = workflowId
@@ -69,7 +69,7 @@ internal static class StoragesHelper
         Id = oldStorageSql.Id,
         GroupId = groupId,
         AccountId = accountId,
-        Status = StorageStatusType.Unknown,
+        Status = StorageStatusType.NotTested,
         DefaultWorkflowId = request.StorageInformation.WorkflowId ?? oldStorageSql.DefaultWorkflowId
     };
 }

@@ -3,9 +3,6 @@ using Microsoft.Extensions.DependencyInjection;
 using jalridex.mdcs.common;
 using jalridex.mdss.eventbus.common;
 using jalridex.mdss.optel;
-using jalridex.mdss.storages.commands;
-using jalridex.mdss.storages.eventbus.common.Events;
-using jalridex.mdss.storages.queries;
 using Serilog;
 
 namespace jalridex.mdss.storages.service;
@@ -75,7 +72,7 @@ internal sealed class StoragesService : IStoragesService
                 // Receivers therefore cannot tell "not set" apart from those values.
                 return new AddStorageRpcResponse()
                 {
-                    Result = result.Result,
+                    Result = (RpcResponse.ResultType)result.Result,
                     ResponseKey = result.ResponseKey,
                     ResponseMessage = result.ResponseMessage,
                     Storage = result.Storage ?? string.Empty,
@@ -118,7 +115,7 @@ internal sealed class StoragesService : IStoragesService
                 // unchanged, nulls included, unlike the defaults applied when adding.
                 return new UpdateStorageRpcResponse()
                 {
-                    Result = result.Result,
+                    Result = (RpcResponse.ResultType)result.Result,
                     ResponseKey = result.ResponseKey,
                     ResponseMessage = result.ResponseMessage,
                     UpdatedStorage = result.UpdatedStorage,
@@ -156,7 +153,7 @@ internal sealed class StoragesService : IStoragesService
                 }, cancellationToken);
                 return new DeleteStorageRpcResponse()
                 {
-                    Result = result.Result,
+                    Result = (RpcResponse.ResultType)result.Result,
                     ResponseKey = result.ResponseKey,
                     ResponseMessage = result.ResponseMessage,
                     ResponseMessageParams= result.ResponseMessageParams
@@ -192,7 +189,7 @@ internal sealed class StoragesService : IStoragesService
                 // becomes false, the same as in the add reply.
                 return new ImportStorageRpcResponse()
                 {
-                    Result = result.Result,
+                    Result = (RpcResponse.ResultType)result.Result,
                     ResponseKey = result.ResponseKey,
                     ResponseMessage = result.ResponseMessage,
                     ImportedStorageId = result.ImportedStorageId ?? string.Empty,
@@ -228,7 +225,7 @@ internal sealed class StoragesService : IStoragesService
 
                 return new EnumerateStorageContentRequestRpcResponse()
                 {
-                    Result = result.Result,
+                    Result = (RpcResponse.ResultType)result.Result,
                     ResponseKey = result.ResponseKey,
                     ResponseMessage = result.ResponseMessage,
                     ContentCollection = result.ContentCollection,
@@ -262,7 +259,7 @@ internal sealed class StoragesService : IStoragesService
 
                 return new EnumerateAccountSourcesRequestRpcResponse()
                 {
-                    Result = result.Result,
+                    Result = (RpcResponse.ResultType)result.Result,
                     ResponseKey = result.ResponseKey,
                     ResponseMessage = result.ResponseMessage,
                     Sources = result.Sources,
@@ -303,7 +300,7 @@ internal sealed class StoragesService : IStoragesService
 
                 return new StorageDbQueryRpcResponse()
                 {
-                    Result = result.Result,
+                    Result = (RpcResponse.ResultType)result.Result,
                     ResponseKey = result.ResponseKey,
                     ResponseMessage = result.ResponseMessage,
                     ListContent = result.ListContent,
@@ -383,7 +380,7 @@ internal sealed class StoragesService : IStoragesService
                 return new ValidateStoragePartitionRpcResponse
                 {
                     IsValid = result.IsValid,
-                    Result = result.Result,
+                    Result = (RpcResponse.ResultType)result.Result,
                     ResponseKey = result.ResponseKey,
                     ResponseMessage = result.ResponseMessage
                 };

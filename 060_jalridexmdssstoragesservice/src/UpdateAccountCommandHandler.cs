@@ -148,7 +148,7 @@ internal sealed partial class UpdateAccountCommandHandler(IAccountRepository acc
         }
     }
     /// <summary>
-    /// Only S3 accounts are tested. Each AWS, MinIO or Non10 storage must validate as a workflow
+    /// Only S3 accounts are tested. Each AWS or S3-compatible storage must validate as a workflow
     /// destination. The first storage of any other vendor ends the loop with success, so storages
     /// after it are not checked.
     /// </summary>
@@ -156,16 +156,13 @@ internal sealed partial class UpdateAccountCommandHandler(IAccountRepository acc
     {
         switch (account.ProtocolType)
         {
-            case ProtocolType.S3Https:
-            case ProtocolType.S3Http:
+            case ProtocolType.AwsSdk:
                 var storageSqls = await _storageRepository.GetByAccountId(account.Id, cancellationToken);
                 foreach (var storage in storageSqls)
                 {
                     switch (storage.VendorType)
                     {
-                        case StorageVendorType.Aws:
-                        case StorageVendorType.MinIo:
-                        case StorageVendorType.Non10:
+                        case var vendorType when ((VendorType)vendorType).IsAwsOrS3Compatible():
                             // Credentials are processed with the Read action inside the loop, once
                             // per matching storage.
                             string credentials = CredentialHelper.ProcessCredentials(account.Credentials, _serviceScopeFactory, CredentialAction.Read, _eventBusTenantProvider.TenantId);
@@ -254,7 +251,7 @@ internal sealed partial class UpdateAccountCommandHandler(IAccountRepository acc
             // make all storages offline again
             foreach (string storage in storagesThatDependOnAccount.Select(storage => storage.Id))
             {
-                await _storageRepository.Update(storage, StorageUpdateDefinitions.UpdateAccountWithStatus(newAccountDto.Id, newAccountDto.AutodiscoveryDestinationGroupId, StorageStatusType.Offline), cancellationToken);
+                await _storageRepository.Update(storage, StorageUpdateDefinitions.UpdateAccountWithStatus(newAccountDto.Id, newAccountDto.AutodiscoveryDestinationGroupId, StorageStatusType.NotTested), cancellationToken);
                 await _storageCachedProvider.InvalidateEntry(storage, cancellationToken);
             }
             // The storages are reloaded so the event carries their Offline status, not the state

@@ -186,7 +186,7 @@ internal sealed class UpdateStorageCommandHandler : IRequestHandler<UpdateStorag
             Log.Error($"Received error while validating storage {logInfo.Template}. Error: {ErrorMessageLogTemplate}.", logInfo.DataObjects.Append(editStorageRpcResponse.ResponseMessage ?? string.Empty).ToArray());
             // The remote result type and key are passed through unchanged, so callers see the
             // validator's own reason.
-            return (false, CreateErrorResponse(editStorageRpcResponse.Result, editStorageRpcResponse.ResponseKey, editStorageRpcResponse.ResponseMessage), null);
+            return (false, CreateErrorResponse((HandlerResponse.ResultType)editStorageRpcResponse.Result, editStorageRpcResponse.ResponseKey, editStorageRpcResponse.ResponseMessage), null);
         }
         return (true, null, editStorageRpcResponse.UpdatedStorage);
     }

@@ -8,6 +8,7 @@ using jalridex.mdss.eventbus.common;
 
 namespace jalridex.mdss.storages.service
 {
+    using WorkflowDto = jalridex.mdss.core.infrastructure.WorkflowDto;
     /// <summary>
     /// Blocks a storage change when a copy or move workflow targets this storage with a different
     /// user or group, or when that user cannot see content in it.
@@ -33,7 +34,7 @@ namespace jalridex.mdss.storages.service
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            if (request.Storage.StorageType.VendorType is not (StorageVendorType.OneDrive or StorageVendorType.Box or StorageVendorType.Sharepoint or StorageVendorType.SharepointOnPrem))
+            if (request.Storage.StorageType.VendorType is not (StorageVendorType.OneDrive or StorageVendorType.Box or StorageVendorType.SharePoint or StorageVendorType.SharepointOnPrem))
             {
                 return CreateSuccessfulResponse();
             }
@@ -124,7 +125,7 @@ namespace jalridex.mdss.storages.service
 
                     // Lists the storage's content as the workflow user under a strict filter,
                     // which shows whether that user can reach it with the new settings.
-                    var content = JsonParser<StorageFilter>.SerializeToElement(new StorageFilter(configuration!.UserId, FilterType.Strict));
+                    var content = JsonParser<StorageFilter>.SerializeToElement(new StorageFilter(configuration!.UserId, FilterType.ById));
 
                     var protocolType = storage.StorageType.ProtocolType;
 
@@ -224,7 +225,7 @@ namespace jalridex.mdss.storages.service
 
                 vendorType switch
                 {
-                    StorageVendorType.Sharepoint => JsonParser<GraphSource>.Deserialize(json)?.Member.Id ?? string.Empty,
+                    StorageVendorType.SharePoint => JsonParser<GraphSource>.Deserialize(json)?.Member.Id ?? string.Empty,
                     StorageVendorType.OneDrive => JsonParser<GraphSource>.Deserialize(json)?.UserInfo?.UserId ?? string.Empty,
                     StorageVendorType.Box => JsonParser<BoxSource>.Deserialize(json)?.UserId ?? string.Empty,
                     StorageVendorType.SharepointOnPrem => JsonParser<SharepointOnPremSource>.Deserialize(json)?.DocumentLibrary ?? string.Empty,
@@ -239,7 +240,7 @@ namespace jalridex.mdss.storages.service
         private static string GetStorageGroup(string? json, StorageVendorType vendorType)
         {
             var isAboveSupportedVersion = !string.IsNullOrWhiteSpace(json) &&
-                               (vendorType == StorageVendorType.OneDrive || vendorType == StorageVendorType.Sharepoint);
+                               (vendorType == StorageVendorType.OneDrive || vendorType == StorageVendorType.SharePoint);
             if (!isAboveSupportedVersion)
             {
                 return string.Empty;

@@ -1,5 +1,6 @@
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
+using jalridex.mdss.remediations.service;
 
 namespace jalridex.mdss.core.events;
 

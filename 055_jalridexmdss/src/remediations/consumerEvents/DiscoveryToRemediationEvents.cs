@@ -16,10 +16,10 @@ internal static class DiscoveryToRemediationEvents
         {
             ObjectNotScanned,
             new EventBusOptions(
-                Queue: "object_not_scanned_queue",
-                Exchange: "discovery_remediation",
-                Type: "direct",
-                RoutingKey: "object_not_scanned")
+                queueName: "object_not_scanned_queue",
+                exchange: "discovery_remediation",
+                exchangeType: "direct",
+                routingKey: "object_not_scanned")
         },
     };
 

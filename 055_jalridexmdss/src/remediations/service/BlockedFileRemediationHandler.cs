@@ -3,7 +3,6 @@ using jalridex.mdss.eventbus.common;
 using jalridex.mdss.optel;
 using jalridex.mdss.remediations;
 using Serilog;
-using static MassTransitEventBusConstants;
 
 namespace jalridex.mdss.remediations.service;
 

@@ -491,14 +491,9 @@ internal sealed class DatabaseOperationsService(
     /// Converts the request's remediation details into the core type by copying date, path and
     /// remediation.
     /// </summary>
-    private static jalridex.mdss.core.infrastructure.RemediationDetails MapToCoreRemediationDetails(RemediationDetails remediationDetails)
+    private static RemediationDetails MapToCoreRemediationDetails(RemediationDetails remediationDetails)
     {
-        var coreRemediationDetails = new jalridex.mdss.core.infrastructure.RemediationDetails
-        {
-            Date = remediationDetails.Date,
-            Path = remediationDetails.Path,
-            Remediation = remediationDetails.Remediation
-        };
+        var coreRemediationDetails = new RemediationDetails(remediationDetails.Date, remediationDetails.Path, remediationDetails.Remediation);
 
         return coreRemediationDetails;
     }

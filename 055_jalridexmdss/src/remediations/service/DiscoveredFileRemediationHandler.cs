@@ -3,7 +3,6 @@ using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
 using jalridex.mdss.optel;
 using jalridex.mdss.remediations;
-using static MassTransitEventBusConstants;
 
 namespace jalridex.mdss.remediations.service;
 

@@ -1,6 +1,8 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Diagnostics;
 using jalridex.mdss.eventbus.common;
+using jalridex.mdss.core.events;
+using jalridex.mdss.remediations.consumerEvents;
 using jalridex.mdss.optel;
 
 namespace jalridex.mdss.remediations.service;

@@ -1,7 +1,6 @@
 using jalridex.mdss.caching;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.database.common;
-using jalridex.mdss.database.common.Extensions.Remediations;
 using jalridex.mdss.eventbus.common;
 using Npgsql;
 using Serilog;

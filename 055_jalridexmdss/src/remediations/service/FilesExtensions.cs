@@ -5,7 +5,7 @@ using jalridex.mdss.database.common;
 using ObjectRemediationActionDto = jalridex.mdss.core.infrastructure.ObjectRemediationActionDto;
 using File = jalridex.mdss.database.common.File;
 using ObjectTriggeredAction = jalridex.mdss.database.common.ObjectTriggeredAction;
-using CdrObjectState = jalridex.mdss.database.common.CdrObjectState;
+using CdrObjectState = jalridex.mdss.core.infrastructure.CdrObjectState;
 
 namespace jalridex.mdss.remediations.service;
 

@@ -1,4 +1,5 @@
 using jalridex.mdss.eventbus.common;
+using jalridex.mdss.core.events;
 
 namespace jalridex.mdss.remediations.service;
 

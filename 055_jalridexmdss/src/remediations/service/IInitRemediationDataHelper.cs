@@ -7,7 +7,7 @@ internal interface IInitRemediationDataHelper
     /// Returns the file, its scan, storage, account and workflow together, so callers can
     /// deconstruct them in that fixed order.
     /// </summary>
-    Task<(FileDto, ScanDto, NewStorage, AccountDto, WorkflowDto)> InitRemediationData(string objectId,
+    Task<(FileDto file, ScanDto scanDto, NewStorage storageDto, AccountDto accountDto, WorkflowDto workflowDto)> InitRemediationData(string objectId,
         CancellationToken cancellationToken = default);
     /// <summary>
     /// Each Initialize method builds the contexts for one kind of remediation; the scan instance id

@@ -1,10 +1,7 @@
 using System.Text.Json;
 using Microsoft.Extensions.Logging;
 using jalridex.mdcs.common;
-using jalridex.mdss.common;
 using jalridex.mdss.core.infrastructure;
-using jalridex.mdss.core.infrastructure.Exceptions.CoreScan;
-using jalridex.mdss.core.infrastructure.Exceptions.FileOperation;
 using jalridex.mdss.eventbus.common;
 using jalridex.mdss.optel;
 using Serilog;

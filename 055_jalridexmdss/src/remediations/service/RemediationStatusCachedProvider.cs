@@ -174,7 +174,7 @@ internal sealed class RemediationStatusCachedProvider : IRemediationStatusCached
         var allActions = new List<ObjectRemediationActionDto>();
 
         // Looks at every remediation type because callers pass only the file id.
-        foreach (RemediationType remediationType in Enum.GetValues<RemediationType>())
+        foreach (RemediationType remediationType in Enum.GetValues<RemediationType>().Distinct())
         {
             var cacheKey = GetCacheKey(fileId, remediationType);
             
@@ -267,7 +267,7 @@ internal sealed class RemediationStatusCachedProvider : IRemediationStatusCached
         // completion markers; removal results are ignored.
         var cacheHashService = _cacheServiceFactory.CreateHashService();
         
-        foreach (RemediationType remediationType in Enum.GetValues<RemediationType>())
+        foreach (RemediationType remediationType in Enum.GetValues<RemediationType>().Distinct())
         {
             var cacheKey = GetCacheKey(fileId, remediationType);
             await cacheHashService.RemoveCacheItem(cacheKey, cancellationToken);

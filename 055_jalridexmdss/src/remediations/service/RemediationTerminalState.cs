@@ -9,5 +9,8 @@ internal enum RemediationTerminalState
     ScanCancelled,
     ScanFailed,
     RemediationCancelled,
-    RemediationFailed
+    RemediationFailed,
+    Stopped = ScanCancelled,
+    Failed = ScanFailed,
+    RemediationAborted = RemediationCancelled,
 }

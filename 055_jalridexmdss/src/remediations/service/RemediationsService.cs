@@ -3,6 +3,7 @@ using System.Linq;
 using jalridex.mdcs.common;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
+using jalridex.mdss.core.events;
 using jalridex.mdss.database.common;
 using MediatR;
 using Microsoft.Extensions.DependencyInjection;
@@ -11,6 +12,7 @@ using jalridex.mdss.optel;
 using jalridex.mdss.remediations;
 using jalridex.optel;
 using Exception = System.Exception;
+using LogLevel = Microsoft.Extensions.Logging.LogLevel;
 
 namespace jalridex.mdss.remediations.service
 {

@@ -2,7 +2,6 @@ using jalridex.mdss.caching;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.database.common;
 using jalridex.mdss.eventbus.common;
-using jalridex.mdss.eventbus.common.infrastructure;
 
 namespace jalridex.mdss.remediations.service;
 

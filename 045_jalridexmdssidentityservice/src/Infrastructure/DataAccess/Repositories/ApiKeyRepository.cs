@@ -1,12 +1,10 @@
 using Microsoft.EntityFrameworkCore;
-using JalriDex.Mdcs.Common.Tenancy;
-using JalriDex.Mdss.Identity.Service.Domain;
-using JalriDex.Mdss.Identity.Service.Domian;
+using jalridex.mdcs.common;
 
 using System.Diagnostics.CodeAnalysis;
 using System.Linq.Expressions;
 
-namespace JalriDex.Mdss.Identity.Service.Infrastructure.DataAccess.Repositories;
+namespace jalridex.mdss.identity.service;
 
 
 /// <summary>

@@ -1,11 +1,10 @@
 using Microsoft.EntityFrameworkCore;
-using JalriDex.Mdcs.Common.Tenancy;
-using JalriDex.Mdss.Identity.Service.Domain.Models;
+using jalridex.mdcs.common;
 
 using System.Diagnostics.CodeAnalysis;
 using System.Linq.Expressions;
 
-namespace JalriDex.Mdss.Identity.Service.Infrastructure.DataAccess.Repositories;
+namespace jalridex.mdss.identity.service;
 
 
 /// <summary>
@@ -106,7 +105,7 @@ internal sealed class RefreshTokenRepository : IRefreshTokenRepository
 
         return true;
     }
-    public async Task<(bool Success, int DeletedCount)> DeleteAllByUserIdWithCount(string userId, CancellationToken cancellationToken = default)
+    public async Task<(bool success, int deletedCount)> DeleteAllByUserIdWithCount(string userId, CancellationToken cancellationToken = default)
     {
         var deletedCount = await _dbContext.Tokens.Where(o => o.UserId == userId).ExecuteTenantDeleteAsync(_tenantProvider, cancellationToken);
         // DeletedCount is the row count from the database; zero is still reported as success.
@@ -120,7 +119,7 @@ internal sealed class RefreshTokenRepository : IRefreshTokenRepository
         return deletedCount >= 0;
     }
 
-    public async Task<(bool Success, int DeletedCount)> DeleteAllExpiredTokensWithCount(CancellationToken cancellationToken = default)
+    public async Task<(bool success, int deletedCount)> DeleteAllExpiredTokensWithCount(CancellationToken cancellationToken = default)
     {
         var deletedCount = await _dbContext.Tokens.Where(o => o.Expires < DateTime.UtcNow).ExecuteTenantDeleteAsync(_tenantProvider, cancellationToken);
         return (deletedCount >= 0, deletedCount);

@@ -1,12 +1,11 @@
 using Microsoft.EntityFrameworkCore;
 
-using JalriDex.Mdcs.Common.Extensions;
-using JalriDex.Mdcs.Common.Tenancy;
-using JalriDex.Mdss.Identity.Service.Domian;
+using jalridex.mdcs.common;
+using jalridex.mdcs.common;
 
 using System.Diagnostics.CodeAnalysis;
 
-namespace JalriDex.Mdss.Identity.Service.Infrastructure.DataAccess.Repositories;
+namespace jalridex.mdss.identity.service;
 
 
 /// <summary>

@@ -3,7 +3,7 @@ using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
 
 
-namespace jalridex.mdss.discovery.workers.discovery.object_information_retriever_worker;
+namespace jalridex.mdss.remediations.service;
 
 /// <summary>
 /// Asks another service, over the event bus, for information on one object.

@@ -1,0 +1,6 @@
+namespace jalridex.mdcs.discovery.service;
+
+internal interface IItemsProcessorFactory
+{
+    IItemsProcessor Create(Storage storage);
+}

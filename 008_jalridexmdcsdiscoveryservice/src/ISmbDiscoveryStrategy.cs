@@ -1,0 +1,6 @@
+namespace jalridex.mdcs.discovery.service;
+
+public interface ISmbDiscoveryStrategy
+{
+    Task Handle(Scan scan, CancellationToken cancellationToken = default);
+}

@@ -1,0 +1,7 @@
+namespace jalridex.mdcs.discovery.service;
+
+public interface ISmbDiscoveryStrategyFactory
+{
+    ISmbDiscoveryStrategy CreateRtpProcessStrategy(SmbStorage smbStorage);
+    ISmbDiscoveryStrategy CreateRegularProcessStrategy(SmbStorage smbStorage);
+}

@@ -1,0 +1,6 @@
+namespace jalridex.mdcs.discovery.service;
+
+internal interface IStorageHandlerServiceFactory
+{
+    IStorageHandler CreateStorageHandler(Storage storage);
+}
