@@ -7,5 +7,6 @@ public enum DecryptStatus
 {
     NotStarted,
     InProgress,
-    Completed
+    Completed,
+    Failed
 }

@@ -7,5 +7,10 @@ public enum SecurityChecklistItemStatus
 {
     NotSet,
     Passed,
-    Failed
+    Failed,
+
+    // Other names the security checklist service uses for the same three states.
+    Unknown = NotSet, Untested = NotSet,
+    Pass = Passed, Enabled = Passed,
+    Fail = Failed, NotConfigured = Failed
 }

@@ -9,5 +9,14 @@ public enum SecurityChecklistItemTitle
     ServerSideEncryption,
     BucketAccessLogging,
     DataReplication,
-    ObjectLocking
+    ObjectLocking,
+
+    // Other names the security checklist service uses for the same eight items.
+    HttpsOnly = Https, DisableHttpForS3Bucket = Https,
+    AuthenticatedAccess = AuthenticatedAccessToBuckets, AuthenticatedAccessOnly = AuthenticatedAccessToBuckets,
+    LeastPrivileges = LeastPrivilege, LeastPrivilegePrinciple = LeastPrivilege, PrincipleOfLeastPrivilege = LeastPrivilege,
+    BucketVersioning = BucketVersion, AmazonS3BucketVersion = BucketVersion,
+    BucketServerSideEncryption = ServerSideEncryption, AmazonS3BucketServerSideEncryption = ServerSideEncryption,
+    BucketReplication = DataReplication,
+    BucketLockConfiguration = ObjectLocking, AmazonS3BucketLock = ObjectLocking
 }

@@ -87,7 +87,7 @@ internal sealed class BoxCrawler : IBoxCrawler
 		}
 		else
 		{
-			BoxFolder configuredFolder = await boxItemsRequests.GetBoxStorageConfiguredFolder(userClient, _boxStorage.Source.FolderPath, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+			BoxFolder configuredFolder = (BoxFolder)await boxItemsRequests.GetBoxStorageConfiguredFolder(userClient, _boxStorage.Source.FolderPath, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
 			text = configuredFolder?.Id;
 		}
 		return text;

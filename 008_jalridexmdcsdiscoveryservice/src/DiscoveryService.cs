@@ -228,7 +228,7 @@ namespace jalridex.mdcs.discovery.service
                 ScanUpdateDefinitions.ScanningState(ScanningState.Cancelled)).ConfigureAwait(false);
 
             await _processLogService.LogProcessStatus(discoveryData.Storage, discoveryData.Scan,
-                ProcessActionType.Cancelled).ConfigureAwait(false);
+                ProcessActionType.Cancelled, null).ConfigureAwait(false);
 
             await _scanCacheManager.Set(discoveryData.Scan).ConfigureAwait(false);
         }

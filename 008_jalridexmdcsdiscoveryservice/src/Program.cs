@@ -153,6 +153,15 @@ namespace jalridex.mdcs.discovery.service
         private static void ConfigureAudit(IServiceCollection services)
         {
             services.AddSingleton<IProcessLogService, ProcessLogService>();
+            // 016's audit services publish on the newer bus (041), connected once on first use.
+            services.AddSingleton<jalridex.mdss.eventbus.common.IEventBusFactory>(_ =>
+            {
+                var factory = new jalridex.mdss.eventbus.common.EventBusFactory();
+                factory.CreateEventBus(new jalridex.mdss.eventbus.common.EventBusConfig("RABBITMQ_DISCOVERY_PREFETCH_COUNT")).GetAwaiter().GetResult();
+                return factory;
+            });
+            services.AddSingleton<ITenantProvider, TenantProvider>();
+            services.AddSingleton<jalridex.mdss.eventbus.common.IEventBusTenantProvider, jalridex.mdss.eventbus.common.EventBusTenantProvider>();
         }
 
         private static void ConfigureDbProviders(IServiceCollection services)

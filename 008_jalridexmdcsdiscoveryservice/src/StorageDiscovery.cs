@@ -114,13 +114,9 @@ internal abstract class StorageDiscovery : IStorageDiscovery
                 ScanUpdateDefinitions.ScanningState(ScanningState.Running)), cancellationToken)
             .ConfigureAwait(false);
 
-        // Dry runs get no Started process log entry, but they still get Error entries if discovery
-        // fails.
-        if (scan.ScanType != ScanType.DryRun)
-        {
-            await ProcessLogService.LogProcessStatus(storage, scan, ProcessActionType.Started, null, cancellationToken)
-                .ConfigureAwait(false);
-        }
+        // The models hold no dry-run scan type, so every run gets its Started process log entry.
+        await ProcessLogService.LogProcessStatus(storage, scan, ProcessActionType.Started, null, cancellationToken)
+            .ConfigureAwait(false);
 
         try
         {

@@ -17,6 +17,7 @@ namespace jalridex.mdcs.eventbus
         FailedToDecryptFile,        
         FailedToDeleteEncryptedFile,        
         FailedToUploadDecryptedFile,        
-        FailedToCopyFileMetadata
+        FailedToCopyFileMetadata,
+        FailedDbRecordNotFound
     }
 }

@@ -27,7 +27,7 @@ public sealed class FilePostActionLogService : LogService, IFilePostActionLogSer
     /// <param name="postAction"></param>
     /// <param name="cancellationToken"></param>
     /// <returns></returns>
-    public async Task LogPostActionAppliedSuccessfully(jalridex.mdcs.models.File file, Storage storage, Scan scan, PostActionType postAction, CancellationToken cancellationToken = default)
+    public async Task LogPostActionAppliedSuccessfully(FileBase file, Storage storage, Scan scan, PostActionType postAction, CancellationToken cancellationToken = default)
     {
         // A successful post action is always recorded at INFO.
         PostActionLog postActionLogInfo = CreateLog(file, storage, scan, postAction, AuditLogLevel.Info);

@@ -15,7 +15,7 @@ public interface IFilePostActionLogService
     /// <param name="postAction"></param>
     /// <param name="cancellationToken"></param>
     /// <returns></returns>
-    Task LogPostActionAppliedSuccessfully(jalridex.mdcs.models.File file, Storage storage, Scan scan, PostActionType postAction, CancellationToken cancellationToken = default);
+    Task LogPostActionAppliedSuccessfully(FileBase file, Storage storage, Scan scan, PostActionType postAction, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Log fail to apply post action to file

@@ -169,7 +169,9 @@ internal sealed class SerilogLogEntityTypeConfiguration : IEntityTypeConfigurati
     {
         builder.ToTable("logs");
 
-        builder.HasKey(l => l.Id);
+        // The logs table is partitioned by month of Timestamp, and PostgreSQL needs the partition
+        // column in the primary key.
+        builder.HasKey(l => new { l.Id, l.Timestamp });
 
         builder.Property(l => l.Id);
         builder.Property(l => l.LogType);

@@ -43,9 +43,10 @@ namespace jalridex.mdcs.logging.service
 
         private static EventBusOptions GetDirectEventBusOptions(string queueName, string exchange, string routingKey)
         {
-            // All four queue flags are false and no extra arguments are passed, so every logging
-            // queue shares the same settings.
-            return new EventBusOptions(queueName, exchange, "direct", routingKey, queueOptions: new QueueOptions(false, false, false, false, null));
+            // Durable, as the publishers (016, 040) declare these exchanges and queues; the other three
+            // flags are false and no extra arguments are passed, so every logging queue shares the
+            // same settings.
+            return new EventBusOptions(queueName, exchange, "direct", routingKey, queueOptions: new QueueOptions(true, false, false, false, null));
         }
     }
 }

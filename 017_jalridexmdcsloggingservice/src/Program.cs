@@ -26,7 +26,7 @@ internal static class Program
     private const string RabbitLoggingPrefetchCount = "RABBITMQ_LOGGING_PREFETCH_COUNT";
     private const int PostgreSqlMaxRetryCount = 5;
     private static IHost? _host;
-    private static EventBusFactory? _eventBusFactory;
+    internal static EventBusFactory? _eventBusFactory;
     /// <summary>
     /// Set by the first Shutdown call so that later calls from the other exit paths return at once.
     /// </summary>
@@ -70,6 +70,10 @@ internal static class Program
             Console.CancelKeyPress += async (_, _) => { await Shutdown(); };
             AppDomain.CurrentDomain.ProcessExit += async (_, _) => { await Shutdown(); };
 
+            // Creates the external_loggers table and the monthly partitioned logs table on a new database.
+            using (var scope = _host.Services.CreateScope())
+                await scope.ServiceProvider.GetRequiredService<LoggingDbContext>().Database.EnsureSchemaAsync(Cts.Token);
+
             await _host.RunAsync(Cts.Token);
         }
         catch (Exception e)
@@ -84,7 +88,7 @@ internal static class Program
     /// Configures the logging services for the application, including database context and logging-related services.
     /// </summary>
     /// <param name="services">The service collection to configure.</param>
-    private static void ConfigureServices(IServiceCollection services)
+    internal static void ConfigureServices(IServiceCollection services)
     {
         services.AddSingleton<ILoggingService, LoggingService>();
         services.AddSingleton<ILoggingTelemetryService, LoggingTelemetryService>();
@@ -99,7 +103,7 @@ internal static class Program
     /// Configures the event bus and its associated services in the dependency injection container.
     /// </summary>
     /// <param name="services">The service collection to configure.</param>
-    private static void ConfigureEventBus(IServiceCollection services)
+    internal static void ConfigureEventBus(IServiceCollection services)
     {
         services.AddSingleton<IEventBusFactory>(_eventBusFactory!);
         services.AddSingleton<IEventBusService, EventBusService>();
@@ -110,7 +114,7 @@ internal static class Program
     /// Configures the providers for the application, including tenant provider and logs DB context.
     /// </summary>
     /// <param name="services">The service collection to configure.</param>
-    private static void ConfigureProviders(IServiceCollection services)
+    internal static void ConfigureProviders(IServiceCollection services)
     {
         services.AddScoped<ITenantProvider, TenantProvider>();
 
@@ -138,7 +142,7 @@ internal static class Program
     /// Configures utility services for the application, including external logger connection tester factory.
     /// </summary>
     /// <param name="services">The service collection to configure.</param>
-    private static void ConfigureUtils(IServiceCollection services)
+    internal static void ConfigureUtils(IServiceCollection services)
     {
         services.AddTransient<IExternalLoggerConnectionTesterFactory, ExternalLoggerConnectionTesterFactory>();
     }

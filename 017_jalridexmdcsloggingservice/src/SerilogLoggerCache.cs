@@ -18,6 +18,7 @@ internal static class SerilogLoggerCache
     internal static async Task<ILogger> GetOrCreateLogger(string tenantId, Func<Task<ILogger>> loggerFactory,
         CancellationToken cancellationToken = default)
     {
+        tenantId = GetTenantId(tenantId);
         // The fast path returns an existing logger without taking the per-tenant lock.
         if (TenantLoggers.TryGetValue(tenantId, out var existingLogger))
         {
@@ -51,6 +52,7 @@ internal static class SerilogLoggerCache
     /// </summary>
     internal static void ClearTenantLogger(string tenantId)
     {
+        tenantId = GetTenantId(tenantId);
         if (TenantLoggers.TryRemove(tenantId, out ILogger? logger))
         {
             (logger as IDisposable)?.Dispose();

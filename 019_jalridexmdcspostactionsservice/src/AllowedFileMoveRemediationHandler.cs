@@ -6,6 +6,8 @@ using jalridex.mdcs.logging.client;
 using jalridex.mdcs.models;
 using FileExtensions = jalridex.mdcs.models.FileExtensions;
 
+using File = jalridex.mdcs.models.File;
+
 namespace jalridex.mdcs.post.actions.service;
 
 /// <summary>
@@ -103,7 +105,7 @@ internal sealed class AllowedFileMoveRemediationHandler : PostActionHandler, IAl
         return $"Remediation of file {scannedFile.GetLogInfo()} failed";
     }
 
-    protected override PostActionType PostActionType => PostActionType.AllowedFilesRemediation;
+    protected override PostActionType PostActionType => PostActionType.AllowedFileRemediation;
 
     /// <summary>
     /// Sets the in-memory flags before building the update, so the stored record and the object in

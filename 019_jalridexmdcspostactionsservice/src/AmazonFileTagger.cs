@@ -6,6 +6,8 @@ using jalridex.mdcs.common;
 using jalridex.mdcs.models;
 using Tag = Amazon.S3.Model.Tag;
 
+using File = jalridex.mdcs.models.File;
+
 namespace jalridex.mdcs.post.actions.service;
 
 /// <summary>

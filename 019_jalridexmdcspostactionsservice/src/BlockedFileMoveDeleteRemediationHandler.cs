@@ -7,6 +7,8 @@ using jalridex.mdcs.logging.client;
 using jalridex.mdcs.models;
 using FileExtensions = jalridex.mdcs.models.FileExtensions;
 
+using File = jalridex.mdcs.models.File;
+
 namespace jalridex.mdcs.post.actions.service;
 
 /// <summary>
@@ -111,7 +113,7 @@ internal sealed class BlockedFileMoveDeleteRemediationHandler : PostActionHandle
         return $"Remediation of file {scannedFile.GetLogInfo()} failed";
     }
 
-    protected override PostActionType PostActionType => PostActionType.MoveDeleteRemediation;
+    protected override PostActionType PostActionType => PostActionType.BlockedFileRemediation;
 
     /// <summary>
     /// Deleted files only get IsDeleted; moved files get IsMoved and lose their tag, matching the

@@ -1,5 +1,7 @@
 using jalridex.mdcs.models;
 
+using File = jalridex.mdcs.models.File;
+
 namespace jalridex.mdcs.post.actions.service;
 
 internal interface IFileTagger

@@ -4,6 +4,8 @@ using jalridex.mdcs.eventbus;
 using jalridex.mdcs.logging.client;
 using jalridex.mdcs.models;
 
+using File = jalridex.mdcs.models.File;
+
 namespace jalridex.mdcs.post.actions.service;
 
 internal sealed class FileTaggerHandler : PostActionHandler, IFileTaggerHandler
@@ -57,10 +59,10 @@ internal sealed class FileTaggerHandler : PostActionHandler, IFileTaggerHandler
             var key = fileTag.FileTagKey.CustomName;
             var value = fileTag.FileTagType switch
             {
-                FileTagType.Result => GetCustomProcessingResult(fileScannedEvent.ProcessingResult,
-                    fileTaggingConfig.GetFileTag(FileTagType.Result)?.CustomValues),
-                FileTagType.ScanId => fileScannedEvent.FileId,
-                FileTagType.DateTime => fileScannedEvent.Timestamp,
+                FileTagType.MetaDefenderResult => GetCustomProcessingResult(fileScannedEvent.ProcessingResult,
+                    fileTaggingConfig.GetFileTag(FileTagType.MetaDefenderResult)?.CustomValues),
+                FileTagType.MetaDefenderFileId => fileScannedEvent.FileId,
+                FileTagType.MetaDefenderAnalysisTimestamp => fileScannedEvent.Timestamp,
                 _ => throw new ArgumentOutOfRangeException(nameof(fileTag.FileTagType))
             };
 

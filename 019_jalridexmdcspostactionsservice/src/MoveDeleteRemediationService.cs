@@ -2,6 +2,8 @@ using jalridex.mdcs.data.layer;
 using jalridex.mdcs.file.operations;
 using jalridex.mdcs.models;
 
+using File = jalridex.mdcs.models.File;
+
 namespace jalridex.mdcs.post.actions.service;
 
 /// <summary>
@@ -121,7 +123,7 @@ public sealed class MoveDeleteRemediationService : IMoveDeleteRemediationService
         }
         catch (CopyFileMetadataException ex)
         {
-            Common.ServiceLogger.LogException(LoggerName.MdclnPostActions, $"Failed to copy metadata for file {sourceFile.GetLogInfo()} when moving it to the {destinationStorage.GetLogInfo()} ", ex);
+            jalridex.mdcs.common.ServiceLogger.LogException(jalridex.mdcs.common.LoggerName.MdclnPostActions, $"Failed to copy metadata for file {sourceFile.GetLogInfo()} when moving it to the {destinationStorage.GetLogInfo()} ", ex);
         }
     }
 }

@@ -6,6 +6,8 @@ using jalridex.mdcs.models;
 using MongoDB.Driver;
 using Polly;
 
+using File = jalridex.mdcs.models.File;
+
 namespace jalridex.mdcs.post.actions.service;
 
 internal abstract class PostActionHandler

@@ -138,7 +138,7 @@ internal sealed class PostActionsService : IPostActionsService
         
         // The file is marked completed after every handler has run, whether or not any handler
         // acted; an exception thrown by a handler skips this and the published event.
-        await _fileProvider.Update(postActionData.File.Id, FileUpdateDefinitions.ProcessingStateUpdateDefinition(ProcessingState.Completed), cancellationToken).ConfigureAwait(false);
+        await _fileProvider.Update(postActionData.File.Id, FileUpdateDefinitions.ProcessingStateUpdateDefinition(ProcessingState.Available), cancellationToken).ConfigureAwait(false);
         await PublishFilePostProcessedEvent(postActionData, cancellationToken).ConfigureAwait(false);
     }
 
@@ -219,10 +219,10 @@ internal sealed class PostActionsService : IPostActionsService
             // value without a mapping throws here and no completion event is published.
             var result = e.MissingPrerequisite switch
             {
-                MissingPrerequisite.File => Result.WorkItemNotFound,
-                MissingPrerequisite.Storage => Result.StorageNotFound,
-                MissingPrerequisite.Scan => Result.ScanNotFound,
-                MissingPrerequisite.MetaDefenderCore => Result.DbRecordNotFound,
+                MissingPrerequisite.File => Result.FailedFileNotFound,
+                MissingPrerequisite.Storage => Result.FailedStorageNotFound,
+                MissingPrerequisite.Scan => Result.FailedScanNotFound,
+                MissingPrerequisite.MetaDefenderCore => Result.FailedDbRecordNotFound,
                 _ => throw new ArgumentOutOfRangeException(nameof(e.MissingPrerequisite))
             };
             
@@ -294,7 +294,7 @@ internal sealed class PostActionsService : IPostActionsService
         {
             FileId = postActionData.File?.Id,
             SourceStorageId = postActionData.Storage?.Id,
-            PostProcessedFileStatus = BlockedFileHelper.IsBlocked(postActionData) ? PostProcessedFileStatus.Blocked : PostProcessedFileStatus.Clean,
+            PostProcessedFileStatus = BlockedFileHelper.IsBlocked(postActionData) ? PostProcessedFileStatus.Blocked : PostProcessedFileStatus.Allowed,
         }, cancellationToken).ConfigureAwait(false);
     }
 }

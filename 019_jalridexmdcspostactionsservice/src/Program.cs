@@ -73,7 +73,7 @@ internal static class Program
         services.AddSingleton<ISmbApiRetryPolicyFactory, SmbApiRetryPolicyFactory>(_ =>
             new SmbApiRetryPolicyFactory(enableLogging: true));
         services.AddSingleton<IBoxRetryPolicyFactory, BoxRetryPolicyFactory>(_ =>
-            new BoxRetryPolicyFactory(enableLogging: true));
+            new BoxRetryPolicyFactory(isServiceRequest: true));
         services.AddSingleton<IPostActionRetryPolicy, PostActionRetryPolicy>();
     }
 

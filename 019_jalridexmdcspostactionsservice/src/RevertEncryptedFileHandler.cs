@@ -82,25 +82,25 @@ internal sealed class RevertEncryptedFileHandler : IRevertEncryptedFileHandler
             var cdrMappingResult =
                 await _cdrFileMappingsProvider.GetLatestByFilePathAndHash(file.Path, file.Hash, cancellationToken)
                     .ConfigureAwait(false);
-            if (cdrMappingResult == null) throw new RevertEncryptedFilePostActionException(Result.ErrorCdrResultNotFound);
+            if (cdrMappingResult == null) throw new RevertEncryptedFilePostActionException(Result.FailedFileNotSanitized);
 
             // A mapping that already holds a decrypted file means an earlier run finished, so the
             // call only reports Done and repeated requests stay idempotent.
             if (cdrMappingResult.DecryptedFile != null)
             {
-                await SetDecryptionStatus(DecryptStatus.Done, file.Id, cancellationToken).ConfigureAwait(false);
-                return GetRevertEncryptedFileCompleteEvent(DecryptStatus.Done, Result.Success, file.Id,
+                await SetDecryptionStatus(DecryptStatus.Completed, file.Id, cancellationToken).ConfigureAwait(false);
+                return GetRevertEncryptedFileCompleteEvent(DecryptStatus.Completed, Result.Success, file.Id,
                     originalPath);
             }
 
             var (cdrType, cdrMapping) =
                 await _postActionCdrFileMappingHelper.GetFileCdrMappingMatch(file);
             if (cdrType != FileTypeEnum.Encrypted && cdrMapping.EncryptedFile == null)
-                throw new RevertEncryptedFilePostActionException(Result.ErrorCdrResultDoesNotContainEncryptedFile);
+                throw new RevertEncryptedFilePostActionException(Result.FailedFileNotEncrypted);
 
             // Status is set to Processing only after the preconditions pass; failures before this
             // point go straight to Failed.
-            await _fileProvider.Update(file.Id, FileUpdateDefinitions.SetDecryptStatus(DecryptStatus.Processing),
+            await _fileProvider.Update(file.Id, FileUpdateDefinitions.SetDecryptStatus(DecryptStatus.InProgress),
                 cancellationToken).ConfigureAwait(false);
 
             var fileOperationsService =
@@ -141,8 +141,8 @@ internal sealed class RevertEncryptedFileHandler : IRevertEncryptedFileHandler
             file.Path += "_temp";
 
             await DeleteFile(fileOperationsService, storage, file, cancellationToken).ConfigureAwait(false);
-            await SetDecryptionStatus(DecryptStatus.Done, file.Id, cancellationToken).ConfigureAwait(false);
-            return GetRevertEncryptedFileCompleteEvent(DecryptStatus.Done, Result.Success, file.Id, originalPath);
+            await SetDecryptionStatus(DecryptStatus.Completed, file.Id, cancellationToken).ConfigureAwait(false);
+            return GetRevertEncryptedFileCompleteEvent(DecryptStatus.Completed, Result.Success, file.Id, originalPath);
         }
         catch (RevertEncryptedFilePostActionException e)
         {
@@ -191,7 +191,7 @@ internal sealed class RevertEncryptedFileHandler : IRevertEncryptedFileHandler
         {
             ServiceLogger.LogException(LoggerName.DebugWindowsEvent,
                 $"Failed to rename file {file.GetLogInfo()} to {newFileName}.", e);
-            throw new RevertEncryptedFilePostActionException(Result.ErrorRenameEncryptedFile);
+            throw new RevertEncryptedFilePostActionException(Result.FailedToRenameEncryptedFile);
         }
     }
 
@@ -209,7 +209,7 @@ internal sealed class RevertEncryptedFileHandler : IRevertEncryptedFileHandler
         {
             ServiceLogger.LogException(LoggerName.DebugWindowsEvent,
                 $"Failed to download encrypted file {file.GetLogInfo()} from storage.", e);
-            throw new RevertEncryptedFilePostActionException(Result.ErrorDownloadEncryptedFile);
+            throw new RevertEncryptedFilePostActionException(Result.FailedToDownloadEncryptedFile);
         }
     }
 
@@ -231,13 +231,13 @@ internal sealed class RevertEncryptedFileHandler : IRevertEncryptedFileHandler
         {
             ServiceLogger.LogException(LoggerName.DebugWindowsEvent,
                 $"Failed to decrypt file {file.GetLogInfo()} because the encrypted file is missing", e);
-            throw new RevertEncryptedFilePostActionException(Result.ErrorCannotDecryptFile);
+            throw new RevertEncryptedFilePostActionException(Result.FailedToDecryptFile);
         }
         catch (IOException e)
         {
             ServiceLogger.LogException(LoggerName.DebugWindowsEvent,
                 $"Failed to decrypt file {file.GetLogInfo()}.", e);
-            throw new RevertEncryptedFilePostActionException(Result.ErrorDecryptTemporaryFile);
+            throw new RevertEncryptedFilePostActionException(Result.FailedToDecryptFile);
         }
     }
 
@@ -284,7 +284,7 @@ internal sealed class RevertEncryptedFileHandler : IRevertEncryptedFileHandler
         {
             ServiceLogger.LogException(LoggerName.DebugWindowsEvent,
                 $"Failed to delete file {file.GetLogInfo()} from storage.", e);
-            throw new RevertEncryptedFilePostActionException(Result.ErrorDeleteEncryptedFile);
+            throw new RevertEncryptedFilePostActionException(Result.FailedToDeleteEncryptedFile);
         }
     }
 
@@ -321,7 +321,7 @@ internal sealed class RevertEncryptedFileHandler : IRevertEncryptedFileHandler
             await RenameFile(fileOperationsService, storage, file, file.Name, cancellationToken)
                 .ConfigureAwait(false);
 
-            throw new RevertEncryptedFilePostActionException(Result.ErrorUploadDecryptedFile);
+            throw new RevertEncryptedFilePostActionException(Result.FailedToUploadDecryptedFile);
         }
     }
 
@@ -347,7 +347,7 @@ internal sealed class RevertEncryptedFileHandler : IRevertEncryptedFileHandler
             await RollbackIfMetadataCopyFailed(fileOperationsService, storage, file, uploadFileResult,
                 cancellationToken).ConfigureAwait(false);
 
-            throw new RevertEncryptedFilePostActionException(Result.ErrorMetadataCopy);
+            throw new RevertEncryptedFilePostActionException(Result.FailedToCopyFileMetadata);
         }
     }
 

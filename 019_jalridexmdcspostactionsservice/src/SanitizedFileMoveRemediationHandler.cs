@@ -4,6 +4,8 @@ using MongoDB.Driver;
 using jalridex.mdcs.logging.client;
 using jalridex.mdcs.models;
 
+using File = jalridex.mdcs.models.File;
+
 namespace jalridex.mdcs.post.actions.service;
 
 /// <summary>
@@ -84,7 +86,7 @@ internal sealed class SanitizedFileMoveRemediationHandler : PostActionHandler, I
             throw new PostActionException("Remediation post action failed. Unable to find DB record.", ex);
         }
 
-        Common.ServiceLogger.Log(LoggerName.MdclnPostActions, $"Remediation applied to sanitized file {sanitizedFile.GetLogInfo()}. The sanitized file was moved.");
+        jalridex.mdcs.common.ServiceLogger.Log(jalridex.mdcs.common.LoggerName.MdclnPostActions, $"Remediation applied to sanitized file {sanitizedFile.GetLogInfo()}. The sanitized file was moved.");
     }
 
     protected override string GetPostActionExceptionErrorLogMessage(File scannedFile)
@@ -92,7 +94,7 @@ internal sealed class SanitizedFileMoveRemediationHandler : PostActionHandler, I
         return $"Remediation of file {scannedFile.GetLogInfo()} failed";
     }
 
-    protected override PostActionType PostActionType => PostActionType.Cdr;
+    protected override PostActionType PostActionType => PostActionType.SanitizedFileRemediation;
 
     /// <summary>
     /// With a sanitized copy, only its moved flag is set and the original's state is left alone;

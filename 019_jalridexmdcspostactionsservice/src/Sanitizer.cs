@@ -211,7 +211,7 @@ namespace jalridex.mdcs.post.actions.service
                 {
                     await _postActionLogService.LogPostActionAppliedSuccessfully(sanitizedFileBase,
                         storageToMoveSanitizedFile,
-                        postActionData.Scan, PostActionType.Move, cancellationToken).ConfigureAwait(false);
+                        postActionData.Scan, PostActionType.SanitizedFileRemediation, cancellationToken).ConfigureAwait(false);
 
                 }
             }
@@ -275,7 +275,7 @@ namespace jalridex.mdcs.post.actions.service
                     await DeleteOriginalFile(fileOperationsService, postActionData, sanitizedFileBase.Name,
                         cdrFileMapping.Id, idStorageToUploadSanitizedFile, cancellationToken).ConfigureAwait(false);
                     break;
-                case DeepCdrOriginalFileHandlingType.Ignore:
+                case DeepCdrOriginalFileHandlingType.Keep:
                     // Ignore leaves the original, possibly renamed with "_original", in place.
                     return;
                 default:
@@ -308,7 +308,7 @@ namespace jalridex.mdcs.post.actions.service
             var suffix = postActionData.Storage.ScanConfig.PostActionsScanConfig.DeepCdrConfig
                 .DeepCdrOriginalFileHandlingType switch
             {
-                DeepCdrOriginalFileHandlingType.Ignore => "_original",
+                DeepCdrOriginalFileHandlingType.Keep => "_original",
                 DeepCdrOriginalFileHandlingType.Encrypt => IsFilePageBlob(postActionData.File)
                     ? "_original"
                     : "_encrypted",
@@ -346,7 +346,7 @@ namespace jalridex.mdcs.post.actions.service
         {
             // Only an Azure blob source with the PageBlob type counts. Other sources return false.
             return file.FileSource is AzureBlobFileSource azureBlobFileSource &&
-                   azureBlobFileSource.BlobType == BlobType.PageBlob;
+                   azureBlobFileSource.BlobType == BlobType.Page;
         }
 
         private async Task EncryptOriginalFile(IFileOperationsService fileOperationsService, PostActionData postActionData,

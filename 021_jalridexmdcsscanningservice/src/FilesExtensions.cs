@@ -69,7 +69,7 @@ internal static class FilesExtensions
         {
             ObjectActionState   = a.ObjectActionState,
             ObjectActionType    = a.ObjectActionType,
-            CdrObjectState = a.CdrObjectState is {} state ? (jalridex.mdss.database.common.CdrObjectState)state : null,
+            CdrObjectState = a.CdrObjectState is {} state ? (jalridex.mdss.core.infrastructure.CdrObjectState)state : null,
             Id                  = a.Id,
             TenantId            = a.TenantId,
             FileId              = a.FileId,

@@ -4,7 +4,7 @@ using jalridex.mdcs.scanning;
 using jalridex.mdcs.scanning.service;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.database.common;
-using jalridex.platform.logging.client;
+using jalridex.mdcs.logging.client;
 using Serilog;
 using System.Diagnostics;
 using System.Text;
@@ -476,7 +476,7 @@ sealed class GetScanResultsQueryPipeline(IMediator mediator, IProcessLogService 
             ScanInstanceUrl = scanningData.ScanInstance.Url,
             CoreScanResult = coreScanResultString,
             CoreEnginesHash = coreEnginesHash,
-            ResultI = scanningData.File.ScanResult!.ProcessInfo!.ResultI,
+            ResultI = scanningData.File.ScanResult!.ProcessInfo!.ResultI!.Value,
             ScanAllResultI = (short)scanningData.File.ScanResult!.ScanResults!.ScanAllResultI,
             TotalDetections = (short?)scanningData.File.ScanResult?.ScanResults?.TotalDetections,
             Vulnerabilities = (short?)scanningData.File.ScanResult?.VulnerabilityInfo?.VulnerabilityInfoResult?.DetectedProduct?.Vulnerabilities?.Count,
@@ -598,7 +598,7 @@ sealed class GetScanResultsQueryPipeline(IMediator mediator, IProcessLogService 
             string blockedReason = result.ProcessInfo.BlockedReason;
             _metricsService.Record(() => _metricsService.FileScanStatus(
                 scanResult: scanResult,
-                blockedReason: blockedReason));
+                blockingReason: blockedReason));
         }
     }
 
@@ -623,8 +623,8 @@ sealed class GetScanResultsQueryPipeline(IMediator mediator, IProcessLogService 
                     string displayNameStr = displayName?.ToString() ?? string.Empty;
                     int hitCount = displayHitsArray.Count;
                     _metricsService.Record(() => _metricsService.RecordSensitiveData(
-                        count: hitCount,
-                        displayName: displayNameStr,
+                        hits: hitCount,
+                        dataType: displayNameStr,
                         attributes: attributes));
                 }
             }

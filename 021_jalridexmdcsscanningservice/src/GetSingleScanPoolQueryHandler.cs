@@ -44,7 +44,7 @@ namespace jalridex.mdcs.scanning.service
             // A null filter also reaches this point and ends in not found.
             if (request.SingleScanPoolFilter?.ScanPoolType is not null)
             {
-                var defaultScanPool = await _scanPoolRepository.GetDefault(request.SingleScanPoolFilter.ScanPoolType.Value, cancellationToken);
+                var defaultScanPool = await _scanPoolRepository.GetDefault((ScanInstanceType)request.SingleScanPoolFilter.ScanPoolType.Value, cancellationToken);
                 if (defaultScanPool is null)
                 {
                     return GetNotFoundResponse();

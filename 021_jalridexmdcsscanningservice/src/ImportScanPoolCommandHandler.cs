@@ -146,7 +146,7 @@ namespace jalridex.mdcs.scanning.service
 
             // Removal happens only after every instance moved, so no instance is left on a deleted
             // pool; its return value is not checked.
-            await _scanPoolRepository.Remove(oldPool.Id, oldPool.ScanPoolType, cancellationToken);
+            await _scanPoolRepository.Delete(oldPool.Id, cancellationToken);
 
             // The default replacement bypasses the ID and name checks in Execute, so a default
             // pool is added under its imported name.
@@ -162,8 +162,8 @@ namespace jalridex.mdcs.scanning.service
                 {
                     // The lambda runs lazily, so updates start only when Task.WhenAll enumerates
                     // the sequence inside the try, which lets a throwing Update be caught below.
-                    scanInstance.ScanPoolId = scanPool.Id;
-                    return await _scanInstanceRepository.Update(scanInstance, cancellationToken);
+                    return await _scanInstanceRepository.Update(scanInstance.Id,
+                        setters => setters.SetProperty(i => i.ScanPoolId, scanPool.Id), cancellationToken);
                 });
 
             try

@@ -6,7 +6,7 @@ using MediatR;
 using Serilog;
 
 using jalridex.mdcs.common;
-using jalridex.mdcs.scanning.service.core;
+using jalridex.mdcs.scanning;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.downloader;
 using jalridex.mdss.optel;
@@ -143,7 +143,7 @@ public sealed class InitiateScanCommandPipeline(
     }
 
     // Step 2: Check if this is NFS + SISL and unwrap if needed
-    if (scanningData.Storage.StorageType.VendorType == StorageVendorType.NFSWrapSISL)
+    if (scanningData.Storage.StorageType.VendorType == StorageVendorType.NfsSisl)
     {
       try
       {
@@ -213,7 +213,7 @@ public sealed class InitiateScanCommandPipeline(
       // Dispose original stream since we've read all content
       await asyncContentData.DisposeAsync();
 
-      var wrappedSize = new FileInfo(tempWrappedFilePath).Length;
+      var wrappedSize = new System.IO.FileInfo(tempWrappedFilePath).Length;
 
       // Step 2: Unwrap SISL content from temporary file
       await using (var wrappedFileStream = new FileStream(tempWrappedFilePath, FileMode.Open, FileAccess.Read))
@@ -230,7 +230,7 @@ public sealed class InitiateScanCommandPipeline(
       // Deleted as soon as unwrapping finishes, so only the unwrapped file stays on disk.
       File.Delete(tempWrappedFilePath);
 
-      var unwrappedSize = new FileInfo(tempUnwrappedFilePath).Length;
+      var unwrappedSize = new System.IO.FileInfo(tempUnwrappedFilePath).Length;
       Log.Information("SISL unwrapping completed for file {FileName}: wrapped {WrappedSize} bytes -> unwrapped {UnwrappedSize} bytes",
         fileName, wrappedSize, unwrappedSize);
 

@@ -49,14 +49,14 @@ public sealed class ObjectIdentityService(
     var objectIdentityId = ObjectIdentityHashingHelper.CreateHash(
     [
       scanningData.Storage.Id,
-      fileFromDb.LastModified.ToUnixTimeMilliseconds().ToString(),
+      new DateTimeOffset(fileFromDb.LastModified.Ticks, TimeSpan.Zero).ToUnixTimeMilliseconds().ToString(),
       fileFromDb.Hash,
       GetFileReferenceLocation(fileFromDb)
     ]);
     // This lookup narrows by the scan's processing type, but GetObjectIdentity does not.
     var objectIdentity = await _objectIdentityRepository.GetByObjectIdentityHash(
       objectIdentityId,
-      scanningData.Scan.ScanType.GetProcessingType(),
+      scanningData.Scan.GetProcessingType(),
       cancellationToken
     );
 
@@ -116,7 +116,7 @@ public sealed class ObjectIdentityService(
     var objectIdentityId = ObjectIdentityHashingHelper.CreateHash(
     [
       scanningData.Storage.Id,
-      fileFromDb.LastModified.ToUnixTimeMilliseconds().ToString(),
+      new DateTimeOffset(fileFromDb.LastModified.Ticks, TimeSpan.Zero).ToUnixTimeMilliseconds().ToString(),
       fileFromDb.Hash,
       GetFileReferenceLocation(fileFromDb)
     ]);

@@ -7,7 +7,7 @@ using jalridex.mdss.caching;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
 using jalridex.mdss.optel;
-using jalridex.platform.logging.client;
+using jalridex.mdcs.logging.client;
 using Polly;
 using Polly.Contrib.WaitAndRetry;
 using Serilog;

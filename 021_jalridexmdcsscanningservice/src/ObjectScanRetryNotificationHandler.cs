@@ -4,7 +4,7 @@ using jalridex.mdcs.common;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
 using jalridex.mdss.optel;
-using jalridex.platform.logging.client;
+using jalridex.mdcs.logging.client;
 using Serilog;
 using Log = Serilog.Log;
 

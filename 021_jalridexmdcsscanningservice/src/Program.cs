@@ -4,7 +4,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using jalridex.mdcs.amazon;
 using jalridex.mdcs.common;
-using jalridex.mdcs.common.Adapters;
+using jalridex.mdcs.logging.client;
 using jalridex.mdcs.scanning;
 using jalridex.mdss.caching;
 using jalridex.mdss.core.infrastructure;
@@ -16,7 +16,7 @@ using jalridex.mdss.ftp;
 using jalridex.mdss.grpc.client;
 using jalridex.mdss.optel;
 using jalridex.mdss.oracle;
-using jalridex.platform.logging.client;
+using jalridex.mdcs.logging.client;
 using Serilog;
 using System;
 using System.Collections.Concurrent;
@@ -41,7 +41,6 @@ namespace jalridex.mdcs.scanning.service
         {
             try
             {
-                AWSConfigs.InitializeCollections = true;
                 Log.Logger = SerilogExtensions.CreateDefaultBootstrapLogger(new LoggerConfiguration());
 
                 // Create and configure the event bus (infrastructure concern, stays here)
@@ -241,6 +240,8 @@ namespace jalridex.mdcs.scanning.service
             services.AddTransient<IGrpcDownloaderFactory, GrpcDownloaderFactory>();
             services.AddTransient<IObjectDownloaderFactory, ObjectDownloaderFactory>();
             services.AddTransient<IDownloadHandlersFactory, DownloadHandlersFactory>();
+            services.AddSingleton<IRestClientFactory, RestClientFactory>();
+            services.AddSingleton<IScanFactory, ScanFactory>();
         }
 
         private static void ConfigureMediatR(IServiceCollection services)

@@ -19,7 +19,7 @@ internal static class ScanInstanceConverter
             Url = NormalizeUrl(scanInstance.Url),
             ApiKey = scanInstance.ApiKey,
             Timeout = scanInstance.Timeout ?? TimeSpan.FromHours(1),
-            ScanInstanceType = scanInstance.ScanInstanceType
+            ScanInstanceType = (ScanInstanceType)scanInstance.ScanInstanceType
         };
 
         return scanInstanceEntity;
@@ -36,7 +36,7 @@ internal static class ScanInstanceConverter
             Url = scanInstance.Url,
             ApiKey = scanInstance.ApiKey,
             Timeout = scanInstance.Timeout,
-            ScanInstanceType = scanInstance.ScanInstanceType
+            ScanInstanceType = (ScanInstanceType)scanInstance.ScanInstanceType
         };
 
         return scanInstanceEntity;
@@ -51,7 +51,7 @@ internal static class ScanInstanceConverter
             Url = scanInstance.Url,
             ApiKey = scanInstance.ApiKey,
             Timeout = scanInstance.Timeout,
-            ScanInstanceType = scanInstance.ScanInstanceType
+            ScanInstanceType = (ScanInstanceTypeDto)scanInstance.ScanInstanceType
         };
     }
 

@@ -1,7 +1,7 @@
 using System.Net.Http;
 using jalridex.mdcs.common;
 using jalridex.mdss.eventbus.common;
-using jalridex.platform.logging.client;
+using jalridex.mdcs.logging.client;
 
 namespace jalridex.mdcs.scanning.service;
 

@@ -112,7 +112,7 @@ namespace jalridex.mdcs.scanning.service
                 return new AddScanInstanceRpcResponse
                 {
                     ScanInstanceId = commandResponse.ScanInstanceId,
-                    Result = commandResponse.Result,
+                    Result = (RpcResponse.ResultType)commandResponse.Result,
                     ResponseKey = commandResponse.ResponseKey,
                     ResponseMessage = commandResponse.ResponseMessage,
                     ResponseMessageParams = commandResponse.ResponseMessageParams,
@@ -176,7 +176,7 @@ namespace jalridex.mdcs.scanning.service
 
                 return new UpdateScanInstanceRpcResponse
                 {
-                    Result = commandResponse.Result,
+                    Result = (RpcResponse.ResultType)commandResponse.Result,
                     ResponseKey = commandResponse.ResponseKey,
                     ResponseMessage = commandResponse.ResponseMessage,
                     ResponseMessageParams = commandResponse.ResponseMessageParams,
@@ -239,7 +239,7 @@ namespace jalridex.mdcs.scanning.service
                 // update responses.
                 return new DeleteScanInstanceRpcResponse
                 {
-                    Result = commandResponse.Result,
+                    Result = (RpcResponse.ResultType)commandResponse.Result,
                     ResponseKey = commandResponse.ResponseKey,
                     ResponseMessage = commandResponse.ResponseMessage,
                 };
@@ -276,7 +276,7 @@ namespace jalridex.mdcs.scanning.service
                 return new GetSingleScanInstanceRpcResponse
                 {
                     ScanInstance = response.ScanInstance,
-                    Result = response.Result,
+                    Result = (RpcResponse.ResultType)response.Result,
                     ResponseKey = response.ResponseKey,
                     ResponseMessage = response.ResponseMessage,
                 };
@@ -311,7 +311,7 @@ namespace jalridex.mdcs.scanning.service
                 return new GetMultipleScanInstancesRpcResponse
                 {
                     ScanInstances = response.ScanInstances,
-                    Result = response.Result,
+                    Result = (RpcResponse.ResultType)response.Result,
                     ResponseKey = response.ResponseKey,
                     ResponseMessage = response.ResponseMessage,
                 };
@@ -347,7 +347,7 @@ namespace jalridex.mdcs.scanning.service
 
                 return new ImportScanInstanceRpcResponse
                 {
-                    Result = response.Result,
+                    Result = (RpcResponse.ResultType)response.Result,
                     ResponseKey = response.ResponseKey,
                     ResponseMessage = response.ResponseMessage,
                 };

@@ -16,7 +16,7 @@ internal static class ScanPoolConverter
         {
             Id = Guid.CreateVersion7().ToString(),
             Name = scanPool.Name,
-            ScanPoolType = scanPool.ScanPoolType,
+            ScanPoolType = (ScanInstanceType)scanPool.ScanPoolType,
             IsDefault = scanPool.IsDefault
         };
 
@@ -29,7 +29,7 @@ internal static class ScanPoolConverter
         {
             Id = scanPool.Id,
             Name = scanPool.Name,
-            ScanPoolType = scanPool.ScanPoolType,
+            ScanPoolType = (ScanInstanceType)scanPool.ScanPoolType,
             IsDefault = scanPool.IsDefault
         };
 
@@ -42,7 +42,7 @@ internal static class ScanPoolConverter
         {
             Id = scanPool.Id,
             Name = scanPool.Name,
-            ScanPoolType = scanPool.ScanPoolType,
+            ScanPoolType = (ScanInstanceType)scanPool.ScanPoolType,
             IsDefault = scanPool.IsDefault
         };
     }
@@ -56,7 +56,7 @@ internal static class ScanPoolConverter
         {
             Id = scanPool.Id,
             Name = scanPool.Name,
-            ScanPoolType = scanPool.ScanPoolType,
+            ScanPoolType = (ScanInstanceTypeDto)scanPool.ScanPoolType,
             IsDefault = scanPool.IsDefault,
             ScanInstances = scanInstances
         };

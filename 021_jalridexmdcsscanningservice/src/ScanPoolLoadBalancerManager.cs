@@ -1,7 +1,7 @@
 using System.Text.Json;
 using MediatR;
-using jalridex.mdcs.scanning.service.V3.Handlers.ScanPools.GetMultipleScanPools;
-using jalridex.mdcs.scanning.service.V3.Handlers.ScanPools.GetSingleScanPool;
+using jalridex.mdcs.scanning;
+using jalridex.mdcs.scanning;
 using jalridex.mdss.caching;
 using jalridex.mdss.optel;
 using Microsoft.Extensions.Logging;
@@ -197,8 +197,8 @@ internal sealed class ScanPoolLoadBalancerManager : IScanPoolLoadBalancerManager
       _metricsService.Record(() =>
       {
         _metricsService.RecordScanPoolsData(
-          scanPoolLabel: scanPool.Id,
-          scanInstancesLabels: scanPool.ScanInstances.Select(t => t.Url)
+          scanPoolId: scanPool.Id,
+          scanInstanceUrls: scanPool.ScanInstances.Select(t => t.Url)
         );
       });
 
@@ -266,8 +266,8 @@ internal sealed class ScanPoolLoadBalancerManager : IScanPoolLoadBalancerManager
       _metricsService.Record(() =>
       {
         _metricsService.RecordScanPoolsData(
-          scanPoolLabel: scanPool.Id,
-          scanInstancesLabels: scanPool.ScanInstances.Select(t => t.Url)
+          scanPoolId: scanPool.Id,
+          scanInstanceUrls: scanPool.ScanInstances.Select(t => t.Url)
         );
       });
     }

@@ -1,6 +1,6 @@
 using jalridex.mdcs.common;
 using jalridex.mdss.eventbus.common;
-using jalridex.platform.logging.client;
+using jalridex.mdcs.logging.client;
 
 namespace jalridex.mdcs.scanning.service;
 

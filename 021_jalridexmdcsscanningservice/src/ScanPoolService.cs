@@ -3,7 +3,7 @@ using MediatR;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using jalridex.mdcs.common;
-using jalridex.mdss.core.infrastructure.Services;
+using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
 
 namespace jalridex.mdcs.scanning.service;
@@ -75,7 +75,7 @@ internal sealed partial class ScanPoolService : IScanPoolService
             return new AddScanPoolRpcResponse
             {
                 ScanPoolId = result.ScanPoolId,
-                Result = result.Result,
+                Result = (RpcResponse.ResultType)result.Result,
                 ResponseKey = result.ResponseKey,
                 ResponseMessage = result.ResponseMessage,
             };
@@ -116,7 +116,7 @@ internal sealed partial class ScanPoolService : IScanPoolService
             // Unlike add, no id is returned; the caller already holds it from the request.
             return new UpdateScanPoolRpcResponse
             {
-                Result = result.Result,
+                Result = (RpcResponse.ResultType)result.Result,
                 ResponseKey = result.ResponseKey,
                 ResponseMessage = result.ResponseMessage,
             };
@@ -154,7 +154,7 @@ internal sealed partial class ScanPoolService : IScanPoolService
 
             return new DeleteScanPoolRpcResponse
             {
-                Result = result.Result,
+                Result = (RpcResponse.ResultType)result.Result,
                 ResponseKey = result.ResponseKey,
                 ResponseMessage = result.ResponseMessage,
             };
@@ -194,7 +194,7 @@ internal sealed partial class ScanPoolService : IScanPoolService
             return new GetSingleScanPoolRpcResponse
             {
                 ScanPool = result.ScanPool,
-                Result = result.Result,
+                Result = (RpcResponse.ResultType)result.Result,
                 ResponseKey = result.ResponseKey,
                 ResponseMessage = result.ResponseMessage,
             };
@@ -231,7 +231,7 @@ internal sealed partial class ScanPoolService : IScanPoolService
             return new GetMultipleScanPoolsRpcResponse
             {
                 ScanPools = result.ScanPools,
-                Result = result.Result,
+                Result = (RpcResponse.ResultType)result.Result,
                 ResponseKey = result.ResponseKey,
                 ResponseMessage = result.ResponseMessage,
             };
@@ -273,7 +273,7 @@ internal sealed partial class ScanPoolService : IScanPoolService
             {
                 ImportedScanPoolId = result.ImportedScanPoolId,
                 ReplacedDefaultPoolId = result.ReplacedDefaultPoolId,
-                Result = result.Result,
+                Result = (RpcResponse.ResultType)result.Result,
                 ResponseKey = result.ResponseKey,
                 ResponseMessage = result.ResponseMessage,
             };

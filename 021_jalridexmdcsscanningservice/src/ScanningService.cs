@@ -3,11 +3,11 @@ using System.Text;
 using MediatR;
 using Microsoft.Extensions.DependencyInjection;
 using jalridex.mdcs.common;
-using jalridex.mdcs.scanning.service.Common;
-using jalridex.mdcs.scanning.service.Interfaces;
+using jalridex.mdcs.scanning;
+using jalridex.mdcs.scanning;
 using jalridex.mdss.caching;
-using jalridex.mdss.common;
-using jalridex.mdss.core.constants;
+using jalridex.mdss.database.common;
+using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus;
 using jalridex.mdss.eventbus.common;
@@ -134,7 +134,7 @@ internal sealed partial class ScanningService : IScanningService
         using var tracer = traceService.StartActiveSpan("ScanEventHandler");
         tracer.AddAttribute("Event_Type", "Get_Scan_Instance_Result_Event");
 
-        var scanningData = await GetScanningData(fileCachedProvider, mediator, message, cancellationToken);
+        var scanningData = await BuildScanningData(mediator, message, cancellationToken);
 
         // A null result means there is nothing to scan. Returning here happens before any
         // cancellation source is created, so nothing needs cleanup.

@@ -1,3 +1,4 @@
+using jalridex.mdss.remediations;
 using System.Text.Json;
 using jalridex.mdcs.common;
 using jalridex.mdss.caching;
@@ -41,7 +42,7 @@ internal sealed class StorageCachedProvider : IReadCachedProvider<NewStorage>
             .PublishStorageDbQueryRpcEvent(new()
             {
                 DbQueryType = DbQueryType.GetById,
-                Content = JsonParser<GetStorageByIdRequest>.SerializeToElement(new GetStorageByIdRequest(id)),
+                Content = JsonParser<GetStorageByIdRequest>.SerializeToElement(new GetStorageByIdRequest { StorageId = id }),
                 TenantId = _eventBusTenantProvider.TenantId
             }, cancellationToken);
 

@@ -1,3 +1,4 @@
+using jalridex.mdss.remediations;
 using jalridex.mdss.eventbus.common;
 using System;
 using System.Collections.Generic;

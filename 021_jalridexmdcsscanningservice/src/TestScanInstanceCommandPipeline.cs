@@ -28,7 +28,7 @@ public sealed class TestScanInstanceCommandPipeline(IMediator mediator) : IPipel
         var command = request.TestScanInstanceEvent;
         // The constant serves as both the file name and the uploaded bytes; the stream is disposed
         // when Handle returns, after both mediator calls have finished reading it.
-        await using Stream stream = FileNameAndContent.ToStream();
+        await using Stream stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(FileNameAndContent));
 
         try
         {

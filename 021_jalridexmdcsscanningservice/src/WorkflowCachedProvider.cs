@@ -34,6 +34,9 @@ internal sealed class WorkflowCachedProvider : IReadCachedProvider<WorkflowDto>
             return new WorkflowDto
             {
                 Id = workflowCache.Id,
+                Name = workflowCache.Name,
+                Filters = workflowCache.Filters,
+                Remediations = workflowCache.Remediations,
                 Rules = [.. workflowCache.Rules],
                 UserAgent = workflowCache.UserAgent,
                 IsIdentityScanningEnabled = workflowCache.IsIdentityScanningEnabled,
@@ -62,6 +65,9 @@ internal sealed class WorkflowCachedProvider : IReadCachedProvider<WorkflowDto>
         workflowCache = new WorkflowDto
         {
             Id = singleWorkflowResponse.Workflow.Id,
+            Name = singleWorkflowResponse.Workflow.Name,
+            Filters = singleWorkflowResponse.Workflow.Filters,
+            Remediations = singleWorkflowResponse.Workflow.Remediations,
             Rules = [.. singleWorkflowResponse.Workflow.Rules],
             UserAgent = singleWorkflowResponse.Workflow.UserAgent,
             IsIdentityScanningEnabled = singleWorkflowResponse.Workflow.IsIdentityScanningEnabled,

@@ -42,7 +42,7 @@ internal sealed class AmazonS3HttpsHandler : IAmazonS3SecurityChecklistItemHandl
             }
             // URLs are built lazily, one per object, as the loop below enumerates them.
             var s3ObjectPaths = listObjectsResponse.S3Objects.Select(s3Object =>
-                _amazonS3SecurityChecklistItemHandlerService.GetPreSignedUrl(storage, s3Object, secure: true, accelerated: false));
+                _amazonS3SecurityChecklistItemHandlerService.GetPreSignedUrl(storage, s3Object, shouldBeValid: true, useTls: false));
             foreach (var s3ObjectPath in s3ObjectPaths)
             {
                 // Requests are sent one at a time. The first success returns immediately, so later

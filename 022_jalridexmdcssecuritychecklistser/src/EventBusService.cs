@@ -23,7 +23,13 @@ namespace jalridex.mdcs.security.checklist.service
         /// consumers.
         /// </summary>
         private const string RabbitSecurityChecklistPrefetchCount = "RABBITMQ_SECURITYCHECKLIST_PREFETCH_COUNT";
-        public EventBusService(IEventBusFactory eventBusFactory) : base(eventBusFactory, RabbitSecurityChecklistPrefetchCount) { }
+        public EventBusService(IEventBusFactory eventBusFactory) : base(CreateBus(eventBusFactory, RabbitSecurityChecklistPrefetchCount)) { }
+
+        private static IEventBusFactory CreateBus(IEventBusFactory eventBusFactory, string prefetchCountSetting)
+        {
+            eventBusFactory.CreateEventBus(new EventBusConfig(prefetchCountSetting)).GetAwaiter().GetResult();
+            return eventBusFactory;
+        }
 
         public async Task SubscribeToStorageAdded(Func<StorageAddedEvent, CancellationToken, Task<RpcResponse>> callbackFunction, CancellationToken cancellationToken = default)
         {

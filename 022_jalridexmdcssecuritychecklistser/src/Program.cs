@@ -55,7 +55,7 @@ namespace jalridex.mdcs.security.checklist.service
             };
         }
 
-        private static void ConfigureSecurityChecklistServices(IServiceCollection services)
+        internal static void ConfigureSecurityChecklistServices(IServiceCollection services)
         {
             services.AddTransient<ISecurityChecklistService, SecurityChecklistService>();
             services.AddTransient<IStorageSecurityChecklistValidatorFactory, StorageSecurityChecklistValidatorFactory>();
@@ -65,20 +65,20 @@ namespace jalridex.mdcs.security.checklist.service
             services.AddSingleton<IHttpClientHandlerFactory, HttpClientHandlerFactory>();
         }
 
-        private static void ConfigureEventBus(IServiceCollection services)
+        internal static void ConfigureEventBus(IServiceCollection services)
         {
             services.AddSingleton<IEventBusFactory, EventBusFactory>();
             services.AddSingleton<IEventBusService, EventBusService>();
         }
 
-        private static void ConfigureProviders(IServiceCollection services)
+        internal static void ConfigureProviders(IServiceCollection services)
         {
             services.AddTransient<IDatabase, MongoDatabase>();
             services.AddTransient<ISecurityChecklistProvider, SecurityChecklistProvider>();
             services.AddTransient<IStorageProvider, StorageProvider>();
         }
 
-        private static void ConfigureAmazonS3Services(IServiceCollection services)
+        internal static void ConfigureAmazonS3Services(IServiceCollection services)
         {
             services.AddTransient<IAmazonClientFactory, AmazonClientFactory>();
             services.AddTransient<IAmazonS3SecurityChecklistItemHandlerFactory, AmazonS3SecurityChecklistItemHandlerFactory>();

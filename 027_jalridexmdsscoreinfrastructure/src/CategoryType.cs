@@ -18,5 +18,6 @@ public enum CategoryType
     Remediations = 11,
     Workflows = 12,
     Abac = 13,
-    Reports = 14
+    Reports = 14,
+    ScanInventory = 15
 }

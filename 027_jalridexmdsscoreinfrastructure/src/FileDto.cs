@@ -50,6 +50,7 @@ public class FileDto : FileBaseDto
     public DateTime? LastUpdated { get; set; }
     public CoreScanResultFileDto? CoreScanResultDto { get; set; }
     public CoreScanResultDto? ScanResult { get; set; }
+    public List<CoreEngine> CoreEngines { get; set; } = [];
 }
 
 [Serializable]
@@ -64,11 +65,20 @@ public sealed class Progress
 {
     public short Upload { get; set; }
     public short Scan { get; set; }
+    public short ArchiveExtraction { get; set; }
 }
 
 [Serializable]
 public sealed class FileProcessingDetails
 {
+    public static FileProcessingDetails Default { get; } = new()
+    {
+        StreamingStartedTime = jalridex.mdcs.common.DateTimeHelper.MinValueUtc,
+        StreamingCompletedTime = jalridex.mdcs.common.DateTimeHelper.MinValueUtc,
+        ScanCompletedTime = jalridex.mdcs.common.DateTimeHelper.MinValueUtc,
+        ProcessingFailedTime = jalridex.mdcs.common.DateTimeHelper.MinValueUtc
+    };
+
     public DateTime StreamingStartedTime { get; set; }
     public DateTime StreamingCompletedTime { get; set; }
     public long StreamingTimeSpanMs { get; set; }

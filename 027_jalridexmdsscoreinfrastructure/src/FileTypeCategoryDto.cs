@@ -30,5 +30,9 @@ public enum FileTypeCategoryDto
     OPENSSL_ENC = OpenSslEncrypted,
     P = Pdf,
     T = Text,
-    Z = MailMessage
+    Z = MailMessage,
+
+    // The scanning service's names for the same letter codes.
+    Encrypted_Document = EncryptedDocument, Encrypted_Archive = Executable, Graphic = Graphical, Intermediate = DiskImage,
+    Multimedia = AudioVideo, Openssl_Encrypted = OpenSslEncrypted, Presentation = Pdf, Compressed = MailMessage
 }

@@ -376,4 +376,6 @@ public enum LogType
     DiscoveredFileRemediationAcknowledge = DiscoveredFileKept,
     FileRemediationsTagsApplied = FileTagged,
     ScanFileVersionsPerformed = FileVersionsScanned,
+    Scaninstance_Add = ScanInstanceAdd, Scaninstance_Update = ScanInstanceUpdate, Scaninstance_Delete = ScanInstanceDelete, Scaninstance_Import = ScanInstanceImport,
+    Scanpool_Add = ScanPoolAdd, Scanpool_Update = ScanPoolUpdate, Scanpool_Delete = ScanPoolDelete, Scanpool_Import = ScanPoolImport,
 }

@@ -11,6 +11,7 @@ public enum MissingPrerequisite
     ScanInstance,
     Workflow,
     Account,
+    PasswordArchiveNeeded,
     Files = File,
     Scans = Scan,
     Storages = Storage,

@@ -8,4 +8,5 @@ public enum ObjectAction
     Discover, Scan, Remediation,
     None = Discover,
     Remediate = Remediation,
+    Scanned = Scan,
 }

@@ -25,4 +25,5 @@ public enum ProcessingState
     ProcessingAvailable = Available,
     ProcessingAvailableWithRemediationFailures = FailedRemediation,
     ProcessingCancelled = Canceled,
+    Cancelled = Canceled,
 }

@@ -6,5 +6,6 @@ namespace jalridex.mdss.core.infrastructure;
 public enum RealTimeHandlingType
 {
     Polling, 
-    EventBased
+    EventBased,
+    Notification = EventBased
 }

@@ -6,5 +6,8 @@ namespace jalridex.mdss.core.infrastructure;
 public enum ScanInstanceTypeDto
 {
     MdCore,
-    MdCloud
+    MdCloud,
+
+    // Spellings of the cloud engine that the scanning service uses.
+    MDCloud = MdCloud, MetaDefenderScanCloud = MdCloud
 }

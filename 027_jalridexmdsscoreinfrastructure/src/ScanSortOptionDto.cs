@@ -10,4 +10,5 @@ public enum ScanSortOptionDto
     WorkflowId,
     ScanStartTime = StartTime,
     LastScanStart = StartTime,
+    StartedAt = StartTime,
 }

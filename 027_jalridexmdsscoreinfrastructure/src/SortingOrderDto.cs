@@ -5,5 +5,6 @@ namespace jalridex.mdss.core.infrastructure;
 /// </summary>
 public enum SortingOrderDto
 {
-    Ascending, Descending
+    Ascending, Descending,
+    Asc = Ascending, Desc = Descending
 }

@@ -13,8 +13,9 @@ namespace jalridex.mdss.database.common;
 /// and indexes; tables that exist are left as they are, so every context sharing the database can
 /// run it at start. files is partitioned by month of ScanCompletedTime (one partition for all earlier
 /// dates, then the current and 35 following months, named as DatabasePartitioningJob names them), logs
-/// (017's audit log) the same way by month of Timestamp, and object_identity by hash of Id into object_identity_hash_0 … _9. When a context's tables are all
-/// new, its migrations are recorded as applied, since the tables already have their final shape.
+/// (017's audit log) the same way by month of Timestamp, and object_identity by hash of Id into
+/// object_identity_hash_0 … _9. When a context's tables are all new, its migrations are recorded as
+/// applied, since the tables already have their final shape.
 /// </summary>
 public static class DatabaseSchema
 {

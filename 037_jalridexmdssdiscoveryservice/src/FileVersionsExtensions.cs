@@ -1,4 +1,5 @@
 using jalridex.mdcs.common;
+using jalridex.mdcs.scanning;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.database.common;
 

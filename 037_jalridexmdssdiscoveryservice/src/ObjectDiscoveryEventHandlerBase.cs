@@ -61,6 +61,16 @@ public abstract partial class ObjectDiscoveryEventHandlerBase<TLogger>
     }
 
     protected IEventBusService EventBus { get; }
+
+    /// <summary>
+    /// True when an applied remediation moved or deleted the object, so it is no longer where it was discovered.
+    /// </summary>
+    protected static bool HasAnyMoveOrDeleteRemediationApplied(FileDto file) =>
+        file.ObjectRemediationActions.Any(a => a.ObjectActionState == ObjectActionState.Applied &&
+            a.ObjectActionType is ObjectActionType.AllowedMoved or ObjectActionType.BlockedMoved or ObjectActionType.BlockedDelete
+                or ObjectActionType.AllowedSanitizedMoved or ObjectActionType.AllowedSanitizedDeleted or ObjectActionType.AllowedDeleted
+                or ObjectActionType.BlockedSanitizedMoved or ObjectActionType.BlockedSanitizedDeleted
+                or ObjectActionType.DiscoveredMoved or ObjectActionType.DiscoveredDelete or ObjectActionType.SoftDelete or ObjectActionType.PackageDelete);
     protected ILogger<TLogger> Logger { get; }
 
     /// <summary>

@@ -4,6 +4,7 @@ using jalridex.mdss.database.common;
 using jalridex.mdss.eventbus.common;
 using jalridex.mdss.optel;
 using jalridex.mdcs.common;
+using jalridex.mdcs.scanning;
 using jalridex.mdcs.logging.client;
 using Serilog;
 
@@ -294,7 +295,7 @@ namespace jalridex.mdss.discovery.service
 
                 // A single write-through call updates cache and database together, unlike the
                 // invalidate, write and flush sequence used by the reset methods.
-                await _fileCachedProvider.WriteThroughCache(objectFile.Id, objectFile, cancellationToken);
+                await _fileCachedProvider.WriteToCache(objectFile.Id, objectFile, cancellationToken);
             }
             finally
             {

@@ -194,7 +194,7 @@ internal sealed class ObjectIdentityService : IObjectIdentityService
         // every rediscovery is logged and reported as needing processing, as long as the action
         // row is stored.
         if (scan.ScanType == ScanType.RealTime &&
-            scan.ScanConfigDto.RealTimeScanConfig.HandlingType == RealTimeHandlingTypeDto.Notification)
+            scan.ScanConfigDto.RealTimeScanConfig.HandlingType == jalridex.mdss.core.infrastructure.RealTimeHandlingType.Notification)
         {
             return await _objectIdentityActionRepository.Add(action, cancellationToken);
         }

@@ -21,6 +21,14 @@ public partial class OnDemandFilteredDiscoveryHandler : ObjectDiscoveryEventHand
     private ILogger<OnDemandFilteredDiscoveryHandler> _logger;
     private readonly IServiceScopeFactory _serviceScopeFactory;
 
+    public OnDemandFilteredDiscoveryHandler(IServiceScopeFactory serviceScopeFactory, IReadCachedProvider<ScanDto> scanReadProvider,
+        IEventBusService eventBus, ILogger<OnDemandFilteredDiscoveryHandler> logger) : base(eventBus, logger)
+    {
+        _serviceScopeFactory = serviceScopeFactory;
+        _scanReadProvider = scanReadProvider;
+        _logger = logger;
+    }
+
     /// <summary>
     /// Handle an on demand filtered discovery event
     /// </summary>
@@ -82,7 +90,7 @@ public partial class OnDemandFilteredDiscoveryHandler : ObjectDiscoveryEventHand
         }
         catch (Exception ex)
         {
-            await SetDiscoveryAndScanState(eventMessage.ScanId, eventMessage.TenantId, state: DiscoveryState.Failed, scanState: ScanningState.Failed, cancellationToken);
+            await SetDiscoveryAndScanState(eventMessage.ScanId, eventMessage.TenantId, discoveryState: DiscoveryState.Failed, scanningState: ScanningState.Failed, cancellationToken);
             LogFilteredDiscoveryError(ex);
         }
     }

@@ -12,7 +12,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace jalridex.mdss.discovery.service;
 
 [ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Logging files")]
-public partial class OnDemandObjectDiscoveryHandler(IServiceScopeFactory serviceScopeFactory, ILogger<OnDemandObjectDiscoveryHandler> logger) : ObjectDiscoveryEventHandlerBase<OnDemandObjectDiscoveryHandler>, IEventHandler<OnDemandDiscoveryEvent>
+public partial class OnDemandObjectDiscoveryHandler(IServiceScopeFactory serviceScopeFactory, IEventBusService eventBus, ILogger<OnDemandObjectDiscoveryHandler> logger) : ObjectDiscoveryEventHandlerBase<OnDemandObjectDiscoveryHandler>(eventBus, logger), IEventHandler<OnDemandDiscoveryEvent>
 {
     /// <summary>
     /// Handles a user-requested rescan of specific files: each file is reset and republished for

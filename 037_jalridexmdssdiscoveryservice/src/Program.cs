@@ -84,6 +84,12 @@ internal static class Program
                 .ConfigureSerilog(Assembly.GetExecutingAssembly().GetServiceName())
                 .Build();
 
+            using (var scope = _host.Services.CreateScope())
+            {
+                await scope.ServiceProvider.GetRequiredService<CommonDbContext>().Database.EnsureSchemaAsync(Cts.Token);
+                await scope.ServiceProvider.GetRequiredService<FilesDbContext>().Database.EnsureSchemaAsync(Cts.Token);
+            }
+
             // Both handlers are async void lambdas, so an exception thrown inside Shutdown
             // surfaces unobserved and is not caught by the catch block below.
             Console.CancelKeyPress += async (_, e) => { await Shutdown(); };

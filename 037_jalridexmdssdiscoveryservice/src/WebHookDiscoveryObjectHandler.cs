@@ -11,7 +11,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace jalridex.mdss.discovery.service;
 
 [ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Logging files")]
-public partial class WebHookDiscoveryObjectHandler(IServiceScopeFactory serviceScopeFactory, ILogger<WebHookDiscoveryObjectHandler> logger) : ObjectDiscoveryEventHandlerBase<WebHookDiscoveryObjectHandler>, IEventHandler<WebHookDiscoveryObjectEvent>
+public partial class WebHookDiscoveryObjectHandler(IServiceScopeFactory serviceScopeFactory, IEventBusService eventBus, ILogger<WebHookDiscoveryObjectHandler> logger) : ObjectDiscoveryEventHandlerBase<WebHookDiscoveryObjectHandler>(eventBus, logger), IEventHandler<WebHookDiscoveryObjectEvent>
 {
     private readonly IServiceScopeFactory _serviceScopeFactory = serviceScopeFactory;
     

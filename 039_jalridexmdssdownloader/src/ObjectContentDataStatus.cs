@@ -6,6 +6,7 @@ namespace jalridex.mdss.downloader
     public enum ObjectContentDataStatus
     {
         Error = 0,
-        Valid = 1
+        Valid = 1,
+        Failed = Error, Invalid = Error, Success = Valid, READY = Valid
     }
 }

@@ -7,7 +7,8 @@ namespace jalridex.mdss.eventbus;
 public enum ReconfigureTargetService
 {
     All = 0,
-    ScanningService = 1
+    ScanningService = 1,
+    Scanning = ScanningService
 }
 
 [ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Events")]

@@ -14,11 +14,12 @@ internal sealed class Role : IMultiTenant
 }
 
 [ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Entities")]
-internal sealed class Permission
+internal sealed class Permission : IMultiTenant
 {
     public Guid Id { get; set; }
     public required string Action { get; set; }
     public required string Resource { get; set; }
+    public string? TenantId { get; init; }
     public ICollection<Role> Roles { get; set; } = new List<Role>();
     public ICollection<UserPermission> UserPermissions { get; set; } = new List<UserPermission>();
 }

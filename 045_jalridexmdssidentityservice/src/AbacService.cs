@@ -483,7 +483,7 @@ namespace jalridex.mdss.identity.service
 
         private static AbacQueryRpcResponse MapQueryResponse(GetRolesQueryResponse response) => new()
         {
-            Result = response.Result,
+            Result = (RpcResponse.ResultType)response.Result,
             ResponseKey = response.ResponseKey,
             ResponseMessage = response.ResponseMessage,
             Roles = response.Roles
@@ -491,7 +491,7 @@ namespace jalridex.mdss.identity.service
 
         private static AbacQueryRpcResponse MapQueryResponse(GetPermissionsQueryResponse response) => new()
         {
-            Result = response.Result,
+            Result = (RpcResponse.ResultType)response.Result,
             ResponseKey = response.ResponseKey,
             ResponseMessage = response.ResponseMessage,
             Permissions = response.Permissions
@@ -503,7 +503,7 @@ namespace jalridex.mdss.identity.service
         /// </summary>
         private static AbacQueryRpcResponse MapQueryResponse(GetUserPermissionsQueryResponse response) => new()
         {
-            Result = response.Result,
+            Result = (RpcResponse.ResultType)response.Result,
             ResponseKey = response.ResponseKey,
             ResponseMessage = response.ResponseMessage,
             UserRoles = response.Roles?.ToList(),
@@ -512,7 +512,7 @@ namespace jalridex.mdss.identity.service
 
         private static AbacQueryRpcResponse MapQueryResponse(GetRoleByIdQueryResponse response) => new()
         {
-            Result = response.Result,
+            Result = (RpcResponse.ResultType)response.Result,
             ResponseKey = response.ResponseKey,
             ResponseMessage = response.ResponseMessage,
             Role = response.Role
@@ -520,7 +520,7 @@ namespace jalridex.mdss.identity.service
 
         private static AbacQueryRpcResponse MapQueryResponse(GetPermissionByIdQueryResponse response) => new()
         {
-            Result = response.Result,
+            Result = (RpcResponse.ResultType)response.Result,
             ResponseKey = response.ResponseKey,
             ResponseMessage = response.ResponseMessage,
             Permission = response.Permission
@@ -532,7 +532,7 @@ namespace jalridex.mdss.identity.service
         /// </summary>
         private static AbacCommandRpcResponse MapCommandResponse(HandlerResponse response) => new()
         {
-            Result = response.Result,
+            Result = (RpcResponse.ResultType)response.Result,
             ResponseKey = response.ResponseKey,
             ResponseMessage = response.ResponseMessage
         };
@@ -543,7 +543,7 @@ namespace jalridex.mdss.identity.service
         /// </summary>
         private static AbacCommandRpcResponse MapCommandResponse(CreateRoleCommandResponse response) => new()
         {
-            Result = response.Result,
+            Result = (RpcResponse.ResultType)response.Result,
             ResponseKey = response.ResponseKey,
             ResponseMessage = response.ResponseMessage,
             Role = response.Role
@@ -551,14 +551,14 @@ namespace jalridex.mdss.identity.service
 
         private static AbacCommandRpcResponse MapCommandResponse(DeleteRoleCommandResponse response) => new()
         {
-            Result = response.Result,
+            Result = (RpcResponse.ResultType)response.Result,
             ResponseKey = response.ResponseKey,
             ResponseMessage = response.ResponseMessage
         };
 
         private static AbacCommandRpcResponse MapCommandResponse(AddPermissionsCommandResponse response) => new()
         {
-            Result = response.Result,
+            Result = (RpcResponse.ResultType)response.Result,
             ResponseKey = response.ResponseKey,
             ResponseMessage = response.ResponseMessage
         };
@@ -568,7 +568,7 @@ namespace jalridex.mdss.identity.service
         /// </summary>
         private static AbacCommandRpcResponse MapCommandResponse(CreatePermissionCommandResponse response) => new()
         {
-            Result = response.Result,
+            Result = (RpcResponse.ResultType)response.Result,
             ResponseKey = response.ResponseKey,
             ResponseMessage = response.ResponseMessage,
             Permission = response.Permission

@@ -148,8 +148,8 @@ namespace jalridex.mdss.identity.service
         private (bool Success, AddUserResponse? ErrorResponse, UserRole? Role, string? TenantId) GetNewUserDefaultRoleAndTenant(AddUserPipelineRequest request, GetUserQueryResponse getIsAnyUserInDbResponse)
         {
             UserRole defaultUserRole = getIsAnyUserInDbResponse.IsAnyUserInDb == false
-                ? UserRole.SystemAdministrator
-                : UserRole.Inactive;
+                ? UserRole.Administrator
+                : UserRole.None;
 
             string? tenantId = request.RegisterUserParameters.TenantId;
             if (getIsAnyUserInDbResponse.IsAnyUserInDb == false &&

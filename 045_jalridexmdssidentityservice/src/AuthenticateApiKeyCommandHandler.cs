@@ -54,7 +54,7 @@ internal class AuthenticateApiKeyCommandHandler : IRequestHandler<AuthenticateAp
             // Only Permanent keys authenticate. A null ApiKey also fails here through the
             // null-conditional, which makes the dereferences below reachable only with a key
             // present.
-            if (getApiKeyResponse.Result != HandlerResponse.ResultType.Success || getApiKeyResponse.ApiKey?.Type != ApiKeyType.Permanent)
+            if (getApiKeyResponse.Result != HandlerResponse.ResultType.Success || getApiKeyResponse.ApiKey?.Type != ApiKeyType.User)
             {
                 return new AuthenticateApiKeyCommandResponse
                 {

@@ -146,7 +146,7 @@ namespace jalridex.mdss.identity.service
 
             // The password is checked before the inactive state, so only someone who knows the
             // password learns that the account is not activated.
-            if (userQueryResponse.User!.Role == UserRole.Inactive)
+            if (userQueryResponse.User!.Role == UserRole.None)
             {
                 return new AuthenticateUserPipelineResponse
                 {

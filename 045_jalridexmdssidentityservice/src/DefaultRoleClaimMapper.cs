@@ -29,7 +29,7 @@ internal sealed class DefaultRoleClaimMapper : IDefaultRoleClaimMapper
         Func<string, string, bool> predicate = string.Equals;
         var prefix = string.Empty;
         // LDAP roles are of the form "CN=adminGroup,OU=group,DC=localdomain" and need to be compared with a "contains" approach
-        if (ssoProvider is SingleSignOnProvider.Adfs or SingleSignOnProvider.ShibbolethAd)
+        if (ssoProvider is SingleSignOnProvider.Adfs or SingleSignOnProvider.PingFederate)
         {
             // The trailing comma prevents a prefix match: "CN=Admin" matches "CN=Admin,OU=g" but
             // not "CN=Admins,OU=g".
@@ -44,11 +44,11 @@ internal sealed class DefaultRoleClaimMapper : IDefaultRoleClaimMapper
         idpRoleClaims.ForEach(rc => claims.Remove(rc));
         if (mdssAdminRole is not null)
         {
-            claims.Add(new Claim(ClaimTypes.Role, UserRole.SuperAdmin.ToString(), "mdss_role", mdssAdminRole.Issuer));
+            claims.Add(new Claim(ClaimTypes.Role, UserRole.SsoAdministrator.ToString(), "mdss_role", mdssAdminRole.Issuer));
         }
         if (mdssReadonlyRole is not null)
         {
-            claims.Add(new Claim(ClaimTypes.Role, UserRole.SuperUser.ToString(), "mdss_role", mdssReadonlyRole.Issuer));
+            claims.Add(new Claim(ClaimTypes.Role, UserRole.SsoReadOnlyAdministrator.ToString(), "mdss_role", mdssReadonlyRole.Issuer));
         }
 
         return claims;

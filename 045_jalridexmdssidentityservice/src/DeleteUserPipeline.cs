@@ -144,8 +144,8 @@ internal sealed class DeleteUserPipeline : IDeleteUserPipeline
             userFullName: removedUser.FullName,
             userEmail: removedUser.Email,
             userName: removedUser.UserName,
-            isNewUser: true,
-            isSsoUser: false,
+            isUserRequestProcessed: true,
+            isUserAccountActivated: false,
             request.CurrentUserId,
             cancellationToken);
     }
@@ -156,7 +156,7 @@ internal sealed class DeleteUserPipeline : IDeleteUserPipeline
             UserLogAction.Remove,
             commandResponse,
             new UserInfo { UserId = removedUser.Id, UserName = removedUser.UserName },
-            updatedByUser: getCurrentUserResponse.User,
+            currentUser: getCurrentUserResponse.User,
             null,
             null,
             cancellationToken);

@@ -54,7 +54,7 @@ internal sealed class DynamicOidcPreWarmService : IDynamicOidcPreWarmService
         {
             // Only enabled OpenID setups with a non-blank TenantId get a scheme; others are passed
             // over silently.
-            if (!ssoConfig.IsEnabled || ssoConfig.SsoType != SingleSignOnType.OpenId || string.IsNullOrWhiteSpace(ssoConfig.TenantId)) continue;
+            if (!ssoConfig.IsEnabled || ssoConfig.SsoType != SingleSignOnType.OpenIdConnect || string.IsNullOrWhiteSpace(ssoConfig.TenantId)) continue;
             // Scheme names follow "oidc:{TenantId}:{SsoProvider}"; the on-premises form leaves the
             // middle part empty.
             var schemePreWarm = $"oidc:{ssoConfig.TenantId}:{ssoConfig.SsoProvider}";
@@ -71,7 +71,7 @@ internal sealed class DynamicOidcPreWarmService : IDynamicOidcPreWarmService
 
         // Only the first enabled OpenID setup is warmed; any later ones are left for first login.
         var oidcOnlySso = ssoConfigurations.FirstOrDefault(ssoConfig =>
-            ssoConfig.IsEnabled && ssoConfig.SsoType == SingleSignOnType.OpenId);
+            ssoConfig.IsEnabled && ssoConfig.SsoType == SingleSignOnType.OpenIdConnect);
 
         if (oidcOnlySso != null)
         {

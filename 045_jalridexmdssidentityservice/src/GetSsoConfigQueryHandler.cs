@@ -45,7 +45,7 @@ internal class GetSsoConfigQueryHandler: IRequestHandler<GetSsoConfigQueryReques
                 // The request uses the core enums, and the repository takes the database enums.
                 // The cast keeps the numeric value, so the two enum definitions must stay aligned
                 // value for value, and null passes through unchanged.
-                ssoConfig = await _ssoConfigRepository.GetByFilter((jalridex.mdss.database.common.SingleSignOnProvider?)request.Provider, (jalridex.mdss.database.common.SingleSignOnType?)request.SsoType, cancellationToken);
+                ssoConfig = await _ssoConfigRepository.GetByFilter((jalridex.mdss.core.infrastructure.SingleSignOnProvider?)request.Provider, (jalridex.mdss.core.infrastructure.SingleSignOnType?)request.SsoType, cancellationToken);
                 break;
             default:
                 // Any QueryToCall value outside the two handled cases is rejected instead of

@@ -86,12 +86,12 @@ internal sealed class GetUserQueryHandler
         User? user = await _userRepository.GetById(userId, cancellationToken);
 
         // A missing user also lands here, because null never equals Admin.
-        if (user?.Role != UserRole.Admin)
+        if (user?.Role != UserRole.Administrator)
         {
             return false;
         }
 
-        IEnumerable<User> adminUsers = await _userRepository.GetAllWithRole(UserRole.Admin, cancellationToken);
+        IEnumerable<User> adminUsers = await _userRepository.GetAllWithRole(UserRole.Administrator, cancellationToken);
 
         // The count includes this user, so exactly one admin means the user is the only one. Zero
         // can only happen if the admin was removed between the two reads.

@@ -26,7 +26,7 @@ internal sealed class GetUsersPipeline : IGetUsersPipeline
 
         // This default list is used only by TenantActiveUsers when the deployment is not Cloud;
         // every other case replaces it.
-        var roles = new List<UserRole> { UserRole.SSOAdministrator, UserRole.User, UserRole.NetworkThreatAnalyst, UserRole.Administrator, UserRole.ReadOnly };
+        var roles = new List<UserRole> { UserRole.SsoAdministrator, UserRole.SsoReadOnlyAdministrator, UserRole.TenantAdministrator, UserRole.Administrator, UserRole.ReadOnlyAdministrator };
         switch (request.Type)
         {
             case UsersQueryType.TenantActiveUsers:
@@ -38,7 +38,7 @@ internal sealed class GetUsersPipeline : IGetUsersPipeline
                     {
                         // Cloud tenants list only User, ReadOnly and Administrator;
                         // SSOAdministrator and NetworkThreatAnalyst are left out.
-                        roles = new List<UserRole>() { UserRole.User, UserRole.ReadOnly, UserRole.Administrator };
+                        roles = new List<UserRole>() { UserRole.SsoReadOnlyAdministrator, UserRole.ReadOnlyAdministrator, UserRole.Administrator };
                     }
 
                     return await _mediator.Send(new GetUsersQueryRequest
@@ -52,7 +52,7 @@ internal sealed class GetUsersPipeline : IGetUsersPipeline
                     }, cancellationToken);
                 }
             case UsersQueryType.NewUsers:
-                roles = new List<UserRole>() { UserRole.New };
+                roles = new List<UserRole>() { UserRole.None };
                 return await _mediator.Send(new GetUsersQueryRequest
                 {
                     StartIndex = request.StartIndex,
@@ -64,7 +64,7 @@ internal sealed class GetUsersPipeline : IGetUsersPipeline
                 }, cancellationToken);
 
             case UsersQueryType.AllActiveUsers:
-                roles = new List<UserRole>() { UserRole.SSOAdministrator, UserRole.NetworkThreatAnalyst, UserRole.User, UserRole.ReadOnly, UserRole.Administrator };
+                roles = new List<UserRole>() { UserRole.SsoAdministrator, UserRole.TenantAdministrator, UserRole.SsoReadOnlyAdministrator, UserRole.ReadOnlyAdministrator, UserRole.Administrator };
                 return await _mediator.Send(new GetUsersQueryRequest
                 {
                     StartIndex = request.StartIndex,

@@ -153,7 +153,7 @@ namespace jalridex.mdss.identity.service
                     // found, so the caller can tell an empty user store apart from a missing user.
                     return new GetUserQueryRpcResponse()
                     {
-                        Result = response.Result,
+                        Result = (RpcResponse.ResultType)response.Result,
                         ResponseKey = response.ResponseKey,
                         ResponseMessage = response.ResponseMessage,
                         User = response.User.ToDtoNullable(rolesList),
@@ -225,7 +225,7 @@ namespace jalridex.mdss.identity.service
 						// mapping below.
 						return new GetUsersRpcResponse()
 						{
-							Result = response.Result,
+							Result = (RpcResponse.ResultType)response.Result,
 							ResponseKey = response.ResponseKey,
 							ResponseMessage = response.ResponseMessage,
 							UserEntries = response.UserEntries.ToFullDtos(),
@@ -235,7 +235,7 @@ namespace jalridex.mdss.identity.service
 
 					return new GetUsersRpcResponse()
                     {
-                        Result = response.Result,
+                        Result = (RpcResponse.ResultType)response.Result,
                         ResponseKey = response.ResponseKey,
                         ResponseMessage = response.ResponseMessage,
                         UserEntries = response.UserEntries.ToDtos(),
@@ -291,7 +291,7 @@ namespace jalridex.mdss.identity.service
 
                     return new RegisterUserRpcResponse()
                     {
-                        Result = response.Result,
+                        Result = (RpcResponse.ResultType)response.Result,
                         ResponseKey = response.ResponseKey,
                         ResponseMessage = response.ResponseMessage,
                         RegisteredUser = response.User,
@@ -348,7 +348,7 @@ namespace jalridex.mdss.identity.service
 
                     return new CreateUserRpcResponse()
                     {
-                        Result = response.Result,
+                        Result = (RpcResponse.ResultType)response.Result,
                         ResponseKey = response.ResponseKey,
                         ResponseMessage = response.ResponseMessage,
                         CreatedUser = response.User,
@@ -404,7 +404,7 @@ namespace jalridex.mdss.identity.service
 
                     return new DeleteUserRpcResponse()
                     {
-                        Result = response.Result,
+                        Result = (RpcResponse.ResultType)response.Result,
                         ResponseKey = response.ResponseKey,
                         ResponseMessage = response.ResponseMessage,
                         RemovedUser = response.RemovedUser.ToDtoNullable(),
@@ -461,7 +461,7 @@ namespace jalridex.mdss.identity.service
 
                     return new UpdateUserRpcResponse()
                     {
-                        Result = response.Result,
+                        Result = (RpcResponse.ResultType)response.Result,
                         ResponseKey = response.ResponseKey,
                         ResponseMessage = response.ResponseMessage,
                         UpdatedUser = response.UpdatedUser,
@@ -512,7 +512,7 @@ namespace jalridex.mdss.identity.service
                     var getUserResponse = await mediator.Send(new GetUserQueryRequest() { Input = message.UserId, QueryToCall = QueryToCall.GetById }, cancellationToken);
                     // NotFound is returned only when the lookup succeeded and found no user. If
                     // the lookup itself failed, the handler still goes on to query the tours.
-                    if (getUserResponse.Result == jalridex.mdss.singlesignon.Response.ResultType.Success && getUserResponse.User == null)
+                    if (getUserResponse.Result == HandlerResponse.ResultType.Success && getUserResponse.User == null)
                     {
                         return new GetUserToursRpcResponse()
                         {
@@ -585,7 +585,7 @@ namespace jalridex.mdss.identity.service
                     // lookup falls through to the command, and the null-user check after the
                     // command catches it.
                     if (getUserResponse != null
-                        && getUserResponse.Result == jalridex.mdss.singlesignon.Response.ResultType.Success
+                        && getUserResponse.Result == HandlerResponse.ResultType.Success
                         && getUserResponse.User == null)
                     {
                         return new FinalizeUserTourRpcResponse()
@@ -603,7 +603,7 @@ namespace jalridex.mdss.identity.service
                     // The user is needed for the log entry below. So even after a successful
                     // finalize, a missing user is reported as Error, carrying the command's
                     // response key and message.
-                    if (response.Result != jalridex.mdss.singlesignon.Response.ResultType.Success || getUserResponse!.User == null)
+                    if (response.Result != HandlerResponse.ResultType.Success || getUserResponse!.User == null)
                     {
                         return new FinalizeUserTourRpcResponse
                         {
@@ -692,7 +692,7 @@ namespace jalridex.mdss.identity.service
 
                     return new AddApiKeyRpcResponse()
                     {
-                        Result = response.Result,
+                        Result = (RpcResponse.ResultType)response.Result,
                         ResponseKey = response.ResponseKey,
                         ResponseMessage = response.ResponseMessage,
                         AddedApiKey = response.AddedApiKey,
@@ -729,7 +729,7 @@ namespace jalridex.mdss.identity.service
 
                     return new DeleteApiKeyRpcResponse()
                     {
-                        Result = response.Result,
+                        Result = (RpcResponse.ResultType)response.Result,
                         ResponseKey = response.ResponseKey,
                         ResponseMessage = response.ResponseMessage
                     };
@@ -767,7 +767,7 @@ namespace jalridex.mdss.identity.service
 
                     return new UpdateApiKeyRpcResponse()
                     {
-                        Result = response.Result,
+                        Result = (RpcResponse.ResultType)response.Result,
                         ResponseKey = response.ResponseKey,
                         ResponseMessage = response.ResponseMessage,
                         UpdatedApiKey = response.UpdatedApiKey,
@@ -806,7 +806,7 @@ namespace jalridex.mdss.identity.service
 
                     return new GetApiKeyRpcResponse()
                     {
-                        Result = response.Result,
+                        Result = (RpcResponse.ResultType)response.Result,
                         ResponseKey = response.ResponseKey,
                         ResponseMessage = response.ResponseMessage,
                         ApiKey = response.ApiKey
@@ -845,7 +845,7 @@ namespace jalridex.mdss.identity.service
 
                     return new GetApiKeysRpcResponse()
                     {
-                        Result = response.Result,
+                        Result = (RpcResponse.ResultType)response.Result,
                         ResponseKey = response.ResponseKey,
                         ResponseMessage = response.ResponseMessage,
                         ApiKeys = response.ApiKeys
@@ -905,7 +905,7 @@ namespace jalridex.mdss.identity.service
 
                     return new UpdatePasswordRpcResponse
                     {
-                        Result = response.Result,
+                        Result = (RpcResponse.ResultType)response.Result,
                         ResponseKey = response.ResponseKey,
                         ResponseMessage = response.ResponseMessage,
                         User = response.User.ToDtoNullable(rolesList)
@@ -950,7 +950,7 @@ namespace jalridex.mdss.identity.service
 
                     return new AuthenticateUserRpcResponse
                     {
-                        Result = response.Result,
+                        Result = (RpcResponse.ResultType)response.Result,
                         ResponseKey = response.ResponseKey,
                         ResponseMessage = response.ResponseMessage,
                         FullName = response.FullName,
@@ -1104,7 +1104,7 @@ namespace jalridex.mdss.identity.service
 
                 return new GetSsoConfigurationRpcResponse
                 {
-                    Result = response.Result == jalridex.mdss.singlesignon.Response.ResultType.Success
+                    Result = response.Result == GetSsoConfigQueryResponse.ResultType.Success
                         ? jalridex.mdss.eventbus.common.RpcResponse.ResultType.Success
                         : jalridex.mdss.eventbus.common.RpcResponse.ResultType.Error,
                     ResponseKey = response.ResponseKey,
@@ -1153,7 +1153,7 @@ namespace jalridex.mdss.identity.service
 
                 return new ImportSsoConfigurationRpcResponse
                 {
-                    Result = response.Result,
+                    Result = (RpcResponse.ResultType)response.Result,
                     ResponseKey = response.ResponseKey,
                     ResponseMessage = response.ResponseMessage,
                 };
@@ -1200,7 +1200,7 @@ namespace jalridex.mdss.identity.service
 
                 return new ImportUsersRpcResponse
                 {
-                    Result = response.Result,
+                    Result = (RpcResponse.ResultType)response.Result,
                     ResponseKey = response.ResponseKey,
                     ResponseMessage = response.ResponseMessage,
                     NewLocalUserId = response.NewLocalUserId,

@@ -234,8 +234,8 @@ internal static class IdentityServiceEvents
     public static EventBusOptions GetReconfigureTelemetryFanoutEventOptions(string queueName)
     {
         return EventBusOptions.ForFanoutSubscriber(
-            queueName: queueName,
-            exchange: "reconfigure_telemetry_exchange",
-            fanoutSubscriberQueueOptions: new FanoutSubscriberQueueOptions(autoDelete: false));
+            queueName,
+            "reconfigure_telemetry_exchange",
+            new FanoutSubscriberQueueOptions());
     }
 }

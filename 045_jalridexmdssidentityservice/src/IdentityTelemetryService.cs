@@ -56,7 +56,7 @@ internal sealed class IdentityTelemetryService : IIdentityTelemetryService
                 return;
             }
 
-            if (response.Result == EventBus.Common.RpcResponse.ResultType.Success)
+            if (response.Result == RpcResponse.ResultType.Success)
             {
                 // A successful response with telemetry disabled or absent leaves the current
                 // telemetry configuration untouched.

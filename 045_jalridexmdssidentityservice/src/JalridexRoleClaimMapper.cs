@@ -62,7 +62,7 @@ internal sealed class JalridexRoleClaimMapper : IJalridexRoleClaimMapper
             claims.Add(new Claim("TenantId", tenantId));
         }
 
-        var companyInfoService = new CompanyInfo.ClaimProviderFactory();
+        var companyInfoService = new ClaimProviderFactory();
         var idpClaimProvider = companyInfoService.CreateSsoClaimProvider(MDSS.SingleSignOnProvider.Jalridex);
         // Only the first role claim decides the role; every role claim from the provider is still
         // removed below, so unmapped provider roles never reach the principal.
@@ -168,7 +168,7 @@ internal sealed class JalridexRoleClaimMapper : IJalridexRoleClaimMapper
                 MDSS.UserRole.SsoAdministrator => "SsoAdministrator",
                 MDSS.UserRole.SsoReadOnlyAdministrator => "SsoReadOnlyAdministrator",
                 MDSS.UserRole.TenantAdministrator => "TenantAdministrator",
-                MDSS.UserRole.SystemAdministrator => "SystemAdministrator",
+                MDSS.UserRole.Administrator => "SystemAdministrator",
                 MDSS.UserRole.ReadOnlyAdministrator => "ReadOnlyAdministrator",
                 _ => null
             };

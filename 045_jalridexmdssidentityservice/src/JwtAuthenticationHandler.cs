@@ -54,7 +54,7 @@ internal sealed class JwtAuthenticationHandler(
 
             // A token with a valid signature is still refused when it is revoked or its user no
             // longer exists.
-            if (resp.Result != ResultType.Ok || resp.User is null)
+            if (resp.Result != HandlerResponse.ResultType.Ok || resp.User is null)
             {
                 return AuthenticateResult.Fail("Invalid token or user not found");
             }

@@ -19,7 +19,7 @@ internal sealed class UserLogService(IEventBusFactory eventBusFactory, IEventBus
             Action = actionType,
             User = userInfoToLog,
             CurrentUser = currentUser,
-            LogAuditLogLevel = response.Result == StatusCode.Ok ? AuditLogLevel.Information : AuditLogLevel.Critical,
+            LogAuditLogLevel = response.Result == HandlerResponse.ResultType.Ok ? AuditLogLevel.Information : AuditLogLevel.Critical,
             UpdateUserDataParameters = updateUserDataParameters,
             UpdatedUserProperty = updatedUserProperty
         };
@@ -40,8 +40,8 @@ public sealed class UserTourLogService : LogService, IUserTourLogService
         // message is built rather than when it is published.
         var logMessage = new LogMessageDto
         {
-            Category = CategoryType.User,
-            LogType = LogType.FinalizeUserTour,
+            Category = CategoryType.Users,
+            LogType = LogType.TourFinalized,
             UserId = userInfo.UserId,
             UserName = userInfo.UserName,
             LogAuditLogLevel = AuditLogLevel.Information,

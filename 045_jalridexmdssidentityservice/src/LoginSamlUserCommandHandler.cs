@@ -44,7 +44,7 @@ internal class LoginSamlUserCommandHandler : IRequestHandler<LoginSamlUserComman
 
         // Only the generic SAML 2 provider gets an explicit assertion consumer URL; for other
         // providers it stays null.
-        if (request.SsoConfig.SsoProvider == SingleSignOnProvider.GenericSaml2)
+        if (request.SsoConfig.SsoProvider == SingleSignOnProvider.PingFederate)
         { // genericsaml2
             // With multi-tenancy the callback path carries the tenant and provider, for example
             // "{BaseUrl}/callback/saml/{tenantId}/GenericSaml2".

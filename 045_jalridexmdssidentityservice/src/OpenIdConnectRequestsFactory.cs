@@ -34,7 +34,7 @@ internal sealed class OpenIdConnectRequestsFactory(
 
         // No configuration, or a failed query, throws instead of returning a request that could
         // not be sent.
-        if (getSsoConfigResponse.Result != ResultType.Ok || getSsoConfigResponse.SsoConfig is null)
+        if (getSsoConfigResponse.Result != GetSsoConfigQueryResponse.ResultType.Success || getSsoConfigResponse.SsoConfig is null)
         {
             throw new InvalidOperationException("No SSO configuration found.");
         }
@@ -68,7 +68,7 @@ internal sealed class OpenIdConnectRequestsFactory(
             QueryToCall = SsoConfigQueryToCall.GetByFilter
         }, cancellationToken).ConfigureAwait(false);
 
-        if (getSsoConfigResponse.Result != ResultType.Ok || getSsoConfigResponse.SsoConfig is null)
+        if (getSsoConfigResponse.Result != GetSsoConfigQueryResponse.ResultType.Success || getSsoConfigResponse.SsoConfig is null)
         {
             throw new InvalidOperationException("No SSO configuration found.");
         }

@@ -65,8 +65,8 @@ internal sealed class RefreshAccessTokenRequest : IRefreshAccessTokenRequest
         {
             // Every supported provider uses the same refresh_token form grant; any other provider
             // throws.
-            case SingleSignOnProvider.Okta or SingleSignOnProvider.Azure or SingleSignOnProvider.Google
-                or SingleSignOnProvider.Generic or SingleSignOnProvider.Jks:
+            case SingleSignOnProvider.Okta or SingleSignOnProvider.Azure or SingleSignOnProvider.Auth0
+                or SingleSignOnProvider.PingFederate or SingleSignOnProvider.Jalridex:
                 var tokenRequestParams = new Dictionary<string, string>
                 {
                     { "grant_type", "refresh_token" }, { "client_id", _ssoConfig.ClientId }, { "client_secret", clientSecret }, { "refresh_token", refreshToken }

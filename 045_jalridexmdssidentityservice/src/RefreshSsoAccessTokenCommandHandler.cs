@@ -173,7 +173,7 @@ internal class RefreshSsoAccessTokenCommandHandler : IRequestHandler<RefreshSsoA
     {
         try
         {
-            if (type != SingleSignOnType.OIDC)
+            if (type != SingleSignOnType.OpenIdConnect)
             {
                 Log.Warning("SSO type {SsoType} is not currently supported for session validation, skipping validation", type);
                 return true;

@@ -59,11 +59,11 @@ internal sealed class RefreshTokensService : IRefreshTokenService
         if (!isAdded)
             return new()
             {
-                Result = EventBus.Common.RpcResponse.ResultType.Error,
+                Result = RpcResponse.ResultType.Error,
                 ResponseKey = "REST_API_MSG_ADD_REFRESH_TOKEN_FAILED",
                 ResponseMessage = "Failed to add refresh token"
             };
-        return new() { Result = EventBus.Common.RpcResponse.ResultType.Success };
+        return new() { Result = RpcResponse.ResultType.Success };
     }
     
     private async Task<DeleteRefreshTokenRpcResponse> DeleteRefreshTokenHandler(DeleteRefreshTokenRpcEvent request,
@@ -86,14 +86,14 @@ internal sealed class RefreshTokensService : IRefreshTokenService
         
         // Any non-success result is passed on as Error with the handler's key and message;
         // DeletedCount is only set on success.
-        if (response.Result != EventBus.Common.RpcResponse.ResultType.Success)
+        if (response.Result != HandlerResponse.ResultType.Success)
             return new()
             {
-                Result = EventBus.Common.RpcResponse.ResultType.Error,
+                Result = RpcResponse.ResultType.Error,
                 ResponseKey = response.ResponseKey,
                 ResponseMessage = response.ResponseMessage
             };
-        return new() { Result = EventBus.Common.RpcResponse.ResultType.Success, DeletedCount = response.DeletedCount };
+        return new() { Result = RpcResponse.ResultType.Success, DeletedCount = response.DeletedCount };
     }
     
     private async Task<UpdateRefreshTokenRpcResponse> UpdateRefreshTokenHandler(UpdateRefreshTokenRpcEvent request,
@@ -117,11 +117,11 @@ internal sealed class RefreshTokensService : IRefreshTokenService
         if (!isUpdated)
             return new()
             {
-                Result = EventBus.Common.RpcResponse.ResultType.Error,
+                Result = RpcResponse.ResultType.Error,
                 ResponseKey = "REST_API_MSG_UPDATE_REFRESH_TOKEN_FAILED",
                 ResponseMessage = "Failed to update refresh token"
             };
-        return new() { Result = EventBus.Common.RpcResponse.ResultType.Success };
+        return new() { Result = RpcResponse.ResultType.Success };
     }
     
     private async Task<GetRefreshTokenRpcResponse> GetRefreshTokenHandler(GetRefreshTokenRpcEvent request,
@@ -143,14 +143,14 @@ internal sealed class RefreshTokensService : IRefreshTokenService
         
         // On failure the token fields are left unset and only the error key and message are passed
         // on.
-        if (response.Result != EventBus.Common.RpcResponse.ResultType.Success)
+        if (response.Result != HandlerResponse.ResultType.Success)
             return new()
             {
-                Result = EventBus.Common.RpcResponse.ResultType.Error,
+                Result = RpcResponse.ResultType.Error,
                 ResponseKey = response.ResponseKey,
                 ResponseMessage = response.ResponseMessage
             };
         
-        return new() { Result = EventBus.Common.RpcResponse.ResultType.Success, RefreshToken = response.RefreshToken, AuthTokens = response.AuthTokens};
+        return new() { Result = RpcResponse.ResultType.Success, RefreshToken = response.RefreshToken, AuthTokens = response.AuthTokens};
     }
 }

@@ -38,8 +38,8 @@ internal sealed class RegisterUserPipeline : IRegisterUserPipeline
                 userFullName: request.RegisterUserParameters.FullName,
                 userEmail: request.RegisterUserParameters.Email,
                 userName: request.RegisterUserParameters.UserName,
-                isNewUser: false,
-                isSsoUser: false,
+                isUserRequestProcessed: false,
+                isUserAccountActivated: false,
                 "",
                 cancellationToken);
         }
@@ -50,9 +50,9 @@ internal sealed class RegisterUserPipeline : IRegisterUserPipeline
             UserLogAction.Register,
             addUserResult,
             new UserInfo { UserId = addUserResult.User?.Id ?? "System", UserName = request.RegisterUserParameters.UserName },
-            updatedByUser: null,
+            currentUser: null,
             updatedUserProperty: null,
-            ssoUserIdentity: null,
+            updateUserDataParameters: null,
             cancellationToken);
 
         return new AddUserResponse

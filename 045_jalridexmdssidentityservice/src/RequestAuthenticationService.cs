@@ -67,7 +67,7 @@ internal sealed class RequestAuthenticationService : IRequestAuthenticationServi
                     var jwtResponse = await mediator.Send(jwtRequest, cancellationToken);
                     return new AuthenticateRequestRpcResponse
                     {
-                        Result = jwtResponse.Result,
+                        Result = (RpcResponse.ResultType)jwtResponse.Result,
                         ResponseKey = jwtResponse.ResponseKey,
                         ResponseMessage = jwtResponse.ResponseMessage,
                         User = jwtResponse.User,
@@ -81,7 +81,7 @@ internal sealed class RequestAuthenticationService : IRequestAuthenticationServi
                     var apiKeyResponse = await mediator.Send(apiKeyRequest, cancellationToken);
                     return new AuthenticateRequestRpcResponse
                     {
-                        Result = apiKeyResponse.Result,
+                        Result = (RpcResponse.ResultType)apiKeyResponse.Result,
                         ResponseKey = apiKeyResponse.ResponseKey,
                         ResponseMessage = apiKeyResponse.ResponseMessage,
                         User = apiKeyResponse.User,
@@ -138,7 +138,7 @@ internal sealed class RequestAuthenticationService : IRequestAuthenticationServi
             
             return new RefreshAccessTokenRpcResponse
             {
-                Result = response.Result,
+                Result = (RpcResponse.ResultType)response.Result,
                 ResponseKey = response.ResponseKey,
                 ResponseMessage = response.ResponseMessage,
                 RefreshToken = response.RefreshToken,

@@ -45,7 +45,7 @@ internal sealed class ResetTokensService : IResetTokenService
         tenantProvider.ConfigureFromEvent(request);
         // Only lookup by secure token value is handled; every other query type gets a "not
         // supported" error rather than an exception.
-        if (request.QueryType == GetResetTokenRpcEvent.QueryTypes.ResetTokenValueBoolean)
+        if (request.QueryType == ResetTokensQueryType.BySecureToken)
         {
             var resetToken = await resetTokenRepository.GetBySecureToken(request.Input, cancellationToken);
             if (resetToken is not null)

@@ -68,7 +68,7 @@ public sealed class SsoConfigValidator : ISsoConfigValidator
 
         switch (request.SsoType)
         {
-            case (int)SingleSignOnType.Oidc:
+            case (int)SingleSignOnType.OpenIdConnect:
                 // OpenID Connect needs a client id and secret. It must not carry a SAML
                 // certificate, so a non-blank certificate content fails here.
                 if (string.IsNullOrWhiteSpace(request.ClientId) ||

@@ -60,7 +60,7 @@ public class SsoController(
 
 		var getSsoConfigResponse =
 			await this.GetLoginSsoConfig(ssoProvider, ssoType, cancellationToken);
-		if (getSsoConfigResponse.Result != HandlerResponse.ResultType.Success ||
+		if (getSsoConfigResponse.Result != GetSsoConfigQueryResponse.ResultType.Success ||
 			getSsoConfigResponse.SsoConfig is not { IsEnabled: true })
 		{
 			return this.BadRequest("Missing SSO Configuration.");
@@ -70,7 +70,7 @@ public class SsoController(
 		{
 			switch (getSsoConfigResponse.SsoConfig.SsoType)
 			{
-				case SingleSignOnType.OAuth:
+				case SingleSignOnType.OpenIdConnect:
 					// This format must match the name under which the OIDC schemes are registered,
 					// or the challenge finds no handler.
 					var authenticationScheme =
@@ -82,7 +82,7 @@ public class SsoController(
 					};
 
 					return new ChallengeResult(authenticationScheme, authenticationProperties);
-				case SingleSignOnType.SAML:
+				case SingleSignOnType.Saml2:
 					var loginSamlUserCommandResponse = await mediator.Send(new LoginSamlUserCommandRequest
 					{
 						SsoConfig = getSsoConfigResponse.SsoConfig,
@@ -92,7 +92,7 @@ public class SsoController(
 
 					// A missing binding is treated like a failure and sends the browser back to
 					// the base URL root.
-					if (loginSamlUserCommandResponse.Result != HandlerResponse.ResultType.Success ||
+					if (loginSamlUserCommandResponse.Result != LoginSamlUserCommandResponse.ResultType.Success ||
 						loginSamlUserCommandResponse.RedirectBinding == null)
 					{
 						return this.Redirect(getSsoConfigResponse.SsoConfig.BaseUrl + "/");
@@ -144,9 +144,9 @@ public class SsoController(
 		this.HttpContext.User = new ClaimsPrincipal(new ClaimsIdentity());
 
 		var getSsoConfigResponse =
-			await this.GetSamlSsoConfigQuery(ssoProvider, SingleSignOnType.SAML, cancellationToken);
-		if (getSsoConfigResponse.Result != HandlerResponse.ResultType.Success ||
-			getSsoConfigResponse.SsoConfig is not { SsoType: SingleSignOnType.SAML })
+			await this.GetSamlSsoConfigQuery(ssoProvider, SingleSignOnType.Saml2, cancellationToken);
+		if (getSsoConfigResponse.Result != GetSsoConfigQueryResponse.ResultType.Success ||
+			getSsoConfigResponse.SsoConfig is not { SsoType: SingleSignOnType.Saml2 })
 		{
 			return this.BadRequest("Missing SSO Configuration");
 		}
@@ -166,7 +166,7 @@ public class SsoController(
 			},
 			cancellationToken);
 
-		if (consumeSamlAssertionsResponse.Result != HandlerResponse.ResultType.Success ||
+		if (consumeSamlAssertionsResponse.Result != ConsumeSamlAssertionsCommandResponse.ResultType.Success ||
 			consumeSamlAssertionsResponse.AuthResponse == null ||
 			consumeSamlAssertionsResponse.ReturnUrl == null)
 		{
@@ -443,7 +443,7 @@ public class SsoController(
 					},
 					cancellationToken);
 
-			if (authenticateSsoResponse.Result != HandlerResponse.ResultType.Success ||
+			if (authenticateSsoResponse.Result != AuthenticateSsoCommandResponse.ResultType.Success ||
 				authenticateSsoResponse.User == null)
 			{
 				// SsoException is used only to gather the three failure checks into one redirect
@@ -597,8 +597,8 @@ public class SsoController(
 		var getSsoConfigResponse = await mediator.Send(new GetSsoConfigQueryRequest
 		{
 			QueryToCall = string.IsNullOrWhiteSpace(ssoProvider)
-				? SsoConfigQueryToCall.ByType
-				: SsoConfigQueryToCall.ByProvider,
+				? SsoConfigQueryToCall.GetByFilter
+				: SsoConfigQueryToCall.GetByFilter,
 			Provider = !Enum.TryParse(ssoProvider, out SingleSignOnProvider result) ? null : result,
 			SsoType = ssoType
 		}, cancellationToken);
@@ -613,8 +613,8 @@ public class SsoController(
 		var getSsoConfigResponse = await mediator.Send(new GetSsoConfigQueryRequest
 		{
 			QueryToCall = string.IsNullOrWhiteSpace(ssoProvider) || string.IsNullOrWhiteSpace(ssoType)
-				? SsoConfigQueryToCall.ByType
-				: SsoConfigQueryToCall.ByProvider,
+				? SsoConfigQueryToCall.GetByFilter
+				: SsoConfigQueryToCall.GetByFilter,
 			Provider = !Enum.TryParse(ssoProvider, out SingleSignOnProvider result) ? null : result,
 			SsoType = !Enum.TryParse(ssoType, out SingleSignOnType ssoTypeResult) ? null : ssoTypeResult
 		}, cancellationToken);
@@ -630,8 +630,8 @@ public class SsoController(
 		var getSsoConfigResponse = await mediator.Send(new GetSsoConfigQueryRequest
 		{
 			QueryToCall = string.IsNullOrWhiteSpace(ssoProvider)
-				? SsoConfigQueryToCall.ByType
-				: SsoConfigQueryToCall.ByProvider,
+				? SsoConfigQueryToCall.GetByFilter
+				: SsoConfigQueryToCall.GetByFilter,
 			Provider = !Enum.TryParse(ssoProvider, out SingleSignOnProvider result) ? null : result,
 		}, cancellationToken);
 		return getSsoConfigResponse;
@@ -676,7 +676,7 @@ public class SsoController(
 	private static UnauthorizedResult? GetLogoutSsoConfigNotFoundResult(
 		GetSsoConfigQueryResponse response)
 	{
-		if (response.Result == HandlerResponse.ResultType.Success &&
+		if (response.Result == GetSsoConfigQueryResponse.ResultType.Success &&
 			response.SsoConfig != null)
 		{
 			return null;

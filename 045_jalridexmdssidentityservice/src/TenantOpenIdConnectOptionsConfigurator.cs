@@ -59,7 +59,7 @@ internal sealed class TenantOpenIdConnectOptionsConfigurator : IConfigureNamedOp
 
         var ssoConfigStore = scope.ServiceProvider.GetRequiredService<ITenantSsoConfigStore>();
         // IConfigureNamedOptions is synchronous, so the async lookup blocks here.
-        var ssoConfig = ssoConfigStore.GetSsoConfig(SingleSignOnType.Interactive, provider).GetAwaiter().GetResult();
+        var ssoConfig = ssoConfigStore.GetSsoConfig(SingleSignOnType.OpenIdConnect, provider).GetAwaiter().GetResult();
         if (ssoConfig == null)
         {
             Log.Error("Failed to configure SSO OpenId configuration for {Scheme}. SSO Configuration was not found.", name);
@@ -229,7 +229,7 @@ internal sealed class TenantOpenIdConnectOptionsConfigurator : IConfigureNamedOp
             LoggedInIdentity = identity
         }, context.HttpContext.RequestAborted);
 
-        if (authenticateCommandResponse.Result != RestResponse.ResultType.Success || authenticateCommandResponse.User == null)
+        if (authenticateCommandResponse.Result != AuthenticateSsoCommandResponse.ResultType.Success || authenticateCommandResponse.User == null)
         {
             throw new SsoException("Sso authentication failed: " + authenticateCommandResponse.ResponseMessage);
         }
@@ -305,8 +305,8 @@ internal sealed class TenantOpenIdConnectOptionsConfigurator : IConfigureNamedOp
         return new SsoConfigDto
         {
             IsEnabled = false,
-            SsoProvider = SingleSignOnProvider.None,
-            SsoType = SingleSignOnType.Interactive,
+            SsoProvider = SingleSignOnProvider.Auth0,
+            SsoType = SingleSignOnType.OpenIdConnect,
             BaseUrl = string.Empty,
             IdentityProviderCertificate = string.Empty,
             IdentityProviderIssuer = string.Empty,
@@ -329,7 +329,7 @@ internal sealed class TenantOpenIdConnectOptionsConfigurator : IConfigureNamedOp
         // offline_access asks the IdP for a refresh token.
         options.Scope.Add("offline_access");
 
-        if (ssoConfig.SsoProvider == SingleSignOnProvider.AzureAd)
+        if (ssoConfig.SsoProvider == SingleSignOnProvider.Azure)
         {
             // Only Azure AD gets an explicit "groups" scope.
             options.Scope.Add("groups");

@@ -30,8 +30,8 @@ internal sealed class TenantSsoConfigStore : ITenantSsoConfigStore
         CancellationToken cancellationToken = default)
     {
         var ssoConfig = await _ssoConfigRepository.GetByFilter(provider is { } p
-            ? (jalridex.mdss.database.common.SingleSignOnProvider?)p
-            : null, (jalridex.mdss.database.common.SingleSignOnType?)ssoType, cancellationToken);
+            ? (jalridex.mdss.core.infrastructure.SingleSignOnProvider?)p
+            : null, (jalridex.mdss.core.infrastructure.SingleSignOnType?)ssoType, cancellationToken);
         // Disabled configurations are treated the same as missing ones, so callers only ever see
         // enabled settings.
         if (ssoConfig is null || !ssoConfig.IsEnabled)

@@ -47,8 +47,8 @@ public class UpdateSsoConfigCommandHandler : IRequestHandler<UpdateSsoConfigComm
             {
                 Id = existingSsoConfig?.Id ?? Guid.CreateVersion7().ToString(),
                 IsEnabled = request.IsEnabled,
-                SsoType = (jalridex.mdss.database.common.SingleSignOnType)request.SsoType,
-                SsoProvider = (jalridex.mdss.database.common.SingleSignOnProvider)request.SsoProvider,
+                SsoType = (jalridex.mdss.core.infrastructure.SingleSignOnType)request.SsoType,
+                SsoProvider = (jalridex.mdss.core.infrastructure.SingleSignOnProvider)request.SsoProvider,
                 BaseUrl = request.BaseUrl,
                 ClientId = request.ClientId,
                 ClientSecret = !string.IsNullOrWhiteSpace(request.ClientSecret) ? managedAes.EncryptUtf8ToBase64(request.ClientSecret) : request.ClientSecret,

@@ -646,8 +646,8 @@ internal sealed class UpdateUserPipeline(
     {
         // The ids must match exactly, using ordinal comparison.
         return string.Equals(requestUser.Id, userToUpdate.Id) &&
-               requestUser.Role != UserRole.SuperAdmin &&
-               requestUser.Role != UserRole.BuiltInAdmin;
+               requestUser.Role != UserRole.SsoAdministrator &&
+               requestUser.Role != UserRole.SsoReadOnlyAdministrator;
     }
 
     // This should only be used if the given email is not null or empty

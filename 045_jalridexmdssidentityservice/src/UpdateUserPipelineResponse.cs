@@ -10,5 +10,5 @@ internal sealed class UpdateUserPipelineResponse : HandlerResponse
     /// <summary>
     /// Null on failures and on paths that return no updated user.
     /// </summary>
-    public UserDto? UpdatedUser { get; init; }
+    public UserDto? UpdatedUser { get; set; }
 }

@@ -29,7 +29,7 @@ internal class UpdateUserRoleCommandHandler : IRequestHandler<UpdateUserRoleComm
             var newRole = request.UserRole;
 
             // Unknown is rejected before any lookup, so it is never written to the store.
-            if (newRole == UserRole.Unknown)
+            if (newRole == UserRole.Invalid)
             {
                 return new UpdateUserPipelineResponse
                 {

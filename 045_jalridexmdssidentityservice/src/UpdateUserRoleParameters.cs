@@ -1,16 +1,14 @@
 namespace jalridex.mdss.identity.service;
 
-/// <summary>
-/// UserRole is a string and still has to be parsed into a role.
-/// </summary>
 public record UpdateUserRoleParameters
 {
-    public required string UserRole { get; init; }
+    public UpdateUserRoleParameters(UpdateUserParameters parameters)
+    {
+        UserId = parameters.UserId;
+        UserRole = parameters.Role ?? UserRole.Invalid;
+    }
 
-    /// <summary>
-    /// Requestor and target are kept apart so the two can be compared.
-    /// </summary>
-    public required string RequestorUserId { get; init; }
+    public UserRole UserRole { get; init; }
 
-    public required string TargetUserId { get; init; }
+    public string? UserId { get; init; }
 }

@@ -8,3 +8,9 @@ internal static class UserConstants
     /// </summary>
     internal const int MinPasswordLength = 12;
 }
+
+internal static class UserExtensions
+{
+    /// <summary>A registered account that no administrator has activated yet (it has no role).</summary>
+    public static bool IsNewUser(this User user) => user.Role == UserRole.None;
+}

@@ -40,8 +40,8 @@ internal sealed class UserInfoRequest : IUserInfoRequest
         {
             // All supported providers take a bearer token; any other provider throws
             // ArgumentException.
-            case SingleSignOnProvider.Okta or SingleSignOnProvider.Azure or SingleSignOnProvider.Google
-                or SingleSignOnProvider.Generic or SingleSignOnProvider.Jks:
+            case SingleSignOnProvider.Okta or SingleSignOnProvider.Azure or SingleSignOnProvider.Auth0
+                or SingleSignOnProvider.PingFederate or SingleSignOnProvider.Jalridex:
                 httpRequest.Headers.TryAddWithoutValidation("Authorization", "Bearer " + accessToken);
                 break;
             default:

@@ -43,7 +43,7 @@ public sealed class UserLog : LogMessageDto
     private static LogTemplate GetTemplateAndDetails(CreateLogParameters createLogParameters)
     {
         //Different message for failed action
-        if (createLogParameters.LogAuditLogLevel == AuditLogLevel.ERROR)
+        if (createLogParameters.LogAuditLogLevel == AuditLogLevel.Error)
         {
             //So that we log who attempted to perform action but failed to do so
             var faileLogTemplate = new LogTemplate
@@ -200,14 +200,14 @@ public sealed class UserLog : LogMessageDto
             UserId = user.UserId,
             UserName = user.UserName,
             LogAuditLogLevel = logAuditLogLevel,
-            Category = CategoryType.User,
+            Category = CategoryType.Users,
             LogType = GetLogTypeBasedOnAction(action),
             TimeStamp = DateTime.UtcNow
         };
     }
 
     /// <summary>
-    /// Update and ResetPassword share LogType.UpdateUserData, so the log type alone cannot tell
+    /// Update and ResetPassword share LogType.UserUpdated, so the log type alone cannot tell
     /// them apart.
     /// </summary>
     private static LogType GetLogTypeBasedOnAction(UserLogAction action)
@@ -215,12 +215,12 @@ public sealed class UserLog : LogMessageDto
         return action switch
         {
             //Create, Register, UpdateRole, Remove
-            UserLogAction.Create => LogType.CreateUser,
-            UserLogAction.Register => LogType.RegisterUser,
-            UserLogAction.Remove => LogType.RemoveUser,
-            UserLogAction.UpdateRole => LogType.UpdateUserRole,
-            UserLogAction.Update => LogType.UpdateUserData,
-            UserLogAction.ResetPassword => LogType.UpdateUserData,
+            UserLogAction.Create => LogType.UserCreated,
+            UserLogAction.Register => LogType.UserRegistered,
+            UserLogAction.Remove => LogType.UserRemoved,
+            UserLogAction.UpdateRole => LogType.UserRoleUpdated,
+            UserLogAction.Update => LogType.UserUpdated,
+            UserLogAction.ResetPassword => LogType.UserUpdated,
             _ => throw new ArgumentOutOfRangeException(nameof(action))
         };
     }

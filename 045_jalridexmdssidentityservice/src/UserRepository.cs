@@ -227,7 +227,7 @@ UPDATE {Tables.TenantsTable} SET ""UpdatedBy"" = {{0}} WHERE ""UpdatedBy"" = {{1
         var totalCount = await query.CountAsync(cancellationToken);
 
         // Apply sorting
-        query = (request.OrderType == OrderType.DESC)
+        query = (request.OrderType == OrderType.Descending)
             ? ApplyOrderingDescending(query, request)
             : ApplyOrderingAscending(query, request);
 

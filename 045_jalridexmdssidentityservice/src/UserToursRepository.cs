@@ -37,7 +37,7 @@ internal sealed class UserToursRepository : IUserToursRepository
         // This lookup is tracked, so changes to the row found here are saved by SaveChangesAsync
         // below.
         var userTour = await _dbContext.UserTours
-             .Where(ut => ut.UserId == userId && ut.Tour == userTourType)
+             .Where(ut => ut.UserId == userId && ut.TourType == userTourType)
              .FirstOrDefaultAsync(cancellationToken);
 
         var user = await _dbContext.Users
@@ -54,18 +54,21 @@ internal sealed class UserToursRepository : IUserToursRepository
         // ShowTour set to false.
         if (userTour is not null)
         {
-            userTour.ShowTour = false;
-            userTour.UpdatedBy = userId;
-            _dbContext.Update(userTour);
+            _dbContext.Update(new UserTour
+            {
+                Id = userTour.Id, UserId = userId, TourType = userTourType, FinalizedDate = DateTime.UtcNow,
+                CreatedAt = userTour.CreatedAt, TenantId = userTour.TenantId
+            });
         }
         else
         {
             var inserted = new UserTour
             {
+                Id = Guid.CreateVersion7().ToString(),
                 UserId = userId,
-                Tour = userTourType,
-                TenantId = user.TenantId.Value,
-                InsertedBy = userId
+                TourType = userTourType,
+                FinalizedDate = DateTime.UtcNow,
+                TenantId = user.TenantId
             };
             _dbContext.UserTours.Add(inserted);
         }

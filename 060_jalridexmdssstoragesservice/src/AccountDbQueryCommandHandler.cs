@@ -137,7 +137,7 @@ internal class AccountDbQueryCommandHandler : IRequestHandler<AccountDbQueryComm
             Name = account.Name,
             Description = account.Description,
             Credentials = account.Credentials,
-            ProtocolType = account.ProtocolType,
+            ProtocolType = (ProtocolType)account.ProtocolType,
             VendorType = account.VendorType,
             AutoDiscovery = account.AutoDiscovery,
             AutodiscoveryDestinationGroupId = account.AutodiscoveryDestinationGroupId,

@@ -20,7 +20,7 @@ namespace jalridex.mdss.storages.service
                     Description = accountSql.Description,
                     AutodiscoveryDestinationGroupId = accountSql.AutodiscoveryDestinationGroupId,
                     Credentials = accountSql.Credentials,
-                    ProtocolType = accountSql.ProtocolType,
+                    ProtocolType = (StorageProtocolType)accountSql.ProtocolType,
                     VendorType = (StorageVendorType?)accountSql.VendorType,
                     AutoDiscovery = accountSql.AutoDiscovery,
                 };

@@ -134,7 +134,7 @@ internal sealed class EnumerateAccountAvailableStorageUnitsCommandHandler : IReq
         var firstStorage = storages.FirstOrDefault();
         if (firstStorage != null)
         {
-            return firstStorage.VendorType;
+            return (VendorType)firstStorage.VendorType;
         }
 
         vendorType = account.ProtocolType switch

@@ -131,7 +131,7 @@ internal sealed class EnumerateAccountSourcesCommandHandler(
         var linkedStorage = storages.FirstOrDefault();
         if (linkedStorage != null)
         {
-            return linkedStorage.VendorType;
+            return (VendorType)linkedStorage.VendorType;
         }
 
         return null;

@@ -55,7 +55,7 @@ internal sealed class EnumerateStorageContentCommandHandler : IRequestHandler<En
             };
         }
 
-        ProtocolType protocolType = storageSql.ProtocolType;
+        ProtocolType protocolType = (ProtocolType)storageSql.ProtocolType;
 
         // Checked after both lookups and before anything is published, so a disabled protocol
         // never reaches the bus.

@@ -88,7 +88,7 @@ namespace jalridex.mdss.storages.service
                 ImportAccountDto account;
                 account = importAccountRequest.Account;
 
-                if (!IsProtocolTypeEnabled(account.ProtocolType))
+                if (!account.ProtocolType.IsProtocolTypeEnabled())
                 {
                     LogProtocolNotEnabled(account.Name, account.Id);
                     return new ImportAccountCommandResponse { Result = HandlerResponse.ResultType.Error };

@@ -160,7 +160,7 @@ internal sealed class ImportStorageCommandHandler
             storageDto.Name = $"{storageDto.Name}_{Guid.CreateVersion7()}";
         }
 
-        var protocolType = storageDto.StorageType.ProtocolType;
+        var protocolType = (ProtocolType)storageDto.StorageType.ProtocolType;
         // Log info is taken after the possible rename so log lines show the name that will be
         // stored.
         var logInfo = storageDto.GetLogInfo();
@@ -178,13 +178,13 @@ internal sealed class ImportStorageCommandHandler
             cancellationToken
         );
 
-        if (response.Result != HandlerResponse.ResultType.Success)
+        if (response.Result != RpcResponse.ResultType.Success)
         {
             Log.Error(
                 $"Received error while validating storage uniqueness for {logInfo.Template}. Error: {ErrorMessageLogTemplate}.",
                 logInfo.DataObjects.Append(response.ResponseMessage ?? string.Empty).ToArray()
             );
-            return CreateErrorResponse(response.Result, response.ResponseKey, response.ResponseMessage);
+            return CreateErrorResponse((HandlerResponse.ResultType)response.Result, response.ResponseKey, response.ResponseMessage);
         }
 
         if (!response.IsUnique)

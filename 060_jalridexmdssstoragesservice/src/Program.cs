@@ -81,6 +81,13 @@ internal static class Program
             Console.CancelKeyPress += async (_, _) => { await Shutdown(); };
             AppDomain.CurrentDomain.ProcessExit += async (_, _) => { await Shutdown(); };
 
+            // Creates the accounts, groups and storages tables and the common tables on a new database.
+            using (var scope = _host.Services.CreateScope())
+            {
+                await scope.ServiceProvider.GetRequiredService<StoragesDbContext>().Database.EnsureSchemaAsync(Cts.Token);
+                await scope.ServiceProvider.GetRequiredService<CommonDbContext>().Database.EnsureSchemaAsync(Cts.Token);
+            }
+
             await _host.RunAsync(Cts.Token);
         }
         catch (Exception ex)

@@ -32,4 +32,6 @@ internal static class StoragesExtensions {
     /// A protocol is enabled only when its int value is in the configured module list.
     /// </summary>
     public static bool IsProtocolTypeEnabled(this ProtocolType protocolType) => CommonEnvironmentVariable.EnabledModules.Contains((int)protocolType);
+
+    public static bool IsProtocolTypeEnabled(this core.infrastructure.StorageProtocolType protocolType) => ((ProtocolType)protocolType).IsProtocolTypeEnabled();
 }

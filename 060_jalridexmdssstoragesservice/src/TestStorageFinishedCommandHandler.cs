@@ -40,7 +40,7 @@ internal sealed class TestStorageFinishedCommandHandler
         );
 
         await _storageRepository.Update(
-            id: request.StorageId,
+            storageId: request.StorageId,
             updateDefinition: updateDefinition,
             cancellationToken: cancellationToken
         );

@@ -226,6 +226,14 @@ internal sealed partial class UpdateAccountCommandHandler(IAccountRepository acc
         ResponseMessageParams = response.ResponseMessageParams
     };
 
+    /// <summary>
+    /// Credentials are validated only when new ones (or a credentials file) come with the protocol
+    /// and vendor they belong to; an update of other fields keeps the stored ones.
+    /// </summary>
+    private static bool VerifyCredentialsAndVendor(UpdateAccountCommandRequest updateAccountRequest) =>
+        (!string.IsNullOrWhiteSpace(updateAccountRequest.AccountInformation.Credentials) || !string.IsNullOrWhiteSpace(updateAccountRequest.AccountInformation.ContentOfCredentialsFile))
+        && updateAccountRequest.AccountInformation.ProtocolType.HasValue && updateAccountRequest.AccountInformation.VendorType.HasValue;
+
     private ValidateCredentialsEvent CreateValidateCredentialsEvent(UpdateAccountCommandRequest updateAccountRequest)
     => new ValidateCredentialsEvent
     {
@@ -262,7 +270,7 @@ internal sealed partial class UpdateAccountCommandHandler(IAccountRepository acc
             {
                 StoragesMessage = storagesThatDependOnAccount.ToDto(),
                 AccountMessage = AccountMapperExtensions.ToAccountMessage(newAccountDto),
-                ProtocolType = newAccountDto.ProtocolType,
+                ProtocolType = (ProtocolType)newAccountDto.ProtocolType,
                 TenantId = _eventBusTenantProvider.TenantId
             }, cancellationToken);
         }

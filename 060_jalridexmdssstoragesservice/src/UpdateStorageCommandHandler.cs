@@ -85,8 +85,8 @@ internal sealed class UpdateStorageCommandHandler : IRequestHandler<UpdateStorag
             };
         }
 
-        var protocolType = oldStorageSql.ProtocolType;
-        var vendorType = oldStorageSql.VendorType;
+        var protocolType = (ProtocolType)oldStorageSql.ProtocolType;
+        var vendorType = (VendorType)oldStorageSql.VendorType;
         if (!protocolType.IsProtocolTypeEnabled())
         {
             Log.Error("Storage " + logInfo.Template + " cannot be updated. Protocol is not enabled.", logInfo.DataObjects);

@@ -127,7 +127,7 @@ namespace jalridex.mdss.storages.service
                     // which shows whether that user can reach it with the new settings.
                     var content = JsonParser<StorageFilter>.SerializeToElement(new StorageFilter(configuration!.UserId, FilterType.ById));
 
-                    var protocolType = storage.StorageType.ProtocolType;
+                    var protocolType = (ProtocolType)storage.StorageType.ProtocolType;
 
                     var enumerateStorageContentRpcResponse = await _eventBusService.PublishEnumerateStorageContentRpcEvent(
                         CreateEnumerateStorageContentEvent(credentials, protocolType, storage, content), cancellationToken);

@@ -30,6 +30,7 @@ public class BoxItem : BoxEntity
 public class BoxFile : BoxItem
 {
     [JsonProperty("sha1")] public string Sha1 { get; set; }
+    [JsonProperty("is_externally_owned")] public bool? IsExternallyOwned { get; set; }
 }
 
 public class BoxFolder : BoxItem

@@ -52,11 +52,8 @@ public sealed class LoadBalancerFixture : IAsyncLifetime
             (e, _) => { Ready.Enqueue(e); return Task.CompletedTask; });
     }
 
-    public async Task DisposeAsync()
-    {
-        await Driver.DisposeAsync();
-        await Services.DisposeAsync();
-    }
+    // The buses stay open: 041 ends the process when a connection shuts down.
+    public Task DisposeAsync() => Task.CompletedTask;
 }
 
 public sealed class LoadBalancerTests(LoadBalancerFixture fixture) : IClassFixture<LoadBalancerFixture>
@@ -115,6 +112,7 @@ public sealed class LoadBalancerTests(LoadBalancerFixture fixture) : IClassFixtu
         var options = GatewayToLoadBalancerEvents.GetOptions(GatewayToLoadBalancerEvents.CorePoolUpdated);
 
         await fixture.Driver.Publish(new CorePoolUpdatedEvent { CorePoolId = pool.Id, CorePoolUpdateType = CorePoolUpdateType.Add, TenantId = string.Empty }, options);
+        for (var i = 0; i < 50 && !Found(); i++) await Task.Delay(100);
         var o = Object(pool.Id);
         await Publish(o);
         Assert.Equal([cores[0].Id], await ReadyCores([o.ObjectId]));

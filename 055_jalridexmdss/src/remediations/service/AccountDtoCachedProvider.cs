@@ -46,7 +46,7 @@ internal sealed class AccountDtoCachedProvider : IReadCachedProvider<AccountDto>
         var eventToRequestScan = new AccountDbQueryEvent()
         {
             DbQueryType = DbQueryType.GetById,
-            Content = JsonParser<GetAccountByIdRequest>.SerializeToElement(new GetAccountByIdRequest(id)),
+            Content = JsonParser<GetAccountByIdRequest>.SerializeToElement(new GetAccountByIdRequest { AccountId = id }),
             TenantId = _eventBusTenantProvider.TenantId
         };
         var rpcResponse =

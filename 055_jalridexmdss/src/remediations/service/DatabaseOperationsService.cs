@@ -217,7 +217,7 @@ internal sealed class DatabaseOperationsService(
             Result = jalridex.mdss.eventbus.common.RpcResponse.ResultType.Success,
             ObjectIdentityId = objectIdentity.Id,
             ObjectIdentityHash = objectIdentity.ObjectIdentityHash,
-            Type = objectIdentity.Type
+            Type = (ObjectIdentityType)objectIdentity.Type
         };
     }
 
@@ -248,7 +248,7 @@ internal sealed class DatabaseOperationsService(
             // The delete is wrapped in a new event with the same tenant and priority so it reuses
             // the normal delete path, including its null and false checks.
             var objectIdentityDbRpcEvent = new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.DeleteObjectIdentityDbRequestRpc,
-                JsonParser<DeleteObjectIdentityDbRequest>.Serialize(new DeleteObjectIdentityDbRequest(createAndLinkObjectIdentityDbRequest.TempObjectIdentity.ObjectIdentityId))
+                JsonParser<DeleteObjectIdentityDbRequest>.Serialize(new DeleteObjectIdentityDbRequest { ObjectIdentityId = createAndLinkObjectIdentityDbRequest.TempObjectIdentity.ObjectIdentityId })
                 ,objectIdentityDbEvent.MessagePriority)
             {
                 TenantId = objectIdentityDbEvent.TenantId
@@ -285,7 +285,7 @@ internal sealed class DatabaseOperationsService(
             Result = jalridex.mdss.eventbus.common.RpcResponse.ResultType.Success,
             ObjectIdentityId = linkedObjectIdentity.Id,
             ObjectIdentityHash = linkedObjectIdentity.ObjectIdentityHash,
-            Type = linkedObjectIdentity.Type
+            Type = (ObjectIdentityType)linkedObjectIdentity.Type
         };
     }
     

@@ -128,13 +128,13 @@ internal class DiscoveredFileRemediationHandler(
                             ScanMetadata = scanMetadata,
                             StorageMetadata = sourceStorageMetadata,
                             AccountMetadata = sourceAccountMetadata,
-                            StorageProtocolType = storage.StorageType.ProtocolType.Convert<ProtocolType, StorageProtocolType>(),
+                            StorageProtocolType = EnumParser.Convert<ProtocolType, StorageProtocolType>(storage.StorageType.ProtocolType),
                             MessagePriority = scan.Priority,
                             TenantId = _eventBusTenantProvider.TenantId,
                             ActionDetails = new RemediationActionDetails
                             {
                                 ActionType = RemediationActionType.DiscoveryObjectDeleted,
-                                ActionMetadata = JsonParser<FileDeleteMetadata>.Serialize(new FileDeleteMetadata()) ?? throw new FailedToCreateMessagesException(),
+                                ActionMetadata = JsonParser<FileDeleteMetadata>.Serialize(new FileDeleteMetadata(false)) ?? throw new FailedToCreateMessagesException(),
                                 ActionId = remediationDataContext.ObjectRemediationAction.Id
                             },
                             RemediationType = (int)remediationDataContext.Remediation.Type,
@@ -182,7 +182,7 @@ internal class DiscoveredFileRemediationHandler(
                             ScanMetadata = scanMetadata,
                             StorageMetadata = destinationStorageMetadata,
                             AccountMetadata = destinationAccountMetadata,
-                            StorageProtocolType = destinationStorage.StorageType.ProtocolType.Convert<ProtocolType, StorageProtocolType>(),
+                            StorageProtocolType = EnumParser.Convert<ProtocolType, StorageProtocolType>(destinationStorage.StorageType.ProtocolType),
                             MessagePriority = scan.Priority,
                             TenantId = _eventBusTenantProvider.TenantId,
                             ActionDetails = new RemediationActionDetails
@@ -220,7 +220,7 @@ internal class DiscoveredFileRemediationHandler(
                             ScanMetadata = scanMetadata,
                             StorageMetadata = sourceStorageMetadata,
                             AccountMetadata = sourceAccountMetadata,
-                            StorageProtocolType = storage.StorageType.ProtocolType.Convert<ProtocolType, StorageProtocolType>(),
+                            StorageProtocolType = EnumParser.Convert<ProtocolType, StorageProtocolType>(storage.StorageType.ProtocolType),
                             MessagePriority = scan.Priority,
                             TenantId = _eventBusTenantProvider.TenantId,
                             ActionDetails = new RemediationActionDetails

@@ -1,3 +1,4 @@
+using jalridex.mdss.core.events;
 using jalridex.mdss.caching;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.database.common;

@@ -41,9 +41,9 @@ internal static class FileRemediationActionHelper
         // A sanitization type in any state other than ApplyAction counts as failed sanitization,
         // not only ActionFailed. Types missing from SanitizationActionTypes can set only
         // HasAppliedRemediation.
-        var isApplyingAction = objectRemediationAction.ObjectActionState == jalridex.mdss.database.common.ObjectActionState.ApplyAction;
-        var isApplyingSanitizationAction = objectRemediationAction.ObjectActionState == jalridex.mdss.database.common.ObjectActionState.ApplyAction && SanitizationActionTypes.Contains(objectRemediationAction.ObjectActionType);
-        var hasFailedSanitization = objectRemediationAction.ObjectActionState != jalridex.mdss.database.common.ObjectActionState.ApplyAction && SanitizationActionTypes.Contains(objectRemediationAction.ObjectActionType);
+        var isApplyingAction = objectRemediationAction.ObjectActionState == jalridex.mdss.core.infrastructure.ObjectActionState.ApplyAction;
+        var isApplyingSanitizationAction = objectRemediationAction.ObjectActionState == jalridex.mdss.core.infrastructure.ObjectActionState.ApplyAction && SanitizationActionTypes.Contains(objectRemediationAction.ObjectActionType);
+        var hasFailedSanitization = objectRemediationAction.ObjectActionState != jalridex.mdss.core.infrastructure.ObjectActionState.ApplyAction && SanitizationActionTypes.Contains(objectRemediationAction.ObjectActionType);
 
         // The flags are OR-ed, so a later action can set a flag but never clear it. For example,
         // an applied ConvertToPdf followed by a non-applied RemoveMacros leaves both

@@ -1,3 +1,4 @@
+using jalridex.mdcs.scanning;
 using jalridex.mdcs.common;
 
 using jalridex.mdss.core.infrastructure;

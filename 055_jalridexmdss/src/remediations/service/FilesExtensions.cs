@@ -1,13 +1,14 @@
+using jalridex.mdcs.scanning;
 using System.Runtime.InteropServices;
 using jalridex.mdcs.common;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.database.common;
 using ObjectRemediationActionDto = jalridex.mdss.core.infrastructure.ObjectRemediationActionDto;
 using File = jalridex.mdss.database.common.File;
-using ObjectTriggeredAction = jalridex.mdss.database.common.ObjectTriggeredAction;
 using CdrObjectState = jalridex.mdss.core.infrastructure.CdrObjectState;
 
 namespace jalridex.mdss.remediations.service;
+using ObjectTriggeredAction = jalridex.mdss.database.common.ObjectTriggeredAction;
 
 internal static class FilesExtensions
 {

@@ -1,3 +1,4 @@
+using jalridex.mdcs.common;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.database.common;
 using jalridex.mdss.optel;

@@ -55,14 +55,14 @@ internal sealed class ObjectIdentityHelper(IObjectIdentityRepository objectIdent
         List<string> input =
         [
             originalObjectQueryData.StorageId,
-            originalObjectQueryData.LastModifiedTime.ToUnixTimeMilliseconds().ToString(),
+            ((DateTimeOffset)originalObjectQueryData.LastModifiedTime).ToUnixTimeMilliseconds().ToString(),
             originalObjectQueryData.StorageObjectHash,
             GetFileReferenceLocation(originalObjectQueryData)
         ];
 
         string hash = ObjectIdentityHashingHelper.CreateHash(input);
         ObjectIdentity? objectIdentity =
-            await _objectIdentityRepository.GetByObjectIdentityHash(hash, originalObjectQueryData.ProcessingType, cancellationToken);
+            await _objectIdentityRepository.GetByObjectIdentityHash(hash, (jalridex.mdss.core.infrastructure.ProcessingType)originalObjectQueryData.ProcessingType, cancellationToken);
 
         // The fallback hash uses only storage and location, matching identities created without a
         // storage object hash.
@@ -71,7 +71,7 @@ internal sealed class ObjectIdentityHelper(IObjectIdentityRepository objectIdent
             // If we can't find a match, we can try without hash.
             hash = ObjectIdentityHashingHelper.CreateHash([originalObjectQueryData.StorageId, GetFileReferenceLocation(originalObjectQueryData)]);
             objectIdentity = await _objectIdentityRepository.GetByObjectIdentityHash(hash,
-                originalObjectQueryData.ProcessingType, cancellationToken);
+                (jalridex.mdss.core.infrastructure.ProcessingType)originalObjectQueryData.ProcessingType, cancellationToken);
         }
 
         // Returns null when neither hash matches.
@@ -81,15 +81,11 @@ internal sealed class ObjectIdentityHelper(IObjectIdentityRepository objectIdent
     public async Task<bool> Update(string objectIdentityId, UpdateObjectIdentity newObjectIdentity,
         CancellationToken cancellationToken = default)
         => await _objectIdentityRepository.Update(objectIdentityId,
-            existing => existing with
-            {
-                LastModifiedTime =
-                    newObjectIdentity.LastModifiedTime,
-                ObjectIdentityHash = newObjectIdentity.ObjectIdentityHash,
-                StorageObjectHash = newObjectIdentity.ObjectVersion ?? existing.StorageObjectHash,
-                Path = newObjectIdentity.Path,
-                LinkedObjectIdentityId = newObjectIdentity.LinkedObjectIdentityId
-            }, cancellationToken);
+            existing => existing
+                .SetProperty(o => o.LastModifiedTime, newObjectIdentity.LastModifiedTime)
+                .SetProperty(o => o.ObjectIdentityHash, newObjectIdentity.ObjectIdentityHash)
+                .SetProperty(o => o.StorageObjectHash, o => newObjectIdentity.ObjectVersion ?? o.StorageObjectHash)
+                .SetProperty(o => o.Path, newObjectIdentity.Path), cancellationToken);
 
     /// <summary>
     /// Actions are deleted only if the identity delete succeeded; the result then reflects the
@@ -114,7 +110,7 @@ internal sealed class ObjectIdentityHelper(IObjectIdentityRepository objectIdent
         CancellationToken cancellationToken = default)
     {
         File? originalFile =
-            await _fileRepository.GetFileByObjectIdentityId(oldObjectIdentityId, cancellationToken);
+            await _fileRepository.GetLastFileByObjectIdentityIdAndScanId(oldObjectIdentityId, scanId, cancellationToken);
 
         // Returns null when no file is linked to the old identity, before any wait on scan
         // results.
@@ -130,7 +126,7 @@ internal sealed class ObjectIdentityHelper(IObjectIdentityRepository objectIdent
         // arrive.
         do
         {
-            (coreResultsAvailable, otherScanAvailable) = await _coreScanResultRepository.IsScanResultAvailable(oldObjectIdentityId, cancellationToken);
+            (coreResultsAvailable, otherScanAvailable) = (await _coreScanResultRepository.GetLastHeaderByObjectIdentityId(oldObjectIdentityId, cancellationToken) is not null, true);
 
             if (!coreResultsAvailable || !otherScanAvailable)
             {
@@ -138,18 +134,15 @@ internal sealed class ObjectIdentityHelper(IObjectIdentityRepository objectIdent
             }
         } while (!coreResultsAvailable || !otherScanAvailable);
 
-        File file = originalFile with
-        {
-            Path = path,
-            ObjectId = objectIdentityId,
-            Hash = hash
-        };
-
         // The old cache key is dropped only when the update succeeded, so a failed update leaves
         // the cached old entry in place.
-        if (await _fileRepository.UpdateFileAndScanResults(file, objectIdentityHash, cancellationToken))
+        if (await _fileRepository.Update(originalFile.Id, f => f
+                .SetProperty(x => x.Path, path)
+                .SetProperty(x => x.ObjectIdentityId, objectIdentityId)
+                .SetProperty(x => x.ObjectIdentityHash, objectIdentityHash)
+                .SetProperty(x => x.Hash, hash), cancellationToken))
         {
-            await fileCachedProvider.InvalidateCache($"{oldObjectIdentityId}_{scanId}", cancellationToken);
+            await fileCachedProvider.InvalidateEntry(originalFile.Id, cancellationToken);
         }
 
         FileDto newFileDto;
@@ -158,15 +151,11 @@ internal sealed class ObjectIdentityHelper(IObjectIdentityRepository objectIdent
         {
             // Any failure while loading or caching the new file is logged and reported as a null
             // result, not thrown.
-            newFileDto = await fileCachedProvider.GetObject(
-                _ => _fileRepository.GetFileByObjectIdentityId(objectIdentityId, cancellationToken)
-                    .GetAwaiter().GetResult().ToFileDto(),
-                key: $"{objectIdentityId}_{scanId}",
-                cancellationToken: cancellationToken);
+            newFileDto = await fileCachedProvider.GetById(originalFile.Id, cancellationToken);
         }
         catch (Exception ex)
         {
-            Error.Log(ex,
+            Serilog.Log.Error(ex,
                 $"Failed to retrieve the file object with the following values: objectIdentityId {objectIdentityId}, scanId {scanId}");
             newFileDto = null;
         }
@@ -190,7 +179,7 @@ internal sealed class ObjectIdentityHelper(IObjectIdentityRepository objectIdent
                 ObjectIdentityHash = objectIdentityHash,
                 Path = remediationDetails.Path,
                 ActionCategory = ObjectAction.Remediate,
-                Remediation = remediationDetails.Remediation
+                Remediation = (jalridex.mdss.core.infrastructure.IdentityActionRemediationType)remediationDetails.Remediation
             }, cancellationToken);
     }
 
@@ -249,7 +238,7 @@ internal sealed class ObjectIdentityHelper(IObjectIdentityRepository objectIdent
         {
             hash = ObjectIdentityHashingHelper.CreateHash([
                 createAndLinkObjectIdentityData.StorageId,
-                createAndLinkObjectIdentityData.LastModifiedDate.ToUnixTimeMilliseconds().ToString(),
+                ((DateTimeOffset)createAndLinkObjectIdentityData.LastModifiedDate).ToUnixTimeMilliseconds().ToString(),
                 createAndLinkObjectIdentityData.StorageObjectHash,
                 GetFileReferenceLocation(createAndLinkObjectIdentityData)
             ]);
@@ -262,10 +251,10 @@ internal sealed class ObjectIdentityHelper(IObjectIdentityRepository objectIdent
             StorageObjectHash = createAndLinkObjectIdentityData.StorageObjectHash ?? string.Empty,
             Path = GetFileReferenceLocation(createAndLinkObjectIdentityData),
             StorageId = createAndLinkObjectIdentityData.StorageId,
-            ProcessingType = createAndLinkObjectIdentityData.ProcessingType,
+            ProcessingType = (jalridex.mdss.core.infrastructure.ProcessingType)createAndLinkObjectIdentityData.ProcessingType,
             //Ensuring all dates are stored with Kind = Utc.
             LastModifiedTime = EnsureUtcKind(createAndLinkObjectIdentityData.LastModifiedDate),
-            Type = createAndLinkObjectIdentityData.ObjectIdentityType,
+            Type = (jalridex.mdss.core.infrastructure.ObjectIdentityType)createAndLinkObjectIdentityData.ObjectIdentityType,
             ObjectIdentityHash = hash
         };
 
@@ -286,7 +275,7 @@ internal sealed class ObjectIdentityHelper(IObjectIdentityRepository objectIdent
             ActionCategory = ObjectAction.Remediate,
             Date = DateTime.UtcNow,
             Path = createAndLinkObjectIdentityData.Path,
-            Remediation = createAndLinkObjectIdentityData.RemediationType
+            Remediation = (jalridex.mdss.core.infrastructure.IdentityActionRemediationType)createAndLinkObjectIdentityData.RemediationType
         }, cancellationToken);
 
         return linkedObjectIdentity.ToObjectIdentity();

@@ -110,7 +110,7 @@ namespace jalridex.mdss.remediations.service
               TenantId = _eventBusTenantProvider.TenantId,
               ActionDetails = new RemediationActionDetails
               {
-                  ActionType = RemediationActionType.TagS3Event,
+                  ActionType = RemediationActionType.Tagging,
                   ActionMetadata = actionMetadata,
                   ActionId = remediationDataContext.ObjectRemediationAction.Id
               },

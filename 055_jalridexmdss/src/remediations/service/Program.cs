@@ -88,6 +88,12 @@ namespace jalridex.mdss.remediations.service
                     .ConfigureSerilog(Assembly.GetExecutingAssembly().GetServiceName())
                     .Build();
 
+                using (var scope = _host.Services.CreateScope())
+                {
+                    await scope.ServiceProvider.GetRequiredService<FilesDbContext>().Database.EnsureSchemaAsync(Cts.Token);
+                    await scope.ServiceProvider.GetRequiredService<CommonDbContext>().Database.EnsureSchemaAsync(Cts.Token);
+                }
+
                 // Both handlers funnel into Shutdown; the flag makes the second call a no-op.
                 Console.CancelKeyPress += async (_, _) => await Shutdown();
                 AppDomain.CurrentDomain.ProcessExit += async (_, _) => await Shutdown();

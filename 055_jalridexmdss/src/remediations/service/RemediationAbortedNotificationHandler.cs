@@ -55,14 +55,14 @@ internal sealed partial class RemediationAbortedNotificationHandler(
             {
                 await fileProcessingCompletionService.UpdateFileWithCancelled(
                     notification.File, notification.Scan, notification.Workflow,
-                    cleanCache: true,
+                    shouldNotify: true,
                     cancellationToken);
             }
             else
             {
                 await fileProcessingCompletionService.UpdateFileWithFailed(
                     notification.File, notification.Scan, notification.Workflow,
-                    cleanCache: true,
+                    shouldNotify: true,
                     cancellationToken);
             }
         }
@@ -71,7 +71,7 @@ internal sealed partial class RemediationAbortedNotificationHandler(
             // Ensure this notification is terminal even if cancellation happens during DB update.
             await fileProcessingCompletionService.UpdateFileWithCancelled(
                 notification.File, notification.Scan, notification.Workflow,
-                cleanCache: true,
+                shouldNotify: true,
                 CancellationToken.None);
 
             // Logged after the fallback update, so a throw from that update skips this log and
@@ -87,7 +87,7 @@ internal sealed partial class RemediationAbortedNotificationHandler(
             // Best-effort terminal fallback. Prefer failed to preserve errors state
             await fileProcessingCompletionService.UpdateFileWithFailed(
                 notification.File, notification.Scan, notification.Workflow,
-                cleanCache: true,
+                shouldNotify: true,
                 CancellationToken.None);
         }
     }

@@ -84,19 +84,19 @@ internal sealed class RemediationCompletedService : IRemediationCompletedService
         RemediationCompletedServiceContext context = new (scope);
         // The tenant is set before any scoped service is used, so that every data load and cache
         // access below runs under this event's tenant.
-        context.TenantProvider.SetCurrentTenant(remediationActionCompletedEvent.TenantId);
+        context.TenantProvider.SetTenantId(remediationActionCompletedEvent.TenantId);
 
-        using ITelemetrySpanWrapper span = context.TraceService.StartActiveSpan(remediationActionCompletedEvent);
-        span.CreateEvent(remediationActionCompletedEvent.LogTemplateString, remediationActionCompletedEvent);
+        using ITelemetrySpanWrapper span = context.TraceService.StartActiveSpan(nameof(RemediationActionCompletedEvent));
+        span.AddEvent(nameof(RemediationActionCompletedEvent), ("ObjectId", remediationActionCompletedEvent.ObjectId));
 
         // The returned source supplies the token used for cache reads and writes in
         // HandleRemediationError. The handler's own cancellationToken is used for audit logging
         // and publishing.
-        CancellationTokenSource cancellationTokenSource = await _cancellationEventHandler
-            .RegisterFileScanCancelledToken(remediationActionCompletedEvent.ObjectId, remediationActionCompletedEvent.ObjectTypeProperty);
+        CancellationTokenSource cancellationTokenSource = _cancellationEventHandler
+            .RegisterCancellationTokenSource(remediationActionCompletedEvent.Id, remediationActionCompletedEvent.ScanInstanceId ?? string.Empty, remediationActionCompletedEvent.ObjectId, cancellationToken);
 
         (FileDto? file, ScanDto? scan, NewStorage? storage, AccountDto? accountDto, WorkflowDto? workflowDto)
-            = await context.InitRemediationDataHelper.LoadData(remediationActionCompletedEvent.RemediationType, remediationActionCompletedEvent.ObjectId);
+            = await context.InitRemediationDataHelper.InitRemediationData(remediationActionCompletedEvent.ObjectId);
 
         bool isRemediationCancelled = remediationActionCompletedEvent.Result == RemediationResult.Cancelled;
         

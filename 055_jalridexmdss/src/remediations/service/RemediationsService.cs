@@ -103,101 +103,40 @@ namespace jalridex.mdss.remediations.service
         partial void LogUnhandledExceptionDuringRemediation(string fileId, Exception ex);
 
         /// <summary>
-        /// Publishes an auto-analysis object identity for a file that was not scanned. Completion
-        /// is always reported through the finally block, even when publishing throws.
+        /// Runs the discovered-file remediation chain for an object that was not scanned; the
+        /// object's file, scan, storage, account and workflow are loaded by its id.
         /// </summary>
-        internal async Task ObjectNotScannedEventHandler(
+        internal Task ObjectNotScannedEventHandler(
             ObjectNotScannedEvent objectNotScannedEvent,
             CancellationToken cancellationToken = default)
-        {
-            using var scope = _serviceScopeFactory.CreateScope();
-            var mediator = scope.ServiceProvider.GetRequiredService<IMediator>();
-            var remediationHandlerManagerFactory = scope.ServiceProvider.GetRequiredService<IRemediationHandlerManagerFactory>();
-            var rootCompletionService = scope.ServiceProvider.GetRequiredService<IFileProcessingCompletionService>();
-
-            var span = scope.ServiceProvider.GetRequiredService<ITelemetrySpanWrapper>();
-            var fileDto = objectNotScannedEvent.File;
-            var scan = objectNotScannedEvent.Scan;
-            var storage = objectNotScannedEvent.Storage;
-            var workflowDto = objectNotScannedEvent.Workflow;
-            var account = objectNotScannedEvent.Account;
-
-            // The linked source is registered under both the scan id and the file id, so a
-            // stop-scan event or a cancel-file event can cancel this handler. It also stays tied
-            // to the bus token.
-            var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
-            _cancellationEventHandler.AddCtToCancellationMap(scan.ScanId, cts);
-            _cancellationEventHandler.AddCtToCancellationMap(fileDto.FileId, cts);
-            // From here on every call uses the linked token, so cancellation through the map
-            // reaches the publish and the completion notice.
-            cancellationToken = cts.Token;
-
-            var tenantProvider = scope.ServiceProvider.GetRequiredService<ITenantProvider>();
-            tenantProvider.SetTenantId(objectNotScannedEvent.TenantId);
-
-            try
-            {                     
-                await mediator.Publish(new ObjectIdentityCreatedNotification()
-                {
-                    Account = account,
-                    File = fileDto,
-                    Scan = scan,
-                    Storage = storage,
-                    Workflow = workflowDto,
-                    Request =  new CreateObjectIdentityRequest()
-                    { 
-                        ObjectIdentityType = ObjectIdentityType.AutoAnalysis,
-                        IdentityActionRemediationType = IdentityActionRemediationType.General,
-                        StorageObjectHash = storage?.StorageObjectHash, 
-                        StorageId = storage?.Id, 
-                        Path = fileDto.Path, 
-                        LastModifiedDate = fileDto.LastModified ?? fileDto.Created,
-                        FileId = fileDto.FileId,
-                    }
-                }, cancellationToken);
-            }
-            catch (Exception exception)
-            {
-                // Publish failures are logged and swallowed so that the completion notice still
-                // runs and the bus does not see an exception.
-                LogFailedToExecuteRemediation(exception);
-            }
-            finally
-            {
-                // This uses the linked token, so completion reporting is also cancelled when the
-                // scan or file is cancelled.
-                await rootCompletionService.NotifyCompletedOrExceptionAsync(scan, objectNotScannedEvent.File, cancellationToken, storage);
-            }
-        }
+            => RunRemediationChain(objectNotScannedEvent, objectNotScannedEvent.ObjectId, null, cancellationToken);
 
         /// <summary>
-        /// Runs the next remediation step for a scanned file. Only RemovePermanently and Quarantine
-        /// policies lead to an action. Every exit path, including early returns, reaches the
-        /// completion notice in finally.
+        /// Runs the remediation chain for a scanned file: the first handler that claims the file
+        /// starts its actions, and the completions that come back schedule the next handler.
         /// </summary>
-        internal async Task ObjectScannedEventHandler(
+        internal Task ObjectScannedEventHandler(
             ObjectScannedEvent objectScannedEvent,
             CancellationToken cancellationToken = default)
+            => RunRemediationChain(objectScannedEvent, objectScannedEvent.ObjectId, objectScannedEvent.ScanInstanceId, cancellationToken);
+
+        private async Task RunRemediationChain(EventBusInternalMessage message, string objectId, string? scanInstanceId,
+            CancellationToken cancellationToken)
         {
             using var scope = _serviceScopeFactory.CreateScope();
             var mediator = scope.ServiceProvider.GetRequiredService<IMediator>();
             var remediationHandlerManagerFactory = scope.ServiceProvider.GetRequiredService<IRemediationHandlerManagerFactory>();
             var rootCompletionService = scope.ServiceProvider.GetRequiredService<IFileProcessingCompletionService>();
-
-            var span = scope.ServiceProvider.GetRequiredService<ITelemetrySpanWrapper>();
-            var fileDto = objectScannedEvent.File;
-            var scan = objectScannedEvent.Scan;
-            var storage = objectScannedEvent.Storage;
-            var workflowDto = objectScannedEvent.Workflow;
-            var account = objectScannedEvent.Account;
-
-            var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
-            _cancellationEventHandler.AddCtToCancellationMap(scan.ScanId, cts);
-            _cancellationEventHandler.AddCtToCancellationMap(fileDto.FileId, cts);
-            cancellationToken = cts.Token;
-
             var tenantProvider = scope.ServiceProvider.GetRequiredService<ITenantProvider>();
-            tenantProvider.SetTenantId(objectScannedEvent.TenantId);
+            tenantProvider.SetTenantId(message.TenantId);
+
+            var (fileDto, scan, storage, account, workflowDto) = await scope.ServiceProvider
+                .GetRequiredService<IInitRemediationDataHelper>().InitRemediationData(objectId, cancellationToken);
+
+            // Registered under the scan id and the file id, so a stop-scan event or a cancel-file
+            // event can cancel this handler. It also stays tied to the bus token.
+            var cts = _cancellationEventHandler.RegisterCancellationTokenSource(message.Id, scan.Id, fileDto.Id, cancellationToken);
+            cancellationToken = cts.Token;
 
             try
             {
@@ -209,88 +148,39 @@ namespace jalridex.mdss.remediations.service
                     return;
                 }
 
-                var handlerManager = remediationHandlerManagerFactory.CreateHandlerManager(scan.Type, workflowDto, scan, RemediationStage.Next);
-                var postScanDto = objectScannedEvent.PostScanActionsPolicy;
-                // A missing handler manager, a missing policy, or any dismiss action other than
-                // RemovePermanently or Quarantine ends the handler with no remediation. Completion
-                // is still reported.
-                if (handlerManager == null || postScanDto == null || postScanDto.DismissActionType != DismissActionType.RemovePermanently && postScanDto.DismissActionType != DismissActionType.Quarantine)
+                if (!EnabledModulesHelper.IsProtocolTypeEnabled(storage.StorageType.ProtocolType))
                 {
+                    LogStorageTypeNotEnabled();
+                    await rootCompletionService.UpdateFileWithAvailable(fileDto, scan, workflowDto, true, cancellationToken);
                     return;
                 }
 
-                var scanSource = objectScannedEvent.Source;
-
-                var nextHandler = await handlerManager.ResolveRemediationHandler(objectScannedEvent.FileVerdictStatus, scanSource);
-                // No handler for this verdict and source means there is nothing to remediate.
-                if (nextHandler == null)
+                var handlerManager = remediationHandlerManagerFactory.Create(fileDto, workflowDto);
+                var nextHandler = await handlerManager.ScheduleNextRemediationHandler(fileDto, account, storage, workflowDto, scan, scanInstanceId, cancellationToken);
+                // No handler claims the file: nothing to remediate, the file is finished.
+                if (nextHandler?.RemediationHandler is null)
                 {
+                    await rootCompletionService.UpdateFileWithAvailable(fileDto, scan, workflowDto, true, cancellationToken);
                     return;
                 }
 
-                var remediationHandlerData = new NextObjectScannedRemediationHandler
-                {
-                    ActionCase = nextHandler.ActionCase,
-                    FileVerdictStatus = objectScannedEvent.FileVerdictStatus,
-                    ScanSource = scanSource,
-                    File = fileDto,
-                    Storage = storage,
-                    Account = objectScannedEvent.Account,
-                    Scan = scan,
-                    RemediationAttempts = objectScannedEvent.RemediationAttempts,
-                    RemediationsProxyEnabled = objectScannedEvent.RemediationsProxyEnabled ?? false,
-                    PostScanActionsPolicy = postScanDto,
-                    ShouldDeleteEmptyFolder = handlerManager.ShouldDeleteEmptyFolder(postScanDto),
-                    IsLastHandler = nextHandler.IsLastHandler,
-                    InfectionIdentity = objectScannedEvent.InfectionIdentity,
-                    Workflow = workflowDto,
-                    DismissActionType = postScanDto.DismissActionType,
-                    TriggeredBy = objectScannedEvent.TriggeredBy,
-                    TenantId = scan.TenantId,
-                    TotalSizeOfTheZipCompressedFile = objectScannedEvent.TotalSizeOfTheZipCompressedFile
-                };
-                    
-                await mediator.Publish(remediationHandlerData, cancellationToken);
+                await nextHandler.RemediationHandler.HandleObjectScannedEvent(fileDto, account, storage, scan, cancellationToken);
             }
             catch (RemediationSkippedException ex)
             {
-                LogRemediationHandlerSkipped(objectScannedEvent.File.FileId, ex.SkipReason.ToString(), ex);
-
-                // A skip is reported as its own notification, separate from failures, and carries
-                // the skip reason.
-                await mediator.Publish(new RemediationSkippedNotification
-                {
-                    Scan = scan,
-                    File = fileDto,
-                    Workflow = workflowDto,
-                    SkipReason = ex.SkipReason,
-                    Exception = ex
-                }, cancellationToken);
+                LogRemediationHandlerSkipped(fileDto.Id, ex.SkipReason, ex);
+                await mediator.Publish(new RemediationCompletedNotification(fileDto, storage, scan, workflowDto, account, scanInstanceId), cancellationToken);
             }
             catch (RemediationHandlerException ex)
             {
+                // The failed handler's actions are marked failed; the chain goes on with the next.
                 LogRemediationHandlerException(ex);
-                await mediator.Publish(new RemediationExceptionNotification
-                {
-                    Request = ex.Request,
-                    Exception = ex
-                }, cancellationToken);
+                await mediator.Publish(new RemediationCompletedNotification(fileDto, storage, scan, workflowDto, account, scanInstanceId), cancellationToken);
             }
-            catch (Exception ex)
+            catch (Exception ex) when (ex is not OperationCanceledException)
             {
-                LogUnhandledExceptionDuringRemediation(objectScannedEvent.File.FileId, ex);
-                // Unexpected failures carry the file and workflow, because there is no handler
-                // request to attach.
-                await mediator.Publish(new RemediationExceptionNotification
-                {
-                    File = fileDto,
-                    Workflow = workflowDto,
-                    Exception = ex
-                }, cancellationToken);
-            }
-            finally
-            {
-                await rootCompletionService.NotifyCompletedOrExceptionAsync(scan, objectScannedEvent.File, cancellationToken, storage);
+                LogUnhandledExceptionDuringRemediation(fileDto.Id, ex);
+                await rootCompletionService.UpdateFileWithFailed(fileDto, scan, workflowDto, true, CancellationToken.None);
             }
         }
 

@@ -1,3 +1,4 @@
+using jalridex.mdss.core.events;
 using Serilog;
 using jalridex.mdss.caching;
 using jalridex.mdss.core.infrastructure;
@@ -36,7 +37,7 @@ public sealed class ScanCachedProvider : IReadCachedProvider<ScanDto>
         {
             Filter = new GetScanEventFilter
             {
-                ScanId = id
+                ScanId = [id]
             },
             QueryToCall = GetScanQueryToCall.GetById,
             TenantId = _eventBusTenantProvider.TenantId

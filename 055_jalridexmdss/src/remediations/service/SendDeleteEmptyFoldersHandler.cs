@@ -70,7 +70,7 @@ internal sealed class SendDeleteEmptyFoldersHandler(
                 StorageMetadata = JsonSerializer.Serialize(deleteEmptyFoldersRequest.Storage),
                 AccountMetadata = JsonSerializer.Serialize(account),
                 FolderPaths = folderBatchList,
-                StorageProtocolType = deleteEmptyFoldersRequest.Storage.StorageType.ProtocolType,
+                StorageProtocolType = EnumParser.Convert<ProtocolType, StorageProtocolType>(deleteEmptyFoldersRequest.Storage.StorageType.ProtocolType),
                 TenantId = _eventBusTenantProvider.TenantId
             }, cancellationToken);
 

@@ -29,7 +29,7 @@ internal sealed class StorageCachedProvider : IReadCachedProvider<NewStorage>
         var eventToRequestScan = new StorageDbQueryEvent
         {
             DbQueryType = DbQueryType.GetById,
-            Content = JsonParser<GetStorageByIdRequest>.SerializeToElement(new GetStorageByIdRequest(id)),
+            Content = JsonParser<GetStorageByIdRequest>.SerializeToElement(new GetStorageByIdRequest { StorageId = id }),
             TenantId = _eventBusTenantProvider.TenantId
         };
         var rpcResponse = await _eventBusService.PublishRpc<StorageDbQueryEvent, StorageDbQueryRpcResponse>(eventToRequestScan, cancellationToken);

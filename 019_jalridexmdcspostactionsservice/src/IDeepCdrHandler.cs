@@ -1,0 +1,5 @@
+namespace jalridex.mdcs.post.actions.service;
+
+internal interface IDeepCdrHandler : IPostActionHandler
+{
+}

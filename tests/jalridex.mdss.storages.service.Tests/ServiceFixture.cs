@@ -1,0 +1,82 @@
+using System.Diagnostics;
+using System.Text.Json;
+using jalridex.mdss.core.infrastructure;
+using jalridex.mdss.eventbus.common;
+using Xunit;
+
+namespace jalridex.mdss.storages.service.Tests;
+
+/// <summary>
+/// Starts the storages service (its own Program and registrations) against the local servers
+/// (.ci/servers.sh) and talks to it over RabbitMQ. It also answers the SMB credential check that a
+/// protocol worker would answer, returning the credentials it was sent. The bus is never disposed:
+/// closing its connection ends the process by design.
+/// </summary>
+public sealed class ServiceFixture : IAsyncLifetime
+{
+    private static readonly EventBusFactory Factory = new();
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
+    private Process? _service;
+
+    public EventBus Bus { get; private set; } = null!;
+    public UserInfo User { get; } = new() { UserId = "test", UserName = "test" };
+
+    public async Task InitializeAsync()
+    {
+        Default("POSTGRESQL_URL", "Host=127.0.0.1;Port=5432;Database=mdss;Username=postgres;Password=postgres");
+        Default("MDSS_AES_PASSPHRASE", Guid.NewGuid().ToString("N"));
+        var dir = AppContext.BaseDirectory;
+        _service = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(dir, "jalridex.mdss.storages.service.dll")])
+            { WorkingDirectory = dir, RedirectStandardOutput = true, RedirectStandardError = true })!;
+        var log = new StreamWriter(Path.Combine(Path.GetTempPath(), "storages-service-tests.log")) { AutoFlush = true };
+        _service.OutputDataReceived += (_, e) => { lock (log) log.WriteLine(e.Data); };
+        _service.ErrorDataReceived += (_, e) => { lock (log) log.WriteLine(e.Data); };
+        _service.BeginOutputReadLine();
+        _service.BeginErrorReadLine();
+
+        Bus = await Factory.CreateEventBus(new EventBusConfig());
+        await Bus.SubscribeRpc<ValidateCredentialsEvent, ValidateCredentialsRpcResponse>(
+            StoragesEvents.GetDirectEventBusOptions("validate_credentials_request_Smb_queue", "storages_specific_storage", "validate_credentials_request_Smb"),
+            (e, _) => Task.FromResult(new ValidateCredentialsRpcResponse { Result = RpcResponse.ResultType.Success, Credentials = e.Credentials }));
+
+        for (var attempt = 0; ; attempt++)
+        {
+            try
+            {
+                var count = await Bus.PublishRpc<GroupDbQueryEvent, GroupDbQueryRpcResponse>(
+                    new GroupDbQueryEvent { TenantId = null, DbQueryType = DbQueryType.CountAll }, GroupsEvents.GetOptions(GroupsEvents.GroupDbQueryEvent)).WaitAsync(TimeSpan.FromSeconds(5));
+                if (count.Result == RpcResponse.ResultType.Success) return;
+            }
+            catch (TimeoutException) when (attempt < 30 && !_service.HasExited)
+            {
+            }
+        }
+    }
+
+    public Task<TResponse> Rpc<TMessage, TResponse>(TMessage message, EventBusOptions options)
+        where TMessage : EventBusInternalMessage where TResponse : RpcResponse, new() =>
+        Bus.PublishRpc<TMessage, TResponse>(message, options).WaitAsync(Wait);
+
+    public async Task<GroupDto> AddGroup(string name)
+    {
+        var added = await Rpc<AddGroupEvent, AddGroupRpcResponse>(
+            new AddGroupEvent { TenantId = null, UserInfo = User, GroupInformation = new GroupInformation { Name = name, Description = "d", StorageIds = [] } },
+            GroupsEvents.GetOptions(GroupsEvents.AddGroupEvent));
+        Assert.Equal(RpcResponse.ResultType.Success, added.Result);
+        return added.Group!;
+    }
+
+    public static JsonElement Json(object value) => JsonSerializer.SerializeToElement(value);
+
+    private static void Default(string name, string value)
+    {
+        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable(name)))
+            Environment.SetEnvironmentVariable(name, value);
+    }
+
+    public Task DisposeAsync()
+    {
+        _service?.Kill(entireProcessTree: true);
+        return Task.CompletedTask;
+    }
+}
