@@ -31,11 +31,16 @@ if ! rabbitmq-diagnostics -q ping >/dev/null 2>&1; then
   rabbitmq-server -detached >/dev/null 2>&1 || true
   for i in $(seq 60); do rabbitmq-diagnostics -q ping >/dev/null 2>&1 && break; sleep 2; done
 fi
+# Virtual hosts of the tests whose parts declare a shared queue or exchange differently (see README)
+for vh in v015 v055; do
+  rabbitmqctl -q list_vhosts | grep -qx "$vh" || { rabbitmqctl -q add_vhost "$vh"; rabbitmqctl -q set_permissions -p "$vh" guest ".*" ".*" ".*"; }
+done
 
 # The AES pass-phrase and the SISL key (see README): a random value once per machine, kept in an ignored local file.
 mkdir -p "$here/.local"
 [ -s "$here/.local/aes-passphrase" ] || head -c 32 /dev/urandom | base64 > "$here/.local/aes-passphrase"
 [ -s "$here/.local/sisl-key" ] || head -c 32 /dev/urandom | base64 > "$here/.local/sisl-key"
+[ -s "$here/.local/jwt-secret" ] || head -c 48 /dev/urandom | base64 > "$here/.local/jwt-secret"
 up() { (exec 3<>/dev/tcp/127.0.0.1/$1) 2>/dev/null; }
 wait_up() { for i in $(seq 30); do up "$1" && return; sleep 1; done; }
 

@@ -1,5 +1,6 @@
 using System;
 using MongoDB.Driver;
+using MongoDB.Driver.Linq;
 using jalridex.mdcs.models;
 
 namespace jalridex.mdcs.data.layer
@@ -25,7 +26,8 @@ namespace jalridex.mdcs.data.layer
 
         public static UpdateDefinition<SecurityChecklist> SecurityChecklistItem(SecurityChecklistItem securityChecklistItem)
         {
-            return Builders<SecurityChecklist>.Update.Set(e => e.Items[FirstOccurrence], securityChecklistItem);
+            // Driver 2.x's LINQ3 writes the positional "$" as FirstMatchingElement(); it rejects index -1.
+            return Builders<SecurityChecklist>.Update.Set(e => e.Items.FirstMatchingElement(), securityChecklistItem);
         }
 
         public static UpdateDefinition<SecurityChecklist> UpdateActivationState(bool isEnabled)

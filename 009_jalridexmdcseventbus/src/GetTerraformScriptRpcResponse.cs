@@ -46,6 +46,10 @@ namespace jalridex.mdcs.eventbus
             Error = 1,
             [EnumMember]
             NotFound = 2,
+
+            // The names the terraform service uses: a script not generated yet is a Warning.
+            Succeed = Success,
+            Warning = NotFound,
         }
     }
 }

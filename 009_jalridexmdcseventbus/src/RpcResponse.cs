@@ -27,6 +27,9 @@ namespace jalridex.mdcs.eventbus
             Error = 1,
             [EnumMember]
             InternalError = 2,
+
+            // The name the terraform service uses for Success.
+            Succeed = Success,
         }
     }
 

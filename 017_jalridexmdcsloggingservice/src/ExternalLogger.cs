@@ -15,6 +15,7 @@ public sealed class ExternalLogger() : IAuditable, IMultiTenant
     public required string Id { get; init; }
     public required bool IsEnabled { get; set; }
     public required ExternalLoggerType LoggerType { get; init; }
+    [Newtonsoft.Json.JsonConverter(typeof(JsonDocumentJsonConverter))]
     public required JsonDocument? ConnectionSettings { get; init; }
     public DateTime? CreatedAt { get; set; }
     public DateTime? LastUpdated { get; set; }

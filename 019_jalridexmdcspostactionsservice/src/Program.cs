@@ -49,6 +49,15 @@ internal static class Program
         // Scoped, so each scope gets its own log service; resolving it from the root provider
         // keeps one instance for the whole process.
         services.AddScoped<IFilePostActionLogService, FilePostActionLogService>();
+        // 016's audit services publish on the newer bus (041), connected once on first use.
+        services.AddSingleton<jalridex.mdss.eventbus.common.IEventBusFactory>(_ =>
+        {
+            var factory = new jalridex.mdss.eventbus.common.EventBusFactory();
+            factory.CreateEventBus(new jalridex.mdss.eventbus.common.EventBusConfig("RABBITMQ_POSTACTIONS_PREFETCH_COUNT")).GetAwaiter().GetResult();
+            return factory;
+        });
+        services.AddSingleton<ITenantProvider, TenantProvider>();
+        services.AddSingleton<jalridex.mdss.eventbus.common.IEventBusTenantProvider, jalridex.mdss.eventbus.common.EventBusTenantProvider>();
     }
 
     private static void ConfigureUtilityServices(IServiceCollection services)

@@ -91,7 +91,7 @@ internal static class FilesExtensions
     {
         // Parses the stored JSON once as the REST shape so the ScanResult mapping below can choose
         // between the two formats.
-        var scanResultSnapshot = JsonParser<CoreScanResultRest>.Deserialize(file.ScanResult?.CoreScanResult);
+        var scanResultSnapshot = file.ScanResult?.CoreScanResult is { } coreScanResult ? JsonParser<CoreScanResultRest>.Deserialize(coreScanResult) : null;
         return new FileDto
         {
             Id = file.Id,
@@ -151,7 +151,7 @@ internal static class FilesExtensions
                     TenantId = file.ScanResult.TenantId,
                     ObjectIdentityId = file.ScanResult.ObjectIdentityId,
                 },
-            ScanResult = scanResultSnapshot?.DataId == null ? JsonParser<CoreScanResultDto>.Deserialize(file.ScanResult?.CoreScanResult) : scanResultSnapshot.ToCoreScanResult()
+            ScanResult = file.ScanResult?.CoreScanResult is not { } storedResult ? null : scanResultSnapshot?.DataId == null ? JsonParser<CoreScanResultDto>.Deserialize(storedResult) : scanResultSnapshot.ToCoreScanResult()
         };
     }
 

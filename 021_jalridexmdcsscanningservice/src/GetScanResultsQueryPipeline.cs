@@ -476,7 +476,7 @@ sealed class GetScanResultsQueryPipeline(IMediator mediator, IProcessLogService 
             ScanInstanceUrl = scanningData.ScanInstance.Url,
             CoreScanResult = coreScanResultString,
             CoreEnginesHash = coreEnginesHash,
-            ResultI = scanningData.File.ScanResult!.ProcessInfo!.ResultI!.Value,
+            ResultI = scanningData.File.ScanResult!.ProcessInfo!.ResultI ?? Enum.Parse<ResultI>(scanningData.File.ScanResult.ProcessInfo.Result!, true),
             ScanAllResultI = (short)scanningData.File.ScanResult!.ScanResults!.ScanAllResultI,
             TotalDetections = (short?)scanningData.File.ScanResult?.ScanResults?.TotalDetections,
             Vulnerabilities = (short?)scanningData.File.ScanResult?.VulnerabilityInfo?.VulnerabilityInfoResult?.DetectedProduct?.Vulnerabilities?.Count,

@@ -21,6 +21,7 @@ public class ObjectReadyForScanEvent : EventBusInternalMessage
     /// <summary>
     /// Object information required for scanning
     /// </summary>
+    [Newtonsoft.Json.JsonProperty(TypeNameHandling = Newtonsoft.Json.TypeNameHandling.Auto)] // the bus serializes with Newtonsoft: keep the derived download type
     public required DownloadObjectInformation DownloadObjectInformation { get; init; }
 
     /// <summary>

@@ -122,6 +122,13 @@ namespace jalridex.mdcs.scanning.service
                     .UseConsoleLifetime()
                     .Build();
 
+                using (var scope = _host.Services.CreateScope())
+                {
+                    await scope.ServiceProvider.GetRequiredService<CommonDbContext>().Database.EnsureSchemaAsync(Cts.Token);
+                    await scope.ServiceProvider.GetRequiredService<FilesDbContext>().Database.EnsureSchemaAsync(Cts.Token);
+                    await scope.ServiceProvider.GetRequiredService<ScanningDbContext>().Database.EnsureSchemaAsync(Cts.Token);
+                }
+
                 // Both handlers are async void lambdas, so an exception thrown inside Shutdown is
                 // not observed by the event source.
                 Console.CancelKeyPress += async (a, b) => await Shutdown();

@@ -8,11 +8,14 @@ public sealed class TerraformDatabase : ITerraformDatabase
 
     public TerraformDatabase(string? connectionString = default)
     {
-        // A null argument falls back to the MONGO_URL environment variable; an empty result from
+        // A null argument falls back to the MONGO_URL environment variable (a connection string or a
+        // bare host, as 001 reads it); an empty result from
         // either falls back to a local default server.
         connectionString ??= Environment.GetEnvironmentVariable("MONGO_URL");
         if (string.IsNullOrEmpty(connectionString))
             connectionString = "mongodb://127.0.0.1:27017";
+        else if (!connectionString.StartsWith("mongodb", StringComparison.OrdinalIgnoreCase))
+            connectionString = $"mongodb://{connectionString}";
         var client = new MongoClient(connectionString);
         // Every collection used by the providers lives in this one database.
         _mongoDatabase = client.GetDatabase("MDCS");

@@ -20,7 +20,8 @@ internal static class FilesExtensions
     /// </summary>
     public static FileDto ToFileDto(this File file, CoreScanResultRest? coreScanResultRest = null)
     {
-        coreScanResultRest ??= JsonParser<CoreScanResultRest>.Deserialize(file.ScanResult?.CoreScanResult);
+        var storedResult = file.ScanResult?.CoreScanResult;
+        coreScanResultRest ??= storedResult is null ? null : JsonParser<CoreScanResultRest>.Deserialize(storedResult);
         return new FileDto
         {
             Id = file.Id,
@@ -96,7 +97,7 @@ internal static class FilesExtensions
                 ObjectIdentityId = file.ScanResult.ObjectIdentityId,
             },
             ScanResult = coreScanResultRest?.DataId is null
-                ? JsonParser<CoreScanResultDto>.Deserialize(file.ScanResult?.CoreScanResult)
+                ? storedResult is null ? null : JsonParser<CoreScanResultDto>.Deserialize(storedResult)
                 : coreScanResultRest.ToCoreScanResult(),
         };
     }

@@ -69,14 +69,14 @@ public sealed class EventBus : IEventBus, IEventBusReconfigurable
     internal static ReadOnlyMemory<byte> GetBodyFromMessage<T>(T message)
     {
         // A null serialization result throws instead of producing a body.
-        var serializedMessage = JsonParser<T>.Serialize(message) ?? throw new EventBusMessageDeserializationException($"Message of type {typeof(T)} failed to be serialized");
+        var serializedMessage = JsonParser<T>.Serialize(message, JsonElementNewtonsoftConverter.Settings) ?? throw new EventBusMessageDeserializationException($"Message of type {typeof(T)} failed to be serialized");
         return Encoding.UTF8.GetBytes(serializedMessage);
     }
 
     internal static T GetMessageFromBody<T>(ReadOnlySpan<byte> body) where T : class
     {
         var bodyString = Encoding.UTF8.GetString(body);
-        var deserializedMessage = JsonParser<T>.Deserialize(bodyString);
+        var deserializedMessage = JsonParser<T>.Deserialize(bodyString, JsonElementNewtonsoftConverter.Settings);
         if (deserializedMessage != null)
         {
             return deserializedMessage;

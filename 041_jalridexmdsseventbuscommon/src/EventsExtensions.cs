@@ -30,15 +30,15 @@ internal static class EventsExtensions
         if (extractedObjectId != null)
         {
             _ = messageTemplate.Append($", objectId: {{objectId}}");
-            // The tokens must hold strings, or GetValue<string> throws.
-            parameters.Add(extractedObjectId.GetValue<string>());
+            // A token that is not a plain value (such as a list of ids) is logged as its JSON.
+            parameters.Add(extractedObjectId is System.Text.Json.Nodes.JsonValue ? extractedObjectId.GetValue<string>() : extractedObjectId.ToJsonString());
         }
 
         var extractedScanId = JsonParser<T>.FindToken("ScanId", serializedMessage);
         if (extractedScanId != null)
         {
             _ = messageTemplate.Append($", scanId: {{scanId}}");
-            parameters.Add(extractedScanId.GetValue<string>());
+            parameters.Add(extractedScanId is System.Text.Json.Nodes.JsonValue ? extractedScanId.GetValue<string>() : extractedScanId.ToJsonString());
         }
 
         _ = messageTemplate.Append(')');

@@ -41,12 +41,13 @@ public sealed class PublishRpcHandler : IAsyncDisposable
         IChannel rpcPublishChannelLow = await connection.CreateChannelAsync();
         IChannel rpcPublishChannelMed = await connection.CreateChannelAsync();
         IChannel rpcPublishChannelHigh = await connection.CreateChannelAsync();
-        // An empty name makes the broker generate a unique name. The queue is exclusive and
-        // auto-deleted, so it belongs to this connection and goes away with it. There is one reply
-        // queue per priority channel.
-        QueueDeclareOk replyQueueDeclareLow = await rpcPublishChannelLow.QueueDeclareAsync(queue: string.Empty, exclusive: true, autoDelete: true);
-        QueueDeclareOk replyQueueDeclareMed = await rpcPublishChannelMed.QueueDeclareAsync(queue: string.Empty, exclusive: true, autoDelete: true);
-        QueueDeclareOk replyQueueDeclareHigh = await rpcPublishChannelHigh.QueueDeclareAsync(queue: string.Empty, exclusive: true, autoDelete: true);
+        // An empty name makes the broker generate a unique name. The queue is exclusive, so it
+        // belongs to this connection and goes away with it; not auto-deleted, since each call
+        // cancels its consumer and the queue must outlive it. There is one reply queue per
+        // priority channel.
+        QueueDeclareOk replyQueueDeclareLow = await rpcPublishChannelLow.QueueDeclareAsync(queue: string.Empty, exclusive: true, autoDelete: false);
+        QueueDeclareOk replyQueueDeclareMed = await rpcPublishChannelMed.QueueDeclareAsync(queue: string.Empty, exclusive: true, autoDelete: false);
+        QueueDeclareOk replyQueueDeclareHigh = await rpcPublishChannelHigh.QueueDeclareAsync(queue: string.Empty, exclusive: true, autoDelete: false);
 
         return new PublishRpcHandler(
             channelConfigurationHelper,

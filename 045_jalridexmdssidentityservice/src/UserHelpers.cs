@@ -71,7 +71,7 @@ internal sealed class NewUserRequestHelper(IEventBusService eventBusService, ITe
         bool isUserAccountActivated, string processedByUserId, CancellationToken cancellationToken) =>
         eventBusService.PublishNewUserEvent(new NewUserEvent
         {
-            TenantId = tenantProvider.TenantId ?? string.Empty, UserId = userId, UserEmail = userEmail, UserFullName = userFullName, UserName = userName,
+            TenantId = EnvironmentVariable.MultiTenantEnabled ? tenantProvider.TenantId : string.Empty, UserId = userId, UserEmail = userEmail, UserFullName = userFullName, UserName = userName,
             IsUserRequestProcessed = isUserRequestProcessed, ProcessedByUserId = processedByUserId, IsUserAccountActivated = isUserAccountActivated,
             AccountActivationDate = DateTime.UtcNow, AccountRegistrationDate = DateTime.UtcNow
         }, cancellationToken);

@@ -17,9 +17,10 @@ public static class WorkflowsEvents
     /// </summary>
     public static EventBusOptions GetOptions(string key) => Options[key];
 
+    // Default (durable) options, as the workflow manager and ScanEvents declare the "workflow" exchange.
     public static EventBusOptions GetDirectEventBusOptions(string queueName, string exchange, string routingKey) =>
         new(queueName, exchange, "direct",
-            routingKey, new QueueOptions(false, false, false, false, null));
+            routingKey, new QueueOptions());
 
     private static readonly Dictionary<string, EventBusOptions> Options = new()
     {

@@ -289,10 +289,9 @@ internal sealed class EventBusService : EventBusServiceBase, IEventBusService, I
         (EnumerateAccountAvailableStorageUnitsEvent message, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
-        // Built through AccountsEvents rather than StoragesEvents, but it targets the same
-        // "storages_specific_storage" exchange as the storage routes. The helper class chosen here
-        // changes the options source, not the exchange name passed in.
-        var eventBusOptions = AccountsEvents.GetDirectEventBusOptions($"enumerate_account_available_storage_units_{message.ProtocolType.ToString()}_queue",
+        // Built through StoragesEvents: the "storages_specific_storage" exchange is declared
+        // non-durable by the storage routes, and AccountsEvents' durable options are refused on it.
+        var eventBusOptions = StoragesEvents.GetDirectEventBusOptions($"enumerate_account_available_storage_units_{message.ProtocolType.ToString()}_queue",
            "storages_specific_storage",
            $"enumerate_account_available_storage_units_{message.ProtocolType.ToString()}");
 
@@ -318,7 +317,7 @@ internal sealed class EventBusService : EventBusServiceBase, IEventBusService, I
         // key has the same "process_account_storage_units_P_queue" shape as the other protocol
         // routes.
         string eventName = $"process_account_storage_units_{message.ProtocolType}";
-        var options = AccountsEvents.GetDirectEventBusOptions(
+        var options = StoragesEvents.GetDirectEventBusOptions(
             routingKey: $"{eventName}_queue",
             exchangeTypeName: "storages_specific_storage",
             eventName: eventName);

@@ -73,7 +73,9 @@ public sealed class DiscoveryServiceTests : IAsyncLifetime
         _bus.Dispose();
     }
 
-    private static async Task<(AmazonS3Storage, Scan)> SeedS3Storage(params string[] keys)
+    private static async Task<(AmazonS3Storage, Scan)> SeedS3Storage(params string[] keys) => await SeedS3Storage(ScanType.Instant, keys);
+
+    private static async Task<(AmazonS3Storage, Scan)> SeedS3Storage(ScanType scanType, params string[] keys)
     {
         var bucket = $"b{Guid.NewGuid():N}";
         using var s3 = new AmazonS3Client("testing", "testing", new AmazonS3Config { ServiceURL = MotoUrl, ForcePathStyle = true });
@@ -89,10 +91,14 @@ public sealed class DiscoveryServiceTests : IAsyncLifetime
                 AccessKeyId = "testing", ServiceUrl = MotoUrl, RegionEndpoint = "us-east-1",
                 SecretAccessKey = new ManagedAesFactory().CreateManagedAes().EncryptUtf8ToBase64("testing")
             },
-            ScanConfig = new ScanConfig { CorePoolId = CorePoolId }
+            ScanConfig = new ScanConfig
+            {
+                CorePoolId = CorePoolId,
+                NewFilesScanConfig = new NewFilesScanConfig { IsEnabled = true, HandlingType = NewFilesHandlingType.EventBased }
+            }
         };
         await new StorageProvider(Mongo.Value).AddStorage(storage);
-        var scan = new Scan { StorageId = storage.Id, ScanType = ScanType.Instant, Name = "instant", StartTime = DateTime.UtcNow };
+        var scan = new Scan { StorageId = storage.Id, ScanType = scanType, StartTime = DateTime.UtcNow };
         await new ScanProvider(Mongo.Value).Add(scan);
         return (storage, scan);
     }
@@ -134,5 +140,50 @@ public sealed class DiscoveryServiceTests : IAsyncLifetime
         await _bus.Publish(new DiscoveryStoppedEvent { ScanId = scan.Id }, Events.GetOptions(Events.DiscoveryStopped));
 
         Assert.Equal(DiscoveryState.Cancelled, (await WaitForScan(scan.Id, s => s.DiscoveryState == DiscoveryState.Cancelled)).DiscoveryState);
+    }
+
+    private async Task<List<JObject>> WaitForDiscovered(string bucket, int count)
+    {
+        var deadline = DateTime.UtcNow + Wait;
+        List<JObject> events;
+        while ((events = _discovered.Where(e => (string?)e["FileDownloadInformation"]?["BucketName"] == bucket).ToList()).Count < count
+               && DateTime.UtcNow < deadline) await Task.Delay(200);
+        return events;
+    }
+
+    [Fact]
+    public async Task WebHookDiscoveryObject_DiscoversTheNamedObjectOnce()
+    {
+        var (storage, scan) = await SeedS3Storage(ScanType.NewFiles, "docs/new.txt", "docs/old.txt");
+        var webHook = new WebHookDiscoveryObjectEvent { ScanId = scan.Id, Metadata = "{\"ObjectPath\":\"docs/new.txt\",\"RetryCount\":0}" };
+
+        await _bus.Publish(webHook, Events.GetOptions(Events.WebHookDiscoveryObject));
+        await WaitForDiscovered(storage.Source.BucketName, 1);
+        // A second notice for the same unchanged object is already known to the identity service.
+        await _bus.Publish(new WebHookDiscoveryObjectEvent { ScanId = scan.Id, Metadata = webHook.Metadata }, Events.GetOptions(Events.WebHookDiscoveryObject));
+        await Task.Delay(1500);
+
+        var events = await WaitForDiscovered(storage.Source.BucketName, 1);
+        Assert.Equal(["docs/new.txt"], events.Select(e => (string)e["FileDownloadInformation"]!["KeyName"]!));
+    }
+
+    [Fact]
+    public async Task StartSingleFileDiscovery_ReplacesTheKnownFileRecord()
+    {
+        var (storage, scan) = await SeedS3Storage("docs/one.txt");
+        using var s3 = new AmazonS3Client("testing", "testing", new AmazonS3Config { ServiceURL = MotoUrl, ForcePathStyle = true });
+        var s3Object = (await s3.ListObjectsV2Async(new ListObjectsV2Request { BucketName = storage.Source.BucketName })).S3Objects.Single();
+        var files = new FileProvider(Mongo.Value, new GenericProviderRetryPolicy());
+        var known = new jalridex.mdcs.models.File { ScanId = scan.Id, Path = "docs/one.txt" };
+        await files.AddFile(known);
+
+        await _bus.Publish(new StartSingleFileDiscoveryEvent
+        {
+            ScanId = scan.Id, FileDetails = new jalridex.mdcs.amazon.AmazonS3FileDiscoveryDetails { DbFileId = known.Id, AmazonFile = s3Object }
+        }, Events.GetOptions(Events.StartSingleFileDiscovery));
+
+        var events = await WaitForDiscovered(storage.Source.BucketName, 1);
+        Assert.Equal(known.Id, (string?)Assert.Single(events)["FileId"]);
+        Assert.Equal(s3Object.ETag.Trim('"'), (await files.GetById(known.Id)).Hash);
     }
 }

@@ -34,6 +34,8 @@ public sealed class LoadBalancerFixture : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
+        // Its own RabbitMQ virtual host (made by .ci/servers.sh): 015 and 021 declare object_ready_for_scan_queue_* differently.
+        Environment.SetEnvironmentVariable("RABBITMQ_URI", "amqp://guest:guest@127.0.0.1:5672/v015");
         var services = new ServiceCollection();
         Program.ConfigureCache(services);
         Program.ConfigureEventBus(services);

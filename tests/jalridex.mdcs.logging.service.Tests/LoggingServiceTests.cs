@@ -159,6 +159,12 @@ public sealed class LoggingServiceTests(ProgramFixture fixture) : IClassFixture<
             var frame = await Receive(listener);
             Assert.StartsWith("<134>1 ", frame);
             Assert.Contains(marker, frame);
+
+            // A restarted service rebuilds the logger from the loggers cached in Redis.
+            SerilogLoggerCache.ClearAll();
+            marker = Guid.NewGuid().ToString("N");
+            await fixture.Bus.Publish(NewLogEvent(marker), LoggingEvents.GetOptions(LoggingEvents.AddLog));
+            Assert.Contains(marker, await Receive(listener));
         }
         finally
         {

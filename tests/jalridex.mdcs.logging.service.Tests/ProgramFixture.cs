@@ -1,4 +1,5 @@
 using Xunit;
+using Serilog;
 using jalridex.mdss.caching;
 using jalridex.mdss.database.common;
 using jalridex.mdss.eventbus.common;
@@ -22,6 +23,7 @@ public sealed class ProgramFixture : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
+        Serilog.Log.Logger = new Serilog.LoggerConfiguration().WriteTo.Console().CreateLogger();
         Program._eventBusFactory = new EventBusFactory();
         Bus = await Program._eventBusFactory.CreateEventBus(new EventBusConfig("RABBITMQ_LOGGING_PREFETCH_COUNT"));
         await Bus.InitializeSubscriberQueues(LoggingFanoutQueues.GetSubscriberOptions());

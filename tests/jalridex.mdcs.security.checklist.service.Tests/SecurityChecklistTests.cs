@@ -34,9 +34,10 @@ public sealed class SecurityChecklistFixture : IAsyncLifetime
         Program.ConfigureProviders(services);
         Program.ConfigureAmazonS3Services(services);
         Services = services.BuildServiceProvider();
-        Services.GetRequiredService<ISecurityChecklistService>().OnStarted(CancellationToken.None);
+        // The service opens its bus synchronously and subscribes without waiting: done off the test's context.
+        await Task.Run(() => Services.GetRequiredService<ISecurityChecklistService>().OnStarted(CancellationToken.None));
         Driver = await new EventBusFactory().CreateEventBus(new EventBusConfig());
-        await Task.Delay(1000);
+        await Task.Delay(2000);
     }
 
     /// <summary>A bucket with one object and versioning on, and an S3 storage on it in MongoDB.</summary>

@@ -16,6 +16,7 @@ public class EventBusTests
     public class TextEvent : EventBusInternalMessage
     {
         public string Text { get; set; } = "";
+        public System.Text.Json.JsonElement? Content { get; set; }
     }
 
     public class TextResponse : RpcResponse
@@ -63,6 +64,23 @@ public class EventBusTests
 
         Assert.Equal(RpcResponse.ResultType.Success, response.Result);
         Assert.Equal("ping!", response.Text);
+    }
+
+    [Fact]
+    public async Task RpcRequests_OneAfterAnother_EachGetTheirResponse_WithTheirJsonContent()
+    {
+        var bus = await Factory.CreateEventBus(new EventBusConfig());
+        var options = NewDirectOptions(out _);
+        await bus.SubscribeRpc<TextEvent, TextResponse>(options,
+            (e, _) => Task.FromResult(new TextResponse { Result = RpcResponse.ResultType.Success, Text = e.Text + e.Content?.GetProperty("Mark").GetString() }));
+
+        foreach (var text in new[] { "one", "two" })
+        {
+            var content = System.Text.Json.JsonSerializer.SerializeToElement(new { Mark = "!" });
+            var response = await bus.PublishRpc<TextEvent, TextResponse>(
+                new TextEvent { TenantId = "t", Text = text, Content = content, MessagePriority = MessagePriority.Low }, options).WaitAsync(Wait);
+            Assert.Equal(text + "!", response.Text);
+        }
     }
 
     [Fact]

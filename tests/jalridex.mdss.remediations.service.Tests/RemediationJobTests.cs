@@ -12,6 +12,8 @@ public sealed class RemediationJobTests(ServiceFixture fixture) : IClassFixture<
     private static readonly EventBusOptions ObjectScannedHigh =
         EventBusOptions.ForFanoutCompetingConsumer("object_scanned_queue_High", "scanning_remediation_high");
 
+    private const string CancelFileExchange = "files_exchange";
+
     private static RemediationDto Remediation(RemediationType type, RemediationHandlingType handling) => new()
     {
         Id = Guid.NewGuid().ToString("N"), WorkflowId = "wf", IsEnabled = true, Configuration = "{}", Type = type, HandlingType = handling
@@ -58,5 +60,88 @@ public sealed class RemediationJobTests(ServiceFixture fixture) : IClassFixture<
         var done = await ServiceFixture.Next(fixture.PostProcessed, e => e.ObjectId == fileId);
         Assert.Equal(PostProcessedObjectStatus.Clean, done.PostProcessedFileStatus);
         Assert.Empty(fixture.Started.Where(e => e.ObjectId == fileId));
+    }
+
+    [Fact]
+    public async Task Not_scanned_file_gets_its_discovered_file_remediation()
+    {
+        var fileId = await fixture.AddScannedFile("Allowed",
+            Remediation(RemediationType.DiscoveredFileRemediation, RemediationHandlingType.Delete));
+
+        await fixture.Bus.Publish(new ObjectNotScannedEvent { ObjectId = fileId, TenantId = "", MessagePriority = MessagePriority.High },
+            new EventBusOptions("object_not_scanned_queue", "discovery_remediation", "direct", "object_not_scanned"));
+
+        var start = await ServiceFixture.Next(fixture.Started, e => e.ObjectId == fileId);
+        Assert.Equal(RemediationActionType.DeleteOriginal, start.ActionDetails.ActionType);
+    }
+
+    [Fact]
+    public async Task Object_identity_rpc_deletes_the_identity_in_postgresql()
+    {
+        var id = Guid.NewGuid().ToString("N");
+        await using (var db = ServiceFixture.Files())
+        {
+            db.ObjectIdentity.Add(new database.common.ObjectIdentity
+            {
+                Id = "oi" + id, StorageId = "st", LastModifiedTime = DateTime.UtcNow, StorageObjectHash = "h", Path = "/b.txt",
+                ProcessingType = core.infrastructure.ProcessingType.OnDemand, Type = core.infrastructure.ObjectIdentityType.Original,
+                ObjectIdentityHash = "oih" + id, CreatedAt = DateTime.UtcNow, LastUpdated = DateTime.UtcNow, TenantId = ""
+            });
+            db.ObjectIdentityActions.Add(new database.common.ObjectIdentityAction
+            {
+                Id = "a" + id, ObjectIdentityId = "oi" + id, ObjectIdentityHash = "oih" + id, ActionCategory = ObjectAction.Remediation,
+                Date = DateTime.UtcNow, CreatedAt = DateTime.UtcNow, LastUpdated = DateTime.UtcNow, TenantId = ""
+            });
+            await db.SaveChangesAsync();
+        }
+
+        // The rows go (actions by cascade); the response then reports Error, because the
+        // helper's own delete of the actions finds none left (see the report).
+        await fixture.Bus.PublishRpc<ObjectIdentityDbRpcEvent, ObjectIdentityDbEventRpcResponse>(
+            new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.DeleteObjectIdentityDbRequest,
+                JsonParser<DeleteObjectIdentityDbRequest>.Serialize(new DeleteObjectIdentityDbRequest { ObjectIdentityId = "oi" + id }),
+                MessagePriority.High) { TenantId = "" },
+            RemediationsEvents.GetOptions(RemediationsEvents.ObjectIdentityDbRequestRpc));
+
+        await using var files = ServiceFixture.Files();
+        Assert.False(await files.ObjectIdentity.AnyAsync(o => o.Id == "oi" + id));
+        Assert.False(await files.ObjectIdentityActions.AnyAsync(o => o.ObjectIdentityId == "oi" + id));
+    }
+
+    [Fact]
+    public async Task Delete_empty_folders_sends_the_scan_folders_to_the_protocol_worker()
+    {
+        var fileId = await fixture.AddScannedFile("Allowed");
+        var scan = fixture.Scans["scan" + fileId];
+        using (var redis = await StackExchange.Redis.ConnectionMultiplexer.ConnectAsync(
+                   (Environment.GetEnvironmentVariable("REDIS_HOST") ?? "127.0.0.1") + ":6379"))
+            await redis.GetDatabase().SortedSetAddAsync($"EmptyFolders-Scan-{scan.Id}", "/empty", 1);
+
+        var response = await fixture.Bus.PublishRpc<DeleteEmptyFoldersEvent, DeleteEmptyFoldersRpcResponse>(
+            new DeleteEmptyFoldersEvent { Scan = scan, Storage = fixture.Storages[scan.StorageId], ShouldDeleteEntries = true, TenantId = "" },
+            RemediationsEvents.GetOptions(RemediationsEvents.DeleteFolders));
+
+        Assert.Equal(RpcResponse.ResultType.Success, response.Result);
+        var sent = await ServiceFixture.Next(fixture.FolderDeletes, e => e.FolderPaths.Contains("/empty"));
+        Assert.Contains(scan.StorageId, sent.StorageMetadata);
+    }
+
+    [Fact]
+    public async Task Cancel_file_clears_the_files_remediation_status_in_redis()
+    {
+        var fileId = await fixture.AddScannedFile("Blocked",
+            Remediation(RemediationType.BlockedFileRemediation, RemediationHandlingType.Delete));
+        await PublishScanned(fileId);
+        await ServiceFixture.Next(fixture.Started, e => e.ObjectId == fileId);
+        using var redis = await StackExchange.Redis.ConnectionMultiplexer.ConnectAsync(
+            (Environment.GetEnvironmentVariable("REDIS_HOST") ?? "127.0.0.1") + ":6379");
+        var queueKey = $"Remediation-Status-{fileId}-handler-queue";
+        Assert.True(await redis.GetDatabase().KeyExistsAsync(queueKey));
+
+        await fixture.Bus.Publish(new CancelFileEvent { FilesCancelInformation = [new FileCancelInformation { FileId = fileId }], TenantId = "" },
+            EventBusOptions.ForFanoutPublisher(CancelFileExchange, new FanoutPublisherQueueOptions()));
+
+        for (var i = 0; i < 100 && await redis.GetDatabase().KeyExistsAsync(queueKey); i++) await Task.Delay(100);
+        Assert.False(await redis.GetDatabase().KeyExistsAsync(queueKey));
     }
 }

@@ -37,11 +37,14 @@ public sealed class ServiceFixture : IAsyncLifetime
     public async Task InitializeAsync()
     {
         Default("POSTGRESQL_URL", "Host=127.0.0.1;Port=5432;Database=mdss;Username=postgres;Password=postgres");
+        // Its own RabbitMQ virtual host (made by .ci/servers.sh): 059 and 050 declare the "storages" exchange differently.
+        Environment.SetEnvironmentVariable("RABBITMQ_URI", "amqp://guest:guest@127.0.0.1:5672/v055");
         var dir = AppContext.BaseDirectory;
         _service = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(dir, "jalridex.mdss.remediations.service.dll")])
             { WorkingDirectory = dir, RedirectStandardOutput = true, RedirectStandardError = true })!;
-        _service.OutputDataReceived += (_, _) => { };
-        _service.ErrorDataReceived += (_, _) => { };
+        var log = TextWriter.Synchronized(new StreamWriter(Path.Combine(Path.GetTempPath(), "remediations-service-test.log")) { AutoFlush = true });
+        _service.OutputDataReceived += (_, e) => log.WriteLine(e.Data);
+        _service.ErrorDataReceived += (_, e) => log.WriteLine(e.Data);
         _service.BeginOutputReadLine();
         _service.BeginErrorReadLine();
 
@@ -73,7 +76,7 @@ public sealed class ServiceFixture : IAsyncLifetime
             (e, _) => { Started.Enqueue(e); return Task.CompletedTask; });
         await Bus.SubscribeRpc<DeleteFoldersSpecificEvent, DeleteFoldersSpecificRpcResponse>(
             RemediationsEvents.GetDirectEventBusOptions("delete_folders_specific_Smb_queue", RemediationsEvents.RemediationToRemediationsSdkExchange, "delete_folders_specific_Smb"),
-            (e, _) => { FolderDeletes.Enqueue(e); return Task.FromResult(new DeleteFoldersSpecificRpcResponse { Result = RpcResponse.ResultType.Success }); });
+            (e, _) => { FolderDeletes.Enqueue(e); return Task.FromResult(new DeleteFoldersSpecificRpcResponse { Result = RpcResponse.ResultType.Success, SuccessfullyDeletedFolders = e.FolderPaths }); });
         await Bus.Subscribe<FilePostProcessedEvent>(jalridex.mdss.eventbus.Events.GetOptions(nameof(FilePostProcessedEvent)),
             (e, _) => { PostProcessed.Enqueue(e); return Task.CompletedTask; });
 
@@ -96,12 +99,14 @@ public sealed class ServiceFixture : IAsyncLifetime
         }
     }
 
+    private static readonly Lazy<Npgsql.NpgsqlDataSource> DataSource = new(() => DataSourceBuilder.BuildContextDataSource(1, 5));
+
     public static FilesDbContext Files()
     {
         var tenant = new TenantProvider();
         tenant.SetTenantId("");
         return new FilesDbContext(new DbContextOptionsBuilder<FilesDbContext>()
-            .UseNpgsql(Environment.GetEnvironmentVariable("POSTGRESQL_URL")).Options, tenant);
+            .UseNpgsql(DataSource.Value).Options, tenant);
     }
 
     /// <summary>
@@ -133,10 +138,12 @@ public sealed class ServiceFixture : IAsyncLifetime
             ProcessingType = jalridex.mdss.core.infrastructure.ProcessingType.OnDemand, Type = jalridex.mdss.core.infrastructure.ObjectIdentityType.Original, ObjectIdentityHash = "oih" + id,
             CreatedAt = now, LastUpdated = now, TenantId = ""
         });
+        files.CoreEnginesInformation.Add(new CoreEnginesInformation { CoreEnginesHash = "e" + id, TenantId = "", CreatedAt = now, LastUpdated = now });
         files.ScanResults.Add(new CoreScanResult
         {
-            Id = "sr" + id, CoreScanResult = "{\"data_id\":\"d" + id + "\",\"process_info\":{\"result\":\"" + verdict + "\"}}",
-            ResultI = verdict == "Blocked" ? ResultI.Blocked : ResultI.Allowed, ScanAllResultI = 0, CoreEnginesHash = "e",
+            Id = "sr" + id, CoreScanResult = "{\"data_id\":\"d" + id + "\",\"file_info\":{\"sha256\":\"00\"},\"scan_results\":{\"scan_all_result_i\":"
+                             + (verdict == "Blocked" ? 1 : 0) + ",\"total_avs\":1,\"scan_details\":{}},\"process_info\":{\"result\":\"" + verdict + "\"}}",
+            ResultI = verdict == "Blocked" ? ResultI.Blocked : ResultI.Allowed, ScanAllResultI = 0, CoreEnginesHash = "e" + id,
             ObjectIdentityId = "oi" + id, ObjectIdentityHash = "oih" + id, CreatedAt = now, LastUpdated = now, TenantId = ""
         });
         files.Files.Add(new File

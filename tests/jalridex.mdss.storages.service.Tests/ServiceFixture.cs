@@ -66,6 +66,22 @@ public sealed class ServiceFixture : IAsyncLifetime
         return added.Group!;
     }
 
+    public async Task<string> AddAccount(string groupId, string secret)
+    {
+        var added = await Rpc<AddAccountEvent, AddAccountRpcResponse>(new AddAccountEvent
+        {
+            TenantId = null,
+            UserInfo = User,
+            AccountInformation = new AccountInformation
+            {
+                Name = $"account-{Guid.NewGuid():N}", Description = "d", Credentials = secret, ProtocolType = ProtocolType.Smb,
+                VendorType = VendorType.SmbCompatible, AutoDiscovery = false, GroupId = groupId
+            }
+        }, AccountsEvents.GetOptions(AccountsEvents.AddAccountEvent));
+        Assert.Equal(RpcResponse.ResultType.Success, added.Result);
+        return added.Account!.Id;
+    }
+
     public static JsonElement Json(object value) => JsonSerializer.SerializeToElement(value);
 
     private static void Default(string name, string value)

@@ -36,20 +36,9 @@ public class StoragesServiceTests(ServiceFixture service) : IClassFixture<Servic
     [Fact]
     public async Task Account_SecretIsStoredEncryptedAndReadBackDecrypted()
     {
-        const string secret = """{"Username":"u","Secret":"s3cr3t-value"}""";
+        var secret = $$"""{"Username":"{{Guid.NewGuid():N}}","Secret":"s3cr3t-value"}""";
         var group = await service.AddGroup(Unique("destination"));
-        var added = await service.Rpc<AddAccountEvent, AddAccountRpcResponse>(new AddAccountEvent
-        {
-            TenantId = null,
-            UserInfo = service.User,
-            AccountInformation = new AccountInformation
-            {
-                Name = Unique("account"), Description = "d", Credentials = secret, ProtocolType = ProtocolType.Smb,
-                VendorType = VendorType.SmbCompatible, AutoDiscovery = false, GroupId = group.Id
-            }
-        }, AccountsEvents.GetOptions(AccountsEvents.AddAccountEvent));
-        Assert.Equal(RpcResponse.ResultType.Success, added.Result);
-        var id = added.Account!.Id;
+        var id = await service.AddAccount(group.Id, secret);
 
         await using (var db = NpgsqlDataSource.Create(Environment.GetEnvironmentVariable("POSTGRESQL_URL")!))
         {
@@ -93,6 +82,218 @@ public class StoragesServiceTests(ServiceFixture service) : IClassFixture<Servic
         var missing = await service.Rpc<StorageDbQueryEvent, StorageDbQueryRpcResponse>(
             new StorageDbQueryEvent { TenantId = null, DbQueryType = DbQueryType.GetById, Content = ServiceFixture.Json(new { StorageId = Guid.NewGuid().ToString() }) }, options);
         Assert.Equal("REST_API_MSG_GET_STORAGE_BY_ID_FAILED_STORAGE_NOT_FOUND", missing.ResponseKey);
+    }
+
+    [Fact]
+    public async Task ImportedGroup_IsStoredUnderItsOwnId()
+    {
+        var group = new GroupDto { Id = Guid.NewGuid().ToString(), Name = Unique("imported"), Description = "d" };
+        var imported = await service.Rpc<ImportGroupEvent, ImportGroupRpcResponse>(
+            new ImportGroupEvent { TenantId = null, UserInfo = service.User, Group = group }, GroupsEvents.GetOptions(GroupsEvents.ImportGroupEvent));
+        Assert.Equal(RpcResponse.ResultType.Success, imported.Result);
+
+        var read = await service.Rpc<GroupDbQueryEvent, GroupDbQueryRpcResponse>(
+            new GroupDbQueryEvent { TenantId = null, DbQueryType = DbQueryType.GetById, Content = ServiceFixture.Json(new { GroupId = group.Id }) },
+            GroupsEvents.GetOptions(GroupsEvents.GroupDbQueryEvent));
+        Assert.Equal(group.Name, read.Content!.Value.GetProperty("Name").GetString());
+    }
+
+    [Fact]
+    public async Task Storage_TakesTheTestedStatus_AndListsItsContentThroughItsProtocolService()
+    {
+        var group = await service.AddGroup(Unique("group"));
+        var secret = $$"""{"Username":"{{Guid.NewGuid():N}}","Secret":"s"}""";
+        var accountId = await service.AddAccount(group.Id, secret);
+        var storageId = await InsertStorage(group.Id, accountId);
+        await using var db = NpgsqlDataSource.Create(Environment.GetEnvironmentVariable("POSTGRESQL_URL")!);
+
+        await service.Bus.Publish(new TestStorageFinishedEvent
+        {
+            TenantId = null, StorageId = storageId, StorageStatus = new StorageStatus { StatusType = (int)StorageStatusType.Operational, Message = "ok" }
+        }, StoragesEvents.GetOptions(StoragesEvents.TestStorageFinishedEvent));
+        object? status = null;
+        for (var i = 0; i < 50 && !Equals(status, (int)StorageStatusType.Operational); i++, await Task.Delay(200))
+            status = await db.CreateCommand($"SELECT \"Status\" FROM storages WHERE \"Id\" = '{storageId}'").ExecuteScalarAsync();
+        Assert.Equal((int)StorageStatusType.Operational, status);
+
+        await service.Bus.SubscribeRpc<EnumerateStorageContentEvent, EnumerateStorageContentRpcResponse>(
+            StoragesEvents.GetDirectEventBusOptions("enumerate_storage_content_Smb_queue", "storages_specific_storage", "enumerate_storage_content_Smb"),
+            (e, _) => Task.FromResult(new EnumerateStorageContentRpcResponse
+                { Result = RpcResponse.ResultType.Success, ContentCollection = [ServiceFixture.Json(new { Name = e.AccountMessage.Credentials })] }));
+        var content = await service.Rpc<EnumerateStorageContentRequestEvent, EnumerateStorageContentRequestRpcResponse>(
+            new EnumerateStorageContentRequestEvent { TenantId = null, StorageId = storageId, Content = ServiceFixture.Json(new { }) },
+            StoragesEvents.GetOptions(StoragesEvents.EnumerateStorageContentRequestEvent));
+        Assert.Equal(secret, content.ContentCollection!.Single().GetProperty("Name").GetString());
+    }
+
+    [Fact]
+    public async Task AddedStorage_ValidatedByItsProtocolService_IsStoredAndFoundByName()
+    {
+        var group = await service.AddGroup(Unique("group"));
+        var accountId = await service.AddAccount(group.Id, $$"""{"Username":"{{Guid.NewGuid():N}}","Secret":"s"}""");
+        await service.Bus.SubscribeRpc<CreateStorageEvent, CreateStorageRpcResponse>(
+            StoragesEvents.GetDirectEventBusOptions("create_storage_Smb_queue", "storages_specific_storage", "create_storage_Smb"),
+            (e, _) => Task.FromResult(new CreateStorageRpcResponse
+            {
+                Result = RpcResponse.ResultType.Success,
+                StorageMessage = new StorageMessage
+                {
+                    Id = "", Name = e.StorageInformation.Name, Source = e.StorageInformation.Source, StorageFunctionality = e.StorageInformation.StorageFunctionality,
+                    StorageType = new StorageType("SMB", 0, (int)e.ProtocolType, (int)e.StorageInformation.VendorType),
+                    StorageStatus = e.StorageInformation.StorageStatus, AccountId = e.StorageInformation.AccountId, GroupId = e.StorageInformation.GroupId
+                }
+            }));
+
+        var name = Unique("storage");
+        var added = await service.Rpc<AddStorageEvent, AddStorageRpcResponse>(new AddStorageEvent
+        {
+            TenantId = null, UserInfo = service.User,
+            StorageInformation = new CreateStorageInformation
+            {
+                Name = name, Source = """{"Path":"/share"}""", StorageFunctionality = "{}", VendorType = VendorType.SmbCompatible,
+                ProtocolType = ProtocolType.Smb, GroupId = group.Id, AccountId = accountId, StorageStatus = new StorageStatus { StatusType = 0 }
+            }
+        }, StoragesEvents.GetOptions(StoragesEvents.AddStorageEvent));
+        Assert.Equal(RpcResponse.ResultType.Success, added.Result);
+
+        var found = await service.Rpc<StorageDbQueryEvent, StorageDbQueryRpcResponse>(
+            new StorageDbQueryEvent { TenantId = null, DbQueryType = DbQueryType.GetByName, Content = ServiceFixture.Json(new { Name = name }) },
+            StoragesEvents.GetOptions(StoragesEvents.StorageDbQueryEvent));
+        Assert.Equal(accountId, found.Content!.Value.GetProperty("AccountId").GetString());
+    }
+
+    [Fact]
+    public async Task ReEncryption_StagesCredentialsInTheTemporaryColumn_AndRollbackDropsIt()
+    {
+        var group = await service.AddGroup(Unique("group"));
+        await service.AddAccount(group.Id, $$"""{"Username":"{{Guid.NewGuid():N}}","Secret":"s"}""");
+        var sagaId = Guid.NewGuid().ToString();
+        var acknowledged = new TaskCompletionSource<DataReEncryptionAcknowledgedEvent>();
+        await service.Bus.Subscribe<DataReEncryptionAcknowledgedEvent>(
+            StoragesEvents.GetDirectEventBusOptions("data_re_encryption_acknowledged_queue", "encryption_acknowledged", "data_re_encryption_acknowledged"),
+            (e, _) => { if (e.SagaId == sagaId) acknowledged.TrySetResult(e); return Task.CompletedTask; });
+
+        await service.Bus.Publish(new ReEncryptAccountsEvent { TenantId = null, Id = Guid.NewGuid().ToString(), SagaId = sagaId, NewKey = "new-pass-phrase" },
+            StoragesEvents.GetOptions(StoragesEvents.ReEncryptAccountsEvent));
+        Assert.Equal("Accounts", (await acknowledged.Task.WaitAsync(TimeSpan.FromSeconds(30))).ServiceName);
+        Assert.True(await TemporaryColumnExists());
+
+        await service.Bus.Publish(new RollbackAccountsEvent { TenantId = null, Id = Guid.NewGuid().ToString() },
+            StoragesEvents.GetOptions(StoragesEvents.RollbackAccountsEvent));
+        for (var i = 0; i < 50 && await TemporaryColumnExists(); i++) await Task.Delay(200);
+        Assert.False(await TemporaryColumnExists());
+    }
+
+    [Fact]
+    public async Task DeletedStorage_NotUsedByAnyWorkflow_LeavesTheDatabase()
+    {
+        var group = await service.AddGroup(Unique("group"));
+        var storageId = await InsertStorage(group.Id, await service.AddAccount(group.Id, $$"""{"Username":"{{Guid.NewGuid():N}}","Secret":"s"}"""));
+        await service.Bus.SubscribeRpc<GetMultipleWorkflowsEvent, GetMultipleWorkflowsResponse>(WorkflowsEvents.GetOptions(WorkflowsEvents.GetMultipleWorkflow),
+            (_, _) => Task.FromResult(new GetMultipleWorkflowsResponse { Result = RpcResponse.ResultType.Success }));
+        await service.Bus.SubscribeRpc<ScheduledScanDbQueryEvent, GetScheduledScanQueryEventRpcResponse>(ScanEvents.GetOptions(ScanEvents.GetScheduledScanQueryDb),
+            (_, _) => Task.FromResult(new GetScheduledScanQueryEventRpcResponse { Result = RpcResponse.ResultType.NotFound }));
+
+        var deleted = await service.Rpc<DeleteStorageEvent, DeleteStorageRpcResponse>(
+            new DeleteStorageEvent { TenantId = null, UserInfo = service.User, StorageId = storageId }, StoragesEvents.GetOptions(StoragesEvents.DeleteStorageEvent));
+        Assert.Equal(RpcResponse.ResultType.Success, deleted.Result);
+
+        await using var db = NpgsqlDataSource.Create(Environment.GetEnvironmentVariable("POSTGRESQL_URL")!);
+        Assert.Equal(0L, await db.CreateCommand($"SELECT count(*) FROM storages WHERE \"Id\" = '{storageId}'").ExecuteScalarAsync());
+    }
+
+    private static async Task<string> InsertStorage(string groupId, string accountId)
+    {
+        var storageId = Guid.NewGuid().ToString();
+        await using var db = NpgsqlDataSource.Create(Environment.GetEnvironmentVariable("POSTGRESQL_URL")!);
+        await using var insert = db.CreateCommand("""
+            INSERT INTO storages ("Id","Name","ClientId","Source","StorageFunctionality","TypeName","CategoryType","ProtocolType","VendorType","Status","GroupId","AccountId","CreatedAt","LastUpdated")
+            VALUES ($1,$2,$3,'{}','{}','SMB',0,0,5,0,$4,$5,now(),now())
+            """);
+        foreach (var value in new[] { storageId, Unique("storage"), Guid.NewGuid().ToString(), groupId, accountId })
+            insert.Parameters.Add(new NpgsqlParameter { Value = value });
+        await insert.ExecuteNonQueryAsync();
+        return storageId;
+    }
+
+    private static async Task<bool> TemporaryColumnExists()
+    {
+        await using var db = NpgsqlDataSource.Create(Environment.GetEnvironmentVariable("POSTGRESQL_URL")!);
+        return await db.CreateCommand("SELECT count(*) FROM information_schema.columns WHERE table_name = 'accounts' AND column_name = 'Credentials_reencrypted_temp'")
+            .ExecuteScalarAsync() is long and > 0;
+    }
+
+    [Fact]
+    public async Task AccountAutodiscovery_SendsTheAccountToItsProtocolService()
+    {
+        var accountId = Guid.NewGuid().ToString();
+        var processing = new TaskCompletionSource<ProcessAccountStorageUnitsEvent>();
+        await service.Bus.Subscribe<ProcessAccountStorageUnitsEvent>(
+            StoragesEvents.GetDirectEventBusOptions("process_account_storage_units_Smb_queue", "storages_specific_storage", "process_account_storage_units_Smb"),
+            (e, _) => { if (e.AccountId == accountId) processing.TrySetResult(e); return Task.CompletedTask; });
+
+        await service.Bus.Publish(new StartAccountAutodiscoveryEvent
+        {
+            TenantId = null, AccountId = accountId, ProtocolType = ProtocolType.Smb, Credentials = "c", GroupId = "g"
+        }, AccountsEvents.GetOptions(AccountsEvents.StartAccountAutodiscoveryEvent));
+
+        var sent = await processing.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        Assert.Equal(("c", "g"), (sent.Credentials, sent.GroupId));
+    }
+
+    [Fact]
+    public async Task AccountStorageUnits_AreListedByItsProtocolService_WithTheDecryptedCredentials()
+    {
+        var group = await service.AddGroup(Unique("group"));
+        var secret = $$"""{"Username":"{{Guid.NewGuid():N}}","Secret":"s"}""";
+        var accountId = await service.AddAccount(group.Id, secret);
+        await service.Bus.SubscribeRpc<EnumerateAccountAvailableStorageUnitsEvent, EnumerateAccountAvailableStorageUnitsRpcResponse>(
+            StoragesEvents.GetDirectEventBusOptions("enumerate_account_available_storage_units_Smb_queue", "storages_specific_storage", "enumerate_account_available_storage_units_Smb"),
+            (e, _) => Task.FromResult(new EnumerateAccountAvailableStorageUnitsRpcResponse
+                { Result = RpcResponse.ResultType.Success, ContentCollection = [ServiceFixture.Json(new { Name = e.Credentials })] }));
+
+        var units = await service.Rpc<EnumerateAccountAvailableStorageUnitsRequestEvent, EnumerateAccountAvailableStorageUnitsRequestRpcResponse>(
+            new EnumerateAccountAvailableStorageUnitsRequestEvent { TenantId = null, AccountId = accountId },
+            AccountsEvents.GetOptions(AccountsEvents.EnumerateAccountAvailableStorageUnitsRequestEvent));
+        Assert.Equal(secret, units.ContentCollection!.Single().GetProperty("Name").GetString());
+    }
+
+    [Fact]
+    public async Task StoragePartition_IsValidatedByItsProtocolService()
+    {
+        await service.Bus.SubscribeRpc<ValidateStoragePartitionEvent, ValidateStoragePartitionRpcResponse>(
+            StoragesEvents.GetDirectEventBusOptions("validate_storage_partition_Smb_queue", "storages_specific_storage", "validate_storage_partition_Smb"),
+            (e, _) => Task.FromResult(new ValidateStoragePartitionRpcResponse
+                { Result = RpcResponse.ResultType.Success, IsValid = !e.ExistingStoragePartitions.Contains(e.StoragePartition!) }));
+
+        async Task<bool> IsValid(string partition) => (await service.Rpc<ValidateStoragePartitionEvent, ValidateStoragePartitionRpcResponse>(
+            new ValidateStoragePartitionEvent { TenantId = null, StorageId = "s", StoragePartition = partition, ExistingStoragePartitions = ["taken"], ProtocolType = ProtocolType.Smb },
+            StoragesEvents.GetOptions(StoragesEvents.ValidateStoragePartitionEvent))).IsValid;
+        Assert.True(await IsValid("free"));
+        Assert.False(await IsValid("taken"));
+    }
+
+    [Fact]
+    public async Task DiscoveredStorage_IsSentToItsProtocolServiceForValidation()
+    {
+        var name = Unique("discovered");
+        var validation = new TaskCompletionSource<ValidateStorageEvent>();
+        await service.Bus.Subscribe<ValidateStorageEvent>(
+            StoragesEvents.GetDirectEventBusOptions("validate_storage_Smb_queue", "storages_specific_storage", "validate_storage_Smb"),
+            (e, _) => { if (e.StorageInformation.Name == name) validation.TrySetResult(e); return Task.CompletedTask; });
+
+        await service.Bus.Publish(new AddStorageRequestEvent
+        {
+            TenantId = null, GroupId = "g", AccountId = "a",
+            StorageInformation = new StorageInformation
+            {
+                Name = name, StorageFunctionality = "{}", VendorType = VendorType.SmbCompatible, ProtocolType = ProtocolType.Smb,
+                StorageStatus = new StorageStatus { StatusType = 0 }
+            }
+        }, StoragesEvents.GetOptions(StoragesEvents.AddStorageRequest));
+
+        var sent = await validation.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        Assert.Equal("a", sent.AccountId);
     }
 
     private Task<AccountDbQueryRpcResponse> GetAccount(string id) =>

@@ -1,0 +1,124 @@
+using System.Reflection;
+using jalridex.mdcs.common;
+using jalridex.mdss.caching;
+using jalridex.mdss.core.infrastructure;
+using jalridex.mdss.database.common;
+using jalridex.mdss.discovery;
+using jalridex.mdss.discovery.service;
+using jalridex.mdss.eventbus.common;
+using jalridex.mdss.optel;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting.Internal;
+using Xunit;
+
+namespace jalridex.mdss.discovery.service.Tests;
+
+/// <summary>
+/// Runs the jobs through the program's own registrations against the local RabbitMQ and Redis (.ci/servers.sh).
+/// </summary>
+public class DiscoveryServiceJobTests
+{
+    private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, TaskCompletionSource<ObjectReadyForScanEvent>> Ready = new();
+    private static readonly Lazy<Task<(ServiceProvider Services, EventBus Bus)>> Shared = new(Create);
+
+    private static Task<(ServiceProvider Services, EventBus Bus)> Start() => Shared.Value;
+
+    private static async Task<(ServiceProvider Services, EventBus Bus)> Create()
+    {
+        var factory = new EventBusFactory();
+        var bus = await factory.CreateEventBus(new EventBusConfig("RABBITMQ_DISCOVERY_PREFETCH_COUNT"));
+        var program = typeof(DiscoveryService).Assembly.GetType("jalridex.mdss.discovery.service.Program")!;
+        program.GetField("_eventBusFactory", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, factory);
+        var services = new ServiceCollection().AddLogging();
+        services.ConfigureCache(new HostingEnvironment { EnvironmentName = "Production" });
+        foreach (var name in new[] { "ConfigureEventBus", "ConfigureDbProviders", "ConfigureAudit", "ConfigureLogging", "ConfigureUtils",
+                     "ConfigureDiscoveryFactories", "ConfigureServices", "ConfigureHelpers", "ConfigureMediatR" })
+            program.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [services]);
+        services.AddSingleton<IDiscoveryService, DiscoveryService>();
+        services.AddMdssTelemetry();
+        var provider = services.BuildServiceProvider();
+        using (var scope = provider.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<FilesDbContext>().Database.EnsureSchemaAsync();
+        var readyOptions = EventBusOptions.ForFanoutSubscriber("test_object_ready", "scanning_high", new FanoutSubscriberQueueOptions());
+        await bus.InitializeSubscriberQueues([readyOptions]);
+        await bus.Subscribe<ObjectReadyForScanEvent>(readyOptions,
+            (m, _) => { Ready.GetOrAdd(m.ObjectId, _ => new()).TrySetResult(m); return Task.CompletedTask; });
+        await provider.GetRequiredService<IDiscoveryService>().OnStarted();
+        return (provider, bus);
+    }
+
+    private static async Task<string> Seed(IServiceProvider services)
+    {
+        var id = "t-" + Guid.NewGuid().ToString("N")[..8];
+        var cache = services.GetRequiredService<ICacheServiceFactory>().CreateHashService();
+        var options = new CacheOptions();
+        await cache.Set($"Scan-Content-{id}", new ScanDto { Id = id, Name = "t", StorageId = "st" + id, WorkflowId = "wf" + id, ExecutionId = "e", TenantId = "t1", ScanConfigDto = new ScanConfigDto() }, options);
+        await cache.Set($"Storage-st{id}", new NewStorage { Id = "st" + id, Name = "s", AccountId = "ac" + id }, options);
+        await cache.Set($"Account-ac{id}", new AccountDto { Id = "ac" + id }, options);
+        await cache.Set($"Workflow-wf{id}", new { Id = "wf" + id, Name = "w", Remediations = Array.Empty<object>() }, options);
+        await cache.Set($"ScanWorkflowSnapshots-scan-{id}", new[] { new { Id = "sn", ScanId = id, Workflow = new { Id = "wf" + id, Remediations = Array.Empty<object>() } } }, options);
+
+        return id;
+    }
+
+    [Fact]
+    public async Task Start_discovery_event_reaches_the_protocol_workers_queue()
+    {
+        var (services, bus) = await Start();
+        var id = await Seed(services);
+
+        var received = new TaskCompletionSource<RequestDiscoveryEvent>();
+        await bus.SubscribeRpc<UpdateScanEvent, RpcResponse>(DiscoveryEvents.GetOptions(DiscoveryEvents.UpdateScan), (_, _) => Task.FromResult(new RpcResponse()));
+        await bus.Subscribe<RequestDiscoveryEvent>(DiscoveryEvents.GetDirectEventBusOptions("request_discovery_Smb_queue", "discovery_storage_discovery", "request_discovery_Smb"),
+            (m, _) => { if (m.ScanMetadata.Contains(id)) received.TrySetResult(m); return Task.CompletedTask; });
+
+        await bus.Publish(new StartDiscoveryEvent { ScanId = id, TenantId = "t1", MessagePriority = MessagePriority.High,
+            DiscoveryInformation = new StorageDiscoveryInformation { StorageProtocolType = StorageProtocolType.Smb } }, DiscoveryEvents.GetOptions(DiscoveryEvents.StartDiscovery));
+
+        var request = await received.Task.WaitAsync(TimeSpan.FromSeconds(60));
+        Assert.IsType<StorageDiscoveryInformation>(request.DiscoveryInformation);
+    }
+
+    [Fact]
+    public async Task Failed_folder_request_records_the_scans_discovery_status()
+    {
+        var (services, _) = await Start();
+        var scan = new ScanDto { Id = "t-" + Guid.NewGuid().ToString("N")[..8], ExecutionId = "e", StorageId = "s" };
+        var algorithm = services.CreateScope().ServiceProvider.GetRequiredService<IStorageDiscoveryAlgorithm>();
+
+        await algorithm.ProcessDiscoveryRequestFinishedInformation(new DiscoveryRequestFinishedInformation
+        {
+            DiscoveryRequestFinishedState = DiscoveryRequestFinishedState.Failed, CurrentFolderDetails = "", SubFolders = [], Errors = []
+        }, scan, null!, CancellationToken.None);
+
+        var status = await services.GetRequiredService<ICacheServiceFactory>().CreateHashService()
+            .HashGet<DiscoveryRequestFinishedState?>(scan.GetDiscoveryScanPattern(), scan.GetDiscoveryScanPattern() + "-MDSS-Cache-Discovery-Status");
+        Assert.Equal(DiscoveryRequestFinishedState.Failed, status);
+    }
+
+    [Fact]
+    public async Task Discovered_new_object_gets_its_file_row_and_goes_to_the_scans_priority_queue()
+    {
+        var (services, bus) = await Start();
+        var id = await Seed(services);
+        var objectId = Guid.NewGuid().ToString();
+        var ready = Ready.GetOrAdd(objectId, _ => new());
+
+        await bus.Publish(new ObjectDiscoveryFinishedEvent
+        {
+            ScanId = id, TenantId = "t1", MessagePriority = MessagePriority.High, ObjectDiscoveryType = ObjectDiscoveryType.Discovery,
+            ObjectInformation = new ObjectInformation(id, "a.txt", "/a.txt", "h" + objectId, 3, "{}", DateTime.UtcNow, DateTime.UtcNow, objectId),
+            DownloadObjectInformation = new DownloadObjectInformation { Protocol = DownloadProtocol.Sdk, Length = 3 }
+        }, DiscoveryEvents.GetOptions(nameof(ObjectDiscoveryFinishedEvent)));
+
+        await ready.Task.WaitAsync(TimeSpan.FromSeconds(60));
+        Assert.NotNull(await services.CreateScope().ServiceProvider.GetRequiredService<jalridex.mdss.database.common.IFileRepository>().GetById(objectId));
+    }
+
+    [Theory]
+    [InlineData("Z", FileTypeCategoryDto.MailMessage)]
+    [InlineData("D_ENC", FileTypeCategoryDto.EncryptedDocument)]
+    [InlineData("z", FileTypeCategoryDto.Other)]
+    public void Engine_file_type_groups_map_to_categories(string group, FileTypeCategoryDto expected) =>
+        Assert.Equal(expected, ObjectConverter.ConvertToFileTypeCategoryEnum(group));
+}

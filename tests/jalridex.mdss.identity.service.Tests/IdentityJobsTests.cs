@@ -1,0 +1,119 @@
+using System.IdentityModel.Tokens.Jwt;
+using System.Security.Claims;
+using jalridex.mdcs.common;
+using jalridex.mdss.core.infrastructure;
+using MediatR;
+
+namespace jalridex.mdss.identity.service.Tests;
+
+[Collection(nameof(IdentityCollection))]
+public sealed class IdentityJobsTests(IdentityServiceFixture fixture)
+{
+    private static readonly string Password = "Correct-Horse-Battery-9";
+
+    private async Task<string> RegisterAsync(IServiceProvider services, string name)
+    {
+        var result = await services.GetRequiredService<IRegisterUserPipeline>().Handle(new RegisterUserPipelineRequest
+        {
+            RegisterUserParameters = new RegisterUserParameters { FullName = "Test " + name, UserName = name, Email = name + "@example.com", Password = Password }
+        }, CancellationToken.None);
+        Assert.Equal(HandlerResponse.ResultType.Success, result.Result);
+        return result.User!.Id;
+    }
+
+    [Fact]
+    public async Task Users_FirstRegisteredUserLogsInWithItsPassword_AndAWrongPasswordIsRefused()
+    {
+        using var scope = fixture.Services.CreateScope();
+        var name = "admin" + Guid.NewGuid().ToString("N")[..8];
+        await RegisterAsync(scope.ServiceProvider, name);
+        var login = scope.ServiceProvider.GetRequiredService<IAuthenticateUserPipeline>();
+
+        var ok = await login.Handle(new AuthenticateUserPipelineRequest { UserName = name, Password = Password }, CancellationToken.None);
+        var wrong = await login.Handle(new AuthenticateUserPipelineRequest { UserName = name, Password = Password + "x" }, CancellationToken.None);
+
+        Assert.Equal(HandlerResponse.ResultType.Success, ok.Result);
+        Assert.False(string.IsNullOrEmpty(ok.AccessToken));
+        Assert.Equal(HandlerResponse.ResultType.Error, wrong.Result);
+    }
+
+    [Fact]
+    public async Task ApiKeys_AnAddedKeyAuthenticatesRequests_AndAnUnknownOneDoesNot()
+    {
+        using var scope = fixture.Services.CreateScope();
+        var mediator = scope.ServiceProvider.GetRequiredService<IMediator>();
+        var userId = await RegisterAsync(scope.ServiceProvider, "keys" + Guid.NewGuid().ToString("N")[..8]);
+        var aes = scope.ServiceProvider.GetRequiredService<IManagedAesFactory>().CreateManagedAes();
+        var key = "key-" + Guid.NewGuid();
+
+        var added = await mediator.Send(new AddApiKeyCommandRequest { ApiKey = new AddApiKeyDto { Value = aes.EncryptUtf8ToBase64(key), Type = ApiKeyType.User, UserId = userId } });
+        var accepted = await mediator.Send(new AuthenticateApiKeyCommandRequest { ApiKey = key });
+        var refused = await mediator.Send(new AuthenticateApiKeyCommandRequest { ApiKey = "key-" + Guid.NewGuid() });
+
+        Assert.Equal(HandlerResponse.ResultType.Success, added.Result);
+        Assert.Equal(HandlerResponse.ResultType.Success, accepted.Result);
+        Assert.Equal(userId, accepted.User.UserId);
+        Assert.NotEqual(HandlerResponse.ResultType.Success, refused.Result);
+    }
+
+    [Fact]
+    public void Tokens_AnIssuedAccessTokenValidates_AndATamperedOneDoesNot()
+    {
+        using var scope = fixture.Services.CreateScope();
+        var helper = scope.ServiceProvider.GetRequiredService<IAuthTokenHelper>();
+        var user = new UserDto { Id = "u1", UserName = "user1", FullName = "User One", Email = "u1@example.com" };
+
+        var jwt = helper.GenerateJwtAccessToken(user, helper.GenerateRefreshToken(user.Id)).Token;
+        var principal = helper.ValidateToken(jwt);
+
+        Assert.Equal("u1", principal!.FindFirstValue(ClaimTypes.NameIdentifier));
+        Assert.ThrowsAny<Exception>(() => helper.ValidateToken(jwt[..^2] + (jwt[^2] == 'A' ? "BB" : "AA")));
+    }
+
+    [Fact]
+    public async Task Roles_ARoleIsCreatedOnce_AndAssignedToAUser()
+    {
+        using var scope = fixture.Services.CreateScope();
+        var mediator = scope.ServiceProvider.GetRequiredService<IMediator>();
+        var userId = await RegisterAsync(scope.ServiceProvider, "roles" + Guid.NewGuid().ToString("N")[..8]);
+        var roleName = "role-" + Guid.NewGuid().ToString("N")[..8];
+
+        var created = await mediator.Send(new CreateRoleCommandRequest { RoleName = roleName });
+        var again = await mediator.Send(new CreateRoleCommandRequest { RoleName = roleName });
+        await scope.ServiceProvider.GetRequiredService<IAbacRepository>().ReplaceUserRoleBindings(userId, [created.Role!.Id], CancellationToken.None);
+
+        Assert.Equal(HandlerResponse.ResultType.Success, created.Result);
+        Assert.NotEqual(HandlerResponse.ResultType.Success, again.Result);
+        Assert.Contains(await scope.ServiceProvider.GetRequiredService<IAbacRepository>().GetUserRoles(userId, CancellationToken.None), r => r.Name == roleName);
+    }
+
+    [Fact]
+    public async Task SsoConfig_IsNotFoundBeforeOneIsStored()
+    {
+        using var scope = fixture.Services.CreateScope();
+        var response = await scope.ServiceProvider.GetRequiredService<IMediator>()
+            .Send(new GetSsoConfigQueryRequest { QueryToCall = SsoConfigQueryToCall.GetFirst });
+
+        Assert.Equal(GetSsoConfigQueryResponse.ResultType.NotFound, response.Result);
+    }
+
+    [Fact]
+    public void Passwords_Argon2idHashesVerifyOnlyTheirOwnPassword()
+    {
+        var (hash, salt) = PasswordHasher.HashPassword(Password, PasswordHashAlgorithm.Argon2id);
+
+        Assert.True(PasswordHasher.VerifyHash(Password, hash, salt, PasswordHashAlgorithm.Argon2id));
+        Assert.False(PasswordHasher.VerifyHash(Password + "!", hash, salt, PasswordHashAlgorithm.Argon2id));
+    }
+
+    [Fact]
+    public void Registration_RefusesAPasswordShorterThanTwelveCharacters()
+    {
+        var result = new RegisterUserParametersValidator().Validate(new RegisterUserParameters
+        {
+            FullName = "Short", UserName = "short", Email = "short@example.com", Password = "short"
+        });
+
+        Assert.Equal(UiLocalizationKey.UserFailedPasswordMinChar, Assert.Single(result.Errors).Key);
+    }
+}
