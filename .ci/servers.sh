@@ -32,7 +32,7 @@ if ! rabbitmq-diagnostics -q ping >/dev/null 2>&1; then
   for i in $(seq 60); do rabbitmq-diagnostics -q ping >/dev/null 2>&1 && break; sleep 2; done
 fi
 # Virtual hosts of the tests whose parts declare a shared queue or exchange differently (see README)
-for vh in v015 v055; do
+for vh in v015 v040 v055; do
   rabbitmqctl -q list_vhosts | grep -qx "$vh" || { rabbitmqctl -q add_vhost "$vh"; rabbitmqctl -q set_permissions -p "$vh" guest ".*" ".*" ".*"; }
 done
 

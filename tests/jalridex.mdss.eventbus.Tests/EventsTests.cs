@@ -15,6 +15,9 @@ public class EventsTests
     private static readonly EventBusFactory Factory = new();
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
 
+    // Its own RabbitMQ virtual host (made by .ci/servers.sh): 009's older routes declare file_post_processed_queue durable.
+    static EventsTests() => Environment.SetEnvironmentVariable("RABBITMQ_URI", "amqp://guest:guest@127.0.0.1:5672/v040");
+
     public class TextEvent : EventBusInternalMessage
     {
         public string Text { get; set; } = "";
