@@ -24,7 +24,7 @@ su postgres -c "psql -qc \"ALTER USER postgres PASSWORD 'postgres'\"" >/dev/null
 su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname='mdss'\"" | grep -q 1 || su postgres -c "createdb mdss"
 
 # Redis
-redis-cli -h 127.0.0.1 ping >/dev/null 2>&1 || redis-server --bind 127.0.0.1 --daemonize yes >/dev/null
+mkdir -p "$here/.local"; redis-cli -h 127.0.0.1 ping >/dev/null 2>&1 || redis-server --bind 127.0.0.1 --daemonize yes --dir "$here/.local" >/dev/null
 
 # RabbitMQ (guest/guest on loopback)
 if ! rabbitmq-diagnostics -q ping >/dev/null 2>&1; then

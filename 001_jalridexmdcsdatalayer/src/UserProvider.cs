@@ -9,7 +9,7 @@ namespace jalridex.mdcs.data.layer;
 /// Users live in the "users" collection. A user is active once an administrator has given it a
 /// role; a registration still waiting for one has the not-activated role.
 /// </summary>
-internal sealed class UserProvider : IUserProvider
+public sealed class UserProvider : IUserProvider
 {
     private const UserRole NotActivatedRole = UserRole.None;
 

@@ -27,5 +27,8 @@ public sealed class ActivationLicense
     public long BoxUserLimit { get; set; }
     public long SmbUserLimit { get; set; }
     public long AzureBlobUserLimit { get; set; }
+    public long AlibabaCloudUserLimit { get; set; }
+    public long GoogleCloudUserLimit { get; set; }
+    public long AzureFilesUserLimit { get; set; }
     public string LicenseContent { get; set; }
 }

@@ -26,7 +26,7 @@ internal sealed class BoxStorageCustomQuery : IStorageCustomQuery
         // Throws InvalidCastException if any element is not a BoxStorage; callers pass only Box
         // storages.
         return storages.Cast<BoxStorage>()
-            .Distinct(new BoxStorageEqualityComparer(BoxEqualityStrategy.FolderIdEqualityStrategy));
+            .Distinct(new BoxStorageEqualityComparer(BoxEqualityStrategy.ByAll));
     }
 
     public async Task<bool> CheckStorageAlreadyExists(Storage storage, CancellationToken cancellationToken = default)
@@ -42,7 +42,7 @@ internal sealed class BoxStorageCustomQuery : IStorageCustomQuery
         // Compares by folder id only, so the new storage matches an existing one even when its
         // other fields differ.
         return storages.Cast<BoxStorage>()
-            .Any(o => new BoxStorageEqualityComparer(BoxEqualityStrategy.FolderIdEqualityStrategy)
+            .Any(o => new BoxStorageEqualityComparer(BoxEqualityStrategy.ByAll)
                 .Equals(o, (BoxStorage)storage));
     }
 }

@@ -17,6 +17,7 @@ using jalridex.mdcs.microsoft;
 using jalridex.mdss.caching;
 using Serilog;
 using StackExchange.Redis;
+using IDatabase = jalridex.mdcs.data.layer.IDatabase;
 
 namespace jalridex.mdcs.license.service
 {
@@ -118,6 +119,7 @@ namespace jalridex.mdcs.license.service
                 var connectionMultiplexer = ConnectionMultiplexer.Connect(cacheOptions);
                 // One multiplexer is shared by the whole process, as StackExchange.Redis expects.
                 services.AddSingleton<IConnectionMultiplexer>(connectionMultiplexer);
+                services.AddSingleton<ICacheWrapper, CacheWrapper>();
                 services.AddTransient<ICacheServiceRetryPolicy, CacheServiceRetryPolicy>();
                 services.AddTransient<ICacheServiceFactory, CacheServiceFactory>();
             }

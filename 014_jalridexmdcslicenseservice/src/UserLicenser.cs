@@ -25,7 +25,7 @@ public sealed class UserLicenser : IUserLicenser
         _userRetrieverFactory = userRetrieverFactory ?? throw new ArgumentNullException(nameof(userRetrieverFactory));
         _storageQueryFactory = storageQueryFactory ?? throw new ArgumentNullException(nameof(storageQueryFactory));
         _cacheHashService = (cacheServiceFactory ?? throw new ArgumentNullException(nameof(cacheServiceFactory)))
-            .CreateHashService(CacheStrategy.Local);
+            .CreateHashService();
     }
 
     /// <summary>
@@ -82,12 +82,12 @@ public sealed class UserLicenser : IUserLicenser
         var licenseValidationResponse = new LicenseValidationResponse();
         foreach (var storageLicenseValidation in storageLicenseValidationResults)
         {
-            // Several vendors share one response field (Other with AmazonS3, Azure with Smb);
+            // Several vendors share one response field (S3Compatible with AmazonS3, DellIsilon with SmbCompatible);
             // whichever of them comes later in enum order overwrites the earlier one.
             switch (storageLicenseValidation.StorageVendorType)
             {
                 case StorageVendorType.AmazonS3:
-                case StorageVendorType.Other:
+                case StorageVendorType.S3Compatible:
                     licenseValidationResponse.AmazonS3LicenseResult = storageLicenseValidation.StorageLicenseResult;
                     break;
                 case StorageVendorType.OneDrive:
@@ -98,8 +98,8 @@ public sealed class UserLicenser : IUserLicenser
                     licenseValidationResponse.BoxLicenseResult =
                         storageLicenseValidation.StorageLicenseResult;
                     break;
-                case StorageVendorType.Smb:
-                case StorageVendorType.Azure:
+                case StorageVendorType.SmbCompatible:
+                case StorageVendorType.DellIsilon:
                     licenseValidationResponse.SmbLicenseResult = storageLicenseValidation.StorageLicenseResult;
                     break;
                 case StorageVendorType.AzureFiles:
@@ -189,10 +189,10 @@ public sealed class UserLicenser : IUserLicenser
         // limit.
         var licensedUsersCount = storageVendorType switch
         {
-            StorageVendorType.AmazonS3 or StorageVendorType.Other => activationLicense.AmazonS3UserLimit,
+            StorageVendorType.AmazonS3 or StorageVendorType.S3Compatible => activationLicense.AmazonS3UserLimit,
             StorageVendorType.OneDrive => activationLicense.OneDriveUserLimit,
             StorageVendorType.Box => activationLicense.BoxUserLimit,
-            StorageVendorType.Smb or StorageVendorType.Azure => activationLicense.SmbUserLimit,
+            StorageVendorType.SmbCompatible or StorageVendorType.DellIsilon => activationLicense.SmbUserLimit,
             StorageVendorType.AzureBlob => activationLicense.AzureBlobUserLimit,
             StorageVendorType.AlibabaCloud => activationLicense.AlibabaCloudUserLimit,
             StorageVendorType.GoogleCloud => activationLicense.GoogleCloudUserLimit,
@@ -296,7 +296,7 @@ public sealed class UserLicenser : IUserLicenser
         foreach (var type in storageVendorTypes)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            await _cacheHashService.Remove($"MDSS-Cache-Storage-Users-Count.{type}", cancellationToken)
+            await _cacheHashService.RemoveCacheItem($"MDSS-Cache-Storage-Users-Count.{type}", cancellationToken)
                 .ConfigureAwait(false);
         }
     }

@@ -10,6 +10,7 @@ using jalridex.mdcs.models;
 using jalridex.mdcs.smtp;
 using jalridex.mdss.eventbus.common;
 using File = jalridex.mdcs.models.File;
+using jalridex.mdss.remediations.service;
 using ILogger = Serilog.ILogger;
 using Log = Serilog.Log;
 
@@ -88,8 +89,7 @@ namespace jalridex.mdcs.notification.service
             }
 
             var logInfo = blockedFile.GetLogInfo();
-            Log.Error($"BlockedFileEmailBuilder: Failed to find storage when sending notification for moved blocked object {logInfo.Template}",
-                logInfo.DataObjects);
+            Log.Error($"BlockedFileEmailBuilder: Failed to find storage when sending notification for moved blocked object {logInfo}");
 
             return string.Empty;
         }
@@ -102,7 +102,7 @@ namespace jalridex.mdcs.notification.service
             cancellationToken.ThrowIfCancellationRequested();
 
             // This notification refers only to moved blocked object
-            if (blockedFile.ObjectRemediationActions.FirstOrDefault(o => o.ObjectActionType == ObjectActionType.Moved)?.ObjectActionState != ObjectActionState.Completed || sourceStorage is null)
+            if (blockedFile.Remediation?.IsMoved != true || sourceStorage is null)
             {
                 return string.Empty;
             }
@@ -145,7 +145,7 @@ namespace jalridex.mdcs.notification.service
 
             // The owner comes from the file's storage metadata JSON; a null result only drops the
             // owner field.
-            var fileOwner = JsonParser<ObjectOwner>.Deserialize(blockedFile.ObjectStorageMetadata);
+            var fileOwner = blockedFile.FileOwner;
 
             return new List<MergeField>
             {
@@ -163,23 +163,19 @@ namespace jalridex.mdcs.notification.service
             string sourceStorageDetails, 
             string destinationStorageDetails)
         {
-            var moveRemediation =
-                blockedFile.ObjectRemediationActions.FirstOrDefault(o => o.ObjectActionType == ObjectActionType.Moved);
-            var deleteRemediation = blockedFile.ObjectRemediationActions.FirstOrDefault(o =>
-                o.ObjectActionType == ObjectActionType.Deleted);
 
             // A completed move wins over a completed delete when both are recorded; with neither,
             // the remediation field is empty.
-            if (moveRemediation?.ObjectActionState == ObjectActionState.Completed)
+            if (blockedFile.Remediation?.IsMoved == true)
                 return
                     $"The file has been moved due to remediation configured for the {sourceStorageDetails} to: {destinationStorageDetails}.";
-            if (deleteRemediation is not null && deleteRemediation.ObjectActionState == ObjectActionState.Completed)
+            if (blockedFile.Remediation?.IsDeleted == true)
                 return $"The file has been deleted due to remediation configured for the {sourceStorageDetails}.";
 
             return string.Empty;
         }
 
-        private static string GetFileOwnerDetails(ObjectOwner objectOwner)
+        private static string GetFileOwnerDetails(FileOwner objectOwner)
         {
             // The leading comma is there because this text is appended after the file name in the
             // template.

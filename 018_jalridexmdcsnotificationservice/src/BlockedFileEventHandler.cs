@@ -7,9 +7,11 @@ using MimeKit;
 using jalridex.mdcs.common;
 using jalridex.mdcs.data.layer;
 using jalridex.mdcs.models;
+using SendNotificationResult = jalridex.mdss.core.infrastructure.SendNotificationResult;
 using jalridex.mdcs.smtp;
 using jalridex.mdss.eventbus.common;
 using File = jalridex.mdcs.models.File;
+using jalridex.mdss.remediations.service;
 
 namespace jalridex.mdcs.notification.service
 {
@@ -77,7 +79,7 @@ namespace jalridex.mdcs.notification.service
 
             // The owner address is taken from storage metadata, not from registered users, so it
             // may be someone without an account.
-            var fileOwner = JsonParser<ObjectOwner>.Deserialize(blockedFile.ObjectStorageMetadata);
+            var fileOwner = blockedFile.FileOwner;
             if (!string.IsNullOrWhiteSpace(fileOwner?.EmailAddress))
             {
                 blockedFileOwnerEmail = fileOwner.EmailAddress;
@@ -89,7 +91,7 @@ namespace jalridex.mdcs.notification.service
             {
                 case BlockedFileNotificationsRecipientsType.AllRegisteredUsers:
                     return await EmailDetailsFactory.GetRegisteredUsersEmails(cancellationToken).ConfigureAwait(false);
-                case BlockedFileNotificationsRecipientsType.ObjectOwner:
+                case BlockedFileNotificationsRecipientsType.FileOwner:
                     if (!string.IsNullOrWhiteSpace(blockedFileOwnerEmail))
                     {
                         return new[] { blockedFileOwnerEmail };
@@ -100,7 +102,7 @@ namespace jalridex.mdcs.notification.service
                     // An owner-only setting with no owner address returns an empty recipient list
                     // rather than failing; the gap is logged at Information level.
                     return new List<string>();
-                case BlockedFileNotificationsRecipientsType.AllRegisteredUsersAndObjectOwner:
+                case BlockedFileNotificationsRecipientsType.FileOwnerAndAllRegisteredUsers:
                     // The HashSet removes duplicates, so an owner who is also a registered user is
                     // emailed once; matching is case-sensitive.
                     var registeredUserEmails = (await EmailDetailsFactory.GetRegisteredUsersEmails(cancellationToken).ConfigureAwait(false)).ToHashSet();
@@ -121,11 +123,10 @@ namespace jalridex.mdcs.notification.service
             }
         }
 
-        private static void LogNoFileOwner(TemplateLog blockedFileLogInfo)
+        private static void LogNoFileOwner(string blockedFileLogInfo)
         {
             Serilog.Log.Information(
-                $"Blocked object {blockedFileLogInfo.Template} notification could not be sent to the object owner. Object owner email address does not exist.",
-                blockedFileLogInfo.DataObjects);
+                $"Blocked object {blockedFileLogInfo} notification could not be sent to the object owner. Object owner email address does not exist.");
         }
     }
 }

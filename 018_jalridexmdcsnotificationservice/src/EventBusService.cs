@@ -1,6 +1,6 @@
 namespace jalridex.mdcs.notification.service
 {
-	using jalridex.mdss.eventbus.common;
+	using jalridex.mdss.remediations.service;	using jalridex.mdss.core.infrastructure;	using jalridex.mdss.eventbus.common;
 
     using System;
     using System.Threading;
@@ -20,8 +20,14 @@ namespace jalridex.mdcs.notification.service
 		/// The base reads the prefetch count for these subscriptions from the setting named by this
 		/// key.
 		/// </summary>
-		public EventBusService(IEventBusFactory eventBusFactory) : base(eventBusFactory, RabbitNotificationPrefetchCount)
+		public EventBusService(IEventBusFactory eventBusFactory) : base(CreateBus(eventBusFactory, RabbitNotificationPrefetchCount))
 		{
+		}
+
+		private static IEventBusFactory CreateBus(IEventBusFactory eventBusFactory, string prefetchCountSetting)
+		{
+			eventBusFactory.CreateEventBus(new EventBusConfig(prefetchCountSetting)).GetAwaiter().GetResult();
+			return eventBusFactory;
 		}
 
 		public async Task SubscribeToScanCompletedEvent(Func<ReportGeneratedEvent, CancellationToken, Task> callbackFunction, CancellationToken cancellationToken = default)

@@ -7,6 +7,7 @@ using MimeKit;
 using jalridex.mdcs.common;
 using jalridex.mdcs.data.layer;
 using jalridex.mdcs.models;
+using SendNotificationResult = jalridex.mdss.core.infrastructure.SendNotificationResult;
 using jalridex.mdcs.smtp;
 using jalridex.mdss.eventbus.common;
 using Serilog;

@@ -1,5 +1,6 @@
 using System;
 using jalridex.mdss.eventbus;
+using jalridex.mdss.remediations.service;
 using System.Threading;
 using System.Threading.Tasks;
 

@@ -1,4 +1,5 @@
 using jalridex.mdcs.models;
+using SendNotificationResult = jalridex.mdss.core.infrastructure.SendNotificationResult;
 using System.Threading;
 using System.Threading.Tasks;
 using jalridex.mdss.eventbus.common;

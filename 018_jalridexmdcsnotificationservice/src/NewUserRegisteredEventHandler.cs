@@ -7,6 +7,7 @@ namespace jalridex.mdcs.notification.service
 	using System.Collections.Generic;
 
 	using jalridex.mdcs.models;
+	using SendNotificationResult = jalridex.mdss.core.infrastructure.SendNotificationResult;
 	using jalridex.mdcs.common;
 	using jalridex.mdcs.data.layer;
 	using jalridex.mdcs.smtp;
@@ -44,7 +45,7 @@ namespace jalridex.mdcs.notification.service
 			string emailSubject = EmailNotificationLocalizationMessage.NewUserRegisteredEmailSubject(newUser.FullName);
 			// If no super administrators exist the recipient list is empty and what happens then
 			// depends on SendNotification.
-			IEnumerable<string> recipients = (await UserProvider.GetAllWithRole(UserRole.SuperAdministrator, cancellationToken).ConfigureAwait(false)).Select(e => e.Email);
+			IEnumerable<string> recipients = (await UserProvider.GetAllWithRole(UserRole.Administrator, cancellationToken).ConfigureAwait(false)).Select(e => e.Email);
 
 			return await SendNotification(smtpConfig, newUserRegisteredEmailTemplate, emailSubject, recipients, EmailNotificationType.NewUserRegistered, cancellationToken).ConfigureAwait(false);
 		}

@@ -1,6 +1,7 @@
 namespace jalridex.mdcs.notification.service
 {
 	using jalridex.mdcs.models;
+	using SendNotificationResult = jalridex.mdss.core.infrastructure.SendNotificationResult;
 	using jalridex.mdcs.common;
 	using jalridex.mdcs.data.layer;
 	using jalridex.mdcs.smtp;

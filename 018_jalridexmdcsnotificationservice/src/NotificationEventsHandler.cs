@@ -5,6 +5,8 @@ namespace jalridex.mdcs.notification.service
 	using jalridex.mdcs.logging.client;
 	using jalridex.mdcs.data.layer;
 	using jalridex.mdcs.models;
+	using SendNotificationResult = jalridex.mdss.core.infrastructure.SendNotificationResult;
+	using AuditLogLevel = jalridex.mdss.core.infrastructure.AuditLogLevel;
 
 	using System.Threading.Tasks;
 	using System.Threading;

@@ -3,6 +3,8 @@ using jalridex.mdcs.common;
 using jalridex.mdcs.data.layer;
 using jalridex.mdcs.models;
 using jalridex.mdss.eventbus;
+using jalridex.mdss.remediations.service;
+using PostProcessedObjectStatus = jalridex.mdss.core.infrastructure.PostProcessedObjectStatus;
 using jalridex.mdss.eventbus.common;
 using Serilog;
 

@@ -1,6 +1,7 @@
 using MimeKit;
 using jalridex.mdcs.data.layer;
 using jalridex.mdcs.models;
+using SendNotificationResult = jalridex.mdss.core.infrastructure.SendNotificationResult;
 using jalridex.mdcs.common;
 using jalridex.mdcs.smtp;
 using System;
@@ -64,13 +65,13 @@ namespace jalridex.mdcs.notification.service
             // new enum value needs its own case here.
             switch (recipientsType)
             {
-                case GeneratedReportNotificationsRecipientsType.CreatorOnly:
+                case GeneratedReportNotificationsRecipientsType.OwnerOnly:
                     var creator = await UserProvider.GetById(scan.UserId, cancellationToken).ConfigureAwait(false);
                     return new List<string>
                     {
                         creator.Email
                     };
-                case GeneratedReportNotificationsRecipientsType.AllUsers:
+                case GeneratedReportNotificationsRecipientsType.AllRegisteredUsers:
                     return await EmailDetailsFactory.GetRegisteredUsersEmails(cancellationToken).ConfigureAwait(false);
                 default:
                     throw new ArgumentOutOfRangeException(nameof(recipientsType), recipientsType, null);

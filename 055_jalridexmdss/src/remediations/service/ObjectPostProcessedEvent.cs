@@ -1,5 +1,6 @@
 using jalridex.mdss.eventbus.common;
 using jalridex.mdcs.models;
+using jalridex.mdss.core.infrastructure;
 using System.Runtime.Serialization;
 
 namespace jalridex.mdss.remediations.service
