@@ -125,12 +125,12 @@ internal static class ScanningEvents
     }
 
     /// <summary>
-    /// Direct exchange with all four queue flags false and a null timeout, so the bus default
-    /// applies.
+    /// Direct exchange on durable queues, as the other services declare them, and a null timeout,
+    /// so the bus default applies.
     /// </summary>
     private static EventBusOptions GetDirectEventBusOptions(string queueName, string exchange, string routingKey)
     {
-        return new EventBusOptions(queueName, exchange, "direct", routingKey, new QueueOptions(false, false, false, false, null), null);
+        return new EventBusOptions(queueName, exchange, "direct", routingKey, new QueueOptions(), null);
     }
 
     /// <summary>
@@ -138,7 +138,7 @@ internal static class ScanningEvents
     /// </summary>
     private static EventBusOptions GetDirectEventBusOptions(string queueName, string exchange, string routingKey, TimeSpan timeout)
     {
-        return new EventBusOptions(queueName, exchange, "direct", routingKey, new QueueOptions(false, false, false, false, null), timeout);
+        return new EventBusOptions(queueName, exchange, "direct", routingKey, new QueueOptions(), timeout);
     }
 
     /// <summary>

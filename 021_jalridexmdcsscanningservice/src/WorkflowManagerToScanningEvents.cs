@@ -26,5 +26,5 @@ internal static class WorkflowManagerToScanningEvents
     /// with exactly the same routing key.
     /// </summary>
     private static EventBusOptions GetDirectEventBusOptions(string queueName, string exchange, string routingKey, TimeSpan rpcTimeout)
-        => new(queueName, exchange, "direct", routingKey, new QueueOptions(false, false, false, false, null), rpcTimeout);
+        => new(queueName, exchange, "direct", routingKey, new QueueOptions(), rpcTimeout);
 }

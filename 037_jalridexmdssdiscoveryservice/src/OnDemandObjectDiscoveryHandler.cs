@@ -39,7 +39,7 @@ public partial class OnDemandObjectDiscoveryHandler(IServiceScopeFactory service
         scope.ServiceProvider.GetRequiredService<ITenantProvider>().SetTenantId(eventMessage.TenantId);
 
         // Events meant for other discovery modes are ignored silently, without logging.
-        if (eventMessage.DiscoveryInformation.DiscoveryMode != DiscoveryMode.OnDemand)
+        if (eventMessage.DiscoveryInformation.DiscoveryMode != DiscoveryMode.Database)
         {
             return;
         }

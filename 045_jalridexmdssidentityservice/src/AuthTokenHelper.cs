@@ -9,7 +9,8 @@ namespace jalridex.mdss.identity.service;
 
 /// <summary>
 /// Issues the service's HS256 access tokens (signed with AppSettings.Secret, lifetime TOKEN_EXPIRY_TIME_HOURS) and
-/// the refresh tokens they point to: the access token carries its refresh token's string AES-encrypted in UserData.
+/// the refresh tokens they point to, stored AES-encrypted: the access token carries its refresh token's string
+/// AES-encrypted again in UserData.
 /// </summary>
 internal sealed class AuthTokenHelper(IOptions<AppSettings> appSettings, IManagedAesFactory managedAesFactory) : IAuthTokenHelper
 {
@@ -52,7 +53,7 @@ internal sealed class AuthTokenHelper(IOptions<AppSettings> appSettings, IManage
         Id = Guid.CreateVersion7().ToString(),
         UserId = userId,
         TokenType = AuthTokenType.SessionToken,
-        TokenString = Convert.ToBase64String(RandomNumberGenerator.GetBytes(64)),
+        TokenString = managedAesFactory.CreateManagedAes().EncryptUtf8ToBase64(Convert.ToBase64String(RandomNumberGenerator.GetBytes(64))),
         Expires = DateTime.UtcNow.AddHours(EnvironmentVariable.TokenExpiryHours)
     };
 

@@ -66,13 +66,13 @@ public static class StoragesEvents
     public static EventBusOptions GetOptions(string key) => Options[key];
 
     /// <summary>
-    /// Builds a direct-exchange binding; every queue option is false with no extra arguments.
+    /// Builds a direct-exchange binding on durable queues and exchange, as the other services declare them.
     /// Callers name the arguments routingKey (the queue name), exchangeTypeName (the exchange) and
     /// eventName (the routing key).
     /// </summary>
     public static EventBusOptions GetDirectEventBusOptions(string routingKey, string exchangeTypeName, string eventName) =>
         new(routingKey, exchangeTypeName, "direct",
-            eventName, new QueueOptions(false, false, false, false, null));
+            eventName, new QueueOptions());
 
     /// <summary>
     /// Each subscriber passes its own base queue name so that every instance gets its own copy of

@@ -36,7 +36,8 @@ public static class Saml2MvcCoreExtensions
             QueryString = request.QueryString.Value,
             Query = ToNameValueCollection(request.Query),
             Form = isPost && request.HasFormContentType ? ToNameValueCollection(await request.ReadFormAsync()) : null,
-            Body = body
+            Body = body,
+            Binding = isPost ? new Saml2PostBinding() : new Saml2RedirectBinding()
         };
     }
 

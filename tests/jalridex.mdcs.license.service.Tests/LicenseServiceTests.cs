@@ -91,4 +91,35 @@ public sealed class LicenseServiceTests(LicenseServiceFixture fixture) : IClassF
         Assert.Equal(CountUsersResponse.Types.Result.Success, reply.Result);
         Assert.True(reply.UsersCountOnNewStorage >= 1);
     }
+
+    [Fact]
+    public async Task ANewBoxStorageAddsTheUsersOfItsEnterprise()
+    {
+        var enterprise = Guid.NewGuid().ToString("N");
+        var aes = new jalridex.mdcs.common.ManagedAesFactory().CreateManagedAes();
+        var request = new CountUsersForNewStorageRequest
+        {
+            Name = "new-box", StorageVendorType = StorageVendorTypeMessage.Box,
+            BoxStorage = new()
+            {
+                BoxSource = new(),
+                BoxCredentials = new()
+                {
+                    ClientId = "app", EnterpriseId = enterprise, JwtPublicKeyId = "kid", ClientSecret = aes.EncryptUtf8ToBase64("secret"),
+                    PrivateKey = aes.EncryptUtf8ToBase64("key"), JwtPrivateKeyPassword = aes.EncryptUtf8ToBase64("pass")
+                }
+            }
+        };
+        var storageLicensing = new StorageLicensing.StorageLicensingClient(fixture.Channel);
+        var before = await storageLicensing.RequestCountUsersForNewStorageAsync(request);
+        var root = Environment.GetEnvironmentVariable("BOX_STUB_ROOT");
+        var users = Path.Combine(string.IsNullOrWhiteSpace(root) ? Path.Combine(Path.GetTempPath(), "box-stub") : root, enterprise, "users");
+        foreach (var id in new[] { "u1", "u2" })
+            File.WriteAllText(Path.Combine(users, id + ".json"), $"{{\"id\":\"{id}\",\"type\":\"user\",\"name\":\"{id}\",\"login\":\"{id}@example.com\"}}");
+
+        var after = await storageLicensing.RequestCountUsersForNewStorageAsync(request);
+
+        Assert.Equal(CountUsersResponse.Types.Result.Success, after.Result);
+        Assert.Equal(before.UsersCountOnNewStorage + 2, after.UsersCountOnNewStorage);
+    }
 }

@@ -19,6 +19,7 @@ namespace jalridex.mdss.discovery.service.Tests;
 public class DiscoveryServiceJobTests
 {
     private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, TaskCompletionSource<ObjectReadyForScanEvent>> Ready = new();
+    private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, TaskCompletionSource<RequestDiscoveryEvent>> Requested = new();
     private static readonly Lazy<Task<(ServiceProvider Services, EventBus Bus)>> Shared = new(Create);
 
     private static Task<(ServiceProvider Services, EventBus Bus)> Start() => Shared.Value;
@@ -43,11 +44,13 @@ public class DiscoveryServiceJobTests
         await bus.InitializeSubscriberQueues([readyOptions]);
         await bus.Subscribe<ObjectReadyForScanEvent>(readyOptions,
             (m, _) => { Ready.GetOrAdd(m.ObjectId, _ => new()).TrySetResult(m); return Task.CompletedTask; });
+        await bus.Subscribe<RequestDiscoveryEvent>(DiscoveryEvents.GetDirectEventBusOptions("request_discovery_Smb_queue", "discovery_storage_discovery", "request_discovery_Smb"),
+            (m, _) => { foreach (var r in Requested.Where(r => m.ScanMetadata.Contains(r.Key))) r.Value.TrySetResult(m); return Task.CompletedTask; });
         await provider.GetRequiredService<IDiscoveryService>().OnStarted();
         return (provider, bus);
     }
 
-    private static async Task<string> Seed(IServiceProvider services)
+    private static async Task<string> Seed(IServiceProvider services, ScanProcessFlowDto flow = default)
     {
         var id = "t-" + Guid.NewGuid().ToString("N")[..8];
         var cache = services.GetRequiredService<ICacheServiceFactory>().CreateHashService();
@@ -56,7 +59,7 @@ public class DiscoveryServiceJobTests
         await cache.Set($"Storage-st{id}", new NewStorage { Id = "st" + id, Name = "s", AccountId = "ac" + id }, options);
         await cache.Set($"Account-ac{id}", new AccountDto { Id = "ac" + id }, options);
         await cache.Set($"Workflow-wf{id}", new { Id = "wf" + id, Name = "w", Remediations = Array.Empty<object>() }, options);
-        await cache.Set($"ScanWorkflowSnapshots-scan-{id}", new[] { new { Id = "sn", ScanId = id, Workflow = new { Id = "wf" + id, Remediations = Array.Empty<object>() } } }, options);
+        await cache.Set($"ScanWorkflowSnapshots-scan-{id}", new[] { new { Id = "sn", ScanId = id, Workflow = new { Id = "wf" + id, ScanProcessFlow = flow, Remediations = Array.Empty<object>() } } }, options);
 
         return id;
     }
@@ -67,10 +70,8 @@ public class DiscoveryServiceJobTests
         var (services, bus) = await Start();
         var id = await Seed(services);
 
-        var received = new TaskCompletionSource<RequestDiscoveryEvent>();
+        var received = Requested.GetOrAdd(id, _ => new());
         await bus.SubscribeRpc<UpdateScanEvent, RpcResponse>(DiscoveryEvents.GetOptions(DiscoveryEvents.UpdateScan), (_, _) => Task.FromResult(new RpcResponse()));
-        await bus.Subscribe<RequestDiscoveryEvent>(DiscoveryEvents.GetDirectEventBusOptions("request_discovery_Smb_queue", "discovery_storage_discovery", "request_discovery_Smb"),
-            (m, _) => { if (m.ScanMetadata.Contains(id)) received.TrySetResult(m); return Task.CompletedTask; });
 
         await bus.Publish(new StartDiscoveryEvent { ScanId = id, TenantId = "t1", MessagePriority = MessagePriority.High,
             DiscoveryInformation = new StorageDiscoveryInformation { StorageProtocolType = StorageProtocolType.Smb } }, DiscoveryEvents.GetOptions(DiscoveryEvents.StartDiscovery));
@@ -113,6 +114,81 @@ public class DiscoveryServiceJobTests
 
         await ready.Task.WaitAsync(TimeSpan.FromSeconds(60));
         Assert.NotNull(await services.CreateScope().ServiceProvider.GetRequiredService<jalridex.mdss.database.common.IFileRepository>().GetById(objectId));
+    }
+
+    private static Task Discover(EventBus bus, string scanId, string objectId) => bus.Publish(new ObjectDiscoveryFinishedEvent
+    {
+        ScanId = scanId, TenantId = "t1", MessagePriority = MessagePriority.High, ObjectDiscoveryType = ObjectDiscoveryType.Discovery,
+        ObjectInformation = new ObjectInformation(scanId, "a.txt", "/a.txt", "h" + objectId, 3, "{}", DateTime.UtcNow, DateTime.UtcNow, objectId),
+        DownloadObjectInformation = new DownloadObjectInformation { Protocol = DownloadProtocol.Sdk, Length = 3 }
+    }, DiscoveryEvents.GetOptions(nameof(ObjectDiscoveryFinishedEvent)));
+
+    [Fact]
+    public async Task Object_of_a_discovery_only_workflow_is_not_queued_for_scanning()
+    {
+        var (services, bus) = await Start();
+        var id = await Seed(services, ScanProcessFlowDto.DiscoveryOnly);
+        var objectId = Guid.NewGuid().ToString();
+        var notScanned = new TaskCompletionSource<ObjectNotScannedEvent>();
+        await bus.Subscribe<ObjectNotScannedEvent>(DiscoveryEvents.GetOptions(nameof(ObjectNotScannedEvent)),
+            (m, _) => { if (m.ObjectId == objectId) notScanned.TrySetResult(m); return Task.CompletedTask; });
+
+        await Discover(bus, id, objectId);
+
+        await notScanned.Task.WaitAsync(TimeSpan.FromSeconds(60));
+        Assert.False(Ready.ContainsKey(objectId));
+    }
+
+    [Fact]
+    public async Task Failed_discovery_completion_ends_in_a_failed_scan_completed_event()
+    {
+        var (services, bus) = await Start();
+        var id = await Seed(services);
+        var completed = new TaskCompletionSource<ScanCompletedEvent>();
+        await bus.Subscribe<ScanCompletedEvent>(DiscoveryEvents.GetDirectEventBusOptions("scan_completed_queue", "scan", "scan_completed"),
+            (m, _) => { if (m.ScanId == id) completed.TrySetResult(m); return Task.CompletedTask; });
+
+        await bus.Publish(new DiscoveryCompletedEvent { ScanId = id, StorageId = "st" + id, TenantId = "t1",
+            DiscoveryFinishedState = (int)DiscoveryRequestFinishedState.Failed }, Events.GetOptions(nameof(DiscoveryCompletedEvent)));
+
+        Assert.Equal(ScanningState.Failed, (await completed.Task.WaitAsync(TimeSpan.FromSeconds(60))).ScanningState);
+    }
+
+    [Fact]
+    public async Task On_demand_discovery_of_a_known_file_asks_the_protocol_worker_for_it()
+    {
+        var (services, bus) = await Start();
+        var id = await Seed(services);
+        var objectId = Guid.NewGuid().ToString();
+        var ready = Ready.GetOrAdd(objectId, _ => new());
+        await Discover(bus, id, objectId);
+        await ready.Task.WaitAsync(TimeSpan.FromSeconds(60));
+        var received = Requested.GetOrAdd(id, _ => new());
+
+        await bus.Publish(new OnDemandDiscoveryEvent { ScanId = id, WorkflowId = "wf" + id, FileIds = [objectId], TenantId = "t1", UserInfo = new UserInfo { UserId = "u", UserName = "u" },
+            DiscoveryInformation = new ObjectDatabaseDiscoveryInformation { StorageProtocolType = StorageProtocolType.Smb, DiscoveryMode = DiscoveryMode.Database } },
+            DiscoveryEvents.GetOptions(nameof(DiscoveryEvents.OnDemandDiscovery)));
+
+        Assert.IsType<ObjectDiscoveryInformation>((await received.Task.WaitAsync(TimeSpan.FromSeconds(60))).DiscoveryInformation);
+    }
+
+    [Fact]
+    public async Task Download_information_request_is_answered_by_the_storages_protocol_worker()
+    {
+        var (services, bus) = await Start();
+        var id = await Seed(services);
+        await services.GetRequiredService<ICacheServiceFactory>().CreateHashService().Set($"Storage-st{id}",
+            new NewStorage { Id = "st" + id, Name = "s", AccountId = "ac" + id, StorageType = new NewStorageType { ProtocolType = jalridex.mdss.core.infrastructure.StorageProtocolType.Smb } }, new CacheOptions());
+        await bus.SubscribeRpc<GenerateDownloadObjectInformationRpcEvent, GenerateObjectDownloadInformationRpcResponse>(
+            DiscoveryEvents.GetDirectEventBusOptions("request_object_download_Smb_queue", "discovery_storage_discovery", "request_object_download_Smb"),
+            (m, _) => Task.FromResult(new GenerateObjectDownloadInformationRpcResponse { DownloadObjectInformation = new DownloadObjectInformation { Protocol = DownloadProtocol.Sdk, Length = m.ObjectSize } }));
+
+        var response = await bus.PublishRpc<RequestObjectDownloadInformationRpcEvent, ObjectDownloadInformationRpcResponse>(
+            new RequestObjectDownloadInformationRpcEvent { StorageId = "st" + id, ObjectPath = "/a.txt", ObjectStorageMetadata = "{}", ObjectSize = 7, TenantId = "t1" },
+            DiscoveryEvents.GetOptions(DiscoveryEvents.GenerateDownloadObjectInformation));
+
+        Assert.Equal(RpcResponse.ResultType.Success, response.Result);
+        Assert.Equal(7, response.DownloadObjectInformation!.Length);
     }
 
     [Theory]

@@ -98,6 +98,36 @@ public sealed class IdentityJobsTests(IdentityServiceFixture fixture)
     }
 
     [Fact]
+    public async Task Sso_ASamlLoginGoesToTheProvider_AndItsSignedAnswerIsAccepted()
+    {
+        var idp = SamlIdp.Program.Build(8014);
+        await idp.StartAsync();
+        using var scope = fixture.Services.CreateScope();
+        var mediator = scope.ServiceProvider.GetRequiredService<IMediator>();
+        var ssoConfig = new SsoConfigDto
+        {
+            IsEnabled = true, SsoProvider = SingleSignOnProvider.PingFederate, SsoType = SingleSignOnType.Saml2, BaseUrl = "http://127.0.0.1:5045",
+            Authority = "http://127.0.0.1:8014", ClientId = "", ClientSecret = "", IdentityProviderCertificate = "", IdentityProviderIssuer = "",
+            LoginUrl = "", LogoutUrl = "", AdministratorRoleName = "admins", ReadonlyRoleName = "readers"
+        };
+
+        var login = await mediator.Send(new LoginSamlUserCommandRequest { SsoConfig = ssoConfig, ReturnUrl = "/" });
+        var page = await new HttpClient().GetStringAsync(login.RedirectBinding!.RedirectLocation);
+        var form = new System.Collections.Specialized.NameValueCollection();
+        foreach (System.Text.RegularExpressions.Match field in System.Text.RegularExpressions.Regex.Matches(page, "name=\"(\\w+)\" value=\"([^\"]*)\""))
+            form.Add(field.Groups[1].Value, System.Net.WebUtility.HtmlDecode(field.Groups[2].Value));
+        var consumed = await mediator.Send(new ConsumeSamlAssertionsCommandRequest
+        {
+            MdssSaml2Configuration = await scope.ServiceProvider.GetRequiredService<ISaml2SettingsFactory>().CreateSaml2Configuration(ssoConfig, null, CancellationToken.None),
+            HttpRequest = new ITfoxtec.Identity.Saml2.Http.HttpRequest { Method = "POST", Form = form, Query = new(), Binding = new ITfoxtec.Identity.Saml2.Saml2PostBinding() }
+        });
+        await idp.StopAsync();
+
+        Assert.Equal(ConsumeSamlAssertionsCommandResponse.ResultType.Success, consumed.Result);
+        Assert.Equal("sso.user@example.com", consumed.AuthResponse!.NameId.Value);
+    }
+
+    [Fact]
     public void Passwords_Argon2idHashesVerifyOnlyTheirOwnPassword()
     {
         var (hash, salt) = PasswordHasher.HashPassword(Password, PasswordHashAlgorithm.Argon2id);
