@@ -8,3 +8,10 @@ export MONGO_URL="${MONGO_URL:-127.0.0.1}"
 [ -n "${MDSS_AES_PASSPHRASE:-}" ] || export MDSS_AES_PASSPHRASE="$(cat "$_root/.local/aes-passphrase" 2>/dev/null)"
 [ -n "${SISL_ENCRYPTION_KEY:-}" ] || export SISL_ENCRYPTION_KEY="$(cat "$_root/.local/sisl-key" 2>/dev/null)"
 [ -n "${AppSettings__Secret:-}" ] || export AppSettings__Secret="$(cat "$_root/.local/jwt-secret" 2>/dev/null)"
+export AZURE_FILES_ENDPOINT="${AZURE_FILES_ENDPOINT:-http://127.0.0.1:8012/{0}}"
+export GOOGLE_CLOUD_STORAGE_ENDPOINT="${GOOGLE_CLOUD_STORAGE_ENDPOINT:-http://127.0.0.1:8011/}"
+export ALIBABA_OSS_ROOT="${ALIBABA_OSS_ROOT:-$_root/.local/oss}"
+if [ -s "$_root/.local/graph-server.crt" ]; then
+  export GRAPH_BASE_URL="${GRAPH_BASE_URL:-https://127.0.0.1:8010/v1.0}" GRAPH_AUTHORITY_HOST="${GRAPH_AUTHORITY_HOST:-https://127.0.0.1:8010/}"
+  if [ -s "$_root/.local/ca-bundle.pem" ]; then export SSL_CERT_FILE="$_root/.local/ca-bundle.pem"; fi
+fi

@@ -32,7 +32,7 @@ if ! rabbitmq-diagnostics -q ping >/dev/null 2>&1; then
   for i in $(seq 60); do rabbitmq-diagnostics -q ping >/dev/null 2>&1 && break; sleep 2; done
 fi
 # Virtual hosts of the tests whose parts declare a shared queue or exchange differently (see README)
-for vh in v015 v040 v055; do
+for vh in v015 v040 v055 v061 v030 v033 v035 v036 v052 v056 v021; do
   rabbitmqctl -q list_vhosts | grep -qx "$vh" || { rabbitmqctl -q add_vhost "$vh"; rabbitmqctl -q set_permissions -p "$vh" guest ".*" ".*" ".*"; }
 done
 
@@ -94,4 +94,29 @@ if ! up 27017; then
   nohup dotnet "$here/.local/mongoserver/MongoServer.dll" 27017 >"$here/.local/mongoserver.log" 2>&1 &
   wait_up 27017
 fi
+
+# Azure Files stand-in (stubs/AzureFilesServer; 033) on 127.0.0.1:8012: shares are the folders .local/azurefiles/<account>/<share>
+if ! up 8012; then
+  dotnet build -v q -nologo "$here/stubs/AzureFilesServer/AzureFilesServer.csproj" -o "$here/.local/azurefilesserver" >/dev/null
+  nohup dotnet "$here/.local/azurefilesserver/AzureFilesServer.dll" 8012 "$here/.local/azurefiles" >"$here/.local/azurefilesserver.log" 2>&1 &
+  wait_up 8012
+fi
+
+# Google Cloud Storage stand-in (stubs/GoogleCloudStorageServer; 035) on 127.0.0.1:8011: buckets are the folders .local/gcs/<bucket>;
+# it writes the service-account key it trusts to .local/gcs-service-account.json
+if ! up 8011; then
+  dotnet build -v q -nologo "$here/stubs/GoogleCloudStorageServer/GoogleCloudStorageServer.csproj" -o "$here/.local/gcsserver" >/dev/null
+  nohup dotnet "$here/.local/gcsserver/GoogleCloudStorageServer.dll" 8011 "$here/.local/gcs" >"$here/.local/gcsserver.log" 2>&1 &
+  wait_up 8011
+fi
+
+# Microsoft Graph (OneDrive) stand-in (stubs/GraphServer; 036, 054) on https://127.0.0.1:8010: each folder .local/graph/<upn> is
+# that user's drive; its self-signed certificate goes into .local/ca-bundle.pem with the system's CAs (SSL_CERT_FILE in env.sh)
+if ! up 8010; then
+  dotnet build -v q -nologo "$here/stubs/GraphServer/GraphServer.csproj" -o "$here/.local/graphserver" >/dev/null
+  nohup dotnet "$here/.local/graphserver/GraphServer.dll" 8010 "$here/.local/graph" "$here/.local" >"$here/.local/graphserver.log" 2>&1 &
+  wait_up 8010
+fi
+cas="${SSL_CERT_FILE:-/etc/ssl/certs/ca-certificates.crt}"; [ "$cas" = "$here/.local/ca-bundle.pem" ] && cas=/etc/ssl/certs/ca-certificates.crt
+cat "$cas" "$here/.local/graph-server.crt" > "$here/.local/ca-bundle.pem.tmp" 2>/dev/null && mv "$here/.local/ca-bundle.pem.tmp" "$here/.local/ca-bundle.pem" || true
 echo "servers up"

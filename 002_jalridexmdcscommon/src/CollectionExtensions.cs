@@ -6,6 +6,8 @@ public static class CollectionExtensions
 {
     public static bool IsNullOrWhiteSpace(this string? value) => string.IsNullOrWhiteSpace(value);
 
+    public static bool EqualsString(this string? value, string? other) => string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
+
     /// <summary>
     /// Runs the action on every item; for a JToken these are its children, for a dictionary its
     /// key/value pairs.

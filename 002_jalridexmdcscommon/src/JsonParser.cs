@@ -36,6 +36,12 @@ namespace jalridex.mdcs.common
             data.Select(item => SerializeToElement(item, options)).ToList();
 
         /// <summary>
+        /// The counterpart of SerializeCollection; null when there is no collection.
+        /// </summary>
+        public static List<T?>? DeserializeCollection(IEnumerable<System.Text.Json.JsonElement>? data, System.Text.Json.JsonSerializerOptions? options = null) =>
+            data?.Select(item => Deserialize(item, options)).ToList();
+
+        /// <summary>
         /// The value of the property with this exact name: an object's own property comes before
         /// those nested in it. Null when there is none or the text is not JSON.
         /// </summary>

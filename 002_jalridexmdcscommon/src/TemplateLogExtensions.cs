@@ -18,6 +18,8 @@ public sealed class TemplateLog
 
     public string Template { get; }
     public object[] DataObjects { get; }
+
+    public void Deconstruct(out string template, out object[] dataObjects) => (template, dataObjects) = (Template, DataObjects);
 }
 
 public static class TemplateLogExtensions

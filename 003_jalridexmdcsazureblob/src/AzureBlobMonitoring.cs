@@ -5,7 +5,7 @@ namespace jalridex.mdcs.azureblob;
 /// <summary>
 /// Counts the number of requests to Azure Blob Storage and logs them.
 /// </summary>
-static class AzureBlobMonitoring
+public static class AzureBlobMonitoring
 {
     /// <summary>
     /// The counters are static, so they are shared by every caller in the process and only reset
@@ -50,7 +50,7 @@ static class AzureBlobMonitoring
     /// <summary>
     /// Counts the number of list blobs requests to an Azure blob container.
     /// </summary>
-    internal static void CountListBlobsFromContainer()
+    public static void CountListBlobsFromContainer()
     {
         // Only list calls are counted here; the delimiters make these debug lines easy to spot in
         // a busy log.

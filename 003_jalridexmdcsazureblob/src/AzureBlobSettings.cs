@@ -3,7 +3,7 @@ namespace jalridex.mdcs.azureblob;
 /// <summary>
 /// Represents the settings for the Azure Blob service.
 /// </summary>
-internal static class AzureBlobSettings
+public static class AzureBlobSettings
 {
     /// <summary>
     /// 4 MB, which is 4194304 bytes.

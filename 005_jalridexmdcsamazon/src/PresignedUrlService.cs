@@ -28,7 +28,15 @@ namespace jalridex.mdcs.amazon
             };
             // Signing happens locally without a network call; Task.FromResult only wraps the
             // synchronous result.
-            return await Task.FromResult(new Uri(_amazonClientFactory.CreateAmazonS3Client(credentials, cancellationToken).GetPreSignedURL(request)));
+            var client = _amazonClientFactory.CreateAmazonS3Client(credentials, cancellationToken);
+            // The SDK signs https links unless told otherwise; a plain-http service URL (an S3-compatible
+            // storage) only answers http.
+            if (client.Config.ServiceURL?.StartsWith("http://", StringComparison.OrdinalIgnoreCase) == true)
+            {
+                request.Protocol = Protocol.HTTP;
+            }
+
+            return await Task.FromResult(new Uri(client.GetPreSignedURL(request)));
         }
     }
 }

@@ -32,7 +32,7 @@ internal sealed class AddUserCommand : IAddUserCommand
         // Any() and Add() are separate calls, so two simultaneous first registrations could both
         // see an empty store and both get Admin.
         bool        has       = await _userProvider.Any(cancellationToken).ConfigureAwait(false);
-        UserRole       role      = has ? UserRole.Unknown : UserRole.Admin;
+        UserRole       role      = has ? UserRole.None : UserRole.Administrator;
         User        user      = CreateUser(role);
 
         // Checks run in a fixed order: username, then email, then password strength; only the

@@ -13,6 +13,6 @@ internal sealed class AlibabaCloudStorageTypeValidator : IStorageTypeValidator
     {
         return storageType.ProtocolType == StorageProtocolType.AlibabaCloudStorageProtocol
             && storageType.CategoryType == StorageCategoryType.StorageApiType
-            && storageType.VendorType == StorageVendorType.AlibabaCloudOss;
+            && storageType.VendorType == StorageVendorType.AlibabaCloud;
     }
 }

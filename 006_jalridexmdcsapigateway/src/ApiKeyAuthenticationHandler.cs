@@ -64,7 +64,7 @@ internal sealed class ApiKeyAuthenticationHandler : AuthenticationHandler<ApiKey
         // The caller becomes the key's user with ServiceRole and the key's scope as a claim.
         var claims = new List<Claim>
         {
-            new(ClaimTypes.NameIdentifier, apiKey.Details.UserId),
+            new(ClaimTypes.NameIdentifier, ((models.ApiKeyUserDetails)apiKey.Details).UserId),
             new(ClaimTypes.Role, "ServiceRole"),
             new("scope", apiKey.Scope.ToString())
         };

@@ -74,7 +74,7 @@ internal sealed class AuthenticateUserCommand : IAuthenticateUserCommand
 
         // The role check comes after the password check, so "not activated" is only revealed to
         // someone who knows the password.
-        if (user.Role == UserRole.Unknown)
+        if (user.Role == UserRole.None)
         {
             return new AuthenticateUserDto
             {

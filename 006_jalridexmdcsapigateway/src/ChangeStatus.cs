@@ -9,6 +9,7 @@ namespace jalridex.mdcs.api.gateway
         Enabled,
         Disabled,
         NotChanged,
-        Changed
+        Changed,
+        Added = Changed
     }
 }

@@ -11,7 +11,7 @@ namespace jalridex.mdcs.api.gateway
     /// Builds per-storage chart data for every ChartType. Outer key: ChartType as int. Inner key:
     /// end of each period.
     /// </summary>
-    public sealed class ChartDataHelper : IChartDataHelper
+    internal sealed class ChartDataHelper : IChartDataHelper
     {
         private readonly IStorageProvider _storageProvider;
         private readonly IScanProvider _scanProvider;

@@ -6,7 +6,7 @@ using jalridex.mdcs.common;
 using jalridex.mdcs.import.data;
 using jalridex.mdcs.models;
 using Swashbuckle.AspNetCore.Annotations;
-using ILogger = jalridex.mdcs.logging.client.ILogger;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 
 namespace jalridex.mdcs.api.gateway;
 

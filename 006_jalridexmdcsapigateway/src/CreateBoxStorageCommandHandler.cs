@@ -50,7 +50,7 @@ internal sealed class CreateBoxStorageCommandHandler : IRequestHandler<CreateBox
         ValidateBoxConfig(boxConfig);
 
         // The user id is not set on creation, unlike the update path, which sets it to empty.
-        var storage = _storageFactory.CreateStorage(StorageVendorType.BoxApi,
+        var storage = _storageFactory.CreateStorage(StorageVendorType.Box,
             storageParameters.Name, new ScanConfig
             {
                 CorePoolId = storageParameters.CorePoolId

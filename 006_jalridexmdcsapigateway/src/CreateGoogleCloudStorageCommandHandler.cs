@@ -53,7 +53,7 @@ internal sealed class CreateGoogleCloudStorageCommandHandler : IRequestHandler<C
         }
 
         var storage = _storageFactory.CreateStorage(
-            StorageVendorType.GoogleCloudStorage,
+            StorageVendorType.GoogleCloud,
             storageParameters.Name,
             new ScanConfig { CorePoolId = storageParameters.CorePoolId },
             new GoogleCloudCredentials

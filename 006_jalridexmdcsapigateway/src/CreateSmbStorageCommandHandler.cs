@@ -64,7 +64,7 @@ internal sealed class CreateSmbStorageCommandHandler : IRequestHandler<CreateSmb
 
     private static bool IsStorageTypeCorrect(StorageVendorType vendorType)
     {
-        return vendorType == StorageVendorType.Smb || vendorType == StorageVendorType.Cifs ||
+        return vendorType == StorageVendorType.SmbCompatible || vendorType == StorageVendorType.Cifs ||
                vendorType == StorageVendorType.Dfs;
     }
 }

@@ -24,7 +24,7 @@ internal sealed class DeepCdrAuditor : AuditorBase, IDeepCdrAuditor
 
         await _deepCdrLogService.LogRevertEncryptedFile(revertEncryptedFileDto.RevertedFilePath,
                 CurrentUser,
-                revertEncryptedFileDto.Result == RevertEncryptedFileDto.ResultType.Success,
+                revertEncryptedFileDto.Result == eventbus.Result.OK,
                 DeepCdrLog.DeepCdrLogAction.RevertEncryptedFile,
                 cancellationToken)
             .ConfigureAwait(false);

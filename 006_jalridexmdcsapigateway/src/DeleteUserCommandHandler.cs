@@ -148,8 +148,8 @@ namespace jalridex.mdcs.api.gateway
         {
             // The count includes the user being deleted, so exactly 1 means no other admin exists.
             // A count of 0 would not block the deletion.
-            return userToDelete.Role == UserRole.Admin &&
-                   (await _userProvider.GetAllWithRole(UserRole.Admin, cancellationToken).ConfigureAwait(false)).Count() == 1;
+            return userToDelete.Role == UserRole.Administrator &&
+                   (await _userProvider.GetAllWithRole(UserRole.Administrator, cancellationToken).ConfigureAwait(false)).Count() == 1;
         }
     }
 }

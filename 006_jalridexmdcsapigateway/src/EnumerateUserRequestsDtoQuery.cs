@@ -23,7 +23,7 @@ internal sealed class EnumerateUserRequestsDtoQuery : IEnumerateUserRequestsDtoQ
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        var users = await _userProvider.GetAllWithRole(UserRole.New, cancellationToken).ConfigureAwait(false);
+        var users = await _userProvider.GetAllWithRole(UserRole.None, cancellationToken).ConfigureAwait(false);
         return new EnumerateUsersDto
         {
             Entries = users.Select(static e => new UserDto

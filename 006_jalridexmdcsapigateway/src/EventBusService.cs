@@ -1,6 +1,6 @@
 using System;
 
-using jalridex.mdcs.common.system.extension;
+using jalridex.mdcs.common;
 using jalridex.mdcs.eventbus;
 
 namespace jalridex.mdcs.api.gateway;

@@ -173,9 +173,9 @@ namespace jalridex.mdcs.api.gateway
             IEnumerable<AzureBlobStorage> azureBlobStorages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.AzureBlob).Cast<AzureBlobStorage>();
             IEnumerable<AzureFilesStorage> azureFilesStorages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.AzureFiles).Cast<AzureFilesStorage>();
             IEnumerable<DellIsilonStorage> dellIsilonStorages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.DellIsilon).Cast<DellIsilonStorage>();
-            IEnumerable<SmbStorage> smbStorages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.Smb).Cast<SmbStorage>();
+            IEnumerable<SmbStorage> smbStorages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.SmbCompatible).Cast<SmbStorage>();
             IEnumerable<AlibabaCloudStorage> alibabaCloudStorages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.AlibabaCloud).Cast<AlibabaCloudStorage>();
-            IEnumerable<GoogleCloudStorage> googleCloudStorages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.GoogleCloudStorage).Cast<GoogleCloudStorage>();
+            IEnumerable<GoogleCloudStorage> googleCloudStorages = storages.Where(o => o.StorageType.VendorType == StorageVendorType.GoogleCloud).Cast<GoogleCloudStorage>();
 
             return (boxStorages,
                 amazonS3Storages,

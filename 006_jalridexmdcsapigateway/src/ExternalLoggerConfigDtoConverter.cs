@@ -56,7 +56,7 @@ namespace jalridex.mdcs.api.gateway
         /// </summary>
         private static ExternalLoggerConnectionSettingsDto ConvertToDto(ExternalLoggerType externalLoggerType, ExternalLoggerConnectionSettingsRpcMessage externalLoggerConnectionSettings)
         {
-            if (externalLoggerType == ExternalLoggerType.Syslog_UDP)
+            if (externalLoggerType == ExternalLoggerType.UdpSyslog)
             {
                 // Same fallback as the outbound path: missing or foreign settings become an empty
                 // UDP settings DTO.

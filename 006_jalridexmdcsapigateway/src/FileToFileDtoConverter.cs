@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using jalridex.mdcs.models;
+using File = jalridex.mdcs.models.File;
 
 namespace jalridex.mdcs.api.gateway
 {

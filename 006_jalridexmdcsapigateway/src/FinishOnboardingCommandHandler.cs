@@ -21,7 +21,7 @@ namespace jalridex.mdcs.api.gateway
             _onboardingProvider = onboardingProvider ?? throw new ArgumentNullException(nameof(onboardingProvider));
         }
 
-        public async Task<Unit> Handle(FinishOnBoardingCommandRequest request, CancellationToken cancellationToken)
+        public async Task Handle(FinishOnBoardingCommandRequest request, CancellationToken cancellationToken)
         {
             // Stops before any read or write if the request is already cancelled.
             cancellationToken.ThrowIfCancellationRequested();
@@ -45,7 +45,7 @@ namespace jalridex.mdcs.api.gateway
             // Upsert covers both the new and the existing record, so this can run again safely.
             await _onboardingProvider.Upsert(onboarding, cancellationToken).ConfigureAwait(false);
 
-            return Unit.Value;
+            return;
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using jalridex.mdcs.data.layer;
 using jalridex.mdcs.models;
+using File = jalridex.mdcs.models.File;
 
 namespace jalridex.mdcs.api.gateway;
 

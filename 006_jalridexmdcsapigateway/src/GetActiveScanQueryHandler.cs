@@ -1,6 +1,7 @@
 using MediatR;
 using jalridex.mdcs.data.layer;
 using jalridex.mdcs.models;
+using File = jalridex.mdcs.models.File;
 
 namespace jalridex.mdcs.api.gateway;
 

@@ -42,7 +42,7 @@ namespace jalridex.mdcs.api.gateway
 
                 licenseValidationResponse = new LicenseValidationDto()
                 {
-                    ValidationResult = validationResponse.ValidationResult,
+                    ValidationResult = (LicenseValidationDto.ValidationResultType)validationResponse.ValidationResult,
                     AmazonS3License = ToStorageLicenseValidationDto(validationResponse.AmazonS3LicenseResult),
                     BoxLicense = ToStorageLicenseValidationDto(validationResponse.BoxLicenseResult),
                     OneDriveLicense = ToStorageLicenseValidationDto(validationResponse.OneDriveLicenseResult),

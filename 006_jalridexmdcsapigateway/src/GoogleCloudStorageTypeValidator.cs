@@ -12,6 +12,6 @@ internal sealed class GoogleCloudStorageTypeValidator : IStorageTypeValidator
     {
         return storageType.ProtocolType == StorageProtocolType.GoogleCloudStorageProtocol
             && storageType.CategoryType == StorageCategoryType.StorageApiType
-            && storageType.VendorType == StorageVendorType.GoogleCloudStorage;
+            && storageType.VendorType == StorageVendorType.GoogleCloud;
     }
 }

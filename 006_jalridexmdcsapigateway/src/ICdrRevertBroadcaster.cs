@@ -1,9 +1,9 @@
 using System.Security;
 
 using jalridex.mdcs.models;
-using jalridex.mdcs.signalravents;
+using jalridex.mdcs.api.gateway;
 
-using jalridex.mdcs.signalrclient;
+using jalridex.mdcs.api.gateway;
 using System.Threading;
 using jalridex.mdcs.common;
 using System.Threading.Tasks;

@@ -1,6 +1,6 @@
 using jalridex.mdcs.common;
 using jalridex.mdcs.eventbus;
-using jalridex.mdcs.mqbus;
+using jalridex.mdcs.eventbus;
 using System.Threading;
 using System.Threading.Tasks;
 

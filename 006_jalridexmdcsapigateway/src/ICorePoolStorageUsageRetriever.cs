@@ -1,5 +1,5 @@
 using jalridex.mdcs.common;
-using jalridex.mdcs.storages.interfaces;
+using jalridex.mdcs.storages;
 using jalridex.mdcs.models;
 using System.Collections.Generic;
 using System.Threading;

@@ -1,7 +1,7 @@
 using jalridex.mdcs.common;
 using jalridex.mdcs.data.layer;
 using jalridex.mdcs.models;
-using jalridex.mdcs.settings.models;
+using jalridex.mdcs.models;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;

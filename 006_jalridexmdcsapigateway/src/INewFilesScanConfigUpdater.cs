@@ -3,7 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using jalridex.mdcs.models;
-using jalridex.mdcs.storages.interfaces;
+using jalridex.mdcs.storages;
 
 namespace jalridex.mdcs.api.gateway
 {

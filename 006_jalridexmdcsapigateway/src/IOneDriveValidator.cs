@@ -1,4 +1,5 @@
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
 using jalridex.mdcs.microsoft;
 using System.Threading;
 using System.Threading.Tasks;

@@ -7,7 +7,7 @@ using jalridex.mdcs.common;
 using jalridex.mdcs.data.layer;
 using jalridex.mdcs.models;
 using jalridex.mdcs.storages;
-using jalridex.mdcs.storages.interfaces;
+using jalridex.mdcs.storages;
 
 namespace jalridex.mdcs.api.gateway
 {

@@ -9,6 +9,7 @@ namespace jalridex.mdcs.api.gateway
     /// Only the AWS SDK validator takes a cancellation token at creation; the other creators take
     /// just their storage type.
     /// </summary>
+    IStorageValidator CreateStorageValidator(Storage storage);
     IStorageValidator CreateAwsSdkValidator(AwsSdkStorage awsSdkStorage, CancellationToken cancellationToken = default);
 
     IStorageValidator CreateOneDriveValidator(OneDriveStorage oneDriveStorage);

@@ -32,7 +32,7 @@ internal sealed class ImportNewStoragesCommandHandler : IRequestHandler<ImportNe
 
         Storage importedStorage = request.ImportedStorage;
 
-        TemplateLog templateLog = importedStorage.GetLogInfo();
+        TemplateLog templateLog = new TemplateLog(importedStorage.GetLogInfo());
 
         if (await IsStorageAlreadyInDatabase(importedStorage, cancellationToken).ConfigureAwait(false))
         {

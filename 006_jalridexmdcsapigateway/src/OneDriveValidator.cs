@@ -4,10 +4,12 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
 using Newtonsoft.Json.Linq;
 using jalridex.mdcs.common;
 using jalridex.mdcs.microsoft;
 using jalridex.mdcs.models;
+using Storage = jalridex.mdcs.models.Storage;
 
 namespace jalridex.mdcs.api.gateway
 {
@@ -345,7 +347,7 @@ namespace jalridex.mdcs.api.gateway
             // and turned into an Entity to read its id.
             drive.Owner.AdditionalData.TryGetValue(Group, out var group);
 
-            var groupEntity = ((JObject)group)?.ToObject<Microsoft.Graph.Entity>();
+            var groupEntity = ((JObject)group)?.ToObject<Microsoft.Graph.Models.Entity>();
 
             // An owner that can't be read as an entity throws ProcessFilePathException instead of
             // returning a failed result, unlike the other branches.
@@ -403,10 +405,10 @@ namespace jalridex.mdcs.api.gateway
 
             // The owner comes from the OData type of the entity. Any type other than user or group
             // gives a null Owner on a result that still succeeds.
-            var owner = entity.ODataType switch
+            var owner = entity.OdataType switch
             {
-                MicrosoftGraphUser => (entity as User).ToOneDriveOwner(),
-                MicrosoftGraphGroup => (entity as Microsoft.Graph.Group).ToOneDriveOwner(),
+                MicrosoftGraphUser => (entity as Microsoft.Graph.Models.User).ToOneDriveOwner(),
+                MicrosoftGraphGroup => (entity as Microsoft.Graph.Models.Group).ToOneDriveOwner(),
                 _ => null
             };
 

@@ -1,9 +1,11 @@
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
 using jalridex.mdcs.common;
 using jalridex.mdcs.data.layer;
 using jalridex.mdcs.eventbus;
 using jalridex.mdcs.microsoft;
 using jalridex.mdcs.models;
+using Storage = jalridex.mdcs.models.Storage;
 
 namespace jalridex.mdcs.api.gateway
 {

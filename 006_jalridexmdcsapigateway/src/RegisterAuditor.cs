@@ -25,7 +25,7 @@ namespace jalridex.mdcs.api.gateway
 			cancellationToken.ThrowIfCancellationRequested();
 
 			// Only successful registrations are recorded.
-			if (result.Result == RegisterUserDto.RegisterResultType.Success)
+			if (result.Result == RegisterUserDto.ResultType.Success)
 			{
 				await _userLogService.LogRegisterUser(result.User, cancellationToken).ConfigureAwait(false);
 			}

@@ -4,8 +4,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using jalridex.mdcs.api.gateway;
 using jalridex.mdcs.logging.client;
+using static jalridex.mdcs.models.ReportLog;
 using jalridex.mdcs.models;
-using jalridex.mdcs.models.ReportLog;
 
 namespace jalridex.mdcs.api.gateway
 {

@@ -4,10 +4,10 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using jalridex.mdcs.common;
 using jalridex.mdcs.data.layer;
-using jalridex.mdcs.models.Api;
-using jalridex.mdcs.models.Configurations;
-using jalridex.mdcs.models.Dtos;
-using jalridex.mdcs.models.enums;
+using jalridex.mdcs.models;
+using jalridex.mdcs.models;
+using jalridex.mdcs.models;
+using jalridex.mdcs.models;
 using Swashbuckle.AspNetCore.Annotations;
 using System;
 using System.Collections.Generic;
@@ -20,7 +20,7 @@ namespace jalridex.mdcs.api.gateway
     /// Gets Information about the scans of a storage.
     /// </summary>
     [Route("api/[controller]"), ApiController]
-    [SwaggerTag(name: "Manage your scans")]
+    [SwaggerTag("Manage your scans")]
     [Authorize(Policy = "HasReadOnlyPrivileges")]
     public sealed class ScanController : ControllerBase
     {

@@ -5,7 +5,7 @@ using MediatR;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Swashbuckle.AspNetCore.Annotations;
-using jalridex.mdcs.api.gateway.Auditors;
+using jalridex.mdcs.api.gateway;
 using jalridex.mdcs.license.client;
 
 namespace jalridex.mdcs.api.gateway

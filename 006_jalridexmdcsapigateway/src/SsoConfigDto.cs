@@ -41,13 +41,13 @@ namespace jalridex.mdcs.api.gateway
             get => SsoConfig.ClientSecret;
             set => SsoConfig.ClientSecret = value;
         }
-        public SsoType SsoType
+        public SingleSignOnType SsoType
         {
             get => SsoConfig.SsoType;
             set => SsoConfig.SsoType = value;
         }
 
-        public SsoProvider SsoProvider
+        public SingleSignOnProvider SsoProvider
         {
             get => SsoConfig.SsoProvider;
             set => SsoConfig.SsoProvider = value;

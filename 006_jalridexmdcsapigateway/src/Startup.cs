@@ -19,7 +19,7 @@ using jalridex.mdcs.license.client;
 using jalridex.mdcs.logging.client;
 using jalridex.mdcs.microsoft;
 using jalridex.mdcs.smb.client;
-using jalridex.mdcs.microsoft.Core;
+using jalridex.mdcs.microsoft;
 using Microsoft.OpenApi.Models;
 using jalridex.mdcs.file.operations;
 using jalridex.mdcs.models;
@@ -28,7 +28,7 @@ using System.Net.Http.Headers;
 using System.Reflection;
 using Microsoft.AspNetCore.Http.Features;
 using System;
-using Constants = jalridex.mdcs.microsoft.Core.Constants;
+using Constants = jalridex.mdcs.api.gateway.Constants;
 using Microsoft.Kiota.Authentication.Azure;
 using jalridex.mdcs.amazon;
 using jalridex.mdcs.azureblob;
@@ -122,7 +122,7 @@ namespace jalridex.mdcs.api.gateway
         {
             // Scans only the Startup assembly. Handlers there are picked up on their own, but
             // handlers in other assemblies are not.
-            services.AddMediatR(typeof(Startup));
+            services.AddMediatR(cfg => cfg.RegisterServicesFromAssembly(typeof(Startup).Assembly));
             services.AddTransient<IAddStoragePipeline, AddStoragePipeline>();
             services.AddTransient<IDeleteStoragePipeline, DeleteStoragePipeline>();
             services.AddTransient<IImportSettingsPipeline, ImportSettingsPipeline>();

@@ -34,7 +34,7 @@ public sealed class StorageChecker: IStorageChecker
         }
 
         // Only the vendor type is compared, so any Amazon storage type passes.
-        if (storage.StorageType.VendorType != StorageVendorType.Amazon)
+        if (storage.StorageType.VendorType != StorageVendorType.AmazonS3)
         {
             return new CheckStorageResult
             {

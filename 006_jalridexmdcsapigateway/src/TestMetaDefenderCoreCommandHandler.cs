@@ -53,7 +53,7 @@ namespace jalridex.mdcs.api.gateway
                     Content = fileStream,
                     ContentLength = fileStream.Length,
                     Filename = FileNameAndContent,
-                    LogDetails = LogMessage
+                    LogDetails = new TemplateLog(LogMessage)
                 };
 
                 var settings = new ScanSettings

@@ -2,7 +2,7 @@ namespace jalridex.mdcs.api.gateway;
 
 using MediatR;
 
-using jalridex.mdcs.api.gateway.EventHandlers.IntegrationEvents;
+using jalridex.mdcs.api.gateway;
 using jalridex.mdcs.common;
 
 

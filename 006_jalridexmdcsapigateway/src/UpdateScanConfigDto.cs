@@ -15,7 +15,7 @@ namespace jalridex.mdcs.api.gateway
         /// The circular codes, one per verdict, report that files would be moved back into a
         /// storage that is itself scanned.
         /// </summary>
-        internal enum MoveDeleteRemediationResultType { FailedCircularMoveRemediationForBlockedFiles, FailedCircularMoveRemediationForSanitizedFiles, FailedCircularMoveRemediationForAllowedFiles }
+        internal enum MoveDeleteRemediationResultType { FailedCircularMoveRemediationForBlockedFiles, FailedCircularMoveRemediationForSanitizedFiles, FailedCircularMoveRemediationForAllowedFiles, FailedStorageNotFound, FailedToUpdateStorage, FailedSameLocation }
         internal UpdateScanConfigResultType? UpdateScanConfigResult { get; set; }
         internal FileTaggingResultType? FileTaggingResult { get; set; }
         internal MoveDeleteRemediationResultType? MoveDeleteRemediationResult { get; set; }

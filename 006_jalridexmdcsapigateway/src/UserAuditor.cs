@@ -18,7 +18,7 @@ namespace jalridex.mdcs.api.gateway
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            if (result.Result == CreateUserDto.UserCreateResultType.Success)
+            if (result.Result == CreateUserDto.ResultType.Success)
             {
                 await _userLogService.LogCreateUser(result.User, CurrentUser, cancellationToken).ConfigureAwait(false);
             }
@@ -27,7 +27,7 @@ namespace jalridex.mdcs.api.gateway
         public async Task LogUpdateUserRole(UpdateUserRoleDto result, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            if (result.Result == UpdateUserRoleDto.UserUpdateResultType.Success)
+            if (result.Result == UpdateUserRoleDto.ResultType.Success)
             {
                 await _userLogService.LogUpdateUserRole(result.User, CurrentUser, cancellationToken).ConfigureAwait(false);
             }
@@ -36,7 +36,7 @@ namespace jalridex.mdcs.api.gateway
         public async Task LogUpdateUser(UpdateUserCommandResponse result, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            if (result.Result == UpdateUserCommandResponse.UserUpdateResultType.Success)
+            if (result.Result == UpdateUserCommandResponse.ResultType.Success)
             {
                 // Update and password-reset entries are written without the acting user; the other
                 // methods pass CurrentUser.
@@ -47,7 +47,7 @@ namespace jalridex.mdcs.api.gateway
         public async Task LogDeleteUser(UserCleanupCommandResponse result, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            if (result.Result == UserCleanupCommandResponse.UserCleanupResultType.Success)
+            if (result.Result == UserCleanupCommandResponse.ResultType.Success)
             {
                 // Deletion is audited from the cleanup command's result, so a cleanup that is not
                 // Success writes no entry.
@@ -58,7 +58,7 @@ namespace jalridex.mdcs.api.gateway
         public async Task LogResetUserPassword(ResetPasswordCommandResponse result, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            if (result.Result == ResetPasswordCommandResponse.UserResetPasswordResultType.Success)
+            if (result.Result == ResetPasswordCommandResponse.ResultType.Success)
             {
                 await _userLogService.LogResetUserPassword(result.User, cancellationToken).ConfigureAwait(false);
             }

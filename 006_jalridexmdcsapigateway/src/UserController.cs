@@ -3,7 +3,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Primitives;
 using jalridex.mdcs.models;
-using jalridex.mdcs.api.gateway.auditor;
+using jalridex.mdcs.api.gateway;
 using Swashbuckle.AspNetCore.Annotations;
 
 namespace jalridex.mdcs.api.gateway;

@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using File = System.IO.File;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using jalridex.mdcs.api.gateway.Properties;
+using jalridex.mdcs.api.gateway;
 using jalridex.mdcs.data.layer;
 using jalridex.mdcs.models;
 

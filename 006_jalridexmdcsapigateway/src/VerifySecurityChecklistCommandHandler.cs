@@ -4,7 +4,7 @@ using MediatR;
 
 using Microsoft.Extensions.Logging;
 
-using jalridex.mdcs.common.system.extension;
+using jalridex.mdcs.common;
 using jalridex.mdcs.data.layer;
 using jalridex.mdcs.eventbus;
 

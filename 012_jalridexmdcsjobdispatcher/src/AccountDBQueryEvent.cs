@@ -1,4 +1,5 @@
 using System.Text.Json;
+using DbQueryType = jalridex.mdss.discovery.DbQueryType;
 using jalridex.mdss.eventbus.common;
 
 namespace jalridex.mdcs.job.dispatcher;

@@ -1,9 +1,11 @@
+using Microsoft.Extensions.DependencyInjection;
 using jalridex.mdcs.common;
 using jalridex.mdss.caching;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.database.common;
 using jalridex.mdss.eventbus.common;
 
+using DbQueryType = jalridex.mdss.discovery.DbQueryType;
 namespace jalridex.mdcs.job.dispatcher;
 /// <summary>
 /// Reads an account from the hash cache first and asks the database service over the message bus

@@ -5,6 +5,7 @@ using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
 using Serilog;
 
+using DbQueryType = jalridex.mdss.discovery.DbQueryType;
 namespace jalridex.mdcs.job.dispatcher;
 
 /// <summary>

@@ -15,8 +15,9 @@ internal sealed class Cm8ReportJob(
   IOcmInformationRepository ocmInformationRepository,
   ISettingsRepository settingsRepository,
   IHealthChecker healthChecker,
-  IMediator mediator
-) : MultiTenantJob, ICm8ReportJob
+  IMediator mediator,
+  ITenantProvider tenantProvider
+) : MultiTenantJob(mediator, tenantProvider), ICm8ReportJob
 {
   private const int ServerUnavailableCode = 503;
   private const int OkCode = 200;

@@ -16,8 +16,9 @@ internal sealed class Cm8SyncConfigJob(
   IVPackConfigService vPackConfigService,
   IOcmInformationRepository ocmInformationRepository,
   ISettingsRepository settingsRepository,
-  IMediator mediator
-) : MultiTenantJob, ICm8SyncConfigJob
+  IMediator mediator,
+  ITenantProvider tenantProvider
+) : MultiTenantJob(mediator, tenantProvider), ICm8SyncConfigJob
 {
   /// <summary>
   /// Runs every 30 seconds, far more often than the health report.

@@ -1,6 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
 using jalridex.mdcs.common;
-using jalridex.mdcs.job.dispatcher.Deletion.Events;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
 using Serilog;
@@ -39,8 +38,8 @@ internal sealed class DeleteEmptyFoldersJob(IEventBusService eventBusService, Me
         {
             Filter = new()
             {
-                ScanType = new(ScanType.MTH, ScanType.SH, ScanType.SHFile), // Scheduled Hash scans also count as the scan content is static ( now supported ) 
-                ScanningState = new(ScanningState.IN_PROGRESS)
+                ScanType = [ScanType.MTH, ScanType.SH, ScanType.SHFile], // Scheduled Hash scans also count as the scan content is static ( now supported ) 
+                ScanningState = [ScanningState.IN_PROGRESS]
             },
             QueryToCall = GetScanQueryToCall.GetByEventFilter,
             TenantId = eventBusTenantProvider.TenantId

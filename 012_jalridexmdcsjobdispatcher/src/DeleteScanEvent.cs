@@ -1,4 +1,4 @@
-using jalridex.mdcs.scanning.models;
+using jalridex.mdcs.scanning;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
 

@@ -74,6 +74,8 @@ internal static class EnvironmentVariable
     internal static int CompletedJobRetentionDays { get; } = GetCompletedJobRetentionDays();
     internal static int ExecutorHeartbeatTtlSeconds { get; } = GetExecutorHeartbeatTtlSeconds();
     internal static int ExecutorHeartbeatGracePeriodSeconds { get; } = GetExecutorHeartbeatGracePeriodSeconds();
+    internal static int SchedulerJobTimeoutSeconds { get; } =
+        int.TryParse(Environment.GetEnvironmentVariable("SCHEDULER_JOB_TIMEOUT_SECONDS"), out var timeout) && timeout > 0 ? timeout : 3600;
 
     /// <summary>
     /// Blank means false, and any text that bool.TryParse rejects also gives false rather than an

@@ -3,6 +3,9 @@ using jalridex.mdss.discovery;
 using jalridex.mdss.eventbus;
 using jalridex.mdss.eventbus.common;
 using System.Diagnostics.CodeAnalysis;
+using ReconfigureTelemetryEvent = jalridex.mdss.eventbus.ReconfigureTelemetryEvent;
+using GetTelemetryConfigRpcEvent = jalridex.mdss.eventbus.GetTelemetryConfigRpcEvent;
+using GetTelemetryConfigRpcResponse = jalridex.mdss.eventbus.GetTelemetryConfigRpcResponse;
 
 namespace jalridex.mdcs.job.dispatcher;
 
@@ -526,6 +529,12 @@ public sealed class EventBusService : EventBusServiceBase, IEventBusService
         cancellationToken.ThrowIfCancellationRequested();
         var options = JobDispatcherEvents.GetExecuteJobOptions(callbackQueue);
         await EventBus.Publish(message, options, cancellationToken);
+    }
+
+    public async Task PublishJobCompletedCallback(string callbackQueue, JobCompletedCallbackEvent message, CancellationToken cancellationToken = default)
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+        await EventBus.Publish(message, JobDispatcherEvents.GetExecuteJobOptions(callbackQueue), cancellationToken);
     }
 
     public async Task SubscribeToExecutorHeartbeatEvent(Func<ExecutorHeartbeatEvent, CancellationToken, Task> handler, CancellationToken cancellationToken = default)

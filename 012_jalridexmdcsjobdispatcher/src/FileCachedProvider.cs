@@ -3,6 +3,7 @@ using jalridex.mdss.caching;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.database.common;
 using Serilog;
+using CoreScanResultRest = jalridex.mdcs.scanning.CoreScanResultRest;
 using File = jalridex.mdss.database.common.File;
 using FileVersion = jalridex.mdss.database.common.FileVersion;
 
@@ -29,6 +30,9 @@ public sealed class FileCachedProvider : ICachedProvider<FileDto>, IReadCachedPr
     /// Returns false when the cache reports nothing was removed, for example when the key was
     /// already absent, and logs a warning in that case.
     /// </summary>
+    public Task<bool> DeleteScanCache(string scanId, CancellationToken cancellationToken) =>
+        _cacheHashService.RemoveCacheItem($"Scan-Content-{scanId}", cancellationToken);
+
     public async Task<bool> InvalidateEntry(string id, CancellationToken cancellationToken)
     {
         bool removed = await _cacheHashService.RemoveCacheItem($"Object-Content-{id}", cancellationToken);

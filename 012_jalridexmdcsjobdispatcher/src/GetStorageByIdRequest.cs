@@ -7,4 +7,10 @@ public sealed class GetStorageByIdRequest
     /// Nullable, so a request may arrive without an id.
     /// </summary>
     public string? StorageId { get; set; }
+
+    public GetStorageByIdRequest()
+    {
+    }
+
+    public GetStorageByIdRequest(string? storageId) => StorageId = storageId;
 }

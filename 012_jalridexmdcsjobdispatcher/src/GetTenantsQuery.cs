@@ -44,7 +44,7 @@ internal sealed class GetTenantsQueryHandler : IRequestHandler<GetTenantsQueryRe
 
             return new GetTenantsQueryResponse
             {
-                Result = RestResponse.ResultType.Ok,
+                Result = RestResponse.ResultType.Success,
                 Tenants = tenantDtos,
                 ResponseKey = "REST_API_MSG_SUCCESS",
                 ResponseMessage = "Successful request"

@@ -106,7 +106,7 @@ internal sealed class GraphSubscriptionJob(
         {
             Filter = new GetScanEventFilter
             {
-                ScanType = ScanType.RealTime
+                ScanType = [ScanType.RealTime]
             },
             QueryToCall = GetScanQueryToCall.GetByEventFilter,
             TenantId = eventBusTenantProvider.TenantId
@@ -123,7 +123,7 @@ internal sealed class GraphSubscriptionJob(
         // Only real-time scans whose handling type is Threat_Prevention are kept. Scans with no
         // RealTimeScanConfig fail the pattern and are dropped.
         var realTimeScans = getAllScansRPCResult.Scans.Where(s => s.ScanConfigDto.RealTimeScanConfig is
-            { HandlingType: RealTimeHandlingTypeDto.Threat_Prevention }).ToList();
+            { HandlingType: RealTimeHandlingType.EventBased }).ToList();
 
         //get storages info
         var graphScans = new List<ScanDto>();
@@ -336,7 +336,7 @@ internal sealed class GraphSubscriptionJob(
         
         // Deserialize JSON strings to objects
         var storageCredentials = JsonParser<GraphStorageCredentialsMessage>.Deserialize(account.Credentials);
-        var storageSource = JsonParser<GraphStorageSourceMessage>.Deserialize(message.StorageSource);
+        var storageSource = JsonParser<GraphSource>.Deserialize(message.StorageSource);
 
         if (storageCredentials == null || storageSource == null)
         {
@@ -547,7 +547,7 @@ internal sealed class GraphSubscriptionJob(
     /// </summary>
     private static async Task<(string? siteId, List<string>? listIds)> GetSiteAndListIds(
         GraphServiceClient graphClient,
-        GraphStorageSourceMessage storageSource,
+        GraphSource storageSource,
         CancellationToken cancellationToken)
     {
         cancellationToken.ThrowIfCancellationRequested();

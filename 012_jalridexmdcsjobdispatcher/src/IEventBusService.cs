@@ -104,5 +104,6 @@ public interface IEventBusService : IAsyncDisposable
     /// SubscribeToScheduledJobCompletionEvent.
     /// </summary>
     Task PublishExecuteScheduledJobEvent(ExecuteScheduledJobEvent message, string callbackQueue, CancellationToken cancellationToken = default);
+    Task PublishJobCompletedCallback(string callbackQueue, JobCompletedCallbackEvent message, CancellationToken cancellationToken = default);
     Task SubscribeToExecutorHeartbeatEvent(Func<ExecutorHeartbeatEvent, CancellationToken, Task> handler, CancellationToken cancellationToken = default);
 }

@@ -9,4 +9,6 @@ namespace jalridex.mdcs.job.dispatcher;
 internal interface IJobDispatcherService
 {
     Task OnStarted(CancellationToken cancellationToken);
+
+    Task<jalridex.mdss.eventbus.GetTelemetryConfigRpcResponse> GetTelemetryConfigHandler(jalridex.mdss.eventbus.GetTelemetryConfigRpcEvent request, CancellationToken cancellationToken);
 }

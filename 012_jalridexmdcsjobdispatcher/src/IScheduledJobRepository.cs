@@ -44,6 +44,22 @@ internal interface IScheduledJobRepository
     /// Runs the operation in one transaction so several repository calls commit or roll back
     /// together.
     /// </summary>
+    Task<ScheduledJob?> GetById(string jobId, string? tenantId, CancellationToken ct);
+    /// <summary>
+    /// Records a failed run: the job returns to Pending while RetryCount is below MaxRetries, else it
+    /// ends in the given status.
+    /// </summary>
+    Task<bool> IncrementRetryCount(string jobId, ScheduledJobStatus status, string? errorMessage, CancellationToken ct);
+    /// <summary>
+    /// Completes the job and returns false when its completion was already triggered.
+    /// </summary>
+    Task<bool> MarkCompletionTriggered(string jobId, CancellationToken ct);
+    /// <summary>
+    /// Ends the job in the given status with the failure reason and message; null arguments keep the
+    /// stored values.
+    /// </summary>
+    Task<bool> UpdateScheduledJobStatusAndResult(string jobId, ScheduledJobStatus status, string errorMessage,
+        string failureReason, int maxAttempts, int? retryCount, bool? completionTriggered, CancellationToken ct);
     Task<T> ExecuteInTransaction<T>(Func<Task<T>> operation, CancellationToken ct);
     Task ExecuteInTransaction(Func<Task> operation, CancellationToken ct);
 }

@@ -20,5 +20,5 @@ internal static class JobDispatcherFanoutQueues
 	/// DiscoveryEvents returns. Calling this again yields a fresh list each time.
 	/// </summary>
 	internal static IReadOnlyList<EventBusOptions> GetSubscriberOptions() =>
-		[.. DiscoveryEvents.GetReconfigureTelemetryFanoutEventOptions(ReconfigureTelemetryJobdispatcherBaseQueueName)];
+		[DiscoveryEvents.GetReconfigureTelemetryFanoutEventOptions(ReconfigureTelemetryJobdispatcherBaseQueueName)];
 }

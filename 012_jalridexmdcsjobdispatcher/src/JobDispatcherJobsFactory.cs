@@ -1,5 +1,5 @@
-using jalridex.mdcs.job.dispatcher.Jobs.Laml;
-using jalridex.mdcs.job.dispatcher.Jobs.WorkflowRules;
+using Microsoft.Extensions.DependencyInjection;
+using Quartz;
 using Quartz.Spi;
 
 namespace jalridex.mdcs.job.dispatcher
@@ -117,7 +117,7 @@ namespace jalridex.mdcs.job.dispatcher
         /// Whatever job the trigger names, this always resolves ScheduledScansJob, so it is only
         /// usable for schedulers that run that job.
         /// </summary>
-        public IJob NewJob(TriggerFiredBundle bundle, IScheduler scheduler)
+        public Quartz.IJob NewJob(TriggerFiredBundle bundle, IScheduler scheduler)
         {
             return _serviceProvider.GetService<ScheduledScansJob>() ??
                 throw new ArgumentNullException("ScheduledScansJob"); // Create a new instance of the job
@@ -127,7 +127,7 @@ namespace jalridex.mdcs.job.dispatcher
         /// Quartz calls this once the job has run; disposing here releases jobs that implement
         /// IDisposable.
         /// </summary>
-        public void ReturnJob(IJob job)
+        public void ReturnJob(Quartz.IJob job)
         {
             (job as IDisposable)?.Dispose();
         }

@@ -4,9 +4,6 @@ using jalridex.mdcs.common;
 using jalridex.mdss.caching;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.database.common;
-using jalridex.mdss.database.common.Dtos;
-using jalridex.mdss.discovery.api;
-using jalridex.mdss.discovery.api.Requests.Account;
 using jalridex.mdss.eventbus;
 using jalridex.mdss.eventbus.common;
 using jalridex.mdss.semaphore;
@@ -99,7 +96,7 @@ internal sealed class JobDispatcherService : IJobDispatcherService
         var enabledScopedJobs = scopedJobs.Where(kvp => kvp.Key != typeof(ILicenseValidateJob) && kvp.Key != typeof(IStatisticsRetroactiveJob)).Select(e => e.Value);
         // First() throws during startup if the factory has no autodiscovery entry. The on-demand
         // autodiscovery handler uses this instance rather than resolving one from a tenant scope.
-        _autodiscoveryAccountItemsJob = scopedJobs.Where(kvp => kvp.Key == typeof(IAutodiscoveryAccountItemsJob)).Select(e => e.Value).First().Job;
+        _autodiscoveryAccountItemsJob = (IAutodiscoveryAccountItemsJob)scopedJobs.Where(kvp => kvp.Key == typeof(IAutodiscoveryAccountItemsJob)).Select(e => e.Value).First().Job;
         // ToList() fixes the set of jobs before any of them are started.
         foreach (var job in enabledScopedJobs.ToList())
         {
@@ -345,13 +342,13 @@ internal sealed class JobDispatcherService : IJobDispatcherService
                         {
                             EndpointUrl = x.MetricEndpoint.EndpointUrl,
                             EndpointApiKey = x.MetricEndpoint.EndpointApiKey,
-                            Protocol = x.MetricEndpoint.Protocol
+                            Protocol = (jalridex.optel.OptelCollectorEndpointProtocol)x.MetricEndpoint.Protocol
                         },
                         TraceEndpoint = new jalridex.optel.OptelCollectorEndpoint
                         {
                             EndpointUrl = x.TraceEndpoint.EndpointUrl,
                             EndpointApiKey = x.TraceEndpoint.EndpointApiKey,
-                            Protocol = x.TraceEndpoint.Protocol
+                            Protocol = (jalridex.optel.OptelCollectorEndpointProtocol)x.TraceEndpoint.Protocol
                         }
                     })
                 )
@@ -452,23 +449,23 @@ internal sealed class JobDispatcherService : IJobDispatcherService
         try
         {
             // 1. Retrieve the original job to get callback info and retry status
-            var originalJob = await repository.GetById(message.OriginalJobId, message.TenantId, cancellationToken);
+            var originalJob = await repository.GetById(message.JobId, message.TenantId, cancellationToken);
             
             // A completion for an unknown job is logged and dropped. Nothing is published.
             if (originalJob == null)
             {
-                Serilog.Log.Warning("Received completion event for unknown job {OriginalJobId}", message.OriginalJobId);
+                Serilog.Log.Warning("Received completion event for unknown job {OriginalJobId}", message.JobId);
                 return;
             }
 
             // 2. Check if the trigger already fired for this status
-            bool isSuccess = message.Status == ScheduledJobStatus.Completed;
+            bool isSuccess = message.IsSuccess;
             
             // This is a cheap early exit for a duplicate success. The atomic guard is
             // MarkCompletionTriggered further down.
             if (isSuccess && originalJob.CompletionTriggered)
             {
-                Serilog.Log.Debug("Skipping success trigger for job {JobId} - already fired", message.OriginalJobId);
+                Serilog.Log.Debug("Skipping success trigger for job {JobId} - already fired", message.JobId);
                 return;
             }
             
@@ -478,16 +475,16 @@ internal sealed class JobDispatcherService : IJobDispatcherService
             if (!isSuccess)
             {
                 // Increment retry count and set status to Failed (ready for executor pick-up)
-                await repository.IncrementRetryCount(message.OriginalJobId, ScheduledJobStatus.Failed, message.ErrorMessage, cancellationToken);
-                Serilog.Log.Information("Job {OriginalJobId} completed with status {Status}. Ready for retry.", message.OriginalJobId, message.Status);
+                await repository.IncrementRetryCount(message.JobId, ScheduledJobStatus.Failed, message.ErrorMessage, cancellationToken);
+                Serilog.Log.Information("Job {OriginalJobId} failed: {ErrorMessage}. Ready for retry.", message.JobId, message.ErrorMessage);
                 return;
             }
 
             // 3. Mark as consumed first (prevent double-consume)
-            bool marked = await repository.MarkCompletionTriggered(message.OriginalJobId, cancellationToken);
+            bool marked = await repository.MarkCompletionTriggered(message.JobId, cancellationToken);
             if (!marked)
             {
-                Serilog.Log.Debug("Skipping success trigger for job {JobId} - already marked", message.OriginalJobId);
+                Serilog.Log.Debug("Skipping success trigger for job {JobId} - already marked", message.JobId);
                 return;
             }
 
@@ -499,8 +496,8 @@ internal sealed class JobDispatcherService : IJobDispatcherService
                     OriginalJobId    = originalJob.Id,
                     CallerServiceName = originalJob.CallerServiceName,
                     JobName           = originalJob.JobName,
-                    Payload           = message.ResultPayload ?? originalJob.Payload,
-                    Status = (JobCompletionStatus)(int)message.Status,
+                    Payload           = originalJob.Payload,
+                    Status = JobCompletionStatus.Completed,
                     ErrorMessage = message.ErrorMessage,
                     TenantId = message.TenantId
                 };
@@ -509,7 +506,7 @@ internal sealed class JobDispatcherService : IJobDispatcherService
         }
         catch (Exception ex) 
         {
-             Serilog.Log.Error(ex, "Failed to handle completion event for job {OriginalJobId}", message.OriginalJobId);
+             Serilog.Log.Error(ex, "Failed to handle completion event for job {OriginalJobId}", message.JobId);
         }
     }
 

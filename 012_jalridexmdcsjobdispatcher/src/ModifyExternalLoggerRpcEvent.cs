@@ -1,6 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Text.Json.Serialization;
 using jalridex.mdss.core.infrastructure;
+using jalridex.mdss.eventbus;
 using jalridex.mdss.eventbus.common;
 
 namespace jalridex.mdcs.job.dispatcher;

@@ -1,9 +1,9 @@
 using MediatR;
-using Jalridex.Mdcs.Common;
-using Jalridex.Mdss.Eventbus.Common;
+using jalridex.mdcs.common;
+using jalridex.mdss.eventbus.common;
 using Serilog;
 
-namespace Jalridex.Mdcs.Job.Dispatcher;
+namespace jalridex.mdcs.job.dispatcher;
 
 // When using multi-tenant, we should follow these rules:
 // - Do not touch the DatabaseContext, we should create new DatabaseContext when running new job For each tenant
@@ -28,7 +28,7 @@ internal abstract class MultiTenantJob(IMediator mediator, ITenantProvider tenan
         var tenantsResponse = await _mediator.Send(new GetTenantsQueryRequest(), cancellationToken);
         // A failed or null tenant list skips the whole cycle for every tenant rather than running
         // without a tenant set.
-        if (tenantsResponse.Result != Mdss.Core.Infrastructure.RestResponse.ResultType.Success || tenantsResponse.Tenants == null)
+        if (tenantsResponse.Result != jalridex.mdss.core.infrastructure.RestResponse.ResultType.Success || tenantsResponse.Tenants == null)
         {
             Log.Error("Failed to retrieve tenants for {JobName}", JobName);
             return;

@@ -1,11 +1,11 @@
-using Jalridex.Mdss.Core.Infrastructure.Extension;
-using Jalridex.Mdss.Database.Common;
+using jalridex.mdcs.common;
+using jalridex.mdss.core.infrastructure;
+using jalridex.mdss.database.common;
 using Serilog;
-using IOcmInformationRepository = Jalridex.Mdss.Database.Common.IOcmInformationRepository;
-using ISettingsRepository = Jalridex.Mdss.Database.Common.ISettingsRepository;
-using OcmDeploymentSettingsKeys = Jalridex.Mdss.Database.Common.Constants.OcmDeploymentSettingsKeys;
+using IOcmInformationRepository = jalridex.mdss.database.common.IOcmInformationRepository;
+using ISettingsRepository = jalridex.mdss.database.common.ISettingsRepository;
 
-namespace Jalridex.Mdcs.Job.Dispatcher;
+namespace jalridex.mdcs.job.dispatcher;
 
 internal static class OcmEnrollmentHelpers
 {

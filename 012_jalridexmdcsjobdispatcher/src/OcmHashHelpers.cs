@@ -1,8 +1,8 @@
 using System.ComponentModel;
-using Jalridex.Mdss.Database.Common;
-using Jalridex.Mdss.Ocm;
+using jalridex.mdss.database.common;
+using jalridex.mdss.ocm;
 
-namespace Jalridex.Mdcs.Job.Dispatcher;
+namespace jalridex.mdcs.job.dispatcher;
 
 internal static class OcmHashHelpers
 {

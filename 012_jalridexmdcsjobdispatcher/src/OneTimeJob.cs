@@ -1,6 +1,6 @@
-using Jalridex.Mdcs.Common;
+using jalridex.mdcs.common;
 
-namespace Jalridex.Mdcs.Job.Dispatcher;
+namespace jalridex.mdcs.job.dispatcher;
 
 /// <summary>
 /// Single-run job base; AutoReset false stops repeated execution after the first run.

@@ -1,7 +1,7 @@
 using MediatR;
-using Jalridex.Mdcs.Common;
+using jalridex.mdcs.common;
 
-namespace Jalridex.Mdcs.Job.Dispatcher;
+namespace jalridex.mdcs.job.dispatcher;
 
 /// <summary>
 /// Multi-tenant variant of a job that runs once; AutoReset false means the base does not reschedule

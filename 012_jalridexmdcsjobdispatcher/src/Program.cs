@@ -18,7 +18,7 @@ using jalridex.mdss.ocm;
 using jalridex.mdss.optel;
 using jalridex.mdss.security;
 using jalridex.mdss.semaphore;
-using jalridex.platform.logging.client;
+using jalridex.mdcs.logging.client;
 using Quartz;
 using Quartz.Impl;
 using Quartz.Spi;
@@ -33,7 +33,7 @@ internal static class Program
     private static readonly CancellationTokenSource Cts = new();
     private static IHost? _host;
 
-    private static EventBusFactory? _eventBusFactory;
+    internal static EventBusFactory? _eventBusFactory;
     private static bool _isShuttingDown;
 
     public static async Task Main(string[] args)
@@ -51,31 +51,7 @@ internal static class Program
                 .InitializeSubscriberQueues(JobDispatcherFanoutQueues.GetSubscriberOptions(), Cts.Token);
             _host = Host.CreateDefaultBuilder(args)
                 .ConfigureServices(
-                    (ctx, services) =>
-                    {
-                        services.ConfigureCache(ctx.HostingEnvironment);
-                        ConfigureMediatR(services);
-                        ConfigureEventBus(services);
-                        ConfigureProviders(services);
-                        ConfigureLicensing(services);
-                        ConfigureJobs(services);
-                        ConfigureScanStatsGenerator(services);
-                        ConfigureScanScheduler(services, scheduler);
-                        ConfigureManagers(services);
-                        ConfigureSemaphore(services);
-                        ConfigureAudit(services);
-
-                        services.AddTransient<IHttpClientHandlerFactory, HttpClientHandlerFactory>();
-                        services.AddTransient<IGraphServiceClientFactory, GraphServiceClientFactory>();
-                        services.AddSingleton<IJobDispatcherService, JobDispatcherService>();
-                        services.AddHostedService<JobDispatcherServiceHostedService>();
-                        services.AddSingleton(TimeProvider.System);
-                        services.AddHostedService<ScheduledJobPollerService>();
-                        services.AddSingleton<IJobDispatcherTelemetryService, JobDispatcherTelemetryService>();
-                        services.AddMdssHttpClient();
-                        
-                        services.AddMdssTelemetry();
-                    })
+                    (ctx, services) => ConfigureServices(services, ctx.HostingEnvironment, scheduler))
                 .ConfigureSerilog(Extensions.GetServiceName(Assembly.GetExecutingAssembly()))
                 .UseConsoleLifetime()
                 .Build();
@@ -90,6 +66,16 @@ internal static class Program
                 await Shutdown();
             };
 
+            // Creates the tables of the contexts this program reads, and the index of the singleton jobs.
+            using (var scope = _host.Services.CreateScope())
+            {
+                await scope.ServiceProvider.GetRequiredService<CommonDbContext>().Database.EnsureSchemaAsync(Cts.Token);
+                await scope.ServiceProvider.GetRequiredService<FilesDbContext>().Database.EnsureSchemaAsync(Cts.Token);
+                var jobDispatcherDatabase = scope.ServiceProvider.GetRequiredService<JobDispatcherDbContext>().Database;
+                await jobDispatcherDatabase.EnsureSchemaAsync(Cts.Token);
+                await jobDispatcherDatabase.ExecuteSqlRawAsync(ScheduledJobEntityTypeConfiguration.PendingSingletonIndexSql, Cts.Token);
+            }
+
             await _host.RunAsync(Cts.Token);
         }
         catch (Exception ex)
@@ -99,6 +85,32 @@ internal static class Program
             Log.Fatal(ex, "Unable to start Job Dispatcher service");
             await Shutdown();
         }
+    }
+
+    internal static void ConfigureServices(IServiceCollection services, IHostEnvironment environment, IScheduler scheduler)
+    {
+        services.ConfigureCache(environment);
+        ConfigureMediatR(services);
+        ConfigureEventBus(services);
+        ConfigureProviders(services);
+        ConfigureLicensing(services);
+        ConfigureJobs(services);
+        ConfigureScanStatsGenerator(services);
+        ConfigureScanScheduler(services, scheduler);
+        ConfigureManagers(services);
+        ConfigureSemaphore(services);
+        ConfigureAudit(services);
+
+        services.AddTransient<IHttpClientHandlerFactory, HttpClientHandlerFactory>();
+        services.AddTransient<IGraphServiceClientFactory, GraphServiceClientFactory>();
+        services.AddSingleton<IJobDispatcherService, JobDispatcherService>();
+        services.AddHostedService<JobDispatcherServiceHostedService>();
+        services.AddSingleton(TimeProvider.System);
+        services.AddHostedService<ScheduledJobPollerService>();
+        services.AddSingleton<IJobDispatcherTelemetryService, JobDispatcherTelemetryService>();
+        services.AddMdssHttpClient();
+        
+        services.AddMdssTelemetry();
     }
 
     private static void ConfigureMediatR(IServiceCollection services)

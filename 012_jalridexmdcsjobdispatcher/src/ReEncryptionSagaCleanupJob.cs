@@ -1,10 +1,10 @@
 using MediatR;
-using Jalridex.Mdcs.Common;
-using Jalridex.Mdss.Database.Common;
-using Jalridex.Mdss.Security;
+using jalridex.mdcs.common;
+using jalridex.mdss.database.common;
+using jalridex.mdss.security;
 using Serilog;
 
-namespace Jalridex.Mdcs.Job.Dispatcher;
+namespace jalridex.mdcs.job.dispatcher;
 
 /// <summary>
 /// Cleans up stuck re-encryption sagas that have been in-progress for too long

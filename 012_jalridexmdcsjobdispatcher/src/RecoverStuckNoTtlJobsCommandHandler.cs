@@ -1,6 +1,5 @@
 using MediatR;
 using Serilog;
-using jalridex.mdcs.job.dispatcher.Database.Repository.ScheduledJobRepository;
 using jalridex.mdss.caching;
 using jalridex.mdss.eventbus.common;
 

@@ -1,9 +1,9 @@
 using MediatR;
-using Jalridex.Mdss.Eventbus.Common;
+using jalridex.mdss.eventbus.common;
 using Serilog;
-using Jalridex.Mdcs.Common;
+using jalridex.mdcs.common;
 
-namespace Jalridex.Mdcs.Job.Dispatcher;
+namespace jalridex.mdcs.job.dispatcher;
 
 internal sealed class RefreshWorkflowsTechnologiesJob(
     IEventBusService eventBusService,

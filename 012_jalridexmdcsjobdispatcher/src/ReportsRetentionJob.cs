@@ -1,11 +1,11 @@
 using MediatR;
-using Jalridex.Mdss.Database.Common;
-using Jalridex.Mdss.Eventbus.Common;
-using Jalridex.Mdss.Core.Infrastructure;
+using jalridex.mdss.database.common;
+using jalridex.mdss.eventbus.common;
+using jalridex.mdss.core.infrastructure;
 using Serilog;
-using Jalridex.Mdcs.Common;
+using jalridex.mdcs.common;
 
-namespace Jalridex.Mdcs.Job.Dispatcher;
+namespace jalridex.mdcs.job.dispatcher;
 
 internal sealed class ReportsRetentionJob : MultiTenantJob, IReportsRetentionJob
 {
@@ -41,30 +41,33 @@ internal sealed class ReportsRetentionJob : MultiTenantJob, IReportsRetentionJob
 
     private async Task Execute(CancellationToken cancellationToken)
     {
-        var retentionConfig = await _retentionConfigRepository.Find(cancellationToken: cancellationToken);
-        // Zero or negative retention disables deletion entirely.
-        if (retentionConfig.TimeRetentionInDay <= 0)
+        var retentionConfig = await _retentionConfigRepository.GetFirst(cancellationToken);
+        // A missing config row or a disabled setting disables deletion entirely.
+        if (retentionConfig?.ReportRetentionConfiguration.IsEnabled != true)
             return;
 
         Log.Information("Starting cleanup of scans older than {HistoricalDays} days",
-            retentionConfig.TimeRetentionInDay);
+            retentionConfig.ReportRetentionConfiguration.RetentionDays);
 
         // Calculate the cutoff date (current date - retention days)
-        var retentionDate = DateTime.UtcNow.AddDays(-retentionConfig.TimeRetentionInDay).StartOfDay();
+        var retentionDate = DateTime.UtcNow.AddDays(-retentionConfig.ReportRetentionConfiguration.RetentionDays).Date;
 
-        // Get jobs older than retention period
-        var olderScans = await _eventBus.GetScanEvents(new GetScanRequestDto
+        // Get scans that finished before the retention date
+        var olderScans = await _eventBus.PublishGetAllPaginatedScansRpcEvent(new GetScanEvent
         {
-            ReceivedTime = new TimeRangeFilter
+            Filter = new GetScanEventFilter
             {
-                InValue = new TimeRangeValue
-                {
-                    TimeRange = Mdss.Core.Infrastructure.TimeRange.Custom,
-                    ToTime = retentionDate
-                }
+                ScanType = [ScanType.Instant, ScanType.Scheduled],
+                ScanFinish = new ScanDateFilter { EndDate = retentionDate }
             },
-            NotIncludeParentFileId = true
-        }, -1, cancellationToken);
+            QueryToCall = GetScanQueryToCall.GetByEventFilter,
+            TenantId = _eventBusTenantProvider.TenantId
+        }, cancellationToken);
+        if (olderScans.Result != RpcResponse.ResultType.Success || olderScans.Scans is null)
+        {
+            Log.Error("Failed to get scans for retention job; Error: {Error}", olderScans.ResponseMessage);
+            return;
+        }
 
         await DeleteOldScans(olderScans.Scans, retentionDate, cancellationToken);
     }

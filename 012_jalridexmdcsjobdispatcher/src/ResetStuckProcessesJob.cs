@@ -88,11 +88,11 @@ internal sealed class ResetStuckProcessesJob : MultiTenantJob, IResetStuckProces
                         PageSize,
                         new CustomFileFilter
                         {
-                            ProcessingStateFilter = [jalridex.mdss.database.common.ProcessingState.NotStarted],
+                            ProcessingStateFilter = [jalridex.mdss.core.infrastructure.ProcessingState.NotStarted],
                             ScanIdFilter = [scan.Id]
                         },
                         new CustomFileSort(
-                            [FileSortOption.Id],
+                            [FileSortOption.DiscoveryStarted],
                             [SortingOrder.Ascending])), false, cancellationToken);
 
                 var pagedFiles = files.Select(o => o.ToFile()).ToList();

@@ -125,7 +125,7 @@ internal sealed class RtpPollingScanJob(IEventBusService eventBusService,
     {
         var rtpScansResponse = await _eventBusService.PublishGetAllPaginatedScansRpcEvent(new GetScanEvent()
         {
-            Filter = new GetScanEventFilter { ScanType = ScanType.RealtimeProcess },
+            Filter = new GetScanEventFilter { ScanType = [ScanType.RealtimeProcess] },
             QueryToCall = GetScanQueryToCall.GetByEventFilter,
             TenantId = tenantId,
         }, cancellationToken);

@@ -4,6 +4,7 @@ using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
 using Serilog;
 
+using Scan = jalridex.mdcs.models.Scan;
 namespace jalridex.mdcs.job.dispatcher;
 
 /// <summary>
@@ -69,7 +70,7 @@ public sealed class ScanCachedProvider(
             {
                 Filter = new GetScanEventFilter
                 {
-                    ScanId = id
+                    ScanId = [id]
                 },
                 QueryToCall = GetScanQueryToCall.GetById,
                 TenantId = _eventBusTenantProvider.TenantId
@@ -154,7 +155,7 @@ public sealed class ScanCachedProvider(
         {
             Filter = new GetScanEventFilter
             {
-                ScanId = id
+                ScanId = [id]
             },
             QueryToCall = GetScanQueryToCall.GetById,
             TenantId = _eventBusTenantProvider.TenantId
@@ -201,7 +202,7 @@ public sealed class ScanCachedProvider(
             {
                 Filter = new GetScanEventFilter
                 {
-                    ScanId = id
+                    ScanId = [id]
                 },
                 QueryToCall = GetScanQueryToCall.GetById,
                 TenantId = _eventBusTenantProvider.TenantId

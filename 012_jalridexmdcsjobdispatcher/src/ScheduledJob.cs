@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations.Schema;
 using System.Diagnostics.CodeAnalysis;
 using jalridex.mdcs.common;
 
@@ -12,18 +13,20 @@ internal sealed class ScheduledJob : IAuditable, IMultiTenant
     /// </summary>
     public required string Id { get; init; }
 
-    public required string CallerServiceName { get; set; }
+    public const int DefaultMaxAttempts = 3;
+
+    public string CallerServiceName { get; set; }
 
     public required string JobName { get; set; }
 
     public required string Payload { get; set; }
 
-    public required string CallbackQueue { get; set; }
+    public string CallbackQueue { get; set; }
 
     /// <summary>
     /// New jobs start as PENDING unless the caller sets another status.
     /// </summary>
-    public ScheduledJobStatus Status { get; set; } = ScheduledJobStatus.PENDING;
+    public ScheduledJobStatus Status { get; set; } = ScheduledJobStatus.Pending;
 
     public int RetryCount { get; set; } = 0;
 
@@ -38,6 +41,26 @@ internal sealed class ScheduledJob : IAuditable, IMultiTenant
     public DateTime? CompletedAt { get; set; }
 
     public string? ErrorMessage { get; set; }
+
+    /// <summary>
+    /// Set once the success callback of the job has been published, so it is published only once.
+    /// </summary>
+    public bool CompletionTriggered { get; set; }
+
+    [NotMapped]
+    public DateTime? StartedAt { get => TriggeredAt; set => TriggeredAt = value; }
+
+    /// <summary>
+    /// The TTL under its other name; null when the job has no timeout (TtlSeconds 0).
+    /// </summary>
+    [NotMapped]
+    public int? TimeoutSeconds { get => TtlSeconds > 0 ? TtlSeconds : null; set => TtlSeconds = value ?? 0; }
+
+    /// <summary>
+    /// A queued job is due as soon as it is queued.
+    /// </summary>
+    [NotMapped]
+    public DateTime? NextRunAt { get => CreatedAt; set => CreatedAt = value; }
 
     public DateTime? CreatedAt { get; set; }
 

@@ -7,6 +7,15 @@ namespace jalridex.mdcs.job.dispatcher;
 [ExcludeFromCodeCoverage(Justification = "Repository related")]
 internal sealed class ScheduledJobEntityTypeConfiguration : IEntityTypeConfiguration<ScheduledJob>
 {
+    /// <summary>
+    /// The partial unique expression index that the ON CONFLICT target of TryAddSingleton names; the
+    /// model cannot express it, so it is created at start.
+    /// </summary>
+    internal const string PendingSingletonIndexSql = """
+        CREATE UNIQUE INDEX IF NOT EXISTS "IX_scheduled_jobs_pending_singleton"
+        ON scheduled_jobs ("JobName", COALESCE("TenantId", '')) WHERE "IsSingleton" = true AND "Status" = 0
+        """;
+
     public void Configure(EntityTypeBuilder<ScheduledJob> builder)
     {
         // Maps to the scheduled_jobs table rather than a name derived from the class.
@@ -31,6 +40,8 @@ internal sealed class ScheduledJobEntityTypeConfiguration : IEntityTypeConfigura
         builder.Property(u => u.TriggeredAt);
         builder.Property(u => u.CompletedAt);
         builder.Property(u => u.ErrorMessage);
+        // Raw inserts leave it out, so the column needs its default.
+        builder.Property(u => u.CompletionTriggered).HasDefaultValue(false);
 
         // Audit info
         builder.Property(b => b.CreatedAt).IsRequired();

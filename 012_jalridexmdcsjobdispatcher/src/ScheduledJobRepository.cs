@@ -177,7 +177,7 @@ internal sealed class ScheduledJobRepository : IScheduledJobRepository
                         && j.Id == jobId)
             .ExecuteAuditedUpdateAsync(
                 u => u.SetProperty(x => x.Status, ScheduledJobStatus.InProgress)
-                    .SetProperty(x => x.LastUpdated, DateTime.UtcNow),
+                    .SetProperty(x => x.TriggeredAt, DateTime.UtcNow),
                 _tenantProvider,
                 ct);
 
@@ -276,6 +276,61 @@ internal sealed class ScheduledJobRepository : IScheduledJobRepository
         // The affected row count is discarded, so a call that matches no pending singleton
         // completes without any signal.
         await cmd.ExecuteNonQueryAsync(ct);
+    }
+
+    public async Task<ScheduledJob?> GetById(string jobId, string? tenantId, CancellationToken ct)
+    {
+        // The tenant filter of the context already limits the lookup to the scope's tenant.
+        return await _dbContext.ScheduledJobs.AsNoTracking().FirstOrDefaultAsync(j => j.Id == jobId, ct);
+    }
+
+    public async Task<bool> IncrementRetryCount(string jobId, ScheduledJobStatus status, string? errorMessage, CancellationToken ct)
+    {
+        // While retries are left the job goes back to Pending for the next dispatch; the last failure is final.
+        var now = DateTime.UtcNow;
+        int rows = await _dbContext.ScheduledJobs
+            .Where(j => j.Id == jobId && j.Status == ScheduledJobStatus.InProgress)
+            .ExecuteAuditedUpdateAsync(
+                u => u.SetProperty(x => x.Status, x => x.RetryCount < x.MaxRetries ? ScheduledJobStatus.Pending : status)
+                    .SetProperty(x => x.CompletedAt, x => x.RetryCount < x.MaxRetries ? null : (DateTime?)now)
+                    .SetProperty(x => x.RetryCount, x => x.RetryCount + 1)
+                    .SetProperty(x => x.ErrorMessage, errorMessage),
+                _tenantProvider,
+                ct);
+
+        return rows > 0;
+    }
+
+    public async Task<bool> MarkCompletionTriggered(string jobId, CancellationToken ct)
+    {
+        int rows = await _dbContext.ScheduledJobs
+            .Where(j => j.Id == jobId && !j.CompletionTriggered)
+            .ExecuteAuditedUpdateAsync(
+                u => u.SetProperty(x => x.CompletionTriggered, true)
+                    .SetProperty(x => x.Status, ScheduledJobStatus.Completed)
+                    .SetProperty(x => x.CompletedAt, DateTime.UtcNow),
+                _tenantProvider,
+                ct);
+
+        return rows > 0;
+    }
+
+    public async Task<bool> UpdateScheduledJobStatusAndResult(string jobId, ScheduledJobStatus status, string errorMessage,
+        string failureReason, int maxAttempts, int? retryCount, bool? completionTriggered, CancellationToken ct)
+    {
+        int rows = await _dbContext.ScheduledJobs
+            .Where(j => j.Id == jobId)
+            .ExecuteAuditedUpdateAsync(
+                u => u.SetProperty(x => x.Status, status)
+                    .SetProperty(x => x.ErrorMessage, failureReason + ": " + errorMessage)
+                    .SetProperty(x => x.MaxRetries, maxAttempts)
+                    .SetProperty(x => x.RetryCount, x => retryCount ?? x.RetryCount)
+                    .SetProperty(x => x.CompletionTriggered, x => completionTriggered ?? x.CompletionTriggered)
+                    .SetProperty(x => x.CompletedAt, DateTime.UtcNow),
+                _tenantProvider,
+                ct);
+
+        return rows > 0;
     }
 
     public Task<T> ExecuteInTransaction<T>(Func<Task<T>> operation, CancellationToken ct)

@@ -2,7 +2,7 @@ using jalridex.mdcs.common;
 using jalridex.mdss.caching;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
-using jalridex.platform.logging.client;
+using jalridex.mdcs.logging.client;
 using Quartz;
 using Quartz.Impl;
 using Serilog;
@@ -17,7 +17,7 @@ namespace jalridex.mdcs.job.dispatcher;
 /// Quartz job for one scheduled scan. The job key name is split on spaces: the first part is the
 /// schedule id and the third part is the tenant id.
 /// </summary>
-internal sealed class ScheduledScansJob(IEventBusService eventBusService, ICacheServiceFactory cacheServiceFactory, IScanScheduleLogService _scanScheduleLogService, IScanScheduler onDemandScanScheduler) : IJob, IDisposable
+internal sealed class ScheduledScansJob(IEventBusService eventBusService, ICacheServiceFactory cacheServiceFactory, IScanScheduleLogService _scanScheduleLogService, IScanScheduler onDemandScanScheduler) : Quartz.IJob, IDisposable
 {
     private readonly IEventBusService _eventBusService = eventBusService;
     private readonly IScanScheduleLogService _scanScheduleLog = _scanScheduleLogService;
@@ -32,7 +32,7 @@ internal sealed class ScheduledScansJob(IEventBusService eventBusService, ICache
         var jobDetailSplit = context.JobDetail.Key.Name.Split(" ");
         var scanScheduleResponse = await _eventBusService.PublishGetScheduledScanQueryDbRpcEvent(new ScheduledScanDbQueryEvent()
         {
-            Filter = new GetScheduledScanEventFilter { ScheduledScanId = jobDetailSplit[0] },
+            Filter = new GetScheduledScanEventFilter { ScheduledScanId = [jobDetailSplit[0]] },
             QueryToCall = GetScanQueryToCall.GetById,
             TenantId = jobDetailSplit[JobNameTenantIndex],
         }, context.CancellationToken);
@@ -132,7 +132,7 @@ internal sealed class ScheduledScansJob(IEventBusService eventBusService, ICache
         {
             var scans = await _eventBusService.PublishGetAllPaginatedScansRpcEvent(new GetScanEvent()
             {
-                Filter = new GetScanEventFilter { ScanningState = ScanningState.Started, StorageId = scanSchedule.StorageId },
+                Filter = new GetScanEventFilter { ScanningState = [ScanningState.Started], StorageId = scanSchedule.StorageId },
                 QueryToCall = GetScanQueryToCall.GetByEventFilter,
                 TenantId = jobDetailSplit[JobNameTenantIndex],
             }, context.CancellationToken);
@@ -222,7 +222,7 @@ internal sealed class ScheduledScansJob(IEventBusService eventBusService, ICache
             foreach (var day in scanSchedule.RecurrencePattern.WeeklyRecurrence.DaysOfWeek)
             {
                 var triggersOfJob = await scheduler.GetTriggersOfJob(
-                    new JobKey(scanSchedule.Id + " " + day.ToString()), cancellationToken);
+                    new JobKey(scanSchedule.Id + " " + day + " " + tenantId), cancellationToken);
                 // ElementAt(0) throws if a day's job has no trigger.
                 var trigger = triggersOfJob.ElementAt(0);
 

@@ -120,7 +120,7 @@ internal sealed class StatisticsJob : MultiTenantJob, IStatisticsJob
                     Filter = new GetScanEventFilter
                     {
                         StorageId = storage.Id,
-                        ScanningState = ScanningState.Running
+                        ScanningState = [ScanningState.Running]
                     },
                     QueryToCall = GetScanQueryToCall.GetByEventFilter,
                     TenantId = _eventBusTenantProvider.TenantId

@@ -1,3 +1,4 @@
+using SyslogFacility = jalridex.mdcs.models.SyslogFacility;
 using jalridex.mdss.core.infrastructure;
 using System.Diagnostics.CodeAnalysis;
 

@@ -15,7 +15,7 @@ internal sealed class TriggerBuilder : ITriggerBuilder
     /// The trigger's first fire time is the computed start. Later firings follow the supplied
     /// schedule builder.
     /// </summary>
-    public ITrigger Build(IScheduleBuilder scheduleBuilder, ScheduledScanDto scanSchedule, DayOfWeek dayOfWeek) => Quartz.TriggerBuilder.Create()
+    public ITrigger Build(Quartz.IScheduleBuilder scheduleBuilder, ScheduledScanDto scanSchedule, DayOfWeek dayOfWeek) => Quartz.TriggerBuilder.Create()
         .WithSchedule(scheduleBuilder)
         .StartAt(GetStartTime(scanSchedule, dayOfWeek))
         .WithPriority(1)

@@ -1,11 +1,11 @@
 using MediatR;
-using Jalridex.Mdcs.License.Client;
+using jalridex.mdcs.license.client;
 using Serilog;
-using Jalridex.Mdcs.Common;
-using Jalridex.Mdss.Caching;
-using Jalridex.Mdss.Eventbus.Common;
+using jalridex.mdcs.common;
+using jalridex.mdss.caching;
+using jalridex.mdss.eventbus.common;
 
-namespace Jalridex.Mdcs.Job.Dispatcher;
+namespace jalridex.mdcs.job.dispatcher;
 
 internal sealed class LicenseValidateJob : MultiTenantJob, ILicenseValidateJob
 {
@@ -61,9 +61,9 @@ internal sealed class LicenseValidateJob : MultiTenantJob, ILicenseValidateJob
         // The flag is written whether valid or not, so readers see false rather than a stale true
         // after expiry of a valid entry.
         await _cacheHashService.Set(
-            cacheKeyName: "MDSS-Cache-License-Validation-Status", 
+            key: "MDSS-Cache-License-Validation-Status", 
             value: isValid,
-            options: new CacheOptions
+            cacheOptions: new CacheOptions
             {
                 ExpirationTimeSpan = TimeSpan.FromMinutes(15),
                 ExpirationType = ExpirationType.PerItem

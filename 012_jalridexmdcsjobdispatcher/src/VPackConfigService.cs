@@ -3,12 +3,14 @@ using jalridex.mdcs.common;
 using jalridex.mdcs.license.client;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.database.common;
+using jalridex.mdss.eventbus;
 using jalridex.mdss.eventbus.common;
 using jalridex.mdss.ocm;
 using Serilog;
 using System.ComponentModel;
 using System.Text.Json;
 
+using DbQueryType = jalridex.mdss.discovery.DbQueryType;
 namespace jalridex.mdcs.job.dispatcher
 {
     /// <summary>
@@ -848,7 +850,7 @@ namespace jalridex.mdcs.job.dispatcher
                         FailOverScanPoolId = workflow.FailOverScanPoolId?.Length > 0 ? workflow.FailOverScanPoolId : null,
                         Rules = workflow.Rules,
                         UserAgent = workflow.UserAgent,
-                        Filters = new AddFiltersDto()
+                        Filters = new FiltersDto()
                     },
                     UserInfo = userInfo,
                     TenantId = _eventBusTenantProvider.TenantId
@@ -953,15 +955,15 @@ namespace jalridex.mdcs.job.dispatcher
                         ? externalLogger.Id
                         : null,
                     IsEnabled = externalLogger.IsEnabled,
-                    LoggerType = externalLogger.LoggerType,
+                    LoggerType = (ExternalLoggerType)externalLogger.LoggerType,
                     ConnectionSettings = externalLogger.ConnectionSettings switch
                     {
                         SyslogUdpConnectionSettingsDto syslogUdpDto => new SyslogUdpConnectionSettingsRpcMessage
                         {
                             ServerAddress = syslogUdpDto.ServerAddress,
                             Port = syslogUdpDto.Port,
-                            Format = syslogUdpDto.Format,
-                            Facility = syslogUdpDto.Facility
+                            Format = (SyslogOutputFormat)syslogUdpDto.Format,
+                            Facility = (jalridex.mdcs.models.SyslogFacility)syslogUdpDto.Facility
                         },
                         KafkaConnectionSettingsDto kafkaDto => new KafkaConnectionSettingsRpcMessage
                         {
@@ -1121,15 +1123,15 @@ namespace jalridex.mdcs.job.dispatcher
                 {
                     Id = externalLogger.Id,
                     IsEnabled = externalLogger.IsEnabled,
-                    LoggerType = externalLogger.LoggerType,
+                    LoggerType = (ExternalLoggerTypeDto)externalLogger.LoggerType,
                     ConnectionSettings = externalLogger.ConnectionSettings switch
                     {
                         SyslogUdpConnectionSettingsRpcMessage syslogUdp => new SyslogUdpConnectionSettingsDto
                         {
                             ServerAddress = syslogUdp.ServerAddress,
                             Port = syslogUdp.Port,
-                            Facility = syslogUdp.Facility,
-                            Format = syslogUdp.Format
+                            Facility = (SyslogFacilityDto)syslogUdp.Facility,
+                            Format = (SyslogOutputFormatDto)syslogUdp.Format
                         },
                         KafkaConnectionSettingsRpcMessage kafka => new KafkaConnectionSettingsDto
                         {

@@ -102,7 +102,7 @@ internal sealed class WorkflowStatisticsJob : MultiTenantJob, IWorkflowStatistic
                     Filter = new GetScanEventFilter
                     {
                         StorageId = storage.Id,
-                        ScanningState = ScanningState.Completed
+                        ScanningState = [ScanningState.Completed]
                     },
                     QueryToCall = GetScanQueryToCall.GetByEventFilter,
                     TenantId = _eventBusTenantProvider.TenantId

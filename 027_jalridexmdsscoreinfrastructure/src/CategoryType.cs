@@ -19,5 +19,7 @@ public enum CategoryType
     Workflows = 12,
     Abac = 13,
     Reports = 14,
-    ScanInventory = 15
+    ScanInventory = 15,
+    // Names the workflow manager (061) uses.
+    Remediation = Remediations, Scanning = ScanActivities, RealTimeProcessing = ScanActivities, Pipelines = Workflows,
 }

@@ -12,5 +12,11 @@ public enum DiscoveryState
     Completed,
     InProgress = Running,
     Canceled = Cancelled,
-    Stopped = 5
+    Stopped = 5,
+    // Names the workflow manager (061) uses.
+    QUEUED = NotStarted, New = NotStarted, Discovering = Running, Discovered = Completed, FinishedScanning = Completed,
+    // Names the job dispatcher (012) uses.
+    None = NotStarted,
+    Started = Running,
+    Done = Completed,
 }

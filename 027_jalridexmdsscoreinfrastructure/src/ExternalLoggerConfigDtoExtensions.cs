@@ -5,7 +5,7 @@ public static class ExternalLoggerConfigDtoExtensions
     /// <summary>
     /// Compares only the enabled flag; settings are checked separately.
     /// </summary>
-    public static bool HasEnabledStatusChanged(ExternalLoggerConfigDto current, ExternalLoggerConfigDto updated)
+    public static bool HasEnabledStatusChanged(this ExternalLoggerConfigDto current, ExternalLoggerConfigDto updated)
     {
         return current.IsEnabled != updated.IsEnabled;
     }
@@ -14,7 +14,7 @@ public static class ExternalLoggerConfigDtoExtensions
     /// Returns false when either side has no settings, so adding or removing settings is not
     /// reported as a change.
     /// </summary>
-    public static bool HasConnectionSettingsChanged(ExternalLoggerConfigDto current, ExternalLoggerConfigDto updated)
+    public static bool HasConnectionSettingsChanged(this ExternalLoggerConfigDto current, ExternalLoggerConfigDto updated)
     {
         return current.ConnectionSettings != null &&
                updated.ConnectionSettings != null &&

@@ -7,5 +7,7 @@ public enum FileBlockingStrategy
 {
     Strict,
 
-    Configurable
+    Configurable,
+    // Names the workflow manager (061) uses.
+    MatchingConfiguration = Configurable,
 }

@@ -10,6 +10,7 @@ public sealed class FiltersDto
     /// 100 TiB.
     /// </summary>
     private const long DefaultMaxSize = 109951162777600;
+    public string? Id { get; set; }
     public long MinimumSize { get; set; }
     public long MaximumSize { get; set; } = DefaultMaxSize;
     public DateTime MinimumDateTime { get; set; } = DateTime.MinValue;

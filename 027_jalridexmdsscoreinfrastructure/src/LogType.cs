@@ -378,4 +378,8 @@ public enum LogType
     ScanFileVersionsPerformed = FileVersionsScanned,
     Scaninstance_Add = ScanInstanceAdd, Scaninstance_Update = ScanInstanceUpdate, Scaninstance_Delete = ScanInstanceDelete, Scaninstance_Import = ScanInstanceImport,
     Scanpool_Add = ScanPoolAdd, Scanpool_Update = ScanPoolUpdate, Scanpool_Delete = ScanPoolDelete, Scanpool_Import = ScanPoolImport,
+    // Names the workflow manager (061) uses.
+    WorkflowAdded = WorkflowAdd, WorkflowUpdated = WorkflowUpdate, WorkflowDeleted = WorkflowDelete, WorkflowSetAsDefault = WorkflowSetDefault,
+    WorkflowImported = WorkflowImport, WorkflowTechnologiesUpdated = WorkflowTechnologies, RtpScanModified = Rtp,
+    ScanAdded = ScanAdd, ScanUpdated = ScanUpdate, ScanDeleted = ScanDelete, ScanImported = ScanImport,
 }

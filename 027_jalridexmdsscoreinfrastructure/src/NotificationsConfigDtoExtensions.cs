@@ -6,7 +6,7 @@ public static class NotificationsConfigDtoExtensions
     /// Short-circuits on the first channel with a change; a channel that is null on either side
     /// counts as unchanged.
     /// </summary>
-    public static bool NeedsUpdate(NotificationsConfigDto current, NotificationsConfigDto updated)
+    public static bool NeedsUpdate(this NotificationsConfigDto current, NotificationsConfigDto updated)
     {
         return HasEmailNotificationsChanged(current, updated) ||
                HasWebhookNotificationsChanged(current, updated) ||

@@ -26,4 +26,7 @@ public enum ProcessingState
     ProcessingAvailableWithRemediationFailures = FailedRemediation,
     ProcessingCancelled = Canceled,
     Cancelled = Canceled,
+    // Names the job dispatcher (012) uses.
+    Processed = Available,
+    NotStarted = Pending,
 }

@@ -7,5 +7,9 @@ public enum RealTimeHandlingType
 {
     Polling, 
     EventBased,
-    Notification = EventBased
+    Notification = EventBased,
+    // Names the workflow manager (061) uses.
+    CLOUD = Polling, Kick = Polling,
+    // Names the job dispatcher (012) uses.
+    Local = Polling,
 }

@@ -6,5 +6,7 @@ namespace jalridex.mdss.core.infrastructure;
 public enum RealTimeHandlingTypeDto
 {
     Polling, EventBased,
-    Notification = EventBased
+    Notification = EventBased,
+    // Names the workflow manager (061) uses.
+    CLOUD = Polling, Push = EventBased,
 }

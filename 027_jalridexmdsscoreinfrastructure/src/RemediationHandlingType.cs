@@ -15,4 +15,8 @@ public enum RemediationHandlingType
     CreateSanitizedCopy = 4,
     Notify,
     Skip,
+    // Names the workflow manager (061) uses.
+    BestEffort = Keep, MoveFile = Move, MoveRemediation = Move, RelocateToSpecificLocation = Move, Quarantine = Move,
+    CopyFile = Copy, CopyRemediation = Copy, CreateCopyToSpecificLocation = Copy, PassThrough = Keep,
+    Unknown = 100, Block,
 }

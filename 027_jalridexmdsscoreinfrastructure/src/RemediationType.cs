@@ -50,4 +50,12 @@ public enum RemediationType
     MetaAv,
     CleanUpRetentionPeriodExpiredObjects,
     AllowAfterScanFileVersions,
+    // Names the workflow manager (061) uses.
+    DeepCDR = DeepCdr, BlockedSanitized = BlockedSanitizedFileRemediation, CleanupEmptyFolders = DeleteEmptyFoldersRemediation,
+    DeleteEmptyFolders = DeleteEmptyFoldersRemediation, ScanAllVersions = ScanFileVersions, ScanAllContentTypes = DiscoveredFileRemediation,
+    Keep_Allowed = AllowedFileRemediation, Keep_Blocked = BlockedFileRemediation, Keep_Multi = AllowedSanitizedFileRemediation,
+    // Remediation types only the workflow manager (061) knows.
+    None = 100, User, ManualDownload, DataTransfer, ExtractOriginalFile, ExtractedFiles, KeepOriginalFile, DeleteOriginalFile,
+    CopyFile, MoveFile, AzureBlobStorage, S3, ScsiLocal, StoreAzureBlob, StoreS3, StoreMetadefender, StoreLocal,
+    CopyToMetadefenderKiosk, StoreMetaDefenderNetwork, ApplyWatermark, FileSanitization, PasswordDecryption,
 }

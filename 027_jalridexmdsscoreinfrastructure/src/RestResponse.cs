@@ -15,6 +15,8 @@ public class RestResponse
     public enum ResultType
     {
         Success,
-        Error
+        Error,
+        // The name the job dispatcher's (012) tests use.
+        Ok = Success
     }
 }

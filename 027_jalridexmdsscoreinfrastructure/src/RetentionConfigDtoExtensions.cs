@@ -2,7 +2,7 @@ namespace jalridex.mdss.core.infrastructure;
 
 public static class RetentionConfigDtoExtensions
 {
-    public static bool NeedsUpdate(RetentionConfigDto current, RetentionConfigDto updated)
+    public static bool NeedsUpdate(this RetentionConfigDto current, RetentionConfigDto updated)
     {
         // If either ReportRetentionConfiguration is null, nothing counts as changed, not even
         // RetentionAuditDays or RTP history.

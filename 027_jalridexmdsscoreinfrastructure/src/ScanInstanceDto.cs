@@ -25,7 +25,7 @@ public static class ScanInstanceDtoExtensions
     /// Only ApiKey, Timeout and Url are compared, ordinally and case-sensitively; changes to
     /// ScanPoolId or ScanInstanceType alone return false.
     /// </summary>
-    public static bool NeedsUpdate(ScanInstanceDto current, ScanInstanceDto updated)
+    public static bool NeedsUpdate(this ScanInstanceDto current, ScanInstanceDto updated)
     {
         return !string.Equals(current.ApiKey, updated.ApiKey, StringComparison.Ordinal)
             || current.Timeout != updated.Timeout

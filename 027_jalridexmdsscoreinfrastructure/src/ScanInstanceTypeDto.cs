@@ -9,5 +9,7 @@ public enum ScanInstanceTypeDto
     MdCloud,
 
     // Spellings of the cloud engine that the scanning service uses.
-    MDCloud = MdCloud, MetaDefenderScanCloud = MdCloud
+    MDCloud = MdCloud, MetaDefenderScanCloud = MdCloud,
+    // Names the workflow manager (061) uses.
+    Cloud = MdCloud, PublicCloud = MdCloud, OnPremise = MdCore, MftAgent = 2,
 }

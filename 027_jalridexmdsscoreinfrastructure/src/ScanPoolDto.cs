@@ -21,7 +21,7 @@ public static class ScanPoolDtoExtensions
     /// <summary>
     /// Only Name is compared; changes to IsDefault, type or instances do not count as an update.
     /// </summary>
-    public static bool NeedsUpdate(ScanPoolDto current, ScanPoolDto updated)
+    public static bool NeedsUpdate(this ScanPoolDto current, ScanPoolDto updated)
     {
         return !string.Equals(current.Name, updated.Name, StringComparison.Ordinal);
     }

@@ -10,4 +10,6 @@ public enum ScanProcessFlowDto
     DiscoveryOnly = WithoutScanning,
     Sanitization = 10,
     MoveThenDropAccessibility,
+    // Names the workflow manager (061) uses.
+    Concurrent = WithScanning, Inspection = WithScanning, NoScan = 20, None = NoScan,
 }

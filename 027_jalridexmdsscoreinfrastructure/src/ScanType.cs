@@ -11,5 +11,16 @@ public enum ScanType
     FirstShot,
     Full,
     RePostDiscovery,
-    ScanJob
+    ScanJob,
+    // Names the workflow manager (061) uses.
+    Rtp = RealTime, RealTimeScan = RealTime, Resident = RealTime, ContinuousMonitoring = RealTime, File = Instant,
+    // Names the job dispatcher (012) uses.
+    Manual = Instant,
+    Collective = Scheduled,
+    ScheduleProcess = Scheduled,
+    RealTimeProtection = RealTime,
+    RealtimeProcess = RealTime,
+    MTH = Instant,
+    SH = Scheduled,
+    SHFile = 7,
 }

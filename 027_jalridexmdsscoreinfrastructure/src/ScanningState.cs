@@ -14,4 +14,10 @@ public enum ScanningState
     Canceled = Cancelled,
     StopRequested = 10,
     Cancelling = StopRequested,
+    // Names the workflow manager (061) uses.
+    QUEUED = NotStarted, New = NotStarted, IN_PROGRESS = Running, FileScanned = Running, Stopped = Cancelled, Finished = Completed,
+    // Names the job dispatcher (012) uses.
+    Scanning = Running,
+    Started = Running,
+    Done = Completed,
 }

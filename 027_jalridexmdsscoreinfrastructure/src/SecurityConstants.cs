@@ -54,6 +54,8 @@ public enum AuditLogLevel
     Information = Info,
     Warning = Warn,
     Critical = 4,
+    // Names the workflow manager (061) uses.
+    Success = Info, Attempt = Error, Default = Info, Medium = Info, Important = Warn, Forensics = Debug,
 }
 
 public enum AuthTokenType

@@ -55,4 +55,8 @@ public enum StorageVendorType
     NexusBinary,
     Gitea,
     Harbor,
+    // Names the workflow manager (061) uses.
+    SharepointOnline = SharePoint, Onedrive = OneDrive, SharepointOnline_Ondemand = SharepointOnPrem, AZURE_BLOB_STORAGE = AzureBlob,
+    // Names the job dispatcher (012) uses.
+    MicrosoftGraph = SharePoint,
 }

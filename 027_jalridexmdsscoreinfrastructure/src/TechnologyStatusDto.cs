@@ -5,5 +5,7 @@ namespace jalridex.mdss.core.infrastructure;
 /// </summary>
 public enum TechnologyStatusDto
 {
-    Unknown, Disabled, Enabled, Available, NotSupported
+    Unknown, Disabled, Enabled, Available, NotSupported,
+    // Names the workflow manager (061) uses.
+    ENABLED = Enabled, Installed = Enabled, Obsolete = 10, EnabledWithOverrides,
 }

@@ -5,5 +5,6 @@ namespace jalridex.mdss.discovery;
 /// </summary>
 public enum DbQueryType
 {
-    GetById = 0
+    GetById = 0,
+    EnumerateAll = 1
 }

@@ -8,7 +8,7 @@ public static class DeserializerDataHelper
     /// <summary>
     /// Returns null when parsing yields nothing, after logging an error; callers must handle null.
     /// </summary>
-    public static T? DeserializeMessage<T>(string serializedData) where T : class
+    public static T? DeserializeMessage<T>(this string serializedData) where T : class
     {
         var result = JsonParser<T>.Deserialize(serializedData);
         if (result is not null)

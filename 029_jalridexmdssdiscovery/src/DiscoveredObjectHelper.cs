@@ -5,7 +5,7 @@ public static class DiscoveredObjectHelper
     /// <summary>
     /// True only when empty-object skipping is switched on and the size is exactly zero.
     /// </summary>
-    public static bool ShouldIgnoreEmptyObject(long size)
+    public static bool ShouldIgnoreEmptyObject(this long size)
     {
         return EnvironmentVariable.ShouldIgnoreEmptyObjects && size == 0;
     }
@@ -13,7 +13,7 @@ public static class DiscoveredObjectHelper
     /// <summary>
     /// Same rule for unsigned sizes reported by some storage clients.
     /// </summary>
-    public static bool ShouldIgnoreEmptyObject(ulong size)
+    public static bool ShouldIgnoreEmptyObject(this ulong size)
     {
         return EnvironmentVariable.ShouldIgnoreEmptyObjects && size == 0;
     }

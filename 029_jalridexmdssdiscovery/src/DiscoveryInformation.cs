@@ -76,6 +76,14 @@ namespace jalridex.mdss.discovery
             DiscoveryMode = DiscoveryMode.Directory;
         }
 
+        [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
+        public DirectoryDiscoveryInformation(string directoryDetails, string? scanExecutionId, StorageProtocolType storageProtocolType) : this()
+        {
+            DirectoryDetails = directoryDetails;
+            ScanExecutionId = scanExecutionId ?? string.Empty;
+            StorageProtocolType = storageProtocolType;
+        }
+
         public required string DirectoryDetails { get; set; }
 
         public required string ScanExecutionId { get; set; }

@@ -16,6 +16,9 @@ namespace jalridex.mdss.discovery
             return null;
         }
 
+        public static bool IsObjectRediscovery(this DiscoveryInformation discoveryInformation) =>
+            discoveryInformation is ObjectDiscoveryInformation;
+
         /// <summary>
         /// Returns the directory details for directory requests and an empty string for every other
         /// kind, never null.

@@ -8,6 +8,9 @@ public static class DiscoveryInformationFinishedStateExtensions
     /// Maps the basic state onto a mode-specific state; any mode or state that is not handled
     /// becomes NotApplicable.
     /// </summary>
+    public static DiscoveryRequestFinishedState GetDiscoveryRequestFinishedState(this DiscoveryInformation discoveryInformation) =>
+        discoveryInformation.GetDiscoveryRequestFinishedState(DiscoveryRequestFinishedBasicState.Completed);
+
     public static DiscoveryRequestFinishedState GetDiscoveryRequestFinishedState(this DiscoveryInformation discoveryInformation, DiscoveryRequestFinishedBasicState basicState)
     {
         return discoveryInformation.DiscoveryMode switch

@@ -1,3 +1,4 @@
+using System.Diagnostics.CodeAnalysis;
 using jalridex.mdss.eventbus.common;
 
 namespace jalridex.mdss.discovery;
@@ -8,6 +9,16 @@ namespace jalridex.mdss.discovery;
 [Serializable]
 public sealed class DiscoveryRequestFinishedEvent : EventBusInternalMessage
 {
+    public DiscoveryRequestFinishedEvent() { }
+
+    [SetsRequiredMembers]
+    public DiscoveryRequestFinishedEvent(string scanId, string? scanExecutionId, DiscoveryRequestFinishedInformation discoveryRequestFinishedInformation)
+    {
+        ScanId = scanId;
+        ScanExecutionId = scanExecutionId ?? string.Empty;
+        DiscoveryRequestFinishedInformation = discoveryRequestFinishedInformation;
+    }
+
     /// <summary>
     /// The ID of the scan that triggered this discovery
     /// </summary>

@@ -1,5 +1,6 @@
 using jalridex.mdcs.common;
 using System.ComponentModel;
+using System.Diagnostics.CodeAnalysis;
 
 namespace jalridex.mdss.discovery
 {
@@ -26,6 +27,17 @@ namespace jalridex.mdss.discovery
         /// <summary>
         /// True unless a caller clears it.
         /// </summary>
+        public DiscoveryRequestFinishedInformation() { }
+
+        [SetsRequiredMembers]
+        public DiscoveryRequestFinishedInformation(DiscoveryRequestFinishedState state, string? currentFolderDetails = null, IEnumerable<string>? subFolders = null)
+        {
+            DiscoveryRequestFinishedState = state;
+            CurrentFolderDetails = currentFolderDetails ?? string.Empty;
+            SubFolders = subFolders ?? [];
+            Errors = new List<string>();
+        }
+
         [DefaultValue(true)]
         public bool EmptyFolderOrRoot { get; set; } = true;
 

@@ -8,6 +8,9 @@ namespace jalridex.mdss.discovery
     {
         public string Id { get; set; } = id ?? throw new ArgumentNullException(nameof(id));
 
+        [Newtonsoft.Json.JsonIgnore, System.Text.Json.Serialization.JsonIgnore]
+        public string ObjectId { get => Id; set => Id = value; }
+
         public string EventMetadata { get; set; } = eventMetadata ?? throw new ArgumentNullException(nameof(eventMetadata));
     }
 }

@@ -28,6 +28,14 @@ public interface IEventBusService
     
     Task PublishObjectDiscoveryFailedEvent(ObjectDiscoveryFailedEvent message, CancellationToken cancellationToken = default);
     
+    Task SubscribeToRequestTestStorageConnectionEvent(Func<RequestTestStorageConnectionRpcEvent, CancellationToken, Task<StorageValidationRpcResponse>> callbackFunction,
+        CancellationToken cancellationToken = default);
+
+    /// <summary>
+    /// Sends a subfolder a worker found back to the central discovery as a new start event.
+    /// </summary>
+    Task RePublishStartDiscoveryEvent(StartDiscoveryEvent message, CancellationToken cancellationToken = default);
+
     Task SubscribeToReconfigureTelemetryEvent(Func<ReconfigureTelemetryEvent, CancellationToken, Task> callbackFunction,
         CancellationToken cancellationToken = default);
 }

@@ -1,3 +1,4 @@
+using System.Diagnostics.CodeAnalysis;
 using jalridex.mdss.eventbus.common;
 
 namespace jalridex.mdss.discovery;
@@ -5,6 +6,17 @@ namespace jalridex.mdss.discovery;
 [Serializable]
 public sealed class ObjectDiscoveryFailedEvent : EventBusInternalMessage
 {
+    public ObjectDiscoveryFailedEvent() { }
+
+    [SetsRequiredMembers]
+    public ObjectDiscoveryFailedEvent(string scanId, ObjectDiscoveryFailedInformation objectDiscoveryFailedInformation, ObjectDiscoveryFailedType objectDiscoveryFailedType, string failedReason)
+    {
+        ScanId = scanId;
+        ObjectDiscoveryFailedInformation = objectDiscoveryFailedInformation;
+        ObjectDiscoveryFailedType = objectDiscoveryFailedType;
+        FailedReason = failedReason;
+    }
+
     /// <summary>
     /// The ID of the scan that triggered this discovery
     /// </summary>

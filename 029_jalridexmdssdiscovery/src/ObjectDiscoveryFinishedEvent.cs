@@ -1,3 +1,4 @@
+using System.Diagnostics.CodeAnalysis;
 using jalridex.mdcs.common;
 using jalridex.mdss.eventbus.common;
 
@@ -10,6 +11,17 @@ namespace jalridex.mdss.discovery;
 [Serializable]
 public sealed class ObjectDiscoveryFinishedEvent : EventBusInternalMessage
 {
+    public ObjectDiscoveryFinishedEvent() { }
+
+    [SetsRequiredMembers]
+    public ObjectDiscoveryFinishedEvent(string scanId, ObjectInformation objectInformation, DownloadObjectInformation downloadObjectInformation, ObjectDiscoveryType objectDiscoveryType)
+    {
+        ScanId = scanId;
+        ObjectInformation = objectInformation;
+        DownloadObjectInformation = downloadObjectInformation;
+        ObjectDiscoveryType = objectDiscoveryType;
+    }
+
     /// <summary>
     /// The ID of the scan that triggered this discovery
     /// </summary>
@@ -19,6 +31,7 @@ public sealed class ObjectDiscoveryFinishedEvent : EventBusInternalMessage
     /// </summary>
     public IEnumerable<string> Passwords { get; set; } = [];
     public required ObjectInformation ObjectInformation { get; set; }
+    [Newtonsoft.Json.JsonProperty(TypeNameHandling = Newtonsoft.Json.TypeNameHandling.Auto)] // the bus serializes with Newtonsoft: keep the derived download type
     public required DownloadObjectInformation DownloadObjectInformation { get; set; }
 
     /// <summary>

@@ -10,4 +10,6 @@ public enum ObjectDiscoveryType
     Rediscovery = 1,
     OnDemand = 2,
     ScanJobObject = 3,
+    // Names the job dispatcher (012) uses.
+    StorageObject = Discovery,
 }

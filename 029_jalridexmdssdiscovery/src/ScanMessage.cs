@@ -20,11 +20,13 @@ public class ScanMessage
     /// </summary>
     public MessagePriority Priority { get; set; }
     public string? ScanPartition { get; set; }
+    public string? TenantId { get; set; }
 
     /// <summary>
     /// On the wire this is "ScanConfigDto" even though the property is named ScanConfig.
     /// </summary>
     [JsonPropertyName("ScanConfigDto")]
+    [Newtonsoft.Json.JsonProperty("ScanConfigDto")]
     public required ScanConfigMessage ScanConfig { get; set; }
 }
 

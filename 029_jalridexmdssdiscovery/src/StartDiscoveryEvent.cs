@@ -1,3 +1,4 @@
+using System.Diagnostics.CodeAnalysis;
 using jalridex.mdss.eventbus.common;
 
 namespace jalridex.mdss.discovery;
@@ -9,6 +10,15 @@ namespace jalridex.mdss.discovery;
 [Serializable]
 public sealed class StartDiscoveryEvent : EventBusInternalMessage
 {
+    public StartDiscoveryEvent() { }
+
+    [SetsRequiredMembers]
+    public StartDiscoveryEvent(string scanId, DiscoveryInformation discoveryInformation)
+    {
+        ScanId = scanId;
+        DiscoveryInformation = discoveryInformation;
+    }
+
     /// <summary>
     /// The ID of the scan that triggered this discovery
     /// </summary>

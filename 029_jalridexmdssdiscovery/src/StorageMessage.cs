@@ -6,6 +6,14 @@ namespace jalridex.mdss.discovery;
 [Serializable]
 public class StorageMessage
 {
+    public StorageMessage() { }
+
+    public StorageMessage(string? name, StorageTypeMessage? storageType)
+    {
+        Name = name;
+        StorageType = storageType;
+    }
+
     public string? Name { get; set; }
     public StorageTypeMessage? StorageType { get; set; }
 }
@@ -18,4 +26,7 @@ public sealed class StorageTypeMessage(StorageProtocolType protocolType, int ven
     /// VendorType is a raw int, so its meaning depends on the protocol.
     /// </summary>
     public int VendorType { get; set; } = vendorType;
+
+    [Newtonsoft.Json.JsonConstructor]
+    public StorageTypeMessage(StorageProtocolType protocolType) : this(protocolType, 0) { }
 }

@@ -36,8 +36,8 @@ internal sealed class DiscoveryFactory(
         // factory, and any other value throws.
         return scanType switch
         {
-            ScanTypeMessage.Normal or ScanTypeMessage.Realtime => new RegularDiscovery(_alibabaCloudClientFactory, _objectsRetriever, _objectDiscoveredHandler),
-            ScanTypeMessage.RealTimeProtection => new RtpDiscovery(_rtpDiscoveryFactory),
+            ScanTypeMessage.Instant or ScanTypeMessage.Scheduled => new RegularDiscovery(_alibabaCloudClientFactory, _objectsRetriever, _objectDiscoveredHandler),
+            ScanTypeMessage.RealTime => new RtpDiscovery(_rtpDiscoveryFactory),
             _ => throw new ArgumentOutOfRangeException(nameof(scanType), scanType, null)
         };
     }

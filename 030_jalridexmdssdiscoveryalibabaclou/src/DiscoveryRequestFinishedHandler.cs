@@ -19,7 +19,8 @@ internal sealed class DiscoveryRequestFinishedHandler
 
     public async Task HandleDiscoveryRequestFinished(
         ScanMessage scanMessage,
-        DiscoveryRequestFinishedInformation discoveryRequestFinishedInformation, 
+        DiscoveryRequestFinishedInformation discoveryRequestFinishedInformation,
+        MessagePriority messagePriority,
         CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
@@ -29,7 +30,7 @@ internal sealed class DiscoveryRequestFinishedHandler
         // queued.
         await _eventBusService.PublishDiscoveryRequestFinished(
                 new DiscoveryRequestFinishedEvent(scanMessage.Id, scanMessage.ExecutionId,
-                    discoveryRequestFinishedInformation), cancellationToken)
+                    discoveryRequestFinishedInformation) { MessagePriority = messagePriority }, cancellationToken)
             .ConfigureAwait(false);
 
         foreach (var folder in discoveryRequestFinishedInformation.SubFolders)
@@ -39,7 +40,7 @@ internal sealed class DiscoveryRequestFinishedHandler
             await _eventBusService.RePublishStartDiscoveryEvent(
                     new StartDiscoveryEvent(scanMessage.Id,
                         new DirectoryDiscoveryInformation(folder, scanMessage.ExecutionId,
-                            DiscoveryStorageProtocolType.AlibabaCloud)),
+                            StorageProtocolType.AlibabaCloudSdk)) { MessagePriority = messagePriority },
                     cancellationToken)
                 .ConfigureAwait(false);
         }

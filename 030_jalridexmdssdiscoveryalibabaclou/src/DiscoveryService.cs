@@ -12,14 +12,14 @@ namespace jalridex.mdss.discovery.alibabacloud.service;
 /// </summary>
 internal sealed class DiscoveryService : IDiscoveryService
 {
-    private readonly IEventBusService _eventBusService;
+    private readonly IEventBusServiceWithPresignedUrlSupport _eventBusService;
     private readonly ICancellationEventHandler _cancellationEventHandler;
     private readonly IDiscoveryFactory _discoveryFactory;
     private readonly ITestStorageConnectionService _testStorageConnectionService;
     private readonly IDiscoveryRequestFinishedHandler _discoveryRequestFinishedHandler;
     private readonly IDownloadInformationRetriever _downloadInformationRetriever;
 
-    public DiscoveryService(IEventBusService eventBusService,
+    public DiscoveryService(IEventBusServiceWithPresignedUrlSupport eventBusService,
         ICancellationEventHandler cancellationEventHandler,
         IDiscoveryFactory discoveryFactory,
         ITestStorageConnectionService testStorageConnectionService,
@@ -45,7 +45,7 @@ internal sealed class DiscoveryService : IDiscoveryService
             .SubscribeToRequestTestStorageConnectionEvent(RequestTestStorageRpcEventHandler, cancellationToken)
             .ConfigureAwait(false);
         await _eventBusService
-            .SubscribeToObjectDownloadRpcEvent(GeneratePresignedUrlRpcEventHandler, cancellationToken)
+            .SubscribeToDownloadObjectInformationRpcEvent(GeneratePresignedUrlRpcEventHandler, cancellationToken)
             .ConfigureAwait(false);
     }
 
@@ -69,24 +69,24 @@ internal sealed class DiscoveryService : IDiscoveryService
                 requestDiscoveryEvent.DiscoveryInformation.GetFolderDetails());
         // Requests for another storage protocol are reported back as finished with the Failed
         // state built above instead of being dropped.
-        if (requestDiscoveryEvent.DiscoveryInformation.StorageProtocolType != DiscoveryStorageProtocolType.AlibabaCloud)
+        if (requestDiscoveryEvent.DiscoveryInformation.StorageProtocolType != StorageProtocolType.AlibabaCloudSdk)
         {
             Log.Error(
                 "Trying to start Alibaba Cloud storage discovery for a {storageProtocol} storage type",
                 requestDiscoveryEvent.DiscoveryInformation.StorageProtocolType);
-            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, cancellationToken)
+            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, requestDiscoveryEvent.MessagePriority, cancellationToken)
                 .ConfigureAwait(false);
 
             return;
         }
 
-        var storageMessage = DeserializerDataHelper.DeserializeMessage<AlibabaCloudStorageMessage>(requestDiscoveryEvent.StorageMetadata);
+        var storageMessage = DeserializerDataHelper.DeserializeMessage<AlibabaCloudStorageMessage>(requestDiscoveryEvent.StorageMetadata)?.WithAccount(requestDiscoveryEvent.AccountMetadata);
         if (storageMessage is null)
         {
             Log.Error(
                 "Failed to start Alibaba Cloud storage discovery for scan ID {scanId}. Storage information cannot be deserialized.",
                 scanId);
-            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, cancellationToken)
+            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, requestDiscoveryEvent.MessagePriority, cancellationToken)
                 .ConfigureAwait(false);
 
             return;
@@ -100,8 +100,9 @@ internal sealed class DiscoveryService : IDiscoveryService
                 scanId,
                 cancellationToken);
             discoveryRequestFinishedInformation = await _discoveryFactory
-                .CreateDiscoveryStrategy(scanMessage.ScanType, requestDiscoveryEvent.DiscoveryInformation)
-                .StartDiscovery(storageMessage, scanMessage, requestDiscoveryEvent.DiscoveryInformation,
+                .CreateDiscoveryStrategy(scanMessage.ScanType.GetValueOrDefault(), requestDiscoveryEvent.DiscoveryInformation)
+                .StartDiscovery(storageMessage, JsonParser<AccountMessage>.Deserialize(requestDiscoveryEvent.AccountMetadata), scanMessage,
+                    requestDiscoveryEvent.DiscoveryInformation, JsonParser<WorkflowMessage>.Deserialize(requestDiscoveryEvent.WorkflowMetadata),
                     registeredCancellationTokenSource.Token)
                 .ConfigureAwait(false);
         }
@@ -141,7 +142,7 @@ internal sealed class DiscoveryService : IDiscoveryService
         {
             // Runs on every path after the storage message is parsed, including the return inside
             // the catch above. The map entry is removed only after the finish event is published.
-            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, cancellationToken)
+            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, requestDiscoveryEvent.MessagePriority, cancellationToken)
                 .ConfigureAwait(false);
             _cancellationEventHandler.RemoveCtFromCancellationMap(scanId, requestDiscoveryEvent.Id, false);
         }
@@ -167,17 +168,17 @@ internal sealed class DiscoveryService : IDiscoveryService
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        if (requestTestStorageConnectionRpcEvent.TestStorageConnectionInformation.StorageProtocolType != DiscoveryStorageProtocolType.AlibabaCloud)
+        if (requestTestStorageConnectionRpcEvent.TestStorageConnectionInformation.StorageProtocolType != StorageProtocolType.AlibabaCloudSdk)
         {
             Log.Error("Trying to test Alibaba Cloud connection for a {storageProtocol} storage type",
                 requestTestStorageConnectionRpcEvent.TestStorageConnectionInformation.StorageProtocolType);
-            return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.Failed };
+            return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.FailedToTestStorage };
         }
 
-        var alibabaStorage = DeserializerDataHelper.DeserializeMessage<AlibabaCloudStorageMessage>(requestTestStorageConnectionRpcEvent.StorageMetadata);
+        var alibabaStorage = DeserializerDataHelper.DeserializeMessage<AlibabaCloudStorageMessage>(requestTestStorageConnectionRpcEvent.StorageMetadata)?.WithAccount(requestTestStorageConnectionRpcEvent.AccountMetadata);
         if (alibabaStorage is null)
         {
-            return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.Failed };
+            return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.FailedToTestStorage };
         }
 
         return await _testStorageConnectionService.TestConnection(alibabaStorage, cancellationToken).ConfigureAwait(false);
@@ -189,7 +190,7 @@ internal sealed class DiscoveryService : IDiscoveryService
 
         // Uses JsonParser, while the other handlers use DeserializerDataHelper. A null result
         // returns Failed without calling the retriever.
-        var storageMessage = JsonParser<AlibabaCloudStorageMessage>.Deserialize(request.StorageMessage);
+        var storageMessage = JsonParser<AlibabaCloudStorageMessage>.Deserialize(request.StorageMessage)?.WithAccount(request.AccountMetadata);
         if (storageMessage is null)
         {
             Log.Error("Could not deserialize storage message for {objectPath} in order to generate the download url",
@@ -202,7 +203,8 @@ internal sealed class DiscoveryService : IDiscoveryService
 
         try
         {
-            var downloadObjectInformation = await _downloadInformationRetriever.Get(storageMessage, request.ObjectPath, cancellationToken).ConfigureAwait(false);
+            var downloadObjectInformation = await _downloadInformationRetriever.Get(storageMessage, JsonParser<AccountMessage>.Deserialize(request.AccountMetadata),
+                new ObjectDownloadMetadata { ObjectPath = request.ObjectPath, ObjectSize = request.ObjectSize }, cancellationToken).ConfigureAwait(false);
             return new GenerateObjectDownloadInformationRpcResponse
             {
                 Result = RpcResponse.ResultType.Success,

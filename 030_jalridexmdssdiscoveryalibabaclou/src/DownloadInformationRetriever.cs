@@ -12,7 +12,7 @@ internal sealed class DownloadInformationRetriever : IDownloadInformationRetriev
         _presignedUrlService = presignedUrlService ?? throw new ArgumentNullException(nameof(presignedUrlService));
     }
 
-    public async Task<DownloadObjectInformation> Get(StorageMessage storageMessage, string objectMetadata, CancellationToken cancellationToken = default)
+    public async Task<DownloadObjectInformation> Get(StorageMessage storageMessage, AccountMessage accountMessage, ObjectDownloadMetadata objectDownloadMetadata, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
@@ -22,7 +22,7 @@ internal sealed class DownloadInformationRetriever : IDownloadInformationRetriev
             // DownloadInformationRetrieveException like any other failure.
             var alibabaStorageMessage = (AlibabaCloudStorageMessage)storageMessage;
             return new RestDownloadObjectInformation(await _presignedUrlService.GeneratePreSignedUrl(alibabaStorageMessage.AlibabaCloudCredentials,
-                alibabaStorageMessage.AlibabaCloudSource.BucketName, objectMetadata).ConfigureAwait(false));
+                alibabaStorageMessage.AlibabaCloudSource.BucketName, objectDownloadMetadata.ObjectPath).ConfigureAwait(false));
         }
         catch (Exception exception)
         {

@@ -30,13 +30,15 @@ internal sealed class EventBasedRtpDiscovery : IRtpDiscovery
     }
 
     public async Task<DiscoveryRequestFinishedInformation> StartRealTimeDiscovery(StorageMessage storageMessage,
+                                                                                  AccountMessage accountMessage,
                                                                                   ScanMessage scanMessage,
                                                                                   DiscoveryInformation discoveryInformation,
+                                                                                  WorkflowMessage workflowMessage,
                                                                                   CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        DiscoveryRequestFinishedInformation discoveryRequestFinishedInfo = new(DiscoveryRequestFinishedState.OK);
+        DiscoveryRequestFinishedInformation discoveryRequestFinishedInfo = new(discoveryInformation.GetDiscoveryRequestFinishedState());
         // Other kinds of discovery information are not handled here and end as OK without any
         // failure report.
         if (discoveryInformation is not ObjectDiscoveryInformation objDiscoveryInformation) return discoveryRequestFinishedInfo;
@@ -45,7 +47,7 @@ internal sealed class EventBasedRtpDiscovery : IRtpDiscovery
         // Without this metadata there is no object id, so nothing is reported as failed.
         if (discoveryInfo is null) return discoveryRequestFinishedInfo;
 
-        var alibabaEventMetadata = JsonParser<ObjectEventMetadata>.Deserialize(discoveryInfo.EventMetadata, new ObjectEventMetadataConverter());
+        var alibabaEventMetadata = JsonParser<ObjectEventMetadata>.Deserialize(discoveryInfo.EventMetadata, new Newtonsoft.Json.JsonSerializerSettings { Converters = { new ObjectEventMetadataConverter() } });
         if (alibabaEventMetadata is null)
         {
             Log.Error("Unable to start event based discovery because no discovery information has been received. ObjectId: {objectId}", discoveryInfo.ObjectId);
@@ -90,7 +92,7 @@ internal sealed class EventBasedRtpDiscovery : IRtpDiscovery
             await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(alibabaObject,
                                                                          alibabaStorageMessage,
                                                                          scanMessage,
-                                                                         ObjectDiscoveryType.RealTime,
+                                                                         ObjectDiscoveryType.Discovery,
                                                                          discoveryInfo.ObjectId,
                                                                          cancellationToken)
                                           .ConfigureAwait(false);
@@ -124,7 +126,7 @@ internal sealed class EventBasedRtpDiscovery : IRtpDiscovery
     {
         string message = $"Path {objectPath} in storage {storageMessage.Name} is folder or empty.";
         string key = scanId + objectPath;
-        if (!await _commonLogAggregator.ShouldLog(key, message, cancellationToken).ConfigureAwait(false)) return;
+        if (!await _commonLogAggregator.ShouldLog(key, nameof(LogObjectIsFolderOrEmpty), message, cancellationToken).ConfigureAwait(false)) return;
 
         var storageLogInfo = storageMessage.GetLogInfo();
         // The path goes first to fill {objectPath} ahead of the storage placeholders.
@@ -146,7 +148,7 @@ internal sealed class EventBasedRtpDiscovery : IRtpDiscovery
         cancellationToken.ThrowIfCancellationRequested();
         await _objectDiscoveredHandler.HandleObjectDiscoveryFailed(scanMessage,
                                                                    new ObjectDiscoveryFailedInformation(objectPath, null, objectId),
-                                                                   ObjectDiscoveryFailedType.DiscoveryFailed,
+                                                                   ObjectDiscoveryFailedType.Discovery,
                                                                    reason,
                                                                    cancellationToken)
                                       .ConfigureAwait(false);

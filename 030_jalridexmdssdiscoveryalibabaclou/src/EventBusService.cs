@@ -6,10 +6,11 @@ namespace jalridex.mdss.discovery.alibabacloud.service;
 /// Bus bindings for this provider. Prefetch count is read from the named environment-style setting
 /// by the base class.
 /// </summary>
-public sealed class EventBusService : EventBusServiceBase, IEventBusService
+public sealed class EventBusService : EventBusServiceBase, IEventBusServiceWithPresignedUrlSupport
 {
     private const string RabbitAlibabaCloudDiscoveryPrefetchCount = "RABBITMQ_ALIBABACLOUD_DISCOVERY_PREFETCH_COUNT";
-    private const string StopAlibabaDiscoveryQueueName = "stop_alibaba_discovery_queue";
+    private const string StopAlibabaDiscoveryQueueName = "stop_alibaba_discovery";
+    private const string ReconfigureTelemetryAlibabaDiscoveryQueueName = "reconfigure_telemetry_alibaba_discovery";
 
     public EventBusService(IEventBusFactory eventBusFactory) : base(eventBusFactory,
         RabbitAlibabaCloudDiscoveryPrefetchCount)
@@ -24,7 +25,7 @@ public sealed class EventBusService : EventBusServiceBase, IEventBusService
         // The key combines the operation name and the protocol enum name, and is used for both the
         // routing key and the queue name ("<key>_queue"). Other providers presumably use their own
         // protocol name, so each one gets only its own requests.
-        var key = "request_discovery_" + DiscoveryStorageProtocolType.AlibabaCloud;
+        var key = "request_discovery_" + StorageProtocolType.AlibabaCloudSdk;
         var options = DiscoveryEvents.GetDirectEventBusOptions(key + "_queue",
             "discovery_storage_discovery", key);
         await EventBus.Subscribe(options, callbackFunction, cancellationToken).ConfigureAwait(false);
@@ -48,20 +49,20 @@ public sealed class EventBusService : EventBusServiceBase, IEventBusService
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        var key = "request_test_storage_connection_" + DiscoveryStorageProtocolType.AlibabaCloud;
+        var key = "request_test_storage_connection_" + StorageProtocolType.AlibabaCloudSdk;
         var options = DiscoveryEvents.GetDirectEventBusOptions(key + "_queue",
             "discovery_storage_discovery", key);
         // An RPC subscription: the callback's return value becomes the reply to the requester.
         await EventBus.SubscribeRpc(options, callbackFunction, cancellationToken).ConfigureAwait(false);
     }
 
-    public async Task SubscribeToObjectDownloadRpcEvent(
+    public async Task SubscribeToDownloadObjectInformationRpcEvent(
         Func<GenerateDownloadObjectInformationRpcEvent, CancellationToken, Task<GenerateObjectDownloadInformationRpcResponse>>
             callbackFunction, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
         
-        var key = "request_object_download_" + DiscoveryStorageProtocolType.AlibabaCloud;
+        var key = "request_object_download_" + StorageProtocolType.AlibabaCloudSdk;
         var options = DiscoveryEvents.GetDirectEventBusOptions(key + "_queue",
             "discovery_storage_discovery", key);
         await EventBus.SubscribeRpc(options, callbackFunction, cancellationToken).ConfigureAwait(false);
@@ -71,6 +72,13 @@ public sealed class EventBusService : EventBusServiceBase, IEventBusService
     /// Used to fan discovery out into subfolders. Each found common prefix becomes a new
     /// StartDiscoveryEvent.
     /// </summary>
+    public async Task SubscribeToReconfigureTelemetryEvent(Func<ReconfigureTelemetryEvent, CancellationToken, Task> callbackFunction, CancellationToken cancellationToken = default)
+    {
+        var options = DiscoveryEvents.GetReconfigureTelemetryFanoutEventOptions(ReconfigureTelemetryAlibabaDiscoveryQueueName);
+        await EventBus.Subscribe(options, callbackFunction, cancellationToken).ConfigureAwait(false);
+    }
+
+
     public async Task RePublishStartDiscoveryEvent(StartDiscoveryEvent message,
         CancellationToken cancellationToken = default)
     {
@@ -89,7 +97,7 @@ public sealed class EventBusService : EventBusServiceBase, IEventBusService
         await EventBus.Publish(message, options, cancellationToken).ConfigureAwait(false);
     }
 
-    public async Task PublishObjectDiscoveryFinishedEvent(ObjectDiscoveryFinishedEvent message,
+    public async Task PublishObjectDiscoveryFinishedEvent(ObjectDiscoveryFinishedEvent message, ScanProcessFlowMessage? scanProcessFlow,
         CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();

@@ -40,7 +40,7 @@ internal sealed class ObjectDiscoveredHandler
                     storageMessage.AlibabaCloudSource.BucketName, objectInformation.Path).ConfigureAwait(false));
 
             await _eventBusService.PublishObjectDiscoveryFinishedEvent(
-                    new ObjectDiscoveryFinishedEvent(scanMessage.Id, objectInformation, downloadObjectInformation, objectDiscoveryType), cancellationToken)
+                    new ObjectDiscoveryFinishedEvent(scanMessage.Id, objectInformation, downloadObjectInformation, objectDiscoveryType) { MessagePriority = scanMessage.Priority }, null, cancellationToken)
                 .ConfigureAwait(false);
         }
         catch (Exception exception)
@@ -62,7 +62,7 @@ internal sealed class ObjectDiscoveredHandler
         cancellationToken.ThrowIfCancellationRequested();
 
         await _eventBusService.PublishObjectDiscoveryFailedEvent(new ObjectDiscoveryFailedEvent(scanMessage.Id,
-                objectDiscoveryFailedInformation, objectDiscoveryFailedType: objectDiscoveryFailedType, reason: reason), cancellationToken)
+                objectDiscoveryFailedInformation, objectDiscoveryFailedType: objectDiscoveryFailedType, failedReason: reason), cancellationToken)
             .ConfigureAwait(false);
     }
 }

@@ -8,7 +8,7 @@ internal static class ObjectHelper
     /// A key counts as a folder marker only when it ends with "/". The ordinal comparison keeps
     /// culture out of the check.
     /// </summary>
-    public static bool IsFolder(string key)
+    public static bool IsFolder(this string key)
     {
         return key.EndsWith("/", StringComparison.Ordinal);
     }

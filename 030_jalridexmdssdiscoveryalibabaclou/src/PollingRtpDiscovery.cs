@@ -31,8 +31,10 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
     }
 
     public async Task<DiscoveryRequestFinishedInformation> StartRealTimeDiscovery(StorageMessage storageMessage,
+                                                                                  AccountMessage accountMessage,
                                                                                   ScanMessage scanMessage,
                                                                                   DiscoveryInformation discoveryInformation,
+                                                                                  WorkflowMessage workflowMessage,
                                                                                   CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
@@ -60,10 +62,10 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
                 // objects and once for processing.
                 var alibabaObjectSummaries = alibabaObjects.ToList();
 
-                await LogOlderNotProcessedObjects(scanMessage.Id, alibabaObjectSummaries, storageMessage, cancellationToken).ConfigureAwait(false);
+                await LogOlderNotProcessedObjects(scanMessage, alibabaObjectSummaries, storageMessage, cancellationToken).ConfigureAwait(false);
 
                 // Objects still in cooldown are neither logged nor processed in this pass.
-                foreach (OssObjectSummary alibabaObject in alibabaObjectSummaries.Where(o => WasModifiedAfterRtpStartTime(o, storageMessage)))
+                foreach (OssObjectSummary alibabaObject in alibabaObjectSummaries.Where(o => WasModifiedAfterRtpStartTime(o, scanMessage)))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     try
@@ -71,7 +73,7 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
                         await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(alibabaObject,
                                                                                      alibabaStorageMessage,
                                                                                      scanMessage,
-                                                                                     ObjectDiscoveryType.RealTime,
+                                                                                     ObjectDiscoveryType.Discovery,
                                                                                      cancellationToken: cancellationToken)
                                                       .ConfigureAwait(false);
                     }
@@ -106,28 +108,28 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
     /// Both sides are compared in UTC. The start date is inclusive, the exact complement of the
     /// strict check in LogOlderNotProcessedObjects, so an object at the start date counts as new.
     /// </summary>
-    private static bool WasModifiedAfterRtpStartTime(OssObjectSummary alibabaObjectSummary, StorageMessage storageMessage) =>
-        alibabaObjectSummary.LastModified.ToUniversalTime() >= storageMessage.ScanConfig.RealTimeScanConfig.StartDate &&
+    private static bool WasModifiedAfterRtpStartTime(OssObjectSummary alibabaObjectSummary, ScanMessage scanMessage) =>
+        alibabaObjectSummary.LastModified.ToUniversalTime() >= scanMessage.ScanConfig.RealTimeScanConfig.StartDate &&
         DateTimeHelper.CooldownHasPassed(DateTime.UtcNow, alibabaObjectSummary.LastModified.ToUniversalTime());
 
-    private async Task LogOlderNotProcessedObjects(string scanId,
+    private async Task LogOlderNotProcessedObjects(ScanMessage scanMessage,
                                                    IEnumerable<OssObjectSummary> alibabaObjects,
                                                    StorageMessage storageMessage,
                                                    CancellationToken cancellationToken)
     {
         // Strictly before the start date; see WasModifiedAfterRtpStartTime.
         var olderObjects = alibabaObjects.Where(alibabaObject => alibabaObject.LastModified.ToUniversalTime() <
-                                                                 storageMessage.ScanConfig.RealTimeScanConfig.StartDate);
+                                                                 scanMessage.ScanConfig.RealTimeScanConfig.StartDate);
         foreach (OssObjectSummary alibabaObject in olderObjects)
         {
             cancellationToken.ThrowIfCancellationRequested();
 
             string message =
-                $"Object ({alibabaObject.Key}, {alibabaObject.Size}) was added before Real Time Processing started on {storageMessage.ScanConfig.RealTimeScanConfig.StartDate}";
+                $"Object ({alibabaObject.Key}, {alibabaObject.Size}) was added before Real Time Processing started on {scanMessage.ScanConfig.RealTimeScanConfig.StartDate}";
             // The key is scan id plus object key, so each object is judged separately within a
             // scan.
-            string key = scanId + alibabaObject.Key;
-            if (!await _commonLogAggregator.ShouldLog(key, message, cancellationToken).ConfigureAwait(false)) continue;
+            string key = scanMessage.Id + alibabaObject.Key;
+            if (!await _commonLogAggregator.ShouldLog(key, nameof(LogOlderNotProcessedObjects), message, cancellationToken).ConfigureAwait(false)) continue;
 
             var objectLogInfo = alibabaObject.GetLogInfo();
             var storageLogInfo = storageMessage.GetLogInfo();
@@ -137,7 +139,7 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
             Log.Information(
                 $"Object {objectLogInfo.Template} from storage {storageLogInfo.Template} was added before Real Time Processing " +
                 "started on {realTimeScanStartDate}",
-                objectLogInfo.DataObjects.Concat(storageLogInfo.DataObjects).Append(storageMessage.ScanConfig.RealTimeScanConfig.StartDate)
+                objectLogInfo.DataObjects.Concat(storageLogInfo.DataObjects).Append(scanMessage.ScanConfig.RealTimeScanConfig.StartDate)
                              .ToArray());
         }
     }

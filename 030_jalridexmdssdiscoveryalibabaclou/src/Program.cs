@@ -51,6 +51,7 @@ internal static class Program
                     ConfigureLogging(services);
 
                     services.AddHostedService<DiscoveryServiceHostedService>();
+                    services.AddHostedService<StorageRequestsHandler>();
                 })
                 .UseConsoleLifetime()
                 .Build();
@@ -81,6 +82,7 @@ internal static class Program
         // in the Fatal handler.
         ConnectionMultiplexer connection = ConnectionMultiplexer.Connect(connectionConfiguration);
         services.AddSingleton<IConnectionMultiplexer>(connection);
+        services.AddSingleton<ICacheWrapper>(provider => new CacheWrapper(provider.GetRequiredService<IConnectionMultiplexer>()));
         services.AddTransient<ICacheServiceRetryPolicy, CacheServiceRetryPolicy>();
         services.AddTransient<ICacheServiceFactory, CacheServiceFactory>();
     }
@@ -116,7 +118,9 @@ internal static class Program
     private static void ConfigureEventBus(IServiceCollection services)
     {
         services.AddSingleton<IEventBusFactory, EventBusFactory>();
-        services.AddSingleton<IEventBusService, EventBusService>();
+        services.AddSingleton<EventBusService>();
+        services.AddSingleton<IEventBusService>(sp => sp.GetRequiredService<EventBusService>());
+        services.AddSingleton<IEventBusServiceWithPresignedUrlSupport>(sp => sp.GetRequiredService<EventBusService>());
     }
 
     private static void ConfigureLogging(IServiceCollection services)

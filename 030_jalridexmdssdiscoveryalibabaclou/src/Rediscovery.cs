@@ -23,11 +23,11 @@ internal sealed class Rediscovery(
     private readonly ISingleObjectRetriever _singleObjectRetriever = singleObjectRetriever ?? throw new ArgumentNullException(nameof(singleObjectRetriever));
     private readonly IObjectDiscoveredHandler _objectDiscoveredHandler = objectDiscoveredHandler ?? throw new ArgumentNullException(nameof(objectDiscoveredHandler));
 
-    public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage, ScanMessage scanMessage, DiscoveryInformation discoveryInformation, CancellationToken cancellationToken = default)
+    public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage, AccountMessage accountMessage, ScanMessage scanMessage, DiscoveryInformation discoveryInformation, WorkflowMessage workflowMessage, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        var finishedInformation = new DiscoveryRequestFinishedInformation(DiscoveryRequestFinishedState.Success);
+        var finishedInformation = new DiscoveryRequestFinishedInformation(discoveryInformation.GetDiscoveryRequestFinishedState());
 
         // A request that is not an object request, or whose metadata is blank, does nothing and
         // still reports success.
@@ -62,7 +62,7 @@ internal sealed class Rediscovery(
                 return finishedInformation;
             };
 
-            await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(ossObject, alibabaStorageMessage, scanMessage, ObjectDiscoveryType.Metadata,
+            await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(ossObject, alibabaStorageMessage, scanMessage, discoveryInformation.GetObjectDiscoveryType() ?? ObjectDiscoveryType.Rediscovery,
                 cancellationToken: cancellationToken).ConfigureAwait(false);
         }
         catch (ObjectDiscoveryException e)
@@ -79,7 +79,7 @@ internal sealed class Rediscovery(
             // The failure carries the path and hash from the request metadata, not from the
             // storage object.
             await _objectDiscoveredHandler.HandleObjectDiscoveryFailed(scanMessage, new ObjectDiscoveryFailedInformation(objectInformation.Path, objectInformation.Hash),
-                ObjectDiscoveryFailedType.Metadata, e.Message, cancellationToken).ConfigureAwait(false);
+                ObjectDiscoveryFailedType.Rediscovery, e.Message, cancellationToken).ConfigureAwait(false);
         }
 
         return finishedInformation;

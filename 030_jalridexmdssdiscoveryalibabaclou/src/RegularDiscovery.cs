@@ -23,7 +23,7 @@ internal sealed class RegularDiscovery(
     private readonly IObjectsRetriever _objectsRetriever = objectsRetriever ?? throw new ArgumentNullException(nameof(objectsRetriever));
     private readonly IObjectDiscoveredHandler _objectDiscoveredHandler = objectDiscoveredHandler ?? throw new ArgumentNullException(nameof(objectDiscoveredHandler));
 
-    public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage, ScanMessage scanMessage, DiscoveryInformation discoveryInformation, CancellationToken cancellationToken = default)
+    public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage, AccountMessage accountMessage, ScanMessage scanMessage, DiscoveryInformation discoveryInformation, WorkflowMessage workflowMessage, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
@@ -54,7 +54,7 @@ internal sealed class RegularDiscovery(
                     // next object.
                     try
                     {
-                        await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(alibabaObject, alibabaStorageMessage, scanMessage, ObjectDiscoveryType.Regular, cancellationToken: cancellationToken).ConfigureAwait(false);
+                        await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(alibabaObject, alibabaStorageMessage, scanMessage, ObjectDiscoveryType.Discovery, cancellationToken: cancellationToken).ConfigureAwait(false);
                     }
                     catch (ObjectDiscoveryException e)
                     {

@@ -14,15 +14,17 @@ internal sealed class RtpDiscovery : IDiscovery
     }
 
     public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage,
+                                                                           AccountMessage accountMessage,
                                                                            ScanMessage scanMessage,
                                                                            DiscoveryInformation discoveryInformation,
+                                                                           WorkflowMessage workflowMessage,
                                                                            CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
         // The factory is asked on every call, so a change in HandlingType applies to the next
         // request.
-        IRtpDiscovery discoveryRunning = _rtpDiscoveryFactory.CreateRtpDiscovery(storageMessage.ScanConfig.RealTimeScanConfig.HandlingType);
-        return await discoveryRunning.StartRealTimeDiscovery(storageMessage, scanMessage, discoveryInformation, cancellationToken).ConfigureAwait(false);
+        IRtpDiscovery discoveryRunning = _rtpDiscoveryFactory.CreateRtpDiscovery(scanMessage.ScanConfig.RealTimeScanConfig.HandlingType);
+        return await discoveryRunning.StartRealTimeDiscovery(storageMessage, accountMessage, scanMessage, discoveryInformation, workflowMessage, cancellationToken).ConfigureAwait(false);
     }
 }

@@ -39,9 +39,9 @@ internal sealed class DiscoveryFactory : IDiscoveryFactory
             ? new Rediscovery(_amazonClientFactory, _singleObjectRetriever, _objectDiscoveredHandler) as IDiscovery
             : scanType switch
             {
-                ScanTypeMessage.Full or ScanTypeMessage.RegularOnAccess => new RegularDiscovery(_amazonClientFactory,
+                ScanTypeMessage.Instant or ScanTypeMessage.Scheduled => new RegularDiscovery(_amazonClientFactory,
                     _objectsRetriever, _objectDiscoveredHandler),
-                ScanTypeMessage.RealTimeProtection => new RtpDiscovery(_rtpDiscoveryFactory),
+                ScanTypeMessage.RealTime => new RtpDiscovery(_rtpDiscoveryFactory),
                 _ => throw new ArgumentOutOfRangeException(nameof(scanType), scanType, null)
             };
     }

@@ -1,3 +1,4 @@
+using jalridex.mdcs.common;
 using jalridex.mdss.discovery;
 
 namespace jalridex.mdss.discovery.amazonsdk.service;
@@ -15,12 +16,12 @@ internal sealed class DiscoveryRequestFinishedHandler : IDiscoveryRequestFinishe
     /// Publishes the finished event first, then queues one start event per sub-folder. An empty
     /// sub-folder list only publishes the finished event.
     /// </summary>
-    public async Task HandleDiscoveryRequestFinished(ScanMessage scanMessage, DiscoveryRequestFinishedInformation discoveryRequestFinishedInformation, CancellationToken cancellationToken = default)
+    public async Task HandleDiscoveryRequestFinished(ScanMessage scanMessage, DiscoveryRequestFinishedInformation discoveryRequestFinishedInformation, MessagePriority messagePriority, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
         await _eventBusService.PublishDiscoveryRequestFinished(
-            new DiscoveryRequestFinishedEvent(scanMessage.Id, scanMessage.ExecutionId, discoveryRequestFinishedInformation), cancellationToken).ConfigureAwait(false);
+            new DiscoveryRequestFinishedEvent(scanMessage.Id, scanMessage.ExecutionId, discoveryRequestFinishedInformation) { TenantId = scanMessage.TenantId!, MessagePriority = messagePriority }, cancellationToken).ConfigureAwait(false);
 
         foreach (var directoryPath in discoveryRequestFinishedInformation.SubFolders)
         {
@@ -33,7 +34,7 @@ internal sealed class DiscoveryRequestFinishedHandler : IDiscoveryRequestFinishe
                 new DirectoryDiscoveryInformation(
                     directoryPath,
                     scanMessage.ExecutionId,
-                    DiscoveryStorageProtocolType.AmazonSdk)), cancellationToken)
+                    StorageProtocolType.AwsSdk)) { TenantId = scanMessage.TenantId!, MessagePriority = messagePriority }, cancellationToken)
                 .ConfigureAwait(false);
         }
     }

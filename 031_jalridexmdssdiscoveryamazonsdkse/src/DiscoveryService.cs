@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using jalridex.mdcs.common;
 using jalridex.mdss.discovery;
 using jalridex.mdss.eventbus.common;
-using jalridex.mdss.eventbus.common.discovery;
 
 namespace jalridex.mdss.discovery.amazonsdk.service;
 
@@ -13,14 +12,14 @@ namespace jalridex.mdss.discovery.amazonsdk.service;
 /// </summary>
 internal sealed class DiscoveryService : IDiscoveryService
 {
-    private readonly IEventBusService _eventBusService;
+    private readonly IEventBusServiceWithPresignedUrlSupport _eventBusService;
     private readonly IDiscoveryFactory _discoveryFactory;
     private readonly ICancellationEventHandler _cancellationEventHandler;
     private readonly ITestStorageConnectionService _testStorageConnectionService;
     private readonly IDiscoveryRequestFinishedHandler _discoveryRequestFinishedHandler;
     private readonly IDownloadInformationRetriever _downloadInformationRetriever;
 
-    public DiscoveryService(IEventBusService eventBusService, IDiscoveryFactory discoveryFactory, ICancellationEventHandler cancellationEventHandler, 
+    public DiscoveryService(IEventBusServiceWithPresignedUrlSupport eventBusService, IDiscoveryFactory discoveryFactory, ICancellationEventHandler cancellationEventHandler, 
         ITestStorageConnectionService testStorageConnectionService, IDiscoveryRequestFinishedHandler discoveryRequestFinishedHandler, 
         IDownloadInformationRetriever downloadInformationRetriever)
     {
@@ -46,7 +45,7 @@ internal sealed class DiscoveryService : IDiscoveryService
 
         await _eventBusService.SubscribeToRequestTestStorageConnectionEvent(RequestTestStorageRpcEventHandler, cancellationToken).ConfigureAwait(false);
 
-        await _eventBusService.SubscribeToObjectDownloadRpcEvent(GeneratePresignedUrlRpcEventHandler, cancellationToken).ConfigureAwait(false);
+        await _eventBusService.SubscribeToDownloadObjectInformationRpcEvent(GeneratePresignedUrlRpcEventHandler, cancellationToken).ConfigureAwait(false);
     }
 
     /// <summary>
@@ -65,6 +64,7 @@ internal sealed class DiscoveryService : IDiscoveryService
             return;
         }
 
+        scanMessage.TenantId ??= requestDiscoveryEvent.TenantId;
         var scanId = scanMessage.Id;
         // Built before any check so that every early exit can report the finished state and
         // folders carried by the request itself.
@@ -73,19 +73,19 @@ internal sealed class DiscoveryService : IDiscoveryService
             requestDiscoveryEvent.DiscoveryInformation.GetFolderDetails());
 
         // Requests for another protocol are still answered as finished rather than dropped.
-        if (requestDiscoveryEvent.DiscoveryInformation.StorageProtocolType is not DiscoveryStorageProtocolType.AmazonSdk)
+        if (requestDiscoveryEvent.DiscoveryInformation.StorageProtocolType is not StorageProtocolType.AwsSdk)
         {
             Serilog.Log.Error("Trying to start Amazon SDK storage discovery for a {storageProtocol} storage type",
                 requestDiscoveryEvent.DiscoveryInformation.StorageProtocolType);
-            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, cancellationToken).ConfigureAwait(false);
+            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, requestDiscoveryEvent.MessagePriority, cancellationToken).ConfigureAwait(false);
             return;
         }
 
-        var storageMessage = DeserializerDataHelper.DeserializeMessage<AmazonSdkStorageMessage>(requestDiscoveryEvent.StorageMetadata);
+        var storageMessage = AmazonSdkStorageMessage.Create(requestDiscoveryEvent.StorageMetadata, requestDiscoveryEvent.AccountMetadata);
         if (storageMessage is null)
         {
             Serilog.Log.Error("Failed to start Amazon SDK storage discovery for scan ID {scanId}. Storage information cannot be deserialized.", scanId);
-            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, cancellationToken).ConfigureAwait(false);
+            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, requestDiscoveryEvent.MessagePriority, cancellationToken).ConfigureAwait(false);
             return;
         }
 
@@ -95,14 +95,14 @@ internal sealed class DiscoveryService : IDiscoveryService
             // cancel this request. The returned source is linked to the handler's own token.
             var cts = _cancellationEventHandler.RegisterCancellationToken(requestDiscoveryEvent.Id, scanId, cancellationToken);
 
-            discoveryRequestFinishedInformation = await _discoveryFactory.CreateDiscoveryStrategy(scanMessage.ScanType, requestDiscoveryEvent.DiscoveryInformation)
-                .StartDiscovery(storageMessage, scanMessage, requestDiscoveryEvent.DiscoveryInformation, cts.Token).ConfigureAwait(false);
+            discoveryRequestFinishedInformation = await _discoveryFactory.CreateDiscoveryStrategy(scanMessage.ScanType ?? ScanTypeMessage.Instant, requestDiscoveryEvent.DiscoveryInformation)
+                .StartDiscovery(storageMessage, JsonParser<AccountMessage>.Deserialize(requestDiscoveryEvent.AccountMetadata)!, scanMessage, requestDiscoveryEvent.DiscoveryInformation, JsonParser<WorkflowMessage>.Deserialize(requestDiscoveryEvent.WorkflowMetadata)!, cts.Token).ConfigureAwait(false);
         }
         catch (OperationCanceledException)
         {
             // Cancellation replaces the prepared result with a plain Canceled state, so no
             // sub-folders are queued for a stopped scan.
-            discoveryRequestFinishedInformation = new DiscoveryRequestFinishedInformation(DiscoveryRequestFinishedState.Canceled);
+            discoveryRequestFinishedInformation = new DiscoveryRequestFinishedInformation(DiscoveryRequestFinishedState.Cancelled);
         }
         catch (DiscoveryException ex)
         {
@@ -120,8 +120,8 @@ internal sealed class DiscoveryService : IDiscoveryService
             // The finished event is published before the token is removed from the map, so a stop
             // arriving during publishing still finds it. If publishing throws, the removal does
             // not run.
-            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, cancellationToken).ConfigureAwait(false);
-            _cancellationEventHandler.RemoveCtFromCancellationMap(scanId, requestDiscoveryEvent.Id);
+            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, requestDiscoveryEvent.MessagePriority, cancellationToken).ConfigureAwait(false);
+            _cancellationEventHandler.RemoveCtFromCancellationMap(scanId, requestDiscoveryEvent.Id, false);
         }
     }
 
@@ -131,7 +131,7 @@ internal sealed class DiscoveryService : IDiscoveryService
 
         // Drops every token registered for the scan in one call, so a scan stop covers all of its
         // running requests.
-        _cancellationEventHandler.RemoveAllCtFromCancellationMap(scanStoppedEvent.ScanId);
+        _cancellationEventHandler.RemoveAllCtFromCancellationMap(scanStoppedEvent.ScanId, true);
 
         return Task.CompletedTask;
     }
@@ -145,17 +145,17 @@ internal sealed class DiscoveryService : IDiscoveryService
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        if (requestTestStorageConnectionRpcEvent.TestStorageConnectionInformation.StorageProtocolType is not DiscoveryStorageProtocolType.AmazonSdk)
+        if (requestTestStorageConnectionRpcEvent.TestStorageConnectionInformation.StorageProtocolType is not StorageProtocolType.AwsSdk)
         {
             Serilog.Log.Error("Trying to test Amazon SDK connection for a {storageProtocol} storage type",
                 requestTestStorageConnectionRpcEvent.TestStorageConnectionInformation.StorageProtocolType);
-            return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.Error };
+            return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.FailedToTestStorage };
         }
 
-        var storageMessage = DeserializerDataHelper.DeserializeMessage<AmazonSdkStorageMessage>(requestTestStorageConnectionRpcEvent.StorageMetadata);
+        var storageMessage = AmazonSdkStorageMessage.Create(requestTestStorageConnectionRpcEvent.StorageMetadata, requestTestStorageConnectionRpcEvent.AccountMetadata);
         if (storageMessage is null)
         {
-            return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.Error };
+            return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.FailedToTestStorage };
         }
 
         return await _testStorageConnectionService.TestConnection(storageMessage, cancellationToken).ConfigureAwait(false);
@@ -168,7 +168,7 @@ internal sealed class DiscoveryService : IDiscoveryService
 
         // Uses a different deserializer from the other handlers; a null result is answered with
         // Error.
-        var storageMessage = JsonParser<AmazonSdkStorageMessage>.Deserialize(request.StorageMessage);
+        var storageMessage = AmazonSdkStorageMessage.Create(request.StorageMessage, request.AccountMetadata);
         if (storageMessage is null)
         {
             Serilog.Log.Error("Could not deserialize storage message for {objectPath} in order to generate the download url", request.ObjectPath);
@@ -177,7 +177,7 @@ internal sealed class DiscoveryService : IDiscoveryService
 
         try
         {
-            var downloadInformation = await _downloadInformationRetriever.Get(storageMessage, request.ObjectPath, cancellationToken).ConfigureAwait(false);
+            var downloadInformation = await _downloadInformationRetriever.Get(storageMessage, JsonParser<AccountMessage>.Deserialize(request.AccountMetadata)!, new ObjectDownloadMetadata { ObjectPath = request.ObjectPath, ObjectSize = request.ObjectSize }, cancellationToken).ConfigureAwait(false);
             return await Task.FromResult(new GenerateObjectDownloadInformationRpcResponse
             {
                 Result = RpcResponse.ResultType.Success,

@@ -16,7 +16,7 @@ internal sealed class DownloadInformationRetriever : IDownloadInformationRetriev
     /// objectMetadata is used directly as the object key. The storage message must be an
     /// AmazonSdkStorageMessage; any other type makes the cast fail.
     /// </summary>
-    public async Task<DownloadObjectInformation> Get(StorageMessage storageMessage, string objectMetadata, CancellationToken cancellationToken = default)
+    public async Task<DownloadObjectInformation> Get(StorageMessage storageMessage, AccountMessage accountMessage, ObjectDownloadMetadata objectDownloadMetadata, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
@@ -28,9 +28,9 @@ internal sealed class DownloadInformationRetriever : IDownloadInformationRetriev
                 new RestDownloadObjectInformation(await _presignedUrlService.GeneratePreSignedUrl(
                         storageInfo.AmazonSdkCredentials,
                         storageInfo.AmazonSdkSource.BucketName,
-                        objectMetadata,
+                        objectDownloadMetadata.ObjectPath,
                         cancellationToken)
-                    .ConfigureAwait(false));
+                    .ConfigureAwait(false), objectDownloadMetadata.ObjectSize);
 
             return downloadInformation;
         }

@@ -1,5 +1,4 @@
 using jalridex.mdss.eventbus.common;
-using jalridex.mdss.eventbus.common.discovery;
 
 namespace jalridex.mdss.discovery.amazonsdk.service;
 
@@ -7,14 +6,14 @@ namespace jalridex.mdss.discovery.amazonsdk.service;
 /// Event bus wiring for the Amazon SDK worker. Prefetch is read from the named setting, which caps
 /// how many unacknowledged requests this worker takes at once.
 /// </summary>
-public sealed class EventBusService : EventBusServiceBase, IEventBusService
+public sealed class EventBusService : EventBusServiceBase, IEventBusServiceWithPresignedUrlSupport
 {
     private const string RabbitAmazonSdkDiscoveryPrefetchCount = "RABBITMQ_AMAZONSDK_DISCOVERY_PREFETCH_COUNT";
     /// <summary>
     /// A fixed queue name for the scan-stopped fanout, so every instance of this worker shares one
     /// queue on the exchange.
     /// </summary>
-    private const string StopAmazonSdkDiscoveryQueueName = "stop_amazonsdk_discovery_queue";
+    private const string StopAmazonSdkDiscoveryQueueName = "stop_amazonsdk_discovery";
 
     public EventBusService(IEventBusFactory eventBusFactory) : base(eventBusFactory, RabbitAmazonSdkDiscoveryPrefetchCount) { }
 
@@ -24,7 +23,7 @@ public sealed class EventBusService : EventBusServiceBase, IEventBusService
 
         // The enum name is part of the routing key, so renaming the AmazonSdk member changes the
         // key and the queue name and breaks routing with publishers.
-        var routingKey = $"request_discovery_{DiscoveryStorageProtocolType.AmazonSdk}";
+        var routingKey = $"request_discovery_{StorageProtocolType.AwsSdk}";
         // Queue names are the routing key plus "_queue", all on the shared discovery exchange;
         // other protocols use their own keys on the same exchange.
         var eventBusOptions = DiscoveryEvents.GetDirectEventBusOptions($"{routingKey}_queue", "discovery_storage_discovery", routingKey);
@@ -40,7 +39,7 @@ public sealed class EventBusService : EventBusServiceBase, IEventBusService
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        var routingKey = $"request_object_discovery_{DiscoveryStorageProtocolType.AmazonSdk}";
+        var routingKey = $"request_object_discovery_{StorageProtocolType.AwsSdk}";
         var eventBusOptions = DiscoveryEvents.GetDirectEventBusOptions($"{routingKey}_queue", "discovery_storage_discovery", routingKey);
 
         await EventBus.SubscribeRpc(eventBusOptions, callbackFunction, cancellationToken).ConfigureAwait(false);
@@ -60,17 +59,17 @@ public sealed class EventBusService : EventBusServiceBase, IEventBusService
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        var routingKey = $"request_test_storage_connection_{DiscoveryStorageProtocolType.AmazonSdk}";
+        var routingKey = $"request_test_storage_connection_{StorageProtocolType.AwsSdk}";
         var eventBusOptions = DiscoveryEvents.GetDirectEventBusOptions($"{routingKey}_queue", "discovery_storage_discovery", routingKey);
 
         await EventBus.SubscribeRpc(eventBusOptions, callbackFunction, cancellationToken).ConfigureAwait(false);
     }
 
-    public async Task SubscribeToObjectDownloadRpcEvent(Func<GenerateDownloadObjectInformationRpcEvent, CancellationToken, Task<GenerateObjectDownloadInformationRpcResponse>> callbackFunction, CancellationToken cancellationToken = default)
+    public async Task SubscribeToDownloadObjectInformationRpcEvent(Func<GenerateDownloadObjectInformationRpcEvent, CancellationToken, Task<GenerateObjectDownloadInformationRpcResponse>> callbackFunction, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        var routingKey = $"request_object_download_{DiscoveryStorageProtocolType.AmazonSdk}";
+        var routingKey = $"request_object_download_{StorageProtocolType.AwsSdk}";
         var eventBusOptions = DiscoveryEvents.GetDirectEventBusOptions($"{routingKey}_queue", "discovery_storage_discovery", routingKey);
 
         await EventBus.SubscribeRpc(eventBusOptions, callbackFunction, cancellationToken).ConfigureAwait(false);
@@ -98,7 +97,7 @@ public sealed class EventBusService : EventBusServiceBase, IEventBusService
         await EventBus.Publish(message, eventBusOptions, cancellationToken).ConfigureAwait(false);
     }
 
-    public async Task PublishObjectDiscoveryFinishedEvent(ObjectDiscoveryFinishedEvent message, CancellationToken cancellationToken = default)
+    public async Task PublishObjectDiscoveryFinishedEvent(ObjectDiscoveryFinishedEvent message, ScanProcessFlowMessage? scanProcessFlow, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
@@ -114,5 +113,14 @@ public sealed class EventBusService : EventBusServiceBase, IEventBusService
         var eventBusOptions = DiscoveryEvents.GetOptions("ObjectDiscoveryFailedEvent");
 
         await EventBus.Publish(message, eventBusOptions, cancellationToken).ConfigureAwait(false);
+    }
+
+    public async Task SubscribeToReconfigureTelemetryEvent(Func<ReconfigureTelemetryEvent, CancellationToken, Task> callbackFunction, CancellationToken cancellationToken = default)
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+
+        var eventBusOptions = DiscoveryEvents.GetReconfigureTelemetryFanoutEventOptions("reconfigure_telemetry_amazonsdk_discovery");
+
+        await EventBus.Subscribe(eventBusOptions, callbackFunction, cancellationToken).ConfigureAwait(false);
     }
 }

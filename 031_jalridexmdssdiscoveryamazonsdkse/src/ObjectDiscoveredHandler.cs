@@ -40,7 +40,7 @@ internal sealed class ObjectDiscoveredHandler : IObjectDiscoveredHandler
                     .ConfigureAwait(false));
 
             await _eventBusService.PublishObjectDiscoveryFinishedEvent(
-                new ObjectDiscoveryFinishedEvent(scanMessage.Id, objectInformation, downloadInformation, objectDiscoveryType), cancellationToken).ConfigureAwait(false);
+                new ObjectDiscoveryFinishedEvent(scanMessage.Id, objectInformation, downloadInformation, objectDiscoveryType) { TenantId = scanMessage.TenantId!, MessagePriority = scanMessage.Priority }, null, cancellationToken).ConfigureAwait(false);
         }
         catch (Exception e)
         {
@@ -55,6 +55,6 @@ internal sealed class ObjectDiscoveredHandler : IObjectDiscoveredHandler
         cancellationToken.ThrowIfCancellationRequested();
 
         await _eventBusService.PublishObjectDiscoveryFailedEvent(
-            new ObjectDiscoveryFailedEvent(scanMessage.Id, objectDiscoveryFailedInformation, objectDiscoveryFailedType, reason), cancellationToken).ConfigureAwait(false);
+            new ObjectDiscoveryFailedEvent(scanMessage.Id, objectDiscoveryFailedInformation, objectDiscoveryFailedType, reason) { TenantId = scanMessage.TenantId!, MessagePriority = scanMessage.Priority }, cancellationToken).ConfigureAwait(false);
     }
 }

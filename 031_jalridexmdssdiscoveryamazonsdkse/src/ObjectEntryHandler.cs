@@ -18,7 +18,7 @@ internal sealed class ObjectEntryHandler : IObjectEntryHandler
             s3Object.Key ?? string.Empty,
             s3Object.TrimmedETag(),
             s3Object.Size,
-            JsonParser<AmazonSdkObjectStorageMetadata>.Serialize(new AmazonSdkObjectStorageMetadata(Path.GetDirectoryName(s3Object.Key))) ?? string.Empty,
+            JsonParser<AmazonSdkObjectStorageMetadata>.Serialize(new AmazonSdkObjectStorageMetadata { ParentFolderPath = Path.GetDirectoryName(s3Object.Key) }) ?? string.Empty,
             s3Object.LastModified.ToUniversalTime(),
             s3Object.LastModified.ToUniversalTime(),
             objectId);

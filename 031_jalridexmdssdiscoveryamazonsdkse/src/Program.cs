@@ -84,6 +84,7 @@ internal static class Program
         var cacheMultiplexer = ConnectionMultiplexer.Connect(configurationOptions);
         // Registered as an instance so every resolution gets the same connection.
         services.AddSingleton<IConnectionMultiplexer>(cacheMultiplexer);
+        services.AddSingleton<caching.ICacheWrapper>(new caching.CacheWrapper(cacheMultiplexer));
         services.AddTransient<caching.ICacheServiceRetryPolicy, caching.CacheServiceRetryPolicy>();
         services.AddTransient<caching.ICacheServiceFactory, caching.CacheServiceFactory>();
     }
@@ -113,13 +114,16 @@ internal static class Program
         services.AddTransient<IDownloadInformationRetriever, DownloadInformationRetriever>();
         // One instance is shared, so all transient services see the same cancellation handler.
         services.AddSingleton<ICancellationEventHandler, CancellationEventHandler>();
+        services.AddHostedService<StorageRequestsHandler>();
     }
 
     private static void ConfigureEventBus(IServiceCollection services)
     {
         // Both event bus types are singletons and share one instance each for the process.
         services.AddSingleton<IEventBusFactory, EventBusFactory>();
-        services.AddSingleton<IEventBusService, EventBusService>();
+        services.AddSingleton<EventBusService>();
+        services.AddSingleton<IEventBusService>(sp => sp.GetRequiredService<EventBusService>());
+        services.AddSingleton<IEventBusServiceWithPresignedUrlSupport>(sp => sp.GetRequiredService<EventBusService>());
     }
 
     private static void ConfigureLogging(IServiceCollection services)

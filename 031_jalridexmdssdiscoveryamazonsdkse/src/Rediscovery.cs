@@ -33,14 +33,16 @@ internal sealed class Rediscovery(
 
     public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(
         StorageMessage storageMessage,
+        AccountMessage accountMessage,
         ScanMessage scanMessage,
         DiscoveryInformation discoveryInformation,
+        WorkflowMessage workflowMessage,
         CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
         var result =
-            new DiscoveryRequestFinishedInformation(DiscoveryRequestFinishedState.RegularRequestCompleted);
+            new DiscoveryRequestFinishedInformation(DiscoveryRequestFinishedState.NotApplicable);
 
         // Anything other than object discovery information, or blank metadata, ends the request
         // without doing anything.
@@ -82,7 +84,7 @@ internal sealed class Rediscovery(
 
             await _objectDiscoveredHandler
                 .HandleObjectDiscoveryFinished(obj, amazonStorageMessage, scanMessage,
-                    ObjectDiscoveryType.Rediscovery, null, cancellationToken)
+                    discoveryInformation.GetObjectDiscoveryType() ?? ObjectDiscoveryType.Rediscovery, null, cancellationToken)
                 .ConfigureAwait(false);
         }
         catch (ObjectDiscoveryException e)

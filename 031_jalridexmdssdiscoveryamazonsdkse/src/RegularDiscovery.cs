@@ -34,8 +34,10 @@ internal sealed class RegularDiscovery : IDiscovery
 
     public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(
         StorageMessage storageMessage,
+        AccountMessage accountMessage,
         ScanMessage scanMessage,
         DiscoveryInformation discoveryInformation,
+        WorkflowMessage workflowMessage,
         CancellationToken cancellationToken = default
     )
     {
@@ -72,7 +74,7 @@ internal sealed class RegularDiscovery : IDiscovery
                         await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(amazonObject
                             , amazonStorageMessage
                             , scanMessage
-                            , ObjectDiscoveryType.Regular
+                            , ObjectDiscoveryType.Discovery
                             , null
                             , cancellationToken
                         ).ConfigureAwait(false);

@@ -21,5 +21,24 @@ namespace jalridex.mdss.discovery.azureblob.service
                     blobObject.GetLastModifiedTime()
                 });
         }
+
+        internal static long GetSize(this BlobItem blobItem) => blobItem.Properties?.ContentLength ?? 0;
+
+        internal static string TrimmedETag(this BlobItem blobItem) => blobItem.Properties?.ETag?.ToString().Trim('{', '}', '"') ?? string.Empty;
+
+        internal static DateTime GetLastModifiedTime(this BlobItem blobItem) =>
+            blobItem.Properties?.LastModified?.UtcDateTime ?? DateTimeHelper.MinValueUtc;
+
+        internal static DateTime GetCreatedTime(this BlobItem blobItem) =>
+            blobItem.Properties?.CreatedOn?.UtcDateTime ?? DateTimeHelper.MinValueUtc;
+
+        internal static string GetPath(this BlobItem blobItem, string containerName) => $"{containerName}/{blobItem.Name}";
+
+        internal static string GetBlobShortName(this BlobItem blobItem) => blobItem.Name[(blobItem.Name.LastIndexOf('/') + 1)..];
+
+        /// <summary>
+        /// True for a blob that can be discovered: not archived (it cannot be read) and not a folder marker.
+        /// </summary>
+        internal static bool IsFiltered(this BlobItem blobItem) => !blobItem.IsArchived() && !blobItem.Name.EndsWith('/');
     }
 }

@@ -43,7 +43,7 @@ namespace jalridex.mdss.discovery.azureblob.service
             // throw rather than falling back to a default.
             return scanType switch
             {
-                ScanTypeMessage.Full or ScanTypeMessage.Partial => new RegularDiscovery(_azureBlobClientFactory, _objectsRetriever, _objectDiscoveredHandler),
+                ScanTypeMessage.Instant or ScanTypeMessage.Scheduled => new RegularDiscovery(_azureBlobClientFactory, _objectsRetriever, _objectDiscoveredHandler),
                 ScanTypeMessage.RealTime => new RtpDiscovery(_rtpDiscoveryFactory),
                 _ => throw new ArgumentOutOfRangeException(nameof(scanType), scanType, null)
             };

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using jalridex.mdss.discovery;
+using jalridex.mdcs.common;
 
 namespace jalridex.mdss.discovery.azureblob.service
 {
@@ -19,7 +20,7 @@ namespace jalridex.mdss.discovery.azureblob.service
         }
 
         public async Task HandleDiscoveryRequestFinished(ScanMessage scanMessage,
-            DiscoveryRequestFinishedInformation discoveryRequestFinishedInformation,
+            DiscoveryRequestFinishedInformation discoveryRequestFinishedInformation, MessagePriority messagePriority,
             CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
@@ -27,18 +28,18 @@ namespace jalridex.mdss.discovery.azureblob.service
             // this page's result before any child discovery can start.
             await _eventBusService.PublishDiscoveryRequestFinished(
                 new DiscoveryRequestFinishedEvent(scanMessage.Id, scanMessage.ExecutionId,
-                    discoveryRequestFinishedInformation), cancellationToken).ConfigureAwait(false);
+                    discoveryRequestFinishedInformation) { TenantId = scanMessage.TenantId!, MessagePriority = messagePriority }, cancellationToken).ConfigureAwait(false);
             // One start event per subfolder, all tagged with the same execution id so they count
             // toward the same run; no subfolders means only the finished event goes out.
             foreach (var discoveryInformation in discoveryRequestFinishedInformation.SubFolders.Select(subFolder =>
                          new DirectoryDiscoveryInformation(subFolder, scanMessage.ExecutionId,
-                             DiscoveryStorageProtocolType.AZUREBLOBSTORAGE)))
+                             StorageProtocolType.AzureBlobSdk)))
             {
                 // Checked per subfolder so a cancel stops fan-out midway; already published starts
                 // are not withdrawn.
                 cancellationToken.ThrowIfCancellationRequested();
                 await _eventBusService.RePublishStartDiscoveryEvent(
-                        new StartDiscoveryEvent(scanMessage.Id, discoveryInformation), cancellationToken)
+                        new StartDiscoveryEvent(scanMessage.Id, discoveryInformation) { TenantId = scanMessage.TenantId!, MessagePriority = messagePriority }, cancellationToken)
                     .ConfigureAwait(false);
             }
         }

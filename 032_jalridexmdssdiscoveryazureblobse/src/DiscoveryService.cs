@@ -12,14 +12,14 @@ namespace jalridex.mdss.discovery.azureblob.service;
 /// </summary>
 internal sealed class DiscoveryService : IDiscoveryService
 {
-    private readonly IEventBusService _eventBusService;
+    private readonly IEventBusServiceWithPresignedUrlSupport _eventBusService;
     private readonly IDiscoveryFactory _discoveryFactory;
     private readonly ICancellationEventHandler _cancellationEventHandler;
     private readonly ITestStorageConnectionService _testStorageConnectionService;
     private readonly IDiscoveryRequestFinishedHandler _discoveryRequestFinishedHandler;
     private readonly IDownloadInformationRetriever _downloadInformationRetriever;
 
-    public DiscoveryService(IEventBusService eventBusService, 
+    public DiscoveryService(IEventBusServiceWithPresignedUrlSupport eventBusService, 
         IDiscoveryFactory discoveryFactory, 
         ICancellationEventHandler cancellationEventHandler,
         ITestStorageConnectionService testStorageConnectionService, 
@@ -45,7 +45,7 @@ internal sealed class DiscoveryService : IDiscoveryService
         await _eventBusService.SubscribeToRequestDiscoveryEvent(RequestDiscoveryEventHandler, cancellationToken).ConfigureAwait(false);
         await _eventBusService.SubscribeToScanStoppedEvent(ScanStoppedEventHandler, cancellationToken).ConfigureAwait(false);
         await _eventBusService.SubscribeToRequestTestStorageConnectionEvent(RequestTestStorageRpcEventHandler, cancellationToken).ConfigureAwait(false);
-        await _eventBusService.SubscribeToObjectDownloadRpcEvent(GeneratePresignedUrlRpcEventHandler, cancellationToken).ConfigureAwait(false);
+        await _eventBusService.SubscribeToDownloadObjectInformationRpcEvent(GeneratePresignedUrlRpcEventHandler, cancellationToken).ConfigureAwait(false);
     }
 
     private async Task RequestDiscoveryEventHandler(RequestDiscoveryEvent requestDiscoveryEvent, CancellationToken cancellationToken)
@@ -61,21 +61,22 @@ internal sealed class DiscoveryService : IDiscoveryService
             return;
         }
 
+        scanMessage.TenantId ??= requestDiscoveryEvent.TenantId;
         var scanId = scanMessage.Id;
         // Starts as Error so every early return and every non-cancel exception below reports Error
         // without setting it again.
-        var discoveryRequestFinishedInformation = new DiscoveryRequestFinishedInformation(requestDiscoveryEvent.DiscoveryInformation.GetDiscoveryRequestFinishedState(DiscoveryRequestFinishedBasicState.Error), requestDiscoveryEvent.DiscoveryInformation.GetFolderDetails());
-        if (requestDiscoveryEvent.DiscoveryInformation.StorageProtocolType != DiscoveryStorageProtocolType.AzureBlob)
+        var discoveryRequestFinishedInformation = new DiscoveryRequestFinishedInformation(requestDiscoveryEvent.DiscoveryInformation.GetDiscoveryRequestFinishedState(DiscoveryRequestFinishedBasicState.Failed), requestDiscoveryEvent.DiscoveryInformation.GetFolderDetails());
+        if (requestDiscoveryEvent.DiscoveryInformation.StorageProtocolType != StorageProtocolType.AzureBlobSdk)
         {
             Log.Error("Trying to start Azure Blob storage discovery for a {storageProtocol} storage type", requestDiscoveryEvent.DiscoveryInformation.StorageProtocolType);
-            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, cancellationToken).ConfigureAwait(false);
+            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, requestDiscoveryEvent.MessagePriority, cancellationToken).ConfigureAwait(false);
             return;
         }
 
-        if (DeserializerDataHelper.DeserializeMessage<AzureBlobStorageMessage>(requestDiscoveryEvent.StorageMetadata) is not { } storageMessage)
+        if (AzureBlobStorageMessage.Create(requestDiscoveryEvent.StorageMetadata, requestDiscoveryEvent.AccountMetadata) is not { } storageMessage)
         {
             Log.Error("Failed to start Azure Blob storage discovery for scan ID {scanId}. Storage information cannot be deserialized.", scanId);
-            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, cancellationToken).ConfigureAwait(false);
+            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, requestDiscoveryEvent.MessagePriority, cancellationToken).ConfigureAwait(false);
             return;
         }
 
@@ -84,7 +85,7 @@ internal sealed class DiscoveryService : IDiscoveryService
             // The token is linked to the host token and registered by request and scan ID, which
             // lets a scan-stopped event cancel this discovery.
             var linkedCancellationTokenSource = _cancellationEventHandler.RegisterCancellationToken(requestDiscoveryEvent.Id, scanId, cancellationToken);
-            discoveryRequestFinishedInformation = await _discoveryFactory.CreateDiscoveryStrategy(scanMessage.ScanType, requestDiscoveryEvent.DiscoveryInformation).StartDiscovery(storageMessage, scanMessage, requestDiscoveryEvent.DiscoveryInformation, linkedCancellationTokenSource.Token).ConfigureAwait(false);
+            discoveryRequestFinishedInformation = await _discoveryFactory.CreateDiscoveryStrategy(scanMessage.ScanType ?? ScanTypeMessage.Instant, requestDiscoveryEvent.DiscoveryInformation).StartDiscovery(storageMessage, JsonParser<AccountMessage>.Deserialize(requestDiscoveryEvent.AccountMetadata)!, scanMessage, requestDiscoveryEvent.DiscoveryInformation, JsonParser<WorkflowMessage>.Deserialize(requestDiscoveryEvent.WorkflowMetadata)!, linkedCancellationTokenSource.Token).ConfigureAwait(false);
         }
         catch (OperationCanceledException)
         {
@@ -106,7 +107,7 @@ internal sealed class DiscoveryService : IDiscoveryService
         {
             // Runs on every path after the storage message is read, including cancellation, so a
             // finished event is always sent and the token entry is always removed.
-            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, cancellationToken).ConfigureAwait(false);
+            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, requestDiscoveryEvent.MessagePriority, cancellationToken).ConfigureAwait(false);
             // False here and true in ScanStoppedEventHandler; the flag marks whether removal comes
             // from a stop event.
             _cancellationEventHandler.RemoveCtFromCancellationMap(scanId, requestDiscoveryEvent.Id, false);
@@ -117,17 +118,17 @@ internal sealed class DiscoveryService : IDiscoveryService
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        if (requestTestStorageConnectionRpcEvent.TestStorageConnectionInformation.StorageProtocolType != DiscoveryStorageProtocolType.AzureBlob)
+        if (requestTestStorageConnectionRpcEvent.TestStorageConnectionInformation.StorageProtocolType != StorageProtocolType.AzureBlobSdk)
         {
             Log.Error("Trying to test Azure Blob connection for a {storageProtocol} storage type", requestTestStorageConnectionRpcEvent.TestStorageConnectionInformation.StorageProtocolType);
-            return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.Failure };
+            return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.FailedToTestStorage };
         }
 
         // A storage message that cannot be deserialised returns Failure with no log entry, unlike
         // the protocol mismatch above it.
-        if (DeserializerDataHelper.DeserializeMessage<AzureBlobStorageMessage>(requestTestStorageConnectionRpcEvent.StorageMetadata) is not { } storageMessage)
+        if (AzureBlobStorageMessage.Create(requestTestStorageConnectionRpcEvent.StorageMetadata, requestTestStorageConnectionRpcEvent.AccountMetadata) is not { } storageMessage)
         {
-            return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.Failure };
+            return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.FailedToTestStorage };
         }
 
         return await _testStorageConnectionService.TestConnection(storageMessage, cancellationToken).ConfigureAwait(false);
@@ -138,7 +139,7 @@ internal sealed class DiscoveryService : IDiscoveryService
         cancellationToken.ThrowIfCancellationRequested();
 
         // Uses JsonParser instead of DeserializerDataHelper, the helper the other handlers use.
-        var storageMessage = JsonParser<AzureBlobStorageMessage>.Deserialize(request.StorageMessage);
+        var storageMessage = AzureBlobStorageMessage.Create(request.StorageMessage, request.AccountMetadata);
         if (storageMessage is null)
         {
             Log.Error("Could not deserialize storage message for {objectPath} in order to generate the download url", request.ObjectPath);
@@ -147,7 +148,7 @@ internal sealed class DiscoveryService : IDiscoveryService
 
         try
         {
-            var objectDownloadInformation = await _downloadInformationRetriever.Get(storageMessage, request.ObjectPath, cancellationToken).ConfigureAwait(false);
+            var objectDownloadInformation = await _downloadInformationRetriever.Get(storageMessage, JsonParser<AccountMessage>.Deserialize(request.AccountMetadata)!, new ObjectDownloadMetadata { ObjectPath = request.ObjectPath, ObjectSize = request.ObjectSize }, cancellationToken).ConfigureAwait(false);
             return new GenerateObjectDownloadInformationRpcResponse { Result = GenerateObjectDownloadInformationRpcResponse.ResultType.Success, DownloadObjectInformation = objectDownloadInformation};
         }
         catch (DownloadInformationRetrieveException ex)

@@ -21,8 +21,8 @@ namespace jalridex.mdss.discovery.azureblob.service
         /// <summary>
         /// objectMetadata is used as the blob name when signing.
         /// </summary>
-        public async Task<DownloadObjectInformation?> Get(StorageMessage storageMessage, string objectMetadata,
-            CancellationToken cancellationToken = default)
+        public async Task<DownloadObjectInformation> Get(StorageMessage storageMessage, AccountMessage accountMessage,
+            ObjectDownloadMetadata objectDownloadMetadata, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
             try
@@ -31,11 +31,11 @@ namespace jalridex.mdss.discovery.azureblob.service
                 // DownloadInformationRetrieveException.
                 var azureBlobStorageMessage = (AzureBlobStorageMessage)storageMessage;
                 var presignedUrl =
-                    await _presignedUrlService.GeneratePreSignedUrl(objectMetadata,
+                    await _presignedUrlService.GeneratePreSignedUrl(objectDownloadMetadata.ObjectPath,
                             azureBlobStorageMessage.AzureBlobCredentials,
                             azureBlobStorageMessage.AzureBlobSource.Container, cancellationToken)
                         .ConfigureAwait(false);
-                var downloadInformation = new RestDownloadObjectInformation(presignedUrl);
+                var downloadInformation = new RestDownloadObjectInformation(presignedUrl!, objectDownloadMetadata.ObjectSize);
                 return downloadInformation;
             }
             catch (Exception ex)

@@ -41,14 +41,16 @@ namespace jalridex.mdss.discovery.azureblob.service {
         /// <inheritdoc cref="IRtpDiscovery.StartRealTimeDiscovery(StorageMessage, ScanMessage, DiscoveryInformation, CancellationToken)"/>
         public async Task<DiscoveryRequestFinishedInformation> StartRealTimeDiscovery(
             StorageMessage storageMessage,
+            AccountMessage accountMessage,
             ScanMessage scanMessage,
             DiscoveryInformation discoveryInformation,
+            WorkflowMessage workflowMessage,
             CancellationToken cancellationToken = default) {
             cancellationToken.ThrowIfCancellationRequested();
 
             // Every path returns this same Success result. Problems are reported through
             // HandleObjectDiscoveryFailed, not through the return value.
-            var result = new DiscoveryRequestFinishedInformation(DiscoveryRequestFinishedState.Success);
+            var result = new DiscoveryRequestFinishedInformation(discoveryInformation.GetDiscoveryRequestFinishedState());
             // Other kinds of discovery information are ignored without a failure report.
             if (discoveryInformation is not ObjectDiscoveryInformation objectDiscoveryInformation) {
                 return result;
@@ -120,7 +122,7 @@ namespace jalridex.mdss.discovery.azureblob.service {
                 }
 
                 await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(blob, azureBlobStorageMessage, scanMessage,
-                    ObjectDiscoveryType.Rtp, eventInformation.ObjectId, cancellationToken).ConfigureAwait(false);
+                    ObjectDiscoveryType.Discovery, eventInformation.ObjectId, cancellationToken).ConfigureAwait(false);
             } catch (ObjectDiscoveryException e) {
                 var logInfoStorage = storageMessage.GetLogInfo();
                 var logInfoScan = scanMessage.GetLogInfo();
@@ -153,7 +155,7 @@ namespace jalridex.mdss.discovery.azureblob.service {
             // the storage.
             var commonLogKey = scanId + objectPath;
             var correlationNeeded =
-                await _commonLogAggregator.ShouldLog(commonLogKey, key, cancellationToken)
+                await _commonLogAggregator.ShouldLog(commonLogKey, nameof(LogObjectIsFolderOrEmpty), key, cancellationToken)
                     .ConfigureAwait(false);
             if (correlationNeeded) {
                 var logInfo = storageMessage.GetLogInfo();
@@ -175,7 +177,7 @@ namespace jalridex.mdss.discovery.azureblob.service {
             // A cancelled token throws here, so no failure is reported for a cancelled request.
             cancellationToken.ThrowIfCancellationRequested();
             await _objectDiscoveredHandler.HandleObjectDiscoveryFailed(scanMessage,
-                new ObjectDiscoveryFailedInformation(objectPath, null, objectId), ObjectDiscoveryFailedType.Rtp,
+                new ObjectDiscoveryFailedInformation(objectPath, null, objectId), ObjectDiscoveryFailedType.Discovery,
                 reason, cancellationToken).ConfigureAwait(false);
         }
     }

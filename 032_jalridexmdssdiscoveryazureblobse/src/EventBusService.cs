@@ -12,7 +12,7 @@ namespace jalridex.mdss.discovery.azureblob.service
     /// Wires this worker to the bus: direct-exchange subscriptions for the Azure Blob request
     /// queues, a fanout subscription for scan stops, and publishes for discovery results.
     /// </summary>
-    public sealed class EventBusService : EventBusServiceBase, IEventBusService
+    public sealed class EventBusService : EventBusServiceBase, IEventBusServiceWithPresignedUrlSupport
     {
         /// <summary>
         /// Name of the setting the base class reads for this worker's prefetch count, so changing
@@ -23,7 +23,7 @@ namespace jalridex.mdss.discovery.azureblob.service
         /// Fixed, worker-specific queue bound to the scan-stopped fanout; every subscriber needs
         /// its own queue to receive every stop event.
         /// </summary>
-        private const string StopAzureBlobDiscoveryQueueName = "stop_azureblob_discovery_queue";
+        private const string StopAzureBlobDiscoveryQueueName = "stop_azureblob_discovery";
 
         public EventBusService(IEventBusFactory eventBusFactory) : base(eventBusFactory,
             RabbitAzureBlobDiscoveryPrefetchCount)
@@ -42,9 +42,9 @@ namespace jalridex.mdss.discovery.azureblob.service
             // nothing half-registered.
             cancellationToken.ThrowIfCancellationRequested();
             var queueName =
-                $"request_discovery_{DiscoveryStorageProtocolType.AZUREBLOBSTORAGE}";
+                $"request_discovery_{StorageProtocolType.AzureBlobSdk}";
             var routingKey =
-                $"request_discovery_{DiscoveryStorageProtocolType.AZUREBLOBSTORAGE}";
+                $"request_discovery_{StorageProtocolType.AzureBlobSdk}";
             var eventBusOptions = DiscoveryEvents.GetDirectEventBusOptions($"{queueName}_queue",
                 "discovery_storage_discovery", routingKey);
             await EventBus.Subscribe(eventBusOptions, callbackFunction, cancellationToken).ConfigureAwait(false);
@@ -60,9 +60,9 @@ namespace jalridex.mdss.discovery.azureblob.service
         {
             cancellationToken.ThrowIfCancellationRequested();
             var queueName =
-                $"request_object_discovery_{DiscoveryStorageProtocolType.AZUREBLOBSTORAGE}";
+                $"request_object_discovery_{StorageProtocolType.AzureBlobSdk}";
             var routingKey =
-                $"request_object_discovery_{DiscoveryStorageProtocolType.AZUREBLOBSTORAGE}";
+                $"request_object_discovery_{StorageProtocolType.AzureBlobSdk}";
             var eventBusOptions = DiscoveryEvents.GetDirectEventBusOptions($"{queueName}_queue",
                 "discovery_storage_discovery", routingKey);
             await EventBus.SubscribeRpc(eventBusOptions, callbackFunction, cancellationToken).ConfigureAwait(false);
@@ -90,9 +90,9 @@ namespace jalridex.mdss.discovery.azureblob.service
         {
             cancellationToken.ThrowIfCancellationRequested();
             var queueName =
-                $"request_test_storage_connection_{DiscoveryStorageProtocolType.AZUREBLOBSTORAGE}";
+                $"request_test_storage_connection_{StorageProtocolType.AzureBlobSdk}";
             var routingKey =
-                $"request_test_storage_connection_{DiscoveryStorageProtocolType.AZUREBLOBSTORAGE}";
+                $"request_test_storage_connection_{StorageProtocolType.AzureBlobSdk}";
             var eventBusOptions = DiscoveryEvents.GetDirectEventBusOptions($"{queueName}_queue",
                 "discovery_storage_discovery", routingKey);
             await EventBus.SubscribeRpc(eventBusOptions, callbackFunction, cancellationToken).ConfigureAwait(false);
@@ -101,16 +101,16 @@ namespace jalridex.mdss.discovery.azureblob.service
         /// <summary>
         /// RPC that returns download information for one object on request.
         /// </summary>
-        public async Task SubscribeToObjectDownloadRpcEvent(
+        public async Task SubscribeToDownloadObjectInformationRpcEvent(
             Func<GenerateDownloadObjectInformationRpcEvent, CancellationToken,
                 Task<GenerateObjectDownloadInformationRpcResponse>> callbackFunction,
             CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
             var queueName =
-                $"request_object_download_{DiscoveryStorageProtocolType.AZUREBLOBSTORAGE}";
+                $"request_object_download_{StorageProtocolType.AzureBlobSdk}";
             var routingKey =
-                $"request_object_download_{DiscoveryStorageProtocolType.AZUREBLOBSTORAGE}";
+                $"request_object_download_{StorageProtocolType.AzureBlobSdk}";
             var eventBusOptions = DiscoveryEvents.GetDirectEventBusOptions($"{queueName}_queue",
                 "discovery_storage_discovery", routingKey);
             await EventBus.SubscribeRpc(eventBusOptions, callbackFunction, cancellationToken).ConfigureAwait(false);
@@ -139,7 +139,7 @@ namespace jalridex.mdss.discovery.azureblob.service
         }
 
         public async Task PublishObjectDiscoveryFinishedEvent(ObjectDiscoveryFinishedEvent message,
-            CancellationToken cancellationToken = default)
+            ScanProcessFlowMessage? scanProcessFlow, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
             var eventBusOptions = DiscoveryEvents.GetOptions(nameof(ObjectDiscoveryFinishedEvent));
@@ -152,6 +152,14 @@ namespace jalridex.mdss.discovery.azureblob.service
             cancellationToken.ThrowIfCancellationRequested();
             var eventBusOptions = DiscoveryEvents.GetOptions(nameof(ObjectDiscoveryFailedEvent));
             await EventBus.Publish(message, eventBusOptions, cancellationToken).ConfigureAwait(false);
+        }
+
+        public async Task SubscribeToReconfigureTelemetryEvent(Func<ReconfigureTelemetryEvent, CancellationToken, Task> callbackFunction,
+            CancellationToken cancellationToken = default)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            var eventBusOptions = DiscoveryEvents.GetReconfigureTelemetryFanoutEventOptions("reconfigure_telemetry_azureblob_discovery");
+            await EventBus.Subscribe(eventBusOptions, callbackFunction, cancellationToken).ConfigureAwait(false);
         }
     }
 }

@@ -50,7 +50,7 @@ namespace jalridex.mdss.discovery.azureblob.service
                 var downloadInformation = new RestDownloadObjectInformation(presignedUrl);
                 await _eventBusService.PublishObjectDiscoveryFinishedEvent(
                     new ObjectDiscoveryFinishedEvent(scanMessage.Id, objectInformation, downloadInformation,
-                        objectDiscoveryType), cancellationToken).ConfigureAwait(false);
+                        objectDiscoveryType) { TenantId = scanMessage.TenantId!, MessagePriority = scanMessage.Priority }, null, cancellationToken).ConfigureAwait(false);
             }
             catch (Exception e)
             {
@@ -70,7 +70,7 @@ namespace jalridex.mdss.discovery.azureblob.service
             cancellationToken.ThrowIfCancellationRequested();
             await _eventBusService.PublishObjectDiscoveryFailedEvent(
                 new ObjectDiscoveryFailedEvent(scanMessage.Id, objectDiscoveryFailedInformation,
-                    objectDiscoveryFailedType, reason),
+                    objectDiscoveryFailedType, reason) { TenantId = scanMessage.TenantId!, MessagePriority = scanMessage.Priority },
                 cancellationToken).ConfigureAwait(false);
         }
     }

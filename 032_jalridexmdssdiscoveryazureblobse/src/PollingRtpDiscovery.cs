@@ -35,8 +35,10 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
     }
 
     public async Task<DiscoveryRequestFinishedInformation> StartRealTimeDiscovery(StorageMessage storageMessage,
+        AccountMessage accountMessage,
         ScanMessage scanMessage,
         DiscoveryInformation discoveryInformation,
+        WorkflowMessage workflowMessage,
         CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
@@ -61,16 +63,16 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
                 // Materialised once because the batch is enumerated twice, first for the
                 // older-object log and then for the handler.
                 var blobItemsList = blobItems.ToList();
-                await LogOlderNotProcessedObjects(scanMessage.Id, blobItemsList, storageMessage, cancellationToken).ConfigureAwait(false);
+                await LogOlderNotProcessedObjects(scanMessage, blobItemsList, storageMessage, cancellationToken).ConfigureAwait(false);
 
-                foreach (var blobItem in blobItemsList.Where(o => WasModifiedAfterRtpStartTime(o, storageMessage)))
+                foreach (var blobItem in blobItemsList.Where(o => WasModifiedAfterRtpStartTime(o, scanMessage)))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     try
                     {
                         // A failure on one blob is logged and the loop moves on, so one bad object
                         // does not end discovery of the rest.
-                        await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(blobItem, azureBlobStorageMessage, scanMessage, ObjectDiscoveryType.Required, null, cancellationToken).ConfigureAwait(false);
+                        await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(blobItem, azureBlobStorageMessage, scanMessage, ObjectDiscoveryType.Discovery, null, cancellationToken).ConfigureAwait(false);
                     }
                     catch (ObjectDiscoveryException ex)
                     {
@@ -99,10 +101,10 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
     /// Both bounds must hold: modified at or after the start date, and the cooldown of 10 has
     /// passed since the last change. A blob still inside the cooldown is skipped in this batch.
     /// </summary>
-    private static bool WasModifiedAfterRtpStartTime(BlobItem blobItem, StorageMessage storageMessage)
+    private static bool WasModifiedAfterRtpStartTime(BlobItem blobItem, ScanMessage scanMessage)
     {
         var lastModifiedTime = blobItem.GetLastModifiedTime();
-        return lastModifiedTime >= storageMessage.ScanConfig.RealTimeScanConfig.StartDate &&
+        return lastModifiedTime >= scanMessage.ScanConfig.RealTimeScanConfig!.StartDate &&
                DateTimeHelper.CooldownHasPassed(DateTime.UtcNow, lastModifiedTime, 10);
     }
 
@@ -110,17 +112,17 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
     /// Only blobs strictly older than the start date are considered, the exact complement of the
     /// first test in WasModifiedAfterRtpStartTime.
     /// </summary>
-    private async Task LogOlderNotProcessedObjects(string scanId, IEnumerable<BlobItem> blobItems, StorageMessage storageMessage,
+    private async Task LogOlderNotProcessedObjects(ScanMessage scanMessage, IEnumerable<BlobItem> blobItems, StorageMessage storageMessage,
         CancellationToken cancellationToken)
     {
-        foreach (var blobItem in blobItems.Where(blobItem => blobItem.GetLastModifiedTime() < storageMessage.ScanConfig.RealTimeScanConfig.StartDate))
+        foreach (var blobItem in blobItems.Where(blobItem => blobItem.GetLastModifiedTime() < scanMessage.ScanConfig.RealTimeScanConfig!.StartDate))
         {
             cancellationToken.ThrowIfCancellationRequested();
-            var template = $"Object ({blobItem.Name}, {blobItem.Properties?.ContentLength}) was added before Real Time Processing started on {storageMessage.ScanConfig.RealTimeScanConfig.StartDate}";
+            var template = $"Object ({blobItem.Name}, {blobItem.Properties?.ContentLength}) was added before Real Time Processing started on {scanMessage.ScanConfig.RealTimeScanConfig!.StartDate}";
             // The key is the scan ID followed by the blob name, so each blob is deduplicated per
             // scan by the aggregator; "s1" and "a.txt" give "s1a.txt".
-            var cacheKey = string.Concat(scanId, blobItem.Name);
-            if (await _commonLogAggregator.ShouldLog(cacheKey, template, cancellationToken).ConfigureAwait(false))
+            var cacheKey = string.Concat(scanMessage.Id, blobItem.Name);
+            if (await _commonLogAggregator.ShouldLog(cacheKey, nameof(LogOlderNotProcessedObjects), template, cancellationToken).ConfigureAwait(false))
             {
                 // A blob with no content length passes the aggregator check but is never written
                 // to the log.
@@ -131,7 +133,7 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
                     Log.Information(
                         $"Object {objectInfoTemplate} from storage {storageInfoTemplate} was added before Real Time Processing " +
                         $"started on {{realTimeScanStartDate}}",
-                        objectInfoDataObjects.Concat(storageInfoDataObjects).Append(storageMessage.ScanConfig.RealTimeScanConfig.StartDate).ToArray());
+                        objectInfoDataObjects.Concat(storageInfoDataObjects).Append(scanMessage.ScanConfig.RealTimeScanConfig!.StartDate).ToArray());
                 }
             }
         }

@@ -80,6 +80,7 @@ namespace jalridex.mdss.discovery.azureblob.service
             var connectionMultiplexer = ConnectionMultiplexer.Connect(options);
 
             services.AddSingleton<IConnectionMultiplexer>(connectionMultiplexer);
+            services.AddSingleton<ICacheWrapper>(new CacheWrapper(connectionMultiplexer));
             services
                 .AddTransient<ICacheServiceRetryPolicy, CacheServiceRetryPolicy>()
                 .AddTransient<ICacheServiceFactory, CacheServiceFactory>();
@@ -100,6 +101,7 @@ namespace jalridex.mdss.discovery.azureblob.service
             services.AddTransient<IDownloadInformationRetriever, DownloadInformationRetriever>();
             // One shared instance for the whole process, unlike the transient services above.
             services.AddSingleton<ICancellationEventHandler, CancellationEventHandler>();
+            services.AddHostedService<StorageRequestsHandler>();
         }
 
         private static void ConfigureEventBus(IServiceCollection services)
@@ -107,7 +109,9 @@ namespace jalridex.mdss.discovery.azureblob.service
             // The event bus factory and service are singletons, shared by all of the transient
             // discovery components.
             services.AddSingleton<IEventBusFactory, EventBusFactory>();
-            services.AddSingleton<IEventBusService, EventBusService>();
+            services.AddSingleton<EventBusService>();
+            services.AddSingleton<IEventBusService>(sp => sp.GetRequiredService<EventBusService>());
+            services.AddSingleton<IEventBusServiceWithPresignedUrlSupport>(sp => sp.GetRequiredService<EventBusService>());
         }
 
         private static void ConfigureUtils(IServiceCollection services)

@@ -28,12 +28,12 @@ namespace jalridex.mdss.discovery.azureblob.service
             _objectDiscoveredHandler = objectDiscoveredHandler ?? throw new ArgumentNullException(nameof(objectDiscoveredHandler));
         }
 
-        public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage, ScanMessage scanMessage,
-            DiscoveryInformation discoveryInformation, CancellationToken cancellationToken = default)
+        public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage, AccountMessage accountMessage, ScanMessage scanMessage,
+            DiscoveryInformation discoveryInformation, WorkflowMessage workflowMessage, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            DiscoveryRequestFinishedInformation result = new(DiscoveryRequestFinishedState.None);
+            DiscoveryRequestFinishedInformation result = new(DiscoveryRequestFinishedState.NotApplicable);
 
             // Anything other than object information with non-blank metadata is a no-op that still
             // returns a None-state result.
@@ -57,7 +57,7 @@ namespace jalridex.mdss.discovery.azureblob.service
 
             // The stored path includes the container, which is stripped so the lookup is relative
             // to the container client.
-            var objectPath = objectMetadata.Path.RemoveContainerFromPath(container);
+            var objectPath = AzureBlobHelpers.RemoveContainerFromPath(objectMetadata.Path, container);
             var objectInformationLogData = objectMetadata.GetLogInfo();
             try
             {
@@ -70,7 +70,7 @@ namespace jalridex.mdss.discovery.azureblob.service
                     return result;
                 }
 
-                await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(blobObject, azureBlobStorage, scanMessage, ObjectDiscoveryType.ObjectRediscovery,
+                await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(blobObject, azureBlobStorage, scanMessage, discoveryInformation.GetObjectDiscoveryType() ?? ObjectDiscoveryType.Rediscovery,
                     null, cancellationToken).ConfigureAwait(false);
             }
             catch (ObjectDiscoveryException e)
@@ -85,7 +85,7 @@ namespace jalridex.mdss.discovery.azureblob.service
 
                 await _objectDiscoveredHandler.HandleObjectDiscoveryFailed(scanMessage,
                     new ObjectDiscoveryFailedInformation(objectMetadata.Path, objectMetadata.Hash),
-                    ObjectDiscoveryFailedType.ObjectRediscovery, e.Message, cancellationToken).ConfigureAwait(false);
+                    ObjectDiscoveryFailedType.Rediscovery, e.Message, cancellationToken).ConfigureAwait(false);
             }
 
             // The state is None on every path, and no folder information is attached for a single

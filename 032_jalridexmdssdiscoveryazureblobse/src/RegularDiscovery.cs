@@ -26,7 +26,7 @@ namespace jalridex.mdss.discovery.azureblob.service
             _objectDiscoveredHandler = objectDiscoveredHandler ?? throw new ArgumentNullException(nameof(objectDiscoveredHandler));
         }
 
-        public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage, ScanMessage scanMessage, DiscoveryInformation discoveryInformation, CancellationToken cancellationToken = default)
+        public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage, AccountMessage accountMessage, ScanMessage scanMessage, DiscoveryInformation discoveryInformation, WorkflowMessage workflowMessage, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
 
@@ -56,7 +56,7 @@ namespace jalridex.mdss.discovery.azureblob.service
                         // reported as a failed discovery here.
                         try
                         {
-                            await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(blobItem, azureBlobStorage, scanMessage, ObjectDiscoveryType.RegularDiscovery, null, cancellationToken).ConfigureAwait(false);
+                            await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(blobItem, azureBlobStorage, scanMessage, ObjectDiscoveryType.Discovery, null, cancellationToken).ConfigureAwait(false);
                         }
                         catch (ObjectDiscoveryException e)
                         {

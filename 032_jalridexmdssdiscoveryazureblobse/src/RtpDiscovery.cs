@@ -18,16 +18,18 @@ internal sealed class RtpDiscovery : IDiscovery
     }
 
     public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage,
+        AccountMessage accountMessage,
         ScanMessage scanMessage,
         DiscoveryInformation discoveryInformation,
+        WorkflowMessage workflowMessage,
         CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
         // A new implementation is obtained from the factory on every request, keyed by
         // RealTimeScanConfig.HandlingType.
-        var rtpDiscovery = _rtpDiscoveryFactory.CreateRtpDiscovery(storageMessage.ScanConfig.RealTimeScanConfig.HandlingType);
+        var rtpDiscovery = _rtpDiscoveryFactory.CreateRtpDiscovery(scanMessage.ScanConfig.RealTimeScanConfig!.HandlingType);
 
-        return await rtpDiscovery.StartRealTimeDiscovery(storageMessage, scanMessage, discoveryInformation, cancellationToken).ConfigureAwait(false);
+        return await rtpDiscovery.StartRealTimeDiscovery(storageMessage, accountMessage, scanMessage, discoveryInformation, workflowMessage, cancellationToken).ConfigureAwait(false);
     }
 }

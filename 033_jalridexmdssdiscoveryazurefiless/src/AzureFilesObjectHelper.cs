@@ -11,7 +11,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
         /// Builds the object from a listing item. The directory path comes from the client, not the
         /// item.
         /// </summary>
-        public static AzureFilesObject GetAzureFilesObject(ShareFileClient fileClient, ShareFileItem fileItem)
+        public static AzureFilesObject GetAzureFilesObject(this ShareFileClient fileClient, ShareFileItem fileItem)
         {
             var fileName = fileItem.Name;
             var directoryName = fileClient.Path;

@@ -1,5 +1,7 @@
 using System.Runtime.Serialization;
+using jalridex.mdcs.common;
 using jalridex.mdss.azurefiles;
+using Newtonsoft.Json;
 
 namespace jalridex.mdss.discovery.azurefiles.service
 {
@@ -9,9 +11,9 @@ namespace jalridex.mdss.discovery.azurefiles.service
     [DataContract]
     internal sealed class AzureFilesStorageMessage : StorageMessage
     {
-        public AzureFilesStorageMessage(string name, ScanConfigMessage scanConfig,
+        public AzureFilesStorageMessage(string name,
             AzureFilesSourceMessage azureFilesSource, AzureFilesCredentialsMessage azureFilesCredentials) : base(name,
-            scanConfig, new StorageTypeMessage(DiscoveryStorageProtocolType.AzureFiles))
+            new StorageTypeMessage(StorageProtocolType.AzureFilesSdk))
         {
             AzureFilesSource = azureFilesSource;
             AzureFilesCredentials = azureFilesCredentials;
@@ -22,9 +24,30 @@ namespace jalridex.mdss.discovery.azurefiles.service
         /// format, but changing Name does not.
         /// </summary>
         [DataMember(Name = "Source")]
+        [JsonConverter(typeof(StringEncodedJsonConverter))]
         public AzureFilesSourceMessage AzureFilesSource { get; set; }
 
         [DataMember(Name = "StorageCredentials")]
         public AzureFilesCredentialsMessage AzureFilesCredentials { get; set; }
+
+        /// <summary>
+        /// Takes the credentials from the account that 037 and 060 send beside the storage (its Credentials
+        /// are JSON text); the share named in the storage's source completes them.
+        /// </summary>
+        internal AzureFilesStorageMessage WithAccount(string? accountMetadata)
+        {
+            var account = string.IsNullOrWhiteSpace(accountMetadata) ? null : JsonParser<AccountMessage>.Deserialize(accountMetadata);
+            if (!string.IsNullOrWhiteSpace(account?.Credentials))
+            {
+                AzureFilesCredentials = JsonParser<AzureFilesCredentialsMessage>.Deserialize(account.Credentials);
+            }
+
+            if (AzureFilesCredentials is not null && string.IsNullOrEmpty(AzureFilesCredentials.ShareName))
+            {
+                AzureFilesCredentials.ShareName = AzureFilesSource?.ShareName ?? string.Empty;
+            }
+
+            return this;
+        }
     }
 }

@@ -33,7 +33,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
             {
                 _ when discoveryInformation.IsObjectRediscovery() => new Rediscovery(_azureFilesClientFactory,
                     _singleObjectRetriever, _objectDiscoveredHandler),
-                ScanTypeMessage.Scan or ScanTypeMessage.Rescan => new RegularDiscovery(_azureFilesClientFactory,
+                ScanTypeMessage.Instant or ScanTypeMessage.Scheduled => new RegularDiscovery(_azureFilesClientFactory,
                     _objectsRetriever, _objectDiscoveredHandler),
                 ScanTypeMessage.RealTime => new RtpDiscovery(_rtpDiscoveryFactory),
                 _ => throw new ArgumentOutOfRangeException(nameof(scanType), scanType, null)

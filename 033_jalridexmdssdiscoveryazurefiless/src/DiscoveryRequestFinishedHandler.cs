@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using jalridex.mdcs.common;
 
 namespace jalridex.mdss.discovery.azurefiles.service
 {
@@ -29,13 +30,13 @@ namespace jalridex.mdss.discovery.azurefiles.service
         /// <param name="discoveryRequestFinishedInformation">A <see cref="DiscoveryRequestFinishedInformation"/> instance.</param>
         /// <param name="cancellationToken">A <see cref="CancellationToken"/> that can be used for cooperative cancellation of tasks.</param>
         /// <returns>A <see cref="Task"/> representing the asynchronous operation.</returns>
-        public async Task HandleDiscoveryRequestFinished(ScanMessage scanMessage, DiscoveryRequestFinishedInformation discoveryRequestFinishedInformation, CancellationToken cancellationToken = default)
+        public async Task HandleDiscoveryRequestFinished(ScanMessage scanMessage, DiscoveryRequestFinishedInformation discoveryRequestFinishedInformation, MessagePriority messagePriority, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
             // The finished event goes out before any subfolder is queued, so it is published even
             // when cancellation stops the loop that follows.
             await _eventBusService.PublishDiscoveryRequestFinished(
-                    new DiscoveryRequestFinishedEvent(scanMessage.Id, scanMessage.ExecutionId, discoveryRequestFinishedInformation),
+                    new DiscoveryRequestFinishedEvent(scanMessage.Id, scanMessage.ExecutionId, discoveryRequestFinishedInformation) { MessagePriority = messagePriority },
                     cancellationToken)
                 .ConfigureAwait(false);
 
@@ -49,7 +50,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
                 // Recursively re-publish start discovery
                 await _eventBusService.RePublishStartDiscoveryEvent(
                     new StartDiscoveryEvent(scanMessage.Id,
-                        new DirectoryDiscoveryInformation(subfolder, scanMessage.ExecutionId, DiscoveryStorageProtocolType.AzureFilesStorage)),
+                        new DirectoryDiscoveryInformation(subfolder, scanMessage.ExecutionId, StorageProtocolType.AzureFilesSdk)) { MessagePriority = messagePriority },
                     cancellationToken)
                     .ConfigureAwait(false);
             }

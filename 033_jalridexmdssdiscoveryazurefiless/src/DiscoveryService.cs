@@ -14,7 +14,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
     /// </summary>
     internal sealed class DiscoveryService : IDiscoveryService
     {
-        private readonly IEventBusService _eventBusService;
+        private readonly IEventBusServiceWithPresignedUrlSupport _eventBusService;
         private readonly ICancellationEventHandler _cancellationEventHandler;
         private readonly IDiscoveryFactory? _discoveryFactory;
         private readonly ITestStorageConnectionService? _testStorageConnectionService;
@@ -31,7 +31,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
         /// <param name="discoveryRequestFinishedHandler">A <see cref="IDiscoveryRequestFinishedHandler"/> instance.</param>
         /// <param name="downloadInformationRetriever">A <see cref="IDownloadInformationRetriever"/> instance.</param>
         /// <exception cref="ArgumentNullException"></exception>
-        public DiscoveryService(IEventBusService eventBusService, ICancellationEventHandler cancellationEventHandler,
+        public DiscoveryService(IEventBusServiceWithPresignedUrlSupport eventBusService, ICancellationEventHandler cancellationEventHandler,
             IDiscoveryFactory discoveryFactory, ITestStorageConnectionService testStorageConnectionService,
             IDiscoveryRequestFinishedHandler discoveryRequestFinishedHandler, IDownloadInformationRetriever downloadInformationRetriever)
         {
@@ -63,7 +63,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
                 .ConfigureAwait(false);
             await _eventBusService.SubscribeToRequestTestStorageConnectionEvent(RequestTestStorageRpcEventHandler,
                 cancellationToken).ConfigureAwait(false);
-            await _eventBusService.SubscribeToObjectDownloadRpcEvent(RequestGeneratePresignedUrlRpcEventHandler,
+            await _eventBusService.SubscribeToDownloadObjectInformationRpcEvent(RequestGeneratePresignedUrlRpcEventHandler,
                 cancellationToken);
         }
 
@@ -88,7 +88,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
                 requestDiscoveryEvent.DiscoveryInformation.GetDiscoveryRequestFinishedState(),
                 requestDiscoveryEvent.DiscoveryInformation.GetFolderDetails());
             if (requestDiscoveryEvent.DiscoveryInformation.StorageProtocolType !=
-                DiscoveryStorageProtocolType.AzureFilesStorage)
+                StorageProtocolType.AzureFilesSdk)
             {
                 Log.Error("Trying to start Azure Files storage discovery for a {storageProtocol} storage type",
                     requestDiscoveryEvent.DiscoveryInformation.StorageProtocolType);
@@ -97,13 +97,14 @@ namespace jalridex.mdss.discovery.azurefiles.service
                 await _discoveryRequestFinishedHandler!.HandleDiscoveryRequestFinished(
                         scanMessage,
                         discoveryRequestFinishedInformation,
+                        requestDiscoveryEvent.MessagePriority,
                         cancellationToken)
                     .ConfigureAwait(false);
 
                 return;
             }
 
-            var storageMessage = requestDiscoveryEvent.StorageMetadata.DeserializeMessage<AzureFilesStorageMessage>();
+            var storageMessage = requestDiscoveryEvent.StorageMetadata.DeserializeMessage<AzureFilesStorageMessage>()?.WithAccount(requestDiscoveryEvent.AccountMetadata);
             if (storageMessage is null)
             {
                 Log.Error("Failed to start Azure Files storage discovery for scan ID {scanId}. " +
@@ -111,6 +112,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
                 await _discoveryRequestFinishedHandler!.HandleDiscoveryRequestFinished(
                         scanMessage,
                         discoveryRequestFinishedInformation,
+                        requestDiscoveryEvent.MessagePriority,
                         cancellationToken)
                     .ConfigureAwait(false);
 
@@ -125,12 +127,14 @@ namespace jalridex.mdss.discovery.azurefiles.service
                     scanId,
                     cancellationToken);
                 discoveryRequestFinishedInformation = await _discoveryFactory!.CreateDiscoveryStrategy(
-                        scanMessage.ScanType,
+                        scanMessage.ScanType.GetValueOrDefault(),
                         requestDiscoveryEvent.DiscoveryInformation)
                     .StartDiscovery(
                         storageMessage,
+                        JsonParser<AccountMessage>.Deserialize(requestDiscoveryEvent.AccountMetadata),
                         scanMessage,
                         requestDiscoveryEvent.DiscoveryInformation,
+                        JsonParser<WorkflowMessage>.Deserialize(requestDiscoveryEvent.WorkflowMetadata),
                         ctUpdated.Token)
                     .ConfigureAwait(false);
             }
@@ -139,7 +143,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
                 // Cancellation replaces the default result with CancelledByUser, so the reported
                 // state tells a stop apart from a failure.
                 discoveryRequestFinishedInformation =
-                    new DiscoveryRequestFinishedInformation(DiscoveryRequestFinishedState.CancelledByUser);
+                    new DiscoveryRequestFinishedInformation(DiscoveryRequestFinishedState.Cancelled);
             }
             catch (DiscoveryException de)
             {
@@ -160,11 +164,11 @@ namespace jalridex.mdss.discovery.azurefiles.service
                 // The finished event is always published here, even after a failure, and before
                 // the token is removed so that a stop arriving meanwhile can still cancel it.
                 await _discoveryRequestFinishedHandler!.HandleDiscoveryRequestFinished(scanMessage,
-                        discoveryRequestFinishedInformation, cancellationToken)
+                        discoveryRequestFinishedInformation, requestDiscoveryEvent.MessagePriority, cancellationToken)
                     .ConfigureAwait(false);
                 // Removing the entry keeps the cancellation map from growing with every finished
                 // request.
-                _cancellationEventHandler.RemoveCtFromCancellationMap(scanId, requestDiscoveryEvent.Id);
+                _cancellationEventHandler.RemoveCtFromCancellationMap(scanId, requestDiscoveryEvent.Id, false);
             }
         }
 
@@ -174,7 +178,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
             cancellationToken.ThrowIfCancellationRequested();
 
             // A stopped scan drops every registered token for that scan ID at once.
-            _cancellationEventHandler.RemoveAllCtFromCancellationMap(scanStoppedEvent.ScanId);
+            _cancellationEventHandler.RemoveAllCtFromCancellationMap(scanStoppedEvent.ScanId, true);
 
             return Task.CompletedTask;
         }
@@ -186,20 +190,20 @@ namespace jalridex.mdss.discovery.azurefiles.service
             cancellationToken.ThrowIfCancellationRequested();
 
             if (requestTestStorageConnectionRpcEvent.TestStorageConnectionInformation.StorageProtocolType !=
-                DiscoveryStorageProtocolType.AzureFilesStorage)
+                StorageProtocolType.AzureFilesSdk)
             {
                 Log.Error("Trying to test Azure Files connection for a {storageProtocol} storage type",
                     requestTestStorageConnectionRpcEvent.TestStorageConnectionInformation.StorageProtocolType);
-                return new StorageValidationRpcResponse { Result = RpcResponse.ResultType.Failed };
+                return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.FailedToTestStorage };
             }
 
             var storageMessage = requestTestStorageConnectionRpcEvent.StorageMetadata
-                .DeserializeMessage<AzureFilesStorageMessage>();
+                .DeserializeMessage<AzureFilesStorageMessage>()?.WithAccount(requestTestStorageConnectionRpcEvent.AccountMetadata);
 
             // An unreadable storage message fails the test at once and no connection attempt is
             // made.
             var result = storageMessage is null
-                ? new StorageValidationRpcResponse { Result = RpcResponse.ResultType.Failed }
+                ? new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.FailedToTestStorage }
                 : await _testStorageConnectionService!.TestConnection(storageMessage, cancellationToken)
                     .ConfigureAwait(false);
 
@@ -212,7 +216,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            var storageMessage = JsonParser<AzureFilesStorageMessage>.Deserialize(request.StorageMessage);
+            var storageMessage = JsonParser<AzureFilesStorageMessage>.Deserialize(request.StorageMessage)?.WithAccount(request.AccountMetadata);
 
             if (storageMessage is null)
             {
@@ -227,7 +231,8 @@ namespace jalridex.mdss.discovery.azurefiles.service
 
             try
             {
-                var result = await _downloadInformationRetriever.Get(storageMessage, request.ObjectPath, cancellationToken).ConfigureAwait(false);
+                var result = await _downloadInformationRetriever.Get(storageMessage, JsonParser<AccountMessage>.Deserialize(request.AccountMetadata),
+                    new ObjectDownloadMetadata { ObjectPath = request.ObjectPath, ObjectSize = request.ObjectSize }, cancellationToken).ConfigureAwait(false);
 
                 return await Task.FromResult(new GenerateObjectDownloadInformationRpcResponse
                 {

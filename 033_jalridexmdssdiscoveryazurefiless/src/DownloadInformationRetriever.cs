@@ -16,7 +16,7 @@ internal sealed class DownloadInformationRetriever : IDownloadInformationRetriev
         _presignedUrlService = presignedUrlService ?? throw new ArgumentNullException(nameof(presignedUrlService));
     }
 
-    public async Task<DownloadObjectInformation> Get(StorageMessage storageMessage, string objectMetadata, CancellationToken cancellationToken = default)
+    public async Task<DownloadObjectInformation> Get(StorageMessage storageMessage, AccountMessage accountMessage, ObjectDownloadMetadata objectDownloadMetadata, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
@@ -25,10 +25,10 @@ internal sealed class DownloadInformationRetriever : IDownloadInformationRetriev
             // The cast throws for any other storage message type, and the catch below wraps that
             // as a retrieve failure too.
             AzureFilesStorageMessage azureFilesStorageMessage = (AzureFilesStorageMessage)storageMessage;
-            string url = await _presignedUrlService.GeneratePreSignedUrl(azureFilesStorageMessage.AzureFilesCredentials, objectMetadata, cancellationToken)
+            string url = await _presignedUrlService.GeneratePreSignedUrl(azureFilesStorageMessage.AzureFilesCredentials, objectDownloadMetadata.ObjectPath, cancellationToken)
                 .ConfigureAwait(false);
 
-            return new RestDownloadObjectInformation(url);
+            return new RestDownloadObjectInformation(new Uri(url));
         }
         catch (Exception e)
         {

@@ -8,7 +8,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
     /// <summary>
     /// Class representing a service that handles event bus related events.
     /// </summary>
-    public sealed class EventBusService : EventBusServiceBase, IEventBusService
+    public sealed class EventBusService : EventBusServiceBase, IEventBusServiceWithPresignedUrlSupport
     {
         /// <summary>
         /// Name of the setting the base class reads to set how many messages this consumer
@@ -19,7 +19,8 @@ namespace jalridex.mdss.discovery.azurefiles.service
         /// This service has its own queue on the scan stopped fanout, so it gets every stop event
         /// and is not sharing stop events with other consumers.
         /// </summary>
-        private const string StopAzureFilesDiscoveryQueueName = "stop_azurefiles_discovery_queue";
+        private const string StopAzureFilesDiscoveryQueueName = "stop_azurefiles_discovery";
+        private const string ReconfigureTelemetryAzureFilesDiscoveryQueueName = "reconfigure_telemetry_azurefiles_discovery";
 
         /// <summary>
         /// Class constructor.
@@ -42,7 +43,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
             // The routing key has the protocol name appended, so only Azure Files requests arrive
             // here, for example request_discovery_AzureFilesStorage.
             var routingKey =
-                "request_discovery_" + DiscoveryStorageProtocolType.AzureFilesStorage.ToString();
+                "request_discovery_" + StorageProtocolType.AzureFilesSdk.ToString();
             // Queue name is the routing key plus "_queue" on the shared direct exchange, giving
             // each protocol and request kind its own queue.
             var options = DiscoveryEvents.GetDirectEventBusOptions(routingKey + "_queue",
@@ -66,6 +67,12 @@ namespace jalridex.mdss.discovery.azurefiles.service
             await EventBus.Subscribe(options, callbackFunction, cancellationToken).ConfigureAwait(false);
         }
 
+        public async Task SubscribeToReconfigureTelemetryEvent(Func<ReconfigureTelemetryEvent, CancellationToken, Task> callbackFunction, CancellationToken cancellationToken = default)
+        {
+            var options = DiscoveryEvents.GetReconfigureTelemetryFanoutEventOptions(ReconfigureTelemetryAzureFilesDiscoveryQueueName);
+            await EventBus.Subscribe(options, callbackFunction, cancellationToken).ConfigureAwait(false);
+        }
+
         /// <summary>
         /// Subscribes to the test storage connection rpc event.
         /// </summary>
@@ -77,7 +84,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
             cancellationToken.ThrowIfCancellationRequested();
 
             var routingKey = 
-                "request_test_storage_connection_" + DiscoveryStorageProtocolType.AzureFilesStorage.ToString();
+                "request_test_storage_connection_" + StorageProtocolType.AzureFilesSdk.ToString();
             var options = DiscoveryEvents.GetDirectEventBusOptions(routingKey + "_queue",
                 "discovery_storage_discovery", routingKey);
             
@@ -92,12 +99,12 @@ namespace jalridex.mdss.discovery.azurefiles.service
         /// <param name="callbackFunction">The method that should be called when the event is received.</param>
         /// <param name="cancellationToken">A <see cref="CancellationToken"/> that can be used for cooperative cancellation of tasks.</param>
         /// <returns>A <see cref="Task"/> representing the asynchronous operation.</returns>
-        public async Task SubscribeToObjectDownloadRpcEvent(Func<GenerateDownloadObjectInformationRpcEvent, CancellationToken, Task<GenerateObjectDownloadInformationRpcResponse>> callbackFunction, CancellationToken cancellationToken = default)
+        public async Task SubscribeToDownloadObjectInformationRpcEvent(Func<GenerateDownloadObjectInformationRpcEvent, CancellationToken, Task<GenerateObjectDownloadInformationRpcResponse>> callbackFunction, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
 
             var routingKey =
-                "request_object_download_" + DiscoveryStorageProtocolType.AzureFilesStorage.ToString();
+                "request_object_download_" + StorageProtocolType.AzureFilesSdk.ToString();
             var options = DiscoveryEvents.GetDirectEventBusOptions(routingKey + "_queue",
                 "discovery_storage_discovery", routingKey);
 
@@ -110,7 +117,8 @@ namespace jalridex.mdss.discovery.azurefiles.service
         /// <param name="message">The start discovery event</param>
         /// <param name="cancellationToken">A <see cref="CancellationToken"/> that can be used for cooperative cancellation of tasks.</param>
         /// <returns>A <see cref="Task"/> representing the asynchronous operation.</returns>
-        public async Task RePublishStartDiscoveryEvent(StartDiscoveryEvent message, CancellationToken cancellationToken = default)
+
+    public async Task RePublishStartDiscoveryEvent(StartDiscoveryEvent message, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
 
@@ -140,7 +148,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
         /// <param name="message">A <see cref="ObjectDiscoveredEvent"/> instance.</param>
         /// <param name="cancellationToken">A <see cref="CancellationToken"/> that can be used for cooperative cancellation of tasks.</param>
         /// <returns>A <see cref="Task"/> representing the asynchronous operation.</returns>
-        public async Task PublishObjectDiscoveryFinishedEvent(ObjectDiscoveryFinishedEvent message, CancellationToken cancellationToken = default)
+        public async Task PublishObjectDiscoveryFinishedEvent(ObjectDiscoveryFinishedEvent message, ScanProcessFlowMessage? scanProcessFlow, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
             

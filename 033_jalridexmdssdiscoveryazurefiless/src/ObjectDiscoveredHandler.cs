@@ -50,11 +50,11 @@ namespace jalridex.mdss.discovery.azurefiles.service
                 // The download link is built from the object's path with the storage credentials
                 // before the event is published, so a failure to build the link means no finished
                 // event for that object.
-                var downloadObjectInformation = new RestDownloadObjectInformation(await _presignedUrlService.GeneratePreSignedUrl(storageMessage.AzureFilesCredentials, objectInformation.Path, cancellationToken));
+                var downloadObjectInformation = new RestDownloadObjectInformation(new Uri(await _presignedUrlService.GeneratePreSignedUrl(storageMessage.AzureFilesCredentials, objectInformation.Path, cancellationToken)), azureFilesObject.Size);
                 
                 await _eventBusService.PublishObjectDiscoveryFinishedEvent(
-                    new ObjectDiscoveryFinishedEvent(scanMessage.Id, objectInformation, downloadObjectInformation, objectDiscoveryType),
-                    cancellationToken)
+                    new ObjectDiscoveryFinishedEvent(scanMessage.Id, objectInformation, downloadObjectInformation, objectDiscoveryType) { MessagePriority = scanMessage.Priority },
+                    null, cancellationToken)
                     .ConfigureAwait(false);
             }
             catch (Exception ex)

@@ -33,8 +33,10 @@ namespace jalridex.mdss.discovery.azurefiles.service
         public async Task<DiscoveryRequestFinishedInformation>
             StartRealTimeDiscovery(
             StorageMessage storageMessage,
+            AccountMessage accountMessage,
             ScanMessage scanMessage,
             DiscoveryInformation discoveryInformation,
+            WorkflowMessage workflowMessage,
             CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
@@ -52,17 +54,17 @@ namespace jalridex.mdss.discovery.azurefiles.service
                     // The files are enumerated twice, once for the old-file log and once for the
                     // handoff filter, so they are materialized first.
                     List<AzureFilesObject> azureFilesList = azureFiles.ToList();
-                    await LogOlderNotProcessedObjects(scanMessage.Id, azureFilesList, storageMessage, cancellationToken)
+                    await LogOlderNotProcessedObjects(scanMessage, azureFilesList, storageMessage, cancellationToken)
                         .ConfigureAwait(false);
                     // A file changed on or after the start date but still inside the cooldown is
                     // neither logged nor handed on in this pass.
-                    foreach (AzureFilesObject azureFile in azureFilesList.Where(o => WasModifiedAfterRtpStartTime(o, storageMessage)))
+                    foreach (AzureFilesObject azureFile in azureFilesList.Where(o => WasModifiedAfterRtpStartTime(o, scanMessage)))
                     {
                         cancellationToken.ThrowIfCancellationRequested();
                         try
                         {
                             await _objectDiscoveredHandler
-                                .HandleObjectDiscoveryFinished(azureFile, message, scanMessage, ObjectDiscoveryType.POLLING, cancellationToken)
+                                .HandleObjectDiscoveryFinished(azureFile, message, scanMessage, ObjectDiscoveryType.Discovery, cancellationToken)
                                 .ConfigureAwait(false);
                         }
                         catch (ObjectDiscoveryException e)
@@ -89,7 +91,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
             // The result is SUCCEEDED only when every page was processed without an uncaught
             // exception. The subfolders come from all pages.
             return new DiscoveryRequestFinishedInformation(
-                discoveryInformation.GetDiscoveryRequestFinishedState(DiscoveryRequestFinishedBasicState.SUCCEEDED),
+                discoveryInformation.GetDiscoveryRequestFinishedState(DiscoveryRequestFinishedBasicState.Completed),
                 discoveryInformation.GetFolderDetails(),
                 subFolders);
         }
@@ -98,12 +100,12 @@ namespace jalridex.mdss.discovery.azurefiles.service
         /// A file must be changed on or after the real-time start date and be past the cooldown.
         /// The helper gets the current UTC time, the change time and 10.
         /// </summary>
-        private static bool WasModifiedAfterRtpStartTime(AzureFilesObject azureFilesObject, StorageMessage storageMessage) =>
-            azureFilesObject.LastModified >= storageMessage.ScanConfig.RealTimeScanConfig.StartDate &&
+        private static bool WasModifiedAfterRtpStartTime(AzureFilesObject azureFilesObject, ScanMessage scanMessage) =>
+            azureFilesObject.LastModified >= scanMessage.ScanConfig.RealTimeScanConfig.StartDate &&
                 DateTimeHelper.CooldownHasPassed(DateTime.UtcNow, azureFilesObject.LastModified, 10);
 
         private async Task LogOlderNotProcessedObjects(
-            string scanId,
+            ScanMessage scanMessage,
             IEnumerable<AzureFilesObject> azureFilesObjects,
             StorageMessage storageMessage,
             CancellationToken cancellationToken)
@@ -111,15 +113,15 @@ namespace jalridex.mdss.discovery.azurefiles.service
             cancellationToken.ThrowIfCancellationRequested();
 
             IEnumerable<AzureFilesObject> notProcessedObjects = azureFilesObjects
-                .Where(azureFile => azureFile.LastModified.ToUniversalTime() < storageMessage.ScanConfig.RealTimeScanConfig.StartDate);
+                .Where(azureFile => azureFile.LastModified.ToUniversalTime() < scanMessage.ScanConfig.RealTimeScanConfig.StartDate);
             foreach (AzureFilesObject azureFile in notProcessedObjects)
             {
                 cancellationToken.ThrowIfCancellationRequested();
 
                 string logMessage =
-                    $"Object ({azureFile.Path}, {azureFile.Size}) was added before Real Time Processing started on {storageMessage.ScanConfig.RealTimeScanConfig.StartDate}";
+                    $"Object ({azureFile.Path}, {azureFile.Size}) was added before Real Time Processing started on {scanMessage.ScanConfig.RealTimeScanConfig.StartDate}";
                 // The key joins the scan id and the path, so each object is judged once per scan.
-                if (await _commonLogAggregator.ShouldLog($"{scanId}{azureFile.Path}", logMessage, cancellationToken).ConfigureAwait(false))
+                if (await _commonLogAggregator.ShouldLog($"{scanMessage.Id}{azureFile.Path}", nameof(LogOlderNotProcessedObjects), logMessage, cancellationToken).ConfigureAwait(false))
                 {
                     var azureFileLogInfo = azureFile.GetLogInfo();
                     var storageLogInfo = storageMessage.GetLogInfo();
@@ -129,7 +131,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
                         $"Object {azureFileLogInfo.Template} from storage {storageLogInfo.Template} was added before Real Time Processing " +
                         $"started on {{realTimeScanStartDate}}",
                         azureFileLogInfo.DataObjects.Concat(storageLogInfo.DataObjects)
-                            .Append(storageMessage.ScanConfig.RealTimeScanConfig.StartDate).ToArray());
+                            .Append(scanMessage.ScanConfig.RealTimeScanConfig.StartDate).ToArray());
                 }
             }
         }

@@ -40,6 +40,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
                     ConfigureLogging(services);
 
                     services.AddHostedService<DiscoveryServiceHostedService>();
+                    services.AddHostedService<StorageRequestsHandler>();
                 }).UseConsoleLifetime().Build();
 
                 // This await returns only after the host has stopped. Everything after it runs
@@ -75,6 +76,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
             redisOptions.SyncTimeout = 10000;
             var redis = ConnectionMultiplexer.Connect(redisOptions);
             services.AddSingleton<IConnectionMultiplexer>(redis);
+            services.AddSingleton<ICacheWrapper>(provider => new CacheWrapper(provider.GetRequiredService<IConnectionMultiplexer>()));
             services.AddTransient<ICacheServiceRetryPolicy, CacheServiceRetryPolicy>();
             services.AddTransient<ICacheServiceFactory, CacheServiceFactory>();
         }
@@ -110,7 +112,9 @@ namespace jalridex.mdss.discovery.azurefiles.service
         private static void ConfigureEventBus(IServiceCollection services)
         {
             services.AddSingleton<IEventBusFactory, EventBusFactory>();
-            services.AddSingleton<IEventBusService, EventBusService>();
+            services.AddSingleton<EventBusService>();
+            services.AddSingleton<IEventBusService>(sp => sp.GetRequiredService<EventBusService>());
+            services.AddSingleton<IEventBusServiceWithPresignedUrlSupport>(sp => sp.GetRequiredService<EventBusService>());
         }
 
         private static void ConfigureLogging(IServiceCollection services)

@@ -23,12 +23,12 @@ namespace jalridex.mdss.discovery.azurefiles.service
         /// unparseable metadata and an object that no longer exists. An ObjectDiscoveryException is
         /// reported as a failed object rather than rethrown. Other exceptions propagate.
         /// </summary>
-        public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage, ScanMessage scanMessage,
-            DiscoveryInformation discoveryInformation, CancellationToken cancellationToken = default)
+        public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage, AccountMessage accountMessage, ScanMessage scanMessage,
+            DiscoveryInformation discoveryInformation, WorkflowMessage workflowMessage, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            var result = new DiscoveryRequestFinishedInformation(DiscoveryRequestFinishedState.FinishedSuccess);
+            var result = new DiscoveryRequestFinishedInformation(discoveryInformation.GetDiscoveryRequestFinishedState());
 
             // Only object discovery with non-blank metadata can be rediscovered. Anything else
             // ends at once without touching storage.
@@ -66,7 +66,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
 
                 await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(azureFilesObject,
                     azureFilesStorageMessage, scanMessage,
-                    ObjectDiscoveryType.Rediscovery, cancellationToken).ConfigureAwait(false);
+                    discoveryInformation.GetObjectDiscoveryType() ?? ObjectDiscoveryType.Rediscovery, cancellationToken).ConfigureAwait(false);
             }
             catch (ObjectDiscoveryException ex)
             {
@@ -78,7 +78,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
                 // Reports the failure downstream with the path and hash from the metadata, because
                 // no retrieved object exists to describe it.
                 await _objectDiscoveredHandler.HandleObjectDiscoveryFailed(scanMessage, new ObjectDiscoveryFailedInformation(objectInformation.Path,
-                    objectInformation.Hash), ObjectDiscoveryFailedType.Common, ex.Message, cancellationToken).ConfigureAwait(false);
+                    objectInformation.Hash), ObjectDiscoveryFailedType.Rediscovery, ex.Message, cancellationToken).ConfigureAwait(false);
             }
 
             return result;

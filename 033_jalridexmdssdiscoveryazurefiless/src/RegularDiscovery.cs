@@ -22,8 +22,8 @@ namespace jalridex.mdss.discovery.azurefiles.service
         /// caller knows which folders still remain to be walked.
         /// </summary>
         public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage,
-            ScanMessage scanMessage, DiscoveryInformation discoveryInformation,
-            CancellationToken cancellationToken = default)
+            AccountMessage accountMessage, ScanMessage scanMessage, DiscoveryInformation discoveryInformation,
+            WorkflowMessage workflowMessage, CancellationToken cancellationToken = default)
         {
             // Throws InvalidCastException below if the message is not an Azure Files storage
             // message.
@@ -54,7 +54,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
                         {
                             await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(azureFilesObject,
                                     azureFilesStorageMessage, scanMessage,
-                                    ObjectDiscoveryType.Regular, cancellationToken)
+                                    ObjectDiscoveryType.Discovery, cancellationToken)
                                 .ConfigureAwait(false);
                         }
                         catch (ObjectDiscoveryException ex)

@@ -31,7 +31,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
         /// <param name="discoveryInformation">A <see cref="DiscoveryInformation"/> instance representing the object for which to perform the discovery operation.</param>
         /// <param name="cancellationToken">A <see cref="CancellationToken"/> that can be used for cooperative cancellation of tasks.</param>
         /// <returns>A <see cref="Task"/> that returns information about the finished discovery request.</returns>
-        public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage, ScanMessage scanMessage, DiscoveryInformation discoveryInformation, CancellationToken cancellationToken = default)
+        public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage, AccountMessage accountMessage, ScanMessage scanMessage, DiscoveryInformation discoveryInformation, WorkflowMessage workflowMessage, CancellationToken cancellationToken = default)
         {
             // Checking cancellation before asking the factory means a cancelled request never
             // creates a strategy.
@@ -40,8 +40,8 @@ namespace jalridex.mdss.discovery.azurefiles.service
             // The handling type from the real-time scan config picks the concrete strategy, so
             // ScanConfig and RealTimeScanConfig must both be present or this throws before any
             // discovery starts.
-            return await _rtpDiscoveryFactory.CreateRtpDiscovery(storageMessage.ScanConfig.RealTimeScanConfig.HandlingType)
-                .StartRealTimeDiscovery(storageMessage, scanMessage, discoveryInformation, cancellationToken)
+            return await _rtpDiscoveryFactory.CreateRtpDiscovery(scanMessage.ScanConfig.RealTimeScanConfig.HandlingType)
+                .StartRealTimeDiscovery(storageMessage, accountMessage, scanMessage, discoveryInformation, workflowMessage, cancellationToken)
                 .ConfigureAwait(false);
         }
     }

@@ -34,7 +34,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
                 {
                     return new StorageValidationRpcResponse
                     {
-                        Result = StorageValidationRpcResponse.ResultType.ResultFailed,
+                        Result = StorageValidationRpcResponse.ResultType.FailedToTestStorage,
                         ResponseKey = "REST_API_MSG_TEST_STORAGE_FAILED",
                         ResponseMessage = "Testing connection to storage has failed. Please make sure data you have entered is valid",
                     };
@@ -48,7 +48,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
                 {
                     return new StorageValidationRpcResponse
                     {
-                        Result = StorageValidationRpcResponse.ResultType.ResultFailed,
+                        Result = StorageValidationRpcResponse.ResultType.FailedToTestStorage,
                         ResponseKey = "REST_API_MSG_TEST_STORAGE_FAILED_THE_FOLDER_LOCATION_DOES_NOT_EXIST",
                         ResponseMessage = "The specified folder location does not exist",
                     };
@@ -62,12 +62,12 @@ namespace jalridex.mdss.discovery.azurefiles.service
                         .GetAsyncEnumerator()
                         .MoveNextAsync())
                 {
-                    return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.ResultOk };
+                    return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.Success };
                 }
 
                 return new StorageValidationRpcResponse
                 {
-                    Result = StorageValidationRpcResponse.ResultType.ResultFailed,
+                    Result = StorageValidationRpcResponse.ResultType.FailedToTestStorage,
                     ResponseKey = "REST_API_MSG_TEST_STORAGE_FAILED",
                     ResponseMessage = "Testing connection to storage has failed. Please make sure data you have entered is valid",
                 };
@@ -90,7 +90,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
         {
             return new StorageValidationRpcResponse
             {
-                Result = StorageValidationRpcResponse.ResultType.ResultFailed,
+                Result = StorageValidationRpcResponse.ResultType.FailedToTestStorage,
                 ResponseKey = responseKey,
                 ResponseMessage = responseMessage,
             };

@@ -1,4 +1,5 @@
 using Box.V2.Models;
+using jalridex.mdcs.box;
 using jalridex.mdcs.common;
 
 namespace jalridex.mdss.discovery.box.service

@@ -1,5 +1,6 @@
 using jalridex.mdcs.box;
-using System.Runtime.Serialization;
+using jalridex.mdcs.common;
+using Newtonsoft.Json;
 
 namespace jalridex.mdss.discovery.box.service
 {
@@ -12,18 +13,16 @@ namespace jalridex.mdss.discovery.box.service
 		/// Initializes a new instance of <see cref="BoxStorageMessage"/>
 		/// </summary>
 		/// <param name="name"></param>
-		/// <param name="scanConfig"></param>
 		/// <param name="boxStorageSource"></param>
 		/// <param name="boxStorageCredentials"></param>
 		public BoxStorageMessage(
 			string name,
-			ScanConfigMessage scanConfig,
 			BoxSourceMessage boxStorageSource,
-			BoxCredentialsMessage boxStorageCredentials) : base(name, scanConfig,
+			BoxCredentialsMessage boxStorageCredentials) : base(name,
 																new StorageTypeMessage(
-																	DiscoveryStorageProtocolType.BoxStorage))
+																	StorageProtocolType.BoxSdk))
 		{
-			// The storage type is fixed to BoxStorage by the base call, so callers cannot pass
+			// The storage type is fixed to BoxSdk by the base call, so callers cannot pass
 			// another protocol.
 			BoxStorageSource = boxStorageSource;
 			BoxStorageCredentials = boxStorageCredentials;
@@ -32,13 +31,29 @@ namespace jalridex.mdss.discovery.box.service
 		/// <summary>
 		/// The Box storage source.
 		/// </summary>
-		[DataMember(Name = "Source")]
+		[JsonProperty("Source")]
+		[JsonConverter(typeof(JsonTextConverter<BoxSourceMessage>))]
 		public BoxSourceMessage BoxStorageSource { get; set; }
 
 		/// <summary>
 		/// The Box Storage Credentials.
 		/// </summary>
-		[DataMember(Name = "StorageCredentials")]
+		[JsonProperty("StorageCredentials")]
 		public BoxCredentialsMessage BoxStorageCredentials { get; set; }
+
+		/// <summary>
+		/// The storage as the central discovery sends it, with the credentials of its account.
+		/// </summary>
+		public static BoxStorageMessage? Read(string storageMetadata, string? accountMetadata)
+		{
+			var storageMessage = DeserializerDataHelper.DeserializeMessage<BoxStorageMessage>(storageMetadata);
+			var accountMessage = string.IsNullOrWhiteSpace(accountMetadata) ? null : JsonParser<AccountMessage>.Deserialize(accountMetadata);
+			if (storageMessage is not null && !string.IsNullOrWhiteSpace(accountMessage?.Credentials))
+			{
+				storageMessage.BoxStorageCredentials = JsonParser<BoxCredentialsMessage>.Deserialize(accountMessage.Credentials);
+			}
+
+			return storageMessage;
+		}
 	}
 }

@@ -77,14 +77,14 @@ namespace jalridex.mdss.discovery.box.service
 		public IDiscovery CreateDiscoveryStrategy(ScanTypeMessage scanType, DiscoveryInformation discoveryInformation)
 		{
 			// Single-object rediscovery is checked before the scan type, so it wins for any scan
-			// type, including real time. OnDemand and Scheduled share the folder walk. Real time
+			// type, including real time. Instant and Scheduled share the folder walk. Real time
 			// is handed to a second factory that picks polling or event-based. Any other scan type
 			// throws.
 			return discoveryInformation.IsObjectRediscovery()
 					   ? new Rediscovery(_singleObjectRetriever, _objectDiscoveredHandler, _boxClientHelper)
 					   : scanType switch
 						 {
-							 ScanTypeMessage.OnDemand or ScanTypeMessage.Scheduled => new RegularDiscovery(_objectsRetriever,
+							 ScanTypeMessage.Instant or ScanTypeMessage.Scheduled => new RegularDiscovery(_objectsRetriever,
 																				_objectDiscoveredHandler,
 																				_directoryDiscoveryHelper,
 																				_boxClientHelper),

@@ -1,3 +1,5 @@
+using jalridex.mdcs.common;
+
 namespace jalridex.mdss.discovery.box.service;
 
 /// <summary>
@@ -16,6 +18,7 @@ internal sealed class DiscoveryRequestFinishedHandler : IDiscoveryRequestFinishe
     public async Task HandleDiscoveryRequestFinished(
         ScanMessage scanMessage,
         DiscoveryRequestFinishedInformation discoveryRequestFinishedInformation,
+        MessagePriority messagePriority,
         CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
@@ -23,7 +26,7 @@ internal sealed class DiscoveryRequestFinishedHandler : IDiscoveryRequestFinishe
         var message = new DiscoveryRequestFinishedEvent(
             scanMessage.Id,
             scanMessage.ExecutionId,
-            discoveryRequestFinishedInformation);
+            discoveryRequestFinishedInformation) { TenantId = scanMessage.TenantId!, MessagePriority = messagePriority };
 
         // The finished notice goes out before any child job is queued; cancellation partway
         // through the loop leaves only some subfolders queued.
@@ -37,8 +40,8 @@ internal sealed class DiscoveryRequestFinishedHandler : IDiscoveryRequestFinishe
             // Each subfolder string becomes the directory of a new job under the same scan and
             // execution ids.
             DirectoryDiscoveryInformation discoveryInformation =
-                new(subFolder, scanMessage.ExecutionId, DiscoveryStorageProtocolType.Box);
-            StartDiscoveryEvent startDiscoveryEvent = new(scanMessage.Id, discoveryInformation);
+                new(subFolder, scanMessage.ExecutionId, StorageProtocolType.BoxSdk);
+            StartDiscoveryEvent startDiscoveryEvent = new(scanMessage.Id, discoveryInformation) { TenantId = scanMessage.TenantId!, MessagePriority = messagePriority };
 
             await _eventBusService.RePublishStartDiscoveryEvent(startDiscoveryEvent, cancellationToken)
                 .ConfigureAwait(false);

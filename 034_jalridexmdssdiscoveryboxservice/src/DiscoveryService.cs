@@ -11,7 +11,7 @@ namespace jalridex.mdss.discovery.box.service;
 /// </summary>
 internal sealed class DiscoveryService : IDiscoveryService
 {
-    private readonly IEventBusService _eventBusService;
+    private readonly IEventBusServiceWithPresignedUrlSupport _eventBusService;
     private readonly ICancellationEventHandler _cancellationEventHandler;
     private readonly ITestStorageConnectionService _testStorageConnectionService;
     private readonly IDiscoveryRequestFinishedHandler _discoveryRequestFinishedHandler;
@@ -19,7 +19,7 @@ internal sealed class DiscoveryService : IDiscoveryService
     private readonly IStorageDiscoveryHandler _storageDiscoveryHandler;
     private readonly IDownloadInformationRetriever _downloadInformationRetriever;
 
-    public DiscoveryService(IEventBusService eventBusService,
+    public DiscoveryService(IEventBusServiceWithPresignedUrlSupport eventBusService,
         ICancellationEventHandler cancellationEventHandler, ITestStorageConnectionService testStorageConnectionService,
         IDiscoveryRequestFinishedHandler discoveryRequestFinishedHandler, IDiscoveryFactory discoveryFactory,
         IStorageDiscoveryHandler storageDiscoveryHandler, IDownloadInformationRetriever downloadInformationRetriever)
@@ -56,7 +56,7 @@ internal sealed class DiscoveryService : IDiscoveryService
         await _eventBusService
             .SubscribeToRequestTestStorageConnectionEvent(RequestTestStorageRpcEventHandler, cancellationToken)
             .ConfigureAwait(false);
-        await _eventBusService.SubscribeToObjectDownloadRpcEvent(RequestGeneratePresignedUrlRpcEventHandler,
+        await _eventBusService.SubscribeToDownloadObjectInformationRpcEvent(RequestGeneratePresignedUrlRpcEventHandler,
                 cancellationToken)
             .ConfigureAwait(false);
     }
@@ -74,30 +74,31 @@ internal sealed class DiscoveryService : IDiscoveryService
             return;
         }
 
+        scanMessage.TenantId ??= requestDiscoveryEvent.TenantId;
         var scanId = scanMessage.Id;
         // The result starts as Error with the folder details. Any early exit or caught
         // non-cancellation exception reports this state unless discovery succeeded.
         var discoveryRequestFinishedInformation = new DiscoveryRequestFinishedInformation(
             requestDiscoveryEvent.DiscoveryInformation.GetDiscoveryRequestFinishedState(DiscoveryRequestFinishedBasicState
-                .Error), requestDiscoveryEvent.DiscoveryInformation.GetFolderDetails());
+                .Failed), requestDiscoveryEvent.DiscoveryInformation.GetFolderDetails());
         if (requestDiscoveryEvent.DiscoveryInformation.StorageProtocolType !=
-            DiscoveryStorageProtocolType.JalridexBox)
+            StorageProtocolType.BoxSdk)
         {
             Log.Error("Trying to start Box storage discovery for a {storageProtocol} storage type",
                 requestDiscoveryEvent.DiscoveryInformation.StorageProtocolType);
             await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage,
-                discoveryRequestFinishedInformation, cancellationToken).ConfigureAwait(false);
+                discoveryRequestFinishedInformation, requestDiscoveryEvent.MessagePriority, cancellationToken).ConfigureAwait(false);
             return;
         }
 
         var storageMessage =
-            DeserializerDataHelper.DeserializeMessage<BoxStorageMessage>(requestDiscoveryEvent.StorageMetadata);
+            BoxStorageMessage.Read(requestDiscoveryEvent.StorageMetadata, requestDiscoveryEvent.AccountMetadata);
         if (storageMessage is null)
         {
             Log.Error("Failed to start Box storage discovery for scan ID {scanId}. Storage information cannot be deserialized.",
                 scanId);
             await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage,
-                discoveryRequestFinishedInformation, cancellationToken).ConfigureAwait(false);
+                discoveryRequestFinishedInformation, requestDiscoveryEvent.MessagePriority, cancellationToken).ConfigureAwait(false);
             return;
         }
         
@@ -118,8 +119,11 @@ internal sealed class DiscoveryService : IDiscoveryService
             else
             {
                 discoveryRequestFinishedInformation = await _discoveryFactory
-                    .CreateDiscoveryStrategy(scanMessage.ScanType, requestDiscoveryEvent.DiscoveryInformation)
-                    .StartDiscovery(storageMessage, scanMessage, requestDiscoveryEvent.DiscoveryInformation,
+                    .CreateDiscoveryStrategy(scanMessage.ScanType.GetValueOrDefault(), requestDiscoveryEvent.DiscoveryInformation)
+                    .StartDiscovery(storageMessage,
+                        DeserializerDataHelper.DeserializeMessage<AccountMessage>(requestDiscoveryEvent.AccountMetadata)!,
+                        scanMessage, requestDiscoveryEvent.DiscoveryInformation,
+                        DeserializerDataHelper.DeserializeMessage<WorkflowMessage>(requestDiscoveryEvent.WorkflowMetadata)!,
                         source.Token)
                     .ConfigureAwait(false);
             }
@@ -146,7 +150,7 @@ internal sealed class DiscoveryService : IDiscoveryService
             // message is reported as finished exactly once. It uses the outer token, not
             // source.Token, so the report is still sent after a cancellation.
             await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage,
-                discoveryRequestFinishedInformation, cancellationToken).ConfigureAwait(false);
+                discoveryRequestFinishedInformation, requestDiscoveryEvent.MessagePriority, cancellationToken).ConfigureAwait(false);
             // This runs after the report is sent. Its false argument differs from the true used
             // when a scan is stopped.
             _cancellationEventHandler.RemoveCtFromCancellationMap(scanId, requestDiscoveryEvent.Id, false);
@@ -168,21 +172,20 @@ internal sealed class DiscoveryService : IDiscoveryService
     {
         cancellationToken.ThrowIfCancellationRequested();
         if (requestTestStorageConnectionRpcEvent.TestStorageConnectionInformation.StorageProtocolType !=
-            DiscoveryStorageProtocolType.JalridexBox)
+            StorageProtocolType.BoxSdk)
         {
             Log.Error("Trying to test Box connection for a {storageProtocol} storage type",
                 requestTestStorageConnectionRpcEvent.TestStorageConnectionInformation.StorageProtocolType);
-            return new StorageValidationRpcResponse {Result = StorageValidationRpcResponse.ResultType.Error};
+            return new StorageValidationRpcResponse {Result = StorageValidationRpcResponse.ResultType.FailedToTestStorage};
         }
 
-        var storageMessage =
-            DeserializerDataHelper.DeserializeMessage<BoxStorageMessage>(requestTestStorageConnectionRpcEvent
-                .StorageMetadata);
+        var storageMessage = BoxStorageMessage.Read(requestTestStorageConnectionRpcEvent.StorageMetadata,
+            requestTestStorageConnectionRpcEvent.AccountMetadata);
         if (storageMessage is null)
         {
             // A storage message that cannot be deserialised gives an Error response, with no log
             // entry.
-            return new StorageValidationRpcResponse {Result = StorageValidationRpcResponse.ResultType.Error};
+            return new StorageValidationRpcResponse {Result = StorageValidationRpcResponse.ResultType.FailedToTestStorage};
         }
 
         return await _testStorageConnectionService.TestConnection(storageMessage, cancellationToken)
@@ -193,9 +196,7 @@ internal sealed class DiscoveryService : IDiscoveryService
         GenerateDownloadObjectInformationRpcEvent request, CancellationToken cancellationToken)
     {
         cancellationToken.ThrowIfCancellationRequested();
-        // This handler uses JsonParser rather than DeserializerDataHelper, unlike the other
-        // handlers.
-        var storageMessage = JsonParser<BoxStorageMessage>.Deserialize(request.StorageMessage);
+        var storageMessage = BoxStorageMessage.Read(request.StorageMessage, request.AccountMetadata);
         if (storageMessage is null)
         {
             Log.Error("Could not deserialize storage message for {objectPath} in order to generate the download url",
@@ -206,8 +207,13 @@ internal sealed class DiscoveryService : IDiscoveryService
         try
         {
             var downloadInformation =
-                await _downloadInformationRetriever.Get(storageMessage, request.ObjectStorageMetadata,
-                    cancellationToken).ConfigureAwait(false);
+                await _downloadInformationRetriever.Get(storageMessage,
+                    DeserializerDataHelper.DeserializeMessage<AccountMessage>(request.AccountMetadata)!,
+                    new BoxObjectDownloadMetadata
+                    {
+                        ObjectPath = request.ObjectPath, ObjectSize = request.ObjectSize,
+                        ObjectStorageMetadata = request.ObjectStorageMetadata
+                    }, cancellationToken).ConfigureAwait(false);
             return new GenerateObjectDownloadInformationRpcResponse
             {
                 Result = RpcResponse.ResultType.Success, DownloadObjectInformation = downloadInformation

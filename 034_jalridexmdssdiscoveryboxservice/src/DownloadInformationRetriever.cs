@@ -18,11 +18,12 @@ internal sealed class DownloadInformationRetriever : IDownloadInformationRetriev
         _boxClientFactory = boxClientFactory ?? throw new ArgumentNullException(nameof(boxClientFactory));
         _presignedUrlService = presignedUrlService ?? throw new ArgumentNullException(nameof(presignedUrlService));
     }
-    public async Task<DownloadObjectInformation> Get(StorageMessage storageMessage,
-        string objectMetadata,
+    public async Task<DownloadObjectInformation> Get(StorageMessage storageMessage, AccountMessage accountMessage,
+        ObjectDownloadMetadata objectDownloadMetadata,
         CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
+        var objectMetadata = ((BoxObjectDownloadMetadata)objectDownloadMetadata).ObjectStorageMetadata;
 
         // The metadata must be the BoxObjectStorageMetadata JSON written by ObjectEntryHandler;
         // anything that yields null is rejected with the raw text in the message.

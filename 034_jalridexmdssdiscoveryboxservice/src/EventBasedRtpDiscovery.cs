@@ -9,8 +9,8 @@ namespace jalridex.mdss.discovery.box.service;
 internal sealed class EventBasedRtpDiscovery : IRtpDiscovery
 {
     public Task<DiscoveryRequestFinishedInformation> StartRealTimeDiscovery(StorageMessage storageMessage,
-        ScanMessage scanMessage,
-        DiscoveryInformation discoveryInformation, CancellationToken cancellationToken = default)
+        AccountMessage accountMessage, ScanMessage scanMessage,
+        DiscoveryInformation discoveryInformation, WorkflowMessage workflowMessage, CancellationToken cancellationToken = default)
     {
         throw new NotImplementedException();
     }

@@ -7,10 +7,11 @@ namespace jalridex.mdss.discovery.box.service;
 /// download-link requests, and publishes discovery results. The prefetch setting name is passed to
 /// the base class.
 /// </summary>
-internal sealed class EventBusService : EventBusServiceBase, IEventBusService
+internal sealed class EventBusService : EventBusServiceBase, IEventBusServiceWithPresignedUrlSupport
 {
     private const string RabbitBoxDiscoveryPrefetchCount = "RABBITMQ_BOX_DISCOVERY_PREFETCH_COUNT";
-    private const string StopBoxDiscoveryQueueName = "stop_box_discovery_queue";
+    private const string StopBoxDiscoveryQueueName = "stop_box_discovery";
+    private const string ReconfigureTelemetryBoxDiscoveryQueueName = "reconfigure_telemetry_box_discovery";
 
     public EventBusService(IEventBusFactory eventBusFactory)
         : base(eventBusFactory, RabbitBoxDiscoveryPrefetchCount)
@@ -26,7 +27,7 @@ internal sealed class EventBusService : EventBusServiceBase, IEventBusService
         // Queue and routing key carry the protocol suffix, so only Box requests reach this worker;
         // renaming the enum member would change the wire names.
         string subscribeToRequestDiscoveryEvent = "request_discovery_" +
-                                                  DiscoveryStorageProtocolType.Box.ToString();
+                                                  StorageProtocolType.BoxSdk.ToString();
 
         // The queue is the routing key plus "_queue", bound on the shared
         // "discovery_storage_discovery" exchange.
@@ -62,7 +63,7 @@ internal sealed class EventBusService : EventBusServiceBase, IEventBusService
         cancellationToken.ThrowIfCancellationRequested();
 
         string subscribeToRequestStorageValidationEvent =
-            "request_test_storage_connection_" + DiscoveryStorageProtocolType.Box.ToString();
+            "request_test_storage_connection_" + StorageProtocolType.BoxSdk.ToString();
 
         EventBusOptions subscribeToRequestStorageValidationOptions = DiscoveryEvents.GetDirectEventBusOptions(
             subscribeToRequestStorageValidationEvent + "_queue",
@@ -77,14 +78,14 @@ internal sealed class EventBusService : EventBusServiceBase, IEventBusService
     /// <summary>
     /// RPC subscription answering download-link requests for a single Box object.
     /// </summary>
-    public async Task SubscribeToObjectDownloadRpcEvent(
+    public async Task SubscribeToDownloadObjectInformationRpcEvent(
         Func<GenerateDownloadObjectInformationRpcEvent, CancellationToken, Task<GenerateObjectDownloadInformationRpcResponse>> callbackFunction,
         CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
         string subscribeToObjectDownload =
-            "request_object_download_" + DiscoveryStorageProtocolType.Box.ToString();
+            "request_object_download_" + StorageProtocolType.BoxSdk.ToString();
 
         EventBusOptions subscribeToObjectDownloadOptions = DiscoveryEvents.GetDirectEventBusOptions(
             subscribeToObjectDownload + "_queue",
@@ -118,7 +119,7 @@ internal sealed class EventBusService : EventBusServiceBase, IEventBusService
     }
 
     public async Task PublishObjectDiscoveryFinishedEvent(ObjectDiscoveryFinishedEvent message,
-        CancellationToken cancellationToken = default)
+        ScanProcessFlowMessage? scanProcessFlow, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
@@ -133,5 +134,14 @@ internal sealed class EventBusService : EventBusServiceBase, IEventBusService
 
         EventBusOptions eventOptions = DiscoveryEvents.GetOptions(nameof(ObjectDiscoveryFailedEvent));
         await EventBus.Publish(message, eventOptions, cancellationToken).ConfigureAwait(false);
+    }
+
+    public async Task SubscribeToReconfigureTelemetryEvent(Func<ReconfigureTelemetryEvent, CancellationToken, Task> callbackFunction,
+        CancellationToken cancellationToken = default)
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+
+        EventBusOptions eventOptions = DiscoveryEvents.GetReconfigureTelemetryFanoutEventOptions(ReconfigureTelemetryBoxDiscoveryQueueName);
+        await EventBus.Subscribe(eventOptions, callbackFunction, cancellationToken).ConfigureAwait(false);
     }
 }

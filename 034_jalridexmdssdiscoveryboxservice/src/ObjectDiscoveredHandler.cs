@@ -32,9 +32,9 @@ internal sealed class ObjectDiscoveredHandler : IObjectDiscoveredHandler
             // that client's access.
             RestDownloadObjectInformation downloadObjectInformation = _signedUrlService.GeneratePreSignedUrl(boxClient, discoveredObject.Id, cancellationToken);
             ObjectDiscoveryFinishedEvent objectDiscoveryFinishedEvent =
-                new(scanMessage.Id, discoveredObjectInformation, downloadObjectInformation, objectDiscoveryType);
+                new(scanMessage.Id, discoveredObjectInformation, downloadObjectInformation, objectDiscoveryType) { TenantId = scanMessage.TenantId! };
 
-            await _eventBusService.PublishObjectDiscoveryFinishedEvent(objectDiscoveryFinishedEvent, cancellationToken).ConfigureAwait(false);
+            await _eventBusService.PublishObjectDiscoveryFinishedEvent(objectDiscoveryFinishedEvent, null, cancellationToken).ConfigureAwait(false);
         }
         catch (Exception exception)
         {
@@ -46,7 +46,7 @@ internal sealed class ObjectDiscoveredHandler : IObjectDiscoveredHandler
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        ObjectDiscoveryFailedEvent objectDiscoveryFailedEvent = new(scanMessage.Id, objectDiscoveryFailedInformation, objectDiscoveryFailedType, reason);
+        ObjectDiscoveryFailedEvent objectDiscoveryFailedEvent = new(scanMessage.Id, objectDiscoveryFailedInformation, objectDiscoveryFailedType, reason) { TenantId = scanMessage.TenantId! };
 
         await _eventBusService.PublishObjectDiscoveryFailedEvent(objectDiscoveryFailedEvent, cancellationToken).ConfigureAwait(false);
     }

@@ -31,8 +31,8 @@ internal sealed class ObjectEntryHandler : IObjectEntryHandler
             storageObject.Id);
         string objectMetadata = JsonParser<BoxObjectStorageMetadata>.Serialize(boxObjectStorageMetadata) ?? string.Empty;
 
-        DateTime objectDataCreationDate = storageObject.CreatedAt?.UtcDateTime ?? DateTimeHelper.MinValueUtc;
-        DateTime objectDataLastModificationDate = storageObject.ModifiedAt?.UtcDateTime ?? DateTimeHelper.MinValueUtc;
+        DateTime objectDataCreationDate = storageObject.CreatedAt?.ToUniversalTime() ?? DateTimeHelper.MinValueUtc;
+        DateTime objectDataLastModificationDate = storageObject.ModifiedAt?.ToUniversalTime() ?? DateTimeHelper.MinValueUtc;
 
         return new ObjectInformation(
             executionId,

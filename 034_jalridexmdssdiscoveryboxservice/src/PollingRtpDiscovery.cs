@@ -34,8 +34,8 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
     }
 
     public async Task<DiscoveryRequestFinishedInformation> StartRealTimeDiscovery(StorageMessage storageMessage,
-        ScanMessage scanMessage,
-        DiscoveryInformation discoveryInformation, CancellationToken cancellationToken = default)
+        AccountMessage accountMessage, ScanMessage scanMessage,
+        DiscoveryInformation discoveryInformation, WorkflowMessage workflowMessage, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
@@ -51,7 +51,7 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
         {
             Log.Error("Failed to start Box storage discovery. Directory details cannot be deserialized.");
             return new DiscoveryRequestFinishedInformation(discoveryInformation.GetDiscoveryRequestFinishedState(
-                DiscoveryRequestFinishedBasicState.Error));
+                DiscoveryRequestFinishedBasicState.Failed));
         }
 
         // The cast throws for any non-Box storage message, and it sits outside the try that wraps
@@ -79,12 +79,12 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
                 // The batch is materialised once because it is enumerated twice: once to log older
                 // objects and once to filter the recent ones.
                 var storageObjectsList = storageObjects.ToList();
-                await LogOlderNotProcessedObjects(scanMessage.Id, storageObjectsList, storageMessage, cancellationToken)
+                await LogOlderNotProcessedObjects(scanMessage, storageObjectsList, storageMessage, cancellationToken)
                     .ConfigureAwait(false);
 
                 // RealTimeScanConfig must be set for this path, since the filter dereferences it
                 // with the null-forgiving operator.
-                foreach (var storageObject in storageObjectsList.Where(o => WasModifiedAfterRtpStartTime(o, storageMessage)))
+                foreach (var storageObject in storageObjectsList.Where(o => WasModifiedAfterRtpStartTime(o, scanMessage)))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     try
@@ -93,7 +93,7 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
                             storageObject,
                             user,
                             scanMessage,
-                            ObjectDiscoveryType.Normal,
+                            ObjectDiscoveryType.Discovery,
                             cancellationToken).ConfigureAwait(false);
                     }
                     catch (ObjectDiscoveryException ex)
@@ -114,7 +114,7 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
         }
 
         return new DiscoveryRequestFinishedInformation(
-            discoveryInformation.GetDiscoveryRequestFinishedState(DiscoveryRequestFinishedBasicState.Success),
+            discoveryInformation.GetDiscoveryRequestFinishedState(DiscoveryRequestFinishedBasicState.Completed),
             discoveryInformation.GetFolderDetails(), subFolderIds);
     }
 
@@ -122,27 +122,28 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
     /// Logs files modified before real-time processing started. The log aggregator gates each
     /// message under the key scanId + file name, so repeated polls do not repeat the same entry.
     /// </summary>
-    private async Task LogOlderNotProcessedObjects(string scanId, IEnumerable<BoxFile> storageObjects,
+    private async Task LogOlderNotProcessedObjects(ScanMessage scanMessage, IEnumerable<BoxFile> storageObjects,
         StorageMessage storageMessage,
         CancellationToken cancellationToken)
     {
         cancellationToken.ThrowIfCancellationRequested();
+        var scanId = scanMessage.Id;
 
         var olderStorageObjects = storageObjects
             .Where(storageObject =>
                 storageObject.ModifiedAt is { } modifiedAt &&
-                modifiedAt < storageMessage.ScanConfig.RealTimeScanConfig!.StartDate);
+                modifiedAt.ToUniversalTime() < scanMessage.ScanConfig.RealTimeScanConfig!.StartDate);
 
         foreach (var oldStorageObject in olderStorageObjects)
         {
             cancellationToken.ThrowIfCancellationRequested();
 
             var message =
-                $"Object ({oldStorageObject.Name}, {oldStorageObject.Size}) was added before Real Time Processing started on {storageMessage.ScanConfig.RealTimeScanConfig!.StartDate}";
+                $"Object ({oldStorageObject.Name}, {oldStorageObject.Size}) was added before Real Time Processing started on {scanMessage.ScanConfig.RealTimeScanConfig!.StartDate}";
             // The key is a plain concatenation with no separator, so two different scanId/name
             // pairs can produce the same key. For example, "ab"+"c" and "a"+"bc" both give "abc".
             var commonLogKey = scanId + oldStorageObject.Name;
-            if (!await _commonLogAggregator.ShouldLog(commonLogKey, message, cancellationToken)
+            if (!await _commonLogAggregator.ShouldLog(commonLogKey, nameof(LogOlderNotProcessedObjects), message, cancellationToken)
                     .ConfigureAwait(false))
             {
                 continue;
@@ -157,7 +158,7 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
                     $"Object {objectLog.Template} from storage {storageLog.Template} was added before Real Time Processing " +
                     "started on {realTimeScanStartDate}",
                     objectLog.DataObjects.Concat(storageLog.DataObjects)
-                        .Append(storageMessage.ScanConfig.RealTimeScanConfig.StartDate).ToArray());
+                        .Append(scanMessage.ScanConfig.RealTimeScanConfig.StartDate).ToArray());
             }
         }
     }
@@ -167,12 +168,12 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
     /// 10-unit cooldown has passed since that change. This keeps files that are still being written
     /// from being picked up.
     /// </summary>
-    private static bool WasModifiedAfterRtpStartTime(BoxItem storageObject, StorageMessage storageMessage)
+    private static bool WasModifiedAfterRtpStartTime(BoxItem storageObject, ScanMessage scanMessage)
     {
         // A missing ModifiedAt becomes MinValue, which is always before the start date, so such a
         // file is never selected.
-        var modifiedAtDate = (storageObject.ModifiedAt ?? DateTimeOffset.MinValue).ToUniversalTime().UtcDateTime;
-        return modifiedAtDate >= storageMessage.ScanConfig.RealTimeScanConfig!.StartDate && 
+        var modifiedAtDate = (storageObject.ModifiedAt ?? DateTime.MinValue).ToUniversalTime();
+        return modifiedAtDate >= scanMessage.ScanConfig.RealTimeScanConfig!.StartDate && 
                DateTimeHelper.CooldownHasPassed(DateTime.UtcNow, modifiedAtDate, 10);
     }
 }

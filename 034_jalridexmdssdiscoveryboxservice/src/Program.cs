@@ -47,6 +47,7 @@ namespace jalridex.mdss.discovery.box.service
 										 ConfigureUtils(services);
 										 ConfigureBoxRequests(services);
 										 services.AddHostedService<DiscoveryServiceHostedService>();
+										 services.AddHostedService<StorageRequestsHandler>();
 									 })
 									 .UseConsoleLifetime()
 									 .Build();
@@ -91,6 +92,7 @@ namespace jalridex.mdss.discovery.box.service
 			var connectionMultiplexer = ConnectionMultiplexer.Connect(configuration);
 
 			services.AddSingleton<IConnectionMultiplexer>(connectionMultiplexer);
+			services.AddSingleton<ICacheWrapper>(new CacheWrapper(connectionMultiplexer));
 
 			services.AddTransient<ICacheServiceRetryPolicy, CacheServiceRetryPolicy>();
 			services.AddTransient<ICacheServiceFactory, CacheServiceFactory>();
@@ -122,7 +124,9 @@ namespace jalridex.mdss.discovery.box.service
 		private static void ConfigureEventBus(IServiceCollection services)
 		{
 			services.AddSingleton<IEventBusFactory, EventBusFactory>();
-			services.AddSingleton<IEventBusService, EventBusService>();
+			services.AddSingleton<EventBusService>();
+			services.AddSingleton<IEventBusService>(provider => provider.GetRequiredService<EventBusService>());
+			services.AddSingleton<IEventBusServiceWithPresignedUrlSupport>(provider => provider.GetRequiredService<EventBusService>());
 		}
 
 		private static void ConfigureLogging(IServiceCollection services)
@@ -141,9 +145,9 @@ namespace jalridex.mdss.discovery.box.service
 		private static void ConfigureUtils(IServiceCollection services)
 		{
 			services.AddTransient<IManagedAesFactory, ManagedAesFactory>();
-			// This factory is built with ignoreHttpErrors set to true. Every resolution gets this
-			// setting, not the default constructor.
-			services.AddTransient<IBoxRetryPolicyFactory, BoxRetryPolicyFactory>(_ => new BoxRetryPolicyFactory(ignoreHttpErrors: true));
+			// This factory is built for service requests (the long retry policy). Every resolution
+			// gets this setting, not the default constructor.
+			services.AddTransient<IBoxRetryPolicyFactory, BoxRetryPolicyFactory>(_ => new BoxRetryPolicyFactory(true));
 		}
 
 		private static void ConfigureBoxRequests(IServiceCollection services)

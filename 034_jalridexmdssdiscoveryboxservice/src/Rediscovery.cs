@@ -57,13 +57,15 @@ namespace jalridex.mdss.discovery.box.service
 		/// <returns></returns>
 		public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(
 			StorageMessage storageMessage,
+			AccountMessage accountMessage,
 			ScanMessage scanMessage,
 			DiscoveryInformation discoveryInformation,
+			WorkflowMessage workflowMessage,
 			CancellationToken cancellationToken = default)
 		{
 			cancellationToken.ThrowIfCancellationRequested();
 
-			var result = new DiscoveryRequestFinishedInformation(DiscoveryRequestFinishedState.Success);
+			var result = DiscoveryRequestFinishedInformation.FileDiscovered(discoveryInformation);
 
 			// Missing or non-object metadata ends as Success, without a scan and without a failure
 			// report.
@@ -105,7 +107,7 @@ namespace jalridex.mdss.discovery.box.service
 					objectStorageMetadata.UserId,
 					cancellationToken);
 
-				BoxFile boxFile = await _singleObjectRetriever.GetSingleObject(
+				BoxFile? boxFile = await _singleObjectRetriever.GetSingleObject(
 					userClient,
 					boxStorageMessage,
 					objectInformation.Path,
@@ -126,7 +128,7 @@ namespace jalridex.mdss.discovery.box.service
 					boxFile,
 					user,
 					scanMessage,
-					type: ObjectDiscoveryType.Manual,
+					type: discoveryInformation.GetObjectDiscoveryType() ?? ObjectDiscoveryType.Rediscovery,
 					cancellationToken).ConfigureAwait(false);
 			}
 			catch (ObjectDiscoveryException exception)
@@ -143,9 +145,8 @@ namespace jalridex.mdss.discovery.box.service
 					scanMessage,
 					new ObjectDiscoveryFailedInformation(
 						objectInformation.Path,
-						objectInformation.Hash,
-						Status: null),
-					type: ObjectDiscoveryFailedType.Discovery,
+						objectInformation.Hash),
+					type: ObjectDiscoveryFailedType.Rediscovery,
 					exception.Message,
 					cancellationToken).ConfigureAwait(false);
 			}

@@ -30,8 +30,8 @@ internal sealed class RegularDiscovery : IDiscovery
     }
 
     public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage,
-        ScanMessage scanMessage,
-        DiscoveryInformation discoveryInformation, CancellationToken cancellationToken = default)
+        AccountMessage accountMessage, ScanMessage scanMessage,
+        DiscoveryInformation discoveryInformation, WorkflowMessage workflowMessage, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
@@ -51,7 +51,7 @@ internal sealed class RegularDiscovery : IDiscovery
         {
             Log.Error("Failed to start Box storage discovery. Directory details cannot be deserialized.");
             return new DiscoveryRequestFinishedInformation(discoveryInformation.GetDiscoveryRequestFinishedState(
-                DiscoveryRequestFinishedBasicState.Error));
+                DiscoveryRequestFinishedBasicState.Failed));
         }
 
         // The direct cast throws InvalidCastException for any other storage message type. That
@@ -91,7 +91,7 @@ internal sealed class RegularDiscovery : IDiscovery
                             storageObject,
                             user,
                             scanMessage,
-                            ObjectDiscoveryType.Normal,
+                            ObjectDiscoveryType.Discovery,
                             cancellationToken).ConfigureAwait(false);
                     }
                     catch (ObjectDiscoveryException ex)
@@ -112,7 +112,7 @@ internal sealed class RegularDiscovery : IDiscovery
         }
 
         return new DiscoveryRequestFinishedInformation(
-            discoveryInformation.GetDiscoveryRequestFinishedState(DiscoveryRequestFinishedBasicState.Success),
+            discoveryInformation.GetDiscoveryRequestFinishedState(DiscoveryRequestFinishedBasicState.Completed),
             discoveryInformation.GetFolderDetails(), subFolderIds);
     }
 }

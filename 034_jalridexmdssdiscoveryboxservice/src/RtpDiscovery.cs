@@ -16,16 +16,16 @@ internal sealed class RtpDiscovery : IDiscovery
     }
 
     public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage,
-        ScanMessage scanMessage,
-        DiscoveryInformation discoveryInformation, CancellationToken cancellationToken = default)
+        AccountMessage accountMessage, ScanMessage scanMessage,
+        DiscoveryInformation discoveryInformation, WorkflowMessage workflowMessage, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
         // RealTimeScanConfig is assumed to be present. If it is null, this throws
         // NullReferenceException, which the caller handles as a general failure.
-        return await _rtpDiscoveryFactory.CreateRtpDiscovery(storageMessage.ScanConfig.RealTimeScanConfig!
+        return await _rtpDiscoveryFactory.CreateRtpDiscovery(scanMessage.ScanConfig.RealTimeScanConfig!
                 .HandlingType)
-            .StartRealTimeDiscovery(storageMessage, scanMessage, discoveryInformation, cancellationToken)
+            .StartRealTimeDiscovery(storageMessage, accountMessage, scanMessage, discoveryInformation, workflowMessage, cancellationToken)
             .ConfigureAwait(false);
     }
 }

@@ -51,9 +51,9 @@ internal sealed class StorageDiscoveryHandler : IStorageDiscoveryHandler
             subFolders.Add(subFolder);
         }
 
-        // The Subfolders state tells the finished handler to queue one job per entry.
+        // The StorageDiscoveryCompleted state with subfolders tells the finished handler to queue one job per entry.
         return new DiscoveryRequestFinishedInformation(
-            DiscoveryRequestFinishedState.Subfolders,
+            DiscoveryRequestFinishedState.StorageDiscoveryCompleted,
             string.Empty,
             subFolders);
     }

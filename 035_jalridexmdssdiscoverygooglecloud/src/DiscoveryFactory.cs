@@ -43,8 +43,8 @@ internal sealed class DiscoveryFactory : IDiscoveryFactory
         // ArgumentOutOfRangeException.
         IDiscovery discovery = scanType switch
         {
-            ScanTypeMessage.Regular or ScanTypeMessage.Scheduled => new RegularDiscovery(_clientFactory, _objectsRetriever, _objectDiscoveredHandler),
-            ScanTypeMessage.Rtp => new RtpDiscovery(_rtpDiscoveryFactory),
+            ScanTypeMessage.Instant or ScanTypeMessage.Scheduled => new RegularDiscovery(_clientFactory, _objectsRetriever, _objectDiscoveredHandler),
+            ScanTypeMessage.RealTime => new RtpDiscovery(_rtpDiscoveryFactory),
             _ => throw new ArgumentOutOfRangeException(nameof(scanType), scanType, null),
         };
 

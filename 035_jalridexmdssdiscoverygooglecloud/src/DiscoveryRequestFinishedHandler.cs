@@ -1,4 +1,5 @@
 using System;
+using jalridex.mdcs.common;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -18,11 +19,11 @@ namespace jalridex.mdss.discovery.googlecloud.service
         /// event comes before any follow-up start events.
         /// </summary>
         public async Task HandleDiscoveryRequestFinished(ScanMessage scanMessage,
-            DiscoveryRequestFinishedInformation discoveryRequestFinishedInformation, CancellationToken cancellationToken = default)
+            DiscoveryRequestFinishedInformation discoveryRequestFinishedInformation, MessagePriority messagePriority, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
             await _eventBusService.PublishDiscoveryRequestFinished(
-                    new DiscoveryRequestFinishedEvent(scanMessage.Id, scanMessage.ExecutionId, discoveryRequestFinishedInformation), cancellationToken)
+                    new DiscoveryRequestFinishedEvent(scanMessage.Id, scanMessage.ExecutionId, discoveryRequestFinishedInformation) { MessagePriority = messagePriority }, cancellationToken)
                 .ConfigureAwait(false);
 
             //Retrigger the process for objects in subfolders
@@ -33,7 +34,7 @@ namespace jalridex.mdss.discovery.googlecloud.service
                 cancellationToken.ThrowIfCancellationRequested();
                 await _eventBusService.RePublishStartDiscoveryEvent(new StartDiscoveryEvent(scanMessage.Id,
                             new DirectoryDiscoveryInformation(subDirectory, scanMessage.ExecutionId,
-                                DiscoveryStorageProtocolType.GoogleCloud)), cancellationToken)
+                                StorageProtocolType.GoogleCloudSdk)) { MessagePriority = messagePriority }, cancellationToken)
                         .ConfigureAwait(false);
             }
         }

@@ -13,14 +13,14 @@ namespace jalridex.mdss.discovery.googlecloud.service;
 /// </summary>
 internal sealed class DiscoveryService : IDiscoveryService
 {
-	private readonly IEventBusService _eventBusService;
+	private readonly IEventBusServiceWithPresignedUrlSupport _eventBusService;
 	private readonly IDiscoveryFactory _discoveryFactory;
 	private readonly ICancellationEventHandler _cancellationEventHandler;
 	private readonly ITestStorageConnectionService _testStorageConnectionService;
 	private readonly IDiscoveryRequestFinishedHandler _discoveryRequestFinishedHandler;
 	private readonly IDownloadInformationRetriever _downloadInformationRetriever;
 
-	public DiscoveryService(IEventBusService eventBusService, IDiscoveryFactory discoveryFactory, ICancellationEventHandler cancellationEventHandler,
+	public DiscoveryService(IEventBusServiceWithPresignedUrlSupport eventBusService, IDiscoveryFactory discoveryFactory, ICancellationEventHandler cancellationEventHandler,
 		ITestStorageConnectionService testStorageConnectionService, IDiscoveryRequestFinishedHandler discoveryRequestFinishedHandler,
 		IDownloadInformationRetriever downloadInformationRetriever)
 	{
@@ -39,7 +39,7 @@ internal sealed class DiscoveryService : IDiscoveryService
 		await _eventBusService.SubscribeToRequestDiscoveryEvent(RequestDiscoveryEventHandler, cancellationToken).ConfigureAwait(false);
 		await _eventBusService.SubscribeToScanStoppedEvent(ScanStoppedEventHandler, cancellationToken).ConfigureAwait(false);
 		await _eventBusService.SubscribeToRequestTestStorageConnectionEvent(RequestTestStorageRpcEventHandler, cancellationToken).ConfigureAwait(false);
-		await _eventBusService.SubscribeToObjectDownloadRpcEvent(RequestGeneratePresignedUrlRpcEventHandler, cancellationToken).ConfigureAwait(false);
+		await _eventBusService.SubscribeToDownloadObjectInformationRpcEvent(RequestGeneratePresignedUrlRpcEventHandler, cancellationToken).ConfigureAwait(false);
 	}
 
 	private async Task RequestDiscoveryEventHandler(RequestDiscoveryEvent requestDiscoveryEvent, CancellationToken cancellationToken)
@@ -59,25 +59,25 @@ internal sealed class DiscoveryService : IDiscoveryService
 		// Starts as Error so any early return or unexpected exception below reports failure; only
 		// a successful run or cancellation replaces it.
 		var discoveryRequestFinishedInformation = new DiscoveryRequestFinishedInformation(
-			requestDiscoveryEvent.DiscoveryInformation.GetDiscoveryRequestFinishedState(DiscoveryRequestFinishedBasicState.Error),
+			requestDiscoveryEvent.DiscoveryInformation.GetDiscoveryRequestFinishedState(DiscoveryRequestFinishedBasicState.Failed),
 			requestDiscoveryEvent.DiscoveryInformation.GetFolderDetails());
 
-		if (requestDiscoveryEvent.DiscoveryInformation.StorageProtocolType != DiscoveryStorageProtocolType.GoogleCloudStorage)
+		if (requestDiscoveryEvent.DiscoveryInformation.StorageProtocolType != StorageProtocolType.GoogleCloudSdk)
 		{
 			Log.Error("Trying to start Google Cloud storage discovery for a {storageProtocol} storage type",
 				requestDiscoveryEvent.DiscoveryInformation.StorageProtocolType);
 
-			await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, cancellationToken)
+			await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, requestDiscoveryEvent.MessagePriority, cancellationToken)
 				.ConfigureAwait(false);
 
 			return;
 		}
 
-		if (DeserializerDataHelper.DeserializeMessage<GoogleCloudStorageMessage>(requestDiscoveryEvent.StorageMetadata) is not {} storageMessage)
+		if (DeserializerDataHelper.DeserializeMessage<GoogleCloudStorageMessage>(requestDiscoveryEvent.StorageMetadata)?.WithAccount(requestDiscoveryEvent.AccountMetadata) is not {} storageMessage)
 		{
 			Log.Error("Failed to start Google Cloud storage discovery for scan ID {scanId}. Storage information cannot be deserialized.", scanId);
 
-			await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, cancellationToken)
+			await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, requestDiscoveryEvent.MessagePriority, cancellationToken)
 				.ConfigureAwait(false);
 
 			return;
@@ -89,8 +89,9 @@ internal sealed class DiscoveryService : IDiscoveryService
 			// its token and not on the one passed in.
 			CancellationTokenSource cancellationTokenSource = _cancellationEventHandler.RegisterCancellationToken(requestDiscoveryEvent.Id, scanId, cancellationToken);
 
-			discoveryRequestFinishedInformation = await _discoveryFactory.CreateDiscoveryStrategy(scanMessage.ScanType, requestDiscoveryEvent.DiscoveryInformation)
-				.StartDiscovery(storageMessage, scanMessage, requestDiscoveryEvent.DiscoveryInformation, cancellationTokenSource.Token)
+			discoveryRequestFinishedInformation = await _discoveryFactory.CreateDiscoveryStrategy(scanMessage.ScanType.GetValueOrDefault(), requestDiscoveryEvent.DiscoveryInformation)
+				.StartDiscovery(storageMessage, JsonParser<AccountMessage>.Deserialize(requestDiscoveryEvent.AccountMetadata), scanMessage,
+					requestDiscoveryEvent.DiscoveryInformation, JsonParser<WorkflowMessage>.Deserialize(requestDiscoveryEvent.WorkflowMetadata), cancellationTokenSource.Token)
 				.ConfigureAwait(false);
 		}
 		catch (OperationCanceledException)
@@ -115,7 +116,7 @@ internal sealed class DiscoveryService : IDiscoveryService
 		{
 			// Completion is always reported, and the token is removed from the map only after that
 			// call returns.
-			await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, cancellationToken).ConfigureAwait(false);
+			await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, requestDiscoveryEvent.MessagePriority, cancellationToken).ConfigureAwait(false);
 
 			// Keyed by both scan ID and event ID, so other discoveries of the same scan keep their
 			// tokens.
@@ -130,22 +131,22 @@ internal sealed class DiscoveryService : IDiscoveryService
 
 		// A request for another protocol gets an Error response instead of a thrown exception, so
 		// the RPC caller always gets a reply.
-		if (requestTestStorageConnectionRpcEvent.TestStorageConnectionInformation.StorageProtocolType != DiscoveryStorageProtocolType.GoogleCloudStorage)
+		if (requestTestStorageConnectionRpcEvent.TestStorageConnectionInformation.StorageProtocolType != StorageProtocolType.GoogleCloudSdk)
 		{
 			Log.Error("Trying to test Google Cloud connection for a {storageProtocol} storage type", requestTestStorageConnectionRpcEvent.TestStorageConnectionInformation.StorageProtocolType);
 
 			return new StorageValidationRpcResponse
 			{
-				Result = StorageValidationRpcResponse.ResultType.Error
+				Result = StorageValidationRpcResponse.ResultType.FailedToTestStorage
 			};
 		}
 
 		// Undeserialisable storage metadata also returns Error, without a log entry.
-		if (DeserializerDataHelper.DeserializeMessage<GoogleCloudStorageMessage>(requestTestStorageConnectionRpcEvent.StorageMetadata) is not { } storageMessage)
+		if (DeserializerDataHelper.DeserializeMessage<GoogleCloudStorageMessage>(requestTestStorageConnectionRpcEvent.StorageMetadata)?.WithAccount(requestTestStorageConnectionRpcEvent.AccountMetadata) is not { } storageMessage)
 		{
 			return new StorageValidationRpcResponse
 			{
-				Result = StorageValidationRpcResponse.ResultType.Error
+				Result = StorageValidationRpcResponse.ResultType.FailedToTestStorage
 			};
 		}
 
@@ -158,7 +159,7 @@ internal sealed class DiscoveryService : IDiscoveryService
 		cancellationToken.ThrowIfCancellationRequested();
 
 		// Parsed with JsonParser, unlike the other handlers, which use DeserializerDataHelper.
-		if (JsonParser<GoogleCloudStorageMessage>.Deserialize(request.StorageMessage) is not { } storageMessage)
+		if (JsonParser<GoogleCloudStorageMessage>.Deserialize(request.StorageMessage)?.WithAccount(request.AccountMetadata) is not { } storageMessage)
 		{
 			Log.Error("Could not deserialize storage message for {objectPath} in order to generate the download url", request.ObjectPath);
 
@@ -168,7 +169,8 @@ internal sealed class DiscoveryService : IDiscoveryService
 		try
 		{
 			DownloadObjectInformation downloadObjectInformation =
-				await _downloadInformationRetriever.Get(storageMessage, request.ObjectPath, cancellationToken).ConfigureAwait(false);
+				await _downloadInformationRetriever.Get(storageMessage, JsonParser<AccountMessage>.Deserialize(request.AccountMetadata),
+					new ObjectDownloadMetadata { ObjectPath = request.ObjectPath, ObjectSize = request.ObjectSize }, cancellationToken).ConfigureAwait(false);
 			return new GenerateObjectDownloadInformationRpcResponse
 			{
 				Result = GenerateObjectDownloadInformationRpcResponse.ResultType.Success,

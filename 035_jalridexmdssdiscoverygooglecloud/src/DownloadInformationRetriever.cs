@@ -19,8 +19,8 @@ namespace jalridex.mdss.discovery.googlecloud.service
         /// <summary>
         /// objectMetadata is used as the object name for signing.
         /// </summary>
-        public async Task<DownloadObjectInformation> Get(StorageMessage storageMessage,
-            string objectMetadata, CancellationToken cancellationToken = default)
+        public async Task<DownloadObjectInformation> Get(StorageMessage storageMessage, AccountMessage accountMessage,
+            ObjectDownloadMetadata objectDownloadMetadata, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
             try
@@ -30,7 +30,7 @@ namespace jalridex.mdss.discovery.googlecloud.service
                 var googleCloudStorageMessage = (GoogleCloudStorageMessage)storageMessage;
                 return new RestDownloadObjectInformation(await _presignedUrlService.GeneratePreSignedUrl(
                     googleCloudStorageMessage.GoogleCloudStorageCredentials,
-                    googleCloudStorageMessage.GoogleCloudStorageSource.BucketName, objectMetadata, 
+                    googleCloudStorageMessage.GoogleCloudStorageSource.BucketName, objectDownloadMetadata.ObjectPath, 
                     cancellationToken).ConfigureAwait(false));
             }
             catch (Exception exception)

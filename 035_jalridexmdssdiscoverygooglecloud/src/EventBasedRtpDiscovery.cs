@@ -5,12 +5,9 @@ using System.Threading.Tasks;
 using Google.Apis.Storage.v1.Data;
 using Google.Cloud.Storage.V1;
 using jalridex.mdcs.common;
-using jalridex.mdcs.common.discovery;
-using jalridex.mdcs.common.messages;
 using jalridex.mdss.caching;
 using jalridex.mdss.discovery;
 using jalridex.mdss.googlecloud;
-using jalridex.mdss.messages;
 using Serilog;
 using Object = Google.Apis.Storage.v1.Data.Object;
 
@@ -44,15 +41,17 @@ namespace jalridex.mdss.discovery.googlecloud.service
 
         public async Task<DiscoveryRequestFinishedInformation> StartRealTimeDiscovery(
             StorageMessage storageMessage,
+            AccountMessage accountMessage,
             ScanMessage scanMessage,
             DiscoveryInformation discoveryInformation,
+            WorkflowMessage workflowMessage,
             CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
 
             // Every path returns this same Finished result. Failures go to the handler, not into
             // the result.
-            var result = new DiscoveryRequestFinishedInformation(DiscoveryRequestFinishedState.Finished);
+            var result = new DiscoveryRequestFinishedInformation(discoveryInformation.GetDiscoveryRequestFinishedState());
 
             // Other discovery types return without any failure report.
             if (discoveryInformation is not ObjectDiscoveryInformation googleCloudDiscoveryInformation)
@@ -115,7 +114,7 @@ namespace jalridex.mdss.discovery.googlecloud.service
                             objectDetails,
                             googleStorageMessage,
                             scanMessage,
-                            ObjectDiscoveryType.RealTimeProtection,
+                            ObjectDiscoveryType.Discovery,
                             objectMetadata.ObjectId,
                             cancellationToken).ConfigureAwait(false);
                     }
@@ -159,7 +158,7 @@ namespace jalridex.mdss.discovery.googlecloud.service
             // scan and path pair.
             string objectIsFolderKey = $"{scanId}{objectPath}";
 
-            if (await _commonLogAggregator.ShouldLog(objectIsFolderKey, objectIsFolderErrorMessage, cancellationToken).ConfigureAwait(false))
+            if (await _commonLogAggregator.ShouldLog(objectIsFolderKey, nameof(LogObjectIsFolderOrEmpty), objectIsFolderErrorMessage, cancellationToken).ConfigureAwait(false))
             {
                 TemplateLog logInfo = storageMessage.GetLogInfo();
             
@@ -183,7 +182,7 @@ namespace jalridex.mdss.discovery.googlecloud.service
             await _objectDiscoveredHandler.HandleObjectDiscoveryFailed(
                 scanMessage,
                 new ObjectDiscoveryFailedInformation(objectPath, null, objectId),
-                ObjectDiscoveryFailedType.RealTimeProtection,
+                ObjectDiscoveryFailedType.Discovery,
                 reason,
                 cancellationToken).ConfigureAwait(false);
         }

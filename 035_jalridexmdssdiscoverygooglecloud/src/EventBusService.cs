@@ -9,13 +9,14 @@ namespace jalridex.mdss.discovery.googlecloud.service
     /// Wires this worker's subscriptions and publications to the shared event bus, with every queue
     /// and routing key specific to the Google Cloud protocol.
     /// </summary>
-    internal sealed class EventBusService : EventBusServiceBase, IEventBusService
+    internal sealed class EventBusService : EventBusServiceBase, IEventBusServiceWithPresignedUrlSupport
     {
         /// <summary>
         /// Name of the setting the base class reads for the consumer prefetch count of this worker.
         /// </summary>
         private const string RabbitGoogleCloudDiscoveryPrefetchCount = "RABBITMQ_GOOGLECLOUD_DISCOVERY_PREFETCH_COUNT";
-        private const string StopGoogleCloudDiscoveryQueueName = "stop_googlecloud_discovery_queue";
+        private const string StopGoogleCloudDiscoveryQueueName = "stop_googlecloud_discovery";
+        private const string ReconfigureTelemetryGoogleCloudDiscoveryQueueName = "reconfigure_telemetry_googlecloud_discovery";
         
         public EventBusService(IEventBusFactory eventBusFactory) : base(eventBusFactory, RabbitGoogleCloudDiscoveryPrefetchCount)
         {
@@ -29,7 +30,7 @@ namespace jalridex.mdss.discovery.googlecloud.service
         {
             cancellationToken.ThrowIfCancellationRequested();
             // The queue name is this value plus "_queue", and the routing key is the bare value.
-            var eventName = $"request_discovery_{DiscoveryStorageProtocolType.GoogleCloud}";
+            var eventName = $"request_discovery_{StorageProtocolType.GoogleCloudSdk}";
             var directEventOptions = DiscoveryEvents.GetDirectEventBusOptions(eventName + "_queue",
                 "discovery_storage_discovery", eventName);
             await EventBus.Subscribe(directEventOptions, callbackFunction, cancellationToken)
@@ -54,7 +55,7 @@ namespace jalridex.mdss.discovery.googlecloud.service
         public async Task SubscribeToRequestTestStorageConnectionEvent(Func<RequestTestStorageConnectionRpcEvent, CancellationToken, Task<StorageValidationRpcResponse>> callbackFunction, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            var eventName = $"request_test_storage_connection_{DiscoveryStorageProtocolType.GoogleCloud}";
+            var eventName = $"request_test_storage_connection_{StorageProtocolType.GoogleCloudSdk}";
             var directEventOptions = DiscoveryEvents.GetDirectEventBusOptions(eventName + "_queue",
                 "discovery_storage_discovery", eventName);
             await EventBus.SubscribeRpc(directEventOptions, callbackFunction, cancellationToken)
@@ -64,10 +65,10 @@ namespace jalridex.mdss.discovery.googlecloud.service
         /// <summary>
         /// An RPC subscription that returns download information for a single object on request.
         /// </summary>
-        public async Task SubscribeToObjectDownloadRpcEvent(Func<GenerateDownloadObjectInformationRpcEvent, CancellationToken, Task<GenerateObjectDownloadInformationRpcResponse>> callbackFunction, CancellationToken cancellationToken = default)
+        public async Task SubscribeToDownloadObjectInformationRpcEvent(Func<GenerateDownloadObjectInformationRpcEvent, CancellationToken, Task<GenerateObjectDownloadInformationRpcResponse>> callbackFunction, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            var eventName = $"request_object_download_{DiscoveryStorageProtocolType.GoogleCloud}";
+            var eventName = $"request_object_download_{StorageProtocolType.GoogleCloudSdk}";
             var directEventOptions = DiscoveryEvents.GetDirectEventBusOptions(eventName + "_queue",
                 "discovery_storage_discovery", eventName);
             await EventBus.SubscribeRpc(directEventOptions, callbackFunction, cancellationToken)
@@ -78,6 +79,13 @@ namespace jalridex.mdss.discovery.googlecloud.service
         /// Publishes a start event for a subfolder so that the subfolder is discovered by a later
         /// message and not inside the current request.
         /// </summary>
+        public async Task SubscribeToReconfigureTelemetryEvent(Func<ReconfigureTelemetryEvent, CancellationToken, Task> callbackFunction, CancellationToken cancellationToken = default)
+        {
+            var options = DiscoveryEvents.GetReconfigureTelemetryFanoutEventOptions(ReconfigureTelemetryGoogleCloudDiscoveryQueueName);
+            await EventBus.Subscribe(options, callbackFunction, cancellationToken).ConfigureAwait(false);
+        }
+
+
         public async Task RePublishStartDiscoveryEvent(StartDiscoveryEvent message, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
@@ -92,7 +100,7 @@ namespace jalridex.mdss.discovery.googlecloud.service
             await EventBus.Publish(message, options, cancellationToken).ConfigureAwait(false);
         }
 
-        public async Task PublishObjectDiscoveryFinishedEvent(ObjectDiscoveryFinishedEvent message, CancellationToken cancellationToken = default)
+        public async Task PublishObjectDiscoveryFinishedEvent(ObjectDiscoveryFinishedEvent message, ScanProcessFlowMessage? scanProcessFlow, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
             var options = DiscoveryEvents.GetOptions(nameof(ObjectDiscoveryFinishedEvent));

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Google.Apis.Storage.v1.Data;
+using Object = Google.Apis.Storage.v1.Data.Object;
 using jalridex.mdcs.common;
 using jalridex.mdss.googlecloud;
 using DownloadObjectInformation = jalridex.mdcs.common.DownloadObjectInformation;
@@ -50,7 +51,7 @@ namespace jalridex.mdss.discovery.googlecloud.service
                         storageMessage.GoogleCloudStorageSource.BucketName, discoveredObject.Name, cancellationToken).ConfigureAwait(false));
 
                 await _eventBusService.PublishObjectDiscoveryFinishedEvent(new ObjectDiscoveryFinishedEvent(
-                    scanMessage.Id, objectInformation, downloadObjectInformation, objectDiscoveryType), cancellationToken).ConfigureAwait(false);
+                    scanMessage.Id, objectInformation, downloadObjectInformation, objectDiscoveryType) { MessagePriority = scanMessage.Priority }, null, cancellationToken).ConfigureAwait(false);
             }
             catch (Exception exception)
             {

@@ -6,7 +6,7 @@ internal static class ObjectHelper
     /// Ordinal comparison, so only a trailing forward slash marks a folder key: "a/b/" is one,
     /// "a/b" is not.
     /// </summary>
-    public static bool IsFolder(string key)
+    public static bool IsFolder(this string key)
     {
         return key.EndsWith("/", StringComparison.Ordinal);
     }

@@ -30,7 +30,7 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
 		_commonLogAggregator = commonLogAggregator ?? throw new ArgumentNullException(nameof(commonLogAggregator));
 	}
 
-	public async Task<DiscoveryRequestFinishedInformation> StartRealTimeDiscovery(StorageMessage storageMessage, ScanMessage scanMessage, DiscoveryInformation discoveryInformation, CancellationToken cancellationToken = default)
+	public async Task<DiscoveryRequestFinishedInformation> StartRealTimeDiscovery(StorageMessage storageMessage, AccountMessage accountMessage, ScanMessage scanMessage, DiscoveryInformation discoveryInformation, WorkflowMessage workflowMessage, CancellationToken cancellationToken = default)
 	{
 		cancellationToken.ThrowIfCancellationRequested();
 
@@ -60,9 +60,9 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
 
 				// Objects older than the start date are only logged and are never handed to the
 				// handler.
-				await LogOlderNotProcessedObjects(scanMessage.Id, storageObjectsList, storageMessage, cancellationToken).ConfigureAwait(false);
+				await LogOlderNotProcessedObjects(scanMessage, storageObjectsList, storageMessage, cancellationToken).ConfigureAwait(false);
 
-				foreach (Google.Apis.Storage.v1.Data.Object storageObject in storageObjectsList.Where(o => WasModifiedAfterRtpStartTime(o, storageMessage)))
+				foreach (Google.Apis.Storage.v1.Data.Object storageObject in storageObjectsList.Where(o => WasModifiedAfterRtpStartTime(o, scanMessage)))
 				{
 					cancellationToken.ThrowIfCancellationRequested();
 
@@ -71,7 +71,7 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
 					try
 					{
 						await _objectDiscoveredHandler
-							.HandleObjectDiscoveryFinished(storageObject, googleStorageMessage, scanMessage, ObjectDiscoveryType.RealTime, null, cancellationToken)
+							.HandleObjectDiscoveryFinished(storageObject, googleStorageMessage, scanMessage, ObjectDiscoveryType.Discovery, null, cancellationToken)
 							.ConfigureAwait(false);
 					}
 					catch (ObjectDiscoveryException odEx)
@@ -91,7 +91,7 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
 			throw new DiscoveryException($"Exception while discovering storage {storageMessage.Name}", ex);
 		}
 
-		return new DiscoveryRequestFinishedInformation(discoveryInformation.GetDiscoveryRequestFinishedState(DiscoveryRequestFinishedBasicState.Success),
+		return new DiscoveryRequestFinishedInformation(discoveryInformation.GetDiscoveryRequestFinishedState(DiscoveryRequestFinishedBasicState.Completed),
 			discoveryInformation.GetFolderDetails(), subFolders);
 	}
 
@@ -99,33 +99,33 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
 	/// An object qualifies only if it changed on or after the start date and its cooldown (argument
 	/// 10) has passed, so files still being written are left for a later poll.
 	/// </summary>
-	private static bool WasModifiedAfterRtpStartTime(Google.Apis.Storage.v1.Data.Object storageObject, StorageMessage storageMessage)
+	private static bool WasModifiedAfterRtpStartTime(Google.Apis.Storage.v1.Data.Object storageObject, ScanMessage scanMessage)
 	{
 		DateTime lastModifiedTime = storageObject.GetLastModifiedTime();
 
-		return lastModifiedTime >= storageMessage.ScanConfig.RealTimeScanConfig.StartDate &&
+		return lastModifiedTime >= scanMessage.ScanConfig.RealTimeScanConfig.StartDate &&
 		       DateTimeHelper.CooldownHasPassed(DateTime.UtcNow, lastModifiedTime, 10);
 	}
 
-	private async Task LogOlderNotProcessedObjects(string scanId, IEnumerable<Google.Apis.Storage.v1.Data.Object> storageObjects, StorageMessage storageMessage,
+	private async Task LogOlderNotProcessedObjects(ScanMessage scanMessage, IEnumerable<Google.Apis.Storage.v1.Data.Object> storageObjects, StorageMessage storageMessage,
 		CancellationToken cancellationToken)
 	{
 		// Strictly earlier than the start date; an object exactly at the start date counts as
 		// real-time.
 		IEnumerable<Google.Apis.Storage.v1.Data.Object> oldStorageObjects = storageObjects.Where(storageObject =>
-			storageObject.GetLastModifiedTime() < storageMessage.ScanConfig.RealTimeScanConfig.StartDate);
+			storageObject.GetLastModifiedTime() < scanMessage.ScanConfig.RealTimeScanConfig.StartDate);
 
 		foreach (Google.Apis.Storage.v1.Data.Object oldStorageObject in oldStorageObjects)
 		{
 			cancellationToken.ThrowIfCancellationRequested();
 
 			string message =
-				$"Object ({oldStorageObject.Name}, {oldStorageObject.Size}) was added before Real Time Processing started on {storageMessage.ScanConfig.RealTimeScanConfig.StartDate}";
+				$"Object ({oldStorageObject.Name}, {oldStorageObject.Size}) was added before Real Time Processing started on {scanMessage.ScanConfig.RealTimeScanConfig.StartDate}";
 			// Scan ID plus object name keys the aggregator, so the same old object in the same
 			// scan is asked about only once per key.
-			string logId = scanId + oldStorageObject.Name;
+			string logId = scanMessage.Id + oldStorageObject.Name;
 
-			if (!await _commonLogAggregator.ShouldLog(logId, message, cancellationToken).ConfigureAwait(false))
+			if (!await _commonLogAggregator.ShouldLog(logId, nameof(LogOlderNotProcessedObjects), message, cancellationToken).ConfigureAwait(false))
 			{
 				continue;
 			}
@@ -142,7 +142,7 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
 
 			Log.Information(
 				$"Object {objectLogInfo.Template} from storage {storageLogInfo.Template} was added before Real Time Processing started on {{realTimeScanStartDate}}",
-				objectLogInfo.DataObjects.Concat(storageLogInfo.DataObjects).Append(storageMessage.ScanConfig.RealTimeScanConfig.StartDate).ToArray());
+				objectLogInfo.DataObjects.Concat(storageLogInfo.DataObjects).Append(scanMessage.ScanConfig.RealTimeScanConfig.StartDate).ToArray());
 		}
 	}
 }

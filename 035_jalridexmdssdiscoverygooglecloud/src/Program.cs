@@ -45,6 +45,7 @@ internal static class Program
                     ConfigureUtils(services);
 
                     services.AddHostedService<DiscoveryServiceHostedService>();
+                    services.AddHostedService<StorageRequestsHandler>();
                 })
                 .UseConsoleLifetime()
                 .Build();
@@ -82,6 +83,7 @@ internal static class Program
         var multiplexer = ConnectionMultiplexer.Connect(configurationOptions);
 
         services.AddSingleton<IConnectionMultiplexer>(multiplexer);
+        services.AddSingleton<ICacheWrapper>(provider => new CacheWrapper(provider.GetRequiredService<IConnectionMultiplexer>()));
         services.AddTransient<ICacheServiceRetryPolicy, CacheServiceRetryPolicy>();
         services.AddTransient<ICacheServiceFactory, CacheServiceFactory>();
     }
@@ -89,7 +91,9 @@ internal static class Program
     private static void ConfigureEventBus(IServiceCollection services)
     {
         services.AddSingleton<IEventBusFactory, EventBusFactory>();
-        services.AddSingleton<IEventBusService, EventBusService>();
+        services.AddSingleton<EventBusService>();
+        services.AddSingleton<IEventBusService>(sp => sp.GetRequiredService<EventBusService>());
+        services.AddSingleton<IEventBusServiceWithPresignedUrlSupport>(sp => sp.GetRequiredService<EventBusService>());
     }
 
     private static void ConfigureServices(IServiceCollection services)

@@ -25,12 +25,12 @@ internal sealed class Rediscovery : IDiscovery
         _objectDiscoveredHandler =
             objectDiscoveredHandler ?? throw new ArgumentNullException(nameof(objectDiscoveredHandler));
     }
-    public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage, ScanMessage scanMessage,
-        DiscoveryInformation discoveryInformation, CancellationToken cancellationToken = default)
+    public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage, AccountMessage accountMessage, ScanMessage scanMessage,
+        DiscoveryInformation discoveryInformation, WorkflowMessage workflowMessage, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
         // Every path below, including object failures, returns this AllObjectsDiscovered result.
-        var result = new DiscoveryRequestFinishedInformation(DiscoveryRequestFinishedState.AllObjectsDiscovered);
+        var result = new DiscoveryRequestFinishedInformation(discoveryInformation.GetDiscoveryRequestFinishedState());
 
         // If the information is not for an object or its metadata is blank, this returns before
         // any client is created.
@@ -77,7 +77,7 @@ internal sealed class Rediscovery : IDiscovery
                 Log.Error(exception, $"Exception while processing Google Cloud object {objectInformationLogData.Template} from storage {storageMessageLogData.Template} of scan {scanMessageLogData.Template}.", objectInformationLogData.DataObjects.Concat(storageMessageLogData.DataObjects).Concat(scanMessageLogData.DataObjects).ToArray());
                 await _objectDiscoveredHandler.HandleObjectDiscoveryFailed(scanMessage,
                     new ObjectDiscoveryFailedInformation(objectInformation.Path, objectInformation.Hash),
-                    ObjectDiscoveryFailedType.FilteredOut, exception.Message, cancellationToken).ConfigureAwait(false);
+                    ObjectDiscoveryFailedType.Rediscovery, exception.Message, cancellationToken).ConfigureAwait(false);
             }
 
             return result;

@@ -28,8 +28,9 @@ internal sealed class RegularDiscovery : IDiscovery
                                    throw new ArgumentNullException(nameof(objectDiscoveredHandler));
     }
 
-    public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage, ScanMessage scanMessage,
+    public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage, AccountMessage accountMessage, ScanMessage scanMessage,
         DiscoveryInformation discoveryInformation,
+        WorkflowMessage workflowMessage,
         CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
@@ -64,7 +65,7 @@ internal sealed class RegularDiscovery : IDiscovery
                         try
                         {
                             await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(storageObject,
-                                googleStorageMessage, scanMessage, ObjectDiscoveryType.Regular, null,
+                                googleStorageMessage, scanMessage, ObjectDiscoveryType.Discovery, null,
                                 cancellationToken).ConfigureAwait(false);
                         }
                         catch (ObjectDiscoveryException exception)
@@ -86,7 +87,7 @@ internal sealed class RegularDiscovery : IDiscovery
             // run where objects failed still reaches this point.
             return new DiscoveryRequestFinishedInformation(
                 discoveryInformation.GetDiscoveryRequestFinishedState(
-                    DiscoveryRequestFinishedBasicState.AllObjectsDiscovered), discoveryInformation.GetFolderDetails(),
+                    DiscoveryRequestFinishedBasicState.Completed), discoveryInformation.GetFolderDetails(),
                 subFolders);
         }
         finally

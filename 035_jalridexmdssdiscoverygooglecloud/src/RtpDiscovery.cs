@@ -17,13 +17,13 @@ internal sealed class RtpDiscovery : IDiscovery
 		_rtpDiscoveryFactory = rtpDiscoveryFactory ?? throw new ArgumentNullException(nameof(rtpDiscoveryFactory));
 	}
 
-	public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage, ScanMessage scanMessage,
-		DiscoveryInformation discoveryInformation, CancellationToken cancellationToken = default)
+	public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage, AccountMessage accountMessage, ScanMessage scanMessage,
+		DiscoveryInformation discoveryInformation, WorkflowMessage workflowMessage, CancellationToken cancellationToken = default)
 	{
 		cancellationToken.ThrowIfCancellationRequested();
 
 		// A new discovery is created per call, so no state carries over between requests.
-		return await _rtpDiscoveryFactory.CreateRtpDiscovery(storageMessage.ScanConfig.RealTimeScanConfig.HandlingType)
-			.StartRealTimeDiscovery(storageMessage, scanMessage, discoveryInformation, cancellationToken).ConfigureAwait(false);
+		return await _rtpDiscoveryFactory.CreateRtpDiscovery(scanMessage.ScanConfig.RealTimeScanConfig.HandlingType)
+			.StartRealTimeDiscovery(storageMessage, accountMessage, scanMessage, discoveryInformation, workflowMessage, cancellationToken).ConfigureAwait(false);
 	}
 }

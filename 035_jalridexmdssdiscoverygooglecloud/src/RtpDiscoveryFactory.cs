@@ -36,7 +36,7 @@ internal sealed class RtpDiscoveryFactory : IRtpDiscoveryFactory
          {
              RealTimeHandlingTypeMessage.Polling => new PollingRtpDiscovery(_clientFactory, _objectsRetriever,
                  _objectDiscoveredHandler, _commonLogAggregator),
-             RealTimeHandlingTypeMessage.Notification => new EventBasedRtpDiscovery(_clientFactory,
+             RealTimeHandlingTypeMessage.EventBased => new EventBasedRtpDiscovery(_clientFactory,
                  _singleObjectRetriever, _objectDiscoveredHandler, _commonLogAggregator),
              _ => throw new ArgumentOutOfRangeException(nameof(handlingType), handlingType, null)
          };

@@ -1,4 +1,5 @@
 using Google.Apis.Storage.v1.Data;
+using Object = Google.Apis.Storage.v1.Data.Object;
 using Google.Cloud.Storage.V1;
 using jalridex.mdcs.common;
 using System;

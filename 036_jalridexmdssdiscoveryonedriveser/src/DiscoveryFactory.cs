@@ -35,9 +35,9 @@ internal sealed class DiscoveryFactory : IDiscoveryFactory
             ? new Rediscovery(_singleObjectRetriever, _objectDiscoveredHandler, _objectOwnerHelper)
             : scanType switch
             {
-                ScanTypeMessage.OnDemand or ScanTypeMessage.Scheduled => new RegularDiscovery(_objectsRetriever,
+                ScanTypeMessage.Instant or ScanTypeMessage.Scheduled => new RegularDiscovery(_objectsRetriever,
                     _objectDiscoveredHandler, _objectOwnerHelper),
-                ScanTypeMessage.Rtp => new RtpDiscovery(_rtpDiscoveryFactory),
+                ScanTypeMessage.RealTime => new RtpDiscovery(_rtpDiscoveryFactory),
                 _ => throw new ArgumentOutOfRangeException(nameof(scanType), scanType, null)
             };
 }

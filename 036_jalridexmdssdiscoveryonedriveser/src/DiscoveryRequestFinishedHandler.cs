@@ -10,21 +10,21 @@ namespace jalridex.mdss.discovery.onedrive.service
             _eventBusService = eventBusService ?? throw new ArgumentNullException(nameof(eventBusService));
         }
 
-        public async Task HandleDiscoveryRequestFinished(ScanMessage scanMessage, DiscoveryRequestFinishedInformation discoveryRequestFinishedInformation, CancellationToken cancellationToken = default)
+        public async Task HandleDiscoveryRequestFinished(ScanMessage scanMessage, DiscoveryRequestFinishedInformation discoveryRequestFinishedInformation, jalridex.mdcs.common.MessagePriority messagePriority, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
 
             // The finished event goes out before any subfolder is queued. If queuing later fails
             // partway, the folder is still reported, but some subfolders may be left unscanned.
-            await _eventBusService.PublishDiscoveryRequestFinished(new DiscoveryRequestFinishedEvent(scanMessage.Id, scanMessage.ExecutionId, discoveryRequestFinishedInformation), cancellationToken).ConfigureAwait(false);
+            await _eventBusService.PublishDiscoveryRequestFinished(new DiscoveryRequestFinishedEvent(scanMessage.Id, scanMessage.ExecutionId, discoveryRequestFinishedInformation) { MessagePriority = messagePriority }, cancellationToken).ConfigureAwait(false);
 
             // Each subfolder keeps the parent's scan id and execution id, so every follow-up scan
             // counts as part of the same run. An empty list queues nothing.
             foreach (string subFolderWebUrl in discoveryRequestFinishedInformation.SubFolders)
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                DirectoryDiscoveryInformation directoryDiscoveryInformation = new DirectoryDiscoveryInformation(subFolderWebUrl, scanMessage.ExecutionId, DiscoveryStorageProtocolType.ONEDRIVE);
-                await _eventBusService.RePublishStartDiscoveryEvent(new StartDiscoveryEvent(scanMessage.Id, directoryDiscoveryInformation), cancellationToken).ConfigureAwait(false);
+                DirectoryDiscoveryInformation directoryDiscoveryInformation = new DirectoryDiscoveryInformation(subFolderWebUrl, scanMessage.ExecutionId, StorageProtocolType.GraphSdk);
+                await _eventBusService.RePublishStartDiscoveryEvent(new StartDiscoveryEvent(scanMessage.Id, directoryDiscoveryInformation) { MessagePriority = messagePriority }, cancellationToken).ConfigureAwait(false);
             }
         }
 

@@ -24,10 +24,11 @@ internal sealed class DownloadInformationRetriever : IDownloadInformationRetriev
     /// objectMetadata must be JSON carrying the drive id and drive item id, and the storage must be
     /// a OneDrive storage message.
     /// </summary>
-    public async Task<DownloadObjectInformation> Get(StorageMessage storageMessage, string objectMetadata,
-        CancellationToken cancellationToken = default)
+    public async Task<DownloadObjectInformation> Get(StorageMessage storageMessage, AccountMessage accountMessage,
+        ObjectDownloadMetadata objectDownloadMetadata, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
+        var objectMetadata = (objectDownloadMetadata as OneDriveObjectDownloadMetadata)?.ObjectStorageMetadata ?? string.Empty;
 
         // These checks run before the try, so their exceptions are not wrapped a second time.
         var linkInformation = JsonParser<OneDriveObjectStorageMetadata>.Deserialize(objectMetadata) ??

@@ -1,4 +1,4 @@
-using Microsoft.Graph;
+using Microsoft.Graph.Models;
 using jalridex.mdcs.common;
 using jalridex.mdcs.microsoft;
 

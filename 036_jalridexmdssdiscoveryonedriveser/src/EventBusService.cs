@@ -2,7 +2,7 @@ using jalridex.mdss.eventbus.common;
 
 namespace jalridex.mdss.discovery.onedrive.service
 {
-    internal sealed class EventBusService : EventBusServiceBase, IEventBusService
+    internal sealed class EventBusService : EventBusServiceBase, IEventBusServiceWithPresignedUrlSupport
     {
         public EventBusService(IEventBusFactory eventBusFactory)
             : base(eventBusFactory, RabbitOneDriveDiscoveryPrefetchCount)
@@ -15,7 +15,7 @@ namespace jalridex.mdss.discovery.onedrive.service
 
             // The queue name and routing key both end in the protocol name, so the direct exchange
             // routes only OneDrive requests to this worker.
-            string queueSuffix = DiscoveryStorageProtocolType.ONEDRIVE.ToString();
+            string queueSuffix = StorageProtocolType.GraphSdk.ToString();
             string queueName = $"request_discovery_{queueSuffix}_queue";
             string routingKey = $"request_discovery_{queueSuffix}";
 
@@ -39,7 +39,7 @@ namespace jalridex.mdss.discovery.onedrive.service
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            string queueSuffix = DiscoveryStorageProtocolType.ONEDRIVE.ToString();
+            string queueSuffix = StorageProtocolType.GraphSdk.ToString();
             string queueName = $"request_test_storage_connection_{queueSuffix}_queue";
             string routingKey = $"request_test_storage_connection_{queueSuffix}";
 
@@ -49,11 +49,11 @@ namespace jalridex.mdss.discovery.onedrive.service
             await EventBus.SubscribeRpc(eventOptions, callbackFunction, cancellationToken).ConfigureAwait(false);
         }
 
-        public async Task SubscribeToObjectDownloadRpcEvent(Func<GenerateDownloadObjectInformationRpcEvent, CancellationToken, Task<GenerateObjectDownloadInformationRpcResponse>> callbackFunction, CancellationToken cancellationToken = default)
+        public async Task SubscribeToDownloadObjectInformationRpcEvent(Func<GenerateDownloadObjectInformationRpcEvent, CancellationToken, Task<GenerateObjectDownloadInformationRpcResponse>> callbackFunction, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            string queueSuffix = DiscoveryStorageProtocolType.ONEDRIVE.ToString();
+            string queueSuffix = StorageProtocolType.GraphSdk.ToString();
             string queueName = $"request_object_download_{queueSuffix}_queue";
             string routingKey = $"request_object_download_{queueSuffix}";
 
@@ -67,6 +67,13 @@ namespace jalridex.mdss.discovery.onedrive.service
         /// Subfolder scans are fed back in as new start events rather than walked in place, so the
         /// bus spreads deep folder trees across workers.
         /// </summary>
+        public async Task SubscribeToReconfigureTelemetryEvent(Func<ReconfigureTelemetryEvent, CancellationToken, Task> callbackFunction, CancellationToken cancellationToken = default)
+        {
+            var options = DiscoveryEvents.GetReconfigureTelemetryFanoutEventOptions("reconfigure_telemetry_onedrive_discovery");
+            await EventBus.Subscribe(options, callbackFunction, cancellationToken).ConfigureAwait(false);
+        }
+
+
         public async Task RePublishStartDiscoveryEvent(StartDiscoveryEvent message, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
@@ -83,7 +90,7 @@ namespace jalridex.mdss.discovery.onedrive.service
             await EventBus.Publish(message, eventOptions, cancellationToken).ConfigureAwait(false);
         }
 
-        public async Task PublishObjectDiscoveryFinishedEvent(ObjectDiscoveryFinishedEvent message, CancellationToken cancellationToken = default)
+        public async Task PublishObjectDiscoveryFinishedEvent(ObjectDiscoveryFinishedEvent message, ScanProcessFlowMessage? scanProcessFlow, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
 
@@ -103,6 +110,6 @@ namespace jalridex.mdss.discovery.onedrive.service
         /// This names an environment setting that caps unacknowledged messages per consumer.
         /// </summary>
         private const string RabbitOneDriveDiscoveryPrefetchCount = "RABBITMQ_ONEDRIVE_DISCOVERY_PREFETCH_COUNT";
-        private const string StopOneDriveDiscoveryQueueName = "stop_onedrive_discovery_queue";
+        private const string StopOneDriveDiscoveryQueueName = "stop_onedrive_discovery";
     }
 }

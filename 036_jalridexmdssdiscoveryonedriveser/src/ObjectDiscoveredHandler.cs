@@ -1,4 +1,4 @@
-using Microsoft.Graph;
+using Microsoft.Graph.Models;
 using jalridex.mdcs.common;
 using jalridex.mdcs.microsoft;
 
@@ -28,7 +28,7 @@ namespace jalridex.mdss.discovery.onedrive.service
                 // without them.
                 RestDownloadObjectInformation restDownloadObjectInformation = _signedUrlService.GeneratePreSignedUrl(discoveredObject, cancellationToken);
 
-                await _eventBusService.PublishObjectDiscoveryFinishedEvent(new ObjectDiscoveryFinishedEvent(scanMessage.Id, discoveredObjectInformation, restDownloadObjectInformation, objectDiscoveryType), cancellationToken).ConfigureAwait(false);
+                await _eventBusService.PublishObjectDiscoveryFinishedEvent(new ObjectDiscoveryFinishedEvent(scanMessage.Id, discoveredObjectInformation, restDownloadObjectInformation, objectDiscoveryType) { MessagePriority = scanMessage.Priority }, null, cancellationToken).ConfigureAwait(false);
             }
             catch (Exception exception)
             {

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using jalridex.mdcs.common;
 using jalridex.mdcs.microsoft;
-using Microsoft.Graph;
+using Microsoft.Graph.Models;
 
 namespace jalridex.mdss.discovery.onedrive.service
 {

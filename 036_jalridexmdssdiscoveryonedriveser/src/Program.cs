@@ -41,6 +41,7 @@ internal static class Program
                 services.AddTransient<IObjectDiscoveredHandler, ObjectDiscoveredHandler>();
                 ConfigureOneDriveRequestsFactories(services);
                 services.AddHostedService<DiscoveryServiceHostedService>();
+                services.AddHostedService<StorageRequestsHandler>();
             }).UseConsoleLifetime().Build();
 
             // RunAsync returns only after the host stops, so the two handlers registered below are
@@ -71,6 +72,7 @@ internal static class Program
         options.SyncTimeout = 10000;
         var connectionMultiplexer = ConnectionMultiplexer.Connect(options);
         services.AddSingleton<IConnectionMultiplexer>(connectionMultiplexer);
+        services.AddSingleton<ICacheWrapper>(provider => new CacheWrapper(provider.GetRequiredService<IConnectionMultiplexer>()));
         services.AddTransient<ICacheServiceRetryPolicy, CacheServiceRetryPolicy>();
         services.AddTransient<ICacheServiceFactory, CacheServiceFactory>();
     }
@@ -94,7 +96,9 @@ internal static class Program
     private static void ConfigureEventBus(IServiceCollection services)
     {
         services.AddSingleton<IEventBusFactory, EventBusFactory>();
-        services.AddSingleton<IEventBusService, EventBusService>();
+        services.AddSingleton<EventBusService>();
+        services.AddSingleton<IEventBusService>(sp => sp.GetRequiredService<EventBusService>());
+        services.AddSingleton<IEventBusServiceWithPresignedUrlSupport>(sp => sp.GetRequiredService<EventBusService>());
     }
 
     private static void ConfigureLogging(IServiceCollection services)

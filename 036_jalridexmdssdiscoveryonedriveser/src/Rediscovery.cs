@@ -25,12 +25,12 @@ internal sealed class Rediscovery : IDiscovery
     /// Always returns Completed, even when input is missing or unparseable, when the owner or item
     /// is not found, or when discovery fails. Missing or bad metadata is skipped silently.
     /// </summary>
-    public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage, ScanMessage scanMessage,
-        DiscoveryInformation discoveryInformation, CancellationToken cancellationToken = default)
+    public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage, AccountMessage accountMessage, ScanMessage scanMessage,
+        DiscoveryInformation discoveryInformation, WorkflowMessage workflowMessage, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        var result = new DiscoveryRequestFinishedInformation(DiscoveryRequestFinishedState.Completed);
+        var result = new DiscoveryRequestFinishedInformation(discoveryInformation.GetDiscoveryRequestFinishedState());
 
         if (discoveryInformation is not ObjectDiscoveryInformation objectDiscoveryInformation ||
             string.IsNullOrWhiteSpace(objectDiscoveryInformation.ObjectMetadata))
@@ -78,7 +78,7 @@ internal sealed class Rediscovery : IDiscovery
             }
 
             await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(driveItem, objectOwner, scanMessage,
-                ObjectDiscoveryType.Rtp, cancellationToken).ConfigureAwait(false);
+                discoveryInformation.GetObjectDiscoveryType() ?? ObjectDiscoveryType.Rediscovery, cancellationToken).ConfigureAwait(false);
         }
         catch (ObjectDiscoveryException odEx)
         {
@@ -93,7 +93,7 @@ internal sealed class Rediscovery : IDiscovery
             // drive item itself was never obtained.
             await _objectDiscoveredHandler.HandleObjectDiscoveryFailed(scanMessage,
                 new ObjectDiscoveryFailedInformation(objectInformation.Path, objectInformation.Hash),
-                ObjectDiscoveryFailedType.Rtp, odEx.Message, cancellationToken).ConfigureAwait(false);
+                ObjectDiscoveryFailedType.Rediscovery, odEx.Message, cancellationToken).ConfigureAwait(false);
         }
 
         return result;

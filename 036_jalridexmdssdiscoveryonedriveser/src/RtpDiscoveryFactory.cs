@@ -32,7 +32,7 @@ internal sealed class RtpDiscoveryFactory : IRtpDiscoveryFactory
         {
             RealTimeHandlingTypeMessage.Polling => new PollingRtpDiscovery(_objectsRetriever,
                 _objectDiscoveredHandler, _commonLogAggregator, _objectOwnerHelper),
-            RealTimeHandlingTypeMessage.Events => new EventBasedRtpDiscovery(),
+            RealTimeHandlingTypeMessage.EventBased => new EventBasedRtpDiscovery(),
             _ => throw new ArgumentOutOfRangeException(nameof(handlingType), handlingType, null)
         };
     }

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using jalridex.mdcs.common;
 using jalridex.mdcs.microsoft;
 using Serilog;
-using Microsoft.Graph;
+using Microsoft.Graph.Models;
 
 namespace jalridex.mdss.discovery.onedrive.service;
 
@@ -79,14 +79,14 @@ internal sealed class StorageDiscoveryHandler : IStorageDiscoveryHandler
             // leading '#' is stripped, e.g. "#microsoft.graph.user" becomes
             // "microsoft.graph.user", to match the type names used for drive lookup.
             var contentOwners = owners.Prepend(storageGroup)
-                .Select(o => (Id: o.Id, OdataType: o.ODataType.TrimStart('#')));
+                .Select(o => (Id: o.Id, OdataType: o.OdataType.TrimStart('#')));
             var drivesIdsEnumeration =
                 await GetDrivesIds(contentOwners, serializedStorageCredentials, cancellationToken).ConfigureAwait(false);
             drivesIds = drivesIdsEnumeration.ToList();
         }
 
         // Reported as finished with content even when no drive was found and the list is empty.
-        return new DiscoveryRequestFinishedInformation(DiscoveryRequestFinishedState.FinishedWithContent,
+        return new DiscoveryRequestFinishedInformation(DiscoveryRequestFinishedState.StorageDiscoveryCompleted,
             String.Empty, drivesIds);
     }
 
@@ -111,18 +111,18 @@ internal sealed class StorageDiscoveryHandler : IStorageDiscoveryHandler
                 "microsoft.graph.user" => (await _usersRequestsFactory
                         .GetUsers(serializedStorageCredentials, QuerySelections.SelectUserWithLicenseProperties)
                         .Execute(cancellationToken).ConfigureAwait(false)).Where(p => p.AssignedLicenses?.Any() == true)
-                    .Select(o => (Id: o.Id, OdataType: o.ODataType.TrimStart('#')))
+                    .Select(o => (Id: o.Id, OdataType: o.OdataType.TrimStart('#')))
                     .ToList(),
 
                 "microsoft.graph.group" => (await _groupsRequestsFactory
                         .GetGroups(serializedStorageCredentials, "id")
                         .Execute(cancellationToken).ConfigureAwait(false))
-                    .Select(o => (Id: o.Id, OdataType: o.ODataType.TrimStart('#')))
+                    .Select(o => (Id: o.Id, OdataType: o.OdataType.TrimStart('#')))
                     .ToList(),
 
                 "microsoft.graph.site" => (await _sitesRequestsFactory.GetSites(serializedStorageCredentials)
                         .Execute(cancellationToken).ConfigureAwait(false))
-                    .Select(o => (Id: o.Id, OdataType: o.ODataType.TrimStart('#')))
+                    .Select(o => (Id: o.Id, OdataType: o.OdataType.TrimStart('#')))
                     .ToList(),
 
                 _ => throw new ArgumentOutOfRangeException(nameof(oDataType), $"No such _odataType type: {oDataType}")

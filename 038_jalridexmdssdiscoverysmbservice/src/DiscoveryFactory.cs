@@ -37,13 +37,13 @@ internal sealed class DiscoveryFactory : IDiscoveryFactory
         if (discoveryInformation.IsObjectRediscovery())
             return new Rediscovery(_clientFactory, _singleObjectRetriever, _objectDiscoveryHandler);
 
-        // A real-time init walks the share like a regular scan. Only continuous real-time scanning
-        // goes to the real-time factory, and unknown values throw.
+        // Instant and scheduled scans walk the share. Real-time scanning goes to the real-time
+        // factory, and unknown values throw.
         return scanType switch
         {
-            ScanTypeMessage.Regular or ScanTypeMessage.RealTimeInit => new RegularDiscovery(_clientFactory,
+            ScanTypeMessage.Instant or ScanTypeMessage.Scheduled => new RegularDiscovery(_clientFactory,
                 _objectsRetriever, _objectDiscoveryHandler),
-            ScanTypeMessage.RealTimeContinuous => new RtpDiscovery(_rtpDiscoveryFactory),
+            ScanTypeMessage.RealTime => new RtpDiscovery(_rtpDiscoveryFactory),
             _ => throw new ArgumentOutOfRangeException(nameof(scanType), scanType, null)
         };
     }

@@ -1,3 +1,4 @@
+using jalridex.mdcs.common;
 using jalridex.mdss.eventbus.common;
 using Serilog;
 
@@ -16,19 +17,19 @@ internal sealed class DiscoveryRequestFinishedHandler : IDiscoveryRequestFinishe
         _eventBusService = eventBusService ?? throw new ArgumentNullException(nameof(eventBusService));
     }
 
-    public async Task HandleDiscoveryRequestFinished(ScanMessage scanMessage, DiscoveryRequestFinishedInformation discoveryRequestFinishedInformation, CancellationToken cancellationToken = default)
+    public async Task HandleDiscoveryRequestFinished(ScanMessage scanMessage, DiscoveryRequestFinishedInformation discoveryRequestFinishedInformation, MessagePriority messagePriority, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
         // The finished event goes out before the subfolders, so the receiver sees the result
         // before follow-up requests arrive.
         await _eventBusService.PublishDiscoveryRequestFinished(
-            new DiscoveryRequestFinishedEvent(scanMessage.Id, scanMessage.ExecutionId, discoveryRequestFinishedInformation), cancellationToken).ConfigureAwait(false);
+            new DiscoveryRequestFinishedEvent(scanMessage.Id, scanMessage.ExecutionId, discoveryRequestFinishedInformation) { TenantId = scanMessage.TenantId!, MessagePriority = messagePriority }, cancellationToken).ConfigureAwait(false);
 
         foreach (var subFolder in discoveryRequestFinishedInformation.SubFolders)
         {
             // A cancellation between subfolders leaves the remaining ones unqueued.
             cancellationToken.ThrowIfCancellationRequested();
-            await _eventBusService.RePublishStartDiscoveryEvent(new StartDiscoveryEvent(scanMessage.Id, new DirectoryDiscoveryInformation(subFolder, scanMessage.ExecutionId, DiscoveryStorageProtocolType.Smb)), cancellationToken).ConfigureAwait(false);
+            await _eventBusService.RePublishStartDiscoveryEvent(new StartDiscoveryEvent(scanMessage.Id, new DirectoryDiscoveryInformation(subFolder, scanMessage.ExecutionId, StorageProtocolType.Smb)) { TenantId = scanMessage.TenantId!, MessagePriority = messagePriority }, cancellationToken).ConfigureAwait(false);
         }
     }
 }

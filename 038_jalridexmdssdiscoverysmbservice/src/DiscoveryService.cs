@@ -12,7 +12,7 @@ using jalridex.mdss.discovery;
 /// </summary>
 internal sealed class DiscoveryService : IDiscoveryService
 {
-    private readonly IEventBusService _eventBusService;
+    private readonly IEventBusServiceWithPresignedUrlSupport _eventBusService;
     private readonly ITestStorageConnectionService _testStorageConnectionService;
     private readonly IDiscoveryRequestFinishedHandler _discoveryRequestFinishedHandler;
     private readonly ICancellationEventHandler _cancellationEventHandler;
@@ -20,7 +20,7 @@ internal sealed class DiscoveryService : IDiscoveryService
     private readonly IDownloadInformationRetriever _downloadInformationRetriever;
 
     public DiscoveryService(
-        IEventBusService eventBusService,
+        IEventBusServiceWithPresignedUrlSupport eventBusService,
         ITestStorageConnectionService testStorageConnectionService,
         IDiscoveryRequestFinishedHandler discoveryRequestFinishedHandler,
         ICancellationEventHandler cancellationEventHandler,
@@ -44,7 +44,7 @@ internal sealed class DiscoveryService : IDiscoveryService
         await _eventBusService.SubscribeToRequestDiscoveryEvent(RequestDiscoveryEventHandler, cancellationToken).ConfigureAwait(false);
         await _eventBusService.SubscribeToScanStoppedEvent(ScanStoppedEventHandler, cancellationToken).ConfigureAwait(false);
         await _eventBusService.SubscribeToRequestTestStorageConnectionEvent(RequestTestStorageRpcEventHandler, cancellationToken).ConfigureAwait(false);
-        await _eventBusService.SubscribeToObjectDownloadRpcEvent(RequestObjectDownloadRpcHandler, cancellationToken).ConfigureAwait(false);
+        await _eventBusService.SubscribeToDownloadObjectInformationRpcEvent(RequestObjectDownloadRpcHandler, cancellationToken).ConfigureAwait(false);
     }
 
     private async Task RequestDiscoveryEventHandler(RequestDiscoveryEvent requestDiscoveryEvent, CancellationToken cancellationToken)
@@ -59,6 +59,7 @@ internal sealed class DiscoveryService : IDiscoveryService
             return;
         }
 
+        scanMessage.TenantId ??= requestDiscoveryEvent.TenantId;
         var scanId = scanMessage.Id;
         // The default result echoes the incoming state and folder details, so a request rejected
         // below still re-queues the same subfolders.
@@ -66,18 +67,18 @@ internal sealed class DiscoveryService : IDiscoveryService
 
         // Only SMB requests are handled here; any other protocol is reported finished unchanged
         // rather than dropped.
-        if (requestDiscoveryEvent.DiscoveryInformation.StorageProtocolType != DiscoveryStorageProtocolType.Smb)
+        if (requestDiscoveryEvent.DiscoveryInformation.StorageProtocolType != StorageProtocolType.Smb)
         {
             Log.Error("Trying to start SMB storage discovery for a {storageProtocol} storage type", requestDiscoveryEvent.DiscoveryInformation.StorageProtocolType);
-            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, cancellationToken).ConfigureAwait(false);
+            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, requestDiscoveryEvent.MessagePriority, cancellationToken).ConfigureAwait(false);
             return;
         }
 
-        var storageMessage = DeserializerDataHelper.DeserializeMessage<SmbStorageMessage>(requestDiscoveryEvent.StorageMetadata);
+        var storageMessage = SmbStorageMessage.Read(requestDiscoveryEvent.StorageMetadata, requestDiscoveryEvent.AccountMetadata);
         if (storageMessage == null)
         {
             Log.Error("Failed to start SMB storage discovery for scan ID {scanId}. Storage information cannot be deserialized.", scanId);
-            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, cancellationToken).ConfigureAwait(false);
+            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, requestDiscoveryEvent.MessagePriority, cancellationToken).ConfigureAwait(false);
             return;
         }
 
@@ -88,15 +89,16 @@ internal sealed class DiscoveryService : IDiscoveryService
             // The returned source is linked to this request and scan ID so a scan-stopped event
             // can cancel it.
             var cancellationTokenSource = _cancellationEventHandler.RegisterCancellationToken(requestDiscoveryEvent.Id, scanId, cancellationToken);
-            discoveryRequestFinishedInformation = await _discoveryFactory.CreateDiscoveryStrategy(scanMessage.ScanType, requestDiscoveryEvent.DiscoveryInformation)
-                .StartDiscovery(storageMessage, scanMessage, requestDiscoveryEvent.DiscoveryInformation, cancellationTokenSource.Token)
+            discoveryRequestFinishedInformation = await _discoveryFactory.CreateDiscoveryStrategy(scanMessage.ScanType.GetValueOrDefault(), requestDiscoveryEvent.DiscoveryInformation)
+                .StartDiscovery(storageMessage, DeserializerDataHelper.DeserializeMessage<AccountMessage>(requestDiscoveryEvent.AccountMetadata)!, scanMessage,
+                    requestDiscoveryEvent.DiscoveryInformation, DeserializerDataHelper.DeserializeMessage<WorkflowMessage>(requestDiscoveryEvent.WorkflowMetadata)!, cancellationTokenSource.Token)
                 .ConfigureAwait(false);
         }
         catch (OperationCanceledException)
         {
-            // Cancellation reports an error state with no subfolders, so a stopped scan queues no
+            // Cancellation reports a cancelled state with no subfolders, so a stopped scan queues no
             // further folders.
-            discoveryRequestFinishedInformation = new DiscoveryRequestFinishedInformation(DiscoveryRequestFinishedState.FinishedWithError);
+            discoveryRequestFinishedInformation = new DiscoveryRequestFinishedInformation(DiscoveryRequestFinishedState.Cancelled);
         }
         catch (DiscoveryException e)
         {
@@ -112,7 +114,7 @@ internal sealed class DiscoveryService : IDiscoveryService
         }
         finally
         {
-            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, cancellationToken).ConfigureAwait(false);
+            await _discoveryRequestFinishedHandler.HandleDiscoveryRequestFinished(scanMessage, discoveryRequestFinishedInformation, requestDiscoveryEvent.MessagePriority, cancellationToken).ConfigureAwait(false);
             // Unregisters after reporting so the cancellation map does not grow with finished
             // requests.
             _cancellationEventHandler.RemoveCtFromCancellationMap(scanId, requestDiscoveryEvent.Id, false);
@@ -130,45 +132,46 @@ internal sealed class DiscoveryService : IDiscoveryService
     }
 
     /// <summary>
-    /// Replies Unhandled for non-SMB or unreadable storage data rather than throwing, so the RPC
+    /// Replies FailedToTestStorage for non-SMB or unreadable storage data rather than throwing, so the RPC
     /// caller always gets a response.
     /// </summary>
     private async Task<StorageValidationRpcResponse> RequestTestStorageRpcEventHandler(RequestTestStorageConnectionRpcEvent requestTestStorageConnectionRpcEvent, CancellationToken cancellationToken)
     {
         cancellationToken.ThrowIfCancellationRequested();
-        if (requestTestStorageConnectionRpcEvent.TestStorageConnectionInformation.StorageProtocolType != DiscoveryStorageProtocolType.Smb)
+        if (requestTestStorageConnectionRpcEvent.TestStorageConnectionInformation.StorageProtocolType != StorageProtocolType.Smb)
         {
             Log.Error("Trying to test SMB connection for a {storageProtocol} storage type", requestTestStorageConnectionRpcEvent.TestStorageConnectionInformation.StorageProtocolType);
-            return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.Unhandled };
+            return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.FailedToTestStorage };
         }
 
-        var storageMessage = DeserializerDataHelper.DeserializeMessage<SmbStorageMessage>(requestTestStorageConnectionRpcEvent.StorageMetadata);
+        var storageMessage = SmbStorageMessage.Read(requestTestStorageConnectionRpcEvent.StorageMetadata, requestTestStorageConnectionRpcEvent.AccountMetadata);
         if (storageMessage == null)
         {
-            return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.Unhandled };
+            return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.FailedToTestStorage };
         }
 
         return await _testStorageConnectionService.TestConnection(storageMessage, cancellationToken).ConfigureAwait(false);
     }
 
     /// <summary>
-    /// Only DownloadInformationRetrieveException becomes an Unhandled reply; any other exception
+    /// Only DownloadInformationRetrieveException becomes an Error reply; any other exception
     /// propagates to the bus.
     /// </summary>
     private async Task<GenerateObjectDownloadInformationRpcResponse> RequestObjectDownloadRpcHandler(GenerateDownloadObjectInformationRpcEvent request, CancellationToken cancellationToken)
     {
         cancellationToken.ThrowIfCancellationRequested();
-        var storageMessage = JsonParser<SmbStorageMessage>.Deserialize(request.StorageMessage);
+        var storageMessage = SmbStorageMessage.Read(request.StorageMessage, request.AccountMetadata);
         if (storageMessage == null)
         {
             Log.Error("Could not deserialize storage message for {objectPath} in order to generate the download url", request.ObjectPath);
-            return new GenerateObjectDownloadInformationRpcResponse { Result = GenerateObjectDownloadInformationRpcResponse.ResultType.Unhandled };
+            return new GenerateObjectDownloadInformationRpcResponse { Result = RpcResponse.ResultType.Error };
         }
 
         try
         {
-            var grpcDownloadObjectInformation = await _downloadInformationRetriever.Get(storageMessage, request.ObjectPath, cancellationToken).ConfigureAwait(false);
-            return new GenerateObjectDownloadInformationRpcResponse { Result = GenerateObjectDownloadInformationRpcResponse.ResultType.Success, DownloadObjectInformation = grpcDownloadObjectInformation };
+            var grpcDownloadObjectInformation = await _downloadInformationRetriever.Get(storageMessage, DeserializerDataHelper.DeserializeMessage<AccountMessage>(request.AccountMetadata)!,
+                new ObjectDownloadMetadata { ObjectPath = request.ObjectPath, ObjectSize = request.ObjectSize }, cancellationToken).ConfigureAwait(false);
+            return new GenerateObjectDownloadInformationRpcResponse { Result = RpcResponse.ResultType.Success, DownloadObjectInformation = grpcDownloadObjectInformation };
         }
         catch (DownloadInformationRetrieveException e)
         {
@@ -176,7 +179,7 @@ internal sealed class DiscoveryService : IDiscoveryService
             // The object path is prepended because it fills the first placeholder, ahead of the
             // storage template's own values.
             Log.Error(e, $"Failed to generate download url for {{objectName}} in storage {logInformation.Template}", logInformation.DataObjects.Prepend(request.ObjectPath).ToArray());
-            return new GenerateObjectDownloadInformationRpcResponse { Result = GenerateObjectDownloadInformationRpcResponse.ResultType.Unhandled };
+            return new GenerateObjectDownloadInformationRpcResponse { Result = RpcResponse.ResultType.Error };
         }
     }
 }

@@ -8,9 +8,10 @@ namespace jalridex.mdss.discovery.smb.service;
 /// </summary>
 internal sealed class DownloadInformationRetriever : IDownloadInformationRetriever
 {
-    public Task<DownloadObjectInformation> Get(StorageMessage storageMessage, string objectMetadata, CancellationToken cancellationToken = default)
+    public Task<DownloadObjectInformation> Get(StorageMessage storageMessage, AccountMessage accountMessage, ObjectDownloadMetadata objectDownloadMetadata, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
+        var objectMetadata = objectDownloadMetadata.ObjectPath;
         try
         {
             // The cast assumes an SMB storage message; any other type throws and is wrapped below.
@@ -23,7 +24,7 @@ internal sealed class DownloadInformationRetriever : IDownloadInformationRetriev
                 // this one as the inner exception.
                 throw new DownloadInformationRetrieveException("Could not serialize credentials or source message for " + objectMetadata);
             }
-            return Task.FromResult((DownloadObjectInformation)new GrpcDownloadObjectInformation(objectMetadata, grpcCredentialsJson, grpcSourceJson));
+            return Task.FromResult((DownloadObjectInformation)new GrpcDownloadObjectInformation(objectMetadata, grpcCredentialsJson, grpcSourceJson, objectDownloadMetadata.ObjectSize));
         }
         catch (Exception e)
         {

@@ -7,7 +7,7 @@ internal static class EnvironmentVariable
 {
     private const string DiscoveryServiceSmbRtpHandlingEnvName = "DISCOVERY_SERVICE_SMB_RTP_HANDLING";
 
-    public static SmbRtpHandlingStrategy SmbRtpHandlingEnv { get; }
+    public static RtpHandlingStrategy SmbRtpHandlingEnv { get; }
 
     /// <summary>
     /// Read once on first use of the class; changing the environment variable later has no effect
@@ -18,14 +18,14 @@ internal static class EnvironmentVariable
         SmbRtpHandlingEnv = GetSmbRtpHandling();
     }
 
-    private static SmbRtpHandlingStrategy GetSmbRtpHandling()
+    private static RtpHandlingStrategy GetSmbRtpHandling()
     {
         var envValue = Environment.GetEnvironmentVariable(DiscoveryServiceSmbRtpHandlingEnvName);
 
         // An unset, empty or whitespace value falls back to DiscoverNewObjects.
         if (!string.IsNullOrWhiteSpace(envValue))
-            return GenericParser.ParseToEnum<SmbRtpHandlingStrategy>(envValue);
+            return GenericParser.ParseToEnum<RtpHandlingStrategy>(envValue);
 
-        return SmbRtpHandlingStrategy.DiscoverNewObjects;
+        return RtpHandlingStrategy.DiscoverNewObjects;
     }
 }

@@ -6,8 +6,8 @@ internal sealed class EventBasedRtpDiscovery : IRtpDiscovery
     /// Always throws, so choosing EventBased handling fails every continuous real-time request.
     /// </summary>
     public Task<DiscoveryRequestFinishedInformation> StartRealTimeDiscovery(StorageMessage storageMessage,
-        ScanMessage scanMessage, DiscoveryInformation discoveryInformation,
-        CancellationToken cancellationToken = default)
+        AccountMessage accountMessage, ScanMessage scanMessage, DiscoveryInformation discoveryInformation,
+        WorkflowMessage workflowMessage, CancellationToken cancellationToken = default)
     {
         throw new NotSupportedException("Event based real-time discovery is not supported.");
     }

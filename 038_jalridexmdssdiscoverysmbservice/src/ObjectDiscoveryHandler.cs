@@ -38,7 +38,7 @@ internal sealed class ObjectDiscoveryHandler : IObjectDiscoveryHandler
                 throw new ObjectDiscoveryException("Unable to serialize credentials and source information");
             }
             var grpcDownloadObjectInformation = new GrpcDownloadObjectInformation(discoveredObject.Path, grpcCredentialsMessage, grpcSourceMessage);
-            await _eventBusService.PublishObjectDiscoveryFinishedEvent(new ObjectDiscoveryFinishedEvent(scanMessage.Id, objectInformation, grpcDownloadObjectInformation, objectDiscoveryType), cancellationToken).ConfigureAwait(false);
+            await _eventBusService.PublishObjectDiscoveryFinishedEvent(new ObjectDiscoveryFinishedEvent(scanMessage.Id, objectInformation, grpcDownloadObjectInformation, objectDiscoveryType) { TenantId = scanMessage.TenantId! }, null, cancellationToken).ConfigureAwait(false);
         }
         catch (Exception e)
         {
@@ -54,6 +54,6 @@ internal sealed class ObjectDiscoveryHandler : IObjectDiscoveryHandler
     public async Task HandleObjectDiscoveryFailed(ScanMessage scanMessage, ObjectDiscoveryFailedInformation objectDiscoveryFailedInformation, ObjectDiscoveryFailedType objectDiscoveryFailedType, string reason, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
-        await _eventBusService.PublishObjectDiscoveryFailedEvent(new ObjectDiscoveryFailedEvent(scanMessage.Id, objectDiscoveryFailedInformation, objectDiscoveryFailedType, reason), cancellationToken).ConfigureAwait(false);
+        await _eventBusService.PublishObjectDiscoveryFailedEvent(new ObjectDiscoveryFailedEvent(scanMessage.Id, objectDiscoveryFailedInformation, objectDiscoveryFailedType, reason) { TenantId = scanMessage.TenantId! }, cancellationToken).ConfigureAwait(false);
     }
 }

@@ -24,8 +24,8 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
     }
 
     public async Task<DiscoveryRequestFinishedInformation> StartRealTimeDiscovery(StorageMessage storageMessage,
-        ScanMessage scanMessage, DiscoveryInformation discoveryInformation,
-        CancellationToken cancellationToken = default)
+        AccountMessage accountMessage, ScanMessage scanMessage, DiscoveryInformation discoveryInformation,
+        WorkflowMessage workflowMessage, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 

@@ -18,15 +18,15 @@ internal sealed class ProcessingHandlingFactory : IDiscoveryHandlingFactory
     /// Polling real-time discovery passes the handling value read from
     /// DISCOVERY_SERVICE_SMB_RTP_HANDLING.
     /// </summary>
-    public IDiscoveryHandlingStrategy CreateProcessingHandlingStrategy(SmbRtpHandlingStrategy strategy)
+    public IDiscoveryHandlingStrategy CreateProcessingHandlingStrategy(RtpHandlingStrategy strategy)
     {
         // Only DiscoverNewObjects receives the log aggregator. Any value other than these two
         // throws.
         return strategy switch
         {
-            SmbRtpHandlingStrategy.DiscoverNewObjects => new DiscoverNewObjectsStrategy(
+            RtpHandlingStrategy.DiscoverNewObjects => new DiscoverNewObjectsStrategy(
                 _objectDiscoveryHandler, _commonLogAggregator),
-            SmbRtpHandlingStrategy.DiscoverAllObjectsDroppedOnShare => new DiscoverAllObjectsStrategy(
+            RtpHandlingStrategy.DiscoverAllObjectsDroppedOnShare => new DiscoverAllObjectsStrategy(
                 _objectDiscoveryHandler),
             _ => throw new ArgumentOutOfRangeException(nameof(strategy), strategy, null)
         };

@@ -46,7 +46,8 @@ internal static class Program
                     ConfigureFactories(services);
                     ConfigureLogging(services);
 
-                    services.AddHostedService<DiscoveryHostedService>();
+                    services.AddHostedService<DiscoveryServiceHostedService>();
+                    services.AddHostedService<StorageRequestsHandler>();
                 })
                 .UseConsoleLifetime()
                 .Build();
@@ -81,6 +82,7 @@ internal static class Program
         // One connection is created here and shared by the whole process. It is not created again
         // on each resolve.
         services.AddSingleton<IConnectionMultiplexer>(redisConnection);
+        services.AddSingleton<ICacheWrapper>(new CacheWrapper(redisConnection));
         services.AddTransient<ICacheServiceRetryPolicy, CacheServiceRetryPolicy>();
         services.AddTransient<ICacheServiceFactory, CacheServiceFactory>();
     }
@@ -105,7 +107,9 @@ internal static class Program
     {
         // Singletons, so every consumer shares one event bus factory and one event bus service.
         services.AddSingleton<IEventBusFactory, EventBusFactory>();
-        services.AddSingleton<IEventBusService, EventBusService>();
+        services.AddSingleton<EventBusService>();
+        services.AddSingleton<IEventBusService>(provider => provider.GetRequiredService<EventBusService>());
+        services.AddSingleton<IEventBusServiceWithPresignedUrlSupport>(provider => provider.GetRequiredService<EventBusService>());
     }
 
     private static void ConfigureLogging(IServiceCollection services)
@@ -124,7 +128,6 @@ internal static class Program
         services.AddTransient<ISingleObjectRetriever, SingleObjectRetriever>();
         services.AddTransient<IObjectDiscoveryHandler, ObjectDiscoveryHandler>();
         services.AddTransient<IObjectEntryHandler, ObjectEntryHandler>();
-        services.AddTransient<IFileApi, FileApi>();
         services.AddTransient<IDownloadInformationRetriever, DownloadInformationRetriever>();
     }
 

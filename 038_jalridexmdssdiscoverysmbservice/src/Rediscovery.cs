@@ -23,12 +23,12 @@ internal sealed class Rediscovery : IDiscovery
     }
 
     public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(
-        StorageMessage storageMessage, ScanMessage scanMessage,
-        DiscoveryInformation discoveryInformation, CancellationToken cancellationToken = default)
+        StorageMessage storageMessage, AccountMessage accountMessage, ScanMessage scanMessage,
+        DiscoveryInformation discoveryInformation, WorkflowMessage workflowMessage, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        var result = new DiscoveryRequestFinishedInformation(DiscoveryRequestFinishedState.Completed);
+        var result = DiscoveryRequestFinishedInformation.FileDiscovered(discoveryInformation);
 
         // A request without object metadata, or with metadata that does not deserialize, ends here
         // without contacting the share.
@@ -61,9 +61,10 @@ internal sealed class Rediscovery : IDiscovery
                     return result;
                 }
 
-                // Reported as Automatic, whereas a regular scan uses Manual for the same handler.
+                // Reported with the request's object discovery type (Rediscovery unless given), whereas a
+                // regular scan uses Discovery for the same handler.
                 await _objectDiscoveryHandler.HandleDiscoveredObject(smbObject, smbStorage, scanMessage,
-                    ObjectDiscoveryType.Automatic, cancellationToken).ConfigureAwait(false);
+                    discoveryInformation.GetObjectDiscoveryType() ?? ObjectDiscoveryType.Rediscovery, cancellationToken).ConfigureAwait(false);
             }
             catch (ObjectDiscoveryException ex)
             {
@@ -85,7 +86,7 @@ internal sealed class Rediscovery : IDiscovery
                     combinedProps);
 
                 await _objectDiscoveryHandler.HandleObjectDiscoveryFailed(scanMessage,
-                    new ObjectDiscoveryFailedInformation(objectInformation.Path, objectInformation.Hash), ObjectDiscoveryFailedType.Automatic,
+                    new ObjectDiscoveryFailedInformation(objectInformation.Path, objectInformation.Hash), ObjectDiscoveryFailedType.Rediscovery,
                     ex.Message, cancellationToken).ConfigureAwait(false);
             }
 

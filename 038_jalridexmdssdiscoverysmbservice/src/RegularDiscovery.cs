@@ -23,8 +23,8 @@ internal sealed class RegularDiscovery : IDiscovery
     }
 
     public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(
-        StorageMessage storageMessage, ScanMessage scanMessage, DiscoveryInformation discoveryInformation,
-        CancellationToken cancellationToken = default)
+        StorageMessage storageMessage, AccountMessage accountMessage, ScanMessage scanMessage, DiscoveryInformation discoveryInformation,
+        WorkflowMessage workflowMessage, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
@@ -55,7 +55,7 @@ internal sealed class RegularDiscovery : IDiscovery
                         try
                         {
                             await _objectDiscoveryHandler.HandleDiscoveredObject(smbObject, smbStorage, scanMessage,
-                                    ObjectDiscoveryType.Manual, cancellationToken)
+                                    ObjectDiscoveryType.Discovery, cancellationToken)
                                 .ConfigureAwait(false);
                         }
                         catch (ObjectDiscoveryException ex)

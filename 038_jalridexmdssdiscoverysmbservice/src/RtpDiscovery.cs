@@ -10,17 +10,17 @@ internal sealed class RtpDiscovery : IDiscovery
     }
 
     /// <summary>
-    /// The handling type is read from storageMessage.ScanConfig.RealTimeScanConfig, so a null
+    /// The handling type is read from scanMessage.ScanConfig.RealTimeScanConfig, so a null
     /// config there throws NullReferenceException before discovery starts.
     /// </summary>
     public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(
-        StorageMessage storageMessage, ScanMessage scanMessage,
-        DiscoveryInformation discoveryInformation, CancellationToken cancellationToken = default)
+        StorageMessage storageMessage, AccountMessage accountMessage, ScanMessage scanMessage,
+        DiscoveryInformation discoveryInformation, WorkflowMessage workflowMessage, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
         return await _rtpDiscoveryFactory
-            .CreateRtpDiscovery(storageMessage.ScanConfig.RealTimeScanConfig.HandlingType).StartRealTimeDiscovery(
-                storageMessage, scanMessage, discoveryInformation, cancellationToken).ConfigureAwait(false);
+            .CreateRtpDiscovery(scanMessage.ScanConfig.RealTimeScanConfig!.HandlingType).StartRealTimeDiscovery(
+                storageMessage, accountMessage, scanMessage, discoveryInformation, workflowMessage, cancellationToken).ConfigureAwait(false);
     }
 }

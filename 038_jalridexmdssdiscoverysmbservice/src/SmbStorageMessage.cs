@@ -1,14 +1,15 @@
-using System.Runtime.Serialization;
+using jalridex.mdcs.common;
 using jalridex.mdss.grpc.client;
+using Newtonsoft.Json;
 
 namespace jalridex.mdss.discovery.smb.service;
 
 internal sealed class SmbStorageMessage : StorageMessage
 {
-    public SmbStorageMessage(string name, ScanConfigMessage scanConfig,
+    public SmbStorageMessage(string name,
         GrpcSourceMessage grpcSource,
         GrpcCredentialsMessage grpcCredentials)
-        : base(name, scanConfig, new StorageTypeMessage(DiscoveryStorageProtocolType.Smb))
+        : base(name, new StorageTypeMessage(StorageProtocolType.Smb))
     {
         GrpcSource = grpcSource;
         GrpcCredentials = grpcCredentials;
@@ -18,9 +19,25 @@ internal sealed class SmbStorageMessage : StorageMessage
     /// Serialized as Source and StorageCredentials. Changing these names changes the serialized
     /// form, while renaming the properties does not.
     /// </summary>
-    [DataMember(Name = "Source")]
+    [JsonProperty("Source")]
+    [JsonConverter(typeof(JsonTextConverter<GrpcSourceMessage>))]
     public GrpcSourceMessage GrpcSource { get; set; }
 
-    [DataMember(Name = "StorageCredentials")]
+    [JsonProperty("StorageCredentials")]
     public GrpcCredentialsMessage GrpcCredentials { get; set; }
+
+    /// <summary>
+    /// The storage as the central discovery sends it, with the credentials of its account.
+    /// </summary>
+    public static SmbStorageMessage? Read(string storageMetadata, string? accountMetadata)
+    {
+        var storageMessage = DeserializerDataHelper.DeserializeMessage<SmbStorageMessage>(storageMetadata);
+        var accountMessage = string.IsNullOrWhiteSpace(accountMetadata) ? null : JsonParser<AccountMessage>.Deserialize(accountMetadata);
+        if (storageMessage is not null && !string.IsNullOrWhiteSpace(accountMessage?.Credentials))
+        {
+            storageMessage.GrpcCredentials = JsonParser<GrpcCredentialsMessage>.Deserialize(accountMessage.Credentials);
+        }
+
+        return storageMessage;
+    }
 }

@@ -11,7 +11,21 @@ public abstract class EventBusServiceBase : IAsyncDisposable
         EventBus = eventBusFactory.GetEventBusInstance();
     }
 
+    /// <summary>
+    /// For services that own the bus: creates it on first use with the prefetch count read from
+    /// the named environment variable, or takes the one already created.
+    /// </summary>
+    protected EventBusServiceBase(IEventBusFactory eventBusFactory, string prefetchCountEnvironmentVariable)
+    {
+        EventBus = eventBusFactory.CreateEventBus(new EventBusConfig(prefetchCountEnvironmentVariable)).GetAwaiter().GetResult();
+    }
+
     protected IEventBus EventBus { get; }
+
+    /// <summary>Answers the RPC named by the options with the callback, for shared handlers outside the service.</summary>
+    public Task SubscribeRpc<TEvent, TResponse>(EventBusOptions options, Func<TEvent, CancellationToken, Task<TResponse>> callbackFunction,
+        CancellationToken cancellationToken = default) where TEvent : EventBusInternalMessage where TResponse : RpcResponse =>
+        EventBus.SubscribeRpc(options, callbackFunction, cancellationToken);
 
     public async ValueTask DisposeAsync()
     {

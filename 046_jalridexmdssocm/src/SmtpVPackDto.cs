@@ -24,7 +24,7 @@ public class SmtpVPackDto
 /// </summary>
 public static class SmtpVPackDtoExtensions
 {
-    public static bool NeedsUpdate(SmtpVPackDto current, SmtpVPackDto updated)
+    public static bool NeedsUpdate(this SmtpVPackDto current, SmtpVPackDto updated)
     {
         // Uses short-circuit order, so the cheap enabled flag is checked first.
         return StatusSettingsChanged(current, updated) ||

@@ -27,7 +27,7 @@ public static class WorkflowVPackDtoExtensions
     /// UserAgent is checked separately from the basic properties. Fields outside the helpers below
     /// are not considered.
     /// </summary>
-    public static bool NeedsUpdate(WorkflowVPackDto current, WorkflowVPackDto updated)
+    public static bool NeedsUpdate(this WorkflowVPackDto current, WorkflowVPackDto updated)
     {
         return HaveBasicPropertiesChanged(current, updated) ||
                HasRulesChanged(current, updated) ||

@@ -114,6 +114,7 @@ public enum RemediationResult
     Cancelled,
     Successful = Success,
     Failed = Error,
+    Fail = Error,
 }
 
 /// <summary>
@@ -132,6 +133,7 @@ public enum ObjectIdentityType
     CdrMoved = 8,
     TemporaryObject = 99,
     Deleted = CdrDeleted,
+    Clean = CdrSanitized,
     AutoAnalysis = 10,
 }
 
@@ -375,7 +377,8 @@ public enum PreProcessRemediationResult
 {
     Success,
     Error,
-    Cancelled
+    Cancelled,
+    ContinueRemediation = Success,
 }
 
 public enum PostProcessRemediationResult
@@ -399,17 +402,29 @@ public enum ObjectIdentityDbEventType
     DeleteObjectIdentityDbRequestRpc = DeleteObjectIdentityDbRequest,
     UpdateObjectIdentityDbRequestRpc = UpdateObjectIdentityDbRequest,
     UpdateObjectIdentityAndActionsRequestRpc = UpdateObjectIdentityAndActionsDbRequest,
+    // Names the remediation workers use.
+    Get = GetObjectIdentityDbRequest,
+    GetObjectIdentity = GetObjectIdentityDbRequest,
+    ObjectIdentity = GetObjectIdentityDbRequest,
+    Create = CreateAndLinkObjectIdentityDbRequest,
+    UpdateActions = UpdateObjectIdentityActionsDbRequest,
+    UpdateObjectIdentityActions = UpdateObjectIdentityActionsDbRequest,
 }
 
 public enum ObjectInformationDbEventType
 {
     UpdateObjectInformationDbRequest,
     UpdateObjectInformationDbRequestRpc = UpdateObjectInformationDbRequest,
+    Update = UpdateObjectInformationDbRequest,
 }
 
 public enum TagType
 {
     MetaDefenderResult,
     MetaDefenderFileId,
-    MetaDefenderAnalysisTimestamp
+    MetaDefenderAnalysisTimestamp,
+    // Names the remediation workers use.
+    CustomProcessingResult = MetaDefenderResult,
+    ObjectIdentity = MetaDefenderFileId,
+    Timestamp = MetaDefenderAnalysisTimestamp,
 }

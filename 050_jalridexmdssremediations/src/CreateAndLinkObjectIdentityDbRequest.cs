@@ -13,6 +13,17 @@ public sealed class CreateAndLinkObjectIdentityDbRequest
     /// </summary>
     public string? ObjectIdentityId { get; set; }
 
+    public CreateAndLinkObjectIdentityDbRequest() { }
+
+    /// <summary>
+    /// Links a new identity, described by <paramref name="data"/>, to the identity <paramref name="objectIdentityId"/>.
+    /// </summary>
+    public CreateAndLinkObjectIdentityDbRequest(string? objectIdentityId, CreateAndLinkObjectIdentityData data)
+    {
+        ObjectIdentityId = objectIdentityId;
+        CreateAndLinkObjectIdentityData = data;
+    }
+
     /// <summary>
     /// Gets or sets the hash of the object identity.
     /// </summary>

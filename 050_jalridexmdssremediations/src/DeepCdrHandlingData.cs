@@ -41,4 +41,9 @@ public sealed class DeepCdrHandlingData
     /// Gets the name of the CDR-converted object.
     /// </summary>
     public string CdrConvertedObjectName { get; }
+
+    /// <summary>
+    /// Gets the account of the current storage.
+    /// </summary>
+    public AccountMessage CurrentAccount { get; init; }
 }

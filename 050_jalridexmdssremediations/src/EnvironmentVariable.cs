@@ -23,6 +23,8 @@ namespace jalridex.mdss.remediations
 
 
         public static int PollyRemediationRetryTime { get; }
+        public static int PollyRemediationRetryCount { get; } =
+            int.TryParse(Environment.GetEnvironmentVariable("POLLY_REMEDIATION_RETRY_COUNT"), out var count) && count >= 0 ? count : 3;
         public static int AmazonSdkTransferUtilityConcurrentRequests { get; }
         public static bool DeleteOriginalOnMoveRemediationFailure { get; }
         public static bool DeleteFileVersionsAfterReplace { get; }

@@ -36,6 +36,7 @@ public sealed class GetObjectInformationRpcEvent : EventBusInternalMessage
 [Serializable]
 public sealed class GetObjectInformationResponse : RpcResponse
 {
+    [Newtonsoft.Json.JsonProperty(TypeNameHandling = Newtonsoft.Json.TypeNameHandling.Auto)] // the bus serializes with Newtonsoft: keep the derived download type
     public DownloadObjectInformation DownloadObjectInformation { get; set; }
     public string ObjectNameWithFolderStructure { get; set; }
 }

@@ -23,4 +23,9 @@ public sealed class ObjectCdrConvertedNameEventData {
 	/// </summary>
 	/// <value>The name of an object after it has been sanitized.</value>
 	public string CdrConvertedName { get; set; }
+
+	/// <summary>
+	/// What happens to the original once the sanitized copy is in place (Keep when not given).
+	/// </summary>
+	public DeepCdrObjectHandlingType DeepCdrObjectHandlingType { get; set; }
 }

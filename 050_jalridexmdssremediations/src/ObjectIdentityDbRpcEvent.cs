@@ -33,6 +33,16 @@ public sealed class ObjectIdentityDbRpcEvent : EventBusInternalMessage
     }
 
     /// <summary>
+    /// The form the remediation workers use: medium priority, no tenant (single-tenant).
+    /// </summary>
+    [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
+    public ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType objectIdentityDbEventType, string objectIdentityDbRpc)
+        : this(objectIdentityDbEventType, objectIdentityDbRpc, MessagePriority.Medium)
+    {
+        TenantId = null;
+    }
+
+    /// <summary>
     /// Gets or sets the type of object identity database operation to perform.
     /// </summary>
     public ObjectIdentityDbEventType ObjectIdentityDbEventType { get; set; }

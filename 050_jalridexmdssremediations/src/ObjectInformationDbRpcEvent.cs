@@ -36,6 +36,16 @@ public sealed class ObjectInformationDbRpcEvent : EventBusInternalMessage
     }
 
     /// <summary>
+    /// The form the remediation workers use: medium priority, no tenant (single-tenant).
+    /// </summary>
+    [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
+    public ObjectInformationDbRpcEvent(ObjectInformationDbEventType objectInformationDbEventType, string objectId, string objectInformationDbRpc)
+        : this(objectInformationDbEventType, objectId, objectInformationDbRpc, MessagePriority.Medium)
+    {
+        TenantId = null;
+    }
+
+    /// <summary>
     /// Gets or sets the type of object information database operation to perform.
     /// </summary>
     public ObjectInformationDbEventType ObjectInformationDbEventType { get; set; }

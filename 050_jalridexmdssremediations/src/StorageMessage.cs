@@ -37,4 +37,14 @@ public class StorageMessage {
 	/// </summary>
 	/// <value>The storage type message.</value>
 	public StorageTypeMessage StorageType { get; set; }
+
+	/// <summary>
+	/// Gets or sets the protocol-specific source description (JSON), as the storages service keeps it.
+	/// </summary>
+	public string Source { get; set; }
+
+	/// <summary>
+	/// Gets or sets the ID of the account the storage belongs to.
+	/// </summary>
+	public string AccountId { get; set; }
 }

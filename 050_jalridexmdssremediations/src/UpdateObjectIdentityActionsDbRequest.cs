@@ -12,6 +12,14 @@ public sealed class UpdateObjectIdentityActionsDbRequest
     /// Gets or sets the unique identifier of the object identity.
     /// </summary>
     public string ObjectIdentityId { get; set; } = null!;
+
+    public UpdateObjectIdentityActionsDbRequest() { }
+
+    public UpdateObjectIdentityActionsDbRequest(string objectIdentityId, RemediationDetails remediationDetails)
+    {
+        ObjectIdentityId = objectIdentityId;
+        RemediationDetails = remediationDetails;
+    }
         
     /// <summary>
     /// Gets or sets the hash of the object identity.

@@ -1,9 +1,7 @@
 using MediatR;
 using jalridex.mdcs.common;
-using jalridex.mdcs.common.events;
 using jalridex.mdss.eventbus.common;
-using jalridex.mdss.remediations.alibabacloud.database.Command.DeleteObject;
-using jalridex.mdss.remediations.common;
+using jalridex.mdss.remediations;
 using Serilog;
 using System;
 using System.Threading;
@@ -82,23 +80,26 @@ namespace jalridex.mdss.remediations.alibabacloud.service
             RemediationActionResult? result = null;
             // The raw remediation metadata is kept so the completion event echoes exactly what was
             // received.
-            string remediationMetadata = remediationActionStartEvent.RemediationMetadata;
+            string remediationMetadata = remediationActionStartEvent.ActionDetails.ActionMetadata;
 
             ObjectMessage objectMessage;
             ScanMessage scanMessage;
             AlibabaCloudStorageMessage storageMessage;
+            AccountMessage accountMessage;
 
             try
             {
-                (objectMessage, scanMessage, storageMessage) = DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage, AlibabaCloudStorageMessage>(remediationActionStartEvent.ObjectMetadata,
-                                                                                 remediationActionStartEvent.ScanMetadata,
-                                                                                 remediationActionStartEvent.StorageMetadata);
+                (objectMessage, scanMessage) = DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage>(remediationActionStartEvent.ObjectMetadata,
+                                                                                 remediationActionStartEvent.ScanMetadata);
+                (storageMessage, accountMessage) = DeserializerDataHelper.DeserializeMessages<AlibabaCloudStorageMessage, AccountMessage>(remediationActionStartEvent.StorageMetadata,
+                                                                                 remediationActionStartEvent.AccountMetadata);
+                storageMessage.WithAccount(accountMessage);
             }
             catch (FailedToCreateMessagesException ex)
             {
                 // Until the messages are parsed there is no scan id, so no token source is
                 // registered and the failure is published straight away.
-                Log.Error(ex, "Failed to execute remediation {remediationType} for {storageProtocolType}.", remediationActionStartEvent.Action, remediationActionStartEvent.StorageProtocolType);
+                Log.Error(ex, "Failed to execute remediation {remediationType} for {storageProtocolType}.", remediationActionStartEvent.ActionDetails.ActionType, remediationActionStartEvent.StorageProtocolType);
 
                 result = new()
                 {
@@ -114,20 +115,21 @@ namespace jalridex.mdss.remediations.alibabacloud.service
             // The token source is registered under both the event id and the scan id, so a
             // scan-stopped event can cancel this action; every exit after this point must reach
             // the finally block that removes it again.
-            CancellationTokenSource cts = _cancellationEventHandler.RegisterCancellationTokenSource(remediationActionStartEvent.Id, objectMessage.ScanId, cancellationToken);
+            CancellationTokenSource cts = _cancellationEventHandler.RegisterCancellationTokenSource(remediationActionStartEvent.Id, objectMessage.ScanId, objectMessage.Id, cancellationToken);
             TemplateLog objectInfo = objectMessage.GetLogInfo();
 
             try
             {
                 try
                 {
-                    switch (remediationActionStartEvent.Action)
+                    switch (remediationActionStartEvent.ActionDetails.ActionType)
                     {
-                        case RemediationActionType.None:
+                        case RemediationActionType.KeepAllowed or RemediationActionType.KeepBlocked or RemediationActionType.KeepDiscovered:
                             break;
-                        case RemediationActionType.Sanitize:
+                        case RemediationActionType.MoveSanitized or RemediationActionType.CopySanitized or RemediationActionType.KeepSanitized
+                            or RemediationActionType.DeleteSanitized:
                             {
-                                ObjectSanitizationEventData? sanitizationEventData = JsonParser<ObjectSanitizationEventData>.Deserialize(remediationActionStartEvent.RemediationMetadata)
+                                ObjectSanitizationMetadata? sanitizationEventData = JsonParser<ObjectSanitizationMetadata>.Deserialize(remediationActionStartEvent.ActionDetails.ActionMetadata)
                                                                                         ?? throw new FailedToCreateMessagesException();
 
                                 // A failed pre-processing step is reported as the outcome as it
@@ -138,7 +140,7 @@ namespace jalridex.mdss.remediations.alibabacloud.service
                                 {
                                     result = new()
                                     {
-                                        RemediationResult = sanitizationEventData.PreProcessResult.Result,
+                                        RemediationResult = (RemediationResult)sanitizationEventData.PreProcessResult.Result,
                                         RemediationError = sanitizationEventData.PreProcessResult.RemediationError,
                                     };
                                     // Returning here still runs the finally block, so the
@@ -151,6 +153,7 @@ namespace jalridex.mdss.remediations.alibabacloud.service
                                 // metadata that is present and parses replaces it, and metadata
                                 // that does not parse fails the whole action.
                                 StorageMessage sourceStorageMessage = storageMessage;
+                                AccountMessage sourceAccountMessage = JsonParser<AccountMessage>.Deserialize(sanitizationEventData.SourceAccountMetadata) ?? accountMessage;
                                 if (sanitizationEventData.SourceStorageMetadata is not null)
                                 {
                                     sourceStorageMessage = JsonParser<StorageMessage>.Deserialize(sanitizationEventData.SourceStorageMetadata) ??
@@ -162,50 +165,45 @@ namespace jalridex.mdss.remediations.alibabacloud.service
                                 var sanitizerData = new SanitizerData(objectMessage, 
                                                                       sanitizedObjectMessage,
                                                                       storageMessage,
+                                                                      accountMessage,
                                                                       scanMessage,
-                                                                      sanitizationEventData.MetaDefenderCoreApiKey,
-                                                                      sanitizationEventData.MetaDefenderCoreUrl,
+                                                                      sanitizationEventData.ScanInstanceMessage,
                                                                       sanitizationEventData.ScanDataId,
-                                                                      sanitizationEventData.CoreSessionCookie,
                                                                       sourceStorageMessage,
-                                                                      sanitizationEventData.CdrConvertedName);
+                                                                      sourceAccountMessage);
                                 var sanitizeResult = await _sanitizer.Sanitize(sanitizerData, cts.Token).ConfigureAwait(continueOnCapturedContext: false);
 
                                 result = new()
                                 {
                                     RemediationError = sanitizeResult.Exception?.ToRemediationError(),
-                                    RemediationResult = sanitizeResult.RemediationResult,
-                                    ShouldRollback = sanitizeResult.RemediationResult != RemediationResult.Success
+                                    RemediationResult = sanitizeResult.RemediationResult
                                 };
                                 break;
                             }
-                        case RemediationActionType.DeepCdr:
-                        case RemediationActionType.Convert:
-                        case RemediationActionType.AddSignature:
+                        case RemediationActionType.CopiedOriginal or RemediationActionType.CopiedOriginalAfterQuarantine
+                            or RemediationActionType.KeptOriginal or RemediationActionType.KeptOriginalAfterQuarantine:
                         {
-                                var deepCdrEventData = JsonParser<ObjectDeepCdrEventData>.Deserialize(remediationActionStartEvent.RemediationMetadata) ??
+                                var deepCdrEventData = JsonParser<ObjectCdrConvertedNameEventData>.Deserialize(remediationActionStartEvent.ActionDetails.ActionMetadata) ??
                                                        throw new FailedToCreateMessagesException();
-                                var deepCdrInputData = new DeepCdrHandlingData(objectMessage, storageMessage, scanMessage, deepCdrEventData.CdrConvertedName);
+                                var deepCdrInputData = new DeepCdrHandlingData(objectMessage, storageMessage, scanMessage, deepCdrEventData.CdrConvertedName) { CurrentAccount = accountMessage };
                                 // The handling strategy comes from the storage scan configuration,
                                 // so the same three action types can behave differently per
                                 // storage.
-                                DeepCdrObjectHandlingResult deepCdrObjectHandlingResult = await _deepCdrObjectHandlingFactory.Create(storageMessage.ScanConfig.PostActionsScanConfig.DeepCdrConfig.DeepCdrObjectHandlingType,
+                                DeepCdrObjectHandlingResult deepCdrObjectHandlingResult = await _deepCdrObjectHandlingFactory.Create(remediationActionStartEvent.ActionDetails.ActionType is RemediationActionType.KeptOriginal or RemediationActionType.KeptOriginalAfterQuarantine ? DeepCdrObjectHandlingType.Keep : DeepCdrObjectHandlingType.Delete,
                                                                                                                                    deepCdrInputData)
                                                                                                                               .Execute(cts.Token)
                                                                                                                               .ConfigureAwait(continueOnCapturedContext: false);
                                 result = new()
                                 {
                                     RemediationError = deepCdrObjectHandlingResult.Exception?.ToRemediationError(),
-                                    RemediationResult = deepCdrObjectHandlingResult.RemediationResult,
-                                    ShouldRollback = RollbackHelpers.CanDoRollback(remediationActionStartEvent.RetryCount)
+                                    RemediationResult = deepCdrObjectHandlingResult.RemediationResult
                                 };
                                 break;
                             }
-                        case RemediationActionType.Move:
-                        case RemediationActionType.Copy:
-                        case RemediationActionType.Skip:
+                        case RemediationActionType.MoveAllowed or RemediationActionType.CopyAllowed or RemediationActionType.MoveBlocked
+                            or RemediationActionType.CopyBlocked or RemediationActionType.MovedDiscovered or RemediationActionType.CopyDiscovered:
                         {
-                                var objectMoveEventData = JsonParser<ObjectMoveEventData>.Deserialize(remediationActionStartEvent.RemediationMetadata) ??
+                                var objectMoveEventData = JsonParser<FileMoveCopyMetadata>.Deserialize(remediationActionStartEvent.ActionDetails.ActionMetadata) ??
                                                           throw new FailedToCreateMessagesException();
 
                                 // The source storage is parsed first only to learn its protocol
@@ -217,14 +215,15 @@ namespace jalridex.mdss.remediations.alibabacloud.service
                                 // This replaces the generically parsed event data with the
                                 // protocol-specific one, so the download information and original
                                 // path come from this second parse.
-                                objectMoveEventData = ObjectMoveEventDataHelper.ExtractObjectMoveEventData(remediationActionStartEvent.RemediationMetadata, sourceStorageMessage.StorageType.ProtocolType);
+                                objectMoveEventData = ObjectMoveEventDataHelper.ExtractObjectMoveEventData(remediationActionStartEvent.ActionDetails.ActionMetadata, sourceStorageMessage.StorageType.ProtocolType);
 
                                 MoveObjectCommandResponse response = await _mediator.Send(new MoveObjectCommandRequest(sourceStorageMessage,
                                                                                                                        storageMessage,
                                                                                                                        objectMessage,
                                                                                                                        scanMessage,
                                                                                                                        objectMoveEventData.ObjectDownloadInformation,
-                                                                                                                       objectMoveEventData.OriginalObjectPath),
+                                                                                                                       objectMoveEventData.OriginalObjectPath)
+                                                                                    { DestinationAccount = accountMessage },
                                                                                     cts.Token)
                                                                     .ConfigureAwait(continueOnCapturedContext: false);
                                 result = new()
@@ -237,7 +236,7 @@ namespace jalridex.mdss.remediations.alibabacloud.service
                         case RemediationActionType.Delete:
                             {
                                 DeleteObjectCommandResponse response = await _mediator.Send(new DeleteObjectCommandRequest(storageMessage,
-                                                                                                                            objectMessage),
+                                                                                                                            objectMessage) { Account = accountMessage },
                                                                                             cts.Token)
                                                                                         .ConfigureAwait(continueOnCapturedContext: false);
 
@@ -251,7 +250,7 @@ namespace jalridex.mdss.remediations.alibabacloud.service
                         default:
                             // An unknown action type is caught below and reported as an error
                             // rather than leaving the message without an outcome.
-                            throw new ArgumentOutOfRangeException(nameof(remediationActionStartEvent.Action));
+                            throw new ArgumentOutOfRangeException(nameof(remediationActionStartEvent.ActionDetails.ActionType));
                     }
                 }
                 catch (OperationCanceledException ex)
@@ -265,7 +264,7 @@ namespace jalridex.mdss.remediations.alibabacloud.service
                 }
                 catch (FailedToCreateMessagesException ex)
                 {
-                    Log.Error(ex, "Failed to execute remediation {remediationType} for {storageProtocolType}.", remediationActionStartEvent.Action, remediationActionStartEvent.StorageProtocolType);
+                    Log.Error(ex, "Failed to execute remediation {remediationType} for {storageProtocolType}.", remediationActionStartEvent.ActionDetails.ActionType, remediationActionStartEvent.StorageProtocolType);
 
                     result = new()
                     {
@@ -301,7 +300,8 @@ namespace jalridex.mdss.remediations.alibabacloud.service
                 // scan-stopped event, does not replace the published outcome with an exception.
                 _cancellationEventHandler.RemoveCtFromCancellationMap(objectMessage.ScanId,
                                                                       remediationActionStartEvent.Id,
-                                                                      throwException: false);
+                                                                      objectMessage.Id,
+                                                                      shouldCancelCts: false);
             }
         }
 
@@ -312,14 +312,20 @@ namespace jalridex.mdss.remediations.alibabacloud.service
         private async Task PublishRemediationActionCompletedEvent(RemediationActionStartEvent remediationActionStartEvent, RemediationActionResult result, string remediationMetadata, CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            await _eventBus.PublishRemediationActionCompletedEvent(new RemediationActionCompletedEvent(remediationActionStartEvent.ObjectId,
-                                                                                                       remediationActionStartEvent.Action,
-                                                                                                       remediationMetadata,
-                                                                                                       remediationActionStartEvent.RetryCount,
-                                                                                                       result.RemediationError, result.RemediationResult,
-                                                                                                       remediationActionStartEvent.StorageMetadata,
-                                                                                                       remediationActionStartEvent.StorageProtocolType,
-                                                                                                       result.ShouldRollback),
+            await _eventBus.PublishRemediationActionCompletedEvent(new RemediationActionCompletedEvent
+                                                                   {
+                                                                       ObjectId = remediationActionStartEvent.ObjectId,
+                                                                       ScanInstanceId = remediationActionStartEvent.ScanInstanceId,
+                                                                       RetryCount = remediationActionStartEvent.RetryCount,
+                                                                       RemediationError = result.RemediationError,
+                                                                       Result = result.RemediationResult,
+                                                                       StorageMetadata = remediationActionStartEvent.StorageMetadata,
+                                                                       StorageProtocolType = remediationActionStartEvent.StorageProtocolType,
+                                                                       AccountMetadata = remediationActionStartEvent.AccountMetadata,
+                                                                       ActionDetails = remediationActionStartEvent.ActionDetails,
+                                                                       RemediationType = remediationActionStartEvent.RemediationType,
+                                                                       TenantId = remediationActionStartEvent.TenantId
+                                                                   },
                                                                    cancellationToken)
                            .ConfigureAwait(continueOnCapturedContext: false);
         }
@@ -335,7 +341,7 @@ namespace jalridex.mdss.remediations.alibabacloud.service
             cancellationToken.ThrowIfCancellationRequested();
             try
             {
-                GetObjectInformation? objectInformation = JsonParser<GetObjectInformation>.Deserialize(getObjectInformationRpcEvent.ObjectMetadata);
+                ObjectMessage? objectInformation = JsonParser<ObjectMessage>.Deserialize(getObjectInformationRpcEvent.ObjectMetadata);
                 AlibabaCloudStorageMessage? storageMessage = JsonParser<AlibabaCloudStorageMessage>.Deserialize(getObjectInformationRpcEvent.StorageMetadata);
                 // Missing or unparsable object or storage metadata gives an Error response instead
                 // of an exception to the caller.
@@ -345,7 +351,8 @@ namespace jalridex.mdss.remediations.alibabacloud.service
                 return new()
                 {
                     Result = RpcResponse.ResultType.Success,
-                    DownloadObjectInformation = await _objectInformationBuilder.CreateSdkDownloadObjectInformation(objectInformation.ObjectPath ?? string.Empty, storageMessage).ConfigureAwait(false)
+                    DownloadObjectInformation = await _objectInformationBuilder.CreateSdkDownloadObjectInformation(objectInformation.Path ?? string.Empty, storageMessage,
+                                                  JsonParser<AccountMessage>.Deserialize(getObjectInformationRpcEvent.AccountMetadata), cancellationToken).ConfigureAwait(false)
                 };
             }
             catch (Exception ex)
@@ -359,7 +366,7 @@ namespace jalridex.mdss.remediations.alibabacloud.service
         {
             cancellationToken.ThrowIfCancellationRequested();
             // Cancels and removes every pending action registered for the stopped scan.
-            _cancellationEventHandler.RemoveAllCtFromCancellationMap(stoppedEvent.ScanId, checkIfExist: true);
+            _cancellationEventHandler.RemoveAllCtFromCancellationMap(stoppedEvent.ScanId, shouldCancelCts: true);
             return Task.CompletedTask;
         }
 
@@ -379,10 +386,10 @@ namespace jalridex.mdss.remediations.alibabacloud.service
 
             try
             {
-                (objectMessage, scanMessage, storageMessage) = DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage, AlibabaCloudStorageMessage>(
+                (objectMessage, scanMessage) = DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage>(
                                                                                                                   rollbackToOriginalRpcEvent.ObjectMetadata, 
-                                                                                                                  rollbackToOriginalRpcEvent.ScanMetadata, 
-                                                                                                                  rollbackToOriginalRpcEvent.StorageMetadata);
+                                                                                                                  rollbackToOriginalRpcEvent.ScanMetadata);
+                storageMessage = DeserializerDataHelper.DeserializeMessage<AlibabaCloudStorageMessage>(rollbackToOriginalRpcEvent.StorageMetadata);
             }
             catch (FailedToCreateMessagesException ex)
             {
@@ -395,12 +402,13 @@ namespace jalridex.mdss.remediations.alibabacloud.service
             }
 
             //execute rpc to get ObjectIdentityId
-            ObjectIdentityDbEventRpcResponse response = await _eventBus.PublishRpc<ObjectIdentityDbEventRpcResponse>(new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.GetObjectIdentityDb,
+            ObjectIdentityDbEventRpcResponse response = await _eventBus.PublishRpc<ObjectIdentityDbEventRpcResponse>(new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.GetObjectIdentityDbRequest,
                                                                                      JsonParser<GetObjectIdentityDbRequest>.Serialize(new(objectIdentityQueryData: new(objectPath: objectMessage.Path,
-                                                                                                                                                                       contentHash: objectMessage.Hash,
+                                                                                                                                                                       storageObjectHash: objectMessage.Hash,
                                                                                                                                                                        storageId: storageMessage.Id,
                                                                                                                                                                        processingType: scanMessage.GetProcessingType(),
-                                                                                                                                                                       date: objectMessage.LastModified)))), 
+                                                                                                                                                                       lastModifiedTime: objectMessage.LastModified))),
+                                                                                     MessagePriority.Medium) { TenantId = null },
                                                                                      cancellationToken)
                                                            .ConfigureAwait(continueOnCapturedContext: false);
 
@@ -411,7 +419,8 @@ namespace jalridex.mdss.remediations.alibabacloud.service
                                                                                      objectName: RenameObjectHelpers.GetRollbackObjectName(objectMessage.Name,
                                                                                                                                            rollbackToOriginalRpcEvent.CdrConvertedName), 
                                                                                      response.ObjectIdentityId,
-                                                                                     scanMessage.GetProcessingType()), 
+                                                                                     scanMessage.GetProcessingType())
+                                                      { Account = JsonParser<AccountMessage>.Deserialize(rollbackToOriginalRpcEvent.AccountMetadata ?? "null") },
                                                       cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
 
 

@@ -1,5 +1,5 @@
 using Microsoft.Extensions.Hosting;
-using jalridex.mdcs.common.constants;
+using jalridex.mdcs.common;
 using Serilog;
 using System;
 using System.Threading;

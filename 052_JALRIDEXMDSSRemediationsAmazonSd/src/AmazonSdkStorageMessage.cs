@@ -11,11 +11,10 @@ namespace jalridex.mdss.remediations.amazonsdk.service;
 [DataContract]
 internal sealed class AmazonSdkStorageMessage : StorageMessage
 {
-    public AmazonSdkStorageMessage(string id,
-        ScanConfigMessage scanConfig,
+    public AmazonSdkStorageMessage(string name, string id, string clientId,
         AmazonSdkSourceMessage amazonSdkStorageSource,
         AmazonSdkCredentialsMessage amazonSdkStorageCredentials)
-        : base(id, scanConfig, new StorageTypeMessage(ProtocolType.AmazonSDK))
+        : base(name, id, clientId, new StorageTypeMessage(ProtocolType.AwsSdk, (int)VendorType.AmazonS3))
     {
         AmazonSdkStorageSource = amazonSdkStorageSource;
         AmazonSdkStorageCredentials = amazonSdkStorageCredentials;
@@ -30,4 +29,18 @@ internal sealed class AmazonSdkStorageMessage : StorageMessage
 
     [DataMember(Name = "StorageCredentials")]
     public AmazonSdkCredentialsMessage AmazonSdkStorageCredentials { get; set; }
+
+    /// <summary>
+    /// The storage as the central service sends it (source JSON in <see cref="StorageMessage.Source"/>)
+    /// with the account's credentials (JSON).
+    /// </summary>
+    public static AmazonSdkStorageMessage From(StorageMessage storage, AccountMessage account) =>
+        storage as AmazonSdkStorageMessage ?? new AmazonSdkStorageMessage(storage.Name, storage.Id, storage.ClientId,
+            JsonParser<AmazonSdkSourceMessage>.Deserialize(storage.Source) ?? throw new FailedToCreateMessagesException(),
+            JsonParser<AmazonSdkCredentialsMessage>.Deserialize(account.Credentials) ?? throw new FailedToCreateMessagesException())
+        {
+            StorageType = storage.StorageType,
+            Source = storage.Source,
+            AccountId = storage.AccountId
+        };
 }

@@ -1,9 +1,9 @@
 using System.Security.Cryptography;
 using MediatR;
-using JALRIDEX.MDCS.Common;
+using jalridex.mdcs.common;
 using Serilog;
 
-namespace JALRIDEX.MDSS.Remediations.AmazonSdk.Service;
+namespace jalridex.mdss.remediations.amazonsdk.service;
 
 /// <summary>
 /// Decrypts the object stream into the temp file and hands the still-open file stream back to the

@@ -1,6 +1,6 @@
 using MediatR;
 
-namespace JALRIDEX.MDSS.Remediations.AmazonSdk.Service;
+namespace jalridex.mdss.remediations.amazonsdk.service;
 
 /// <summary>
 /// Input for decryption; all three arguments are required and a null one throws at construction.

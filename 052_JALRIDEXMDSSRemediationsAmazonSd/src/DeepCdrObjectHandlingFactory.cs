@@ -1,8 +1,8 @@
 using MediatR;
-using JALRIDEX.MDCS.Common;
-using JALRIDEX.MDSS.EventBus.Common.Contract;
+using jalridex.mdcs.common;
+using jalridex.mdss.eventbus.common;
 
-namespace JALRIDEX.MDSS.Remediations.AmazonSdk.Service;
+namespace jalridex.mdss.remediations.amazonsdk.service;
 
 /// <summary>
 /// Picks the handling strategy for a Deep CDR result; each strategy gets only the dependencies it
@@ -10,26 +10,26 @@ namespace JALRIDEX.MDSS.Remediations.AmazonSdk.Service;
 /// </summary>
 internal sealed class DeepCdrObjectHandlingFactory : IDeepCdrObjectHandlingFactory
 {
-    private readonly IMediator _mediator;
+    private readonly IObjectOperationsService _objectOperationsService;
     private readonly IObjectInformationBuilder _objectInformationBuilder;
     private readonly IFileApi _fileApi;
-    private readonly IEventBusService _eventBusService;
+    private readonly IManagedAesFactory _managedAesFactory;
     
-    public DeepCdrObjectHandlingFactory(IMediator mediator, IObjectInformationBuilder objectInformationBuilder, IFileApi fileApi, IEventBusService eventBusService)
+    public DeepCdrObjectHandlingFactory(IObjectOperationsService objectOperationsService, IObjectInformationBuilder objectInformationBuilder, IFileApi fileApi, IManagedAesFactory managedAesFactory)
     {
-        _mediator = mediator ?? throw new ArgumentNullException(nameof(mediator));
+        _objectOperationsService = objectOperationsService ?? throw new ArgumentNullException(nameof(objectOperationsService));
         _objectInformationBuilder = objectInformationBuilder ?? throw new ArgumentNullException(nameof(objectInformationBuilder));
         _fileApi = fileApi ?? throw new ArgumentNullException(nameof(fileApi));
-        _eventBusService = eventBusService ?? throw new ArgumentNullException(nameof(eventBusService));
+        _managedAesFactory = managedAesFactory ?? throw new ArgumentNullException(nameof(managedAesFactory));
     }
     
     public IDeepCdrObjectHandling Create(DeepCdrObjectHandlingType deepCdrHandlingType, DeepCdrHandlingData deepCdrObjectHandlingData)
     {
         return deepCdrHandlingType switch
         {
-            DeepCdrObjectHandlingType.Keep => new KeepDeepCdrObjectHandling(_mediator, _eventBusService, deepCdrObjectHandlingData),
-            DeepCdrObjectHandlingType.Encrypt => new EncryptDeepCdrObjectHandling(_mediator, deepCdrObjectHandlingData, _objectInformationBuilder, _fileApi, _eventBusService),
-            DeepCdrObjectHandlingType.Delete => new DeleteDeepCdrObjectHandling(_mediator, deepCdrObjectHandlingData, _eventBusService),
+            DeepCdrObjectHandlingType.Keep => new KeepDeepCdrObjectHandling(deepCdrObjectHandlingData),
+            DeepCdrObjectHandlingType.Encrypt => new EncryptDeepCdrObjectHandling(_objectOperationsService, _objectInformationBuilder, _managedAesFactory, _fileApi, deepCdrObjectHandlingData),
+            DeepCdrObjectHandlingType.Delete => new DeleteDeepCdrObjectHandling(_objectOperationsService, deepCdrObjectHandlingData),
             _ => throw new ArgumentOutOfRangeException(nameof(deepCdrHandlingType))
         };
     }

@@ -1,8 +1,8 @@
 using MediatR;
-using JALRIDEX.MDCS.Common;
+using jalridex.mdcs.common;
 using Polly;
 
-namespace JALRIDEX.MDSS.Remediations.AmazonSdk.Service;
+namespace jalridex.mdss.remediations.amazonsdk.service;
 
 /// <summary>
 /// Deletes an object through the retry policy; only ObjectDeleteException becomes an error result.
@@ -30,7 +30,7 @@ internal class DeleteObjectCommandHandler : IRequestHandler<DeleteObjectCommandR
             {
                 // Checked again on each attempt so that cancellation stops further retries.
                 token.ThrowIfCancellationRequested();
-                await _objectOperationsService.Delete(request.CurrentStorage, request.OriginalObjectMessage, token).ConfigureAwait(false);
+                await _objectOperationsService.Delete(request.CurrentStorage, request.Account, request.OriginalObjectMessage, token).ConfigureAwait(false);
             }, new RemediationRetryContext(request.OriginalObjectMessage), cancellationToken).ConfigureAwait(false);
         }
         catch (ObjectDeleteException e)

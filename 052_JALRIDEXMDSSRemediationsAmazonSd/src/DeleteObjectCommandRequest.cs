@@ -1,7 +1,7 @@
 using MediatR;
-using JALRIDEX.MDCS.Common;
+using jalridex.mdcs.common;
 
-namespace JALRIDEX.MDSS.Remediations.AmazonSdk.Service;
+namespace jalridex.mdss.remediations.amazonsdk.service;
 
 /// <summary>
 /// Identifies the storage and the object to delete; both are required.
@@ -16,4 +16,5 @@ internal sealed class DeleteObjectCommandRequest : IRequest<DeleteObjectCommandR
 
     public StorageMessage CurrentStorage { get; }
     public ObjectMessage OriginalObjectMessage { get; }
+    public AccountMessage Account { get; init; }
 }

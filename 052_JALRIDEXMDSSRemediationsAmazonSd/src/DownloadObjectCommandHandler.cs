@@ -1,8 +1,8 @@
 using MediatR;
-using JALRIDEX.MDCS.Common;
+using jalridex.mdcs.common;
 using Polly;
 
-namespace JALRIDEX.MDSS.Remediations.AmazonSdk.Service;
+namespace jalridex.mdss.remediations.amazonsdk.service;
 
 /// <summary>
 /// Opens a download stream through the retry policy; the stream belongs to the response.

@@ -1,4 +1,4 @@
-namespace JALRIDEX.MDSS.Remediations.AmazonSdk.Service;
+namespace jalridex.mdss.remediations.amazonsdk.service;
 
 /// <summary>
 /// Owns the download stream; callers must dispose it, as the move handler does with await using.

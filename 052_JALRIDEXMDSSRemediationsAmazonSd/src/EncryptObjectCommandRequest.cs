@@ -1,7 +1,7 @@
 using MediatR;
-using JALRIDEX.MDCS.Common;
+using jalridex.mdcs.common;
 
-namespace JALRIDEX.MDSS.Remediations.AmazonSdk.Service;
+namespace jalridex.mdss.remediations.amazonsdk.service;
 
 /// <summary>
 /// Input for encryption; all three arguments are required and a null one throws at construction.

@@ -1,4 +1,4 @@
-namespace JALRIDEX.MDSS.Remediations.AmazonSdk.Service;
+namespace jalridex.mdss.remediations.amazonsdk.service;
 
 /// <summary>
 /// Owns the encrypted file stream; disposing the response closes the temp file handle.

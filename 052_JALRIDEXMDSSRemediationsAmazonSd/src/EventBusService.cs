@@ -15,15 +15,15 @@ public sealed class EventBusService : EventBusServiceBase, IEventBusService
     /// Name of the setting, passed to the base class, that holds the consumer prefetch count for
     /// this worker.
     /// </summary>
-    private const string RabbitAmazonSdkRemediationsPrefetchCount = "RABBITMQ_AMAZONSDK_REMEDIATIONS_PREFETCH_COUNT";
+    internal const string RabbitAmazonSdkRemediationsPrefetchCount = "RABBITMQ_AMAZONSDK_REMEDIATIONS_PREFETCH_COUNT";
     /// <summary>
     /// Fixed queue name for the scan-stopped fanout, so every instance of this worker shares one
     /// queue.
     /// </summary>
-    private const string StopAmazonSdkRemediationsQueueName = "stop_amazonsdk_remediations_queue";
+    private const string StopAmazonSdkRemediationsQueueName = "stop_amazonsdk_remediations";
 
     public EventBusService(IEventBusFactory eventBusFactory)
-        : base(eventBusFactory, RabbitAmazonSdkRemediationsPrefetchCount)
+        : base(eventBusFactory)
     {
     }
 
@@ -34,7 +34,7 @@ public sealed class EventBusService : EventBusServiceBase, IEventBusService
 
         // Queue and routing key carry the AmazonSdk protocol type, so other protocol workers on
         // the same exchange get separate queues.
-        var queueName = $"remediation_action_start_{ProtocolType.AmazonSdk}";
+        var queueName = $"remediation_action_start_{ProtocolType.AwsSdk}";
         var options = RemediationsEvents.GetDirectEventBusOptions($"{queueName}_queue", "remediations_to_remediations_sdk", queueName);
         await EventBus.Subscribe(options, callbackFunction, cancellationToken).ConfigureAwait(false);
     }
@@ -52,7 +52,7 @@ public sealed class EventBusService : EventBusServiceBase, IEventBusService
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        var queueName = $"triggered_action_start_{ProtocolType.AmazonSdk}";
+        var queueName = $"triggered_action_start_{ProtocolType.AwsSdk}";
         var options = RemediationsEvents.GetDirectEventBusOptions($"{queueName}_queue", "remediations_to_remediations_sdk", queueName);
         await EventBus.Subscribe(options, callbackFunction, cancellationToken).ConfigureAwait(false);
     }
@@ -81,7 +81,7 @@ public sealed class EventBusService : EventBusServiceBase, IEventBusService
         cancellationToken.ThrowIfCancellationRequested();
 
         var options = GetOptions(message);
-        return await EventBus.PublishRpc<TResponse>(message, options, cancellationToken).ConfigureAwait(false);
+        return await EventBus.PublishRpc<EventBusInternalMessage, TResponse>(message, options, cancellationToken).ConfigureAwait(false);
     }
 
     /// <inheritdoc cref="IEventBusService"/>
@@ -89,7 +89,7 @@ public sealed class EventBusService : EventBusServiceBase, IEventBusService
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        var queueName = $"get_object_information_{ProtocolType.AmazonSdk}";
+        var queueName = $"get_object_information_{ProtocolType.AwsSdk}";
         var options = RemediationsEvents.GetDirectEventBusOptions($"{queueName}_queue", "remediations_to_remediations_sdk", queueName);
         await EventBus.SubscribeRpc(options, callbackFunction, cancellationToken).ConfigureAwait(false);
     }
@@ -99,7 +99,7 @@ public sealed class EventBusService : EventBusServiceBase, IEventBusService
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        var queueName = $"remediation_action_preprocess_{ProtocolType.AmazonSdk}";
+        var queueName = $"remediation_action_preprocess_{ProtocolType.AwsSdk}";
         var options = RemediationsEvents.GetDirectEventBusOptions($"{queueName}_queue", "remediations_to_remediations_sdk", queueName);
         await EventBus.SubscribeRpc(options, callbackFunction, cancellationToken).ConfigureAwait(false);
     }
@@ -109,7 +109,7 @@ public sealed class EventBusService : EventBusServiceBase, IEventBusService
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        var queueName = $"remediation_action_postprocess_{ProtocolType.AmazonSdk}";
+        var queueName = $"remediation_action_postprocess_{ProtocolType.AwsSdk}";
         var options = RemediationsEvents.GetDirectEventBusOptions($"{queueName}_queue", "remediations_to_remediations_sdk", queueName);
         await EventBus.SubscribeRpc(options, callbackFunction, cancellationToken).ConfigureAwait(false);
     }
@@ -118,7 +118,16 @@ public sealed class EventBusService : EventBusServiceBase, IEventBusService
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        var queueName = $"rollback_action_source_start_{ProtocolType.AmazonSdk}";
+        var queueName = $"rollback_action_source_start_{ProtocolType.AwsSdk}";
+        var options = RemediationsEvents.GetDirectEventBusOptions($"{queueName}_queue", "remediations_to_remediations_sdk", queueName);
+        await EventBus.SubscribeRpc(options, callbackFunction, cancellationToken).ConfigureAwait(false);
+    }
+
+    public async Task SubscribeToDeleteFoldersSpecificEvent(Func<DeleteFoldersSpecificEvent, CancellationToken, Task<DeleteFoldersSpecificRpcResponse>> callbackFunction, CancellationToken cancellationToken = default)
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+
+        var queueName = $"{RemediationsEvents.DeleteFoldersSpecificRoutingKeyPrefix}{ProtocolType.AwsSdk}";
         var options = RemediationsEvents.GetDirectEventBusOptions($"{queueName}_queue", "remediations_to_remediations_sdk", queueName);
         await EventBus.SubscribeRpc(options, callbackFunction, cancellationToken).ConfigureAwait(false);
     }
@@ -132,6 +141,7 @@ public sealed class EventBusService : EventBusServiceBase, IEventBusService
         nameof(ObjectIdentityDbRpcEvent) => RemediationsEvents.GetOptions("ObjectIdentityDbRequestRpcEvent"),
         nameof(ObjectInformationDbRpcEvent) => RemediationsEvents.GetOptions(nameof(ObjectInformationDbRpcEvent)),
         nameof(GetObjectInformationRpcEvent) => RemediationsEvents.GetOptions(nameof(GetObjectInformationRpcEvent)),
+        nameof(AccountDbQueryEvent) => RemediationsEvents.GetOptions(RemediationsEvents.AccountDbQuery),
         _ => throw new ArgumentOutOfRangeException(nameof(message))
     };
 }

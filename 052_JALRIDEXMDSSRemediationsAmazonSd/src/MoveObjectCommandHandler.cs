@@ -1,10 +1,9 @@
 using MediatR;
 using Newtonsoft.Json;
-using JALRIDEX.MDCS.Common;
-using JALRIDEX.MDSS.EventBus.Common;
-using JALRIDEX.MDSS.EventBus.Common.Contract;
+using jalridex.mdcs.common;
+using jalridex.mdss.eventbus.common;
 
-namespace JALRIDEX.MDSS.Remediations.AmazonSdk.Service;
+namespace jalridex.mdss.remediations.amazonsdk.service;
 
 /// <summary>
 /// Copies an object to the destination storage, then records the move against the object's
@@ -36,7 +35,7 @@ internal class MoveObjectCommandHandler : IRequestHandler<MoveObjectCommandReque
             };
         }
         // The object keeps its source name in the destination.
-        UploadObjectCommandResponse uploadResult = await _mediator.Send(new UploadObjectCommandRequest(downloadObjectCommandResponse.DownloadStream, request.SourceObject, request.DestinationStorage, request.SourceObject.Name, request.SourceStorage), cancellationToken).ConfigureAwait(false);
+        UploadObjectCommandResponse uploadResult = await _mediator.Send(new UploadObjectCommandRequest(downloadObjectCommandResponse.DownloadStream, request.SourceObject, request.DestinationStorage, request.SourceObject.Name, request.SourceStorage) { Account = request.DestinationAccount }, cancellationToken).ConfigureAwait(false);
         if (uploadResult.RemediationResult != RemediationResult.Success)
         {
             return new MoveObjectCommandResponse
@@ -64,7 +63,7 @@ internal class MoveObjectCommandHandler : IRequestHandler<MoveObjectCommandReque
         }
         // The recorded action holds the destination path returned by the upload and a UTC
         // timestamp.
-        var updateObjectIdentityActionsDbRequest = new UpdateObjectIdentityActionsDbRequest(getObjectIdentityDbResponse.ObjectIdentityId, new RemediationDetails(DateTime.UtcNow, uploadResult.UploadObjectResult.Path, RemediationType.MoveToSpecifiedLocation));
+        var updateObjectIdentityActionsDbRequest = new UpdateObjectIdentityActionsDbRequest(getObjectIdentityDbResponse.ObjectIdentityId, new RemediationDetails(DateTime.UtcNow, uploadResult.UploadObjectResult.Path, IdentityActionRemediationType.Moved));
         // The result of the update is not checked; success is returned however it ends.
         await _eventBusService.PublishRpc<ObjectIdentityDbEventRpcResponse>(new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.UpdateActions, JsonParser<UpdateObjectIdentityActionsDbRequest>.Serialize(updateObjectIdentityActionsDbRequest))
             , cancellationToken).ConfigureAwait(false);

@@ -1,7 +1,7 @@
 using MediatR;
-using JALRIDEX.MDCS.Common;
+using jalridex.mdcs.common;
 
-namespace JALRIDEX.MDSS.Remediations.AmazonSdk.Service;
+namespace jalridex.mdss.remediations.amazonsdk.service;
 
 /// <summary>
 /// Input for a move; every argument is required and a null one throws at construction.
@@ -29,4 +29,5 @@ internal sealed class MoveObjectCommandRequest : IRequest<MoveObjectCommandRespo
     /// current name.
     /// </summary>
     public string OriginalObjectPath { get; }
+    public AccountMessage DestinationAccount { get; init; }
 }

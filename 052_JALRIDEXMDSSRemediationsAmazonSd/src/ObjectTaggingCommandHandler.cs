@@ -1,8 +1,8 @@
 using MediatR;
-using JALRIDEX.MDCS.Common;
+using jalridex.mdcs.common;
 using Serilog;
 
-namespace JALRIDEX.MDSS.Remediations.AmazonSdk.Service;
+namespace jalridex.mdss.remediations.amazonsdk.service;
 
 /// <summary>
 /// Applies the enabled configured tags to an object, taking each value from its tag type.
@@ -20,10 +20,10 @@ internal class ObjectTaggingCommandHandler : IRequestHandler<ObjectTaggingComman
     {
         cancellationToken.ThrowIfCancellationRequested();
         
-        ObjectTaggingConfigMessage objectTaggingConfig = request.Storage.ScanConfig.PostActionsScanConfig.ObjectTaggingConfig;
+        ObjectTaggingConfigMessage objectTaggingConfig = request.TaggingConfig;
         // Deferred query; it is evaluated inside the tagger, so an unknown tag type throws there,
         // outside the catch blocks below.
-        IEnumerable<TagData> tags = objectTaggingConfig.ObjectTags
+        IEnumerable<TagData> tags = objectTaggingConfig.FileTags
         .Where(e => e.IsEnabled)
         .Select(tag =>
         {
@@ -41,7 +41,7 @@ internal class ObjectTaggingCommandHandler : IRequestHandler<ObjectTaggingComman
         TemplateLog objMessageLogInfo = request.ObjectMessage.GetLogInfo();
         try
         {
-            await _amazonObjectTagger.AddScanResultTagsToObject(request.ObjectMessage, request.Storage, tags, cancellationToken).ConfigureAwait(false);
+            await _amazonObjectTagger.AddScanResultTagsToObject(request.ObjectMessage, request.Storage, request.Account, tags, cancellationToken).ConfigureAwait(false);
         }
         catch (TagLimitReachedException e)
         {
@@ -74,10 +74,10 @@ internal class ObjectTaggingCommandHandler : IRequestHandler<ObjectTaggingComman
     {
         // First throws if no tag of the type exists; it is only called for a type already present
         // in the list.
-        return objectTaggingConfig.ObjectTags.First(objectTag => objectTag.TagType == tagType);
+        return objectTaggingConfig.FileTags.First(objectTag => objectTag.TagType == tagType);
     }
     
-    private static string GetCustomProcessingResult(ScanResultCore scanResultCore, IEnumerable<ObjectTagValueMessage> objectTagValues)
+    private static string GetCustomProcessingResult(ScanInstanceResultI scanResultCore, IEnumerable<ObjectTagValueMessage> objectTagValues)
     {
         string processingResult = ScanResult.ConvertToString(scanResultCore);
         // Falls back to the plain result string when no custom value has a matching default name;

@@ -1,7 +1,7 @@
 using MediatR;
-using JALRIDEX.MDCS.Common;
+using jalridex.mdcs.common;
 
-namespace JALRIDEX.MDSS.Remediations.AmazonSdk.Service;
+namespace jalridex.mdss.remediations.amazonsdk.service;
 
 /// <summary>
 /// Input for tagging; the timestamp is required as a preformatted string and is used as a tag value
@@ -9,7 +9,7 @@ namespace JALRIDEX.MDSS.Remediations.AmazonSdk.Service;
 /// </summary>
 internal sealed class ObjectTaggingCommandRequest : IRequest<ObjectTaggingCommandResponse>
 {
-    public ObjectTaggingCommandRequest(StorageMessage storage, string timestamp, ObjectMessage objectMessage, ScanResultCore scanResultCore)
+    public ObjectTaggingCommandRequest(StorageMessage storage, string timestamp, ObjectMessage objectMessage, ScanInstanceResultI scanResultCore)
     {
         Storage = storage ?? throw new ArgumentNullException(nameof(storage));
         Timestamp = timestamp ?? throw new ArgumentNullException(nameof(timestamp));
@@ -21,5 +21,7 @@ internal sealed class ObjectTaggingCommandRequest : IRequest<ObjectTaggingComman
     public StorageMessage Storage { get; }
     public string Timestamp { get; }
     public ObjectMessage ObjectMessage { get; }
-    public ScanResultCore ScanResultCore { get; }
+    public ScanInstanceResultI ScanResultCore { get; }
+    public AccountMessage Account { get; init; }
+    public ObjectTaggingConfigMessage TaggingConfig { get; init; }
 }

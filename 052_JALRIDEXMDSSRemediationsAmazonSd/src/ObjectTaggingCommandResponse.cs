@@ -1,4 +1,4 @@
-namespace JALRIDEX.MDSS.Remediations.AmazonSdk.Service;
+namespace jalridex.mdss.remediations.amazonsdk.service;
 
 /// <summary>
 /// ShouldNotRetry is true only for an error caused by the tag limit.

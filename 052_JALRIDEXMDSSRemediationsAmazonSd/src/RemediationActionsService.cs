@@ -1,15 +1,5 @@
 using MediatR;
-using jalridex.mdcs.common.SerializerSettings;
-using jalridex.mdcs.downloader.Downloader;
 using jalridex.mdss.eventbus.common;
-using jalridex.mdss.remediations.amazonsdk.service.Handlers.CreateSdkClient;
-using jalridex.mdss.remediations.amazonsdk.service.Handlers.DeleteObject;
-using jalridex.mdss.remediations.amazonsdk.service.Handlers.GetObjectDownloadData;
-using jalridex.mdss.remediations.amazonsdk.service.Handlers.MoveObject;
-using jalridex.mdss.remediations.amazonsdk.service.Handlers.ObjectTagging;
-using jalridex.mdss.remediations.sanitization.Sanitizer;
-using jalridex.mdss.remediations.deepcdr.DeepCdrObjectHandling;
-using jalridex.mdss.remediations.deepcdr.DeepCdrObjectHandling.ObjectData;
 using Serilog;
 using jalridex.mdcs.common;
 
@@ -73,14 +63,17 @@ namespace jalridex.mdss.remediations.amazonsdk.service
             ObjectMessage object_message;
             ScanMessage scanMessage;
             AmazonSdkStorageMessage storageMessage;
-            var remediationMetadata = remediationActionStartEvent.RemediationMetadata;
+            AccountMessage accountMessage;
+            var remediationMetadata = remediationActionStartEvent.ActionDetails.ActionMetadata;
             try
             {
-                (object_message, scanMessage, storageMessage) = DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage, AmazonSdkStorageMessage>(remediationActionStartEvent.ObjectMetadata, remediationActionStartEvent.ScanMetadata, remediationActionStartEvent.StorageMetadata);
+                (object_message, scanMessage) = DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage>(remediationActionStartEvent.ObjectMetadata, remediationActionStartEvent.ScanMetadata);
+                (var storage, accountMessage) = DeserializerDataHelper.DeserializeMessages<StorageMessage, AccountMessage>(remediationActionStartEvent.StorageMetadata, remediationActionStartEvent.AccountMetadata);
+                storageMessage = AmazonSdkStorageMessage.From(storage, accountMessage);
 	        }
             catch(FailedToCreateMessagesException failedToCreateMessagesException)
             {
-                Log.Error(failedToCreateMessagesException, "Failed to execute remediation {remediationType} for {storageProtocolType}.", remediationActionStartEvent.Action, remediationActionStartEvent.StorageProtocolType);
+                Log.Error(failedToCreateMessagesException, "Failed to execute remediation {remediationType} for {storageProtocolType}.", remediationActionStartEvent.ActionDetails.ActionType, remediationActionStartEvent.StorageProtocolType);
 
                 result = new RemediationActionResult { RemediationError = failedToCreateMessagesException.ToRemediationError(), RemediationResult = RemediationResult.Failed };
                 await PublishRemediationActionCompletedEvent(remediationActionStartEvent, result, remediationMetadata, cancellationToken).ConfigureAwait(false);
@@ -92,7 +85,7 @@ namespace jalridex.mdss.remediations.amazonsdk.service
             // The source is keyed by event Id and ScanId, which lets a stopped scan reach this
             // action. Actions take its token rather than the incoming one so that per-scan stops
             // can interrupt them.
-            var cancellationTokenSource = _cancellationEventHandler.RegisterCancellationTokenSource(remediationActionStartEvent.Id, object_message.ScanId, cancellationToken);
+            var cancellationTokenSource = _cancellationEventHandler.RegisterCancellationTokenSource(remediationActionStartEvent.Id, object_message.ScanId, object_message.Id, cancellationToken);
             var logInfo = object_message.GetLogInfo();
 
             try
@@ -100,11 +93,13 @@ namespace jalridex.mdss.remediations.amazonsdk.service
 	            // Each case either sets result and breaks or throws. Throws are turned into a
 	            // Failed or Cancelled result by the catch blocks, so result is set before finally
 	            // runs.
-	            switch (remediationActionStartEvent.Action)
+	            switch (remediationActionStartEvent.ActionDetails.ActionType)
 	            {
-                    case RemediationActionType.Sanitize:
+                    case RemediationActionType.MoveSanitized:
+                    case RemediationActionType.CopySanitized:
+                    case RemediationActionType.KeepSanitized:
 			        {
-                        var remediationMessage = JsonParser<ObjectSanitizationEventData>.Deserialize(remediationActionStartEvent.RemediationMetadata);
+                        var remediationMessage = JsonParser<ObjectSanitizationMetadata>.Deserialize(remediationActionStartEvent.ActionDetails.ActionMetadata);
 		                if (remediationMessage == null)
 		                {
 			                throw new FailedToCreateMessagesException();
@@ -118,7 +113,7 @@ namespace jalridex.mdss.remediations.amazonsdk.service
                         {
                             result = new RemediationActionResult
                             {
-                                RemediationResult = preProcessValidationResult.Result,
+                                RemediationResult = (RemediationResult)preProcessValidationResult.Result,
                                 RemediationError = preProcessValidationResult.RemediationError
                             };
                             break;
@@ -127,10 +122,12 @@ namespace jalridex.mdss.remediations.amazonsdk.service
                         // The source storage defaults to the target storage and is replaced only
                         // when the metadata carries its own source storage description.
                         StorageMessage sourceStorageMessage = storageMessage;
+                        AccountMessage sourceAccountMessage = accountMessage;
                         if (remediationMessage.SourceStorageMetadata != null)
                         {
                             sourceStorageMessage = JsonParser<StorageMessage>.Deserialize(remediationMessage.SourceStorageMetadata);
-                            if (sourceStorageMessage == null)
+                            sourceAccountMessage = JsonParser<AccountMessage>.Deserialize(remediationMessage.SourceAccountMetadata);
+                            if (sourceStorageMessage == null || sourceAccountMessage == null)
                             {
                                 throw new FailedToCreateMessagesException();
                             }
@@ -142,23 +139,21 @@ namespace jalridex.mdss.remediations.amazonsdk.service
 			                throw new FailedToCreateMessagesException();
 		                }
 
-                        var sanitizationData = new SanitizerData(object_message, sanitizedObjectMessage!, storageMessage, scanMessage, remediationMessage.MetaDefenderCoreApiKey, remediationMessage.MetaDefenderCoreUrl,
-				                remediationMessage.ScanDataId, remediationMessage.CoreSessionCookie, sourceStorageMessage, remediationMessage.CdrConvertedName);
+                        var sanitizationData = new SanitizerData(object_message, sanitizedObjectMessage!, storageMessage, accountMessage, scanMessage, remediationMessage.ScanInstanceMessage,
+				                remediationMessage.ScanDataId, sourceStorageMessage, sourceAccountMessage);
 		                var sanitizationResult = await _sanitizer.Sanitize(sanitizationData, cancellationTokenSource.Token).ConfigureAwait(false);
 
 		                result = new RemediationActionResult
 		                {
 			                RemediationError = sanitizationResult.Exception.ToRemediationError(),
-			                RemediationResult = sanitizationResult.RemediationResult,
-                            ShouldRollback = sanitizationResult.RemediationResult != 0
+			                RemediationResult = sanitizationResult.RemediationResult
                         };
 		                break;
 			        }
-		            case RemediationActionType.DeepCdr:
-			        case RemediationActionType.DeepCdrAndSerialize:
-			        case RemediationActionType.DeepCdrAndObserve:
+		            case RemediationActionType.KeptOriginal:
+			        case RemediationActionType.KeptOriginalAfterQuarantine:
 			        {
-		                var deepCdrObjectData = JsonParser<ObjectDeepCdrEventData>.Deserialize(remediationActionStartEvent.RemediationMetadata);
+		                var deepCdrObjectData = JsonParser<ObjectCdrConvertedNameEventData>.Deserialize(remediationActionStartEvent.ActionDetails.ActionMetadata);
 		                if (deepCdrObjectData == null)
 		                {
 			                throw new FailedToCreateMessagesException();
@@ -167,22 +162,22 @@ namespace jalridex.mdss.remediations.amazonsdk.service
                         // The handling strategy comes from the storage scan configuration, so the
                         // same three action types can behave differently per storage.
                         var deepCdrHandlingResult = await _deepCdrObjectHandlingFactory
-                                                            .Create(storageMessage.ScanConfig.PostActionsScanConfig.DeepCdrConfig.DeepCdrObjectHandlingType, new DeepCdrHandlingData(object_message, storageMessage, scanMessage, deepCdrObjectData.CdrConvertedName))
+                                                            .Create(deepCdrObjectData.DeepCdrObjectHandlingType, new DeepCdrHandlingData(object_message, storageMessage, scanMessage, deepCdrObjectData.CdrConvertedName) { CurrentAccount = accountMessage })
                                                             .Execute(cancellationTokenSource.Token).ConfigureAwait(false);
 
                         result = new RemediationActionResult
 			        {
 				        RemediationError = deepCdrHandlingResult.Exception.ToRemediationError(),
-				        RemediationResult = deepCdrHandlingResult.RemediationResult,
-                        ShouldRollback = RollbackHelpers.CanDoRollback(remediationActionStartEvent.RetryCount)
+				        RemediationResult = deepCdrHandlingResult.RemediationResult
                     };
 			        break;
 			        }
-                    case RemediationActionType.MoveInfected:
-                    case RemediationActionType.MoveSuspicious:
-                    case RemediationActionType.Move:
+                    case RemediationActionType.MoveAllowed:
+                    case RemediationActionType.MoveBlocked:
+                    case RemediationActionType.CopyAllowed:
+                    case RemediationActionType.CopyBlocked:
                     {
-                        var deserializedData = JsonParser<ObjectMoveEventData>.Deserialize(remediationActionStartEvent.RemediationMetadata);
+                        var deserializedData = JsonParser<FileMoveCopyMetadata>.Deserialize(remediationActionStartEvent.ActionDetails.ActionMetadata);
 
                         if (deserializedData == null)
                         {
@@ -200,9 +195,9 @@ namespace jalridex.mdss.remediations.amazonsdk.service
 
                         // The move data is parsed again with the source protocol type, because the
                         // download information it carries depends on that protocol.
-                        deserializedData = ObjectMoveEventDataHelper.ExtractObjectMoveEventData(remediationActionStartEvent.RemediationMetadata, sourceStorageMessage.StorageType.ProtocolType);
+                        deserializedData = ObjectMoveEventDataHelper.ExtractObjectMoveEventData(remediationActionStartEvent.ActionDetails.ActionMetadata, sourceStorageMessage.StorageType.ProtocolType);
 
-                        var moveObjectMessage = new MoveObjectCommandRequest(sourceStorageMessage, storageMessage, object_message, scanMessage, deserializedData.ObjectDownloadInformation, deserializedData.OriginalObjectPath);
+                        var moveObjectMessage = new MoveObjectCommandRequest(sourceStorageMessage, storageMessage, object_message, scanMessage, deserializedData.ObjectDownloadInformation, deserializedData.OriginalObjectPath) { DestinationAccount = accountMessage };
                         var moveObjectCommandResponse = await _mediator.Send(moveObjectMessage, cancellationTokenSource.Token).ConfigureAwait(false);
 
                         result = new RemediationActionResult
@@ -213,8 +208,9 @@ namespace jalridex.mdss.remediations.amazonsdk.service
                         break;
                     }
                     case RemediationActionType.Delete:
+                    case RemediationActionType.DeleteSanitized:
                     {
-                        var deleteObjectMessage = new DeleteObjectCommandRequest(storageMessage, object_message);
+                        var deleteObjectMessage = new DeleteObjectCommandRequest(storageMessage, object_message) { Account = accountMessage };
                         var deleteObjectCommandResponse = await _mediator.Send(deleteObjectMessage, cancellationTokenSource.Token).ConfigureAwait(false);
 
                         result = new RemediationActionResult
@@ -224,16 +220,17 @@ namespace jalridex.mdss.remediations.amazonsdk.service
                         };
                         break;
                     }
-                    case RemediationActionType.Tag:
+                    case RemediationActionType.Tagging:
                     {
                         // RemediationMetadata should be a json message; we attempt to parse it as such
-                        var tagMetadata = JsonParser<ObjectTaggingStartEventData>.Deserialize(remediationActionStartEvent.RemediationMetadata);
+                        var tagMetadata = JsonParser<FileTaggingMetadata>.Deserialize(remediationActionStartEvent.ActionDetails.ActionMetadata);
                         if (tagMetadata is null)
                             throw new FailedToCreateMessagesException();
 
                         // The tag request carries the scan result and timestamp from the metadata
                         // so they can be written as object tags.
-                        var tagCommandRequest = new ObjectTaggingCommandRequest(storageMessage, tagMetadata.Timestamp, object_message, tagMetadata.ScanResultCore);
+                        var tagCommandRequest = new ObjectTaggingCommandRequest(storageMessage, tagMetadata.Timestamp, object_message, tagMetadata.ScanInstanceResultI)
+                            { Account = accountMessage, TaggingConfig = tagMetadata.TaggingConfigMessage };
                         var tagCommandResponse = await _mediator.Send(tagCommandRequest, cancellationToken).ConfigureAwait(false);
 
                         result = new RemediationActionResult
@@ -243,7 +240,7 @@ namespace jalridex.mdss.remediations.amazonsdk.service
                         };
                         // The completion metadata echoes the scan result and timestamp, and adds
                         // whether the tagging should not be retried.
-                        var completedMetadata = JsonParser<ObjectTaggingCompletedEventData>.Serialize(new ObjectTaggingCompletedEventData(tagMetadata.ScanResultCore, tagMetadata.Timestamp, tagCommandResponse.ShouldNotRetry));
+                        var completedMetadata = JsonParser<ObjectTaggingCompletedEventData>.Serialize(new ObjectTaggingCompletedEventData(tagMetadata.ScanInstanceResultI, tagMetadata.Timestamp, tagCommandResponse.ShouldNotRetry));
                         if (completedMetadata is null)
                             throw new FailedToCreateMessagesException();
                         // For tagging only, the completed event carries this new metadata. Every
@@ -254,7 +251,7 @@ namespace jalridex.mdss.remediations.amazonsdk.service
 		            default:
 		                // An unknown action type lands in the general catch below and is reported
 		                // as Failed.
-		                throw new ArgumentOutOfRangeException(nameof(remediationActionStartEvent.Action));
+		                throw new ArgumentOutOfRangeException(nameof(remediationActionStartEvent.ActionDetails.ActionType));
 	            }
 
 	        }
@@ -273,7 +270,7 @@ namespace jalridex.mdss.remediations.amazonsdk.service
             }
             catch (FailedToCreateMessagesException failedToCreateMessagesException)
             {
-                Log.Error(failedToCreateMessagesException, "Failed to execute remediation {remediationType} for {storageProtocolType}.", remediationActionStartEvent.Action, remediationActionStartEvent.StorageProtocolType);
+                Log.Error(failedToCreateMessagesException, "Failed to execute remediation {remediationType} for {storageProtocolType}.", remediationActionStartEvent.ActionDetails.ActionType, remediationActionStartEvent.StorageProtocolType);
 
                 result = new RemediationActionResult { RemediationError = failedToCreateMessagesException.ToRemediationError(), RemediationResult = RemediationResult.Failed };
             }
@@ -295,7 +292,7 @@ namespace jalridex.mdss.remediations.amazonsdk.service
 
                 // The entry must always be removed, or finished actions would stay in the map
                 // until their scan stops.
-                _cancellationEventHandler.RemoveCtFromCancellationMap(object_message.ScanId, remediationActionStartEvent.Id, false);
+                _cancellationEventHandler.RemoveCtFromCancellationMap(object_message.ScanId, remediationActionStartEvent.Id, object_message.Id, false);
             }
         }
 
@@ -307,9 +304,13 @@ namespace jalridex.mdss.remediations.amazonsdk.service
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            await _eventBus.PublishRemediationActionCompletedEvent(new RemediationActionCompletedEvent(remediationActionStartEvent.ObjectId, remediationActionStartEvent.Action, metadata,
-		            remediationActionStartEvent.RetryCount, result.RemediationError, result.RemediationResult, remediationActionStartEvent.StorageMetadata,
-		            remediationActionStartEvent.StorageProtocolType, result.ShouldRollback), cancellationToken)
+            await _eventBus.PublishRemediationActionCompletedEvent(new RemediationActionCompletedEvent
+            {
+                TenantId = remediationActionStartEvent.TenantId, ObjectId = remediationActionStartEvent.ObjectId, ScanInstanceId = remediationActionStartEvent.ScanInstanceId,
+                ActionDetails = new RemediationActionDetails { ActionId = remediationActionStartEvent.ActionDetails.ActionId, ActionType = remediationActionStartEvent.ActionDetails.ActionType, ActionMetadata = metadata },
+		        RetryCount = remediationActionStartEvent.RetryCount, RemediationError = result.RemediationError, Result = result.RemediationResult, StorageMetadata = remediationActionStartEvent.StorageMetadata,
+		        StorageProtocolType = remediationActionStartEvent.StorageProtocolType, AccountMetadata = remediationActionStartEvent.AccountMetadata, RemediationType = remediationActionStartEvent.RemediationType
+            }, cancellationToken)
 		        .ConfigureAwait(false);
         }
 
@@ -323,9 +324,10 @@ namespace jalridex.mdss.remediations.amazonsdk.service
 
 	        try
 	        {
-		        var objectMessage = JsonParser<GetObjectInformation>.Deserialize(getObjectInformationRpcEvent.ObjectMetadata);
-		        var storageMessage = JsonParser<AmazonSdkStorageMessage>.Deserialize(getObjectInformationRpcEvent.StorageMetadata);
-		        if (objectMessage is null || storageMessage is null)
+		        var objectMessage = JsonParser<ObjectMessage>.Deserialize(getObjectInformationRpcEvent.ObjectMetadata);
+		        var storageMessage = JsonParser<StorageMessage>.Deserialize(getObjectInformationRpcEvent.StorageMetadata);
+		        var accountMessage = JsonParser<AccountMessage>.Deserialize(getObjectInformationRpcEvent.AccountMetadata);
+		        if (objectMessage is null || storageMessage is null || accountMessage is null)
 		        {
 			        GetObjectInformationResponse getObjectInformationResponse = new GetObjectInformationResponse();
 			        getObjectInformationResponse.Result = RpcResponse.ResultType.Failed;
@@ -335,7 +337,7 @@ namespace jalridex.mdss.remediations.amazonsdk.service
 		        GetObjectInformationResponse getObjectInformationResponse2 = new GetObjectInformationResponse();
 		        getObjectInformationResponse2.Result = RpcResponse.ResultType.Success;
 		        // A missing object path is passed as an empty string rather than null.
-		        getObjectInformationResponse2.DownloadObjectInformation = await _objectInformationBuilder.CreateSdkDownloadObjectInformation(objectMessage.ObjectPath ?? string.Empty, storageMessage);
+		        getObjectInformationResponse2.DownloadObjectInformation = await _objectInformationBuilder.CreateSdkDownloadObjectInformation(objectMessage.Path ?? string.Empty, storageMessage, accountMessage, cancellationToken);
 		        return await Task.FromResult(getObjectInformationResponse2);
 	        }
 	        catch (Exception e)
@@ -372,10 +374,13 @@ namespace jalridex.mdss.remediations.amazonsdk.service
             ObjectMessage objectMessage;
             ScanMessage scanMessage;
             AmazonSdkStorageMessage storageMessage;
+            AccountMessage accountMessage;
 
             try
             {
-                (objectMessage, scanMessage, storageMessage) = DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage, AmazonSdkStorageMessage>( rollbackToOriginalRpcEvent.ObjectMetadata, rollbackToOriginalRpcEvent.ScanMetadata, rollbackToOriginalRpcEvent.StorageMetadata);
+                (objectMessage, scanMessage) = DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage>( rollbackToOriginalRpcEvent.ObjectMetadata, rollbackToOriginalRpcEvent.ScanMetadata);
+                (var storage, accountMessage) = DeserializerDataHelper.DeserializeMessages<StorageMessage, AccountMessage>(rollbackToOriginalRpcEvent.StorageMetadata, rollbackToOriginalRpcEvent.AccountMetadata);
+                storageMessage = AmazonSdkStorageMessage.From(storage, accountMessage);
             }
             catch (FailedToCreateMessagesException ex)
             {
@@ -398,7 +403,7 @@ namespace jalridex.mdss.remediations.amazonsdk.service
             // The rollback target name is derived from the current name and the CDR-converted
             // name.
             var rollbackCommandRequest = new RollbackToOriginalCommandRequest(objectMessage, storageMessage, RenameObjectHelpers.GetRollbackObjectName(objectMessage.Name, rollbackToOriginalRpcEvent.CdrConvertedName),
-                getObjectIdentityResponse.ObjectIdentityId, scanMessage.GetProcessingType());
+                getObjectIdentityResponse.ObjectIdentityId, scanMessage.GetProcessingType()) { Account = accountMessage };
             var rollbackCommandResponse = await _mediator.Send(rollbackCommandRequest, cancellationToken).ConfigureAwait(false);
 
             // Any result other than Success, including Cancelled, is reported as Failed.

@@ -1,8 +1,8 @@
 using MediatR;
-using JALRIDEX.MDCS.Common;
+using jalridex.mdcs.common;
 using Polly;
 
-namespace JALRIDEX.MDSS.Remediations.AmazonSdk.Service;
+namespace jalridex.mdss.remediations.amazonsdk.service;
 
 /// <summary>
 /// Renames an object through the retry policy and returns the result from the operations service.
@@ -27,7 +27,7 @@ internal class RenameObjectCommandHandler : IRequestHandler<RenameObjectCommandR
             {
                 // Checked again on each attempt so that cancellation stops further retries.
                 token.ThrowIfCancellationRequested();
-                return await _objectOperationsService.Rename(request.Storage, request.ObjectMessage, request.NewObjectName, token).ConfigureAwait(false);
+                return await _objectOperationsService.Rename(request.Storage, request.Account, request.ObjectMessage, request.NewObjectName, token).ConfigureAwait(false);
             }, new RemediationRetryContext(request.ObjectMessage), cancellationToken).ConfigureAwait(false);
             
             return new RenameObjectCommandResponse

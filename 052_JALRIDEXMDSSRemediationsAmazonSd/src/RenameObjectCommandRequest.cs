@@ -1,7 +1,7 @@
 using MediatR;
-using JALRIDEX.MDCS.Common;
+using jalridex.mdcs.common;
 
-namespace JALRIDEX.MDSS.Remediations.AmazonSdk.Service;
+namespace jalridex.mdss.remediations.amazonsdk.service;
 
 /// <summary>
 /// Input for a rename; the storage, the object and the new name are all required.
@@ -18,4 +18,5 @@ internal sealed class RenameObjectCommandRequest : IRequest<RenameObjectCommandR
     public StorageMessage Storage { get; }
     public ObjectMessage ObjectMessage { get; }
     public string NewObjectName { get; }
+    public AccountMessage Account { get; init; }
 }

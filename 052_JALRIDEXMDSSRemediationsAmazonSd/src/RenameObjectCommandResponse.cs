@@ -1,4 +1,4 @@
-namespace JALRIDEX.MDSS.Remediations.AmazonSdk.Service;
+namespace jalridex.mdss.remediations.amazonsdk.service;
 
 /// <summary>
 /// RenameObjectResult is set only on success and Exception only on error.

@@ -58,20 +58,20 @@ internal sealed class Sanitizer : ISanitizer
             }
             catch (DeepCdrPostActionException e)
             {
-                Serilog.Log.Error(e, "An error has occurred during downloading sanitized object ({sanitizedObjectName}) from MetaDefender Core ({metaDefenderCoreUrl})", sanitizerData.CdrConvertedName, sanitizerData.MetaDefenderCoreUrl);
+                Serilog.Log.Error(e, "An error has occurred during downloading sanitized object ({sanitizedObjectName}) from MetaDefender Core ({metaDefenderCoreUrl})", sanitizerData.SanitizedObject.Name, sanitizerData.ScanInstanceMessage.Url);
                 return new SanitizationResult { RemediationResult = RemediationResult.Failed, Exception = e };
             }
 
             // The name is checked only after the download, so the downloaded stream is still
             // disposed by the finally block on this early return.
-            if (!PathHelper.IsObjectNameValid(sanitizerData.CdrConvertedName))
+            if (!PathHelper.IsObjectNameValid(sanitizerData.SanitizedObject.Name))
             {
-                Serilog.Log.Error("The name of the sanitized object {sanitizedObjectName} contains invalid characters", sanitizerData.CdrConvertedName);
-                return new SanitizationResult { RemediationResult = RemediationResult.Failed, Exception = new SanitizationException($"The name of the sanitized object {sanitizerData.CdrConvertedName} contains invalid characters") };
+                Serilog.Log.Error("The name of the sanitized object {sanitizedObjectName} contains invalid characters", sanitizerData.SanitizedObject.Name);
+                return new SanitizationResult { RemediationResult = RemediationResult.Failed, Exception = new SanitizationException($"The name of the sanitized object {sanitizerData.SanitizedObject.Name} contains invalid characters") };
             }
 
             var uploadObjectResponse = await _mediator
-                .Send(new UploadObjectCommandRequest(sanitizedCdrObject, sanitizerData.SanitizedObject, (AmazonSdkStorageMessage?)sanitizerData.StorageToUploadSanitizedObject, sanitizerData.SanitizedObject.Path, sanitizerData.SourceStorage), cancellationToken)
+                .Send(new UploadObjectCommandRequest(sanitizedCdrObject, sanitizerData.SanitizedObject, AmazonSdkStorageMessage.From(sanitizerData.StorageToUploadSanitizedObject, sanitizerData.AccountToUploadSanitizedObject), sanitizerData.SanitizedObject.Path, sanitizerData.SourceStorage) { Account = sanitizerData.AccountToUploadSanitizedObject }, cancellationToken)
                 .ConfigureAwait(false);
 
             // Any non-successful upload result is passed back unchanged; the exception is logged
@@ -80,7 +80,7 @@ internal sealed class Sanitizer : ISanitizer
             {
                 if (uploadObjectResponse.Exception != null)
                 {
-                    Serilog.Log.Error(uploadObjectResponse.Exception, "An error has occurred during uploading sanitized object ({sanitizedObjectName}) to the destination storage ({destinationStorage})", sanitizerData.CdrConvertedName, sanitizerData.StorageToUploadSanitizedObject.Id);
+                    Serilog.Log.Error(uploadObjectResponse.Exception, "An error has occurred during uploading sanitized object ({sanitizedObjectName}) to the destination storage ({destinationStorage})", sanitizerData.SanitizedObject.Name, sanitizerData.StorageToUploadSanitizedObject.Id);
                 }
 
                 return new SanitizationResult { RemediationResult = uploadObjectResponse.RemediationResult, Exception = uploadObjectResponse.Exception };
@@ -96,7 +96,7 @@ internal sealed class Sanitizer : ISanitizer
                     sanitizerData.SourceStorage.Id,
                     processingType,
                     ObjectIdentityType.Clean,
-                    RemediationType.Sanitize,
+                    IdentityActionRemediationType.Sanitized,
                     uploadObjectResponse.UploadObjectResult.LastModifiedTime)))), cancellationToken).ConfigureAwait(false);
 
             // When the clean copy lands in another storage, the new identity also gets an action
@@ -104,7 +104,7 @@ internal sealed class Sanitizer : ISanitizer
             if (!IsUploadedToTheSameStorage(sanitizerData))
             {
                 await _eventBusService.PublishRpc<ObjectIdentityDbEventRpcResponse>(new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.UpdateActions, JsonParser<UpdateObjectIdentityActionsDbRequest>.Serialize(new UpdateObjectIdentityActionsDbRequest(createAndLinkObjectIdentityDbEventRpcResponse.ObjectIdentityId,
-                    new RemediationDetails(DateTime.UtcNow, uploadObjectResponse.UploadObjectResult!.Path, RemediationType.None)))), cancellationToken).ConfigureAwait(false);
+                    new RemediationDetails(DateTime.UtcNow, uploadObjectResponse.UploadObjectResult!.Path, IdentityActionRemediationType.General)))), cancellationToken).ConfigureAwait(false);
             }
 
             // The response of the action update is not checked, so a failed update still reports

@@ -49,7 +49,7 @@ internal sealed class SanitizerHelper : ISanitizerHelper
         }
 
         var newObjectName = RenameObjectHelpers.GetTempObjectName(renameOriginalData.OriginalObject.Name);
-        var renameObjectCommandResponse = await _mediator.Send(new RenameObjectCommandRequest(renameOriginalData.CurrentStorage, renameOriginalData.OriginalObject, newObjectName), cancellationToken).ConfigureAwait(false);
+        var renameObjectCommandResponse = await _mediator.Send(new RenameObjectCommandRequest(renameOriginalData.CurrentStorage, renameOriginalData.OriginalObject, newObjectName) { Account = renameOriginalData.CurrentAccount }, cancellationToken).ConfigureAwait(false);
 
         // A failed rename response is returned as is, and no records are written.
         if (renameObjectCommandResponse.RemediationResult != RemediationResult.Successful)
@@ -67,7 +67,7 @@ internal sealed class SanitizerHelper : ISanitizerHelper
                     renameOriginalData.CurrentStorage.Id,
                     processingType,
                     ObjectIdentityType.Original,
-                    RemediationType.Rename,
+                    IdentityActionRemediationType.Renamed,
                     renameObjectCommandResponse.RenameObjectResult.LastModifiedTime)))), cancellationToken).ConfigureAwait(false);
 
         // The caller's object is changed in place, so after success the same DTO describes the

@@ -1,8 +1,8 @@
 using MediatR;
-using JALRIDEX.MDCS.Common;
+using jalridex.mdcs.common;
 using Polly;
 
-namespace JALRIDEX.MDSS.Remediations.AmazonSdk.Service;
+namespace jalridex.mdss.remediations.amazonsdk.service;
 
 /// <summary>
 /// Uploads content through the retry policy to the target storage at the given location.
@@ -29,7 +29,7 @@ internal class UploadObjectCommandHandler : IRequestHandler<UploadObjectCommandR
         {
             // Built once outside the policy, so every retry reuses the same upload information and
             // its content stream; a partly read stream is not rewound here.
-            ObjectUploadInformation objectUploadInformation = _objectInformationBuilder.CreateUploadObjectInformation(request.StorageToUpload, request.ContentToUpload, request.UploadLocation);
+            ObjectUploadInformation objectUploadInformation = _objectInformationBuilder.CreateUploadObjectInformation(request.StorageToUpload, request.Account, request.ContentToUpload, request.UploadLocation);
             UploadObjectResult uploadObjectResult = await _retryPolicy.CreateRetryPolicy().ExecuteAsync(async (_, token) =>
             {
                 // Checked again on each attempt so that cancellation stops further retries.

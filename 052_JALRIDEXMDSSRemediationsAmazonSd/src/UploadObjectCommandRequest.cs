@@ -34,5 +34,7 @@ internal sealed class UploadObjectCommandRequest : IRequest<UploadObjectCommandR
 
 	public string UploadLocation { get; }
 
+	public AccountMessage Account { get; init; }
+
 	private StorageMessage SourceStorage { get; }
 }

@@ -36,7 +36,7 @@ namespace jalridex.mdss.remediations.box.service
 
             // Only the Box protocol gets the derived type; every other protocol value deserializes
             // as the plain StorageMessage.
-            if (protocolType == (int)StorageProtocolType.Box)
+            if (protocolType == (int)ProtocolType.BoxSdk)
             {
                 // Re-serializes the loaded object and uses JsonConvert without this serializer, so
                 // its settings and converters are not passed on here.

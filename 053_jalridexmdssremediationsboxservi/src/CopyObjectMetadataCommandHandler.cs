@@ -39,7 +39,7 @@ namespace jalridex.mdss.remediations.box.service
             {
                 return new CopyObjectMetadataCommandResponse
                 {
-                    RemediationResult = RemediationResult.Failure,
+                    RemediationResult = RemediationResult.Failed,
                     Exception = ex
                 };
             }

@@ -67,7 +67,7 @@ namespace jalridex.mdss.remediations.box.service
 
                 return new DecryptObjectCommandResponse
                 {
-                    RemediationResult = RemediationResult.Failure,
+                    RemediationResult = RemediationResult.Failed,
                     Exception = new RevertEncryptedObjectException(RevertEncryptedObjectResult.ObjectMissing)
                 };
             }
@@ -77,7 +77,7 @@ namespace jalridex.mdss.remediations.box.service
 
                 return new DecryptObjectCommandResponse
                 {
-                    RemediationResult = RemediationResult.Failure,
+                    RemediationResult = RemediationResult.Failed,
                     Exception = new RevertEncryptedObjectException(RevertEncryptedObjectResult.EndpointError)
                 };
             }

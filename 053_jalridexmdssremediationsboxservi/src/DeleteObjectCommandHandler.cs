@@ -29,7 +29,7 @@ namespace jalridex.mdss.remediations.box.service
                 {
                     token.ThrowIfCancellationRequested();
 
-                    await _objectOperationsService.Delete(request.CurrentStorage, request.OriginalObjectMessage,
+                    await _objectOperationsService.Delete(request.CurrentStorage, request.Account, request.OriginalObjectMessage,
                         token).ConfigureAwait(false);
 
                 }, new RemediationRetryContext(request.OriginalObjectMessage), cancellationToken).ConfigureAwait(false);
@@ -38,7 +38,7 @@ namespace jalridex.mdss.remediations.box.service
             {
                 return new DeleteObjectCommandResponse
                 {
-                    RemediationResult = RemediationResult.Failure,
+                    RemediationResult = RemediationResult.Failed,
                     Exception = ex
                 };
             }

@@ -17,5 +17,6 @@ namespace jalridex.mdss.remediations.box.service
 
         public StorageMessage CurrentStorage { get; }
         public ObjectMessage OriginalObjectMessage { get; }
+        public AccountMessage Account { get; init; }
     }
 }

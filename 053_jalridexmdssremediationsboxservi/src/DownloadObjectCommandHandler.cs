@@ -44,7 +44,7 @@ namespace jalridex.mdss.remediations.box.service
             {
                 return new DownloadObjectCommandResponse
                 {
-                    RemediationResult = RemediationResult.Failure,
+                    RemediationResult = RemediationResult.Failed,
                     Exception = ex
                 };
             }

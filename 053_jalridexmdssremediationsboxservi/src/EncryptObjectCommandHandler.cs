@@ -58,7 +58,7 @@ namespace jalridex.mdss.remediations.box.service
             {
                 return new EncryptObjectCommandResponse
                 {
-                    RemediationResult = RemediationResult.Failure,
+                    RemediationResult = RemediationResult.Failed,
                     Exception = new SanitizationException($"Failed to encrypt object {request.ObjectMessage.GetLogInfo().GetRenderedMessage()}", ex)
                 };
             }

@@ -8,15 +8,15 @@ namespace jalridex.mdss.remediations.box.service
     /// </summary>
     public sealed class EventBusService : EventBusServiceBase, IEventBusService
     {
-        private const string RabbitBoxRemediationsPrefetchCount = "RABBITMQ_BOX_REMEDIATIONS_PREFETCH_COUNT";
+        internal const string RabbitBoxRemediationsPrefetchCount = "RABBITMQ_BOX_REMEDIATIONS_PREFETCH_COUNT";
 
         /// <summary>
         /// A named queue bound to the scan-stopped fanout, so this service gets its own copy of
-        /// each stop event.
+        /// each stop event; 041 appends the "_queue" suffix.
         /// </summary>
-        private const string StopBoxRemediationsQueueName = "stop_box_remediations_queue";
+        private const string StopBoxRemediationsQueueName = "stop_box_remediations";
 
-        public EventBusService(IEventBusFactory eventBusFactory) : base(eventBusFactory, RabbitBoxRemediationsPrefetchCount)
+        public EventBusService(IEventBusFactory eventBusFactory) : base(eventBusFactory)
         {
         }
 
@@ -24,9 +24,9 @@ namespace jalridex.mdss.remediations.box.service
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            // The routing key and queue name come from the prefix plus ProtocolType.Direct;
+            // The routing key and queue name come from the prefix plus ProtocolType.BoxSdk;
             // changing either breaks the binding with publishers that use the same name.
-            var eventPrefix = "remediation_action_start_" + ProtocolType.Direct;
+            var eventPrefix = "remediation_action_start_" + ProtocolType.BoxSdk;
             var eventBusOptions = RemediationsEvents.GetDirectEventBusOptions($"{eventPrefix}_queue", "remediations_to_remediations_sdk", eventPrefix);
 
             await EventBus.Subscribe(eventBusOptions, callbackFunction, cancellationToken).ConfigureAwait(false);
@@ -45,7 +45,7 @@ namespace jalridex.mdss.remediations.box.service
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            var eventPrefix = "triggered_action_start_" + ProtocolType.Direct;
+            var eventPrefix = "triggered_action_start_" + ProtocolType.BoxSdk;
             var eventBusOptions = RemediationsEvents.GetDirectEventBusOptions($"{eventPrefix}_queue", "remediations_to_remediations_sdk", eventPrefix);
 
             await EventBus.Subscribe(eventBusOptions, callbackFunction, cancellationToken).ConfigureAwait(false);
@@ -80,14 +80,14 @@ namespace jalridex.mdss.remediations.box.service
 
             var eventBusOptions = GetOptions(message);
 
-            return await EventBus.PublishRpc<TResponse>(message, eventBusOptions, cancellationToken).ConfigureAwait(false);
+            return await EventBus.PublishRpc<EventBusInternalMessage, TResponse>(message, eventBusOptions, cancellationToken).ConfigureAwait(false);
         }
 
         public async Task SubscribeToGetObjectInformationRpcEvent(Func<GetObjectInformationRpcEvent, CancellationToken, Task<GetObjectInformationResponse>> callbackFunction, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            var eventPrefix = "get_object_information_" + ProtocolType.Direct;
+            var eventPrefix = "get_object_information_" + ProtocolType.BoxSdk;
             var eventBusOptions = RemediationsEvents.GetDirectEventBusOptions($"{eventPrefix}_queue", "remediations_to_remediations_sdk", eventPrefix);
 
             await EventBus.SubscribeRpc(eventBusOptions, callbackFunction, cancellationToken).ConfigureAwait(false);
@@ -97,7 +97,7 @@ namespace jalridex.mdss.remediations.box.service
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            var eventPrefix = "remediation_action_preprocess_" + ProtocolType.Direct;
+            var eventPrefix = "remediation_action_preprocess_" + ProtocolType.BoxSdk;
             var eventBusOptions = RemediationsEvents.GetDirectEventBusOptions($"{eventPrefix}_queue", "remediations_to_remediations_sdk", eventPrefix);
 
             await EventBus.SubscribeRpc(eventBusOptions, callbackFunction, cancellationToken).ConfigureAwait(false);
@@ -107,7 +107,7 @@ namespace jalridex.mdss.remediations.box.service
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            var eventPrefix = "remediation_action_postprocess_" + ProtocolType.Direct;
+            var eventPrefix = "remediation_action_postprocess_" + ProtocolType.BoxSdk;
             var eventBusOptions = RemediationsEvents.GetDirectEventBusOptions($"{eventPrefix}_queue", "remediations_to_remediations_sdk", eventPrefix);
 
             await EventBus.SubscribeRpc(eventBusOptions, callbackFunction, cancellationToken).ConfigureAwait(false);
@@ -118,11 +118,17 @@ namespace jalridex.mdss.remediations.box.service
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            var eventPrefix = "rollback_action_source_start_" + ProtocolType.Direct;
+            var eventPrefix = "rollback_action_source_start_" + ProtocolType.BoxSdk;
             var eventBusOptions = RemediationsEvents.GetDirectEventBusOptions($"{eventPrefix}_queue", "remediations_to_remediations_sdk", eventPrefix);
 
             await EventBus.SubscribeRpc(eventBusOptions, callbackFunction, cancellationToken).ConfigureAwait(false);
         }
+
+        /// <summary>
+        /// The Box worker deletes no folders, so this queue is never bound.
+        /// </summary>
+        public Task SubscribeToDeleteFoldersSpecificEvent(Func<DeleteFoldersSpecificEvent, CancellationToken, Task<DeleteFoldersSpecificRpcResponse>> callbackFunction,
+            CancellationToken cancellationToken = default) => throw new NotSupportedException("Deleting folders is not supported by Box storage");
 
         /// <summary>
         /// Matching is done on the simple type name, so a subclass or a renamed type falls to the
@@ -134,11 +140,9 @@ namespace jalridex.mdss.remediations.box.service
             switch (message.GetType().Name)
             {
                 case nameof(ObjectIdentityDbRpcEvent):
-                    return RemediationsEvents.GetOptions("ObjectIdentityDbRequestRpcEvent");
+                    return RemediationsEvents.GetOptions(RemediationsEvents.ObjectIdentityDbRequestRpc);
                 case nameof(ObjectInformationDbRpcEvent):
-                    return RemediationsEvents.GetOptions("ObjectInformationDbRpcEvent");
-                case nameof(GetObjectInformationRpcEvent):
-                    return RemediationsEvents.GetOptions("GetObjectInformationRpcEvent");
+                    return RemediationsEvents.GetOptions(RemediationsEvents.ObjectInformationDbRpc);
                 default:
                     throw new ArgumentOutOfRangeException(nameof(message));
             }

@@ -33,7 +33,7 @@ namespace jalridex.mdss.remediations.box.service
                 {
                     return new MoveObjectCommandResponse
                     {
-                        RemediationResult = RemediationResult.Failure,
+                        RemediationResult = RemediationResult.Failed,
                         Exception = downloadObjectCommandResponse.Exception
                     };
                 }
@@ -49,13 +49,13 @@ namespace jalridex.mdss.remediations.box.service
 
                 UploadObjectCommandResponse uploadResult = await _mediator.Send<UploadObjectCommandResponse>(
                     new UploadObjectCommandRequest(downloadObjectCommandResponse.DownloadStream, request.SourceObject, request.DestinationStorage, objectPath,
-                       request.SourceStorage, request.BoxUploadInfo), cancellationToken).ConfigureAwait(false);
+                       request.SourceStorage, request.BoxUploadInfo) { Account = request.DestinationAccount }, cancellationToken).ConfigureAwait(false);
                 
                 if (uploadResult.RemediationResult != RemediationResult.Success)
                 {
                     return new MoveObjectCommandResponse
                     {
-                        RemediationResult = RemediationResult.Failure,
+                        RemediationResult = RemediationResult.Failed,
                         Exception = uploadResult.Exception
                     };
                 }
@@ -63,18 +63,18 @@ namespace jalridex.mdss.remediations.box.service
                 // The identity is looked up by the original path, not the rewritten one, together
                 // with hash, storage, processing type and last-modified time.
                 ObjectIdentityDbEventRpcResponse getObjectIdentityDbResponse = await _eventBusService.PublishRpc<ObjectIdentityDbEventRpcResponse>(
-                    new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.GetObjectIdentity,
+                    new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.GetObjectIdentityDbRequest,
                         JsonParser<GetObjectIdentityDbRequest>.Serialize(
                             new GetObjectIdentityDbRequest(new ObjectIdentityQueryData(request.OriginalObjectPath,
                                 request.SourceObject.Hash, request.SourceStorage.Id,
-                                request.Scan.GetProcessingType(), request.SourceObject.LastModified)))),
+                                request.Scan.GetProcessingType(), request.SourceObject.LastModified))), MessagePriority.Medium) { TenantId = null },
                     cancellationToken).ConfigureAwait(false);
 
                 if (getObjectIdentityDbResponse.Result != RpcResponse.ResultType.Success)
                 {
                     return new MoveObjectCommandResponse
                     {
-                        RemediationResult = RemediationResult.Failure,
+                        RemediationResult = RemediationResult.Failed,
                         Exception = new ArgumentNullException(nameof(getObjectIdentityDbResponse), "Object identity missing for " + request.OriginalObjectPath)
                     };
                 }
@@ -82,12 +82,10 @@ namespace jalridex.mdss.remediations.box.service
                 // The result of the action update is not checked, so a failed update still ends in
                 // Success.
                 await _eventBusService.PublishRpc<ObjectIdentityDbEventRpcResponse>(
-                    new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.UpdateObjectIdentityActions,
+                    new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.UpdateObjectIdentityActionsDbRequest,
                         JsonParser<UpdateObjectIdentityActionsDbRequest>.Serialize(
-                            new UpdateObjectIdentityActionsDbRequest(
-                                getObjectIdentityDbResponse.ObjectIdentityId,
-                                new RemediationDetails(DateTime.UtcNow, uploadResult.UploadObjectResult.Path,
-                                    RemediationType.Move)))), cancellationToken).ConfigureAwait(false);
+                            new UpdateObjectIdentityActionsDbRequest { ObjectIdentityId = getObjectIdentityDbResponse.ObjectIdentityId, RemediationDetails = new RemediationDetails(DateTime.UtcNow, uploadResult.UploadObjectResult.Path,
+                                    IdentityActionRemediationType.Moved) }), MessagePriority.Medium) { TenantId = null }, cancellationToken).ConfigureAwait(false);
 
                 // A metadata copy failure is only logged and does not change the move result.
                 await TryCopyObjectMetadata(request.SourceStorage, request.DestinationStorage, request.SourceObject, uploadResult, cancellationToken).ConfigureAwait(false);

@@ -34,5 +34,7 @@ namespace jalridex.mdss.remediations.box.service
         public DownloadObjectInformation ObjectDownloadInformation { get; }
         
         public string OriginalObjectPath { get; }
+
+        public AccountMessage DestinationAccount { get; init; }
     }
 }

@@ -15,11 +15,11 @@ namespace jalridex.mdss.remediations.box.service
         {
             _presignedUrlService = presignedUrlService ?? throw new ArgumentNullException(nameof(presignedUrlService));
         }
-        public async Task<RestDownloadObjectInformation> CreateSdkDownloadObjectInformation(string objectStorageMetadata, StorageMessage storageMessage, CancellationToken cancellationToken)
+        public async Task<DownloadObjectInformation> CreateSdkDownloadObjectInformation(string objectStorageMetadata, StorageMessage storageMessage, AccountMessage accountMessage, CancellationToken cancellationToken)
         {
             // A direct cast, so a storage message of any other type throws InvalidCastException
             // instead of returning null.
-            var boxStorageMessage = (BoxStorageMessage)storageMessage;
+            var boxStorageMessage = ((BoxStorageMessage)storageMessage).WithAccount(accountMessage);
 
             var objectMetadata = JsonParser<BoxObjectStorageMetadata>.Deserialize(objectStorageMetadata);
             // Null JSON or a null result from parsing stops the download before any temporary link
@@ -42,7 +42,14 @@ namespace jalridex.mdss.remediations.box.service
             return downloadInformation;
         }
 
-        public ObjectUploadInformation CreateUploadObjectInformation(StorageMessage destinationStorageMessage, Stream uploadStream, ObjectMessage objectMessage, string uploadLocation, BoxUploadInfo boxUploadInfo)
+        /// <summary>
+        /// Uploads as the storage's configured user, under the name the location ends with.
+        /// </summary>
+        public ObjectUploadInformation CreateUploadObjectInformation(StorageMessage destinationStorageMessage, AccountMessage accountMessage, Stream uploadStream, string uploadLocation) =>
+            CreateUploadObjectInformation(destinationStorageMessage, uploadStream, new ObjectMessage { Name = Path.GetFileName(uploadLocation) }, uploadLocation,
+                new BoxUploadInfo(((BoxStorageMessage)destinationStorageMessage).BoxStorageSource.UserId), accountMessage);
+
+        public ObjectUploadInformation CreateUploadObjectInformation(StorageMessage destinationStorageMessage, Stream uploadStream, ObjectMessage objectMessage, string uploadLocation, BoxUploadInfo boxUploadInfo, AccountMessage accountMessage)
         {
             var boxStorageMessage = (BoxStorageMessage)destinationStorageMessage;
 
@@ -59,6 +66,7 @@ namespace jalridex.mdss.remediations.box.service
             // picks the folder.
             var uploadInformation = new BoxObjectUploadInformation(
                 boxStorageMessage,
+                accountMessage,
                 uploadStream,
                 objectMessage.Name,
                 boxUploadInfo.OwnerId,

@@ -2,11 +2,14 @@ using MediatR;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using jalridex.mdcs.amazon;
 using jalridex.mdcs.box;
 using jalridex.mdcs.common;
 using jalridex.mdss.downloader;
 using jalridex.mdss.eventbus.common;
+using jalridex.mdss.ftp;
 using jalridex.mdss.grpc.client;
+using jalridex.mdss.oracle;
 using Serilog;
 using System;
 using System.Reflection;
@@ -19,6 +22,7 @@ namespace jalridex.mdss.remediations.box.service
     {
         private static readonly CancellationTokenSource Cts = new CancellationTokenSource();
         private static IHost _host;
+        private static EventBusFactory _eventBusFactory;
 
         public static async Task Main()
         {
@@ -36,43 +40,12 @@ namespace jalridex.mdss.remediations.box.service
 
             try
             {
+                // 041's EventBusServiceBase needs the bus created before any service resolves it.
+                _eventBusFactory = new EventBusFactory();
+                await _eventBusFactory.CreateEventBus(new EventBusConfig(EventBusService.RabbitBoxRemediationsPrefetchCount), Cts.Token);
+
                 _host = new HostBuilder()
-                    .ConfigureServices((_, services) =>
-                    {
-                        services.AddHostedService<RemediationsHostedService>();
-                        ConfigureMediatR(services);
-                        ConfigureRetryPolicies(services);
-                        ConfigureServices(services);
-
-                        services.AddSingleton<IEventBusService, EventBusService>();
-                        services.AddSingleton<IEventBusFactory, EventBusFactory>();
-                        services.AddSingleton<ICancellationEventHandler, CancellationEventHandler>();
-
-                        services.AddTransient<ISanitizer, Sanitizer>();
-                        services.AddTransient<ISanitizerHelper, SanitizerHelper>();
-                        services.AddTransient<IRestClientFactory, RestClientFactory>();
-                        services.AddTransient<IHttpClientHandlerFactory, HttpClientHandlerFactory>();
-                        services.AddTransient<IDeepCdrObjectHandlingFactory, DeepCdrObjectHandlingFactory>();
-                        services.AddTransient<IObjectInformationBuilder, ObjectInformationBuilder>();
-                        services.AddTransient<ISanitizedObjectRetriever, SanitizedObjectRetriever>();
-                        services.AddTransient<IFileApi, FileApi>();
-                        services.AddTransient<IManagedAesFactory, ManagedAesFactory>();
-                        services.AddTransient<IObjectDownloaderFactory, ObjectDownloaderFactory>();
-                        services.AddTransient<IGrpcDownloaderFactory, GrpcDownloaderFactory>();
-                        // The same implementation is registered under two interfaces; being
-                        // transient, each resolution gets its own instance.
-                        services.AddTransient<IObjectOperationsService, BoxObjectOperationsService>();
-                        services.AddTransient<IBoxObjectOperationsService, BoxObjectOperationsService>();
-                        services.AddTransient<IBoxClientFactory, BoxClientFactory>();
-                        services.AddTransient<IBoxRetryPolicyFactory, BoxRetryPolicyFactory >();
-                        services.AddTransient<IPresignedUrlService, PresignedUrlService>();
-                        services.AddTransient<IBoxMetadataService, BoxMetadataService>();
-                        // Singleton, unlike the other request factories, so one instance is shared
-                        // across all consumers for the life of the host.
-                        services.AddSingleton<IBoxObjectOperationsRequestsFactory, BoxObjectOperationsRequestsFactory>();
-
-                        ConfigureBoxRequests(services);
-                    })
+                    .ConfigureServices((_, services) => ConfigureHost(services, _eventBusFactory))
                     .UseConsoleLifetime()
                     .Build();
                 // RunAsync returns only after the host has stopped, so the handlers below are
@@ -83,17 +56,62 @@ namespace jalridex.mdss.remediations.box.service
                 Console.CancelKeyPress += async (_,_) => await Shutdown().ConfigureAwait(false);
                 AppDomain.CurrentDomain.ProcessExit += async (_,_) => await Shutdown().ConfigureAwait(false);
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                // The exception is not passed to the log call, so only this message is recorded,
-                // not the cause.
-                Log.Fatal("Unable to start Box Remediations service");
+                Log.Fatal(e, "Unable to start Box Remediations service");
             }
             finally
             {
                 // Flushes buffered sinks on every exit path, including a failed start.
                 Log.CloseAndFlush();
             }
+        }
+
+        /// <summary>
+        /// Everything the host runs, over the given (already created) bus.
+        /// </summary>
+        internal static void ConfigureHost(IServiceCollection services, IEventBusFactory eventBusFactory)
+        {
+            services.AddHostedService<RemediationsHostedService>();
+            ConfigureMediatR(services);
+            ConfigureRetryPolicies(services);
+            ConfigureServices(services);
+
+            services.AddSingleton<IEventBusService, EventBusService>();
+            services.AddSingleton(eventBusFactory);
+            services.AddSingleton<ICancellationEventHandler, CancellationEventHandler>();
+
+            services.AddTransient<ISanitizer, Sanitizer>();
+            services.AddTransient<ISanitizerHelper, SanitizerHelper>();
+            services.AddTransient<IRestClientFactory, RestClientFactory>();
+            services.AddTransient<IHttpClientHandlerFactory, HttpClientHandlerFactory>();
+            services.AddTransient<IDeepCdrObjectHandlingFactory, DeepCdrObjectHandlingFactory>();
+            services.AddTransient<IObjectInformationBuilder, ObjectInformationBuilder>();
+            services.AddTransient<ObjectInformationBuilder>();
+            services.AddTransient<IStreamHelper, StreamHelper>();
+            services.AddSingleton<IGrpcChannelPool, GrpcChannelPool>();
+            services.AddAwsClientDependencies();
+            services.AddFtpClientDependencies();
+            services.AddOracleSdkClientDependencies();
+            services.AddMdssHttpClient();
+            services.AddTransient<ISanitizedObjectRetriever, SanitizedObjectRetriever>();
+            services.AddTransient<IFileApi, FileApi>();
+            services.AddTransient<IManagedAesFactory, ManagedAesFactory>();
+            services.AddTransient<IObjectDownloaderFactory, ObjectDownloaderFactory>();
+            services.AddTransient<IGrpcDownloaderFactory, GrpcDownloaderFactory>();
+            // The same implementation is registered under two interfaces; being
+            // transient, each resolution gets its own instance.
+            services.AddTransient<IObjectOperationsService, BoxObjectOperationsService>();
+            services.AddTransient<IBoxObjectOperationsService, BoxObjectOperationsService>();
+            services.AddTransient<IBoxClientFactory, BoxClientFactory>();
+            services.AddTransient<IBoxRetryPolicyFactory, BoxRetryPolicyFactory >();
+            services.AddTransient<jalridex.mdcs.box.IPresignedUrlService, jalridex.mdcs.box.PresignedUrlService>();
+            services.AddTransient<IBoxMetadataService, BoxMetadataService>();
+            // Singleton, unlike the other request factories, so one instance is shared
+            // across all consumers for the life of the host.
+            services.AddSingleton<IBoxObjectOperationsRequestsFactory, BoxObjectOperationsRequestsFactory>();
+
+            ConfigureBoxRequests(services);
         }
 
         private static void ConfigureServices(IServiceCollection services)
@@ -106,18 +124,15 @@ namespace jalridex.mdss.remediations.box.service
 
         private static void ConfigureRetryPolicies(IServiceCollection services)
         {
-            services.AddTransient<IRemediationRetryPolicy<ObjectDownloadException>, DownloadObjectRetryPolicy>();
-            services.AddTransient<IRemediationRetryPolicy<ObjectUploadException>, UploadObjectRetryPolicy>();
-            services.AddTransient<IRemediationRetryPolicy<ObjectDeleteException>, DeleteObjectRetryPolicy>();
-            services.AddTransient<IRemediationRetryPolicy<ObjectRenameException>, RenameObjectRetryPolicy>();
+            services.AddTransient(typeof(IRemediationRetryPolicy<>), typeof(RemediationRetryPolicy<>));
             services.AddTransient<IRemediationRetryPolicy<ObjectCopyMetadataException>, CopyObjectMetadataRetryPolicy>();
         }
 
         /// <summary>
-        /// Scans only this assembly, so MediatR handlers defined in referenced libraries are not
-        /// picked up.
+        /// Scans this assembly and 050, whose rollback handler the worker sends to.
         /// </summary>
-        private static void ConfigureMediatR(IServiceCollection services) => services.AddMediatR(Assembly.GetExecutingAssembly());
+        private static void ConfigureMediatR(IServiceCollection services) => services.AddMediatR(cfg =>
+            cfg.RegisterServicesFromAssemblies(Assembly.GetExecutingAssembly(), typeof(IObjectOperationsService).Assembly));
 
         private static void ConfigureBoxRequests(IServiceCollection services)
         {

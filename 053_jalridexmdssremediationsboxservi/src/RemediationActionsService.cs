@@ -1,10 +1,7 @@
 using MediatR;
 using jalridex.mdcs.common;
-using jalridex.mdcs.remediations;
 using jalridex.mdss.eventbus.common;
-using jalridex.mdss.remediations.commands.handlers;
-using jalridex.mdss.remediations.interfaces;
-using jalridex.mdss.remediations.services;
+using jalridex.mdss.remediations;
 using Serilog;
 
 namespace jalridex.mdss.remediations.box.service
@@ -77,7 +74,7 @@ namespace jalridex.mdss.remediations.box.service
             try
             {
                 var objectInformation =
-                    JsonParser<GetObjectInformation>.Deserialize(getObjectInformationRpcEvent.ObjectMetadata);
+                    JsonParser<ObjectMessage>.Deserialize(getObjectInformationRpcEvent.ObjectMetadata);
 
                 var boxStorageMessage =
                     JsonParser<BoxStorageMessage>.Deserialize(getObjectInformationRpcEvent.StorageMetadata);
@@ -90,10 +87,10 @@ namespace jalridex.mdss.remediations.box.service
                 // A missing ObjectStorageMetadata is passed on as an empty string, not null.
                 return new GetObjectInformationResponse
                 {
-                    Result = RpcResponse.ResultType.Successful,
+                    Result = RpcResponse.ResultType.Success,
                     DownloadObjectInformation =
                         await _objectInformationBuilder.CreateSdkDownloadObjectInformation(objectInformation.ObjectStorageMetadata ?? string.Empty, boxStorageMessage,
-                            cancellationToken)
+                            JsonParser<AccountMessage>.Deserialize(getObjectInformationRpcEvent.AccountMetadata), cancellationToken)
                 };
             }
             catch (Exception e)
@@ -112,25 +109,30 @@ namespace jalridex.mdss.remediations.box.service
             cancellationToken.ThrowIfCancellationRequested();
 
             RemediationActionResult? remediationActionResult = null;
-            var metadata = remediationActionStartEvent.RemediationMetadata;
+            var metadata = remediationActionStartEvent.ActionDetails.ActionMetadata;
 
             ObjectMessage objectMessage;
             ScanMessage scanMessage;
             BoxStorageMessage storageMessage;
+            AccountMessage accountMessage;
             // The three messages must parse before a cancellation token can be registered, because
             // registration needs objectMessage.ScanId.
             try
             {
-                (objectMessage, scanMessage, storageMessage) =
-                    DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage, BoxStorageMessage>(
+                (objectMessage, scanMessage) =
+                    DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage>(
                         remediationActionStartEvent.ObjectMetadata,
-                        remediationActionStartEvent.ScanMetadata,
-                        remediationActionStartEvent.StorageMetadata);
+                        remediationActionStartEvent.ScanMetadata);
+                (storageMessage, accountMessage) =
+                    DeserializerDataHelper.DeserializeMessages<BoxStorageMessage, AccountMessage>(
+                        remediationActionStartEvent.StorageMetadata,
+                        remediationActionStartEvent.AccountMetadata);
+                storageMessage.WithAccount(accountMessage);
             }
             catch (FailedToCreateMessagesException e)
             {
                 Log.Error(e, "Failed to execute remediation {remediationType} for {storageProtocolType}.",
-                    remediationActionStartEvent.Action, remediationActionStartEvent.StorageProtocolType);
+                    remediationActionStartEvent.ActionDetails.ActionType, remediationActionStartEvent.StorageProtocolType);
                 remediationActionResult = new RemediationActionResult
                 {
                     RemediationError = e.ToRemediationError(),
@@ -150,7 +152,7 @@ namespace jalridex.mdss.remediations.box.service
             // key pair.
             var combinedTokenSource = _cancellationEventHandler.RegisterCancellationTokenSource(
                 remediationActionStartEvent.Id,
-                objectMessage.ScanId, cancellationToken);
+                objectMessage.ScanId, objectMessage.Id, cancellationToken);
 
             var objMessageLogInfo = objectMessage.GetLogInfo();
 
@@ -158,27 +160,23 @@ namespace jalridex.mdss.remediations.box.service
             {
                 // TagObject and any unknown action throw here. The general catch below turns them
                 // into a Failed result, so they are still reported.
-                remediationActionResult = remediationActionStartEvent.Action switch
+                remediationActionResult = remediationActionStartEvent.ActionDetails.ActionType switch
                 {
-                    RemediationActionType.TagObject => throw new NotImplementedException("Object tagging is not supported by Box storage"),
-                    RemediationActionType.Sanitize => await StartSanitization(remediationActionStartEvent,
-                        storageMessage, objectMessage, scanMessage, combinedTokenSource.Token).ConfigureAwait(false),
-                    RemediationActionType.DeepCdrDocument => await StartDeepCdrHandling(
-                        remediationActionStartEvent, storageMessage, objectMessage, scanMessage,
+                    RemediationActionType.Tagging => throw new NotImplementedException("Object tagging is not supported by Box storage"),
+                    RemediationActionType.MoveSanitized or RemediationActionType.CopySanitized or RemediationActionType.KeepSanitized
+                        or RemediationActionType.DeleteSanitized => await StartSanitization(remediationActionStartEvent,
+                        storageMessage, accountMessage, objectMessage, scanMessage, combinedTokenSource.Token).ConfigureAwait(false),
+                    RemediationActionType.CopiedOriginal or RemediationActionType.CopiedOriginalAfterQuarantine
+                        or RemediationActionType.KeptOriginal or RemediationActionType.KeptOriginalAfterQuarantine => await StartDeepCdrHandling(
+                        remediationActionStartEvent, storageMessage, accountMessage, objectMessage, scanMessage,
                         combinedTokenSource.Token).ConfigureAwait(false),
-                    RemediationActionType.DeepCdrImage => await StartDeepCdrHandling(remediationActionStartEvent,
+                    RemediationActionType.MoveAllowed or RemediationActionType.CopyAllowed or RemediationActionType.MoveBlocked
+                        or RemediationActionType.CopyBlocked or RemediationActionType.MovedDiscovered
+                        or RemediationActionType.CopyDiscovered => await StartMoveObject(remediationActionStartEvent,
                         storageMessage, objectMessage, scanMessage, combinedTokenSource.Token).ConfigureAwait(false),
-                    RemediationActionType.DeepCdrDrawing => await StartDeepCdrHandling(remediationActionStartEvent,
-                        storageMessage, objectMessage, scanMessage, combinedTokenSource.Token).ConfigureAwait(false),
-                    RemediationActionType.MoveSanitized => await StartMoveObject(remediationActionStartEvent,
-                        storageMessage, objectMessage, scanMessage, combinedTokenSource.Token).ConfigureAwait(false),
-                    RemediationActionType.MoveAllowed => await StartMoveObject(remediationActionStartEvent,
-                        storageMessage, objectMessage, scanMessage, combinedTokenSource.Token).ConfigureAwait(false),
-                    RemediationActionType.MoveBlocked => await StartMoveObject(remediationActionStartEvent,
-                        storageMessage, objectMessage, scanMessage, combinedTokenSource.Token).ConfigureAwait(false),
-                    RemediationActionType.Delete => await StartDelete(storageMessage, objectMessage,
+                    RemediationActionType.Delete => await StartDelete(storageMessage, accountMessage, objectMessage,
                         combinedTokenSource.Token).ConfigureAwait(false),
-                    _ => throw new ArgumentOutOfRangeException(nameof(remediationActionStartEvent.Action))
+                    _ => throw new ArgumentOutOfRangeException(nameof(remediationActionStartEvent.ActionDetails.ActionType))
                 };
             }
             catch (OperationCanceledException e)
@@ -192,7 +190,7 @@ namespace jalridex.mdss.remediations.box.service
             catch (FailedToCreateMessagesException e)
             {
                 Log.Error(e, "Failed to execute remediation {remediationType} for {storageProtocolType}.",
-                    remediationActionStartEvent.Action, remediationActionStartEvent.StorageProtocolType);
+                    remediationActionStartEvent.ActionDetails.ActionType, remediationActionStartEvent.StorageProtocolType);
                 remediationActionResult = GetErrorResult(e);
             }
             catch (Exception e)
@@ -216,7 +214,7 @@ namespace jalridex.mdss.remediations.box.service
                 // This removal runs even when publishing fails, so no entry is left behind in the
                 // cancellation map for this event.
                 _cancellationEventHandler.RemoveCtFromCancellationMap(objectMessage.ScanId,
-                    remediationActionStartEvent.Id,
+                    remediationActionStartEvent.Id, objectMessage.Id,
                     false);
             }
         }
@@ -226,11 +224,11 @@ namespace jalridex.mdss.remediations.box.service
         /// and without asking for a rollback.
         /// </summary>
         private async Task<RemediationActionResult> StartSanitization(
-            RemediationActionStartEvent remediationActionStartEvent, StorageMessage storageMessage,
+            RemediationActionStartEvent remediationActionStartEvent, StorageMessage storageMessage, AccountMessage accountMessage,
             ObjectMessage objectMessage, ScanMessage scanMessage, CancellationToken token)
         {
             var objectSanitizationEventData =
-                GetEventData<ObjectSanitizationEventData>(remediationActionStartEvent);
+                GetEventData<ObjectSanitizationMetadata>(remediationActionStartEvent);
 
             var preProcessResult = objectSanitizationEventData.PreProcessResult;
 
@@ -238,48 +236,49 @@ namespace jalridex.mdss.remediations.box.service
             {
                 return new RemediationActionResult
                 {
-                    RemediationResult = preProcessResult.Result,
+                    RemediationResult = (RemediationResult)preProcessResult.Result,
                     RemediationError = preProcessResult.RemediationError
                 };
             }
 
             var sourceStorage = GetSourceStorage(storageMessage, objectSanitizationEventData);
+            var sourceAccount = JsonParser<AccountMessage>.Deserialize(objectSanitizationEventData.SourceAccountMetadata) ?? accountMessage;
+            (sourceStorage as BoxStorageMessage)?.WithAccount(sourceAccount);
             var sanitizedObjectMessage = GetSanitizedObjectMessage(objectSanitizationEventData);
 
-            var result = await GetSanitizationResult(objectMessage, sanitizedObjectMessage, storageMessage,
-                sourceStorage, scanMessage, objectSanitizationEventData, token).ConfigureAwait(false);
+            var result = await GetSanitizationResult(objectMessage, sanitizedObjectMessage, storageMessage, accountMessage,
+                sourceStorage, sourceAccount, scanMessage, objectSanitizationEventData, token).ConfigureAwait(false);
 
-            // Any outcome other than Success asks for a rollback, whatever the retry count.
             return new RemediationActionResult
             {
-                RemediationError = result.Exception.ToRemediationError(),
-                RemediationResult = result.RemediationResult,
-                ShouldRollback = result.RemediationResult != RemediationResult.Success
+                RemediationError = result.Exception?.ToRemediationError(),
+                RemediationResult = result.RemediationResult
             };
         }
 
         /// <summary>
-        /// The handling strategy is chosen from the scan's DeepCdr configuration. Unlike
-        /// sanitization, whether to roll back depends only on the retry count, not on the outcome.
+        /// The handling strategy is chosen from the action: kept originals stay, others are deleted.
         /// </summary>
         private async Task<RemediationActionResult> StartDeepCdrHandling(
             RemediationActionStartEvent remediationActionStartEvent,
-            StorageMessage storageMessage, ObjectMessage objectMessage, ScanMessage scanMessage,
+            StorageMessage storageMessage, AccountMessage accountMessage, ObjectMessage objectMessage, ScanMessage scanMessage,
             CancellationToken token)
         {
-            var objectDeepCdrEventData = GetEventData<ObjectDeepCdrEventData>(remediationActionStartEvent);
+            var objectDeepCdrEventData = GetEventData<ObjectCdrConvertedNameEventData>(remediationActionStartEvent);
 
-            var result = await _deepCdrObjectHandlingFactory.Create(storageMessage.ScanConfig.PostActionsScanConfig
-                        .DeepCdrConfig.DeepCdrObjectHandlingType,
+            var result = await _deepCdrObjectHandlingFactory.Create(remediationActionStartEvent.ActionDetails.ActionType switch
+                    {
+                        RemediationActionType.KeptOriginal or RemediationActionType.KeptOriginalAfterQuarantine => DeepCdrObjectHandlingType.Keep,
+                        _ => DeepCdrObjectHandlingType.Delete
+                    },
                     new DeepCdrHandlingData(objectMessage, storageMessage, scanMessage,
-                        objectDeepCdrEventData.CdrConvertedName)).Execute(token)
+                        objectDeepCdrEventData.CdrConvertedName) { CurrentAccount = accountMessage }).Execute(token)
                 .ConfigureAwait(false);
 
             return new RemediationActionResult
             {
-                RemediationError = result.Exception.ToRemediationError(),
-                RemediationResult = result.RemediationResult,
-                ShouldRollback = RollbackHelpers.CanDoRollback(remediationActionStartEvent.RetryCount)
+                RemediationError = result.Exception?.ToRemediationError(),
+                RemediationResult = result.RemediationResult
             };
         }
 
@@ -293,15 +292,16 @@ namespace jalridex.mdss.remediations.box.service
             CancellationToken token)
         {
             var objectMoveEventData =
-                GetEventData<ObjectMoveEventData>(remediationActionStartEvent);
+                GetEventData<FileMoveCopyMetadata>(remediationActionStartEvent);
 
             // The source storage is parsed first because its protocol type decides how the
             // metadata is parsed again, with ExtractObjectMoveEventData, for the download
             // information and original path.
             var sourceStorage = GetStorageMessage(objectMoveEventData);
+            (sourceStorage as BoxStorageMessage)?.WithAccount(JsonParser<AccountMessage>.Deserialize(objectMoveEventData.SourceAccountMetadata));
 
             objectMoveEventData = ObjectMoveEventDataHelper.ExtractObjectMoveEventData(
-                remediationActionStartEvent.RemediationMetadata,
+                remediationActionStartEvent.ActionDetails.ActionMetadata,
                 sourceStorage.StorageType.ProtocolType);
 
             // The user ID is read from the source storage's scan configuration, not from the Box
@@ -309,42 +309,41 @@ namespace jalridex.mdss.remediations.box.service
             var response = await _mediator.Send(
                     new MoveObjectCommandRequest(sourceStorage, storageMessage, objectMessage,
                         scanMessage, objectMoveEventData.ObjectDownloadInformation, objectMoveEventData.OriginalObjectPath,
-                        GetBoxUploadInfo(sourceStorage, remediationActionStartEvent.Action)),
+                        GetBoxUploadInfo(storageMessage, objectMoveEventData)) { DestinationAccount = storageMessage.Account },
                     token)
                 .ConfigureAwait(false);
 
             return new RemediationActionResult
             {
-                RemediationError = response.Exception.ToRemediationError(),
+                RemediationError = response.Exception?.ToRemediationError(),
                 RemediationResult = response.RemediationResult
             };
         }
 
-        private async Task<RemediationActionResult> StartDelete(StorageMessage storageMessage,
+        private async Task<RemediationActionResult> StartDelete(StorageMessage storageMessage, AccountMessage accountMessage,
             ObjectMessage objectMessage, CancellationToken token)
         {
             var response = await _mediator
                 .Send(
-                    new DeleteObjectCommandRequest(storageMessage, objectMessage),
+                    new DeleteObjectCommandRequest(storageMessage, objectMessage) { Account = accountMessage },
                     token).ConfigureAwait(false);
 
             return new RemediationActionResult
             {
-                RemediationError = response.Exception.ToRemediationError(),
+                RemediationError = response.Exception?.ToRemediationError(),
                 RemediationResult = response.RemediationResult
             };
         }
 
         private async Task<SanitizationResult> GetSanitizationResult(ObjectMessage objectMessage,
-            ObjectMessage sanitizedObjectMessage, StorageMessage storageMessage, StorageMessage sourceStorage,
-            ScanMessage scanMessage,
-            ObjectSanitizationEventData objectSanitizationEventData, CancellationToken token)
+            ObjectMessage sanitizedObjectMessage, StorageMessage storageMessage, AccountMessage accountMessage, StorageMessage sourceStorage,
+            AccountMessage sourceAccount, ScanMessage scanMessage,
+            ObjectSanitizationMetadata objectSanitizationEventData, CancellationToken token)
         {
             return await _sanitizer.Sanitize(
-                new SanitizerData(objectMessage, sanitizedObjectMessage, storageMessage, scanMessage,
-                    objectSanitizationEventData.MetaDefenderCoreApiKey, objectSanitizationEventData.MetaDefenderCoreUrl,
-                    objectSanitizationEventData.ScanDataId, objectSanitizationEventData.CoreSessionCookie,
-                    sourceStorage, objectSanitizationEventData.CdrConvertedName),
+                new SanitizerData(objectMessage, sanitizedObjectMessage, storageMessage, accountMessage, scanMessage,
+                    objectSanitizationEventData.ScanInstanceMessage, objectSanitizationEventData.ScanDataId,
+                    sourceStorage, sourceAccount),
                 token).ConfigureAwait(false);
         }
 
@@ -352,11 +351,11 @@ namespace jalridex.mdss.remediations.box.service
         /// A null parse result becomes FailedToCreateMessagesException, which the start handler
         /// logs with the action and protocol type.
         /// </summary>
-        private static StorageMessage GetStorageMessage(ObjectMoveEventData objectMoveEventData)
+        private static StorageMessage GetStorageMessage(FileMoveCopyMetadata objectMoveEventData)
         {
             var storageMessage = JsonParser<StorageMessage>.Deserialize(
                 objectMoveEventData.SourceStorageMetadata,
-                new BoxStorageMessageConverter());
+                new Newtonsoft.Json.JsonSerializerSettings { Converters = { new BoxStorageMessageConverter() } });
 
             if (storageMessage == null) throw new FailedToCreateMessagesException();
 
@@ -367,14 +366,14 @@ namespace jalridex.mdss.remediations.box.service
         /// If there is no separate source metadata, the target storage is also used as the source.
         /// </summary>
         private static StorageMessage GetSourceStorage(StorageMessage storageMessage,
-            ObjectSanitizationEventData objectSanitizationEventData)
+            ObjectSanitizationMetadata objectSanitizationEventData)
         {
             var sourceStorage = storageMessage;
             if (objectSanitizationEventData.SourceStorageMetadata != null)
             {
                 sourceStorage = JsonParser<StorageMessage>.Deserialize(
                     objectSanitizationEventData.SourceStorageMetadata,
-                    new BoxStorageMessageConverter());
+                    new Newtonsoft.Json.JsonSerializerSettings { Converters = { new BoxStorageMessageConverter() } });
                 if (sourceStorage == null) throw new FailedToCreateMessagesException();
             }
 
@@ -382,7 +381,7 @@ namespace jalridex.mdss.remediations.box.service
         }
 
         private static ObjectMessage GetSanitizedObjectMessage(
-            ObjectSanitizationEventData objectSanitizationEventData)
+            ObjectSanitizationMetadata objectSanitizationEventData)
         {
             var sanitizedObjectMessage =
                 JsonParser<ObjectMessage>.Deserialize(objectSanitizationEventData.SanitizedObjectMetadata);
@@ -399,7 +398,7 @@ namespace jalridex.mdss.remediations.box.service
         private static T GetEventData<T>(RemediationActionStartEvent remediationActionStartEvent)
         {
             var eventData =
-                JsonParser<T>.Deserialize(remediationActionStartEvent.RemediationMetadata);
+                JsonParser<T>.Deserialize(remediationActionStartEvent.ActionDetails.ActionMetadata);
             if (eventData == null) throw new FailedToCreateMessagesException();
 
             return eventData;
@@ -421,11 +420,11 @@ namespace jalridex.mdss.remediations.box.service
             BoxStorageMessage storageMessage;
             try
             {
-                (objectMessage, scanMessage, storageMessage) =
-                    DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage, BoxStorageMessage>(
+                (objectMessage, scanMessage) =
+                    DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage>(
                         rollbackToOriginalRpcEvent.ObjectMetadata,
-                        rollbackToOriginalRpcEvent.ScanMetadata,
-                        rollbackToOriginalRpcEvent.StorageMetadata);
+                        rollbackToOriginalRpcEvent.ScanMetadata);
+                storageMessage = DeserializerDataHelper.DeserializeMessage<BoxStorageMessage>(rollbackToOriginalRpcEvent.StorageMetadata);
             }
             catch (FailedToCreateMessagesException e)
             {
@@ -436,45 +435,36 @@ namespace jalridex.mdss.remediations.box.service
 
             // Exceptions from this call or the command below are not caught here.
             var objectIdentityDbEventRpcResponse = await _eventBus.PublishRpc<ObjectIdentityDbEventRpcResponse>(
-                new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.GetObjectIdentity,
+                new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.GetObjectIdentityDbRequest,
                     JsonParser<GetObjectIdentityDbRequest>.Serialize(new GetObjectIdentityDbRequest(
                         new ObjectIdentityQueryData(objectMessage.Path, objectMessage.Hash,
                             storageMessage.Id,
                             scanMessage.GetProcessingType(),
-                            objectMessage.LastModified)))), cancellationToken)
+                            objectMessage.LastModified))), MessagePriority.Medium) { TenantId = null }, cancellationToken)
                 .ConfigureAwait(false);
 
             var result = await _mediator.Send(new RollbackToOriginalCommandRequest(
                     objectMessage, storageMessage,
                     RenameObjectHelpers.GetRollbackObjectName(objectMessage.Name,
                         rollbackToOriginalRpcEvent.CdrConvertedName),
-                    objectIdentityDbEventRpcResponse.ObjectIdentityId, scanMessage.GetProcessingType()), cancellationToken)
+                    objectIdentityDbEventRpcResponse.ObjectIdentityId, scanMessage.GetProcessingType())
+                    { Account = JsonParser<AccountMessage>.Deserialize(rollbackToOriginalRpcEvent.AccountMetadata ?? "null") }, cancellationToken)
                 .ConfigureAwait(false);
 
             return result.RemediationResult == RemediationResult.Success
-                ? new RollbackToOriginalRpcResponse { Result = RpcResponse.ResultType.Successful }
+                ? new RollbackToOriginalRpcResponse { Result = RpcResponse.ResultType.Success }
                 : new RollbackToOriginalRpcResponse { Result = RpcResponse.ResultType.Error };
         }
 
         /// <summary>
-        /// Only the three move actions are valid here. Any other action throws.
+        /// The user the move configuration names, else the destination storage's user.
         /// </summary>
-        private static BoxUploadInfo GetBoxUploadInfo(StorageMessage storageMessage,
-            RemediationActionType remediationAction)
+        private static BoxUploadInfo GetBoxUploadInfo(BoxStorageMessage storageMessage,
+            FileMoveCopyMetadata objectMoveEventData)
         {
-            return remediationAction switch
-            {
-                RemediationActionType.MoveSanitized => new BoxUploadInfo(
-                    storageMessage.ScanConfig.PostActionsScanConfig.MoveDeleteRemediationConfig
-                        .SanitizedObjectRemediationConfig.MoveRemediationConfig.UserId),
-                RemediationActionType.MoveAllowed => new BoxUploadInfo(storageMessage.ScanConfig
-                    .PostActionsScanConfig.MoveDeleteRemediationConfig.AllowedObjectRemediationConfig
-                    .MoveRemediationConfig.UserId),
-                RemediationActionType.MoveBlocked => new BoxUploadInfo(storageMessage.ScanConfig
-                    .PostActionsScanConfig.MoveDeleteRemediationConfig.BlockedObjectRemediationConfig
-                    .MoveRemediationConfig.UserId),
-                _ => throw new ArgumentOutOfRangeException(nameof(remediationAction))
-            };
+            return new BoxUploadInfo(string.IsNullOrEmpty(objectMoveEventData.DestinationUserId)
+                ? storageMessage.BoxStorageSource.UserId
+                : objectMoveEventData.DestinationUserId);
         }
 
         private async Task PublishRemediationActionCompletedEvent(
@@ -485,12 +475,20 @@ namespace jalridex.mdss.remediations.box.service
             // throws.
             cancellationToken.ThrowIfCancellationRequested();
 
-            await _eventBus.PublishRemediationActionCompletedEvent(new RemediationActionCompletedEvent(
-                    remediationActionStartEvent.ObjectId,
-                    remediationActionStartEvent.Action, metadata,
-                    remediationActionStartEvent.RetryCount, result.RemediationError,
-                    result.RemediationResult, remediationActionStartEvent.StorageMetadata,
-                    remediationActionStartEvent.StorageProtocolType, result.ShouldRollback), cancellationToken)
+            await _eventBus.PublishRemediationActionCompletedEvent(new RemediationActionCompletedEvent
+                {
+                    ObjectId = remediationActionStartEvent.ObjectId,
+                    ScanInstanceId = remediationActionStartEvent.ScanInstanceId,
+                    RetryCount = remediationActionStartEvent.RetryCount,
+                    RemediationError = result.RemediationError,
+                    Result = result.RemediationResult,
+                    StorageMetadata = remediationActionStartEvent.StorageMetadata,
+                    StorageProtocolType = remediationActionStartEvent.StorageProtocolType,
+                    AccountMetadata = remediationActionStartEvent.AccountMetadata,
+                    ActionDetails = remediationActionStartEvent.ActionDetails,
+                    RemediationType = remediationActionStartEvent.RemediationType,
+                    TenantId = remediationActionStartEvent.TenantId
+                }, cancellationToken)
                 .ConfigureAwait(false);
         }
 

@@ -1,5 +1,5 @@
 using Microsoft.Extensions.Hosting;
-using jalridex.mdss.remediations.interfaces;
+using jalridex.mdss.remediations;
 using Serilog;
 
 namespace jalridex.mdss.remediations.box.service

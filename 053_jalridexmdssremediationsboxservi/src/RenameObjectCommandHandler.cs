@@ -32,7 +32,7 @@ namespace jalridex.mdss.remediations.box.service
                     token.ThrowIfCancellationRequested();
 
                     return await _objectOperationsService
-                        .Rename(request.Storage, request.ObjectMessage, request.NewObjectName, token).ConfigureAwait(false);
+                        .Rename(request.Storage, request.Account, request.ObjectMessage, request.NewObjectName, token).ConfigureAwait(false);
 
                 }, new RemediationRetryContext(request.ObjectMessage), cancellationToken).ConfigureAwait(false);
             
@@ -46,7 +46,7 @@ namespace jalridex.mdss.remediations.box.service
             {
                 return new RenameObjectCommandResponse
                 {
-                    RemediationResult = RemediationResult.Failure,
+                    RemediationResult = RemediationResult.Failed,
                     Exception = ex
                 };
             }

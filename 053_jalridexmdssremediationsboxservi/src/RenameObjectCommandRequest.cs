@@ -19,5 +19,7 @@ namespace jalridex.mdss.remediations.box.service
         public ObjectMessage ObjectMessage { get; }
 
         public string NewObjectName { get; }
+
+        public AccountMessage Account { get; init; }
     }
 }

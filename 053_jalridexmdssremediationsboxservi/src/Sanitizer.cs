@@ -39,7 +39,7 @@ namespace jalridex.mdss.remediations.box.service
             // The identity lookup runs before any download, so a job with no matching identity
             // never fetches or uploads anything.
             var objectIdentityDbEventRpcResponse = await GetObjectIdentityInfo(sanitizerData, processingType, cancellationToken).ConfigureAwait(false);
-            if (objectIdentityDbEventRpcResponse.Result != RpcResponse.ResultType.Ok)
+            if (objectIdentityDbEventRpcResponse.Result != RpcResponse.ResultType.Success)
             {
                 // An identity lookup that returns anything other than Ok is reported as an
                 // ArgumentNullException carrying the original path.
@@ -66,7 +66,7 @@ namespace jalridex.mdss.remediations.box.service
                     // retrieval exception propagates, and the finally block still disposes the
                     // stream.
                     Log.Error(deepCdrPostActionException, "An error has occurred during downloading sanitized object ({sanitizedObjectName}) from MetaDefender Core ({metaDefenderCoreUrl})",
-                        sanitizerData.CdrConvertedName, sanitizerData.MetaDefenderCoreUrl);
+                        sanitizerData.SanitizedObject.Name, sanitizerData.ScanInstanceMessage.Url);
                     return new SanitizationResult
                     {
                         RemediationResult = RemediationResult.Failed,
@@ -76,13 +76,13 @@ namespace jalridex.mdss.remediations.box.service
 
                 // The name is checked after the download, so an invalid name still costs one
                 // fetch, but nothing gets uploaded.
-                if (!PathHelper.IsObjectNameValid(sanitizerData.CdrConvertedName))
+                if (!PathHelper.IsObjectNameValid(sanitizerData.SanitizedObject.Name))
                 {
-                    Log.Error("The name of the sanitized object {sanitizedObjectName} contains invalid characters", sanitizerData.CdrConvertedName);
+                    Log.Error("The name of the sanitized object {sanitizedObjectName} contains invalid characters", sanitizerData.SanitizedObject.Name);
                     return new SanitizationResult
                     {
                         RemediationResult = RemediationResult.Failed,
-                        Exception = new SanitizationException($"The name of the sanitized object {sanitizerData.CdrConvertedName} contains invalid characters")
+                        Exception = new SanitizationException($"The name of the sanitized object {sanitizerData.SanitizedObject.Name} contains invalid characters")
                     };
                 }
 
@@ -91,18 +91,18 @@ namespace jalridex.mdss.remediations.box.service
                 var storage = (BoxStorageMessage)sanitizerData.StorageToUploadSanitizedObject;
 
                 var uploadObjectResponse = await _mediator.Send(
-                        new UploadObjectCommandRequest(sanitizedCdrStream, sanitizerData.SanitizedObject, storage, sanitizerData.SanitizedObject.Path, sanitizerData.SourceStorage, GetBoxUserInfo(sanitizerData)),
+                        new UploadObjectCommandRequest(sanitizedCdrStream, sanitizerData.SanitizedObject, storage, sanitizerData.SanitizedObject.Path, sanitizerData.SourceStorage, GetBoxUserInfo(sanitizerData)) { Account = sanitizerData.AccountToUploadSanitizedObject },
                         cancellationToken)
                     .ConfigureAwait(false);
 
                 // The upload's own result code is passed back unchanged, whatever it is, and is
                 // logged only when an exception came with it.
-                if (uploadObjectResponse.RemediationResult != RemediationResult.Ok)
+                if (uploadObjectResponse.RemediationResult != RemediationResult.Success)
                 {
                     if (uploadObjectResponse.Exception != null)
                     {
                         Serilog.Log.Error(uploadObjectResponse.Exception, "An error has occurred during uploading sanitized object ({sanitizedObjectName}) to the destination storage ({destinationStorage})",
-                            sanitizerData.CdrConvertedName, sanitizerData.StorageToUploadSanitizedObject.Id);
+                            sanitizerData.SanitizedObject.Name, sanitizerData.StorageToUploadSanitizedObject.Id);
                     }
 
                     return new SanitizationResult
@@ -118,19 +118,17 @@ namespace jalridex.mdss.remediations.box.service
                 var createObjectIdentityDbEventRpcResponse = await _eventBusService
                     .PublishRpc<ObjectIdentityDbEventRpcResponse>(
                         new ObjectIdentityDbRpcEvent(
-                            ObjectIdentityDbEventType.CreateObjectIdentityAndLinkings,
+                            ObjectIdentityDbEventType.CreateAndLinkObjectIdentityDbRequest,
                             JsonParser<CreateAndLinkObjectIdentityDbRequest>.Serialize(
-                                new CreateAndLinkObjectIdentityDbRequest(
-                                    objectIdentityDbEventRpcResponse.ObjectIdentityId,
-                                    new CreateAndLinkObjectIdentityData(
+                                new CreateAndLinkObjectIdentityDbRequest { ObjectIdentityId = objectIdentityDbEventRpcResponse.ObjectIdentityId, CreateAndLinkObjectIdentityData = new CreateAndLinkObjectIdentityData(
                                         uploadObjectResponse.UploadObjectResult.Etag,
                                         uploadObjectResponse.UploadObjectResult.Path,
                                         sanitizerData.SourceStorage.Id,
                                         processingType,
-                                        ObjectIdentityType.Cdr,
-                                        RemediationType.DeepCdrPostAction,
-                                        uploadObjectResponse.UploadObjectResult.LastModifiedTime))
-                            )),
+                                        ObjectIdentityType.CdrSanitized,
+                                        IdentityActionRemediationType.Sanitized,
+                                        uploadObjectResponse.UploadObjectResult.LastModifiedTime) }
+                            ), MessagePriority.Medium) { TenantId = null },
                         cancellationToken).ConfigureAwait(false);
 
                 // When the copy went to a different storage, a Move action is also recorded
@@ -140,11 +138,9 @@ namespace jalridex.mdss.remediations.box.service
                     await _eventBusService
                         .PublishRpc<ObjectIdentityDbEventRpcResponse>(
                             new ObjectIdentityDbRpcEvent(
-                                ObjectIdentityDbEventType.UpdateObjectIdentityActionData,
+                                ObjectIdentityDbEventType.UpdateObjectIdentityActionsDbRequest,
                                 JsonParser<UpdateObjectIdentityActionsDbRequest>.Serialize(
-                                    new UpdateObjectIdentityActionsDbRequest(
-                                        createObjectIdentityDbEventRpcResponse.ObjectIdentityId,
-                                        new RemediationDetails(DateTime.UtcNow, uploadObjectResponse.UploadObjectResult.Path, RemediationType.Move)))),
+                                    new UpdateObjectIdentityActionsDbRequest { ObjectIdentityId = createObjectIdentityDbEventRpcResponse.ObjectIdentityId, RemediationDetails = new RemediationDetails(DateTime.UtcNow, uploadObjectResponse.UploadObjectResult.Path, IdentityActionRemediationType.Moved) }), MessagePriority.Medium) { TenantId = null },
                             cancellationToken).ConfigureAwait(false);
                 }
 
@@ -155,7 +151,7 @@ namespace jalridex.mdss.remediations.box.service
 
                 return new SanitizationResult
                 {
-                    RemediationResult = RemediationResult.Ok
+                    RemediationResult = RemediationResult.Success
                 };
             }
             finally
@@ -190,7 +186,7 @@ namespace jalridex.mdss.remediations.box.service
                 .Send(new CopyObjectMetadataCommandRequest(sourceStorageMessage, destinationStorageMessage, originalObjectMessage, newObjectMessage), cancellationToken)
                 .ConfigureAwait(false);
 
-            if (copyObjectMetadataResponse.RemediationResult != RemediationResult.Ok)
+            if (copyObjectMetadataResponse.RemediationResult != RemediationResult.Success)
             {
                 var logInfo = originalObjectMessage.GetLogInfo();
 
@@ -207,8 +203,7 @@ namespace jalridex.mdss.remediations.box.service
         {
             if (!IsUploadedToTheSameStorage(sanitizerData))
             {
-                return new BoxUploadInfo(sanitizerData.SourceStorage.ScanConfig.PostActionsScanConfig
-                    .MoveDeleteRemediationConfig.SanitizedObjectRemediationConfig.MoveRemediationConfig.UserId);
+                return new BoxUploadInfo(((BoxStorageMessage)sanitizerData.StorageToUploadSanitizedObject).BoxStorageSource.UserId);
             }
 
             var sourceObjectStorageMetadata = JsonParser<BoxObjectStorageMetadata>.Deserialize(sanitizerData.SanitizedObject.ObjectStorageMetadata);
@@ -239,14 +234,14 @@ namespace jalridex.mdss.remediations.box.service
         {
             return await _eventBusService.PublishRpc<ObjectIdentityDbEventRpcResponse>(
                     new ObjectIdentityDbRpcEvent(
-                        ObjectIdentityDbEventType.GetObjectIdentity,
+                        ObjectIdentityDbEventType.GetObjectIdentityDbRequest,
                         JsonParser<GetObjectIdentityDbRequest>.Serialize(
                             new GetObjectIdentityDbRequest(new ObjectIdentityQueryData(
                                 sanitizerData.OriginalObject.Path,
                                 sanitizerData.OriginalObject.Hash,
                                 sanitizerData.SourceStorage.Id,
                                 processingType,
-                                sanitizerData.OriginalObject.LastModified)))),
+                                sanitizerData.OriginalObject.LastModified))), MessagePriority.Medium) { TenantId = null },
                     cancellationToken)
                 .ConfigureAwait(false);
         }

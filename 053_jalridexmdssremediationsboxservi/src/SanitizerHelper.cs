@@ -5,6 +5,11 @@ using jalridex.mdss.eventbus.common;
 
 namespace jalridex.mdss.remediations.box.service
 {
+    internal interface ISanitizerHelper
+    {
+        Task<RenameObjectCommandResponse> RenameOriginalObject(RenameOriginalData renameOriginalData, CancellationToken cancellationToken = default);
+    }
+
     /// <summary>
     /// Renames the original to a temporary name and keeps the identity records and the stored
     /// object information in step with the new name.
@@ -31,17 +36,17 @@ namespace jalridex.mdss.remediations.box.service
             var processingType = renameOriginalData.Scan.GetProcessingType();
 
             var getObjectIdentityDbEventRpcResponse = await _eventBusService.PublishRpc<ObjectIdentityDbEventRpcResponse>(new ObjectIdentityDbRpcEvent(
-                    ObjectIdentityDbEventType.GetObjectIdentity,
+                    ObjectIdentityDbEventType.GetObjectIdentityDbRequest,
                     JsonParser<GetObjectIdentityDbRequest>.Serialize(new GetObjectIdentityDbRequest(new ObjectIdentityQueryData(
                         renameOriginalData.OriginalObject.Path,
                         renameOriginalData.OriginalObject.Hash,
                         renameOriginalData.CurrentStorage.Id,
                         processingType,
-                        renameOriginalData.OriginalObject.LastModified))))
+                        renameOriginalData.OriginalObject.LastModified))), MessagePriority.Medium) { TenantId = null }
                 , cancellationToken).ConfigureAwait(false);
             // The lookup must succeed before the rename, because the new identity is linked to the
             // id it returns.
-            if (getObjectIdentityDbEventRpcResponse.Result != RpcResponse.ResultType.Ok)
+            if (getObjectIdentityDbEventRpcResponse.Result != RpcResponse.ResultType.Success)
             {
                 return new RenameObjectCommandResponse
                 {
@@ -55,23 +60,22 @@ namespace jalridex.mdss.remediations.box.service
                 .Send(new RenameObjectCommandRequest(renameOriginalData.CurrentStorage, renameOriginalData.OriginalObject, newObjectName), cancellationToken)
                 .ConfigureAwait(false);
             // If the rename fails, nothing is recorded and the original object is left untouched.
-            if (renameObjectCommandResponse.RemediationResult != RemediationResult.Ok)
+            if (renameObjectCommandResponse.RemediationResult != RemediationResult.Success)
             {
                 return renameObjectCommandResponse;
             }
 
             // Trebuie sa modificam ObjectIdentity si linking
             await _eventBusService.PublishRpc<ObjectIdentityDbEventRpcResponse>(new ObjectIdentityDbRpcEvent(
-                    ObjectIdentityDbEventType.CreateObjectIdentityAndLinkings,
-                    JsonParser<CreateAndLinkObjectIdentityDbRequest>.Serialize(new CreateAndLinkObjectIdentityDbRequest(
-                        getObjectIdentityDbEventRpcResponse.ObjectIdentityId, new CreateAndLinkObjectIdentityData(
+                    ObjectIdentityDbEventType.CreateAndLinkObjectIdentityDbRequest,
+                    JsonParser<CreateAndLinkObjectIdentityDbRequest>.Serialize(new CreateAndLinkObjectIdentityDbRequest { ObjectIdentityId = getObjectIdentityDbEventRpcResponse.ObjectIdentityId, CreateAndLinkObjectIdentityData = new CreateAndLinkObjectIdentityData(
                             renameObjectCommandResponse.RenameObjectResult.Etag,
                             renameObjectCommandResponse.RenameObjectResult.Path,
                             renameOriginalData.CurrentStorage.Id,
                             processingType,
-                            ObjectIdentityType.Unknown,
-                            RemediationType.Rename,
-                            renameObjectCommandResponse.RenameObjectResult.LastModifiedTime)))) 
+                            ObjectIdentityType.RollbackToOriginal,
+                            IdentityActionRemediationType.Renamed,
+                            renameObjectCommandResponse.RenameObjectResult.LastModifiedTime) }), MessagePriority.Medium) { TenantId = null } 
                 , cancellationToken).ConfigureAwait(false);
 
             // Trebuie sa actualizam ObjectId-ul cu noile date
@@ -86,9 +90,9 @@ namespace jalridex.mdss.remediations.box.service
             await _eventBusService
                 .PublishRpc<ObjectInformationDbRpcResponse>(
                     new ObjectInformationDbRpcEvent(
-                        ObjectInformationDbEventType.SaveObjectInformationEvent,
+                        ObjectInformationDbEventType.UpdateObjectInformationDbRequest,
                         renameOriginalData.OriginalObject.Id,
-                        JsonParser<ObjectMessage>.Serialize(renameOriginalData.OriginalObject)),
+                        JsonParser<ObjectMessage>.Serialize(renameOriginalData.OriginalObject), MessagePriority.Medium) { TenantId = null },
                     cancellationToken).ConfigureAwait(false);
 
             // The RPC responses of the two writes above are not checked, so an Ok result does not

@@ -17,11 +17,11 @@ namespace jalridex.mdss.remediations.box.service
     internal class UploadObjectCommandHandler : IRequestHandler<UploadObjectCommandRequest, UploadObjectCommandResponse>
     {
         private readonly IObjectOperationsService _objectOperationsService;
-        private readonly IObjectInformationBuilder _objectInformationBuilder;
+        private readonly ObjectInformationBuilder _objectInformationBuilder;
         private readonly IRemediationRetryPolicy<ObjectUploadException> _retryPolicy;
 
         public UploadObjectCommandHandler(IObjectOperationsService objectOperationsService,
-            IRemediationRetryPolicy<ObjectUploadException> retryPolicy, IObjectInformationBuilder objectInformationBuilder)
+            IRemediationRetryPolicy<ObjectUploadException> retryPolicy, ObjectInformationBuilder objectInformationBuilder)
         {
             _objectOperationsService = objectOperationsService ?? throw new ArgumentNullException(nameof(objectOperationsService));
             _retryPolicy = retryPolicy ?? throw new ArgumentNullException(nameof(retryPolicy));
@@ -38,7 +38,7 @@ namespace jalridex.mdss.remediations.box.service
             {
                 // Built outside the retry delegate, so every attempt reuses the same upload
                 // information and the same content stream.
-                var objectInformation = _objectInformationBuilder.CreateUploadObjectInformation(request.StorageToUpload, request.ContentToUpload, request.Object,request.UploadLocation, request.BoxUploadInfo);
+                var objectInformation = _objectInformationBuilder.CreateUploadObjectInformation(request.StorageToUpload, request.ContentToUpload, request.Object,request.UploadLocation, request.BoxUploadInfo, request.Account);
                 // A new policy is created on every call. Retries apply only to the failures the
                 // policy handles, and the retry context carries the request's object.
                 var result = await _retryPolicy.CreateRetryPolicy().ExecuteAsync(async (_, token) =>
@@ -97,6 +97,8 @@ namespace jalridex.mdss.remediations.box.service
         /// </summary>
         private StorageMessage SourceStorage { get; }
         public BoxUploadInfo BoxUploadInfo { get; }
+
+        public AccountMessage Account { get; init; }
     }
 
     /// <summary>

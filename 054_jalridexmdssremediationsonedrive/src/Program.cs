@@ -6,11 +6,14 @@ using MediatR;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using jalridex.mdcs.amazon;
 using jalridex.mdcs.common;
 using jalridex.mdcs.microsoft;
 using jalridex.mdss.downloader;
 using jalridex.mdss.eventbus.common;
+using jalridex.mdss.ftp;
 using jalridex.mdss.grpc.client;
+using jalridex.mdss.oracle;
 using jalridex.mdss.remediations;
 using Serilog;
 
@@ -28,6 +31,7 @@ namespace jalridex.mdss.remediations.onedrive.service
         /// </summary>
         private static readonly CancellationTokenSource Cts = new();
         private static IHost _host = null!;
+        private static EventBusFactory _eventBusFactory = null!;
 
         public static async Task Main()
         {
@@ -45,41 +49,12 @@ namespace jalridex.mdss.remediations.onedrive.service
                 .CreateLogger();
             try
             {
+                // 041's EventBusServiceBase needs the bus created before any service resolves it.
+                _eventBusFactory = new EventBusFactory();
+                await _eventBusFactory.CreateEventBus(new EventBusConfig(EventBusService.RabbitOneDriveRemediationsPrefetchCount), Cts.Token);
+
                 _host = new HostBuilder()
-                    .ConfigureServices((_, services) =>
-                    {
-                        services.AddHostedService<RemediationsHostedService>();
-                        // AddMediatR scans this assembly, so command handlers such as the one for
-                        // UploadObjectCommandRequest must live in the executing assembly to be
-                        // found.
-                        ConfigureMediatR(services);
-                        ConfigureRetryPolicies(services);
-                        ConfigureServices(services);
-                        // The event bus, its factory and the cancellation handler are singletons,
-                        // so one instance is shared by every transient service that depends on
-                        // them.
-                        services.AddSingleton<IEventBusService, EventBusService>();
-                        services.AddSingleton<IEventBusFactory, EventBusFactory>();
-                        services.AddSingleton<ICancellationEventHandler, CancellationEventHandler>();
-                        services.AddTransient<ISanitizer, Sanitizer>();
-                        services.AddTransient<ISanitizerHelper, SanitizerHelper>();
-                        services.AddTransient<IRestClientFactory, RestClientFactory>();
-                        services.AddTransient<IHttpClientHandlerFactory, HttpClientHandlerFactory>();
-                        services.AddTransient<IDeepCdrObjectHandlingFactory, DeepCdrObjectHandlingFactory>();
-                        services.AddTransient<IObjectInformationBuilder, ObjectInformationBuilder>();
-                        services.AddTransient<IObjectOwnerHelper, ObjectOwnerHelper>();
-                        services.AddTransient<ISanitizedObjectRetriever, SanitizedObjectRetriever>();
-                        services.AddTransient<IGrpcDownloaderFactory, GrpcDownloaderFactory>();
-                        services.AddTransient<IFileApi, FileApi>();
-                        services.AddTransient<IManagedAesFactory, ManagedAesFactory>();
-                        services.AddTransient<IObjectDownloaderFactory, ObjectDownloaderFactory>();
-                        services.AddTransient<IObjectOperationsService, OneDriveObjectOperationsService>();
-                        services.AddTransient<IUsersRequestsFactory, UsersRequestsFactory>();
-                        services.AddTransient<IGroupsRequestsFactory, GroupsRequestsFactory>();
-                        services.AddTransient<ISitesRequestsFactory, SitesRequestsFactory>();
-                        services.AddTransient<IPresignedUrlService, PresignedUrlService>();
-                        ConfigureOneDriveRequests(services);
-                    })
+                    .ConfigureServices((_, services) => ConfigureHost(services, _eventBusFactory))
                     .UseConsoleLifetime()
                     .Build();
 
@@ -104,6 +79,49 @@ namespace jalridex.mdss.remediations.onedrive.service
             }
         }
 
+        /// <summary>
+        /// Everything the host runs, over the given (already created) bus.
+        /// </summary>
+        internal static void ConfigureHost(IServiceCollection services, IEventBusFactory eventBusFactory)
+        {
+            services.AddHostedService<RemediationsHostedService>();
+            // AddMediatR scans this assembly and 050, so command handlers such as the one for
+            // UploadObjectCommandRequest must live in the executing assembly to be
+            // found.
+            ConfigureMediatR(services);
+            ConfigureRetryPolicies(services);
+            ConfigureServices(services);
+            // The event bus, its factory and the cancellation handler are singletons,
+            // so one instance is shared by every transient service that depends on
+            // them.
+            services.AddSingleton<IEventBusService, EventBusService>();
+            services.AddSingleton(eventBusFactory);
+            services.AddSingleton<ICancellationEventHandler, CancellationEventHandler>();
+            services.AddTransient<ISanitizer, Sanitizer>();
+            services.AddTransient<IRestClientFactory, RestClientFactory>();
+            services.AddTransient<IHttpClientHandlerFactory, HttpClientHandlerFactory>();
+            services.AddTransient<IDeepCdrObjectHandlingFactory, DeepCdrObjectHandlingFactory>();
+            services.AddTransient<IObjectInformationBuilder, ObjectInformationBuilder>();
+            services.AddTransient<ObjectInformationBuilder>();
+            services.AddTransient<IStreamHelper, StreamHelper>();
+            services.AddSingleton<IGrpcChannelPool, GrpcChannelPool>();
+            services.AddAwsClientDependencies();
+            services.AddFtpClientDependencies();
+            services.AddOracleSdkClientDependencies();
+            services.AddMdssHttpClient();
+            services.AddTransient<ISanitizedObjectRetriever, SanitizedObjectRetriever>();
+            services.AddTransient<IGrpcDownloaderFactory, GrpcDownloaderFactory>();
+            services.AddTransient<IFileApi, FileApi>();
+            services.AddTransient<IManagedAesFactory, ManagedAesFactory>();
+            services.AddTransient<IObjectDownloaderFactory, ObjectDownloaderFactory>();
+            services.AddTransient<IObjectOperationsService, OneDriveObjectOperationsService>();
+            services.AddTransient<IUsersRequestsFactory, UsersRequestsFactory>();
+            services.AddTransient<IGroupsRequestsFactory, GroupsRequestsFactory>();
+            services.AddTransient<ISitesRequestsFactory, SitesRequestsFactory>();
+            services.AddTransient<jalridex.mdcs.microsoft.IPresignedUrlService, jalridex.mdcs.microsoft.PresignedUrlService>();
+            ConfigureOneDriveRequests(services);
+        }
+
         private static void ConfigureServices(IServiceCollection services)
         {
             services.AddTransient<IRemediationActionsService, RemediationActionsService>();
@@ -121,15 +139,12 @@ namespace jalridex.mdss.remediations.onedrive.service
         /// </summary>
         private static void ConfigureRetryPolicies(IServiceCollection services)
         {
-            services.AddTransient<IRemediationRetryPolicy<ObjectDownloadException>, DownloadObjectRetryPolicy>();
-            services.AddTransient<IRemediationRetryPolicy<ObjectUploadException>, UploadObjectRetryPolicy>();
-            services.AddTransient<IRemediationRetryPolicy<ObjectDeleteException>, DeleteObjectRetryPolicy>();
-            services.AddTransient<IRemediationRetryPolicy<ObjectRenameException>, RenameObjectRetryPolicy>();
+            services.AddTransient(typeof(IRemediationRetryPolicy<>), typeof(RemediationRetryPolicy<>));
         }
 
         private static void ConfigureMediatR(IServiceCollection services)
         {
-            services.AddMediatR(Assembly.GetExecutingAssembly());
+            services.AddMediatR(cfg => cfg.RegisterServicesFromAssemblies(Assembly.GetExecutingAssembly(), typeof(IObjectOperationsService).Assembly));
         }
 
         private static void ConfigureOneDriveRequests(IServiceCollection services)

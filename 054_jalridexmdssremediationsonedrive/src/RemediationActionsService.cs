@@ -1,7 +1,6 @@
 using MediatR;
 using jalridex.mdcs.common;
 using jalridex.mdcs.microsoft;
-using jalridex.mdss.downloader.common;
 using jalridex.mdss.eventbus.common;
 using jalridex.mdss.remediations;
 using Serilog;
@@ -47,7 +46,7 @@ namespace jalridex.mdss.remediations.onedrive.service
         private Task ScanStoppedEventHandler(ScanStoppedEvent stoppedEvent, CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            _cancellationEventHandler.RemoveAllCtFromCancellationMap(stoppedEvent.ScanId, removeScanId: true);
+            _cancellationEventHandler.RemoveAllCtFromCancellationMap(stoppedEvent.ScanId, true);
             return Task.CompletedTask;
         }
 
@@ -58,24 +57,25 @@ namespace jalridex.mdss.remediations.onedrive.service
             {
                 // Either metadata blob may deserialize to null; both must be present or the RPC
                 // answers Failed instead of throwing.
-                var getObjectInformation = JsonParser<GetObjectInformation>.Deserialize(getObjectInformationRpcEvent.ObjectMetadata);
+                var getObjectInformation = JsonParser<ObjectMessage>.Deserialize(getObjectInformationRpcEvent.ObjectMetadata);
                 var oneDriveStorage = JsonParser<OneDriveStorageMessage>.Deserialize(getObjectInformationRpcEvent.StorageMetadata);
 
                 if (getObjectInformation == null || oneDriveStorage == null)
                 {
-                    return new GetObjectInformationResponse { Result = RpcResponse.ResultType.Failed };
+                    return new GetObjectInformationResponse { Result = RpcResponse.ResultType.Error };
                 }
 
                 return new GetObjectInformationResponse
                 {
                     Result = RpcResponse.ResultType.Success,
-                    DownloadObjectInformation = await _objectInformationBuilder.CreateSdkDownloadObjectInformation(getObjectInformation.ObjectStorageMetadata ?? string.Empty, oneDriveStorage, cancellationToken)
+                    DownloadObjectInformation = await _objectInformationBuilder.CreateSdkDownloadObjectInformation(getObjectInformation.ObjectStorageMetadata ?? string.Empty, oneDriveStorage,
+                        JsonParser<AccountMessage>.Deserialize(getObjectInformationRpcEvent.AccountMetadata), cancellationToken)
                 };
             }
             catch (Exception exception)
             {
                 Log.Error(exception, "Failed to get object download information");
-                return new GetObjectInformationResponse { Result = RpcResponse.ResultType.Failed };
+                return new GetObjectInformationResponse { Result = RpcResponse.ResultType.Error };
             }
         }
 
@@ -87,18 +87,22 @@ namespace jalridex.mdss.remediations.onedrive.service
         {
             cancellationToken.ThrowIfCancellationRequested();
             RemediationActionResult? remediationActionResult = null;
-            var metadata = remediationActionStartEvent.RemediationMetadata;
+            var metadata = remediationActionStartEvent.ActionDetails.ActionMetadata;
             ObjectMessage objectMessage;
             ScanMessage scanMessage;
             OneDriveStorageMessage storageMessage;
+            AccountMessage accountMessage;
             try
             {
-                (objectMessage, scanMessage, storageMessage) = DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage, OneDriveStorageMessage>
-                    (remediationActionStartEvent.ObjectMetadata, remediationActionStartEvent.ScanMetadata, remediationActionStartEvent.StorageMetadata);
+                (objectMessage, scanMessage) = DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage>
+                    (remediationActionStartEvent.ObjectMetadata, remediationActionStartEvent.ScanMetadata);
+                (storageMessage, accountMessage) = DeserializerDataHelper.DeserializeMessages<OneDriveStorageMessage, AccountMessage>
+                    (remediationActionStartEvent.StorageMetadata, remediationActionStartEvent.AccountMetadata);
+                storageMessage.WithAccount(accountMessage);
             }
             catch (FailedToCreateMessagesException exception)
             {
-                Log.Error(exception, "Failed to execute remediation {remediationType} for {storageProtocolType}.", remediationActionStartEvent.Action, remediationActionStartEvent.StorageProtocolType);
+                Log.Error(exception, "Failed to execute remediation {remediationType} for {storageProtocolType}.", remediationActionStartEvent.ActionDetails.ActionType, remediationActionStartEvent.StorageProtocolType);
                 remediationActionResult = GetErrorResult(exception);
                 await PublishRemediationActionCompletedEvent(remediationActionStartEvent, remediationActionResult, metadata, cancellationToken).ConfigureAwait(false);
                 return;
@@ -106,60 +110,57 @@ namespace jalridex.mdss.remediations.onedrive.service
 
             // The linked source lets a scan-stop event cancel this one remediation; its key is the
             // event id under the object's scan id.
-            var remediationCts = _cancellationEventHandler.RegisterCancellationTokenSource(remediationActionStartEvent.Id, objectMessage.ScanId, cancellationToken);
+            var remediationCts = _cancellationEventHandler.RegisterCancellationTokenSource(remediationActionStartEvent.Id, objectMessage.ScanId, objectMessage.Id, cancellationToken);
 
             var objMessageLogInfo = objectMessage.GetLogInfo();
 
             try
             {
-                switch (remediationActionStartEvent.Action)
+                switch (remediationActionStartEvent.ActionDetails.ActionType)
                 {
-                    case RemediationActionType.Tag:
+                    case RemediationActionType.Tagging:
                         // Tagging is rejected on this storage; the throw lands in the general
                         // catch and is reported as an Error result.
                         throw new NotImplementedException("Object tagging is not supported by OneDrive storage");
                     
-                    case RemediationActionType.Sanitize:
-                        remediationActionResult = await StartSanitization(remediationActionStartEvent, storageMessage, objectMessage, scanMessage, remediationCts.Token).ConfigureAwait(false);
+                    case RemediationActionType.MoveSanitized or RemediationActionType.CopySanitized or RemediationActionType.KeepSanitized or RemediationActionType.DeleteSanitized:
+                        remediationActionResult = await StartSanitization(remediationActionStartEvent, storageMessage, accountMessage, objectMessage, scanMessage, remediationCts.Token).ConfigureAwait(false);
                         break;
                     
                     // All three CDR variants share one handler; how they differ comes from the
                     // configured handling type, not from the action.
-                    case RemediationActionType.Cdr:
-                        remediationActionResult = await StartDeepCdrHandling(remediationActionStartEvent, storageMessage, objectMessage, scanMessage, remediationCts.Token).ConfigureAwait(false);
+                    case RemediationActionType.CopiedOriginal or RemediationActionType.CopiedOriginalAfterQuarantine:
+                        remediationActionResult = await StartDeepCdrHandling(remediationActionStartEvent, storageMessage, accountMessage, objectMessage, scanMessage, remediationCts.Token).ConfigureAwait(false);
                         break;
                     
-                    case RemediationActionType.CdrSanitize:
-                        remediationActionResult = await StartDeepCdrHandling(remediationActionStartEvent, storageMessage, objectMessage, scanMessage, remediationCts.Token).ConfigureAwait(false);
+                    case RemediationActionType.KeptOriginal:
+                        remediationActionResult = await StartDeepCdrHandling(remediationActionStartEvent, storageMessage, accountMessage, objectMessage, scanMessage, remediationCts.Token).ConfigureAwait(false);
                         break;
                     
-                    case RemediationActionType.CdrSanitizeAnywayOnFailure:
-                        remediationActionResult = await StartDeepCdrHandling(remediationActionStartEvent, storageMessage, objectMessage, scanMessage, remediationCts.Token).ConfigureAwait(false);
+                    case RemediationActionType.KeptOriginalAfterQuarantine:
+                        remediationActionResult = await StartDeepCdrHandling(remediationActionStartEvent, storageMessage, accountMessage, objectMessage, scanMessage, remediationCts.Token).ConfigureAwait(false);
                         break;
                     
-                    case RemediationActionType.MoveAllowedObject:
+                    case RemediationActionType.MoveAllowed or RemediationActionType.CopyAllowed or RemediationActionType.MovedDiscovered or RemediationActionType.CopyDiscovered:
                         remediationActionResult = await StartMoveObject(remediationActionStartEvent, storageMessage, objectMessage, scanMessage,
                             remediationCts.Token).ConfigureAwait(false);
                             break;
                     
-                    case RemediationActionType.MoveBlockedObject:
+                    case RemediationActionType.MoveBlocked or RemediationActionType.CopyBlocked:
                         remediationActionResult = await StartMoveObject(remediationActionStartEvent, storageMessage, objectMessage, scanMessage, remediationCts.Token).ConfigureAwait(false);
                         break;
                     
-                    case RemediationActionType.MoveSanitized:
-                        remediationActionResult = await StartMoveObject(remediationActionStartEvent, storageMessage, objectMessage, scanMessage, remediationCts.Token).ConfigureAwait(false);
-                        break;
                     
                     // Delete is the only action that needs neither the start event nor the scan
                     // message.
                     case RemediationActionType.Delete:
-                        remediationActionResult = await StartDelete(storageMessage, objectMessage, remediationCts.Token).ConfigureAwait(false);
+                        remediationActionResult = await StartDelete(storageMessage, accountMessage, objectMessage, remediationCts.Token).ConfigureAwait(false);
                         break;
                     
                     default:
                         // An unknown action is also reported as an Error result rather than being
                         // dropped.
-                        throw new ArgumentOutOfRangeException(nameof(remediationActionStartEvent.Action));
+                        throw new ArgumentOutOfRangeException(nameof(remediationActionStartEvent.ActionDetails.ActionType));
                 }
             }
             catch (OperationCanceledException exception)
@@ -169,7 +170,7 @@ namespace jalridex.mdss.remediations.onedrive.service
             }
             catch (FailedToCreateMessagesException exception)
             {
-                Log.Error(exception, "Failed to execute remediation {remediationType} for {storageProtocolType}.", remediationActionStartEvent.Action, remediationActionStartEvent.StorageProtocolType);
+                Log.Error(exception, "Failed to execute remediation {remediationType} for {storageProtocolType}.", remediationActionStartEvent.ActionDetails.ActionType, remediationActionStartEvent.StorageProtocolType);
                 remediationActionResult = GetErrorResult(exception);
             }
             catch (Exception exception)
@@ -187,16 +188,16 @@ namespace jalridex.mdss.remediations.onedrive.service
                 }
                 // Always removed, even on failure, so the map does not keep entries for finished
                 // remediations.
-                _cancellationEventHandler.RemoveCtFromCancellationMap(objectMessage.ScanId, remediationActionStartEvent.Id);
+                _cancellationEventHandler.RemoveCtFromCancellationMap(objectMessage.ScanId, remediationActionStartEvent.Id, objectMessage.Id, false);
             }
         }
 
-        private async Task<RemediationActionResult> StartDelete(StorageMessage storageMessage, ObjectMessage objectMessage, CancellationToken token)
+        private async Task<RemediationActionResult> StartDelete(StorageMessage storageMessage, AccountMessage accountMessage, ObjectMessage objectMessage, CancellationToken token)
         {
-            var result = await _mediator.Send(new DeleteObjectCommandRequest(storageMessage, objectMessage), token).ConfigureAwait(false);
+            var result = await _mediator.Send(new DeleteObjectCommandRequest(storageMessage, objectMessage) { Account = accountMessage }, token).ConfigureAwait(false);
             return new RemediationActionResult
             {
-                RemediationError = result.Exception.ToRemediationError(),
+                RemediationError = result.Exception?.ToRemediationError(),
                 RemediationResult = result.RemediationResult
             };
         }
@@ -205,48 +206,53 @@ namespace jalridex.mdss.remediations.onedrive.service
         /// Skips sanitizing when the pre-process step already decided an outcome other than
         /// Sanitized; that outcome and its error are passed on unchanged.
         /// </summary>
-        private async Task<RemediationActionResult> StartSanitization(RemediationActionStartEvent remediationActionStartEvent, StorageMessage storageMessage, ObjectMessage objectMessage, ScanMessage scanMessage, CancellationToken token)
+        private async Task<RemediationActionResult> StartSanitization(RemediationActionStartEvent remediationActionStartEvent, StorageMessage storageMessage, AccountMessage accountMessage, ObjectMessage objectMessage, ScanMessage scanMessage, CancellationToken token)
         {
-            var sanitizationEventData = GetEventData<ObjectSanitizationEventData>(remediationActionStartEvent);
+            var sanitizationEventData = GetEventData<ObjectSanitizationMetadata>(remediationActionStartEvent);
             var preProcessResult = sanitizationEventData.PreProcessResult;
             // A null pre-process result does not match this pattern, so sanitization goes ahead.
-            if (preProcessResult is { Result: not PreProcessRemediationResult.Sanitized })
+            if (preProcessResult is { Result: not PreProcessRemediationResult.Success })
             {
                 return new RemediationActionResult()
                 {
-                    RemediationResult = preProcessResult.Result,
+                    RemediationResult = (RemediationResult)preProcessResult.Result,
                     RemediationError = preProcessResult.RemediationError,
                 };
             }
+            ((OneDriveStorageMessage)storageMessage).UserId = sanitizationEventData.DestinationUserId;
             var sourceStorage = GetSourceStorage(storageMessage, sanitizationEventData);
+            var sourceAccount = JsonParser<AccountMessage>.Deserialize(sanitizationEventData.SourceAccountMetadata) ?? accountMessage;
+            (sourceStorage as OneDriveStorageMessage)?.WithAccount(sourceAccount);
             
             var sanitizedObjectMessage = GetSanitizedObjectMessage(sanitizationEventData);
-            var sanitizationResult = await GetSanitizationResult(objectMessage, sanitizedObjectMessage, storageMessage, sourceStorage, scanMessage, sanitizationEventData, token).ConfigureAwait(false);
+            var sanitizationResult = await GetSanitizationResult(objectMessage, sanitizedObjectMessage, storageMessage, accountMessage, sourceStorage, sourceAccount, scanMessage, sanitizationEventData, token).ConfigureAwait(false);
             
             return new RemediationActionResult
             {
-                RemediationError = sanitizationResult.Exception.ToRemediationError(),
-                RemediationResult = sanitizationResult.RemediationResult,
-                ShouldRollback = sanitizationResult.RemediationResult != RemediationResult.Success
+                RemediationError = sanitizationResult.Exception?.ToRemediationError(),
+                RemediationResult = sanitizationResult.RemediationResult
             };
         }
 
         /// <summary>
-        /// Rollback is flagged from the retry count alone, whatever the CDR handling returned.
+        /// The handling is chosen from the action: kept originals stay, others are deleted.
         /// </summary>
-        private async Task<RemediationActionResult> StartDeepCdrHandling(RemediationActionStartEvent remediationActionStartEvent, StorageMessage storageMessage, ObjectMessage objectMessage, ScanMessage scanMessage, CancellationToken token)
+        private async Task<RemediationActionResult> StartDeepCdrHandling(RemediationActionStartEvent remediationActionStartEvent, StorageMessage storageMessage, AccountMessage accountMessage, ObjectMessage objectMessage, ScanMessage scanMessage, CancellationToken token)
         {
-            var eventData = GetEventData<ObjectDeepCdrEventData>(remediationActionStartEvent);
+            var eventData = GetEventData<ObjectCdrConvertedNameEventData>(remediationActionStartEvent);
             
-            var remediationResult = await _deepCdrObjectHandlingFactory.Create(storageMessage.ScanConfig.PostActionsScanConfig.DeepCdrConfig.DeepCdrObjectHandlingType,
-                new DeepCdrHandlingData(objectMessage, storageMessage, scanMessage, eventData.CdrConvertedName))
+            var remediationResult = await _deepCdrObjectHandlingFactory.Create(remediationActionStartEvent.ActionDetails.ActionType switch
+                {
+                    RemediationActionType.KeptOriginal or RemediationActionType.KeptOriginalAfterQuarantine => DeepCdrObjectHandlingType.Keep,
+                    _ => DeepCdrObjectHandlingType.Delete
+                },
+                new DeepCdrHandlingData(objectMessage, storageMessage, scanMessage, eventData.CdrConvertedName) { CurrentAccount = accountMessage })
                 .Execute(token).ConfigureAwait(false);
             
             return new RemediationActionResult
             {
-                RemediationError = remediationResult.Exception.ToRemediationError(),
-                RemediationResult = remediationResult.RemediationResult,
-                ShouldRollback = RollbackHelpers.CanDoRollback(remediationActionStartEvent.RetryCount)
+                RemediationError = remediationResult.Exception?.ToRemediationError(),
+                RemediationResult = remediationResult.RemediationResult
             };
         }
 
@@ -256,19 +262,20 @@ namespace jalridex.mdss.remediations.onedrive.service
         /// </summary>
         private async Task<RemediationActionResult> StartMoveObject(RemediationActionStartEvent remediationActionStartEvent, StorageMessage destinationStorage, ObjectMessage objectMessage, ScanMessage scanMessage, CancellationToken token)
         {
-            var moveObjectEventData = GetEventData<ObjectMoveEventData>(remediationActionStartEvent);
+            var moveObjectEventData = GetEventData<FileMoveCopyMetadata>(remediationActionStartEvent);
             var sourceStorage = GetStorageMessage(moveObjectEventData);
             // The metadata is parsed a second time, now using the source protocol type, so the
             // download information fits that storage; the first, generic parse only serves to find
             // the source storage.
-            moveObjectEventData = ObjectMoveEventDataHelper.ExtractObjectMoveEventData(remediationActionStartEvent.RemediationMetadata, sourceStorage.StorageType.ProtocolType);
+            moveObjectEventData = ObjectMoveEventDataHelper.ExtractObjectMoveEventData(remediationActionStartEvent.ActionDetails.ActionMetadata, sourceStorage.StorageType.ProtocolType);
             var result = await _mediator.Send(new MoveObjectCommandRequest(sourceStorage, destinationStorage, objectMessage, scanMessage,
                 moveObjectEventData.ObjectDownloadInformation,
-                GetOneDriveUploadInfo(sourceStorage, remediationActionStartEvent.Action), moveObjectEventData.OriginalObjectPath), token).ConfigureAwait(false);
+                GetOneDriveUploadInfo((OneDriveStorageMessage)destinationStorage, moveObjectEventData), moveObjectEventData.OriginalObjectPath)
+                { DestinationAccount = ((OneDriveStorageMessage)destinationStorage).Account }, token).ConfigureAwait(false);
 
             return new RemediationActionResult
             {
-                RemediationError = result.Exception.ToRemediationError(),
+                RemediationError = result.Exception?.ToRemediationError(),
                 RemediationResult = result.RemediationResult
             };
         }
@@ -277,7 +284,7 @@ namespace jalridex.mdss.remediations.onedrive.service
         /// A null parse result is turned into FailedToCreateMessagesException, which the start
         /// handler logs and reports as an Error result.
         /// </summary>
-        private static StorageMessage GetStorageMessage(ObjectMoveEventData objectMoveEventData)
+        private static StorageMessage GetStorageMessage(FileMoveCopyMetadata objectMoveEventData)
         {
             var storage = JsonParser<StorageMessage>.Deserialize(objectMoveEventData.SourceStorageMetadata);
             if (storage == null)
@@ -288,15 +295,14 @@ namespace jalridex.mdss.remediations.onedrive.service
             return storage;
         }
 
-        private async Task<SanitizationResult> GetSanitizationResult(ObjectMessage objectMessage, ObjectMessage sanitizedObjectMessage, StorageMessage storageMessage, StorageMessage? sourceStorage,
-            ScanMessage scanMessage, ObjectSanitizationEventData objectSanitizationEventData, CancellationToken token)
+        private async Task<SanitizationResult> GetSanitizationResult(ObjectMessage objectMessage, ObjectMessage sanitizedObjectMessage, StorageMessage storageMessage, AccountMessage accountMessage, StorageMessage? sourceStorage,
+            AccountMessage sourceAccount, ScanMessage scanMessage, ObjectSanitizationMetadata objectSanitizationEventData, CancellationToken token)
         {
-            return await _sanitizer.Sanitize(new SanitizerData(objectMessage, sanitizedObjectMessage, storageMessage, scanMessage,
-                objectSanitizationEventData.MetaDefenderCoreApiKey, objectSanitizationEventData.MetaDefenderCoreUrl,
-                objectSanitizationEventData.ScanDataId, objectSanitizationEventData.CoreSessionCookie, sourceStorage, objectSanitizationEventData.CdrConvertedName), token).ConfigureAwait(false);
+            return await _sanitizer.Sanitize(new SanitizerData(objectMessage, sanitizedObjectMessage, storageMessage, accountMessage, scanMessage,
+                objectSanitizationEventData.ScanInstanceMessage, objectSanitizationEventData.ScanDataId, sourceStorage, sourceAccount), token).ConfigureAwait(false);
         }
 
-        private static ObjectMessage GetSanitizedObjectMessage(ObjectSanitizationEventData objectSanitizationEventData)
+        private static ObjectMessage GetSanitizedObjectMessage(ObjectSanitizationMetadata objectSanitizationEventData)
         {
             var objectMessage = JsonParser<ObjectMessage>.Deserialize(objectSanitizationEventData.SanitizedObjectMetadata);
             if (objectMessage == null)
@@ -310,7 +316,7 @@ namespace jalridex.mdss.remediations.onedrive.service
         /// <summary>
         /// Falls back to the event's own storage when no separate source storage metadata is given.
         /// </summary>
-        private static StorageMessage GetSourceStorage(StorageMessage storageMessage, ObjectSanitizationEventData objectSanitizationEventData)
+        private static StorageMessage GetSourceStorage(StorageMessage storageMessage, ObjectSanitizationMetadata objectSanitizationEventData)
         {
             var storage = storageMessage;
             if (objectSanitizationEventData.SourceStorageMetadata != null)
@@ -331,7 +337,7 @@ namespace jalridex.mdss.remediations.onedrive.service
         /// </summary>
         private static T GetEventData<T>(RemediationActionStartEvent remediationActionStartEvent)
         {
-            var eventData = JsonParser<T>.Deserialize(remediationActionStartEvent.RemediationMetadata);
+            var eventData = JsonParser<T>.Deserialize(remediationActionStartEvent.ActionDetails.ActionMetadata);
             if (eventData == null)
             {
                 throw new FailedToCreateMessagesException();
@@ -353,28 +359,30 @@ namespace jalridex.mdss.remediations.onedrive.service
             OneDriveStorageMessage storageMessage;
             try
             {
-                (objectMessage, scanMessage, storageMessage) = DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage, OneDriveStorageMessage>
-                    (rollbackToOriginalRpcEvent.ObjectMetadata, rollbackToOriginalRpcEvent.ScanMetadata, rollbackToOriginalRpcEvent.StorageMetadata);
+                (objectMessage, scanMessage) = DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage>
+                    (rollbackToOriginalRpcEvent.ObjectMetadata, rollbackToOriginalRpcEvent.ScanMetadata);
+                storageMessage = DeserializerDataHelper.DeserializeMessage<OneDriveStorageMessage>(rollbackToOriginalRpcEvent.StorageMetadata);
             }
             catch (FailedToCreateMessagesException exception)
             {
                 Log.Error(exception, "Failed to execute rollback for {storageProtocolType}.", rollbackToOriginalRpcEvent.StorageProtocolType);
-                return new RollbackToOriginalRpcResponse { Result = RpcResponse.ResultType.Failed };
+                return new RollbackToOriginalRpcResponse { Result = RpcResponse.ResultType.Error };
             }
 
             var processingType = scanMessage.GetProcessingType();
             
             // Looks up the stored identity of the original object by path, hash, storage id,
             // processing type and last-modified time; the rollback command is given its id.
-            var rollbackResult = await _eventBus.PublishRpc<ObjectIdentityDbEventRpcResponse>(new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.GetObjectIdentity,JsonParser<GetObjectIdentityDbRequest>.Serialize(new GetObjectIdentityDbRequest(
-                new ObjectIdentityQueryData(objectMessage.Path, objectMessage.Hash, storageMessage.Id, processingType, objectMessage.LastModified)))), cancellationToken).ConfigureAwait(false);
+            var rollbackResult = await _eventBus.PublishRpc<ObjectIdentityDbEventRpcResponse>(new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.GetObjectIdentityDbRequest,JsonParser<GetObjectIdentityDbRequest>.Serialize(new GetObjectIdentityDbRequest(
+                new ObjectIdentityQueryData(objectMessage.Path, objectMessage.Hash, storageMessage.Id, processingType, objectMessage.LastModified))), MessagePriority.Medium) { TenantId = null }, cancellationToken).ConfigureAwait(false);
             
             var response = await _mediator.Send(new RollbackToOriginalCommandRequest(objectMessage,storageMessage, 
-                RenameObjectHelpers.GetRollbackObjectName(objectMessage.Name, rollbackToOriginalRpcEvent.CdrConvertedName), rollbackResult.ObjectIdentityId, processingType), cancellationToken).ConfigureAwait(false);
+                RenameObjectHelpers.GetRollbackObjectName(objectMessage.Name, rollbackToOriginalRpcEvent.CdrConvertedName), rollbackResult.ObjectIdentityId, processingType)
+                { Account = JsonParser<AccountMessage>.Deserialize(rollbackToOriginalRpcEvent.AccountMetadata ?? "null") }, cancellationToken).ConfigureAwait(false);
 
             if (response.RemediationResult != RemediationResult.Success)
             {
-                return new RollbackToOriginalRpcResponse { Result = RpcResponse.ResultType.Failed };
+                return new RollbackToOriginalRpcResponse { Result = RpcResponse.ResultType.Error };
             }
             
             return new RollbackToOriginalRpcResponse { Result = RpcResponse.ResultType.Success };
@@ -384,31 +392,27 @@ namespace jalridex.mdss.remediations.onedrive.service
         /// Each move action reads the user id from its own config branch; any other action throws,
         /// and the caller reports that as an Error result.
         /// </summary>
-        private static OneDriveUploadInfo GetOneDriveUploadInfo(StorageMessage storageMessage, RemediationActionType remediationAction)
+        /// <summary>
+        /// Uploads as the user the move configuration names, else as the destination storage's user.
+        /// </summary>
+        private static OneDriveUploadInfo GetOneDriveUploadInfo(OneDriveStorageMessage storageMessage, FileMoveCopyMetadata moveObjectEventData)
         {
-            return remediationAction switch
-            {
-                RemediationActionType.MoveSanitized => new OneDriveUploadInfo(storageMessage.ScanConfig.PostActionsScanConfig.MoveDeleteRemediationConfig.SanitizedObjectRemediationConfig.MoveRemediationConfig.UserId, "microsoft.graph.user", null, null),
-                RemediationActionType.MoveAllowedObject => new OneDriveUploadInfo(storageMessage.ScanConfig.PostActionsScanConfig.MoveDeleteRemediationConfig.AllowedObjectRemediationConfig.MoveRemediationConfig.UserId, "microsoft.graph.user", null, null),
-                RemediationActionType.MoveBlockedObject => new OneDriveUploadInfo(storageMessage.ScanConfig.PostActionsScanConfig.MoveDeleteRemediationConfig.BlockedObjectRemediationConfig.MoveRemediationConfig.UserId, "microsoft.graph.user", null, null),
-                _ => throw new ArgumentOutOfRangeException(nameof(remediationAction)),
-            };
+            return new OneDriveUploadInfo(string.IsNullOrEmpty(moveObjectEventData.DestinationUserId) ? storageMessage.UserId : moveObjectEventData.DestinationUserId,
+                "microsoft.graph.user", null, null);
         }
 
-        /// <summary>
-        /// Returns the original remediation metadata along with the storage metadata and retry
-        /// count, so the receiver can tell which request is answered and whether to roll back.
-        /// </summary>
         private async Task PublishRemediationActionCompletedEvent(RemediationActionStartEvent remediationActionStartEvent, RemediationActionResult result, string metadata, CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
             
             await _eventBus.PublishRemediationActionCompletedEvent(new RemediationActionCompletedEvent
-            (
-                remediationActionStartEvent.ObjectId, remediationActionStartEvent.Action, metadata,
-                remediationActionStartEvent.RetryCount, result.RemediationError, result.RemediationResult,
-                remediationActionStartEvent.StorageMetadata, remediationActionStartEvent.StorageProtocolType, result.ShouldRollback
-            ), cancellationToken).ConfigureAwait(false);
+            {
+                ObjectId = remediationActionStartEvent.ObjectId, ScanInstanceId = remediationActionStartEvent.ScanInstanceId,
+                RetryCount = remediationActionStartEvent.RetryCount, RemediationError = result.RemediationError, Result = result.RemediationResult,
+                StorageMetadata = remediationActionStartEvent.StorageMetadata, StorageProtocolType = remediationActionStartEvent.StorageProtocolType,
+                AccountMetadata = remediationActionStartEvent.AccountMetadata, ActionDetails = remediationActionStartEvent.ActionDetails,
+                RemediationType = remediationActionStartEvent.RemediationType, TenantId = remediationActionStartEvent.TenantId
+            }, cancellationToken).ConfigureAwait(false);
         }
         
         private static RemediationActionResult GetErrorResult(Exception exception)

@@ -67,7 +67,7 @@ namespace jalridex.mdss.remediations.onedrive.service
                 {
                     Log.Error(e,
                         "An error has occurred during downloading sanitized object ({sanitizedObjectName}) from MetaDefender Core ({metaDefenderCoreUrl})",
-                        sanitizerData.CdrConvertedName, sanitizerData.MetaDefenderCoreUrl);
+                        sanitizerData.SanitizedObject.Name, sanitizerData.ScanInstanceMessage.Url);
 
                     return new SanitizationResult
                     {
@@ -78,16 +78,16 @@ namespace jalridex.mdss.remediations.onedrive.service
 
                 // The name is checked after the sanitized object has been downloaded. A rejected
                 // name still disposes that stream in the finally block.
-                if (!PathHelper.IsObjectNameValid(sanitizerData.CdrConvertedName))
+                if (!PathHelper.IsObjectNameValid(sanitizerData.SanitizedObject.Name))
                 {
                     Log.Error("The name of the sanitized object {sanitizedObjectName} contains invalid characters",
-                        sanitizerData.CdrConvertedName);
+                        sanitizerData.SanitizedObject.Name);
 
                     return new SanitizationResult
                     {
                         RemediationResult = RemediationResult.Failed,
                         Exception = new SanitizationException(
-                            $"The name of the sanitized object {sanitizerData.CdrConvertedName} contains invalid characters")
+                            $"The name of the sanitized object {sanitizerData.SanitizedObject.Name} contains invalid characters")
                     };
                 }
 
@@ -107,7 +107,7 @@ namespace jalridex.mdss.remediations.onedrive.service
                         new UploadObjectCommandRequest(sanitizedCdrObject, sanitizerData.SanitizedObject,
                             destinationStorageMessage, sanitizerData.SanitizedObject.Path,
                             sanitizerData.SourceStorage,
-                            GetOneDriveUserInfo(sanitizerData)), cancellationToken).ConfigureAwait(false);
+                            GetOneDriveUserInfo(sanitizerData)) { Account = sanitizerData.AccountToUploadSanitizedObject }, cancellationToken).ConfigureAwait(false);
 
                 // A non-success upload result is passed through unchanged, and its exception is
                 // logged only when present.
@@ -117,7 +117,7 @@ namespace jalridex.mdss.remediations.onedrive.service
                     {
                         Log.Error(uploadObjectResponse.Exception,
                             "An error has occurred during uploading sanitized object ({sanitizedObjectName}) to the destination storage ({destinationStorage})",
-                            sanitizerData.CdrConvertedName, sanitizerData.StorageToUploadSanitizedObject.Id);
+                            sanitizerData.SanitizedObject.Name, sanitizerData.StorageToUploadSanitizedObject.Id);
                     }
 
                     return new SanitizationResult
@@ -131,23 +131,20 @@ namespace jalridex.mdss.remediations.onedrive.service
                 // uses the etag, path and modified time from the upload result, under the source
                 // storage id.
                 var objectIdentityInfoResponse = await _eventBusService.PublishRpc<ObjectIdentityDbEventRpcResponse>(new ObjectIdentityDbRpcEvent(
-                    ObjectIdentityDbEventType.CreateAndLinkObjectIdentity,
-                    JsonParser<CreateAndLinkObjectIdentityDbRequest>.Serialize(new CreateAndLinkObjectIdentityDbRequest(objectIdentityDbEventRpcResponse.ObjectIdentityId,
-                        new CreateAndLinkObjectIdentityData(uploadObjectResponse.UploadObjectResult.Etag,
+                    ObjectIdentityDbEventType.CreateAndLinkObjectIdentityDbRequest,
+                    JsonParser<CreateAndLinkObjectIdentityDbRequest>.Serialize(new CreateAndLinkObjectIdentityDbRequest { ObjectIdentityId = objectIdentityDbEventRpcResponse.ObjectIdentityId, CreateAndLinkObjectIdentityData = new CreateAndLinkObjectIdentityData(uploadObjectResponse.UploadObjectResult.Etag,
                             uploadObjectResponse.UploadObjectResult.Path,
-                            sanitizerData.SourceStorage.Id, processingType, ObjectIdentityType.Sanitized,
-                            RemediationType.Sanitize,
-                            uploadObjectResponse.UploadObjectResult.LastModifiedTime)))), cancellationToken).ConfigureAwait(false);
+                            sanitizerData.SourceStorage.Id, processingType, ObjectIdentityType.CdrSanitized,
+                            IdentityActionRemediationType.Sanitized,
+                            uploadObjectResponse.UploadObjectResult.LastModifiedTime) }), MessagePriority.Medium) { TenantId = null }, cancellationToken).ConfigureAwait(false);
 
                 // Action details are added only when the copy went to a different storage. In that
                 // case the new identity records the upload path with RemediationType.None.
                 if (!IsUploadedToTheSameStorage(sanitizerData))
                 {
-                    await _eventBusService.PublishRpc<ObjectIdentityDbEventRpcResponse>(new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.UpdateObjectIdentityWithActionsDetails,
-                        JsonParser<UpdateObjectIdentityActionsDbRequest>.Serialize(new UpdateObjectIdentityActionsDbRequest(
-                            objectIdentityInfoResponse.ObjectIdentityId,
-                            new RemediationDetails(DateTime.UtcNow, uploadObjectResponse.UploadObjectResult.Path,
-                                RemediationType.None)))), cancellationToken).ConfigureAwait(false);
+                    await _eventBusService.PublishRpc<ObjectIdentityDbEventRpcResponse>(new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.UpdateObjectIdentityActionsDbRequest,
+                        JsonParser<UpdateObjectIdentityActionsDbRequest>.Serialize(new UpdateObjectIdentityActionsDbRequest { ObjectIdentityId = objectIdentityInfoResponse.ObjectIdentityId, RemediationDetails = new RemediationDetails(DateTime.UtcNow, uploadObjectResponse.UploadObjectResult.Path,
+                                IdentityActionRemediationType.General) }), MessagePriority.Medium) { TenantId = null }, cancellationToken).ConfigureAwait(false);
                 }
                 
                 return new SanitizationResult
@@ -176,9 +173,9 @@ namespace jalridex.mdss.remediations.onedrive.service
         private async Task<ObjectIdentityDbEventRpcResponse> GetObjectIdentityInfo(SanitizerData sanitizerData, ProcessingType processingType, CancellationToken cancellationToken)
         {
             var task = _eventBusService.PublishRpc<ObjectIdentityDbEventRpcResponse>(new ObjectIdentityDbRpcEvent(
-                ObjectIdentityDbEventType.GetObjectIdentity,
+                ObjectIdentityDbEventType.GetObjectIdentityDbRequest,
                 JsonParser<GetObjectIdentityDbRequest>.Serialize(new GetObjectIdentityDbRequest(
-                    new ObjectIdentityQueryData(sanitizerData.OriginalObject.Path,sanitizerData.OriginalObject.Hash,sanitizerData.SourceStorage.Id, processingType, sanitizerData.OriginalObject.LastModified)))), cancellationToken).ConfigureAwait(false);
+                    new ObjectIdentityQueryData(sanitizerData.OriginalObject.Path,sanitizerData.OriginalObject.Hash,sanitizerData.SourceStorage.Id, processingType, sanitizerData.OriginalObject.LastModified))), MessagePriority.Medium) { TenantId = null }, cancellationToken).ConfigureAwait(false);
 
             var result = await task;
 
@@ -194,11 +191,7 @@ namespace jalridex.mdss.remediations.onedrive.service
         {
             if (!IsUploadedToTheSameStorage(sanitizerData))
             {
-                return new OneDriveUploadInfo(
-                    ((RemediationConfigMessage)sanitizerData.SourceStorage.ScanConfig
-                    .PostActionsScanConfig.MoveDeleteRemediationConfig.SanitizedObjectRemediationConfig)
-                    .MoveRemediationConfig
-                    .UserId, "microsoft.graph.user", null, null);
+                return new OneDriveUploadInfo(((OneDriveStorageMessage)sanitizerData.StorageToUploadSanitizedObject).UserId, "microsoft.graph.user", null, null);
             }
 
             var objectStorageMetadata = JsonParser<OneDriveObjectStorageMetadata>.Deserialize(sanitizerData.SanitizedObject.ObjectStorageMetadata);

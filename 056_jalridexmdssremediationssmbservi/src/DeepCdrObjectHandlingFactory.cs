@@ -18,29 +18,29 @@ using System;
 	{
 		#region Fields
 
-		private readonly IMediator _mediator;
+		private readonly IObjectOperationsService _objectOperationsService;
 
 		private readonly IObjectInformationBuilder _objectInformationBuilder;
 
 		private readonly IFileApi _fileApi;
 
-		private readonly IEventBusService _eventBusService;
+		private readonly IManagedAesFactory _managedAesFactory;
 
 		#endregion Fields
 
 		#region Constructors
 
 		public DeepCdrObjectHandlingFactory(
-			IMediator mediator,
+			IObjectOperationsService objectOperationsService,
 			IObjectInformationBuilder objectInformationBuilder,
 			IFileApi fileApi,
-			IEventBusService eventBusService)
+			IManagedAesFactory managedAesFactory)
 		{
-			_mediator = mediator ?? throw new ArgumentNullException(nameof(mediator));
+			_objectOperationsService = objectOperationsService ?? throw new ArgumentNullException(nameof(objectOperationsService));
 			_objectInformationBuilder =
 				objectInformationBuilder ?? throw new ArgumentNullException(nameof(objectInformationBuilder));
 			_fileApi = fileApi ?? throw new ArgumentNullException(nameof(fileApi));
-			_eventBusService = eventBusService ?? throw new ArgumentNullException(nameof(eventBusService));
+			_managedAesFactory = managedAesFactory ?? throw new ArgumentNullException(nameof(managedAesFactory));
 		}
 
 		#endregion Constructors
@@ -57,19 +57,16 @@ using System;
 			return deepCdrHandlingType switch
 			{
 				DeepCdrObjectHandlingType.Keep => new KeepDeepCdrObjectHandling(
-					_mediator,
-					_eventBusService,
 					deepCdrObjectHandlingData),
 				DeepCdrObjectHandlingType.Encrypt => new EncryptDeepCdrObjectHandling(
-					_mediator,
-					deepCdrObjectHandlingData,
+					_objectOperationsService,
 					_objectInformationBuilder,
+					_managedAesFactory,
 					_fileApi,
-					_eventBusService),
+					deepCdrObjectHandlingData),
 				DeepCdrObjectHandlingType.Delete => new DeleteDeepCdrObjectHandling(
-					_mediator,
-					deepCdrObjectHandlingData,
-					_eventBusService),
+					_objectOperationsService,
+					deepCdrObjectHandlingData),
 				_ => throw new ArgumentOutOfRangeException(nameof(deepCdrHandlingType)),
 			};
 		}

@@ -60,6 +60,7 @@ using System.Threading.Tasks;
 							token.ThrowIfCancellationRequested();
 							await _objectOperationsService.Delete(
 									request.CurrentStorage,
+									request.Account,
 									request.OriginalObjectMessage,
 									token)
 								.ConfigureAwait(false);

@@ -21,6 +21,8 @@ using System;
 
 		public ObjectMessage OriginalObjectMessage { get; }
 
+		public AccountMessage Account { get; init; }
+
 		#endregion Properties
 
 		#region Constructors

@@ -74,7 +74,7 @@ using System.Threading.Tasks;
 					request.SourceObject,
 					request.DestinationStorage,
 					request.SourceObject.Name,
-					request.SourceStorage),
+					request.SourceStorage) { Account = request.DestinationAccount },
 				cancellationToken).ConfigureAwait(false);
 
 			if (uploadResult.RemediationResult != RemediationResult.Success)
@@ -121,7 +121,7 @@ using System.Threading.Tasks;
 					ObjectIdentityDbEventType.UpdateObjectIdentityActions,
 					JsonParser<UpdateObjectIdentityActionsDbRequest>.Serialize(new UpdateObjectIdentityActionsDbRequest(
 						getObjectIdentityDbResponse.ObjectIdentityId,
-						new RemediationDetails(DateTime.UtcNow, uploadResult.UploadObjectResult!.Path, RemediationType.Simple)))),
+						new RemediationDetails(DateTime.UtcNow, uploadResult.UploadObjectResult!.Path, IdentityActionRemediationType.Moved)))),
 				cancellationToken)
 				.ConfigureAwait(false);
 

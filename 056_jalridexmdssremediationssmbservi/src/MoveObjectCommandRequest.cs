@@ -31,6 +31,8 @@ using System;
 
 		public string OriginalObjectPath { get; }
 
+		public AccountMessage DestinationAccount { get; init; }
+
 		#endregion Properties
 
 		#region Constructors

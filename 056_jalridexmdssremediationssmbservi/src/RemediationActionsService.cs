@@ -1,6 +1,5 @@
 using jalridex.mdcs.common;
 using jalridex.mdss.eventbus.common;
-using jalridex.mdss.remediations.smb.service.Extensions;
 using MediatR;
 using Newtonsoft.Json;
 using Serilog;
@@ -51,22 +50,25 @@ internal sealed class RemediationActionsService : IRemediationActionsService
 
         RemediationActionResult? remediationActionResult = null;
 
-        var remediationMetadata = remediationActionStartEvent.RemediationMetadata;
+        var remediationMetadata = remediationActionStartEvent.ActionDetails.ActionMetadata;
 
         ObjectMessage objectMessage;
         ScanMessage scanMessage;
         SmbStorageMessage storageMessage;
+        AccountMessage accountMessage;
 
         try
         {
-            (objectMessage, scanMessage, storageMessage) =
-                DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage, SmbStorageMessage>(
-                    remediationActionStartEvent.ObjectMetadata, remediationActionStartEvent.ScanMetadata,
-                    remediationActionStartEvent.StorageMetadata);
+            (objectMessage, scanMessage) =
+                DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage>(
+                    remediationActionStartEvent.ObjectMetadata, remediationActionStartEvent.ScanMetadata);
+            (var storage, accountMessage) = DeserializerDataHelper.DeserializeMessages<StorageMessage, AccountMessage>(
+                remediationActionStartEvent.StorageMetadata, remediationActionStartEvent.AccountMetadata);
+            storageMessage = SmbStorageMessage.From(storage, accountMessage);
         }
         catch (FailedToCreateMessagesException failedObjectException)
         {
-            Log.Error(failedObjectException, "Failed to execute remediation {remediationType} for {storageProtocolType}.", remediationActionStartEvent.Action, remediationActionStartEvent.StorageProtocolType);
+            Log.Error(failedObjectException, "Failed to execute remediation {remediationType} for {storageProtocolType}.", remediationActionStartEvent.ActionDetails.ActionType, remediationActionStartEvent.StorageProtocolType);
             
             remediationActionResult = new RemediationActionResult
             {
@@ -86,24 +88,26 @@ internal sealed class RemediationActionsService : IRemediationActionsService
         // so a scan-stopped event can cancel this action through it. Once this line has run, the
         // finally block below must always remove the entry again.
         var cancellationTokenSource = _cancellationEventHandler.RegisterCancellationTokenSource(
-            remediationActionStartEvent.Id, objectMessage.ScanId, cancellationToken);
+            remediationActionStartEvent.Id, objectMessage.ScanId, objectMessage.Id, cancellationToken);
         var logInfo = objectMessage.GetLogInfo();
 
         try
         {
             try
             {
-                switch (remediationActionStartEvent.Action)
+                switch (remediationActionStartEvent.ActionDetails.ActionType)
                 {
-                    case RemediationActionType.Tag:
+                    case RemediationActionType.Tagging:
                         // Tagging on SMB is reported as a failed result through the generic
                         // exception handler; it does not crash the handler.
                         throw new NotImplementedException("Object tagging is not supported by Smb storage");
 
-                    case RemediationActionType.Sanitize:
+                    case RemediationActionType.MoveSanitized:
+                    case RemediationActionType.CopySanitized:
+                    case RemediationActionType.KeepSanitized:
                     {
                         var sanitizationEventData =
-                            JsonParser<ObjectSanitizationEventData>.Deserialize(remediationActionStartEvent.RemediationMetadata);
+                            JsonParser<ObjectSanitizationMetadata>.Deserialize(remediationActionStartEvent.ActionDetails.ActionMetadata);
                         if (sanitizationEventData is null)
                         {
                             throw new FailedToCreateMessagesException();
@@ -127,10 +131,12 @@ internal sealed class RemediationActionsService : IRemediationActionsService
                         // The source storage defaults to the target storage and is overridden only
                         // when separate source metadata is supplied.
                         StorageMessage sourceStorageMessage = storageMessage;
+                        AccountMessage sourceAccountMessage = accountMessage;
                         if (sanitizationEventData.SourceStorageMetadata != null)
                         {
                             sourceStorageMessage = JsonParser<StorageMessage>.Deserialize(sanitizationEventData.SourceStorageMetadata);
-                            if (sourceStorageMessage is null)
+                            sourceAccountMessage = JsonParser<AccountMessage>.Deserialize(sanitizationEventData.SourceAccountMetadata);
+                            if (sourceStorageMessage is null || sourceAccountMessage is null)
                             {
                                 throw new FailedToCreateMessagesException();
                             }
@@ -144,52 +150,48 @@ internal sealed class RemediationActionsService : IRemediationActionsService
                         }
 
                         var sanitizationResult = await _sanitizer.Sanitize(new SanitizerData(objectMessage, sanitizedObjectMessage,
-                                storageMessage, scanMessage, sanitizationEventData.MetaDefenderCoreApiKey,
-                                sanitizationEventData.MetaDefenderCoreUrl, sanitizationEventData.ScanDataId,
-                                sanitizationEventData.CoreSessionCookie, sourceStorageMessage,
-                                sanitizationEventData.CdrConvertedName),
+                                storageMessage, accountMessage, scanMessage, sanitizationEventData.ScanInstanceMessage,
+                                sanitizationEventData.ScanDataId, sourceStorageMessage, sourceAccountMessage),
                             cancellationTokenSource.Token).ConfigureAwait(false);
 
                         remediationActionResult = new RemediationActionResult
                         {
                             RemediationError = sanitizationResult.Exception.ToRemediationError(),
-                            RemediationResult = sanitizationResult.RemediationResult,
-                            ShouldRollback = sanitizationResult.RemediationResult != RemediationResult.Success
+                            RemediationResult = sanitizationResult.RemediationResult
                         };
                         break;
                     }
 
-                    case RemediationActionType.DeepCdr:
-                    case RemediationActionType.DeepCdrKeepOriginal:
-                    case RemediationActionType.DeepCdrMoveOriginal:
+                    case RemediationActionType.KeptOriginal:
+                    case RemediationActionType.KeptOriginalAfterQuarantine:
                     {
                         var deepCdrEventData =
-                            JsonParser<ObjectDeepCdrEventData>.Deserialize(remediationActionStartEvent.RemediationMetadata);
+                            JsonParser<ObjectCdrConvertedNameEventData>.Deserialize(remediationActionStartEvent.ActionDetails.ActionMetadata);
                         if (deepCdrEventData is null)
                         {
                             throw new FailedToCreateMessagesException();
                         }
 
                         var deepCdrResult = await _deepCdrObjectHandlingFactory.Create(
-                                storageMessage.ScanConfig.PostActionsScanConfig.DeepCdrConfig.DeepCdrObjectHandlingType,
-                                new DeepCdrHandlingData(objectMessage, storageMessage, scanMessage, deepCdrEventData.CdrConvertedName))
+                                deepCdrEventData.DeepCdrObjectHandlingType,
+                                new DeepCdrHandlingData(objectMessage, storageMessage, scanMessage, deepCdrEventData.CdrConvertedName) { CurrentAccount = accountMessage })
                             .Execute(cancellationTokenSource.Token).ConfigureAwait(false);
 
                         remediationActionResult = new RemediationActionResult
                         {
                             RemediationError = deepCdrResult.Exception.ToRemediationError(),
-                            RemediationResult = deepCdrResult.RemediationResult,
-                            ShouldRollback = RollbackHelpers.CanDoRollback(remediationActionStartEvent.RetryCount)
+                            RemediationResult = deepCdrResult.RemediationResult
                         };
                         break;
                     }
 
-                    case RemediationActionType.Move:
-                    case RemediationActionType.Copy:
-                    case RemediationActionType.Quarantine:
+                    case RemediationActionType.MoveAllowed:
+                    case RemediationActionType.MoveBlocked:
+                    case RemediationActionType.CopyAllowed:
+                    case RemediationActionType.CopyBlocked:
                     {
                         var moveEventData =
-                            JsonParser<ObjectMoveEventData>.Deserialize(remediationActionStartEvent.RemediationMetadata);
+                            JsonParser<FileMoveCopyMetadata>.Deserialize(remediationActionStartEvent.ActionDetails.ActionMetadata);
                         if (moveEventData is null)
                         {
                             throw new FailedToCreateMessagesException();
@@ -204,11 +206,11 @@ internal sealed class RemediationActionsService : IRemediationActionsService
                         // The metadata is parsed a second time using the source protocol type,
                         // because the protocol determines the shape of the download information.
                         moveEventData = ObjectMoveEventDataHelper.ExtractObjectMoveEventData(
-                            remediationActionStartEvent.RemediationMetadata, sourceStorageMessage.StorageType.ProtocolType);
+                            remediationActionStartEvent.ActionDetails.ActionMetadata, sourceStorageMessage.StorageType.ProtocolType);
 
                         var moveResponse = await _mediator.Send(new MoveObjectCommandRequest(sourceStorageMessage,
                                 storageMessage, objectMessage, scanMessage, moveEventData.ObjectDownloadInformation,
-                                moveEventData.OriginalObjectPath),
+                                moveEventData.OriginalObjectPath) { DestinationAccount = accountMessage },
                             cancellationTokenSource.Token).ConfigureAwait(false);
 
                         remediationActionResult = new RemediationActionResult
@@ -220,8 +222,9 @@ internal sealed class RemediationActionsService : IRemediationActionsService
                     }
 
                     case RemediationActionType.Delete:
+                    case RemediationActionType.DeleteSanitized:
                     {
-                        var deleteResponse = await _mediator.Send(new DeleteObjectCommandRequest(storageMessage, objectMessage),
+                        var deleteResponse = await _mediator.Send(new DeleteObjectCommandRequest(storageMessage, objectMessage) { Account = accountMessage },
                             cancellationTokenSource.Token).ConfigureAwait(false);
 
                         remediationActionResult = new RemediationActionResult
@@ -233,7 +236,7 @@ internal sealed class RemediationActionsService : IRemediationActionsService
                     }
 
                     default:
-                        throw new ArgumentOutOfRangeException(nameof(remediationActionStartEvent.Action));
+                        throw new ArgumentOutOfRangeException(nameof(remediationActionStartEvent.ActionDetails.ActionType));
                 }
             }
             catch (OperationCanceledException operationCanceledException)
@@ -248,7 +251,7 @@ internal sealed class RemediationActionsService : IRemediationActionsService
             }
             catch (FailedToCreateMessagesException failedObjectException)
             {
-                Log.Error(failedObjectException, "Failed to execute remediation {remediationType} for {storageProtocolType}.", remediationActionStartEvent.Action, remediationActionStartEvent.StorageProtocolType);
+                Log.Error(failedObjectException, "Failed to execute remediation {remediationType} for {storageProtocolType}.", remediationActionStartEvent.ActionDetails.ActionType, remediationActionStartEvent.StorageProtocolType);
 
                 remediationActionResult = new RemediationActionResult
                 {
@@ -281,7 +284,7 @@ internal sealed class RemediationActionsService : IRemediationActionsService
 
             // The map entry is removed even when publishing throws, so finished actions never stay
             // registered for cancellation.
-            _cancellationEventHandler.RemoveCtFromCancellationMap(objectMessage.ScanId, remediationActionStartEvent.Id);
+            _cancellationEventHandler.RemoveCtFromCancellationMap(objectMessage.ScanId, remediationActionStartEvent.Id, objectMessage.Id, false);
         }
     }
 
@@ -290,18 +293,22 @@ internal sealed class RemediationActionsService : IRemediationActionsService
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        await _eventBus.PublishRemediationActionCompletedEvent(new RemediationActionCompletedEvent(
-                remediationActionStartEvent.ObjectId,
-                remediationActionStartEvent.Action,
-                metadata,
-                remediationActionStartEvent.RetryCount,
-                result.RemediationError,
-                result.RemediationResult,
-                remediationActionStartEvent.StorageMetadata, remediationActionStartEvent.StorageProtocolType, result.ShouldRollback), cancellationToken)
+        await _eventBus.PublishRemediationActionCompletedEvent(new RemediationActionCompletedEvent
+            {
+                TenantId = remediationActionStartEvent.TenantId,
+                ObjectId = remediationActionStartEvent.ObjectId,
+                ScanInstanceId = remediationActionStartEvent.ScanInstanceId,
+                ActionDetails = new RemediationActionDetails { ActionId = remediationActionStartEvent.ActionDetails.ActionId, ActionType = remediationActionStartEvent.ActionDetails.ActionType, ActionMetadata = metadata },
+                RetryCount = remediationActionStartEvent.RetryCount,
+                RemediationError = result.RemediationError,
+                Result = result.RemediationResult,
+                StorageMetadata = remediationActionStartEvent.StorageMetadata, StorageProtocolType = remediationActionStartEvent.StorageProtocolType,
+                AccountMetadata = remediationActionStartEvent.AccountMetadata, RemediationType = remediationActionStartEvent.RemediationType
+            }, cancellationToken)
             .ConfigureAwait(false);
     }
        
-    private Task<GetObjectInformationResponse> GetObjectInformationRpcEventHandler(
+    private async Task<GetObjectInformationResponse> GetObjectInformationRpcEventHandler(
         GetObjectInformationRpcEvent getObjectInformationRpcEvent, CancellationToken cancellationToken)
     {
         cancellationToken.ThrowIfCancellationRequested();
@@ -309,32 +316,33 @@ internal sealed class RemediationActionsService : IRemediationActionsService
         try
         {
             var getObjectInformation =
-                JsonParser<GetObjectInformation>.Deserialize(getObjectInformationRpcEvent.ObjectMetadata);
-            var storageMessage = JsonParser<SmbStorageMessage>.Deserialize(getObjectInformationRpcEvent.StorageMetadata);
+                JsonParser<ObjectMessage>.Deserialize(getObjectInformationRpcEvent.ObjectMetadata);
+            var storageMessage = JsonParser<StorageMessage>.Deserialize(getObjectInformationRpcEvent.StorageMetadata);
+            var accountMessage = JsonParser<AccountMessage>.Deserialize(getObjectInformationRpcEvent.AccountMetadata);
             // Either payload failing to parse produces a Failed RPC response, never an exception
             // back to the caller.
-            if (getObjectInformation is null || storageMessage is null)
+            if (getObjectInformation is null || storageMessage is null || accountMessage is null)
             {
-                return Task.FromResult(new GetObjectInformationResponse
+                return new GetObjectInformationResponse
                 {
                     Result = RpcResponse.ResultType.Failed
-                });
+                };
             }
 
-            return Task.FromResult(new GetObjectInformationResponse
+            return new GetObjectInformationResponse
             {
                 Result = RpcResponse.ResultType.Success,
-                DownloadObjectInformation = _objectInformationBuilder.CreateSdkDownloadObjectInformation(
-                    getObjectInformation.ObjectPath ?? string.Empty, storageMessage)
-            });
+                DownloadObjectInformation = await _objectInformationBuilder.CreateSdkDownloadObjectInformation(
+                    getObjectInformation.Path ?? string.Empty, storageMessage, accountMessage, cancellationToken)
+            };
         }
         catch (Exception e)
         {
             Log.Error(e, "Failed to get object download information");
-            return Task.FromResult(new GetObjectInformationResponse
+            return new GetObjectInformationResponse
             {
                 Result = RpcResponse.ResultType.Failed
-            });
+            };
         }
     }
 
@@ -344,7 +352,7 @@ internal sealed class RemediationActionsService : IRemediationActionsService
 
         // Dropping every entry for the scan is how pending remediations for that scan are
         // abandoned once it stops.
-        _cancellationEventHandler.RemoveAllCtFromCancellationMap(stoppedEvent.ScanId);
+        _cancellationEventHandler.RemoveAllCtFromCancellationMap(stoppedEvent.ScanId, true);
 
         return Task.CompletedTask;
     }
@@ -357,12 +365,16 @@ internal sealed class RemediationActionsService : IRemediationActionsService
         ObjectMessage objectMessage;
         ScanMessage scanMessage;
         SmbStorageMessage storageMessage;
+        AccountMessage accountMessage;
         
         try
         {
-            (objectMessage, scanMessage, storageMessage) =
-                DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage, SmbStorageMessage>(
-                    rollbackToOriginalRpcEvent.ObjectMetadata, rollbackToOriginalRpcEvent.ScanMetadata, rollbackToOriginalRpcEvent.StorageMetadata);
+            (objectMessage, scanMessage) =
+                DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage>(
+                    rollbackToOriginalRpcEvent.ObjectMetadata, rollbackToOriginalRpcEvent.ScanMetadata);
+            (var storage, accountMessage) = DeserializerDataHelper.DeserializeMessages<StorageMessage, AccountMessage>(
+                rollbackToOriginalRpcEvent.StorageMetadata, rollbackToOriginalRpcEvent.AccountMetadata);
+            storageMessage = SmbStorageMessage.From(storage, accountMessage);
         }
         catch (FailedToCreateMessagesException failedObjectException)
         {
@@ -382,7 +394,7 @@ internal sealed class RemediationActionsService : IRemediationActionsService
 
         var rollBackToOriginalCommandResponse = await _mediator.Send(new RollbackToOriginalCommandRequest
         (objectMessage, storageMessage, RenameObjectHelpers.GetRollbackObjectName(objectMessage.Name, rollbackToOriginalRpcEvent.CdrConvertedName),
-            objectIdRpcResponse.ObjectIdentityId, scanMessage.GetProcessingType()),
+            objectIdRpcResponse.ObjectIdentityId, scanMessage.GetProcessingType()) { Account = accountMessage },
             cancellationToken).ConfigureAwait(false);
 
         // Every non-success remediation result, including Cancelled, is reported as a Failed RPC

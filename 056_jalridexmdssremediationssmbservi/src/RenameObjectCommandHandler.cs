@@ -63,6 +63,7 @@ using System.Threading.Tasks;
 							return await _objectOperationsService
 								.Rename(
 									request.Storage,
+									request.Account,
 									request.ObjectMessage,
 									request.NewObjectName,
 									token)

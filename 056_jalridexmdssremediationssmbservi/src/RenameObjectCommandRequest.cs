@@ -23,6 +23,8 @@ using System;
 
 		public string NewObjectName { get; }
 
+		public AccountMessage Account { get; init; }
+
 		#endregion Properties
 
 		#region Constructors

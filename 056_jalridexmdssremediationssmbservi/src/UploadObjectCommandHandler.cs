@@ -57,6 +57,7 @@ using System.Threading.Tasks;
 				// reuses the same information object and the same content stream.
 				ObjectUploadInformation objectUploadInformation = _objectInformationBuilder.CreateUploadObjectInformation(
 					request.StorageToUpload,
+					request.Account,
 					request.ContentToUpload,
 					request.UploadLocation);
 

@@ -28,6 +28,8 @@ using System.IO;
 
 		public string UploadLocation { get; }
 
+		public AccountMessage Account { get; init; }
+
 		private StorageMessage SourceStorage { get; }
 
 		#endregion Properties

@@ -3,7 +3,7 @@ using MediatR;
 using jalridex.mdcs.common;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.database.common;
-using jalridex.mdss.workflowmanager.domain;
+using jalridex.mdss.workflowmanager.service;
 
 namespace jalridex.mdss.workflowmanager.service;
 

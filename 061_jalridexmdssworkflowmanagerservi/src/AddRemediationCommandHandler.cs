@@ -284,12 +284,12 @@ internal class AddRemediationCommandHandler(
 
         var result = RemediationConfigHelper.ValidateConfiguration(request.Type, request.HandlingType, request.Configuration);
 
-        if (!result.isValid)
+        if (!result.IsValid)
         {
             return (false, InvalidConfigResponse());
         }
 
-        request.Configuration = result.parsedConfig!;
+        request.Configuration = result.SanitizedConfiguration!;
 
         var validationResponse = await _mediator.Send(new RemediationValidatorRequest { WorkflowId = request.WorkflowId, IsEnabled = request.IsEnabled, Type = request.Type }, cancellationToken);
 

@@ -209,12 +209,17 @@ internal sealed class AddScanWorkflowSnapshotCommandHandler : IRequestHandler<Ad
     /// </summary>
     private async Task<bool> AddStatisticsForSnapshot(ScanWorkflowSnapshot scanWorkflowSnapshot, CancellationToken cancellationToken)
     {
-        var workflowStatistics = new WorkflowStatistics();
+        var workflowStatistics = new WorkflowStatistics
+        {
+            Id = Guid.CreateVersion7().ToString(),
+            ScanWorkflowSnapshotId = scanWorkflowSnapshot.Id,
+            CreatedAt = DateTime.UtcNow,
+            LastUpdated = DateTime.UtcNow
+        };
 
-        return await _scanWorkflowSnapshotCachedProvider.UpdateWorkflowStatistics(
-            scanWorkflowSnapshot.Id,
-            workflowStatistics,
-            cancellationToken);
+        return await _workflowStatisticsRepository.Add(workflowStatistics, cancellationToken)
+               && await _scanWorkflowSnapshotCachedProvider.ExecuteUpdateCommand(scanWorkflowSnapshot.Id,
+                   calls => calls.SetProperty(s => s.WorkflowStatisticsId, workflowStatistics.Id), cancellationToken);
     }
 
     /// <summary>

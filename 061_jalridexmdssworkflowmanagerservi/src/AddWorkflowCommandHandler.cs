@@ -77,7 +77,7 @@ namespace jalridex.mdss.workflowmanager.service
                 // For onboarding, a MetadataCustomsScan workflow gets neither the refresh nor any
                 // default remediations.
                 if (addWorkflowCommandResponseOnboarding.Result == ResultType.Success &&
-                    workflow.ScanProcessFlow != WorkflowScanProcessFlow.MetadataCustomsScan)
+                    workflow.ScanProcessFlow != ScanProcessFlow.MetadataCustomsScan)
                 {
                     await _refreshWorkflowSupportedTechnologiesPipeline.Handle(
                         new RefreshWorkflowSupportedTechnologiesPipelineRequest { WorkflowId = workflow.Id }, cancellationToken);
@@ -127,7 +127,7 @@ namespace jalridex.mdss.workflowmanager.service
 
             // For the portal, only the technology refresh is skipped for MetadataCustomsScan;
             // remediations are still added.
-            if (workflow.ScanProcessFlow != WorkflowScanProcessFlow.MetadataCustomsScan)
+            if (workflow.ScanProcessFlow != ScanProcessFlow.MetadataCustomsScan)
             {
                 await _refreshWorkflowSupportedTechnologiesPipeline.Handle(
                     new RefreshWorkflowSupportedTechnologiesPipelineRequest { WorkflowId = workflow.Id }, cancellationToken);
@@ -147,7 +147,7 @@ namespace jalridex.mdss.workflowmanager.service
             cancellationToken.ThrowIfCancellationRequested();
 
             // MetadataCustomsScan workflows get only a Keep_Multi remediation.
-            if (workflow.ScanProcessFlow == WorkflowScanProcessFlow.MetadataCustomsScan)
+            if (workflow.ScanProcessFlow == ScanProcessFlow.MetadataCustomsScan)
             {
                 var keepAllowedRemediationResponse = await _mediator.Send(new AddRemediationCommandRequest
                 {

@@ -14,11 +14,11 @@ internal sealed class CloudRtpPollingLimitValidator : ICloudRtpPollingLimitValid
 		_settingsRepository = settingsRepository ?? throw new ArgumentNullException(nameof(settingsRepository));
 	}
 
-	public async Task<bool> IsLimitReached(RealTimeHandlingTypeDto? handlingType, CancellationToken cancellationToken)
+	public async Task<bool> IsLimitReached(RealTimeHandlingType? handlingType, CancellationToken cancellationToken)
 	{
 		// Only cloud real-time handling is limited. A negative limit turns the check off, while
 		// zero means every request counts as over the limit.
-		if (handlingType != RealTimeHandlingTypeDto.CLOUD || EnvironmentVariable.CloudRtpPollingLimit < 0)
+		if (handlingType != RealTimeHandlingType.CLOUD || EnvironmentVariable.CloudRtpPollingLimit < 0)
 		{
 			return false;
 		}
@@ -32,8 +32,8 @@ internal sealed class CloudRtpPollingLimitValidator : ICloudRtpPollingLimitValid
 		}
 		var scanRps = (await _scanRepository.GetByEventFilter(new()
 		{
-			ScanType = ScanType.REGULAR,
-			ScanningState = ScanningState.IN_PROGRESS,
+			ScanType = [ScanType.RealTime],
+			ScanningState = [ScanningState.IN_PROGRESS],
 			RealTimeHandlingType = RealTimeHandlingType.CLOUD,
 		}, cancellationToken)).Scans.Count();
 		// Counts regular cloud real-time scans in progress. For example, with a limit of 5, five

@@ -3,7 +3,7 @@ using jalridex.mdcs.common;
 using Serilog;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
-using RtpScanLog = jalridex.mdss.core.infrastructure.RtpScanLog;
+using RtpScanLog = jalridex.mdss.workflowmanager.service.RtpScanLog;
 
 namespace jalridex.mdss.workflowmanager.service;
 
@@ -56,11 +56,11 @@ internal class ConfigureRtpScanCommandHandler : IRequestHandler<ConfigureRtpScan
         var rtpScan = request.ScanId == null
             ? (await _scanRepository.GetByEventFilter(new GetScanEventFilter
             {
-                ScanPartition = (string?)null, StorageId = request.Storage.Id, ScanType = ScanType.RealTime
+                ScanPartition = null, StorageId = request.Storage.Id, ScanType = [ScanType.RealTime]
             }, cancellationToken)).Scans.FirstOrDefault()
             : (await _scanRepository.GetByEventFilter(new GetScanEventFilter
             {
-                ScanId = request.ScanId, StorageId = request.Storage.Id, ScanType = ScanType.RealTime
+                ScanId = [request.ScanId], StorageId = request.Storage.Id, ScanType = [ScanType.RealTime]
             }, cancellationToken)).Scans.FirstOrDefault();
         // A missing scan is still audited at Important level before returning.
         if (rtpScan is null)
@@ -95,8 +95,8 @@ internal class ConfigureRtpScanCommandHandler : IRequestHandler<ConfigureRtpScan
             return new ConfigureRtpScanCommandResponse()
             {
                 Result = HandlerResponse.ResultType.Error,
-                ResponseMessage = startDateValidationError.Value.errorMessage,
-                ResponseKey = startDateValidationError.Value.errorKey
+                ResponseMessage = startDateValidationError.Value.ResponseMessage,
+                ResponseKey = startDateValidationError.Value.ResponseKey
             };
         }
 
@@ -226,10 +226,10 @@ internal class ConfigureRtpScanCommandHandler : IRequestHandler<ConfigureRtpScan
             {
                 ScanId = rtpScan.Id,
                 WorkflowId = request.ConfigureRtpScanDto.WorkflowId,
-                ScanStartTime = request.ConfigureRtpScanDto.StartTime,
+                ScanStartTime = request.ConfigureRtpScanDto.StartTime.GetValueOrDefault(),
                 Storage = request.Storage,
                 Account = request.Account,
-                ConfigureRtpScanDto = request.ConfigureRtpScanDto
+                RealTimeStartDate = request.ConfigureRtpScanDto.ScanConfigDto.RealTimeScanConfig.StartDate
             }, cancellationToken);
 
             if (snapshotResult.Result != HandlerResponse.ResultType.Success)
@@ -392,7 +392,7 @@ internal class ConfigureRtpScanCommandHandler : IRequestHandler<ConfigureRtpScan
     private static bool IsEligibleForGraphSubscription(ConfigureRtpScanCommandRequest request)
     {
         var isPushHandling =
-            request.ConfigureRtpScanDto.ScanConfigDto.RealTimeScanConfig.HandlingType == RealTimeHandlingTypeDto.Push;
+            request.ConfigureRtpScanDto.ScanConfigDto.RealTimeScanConfig.HandlingType == RealTimeHandlingType.EventBased;
         var isAzureStorage = request.Storage.StorageType.VendorType == StorageVendorType.AZURE_BLOB_STORAGE;
 
         return isPushHandling && isAzureStorage;

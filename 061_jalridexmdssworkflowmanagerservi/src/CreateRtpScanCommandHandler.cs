@@ -1,11 +1,11 @@
 using MediatR;
 using jalridex.mdcs.common;
-using jalridex.mdcs.logging;
+using jalridex.mdcs.logging.client;
 using jalridex.mdss.core.infrastructure;
-using jalridex.mdss.core.uow;
+using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus;
 using jalridex.mdss.eventbus.common;
-using jalridex.mdss.eventbus.events;
+using jalridex.mdss.eventbus.common;
 
 namespace jalridex.mdss.workflowmanager.service
 {
@@ -101,7 +101,7 @@ namespace jalridex.mdss.workflowmanager.service
             var filter = new GetScanEventFilter
             {
                 StorageId = storage.Id,
-                ScanType = new NullableValue<ScanType>(ScanType.RealTimeScan)
+                ScanType = [ScanType.RealTimeScan]
             };
             var getScanEventFilterResponse = await _scanRepository.GetByEventFilter(filter, cancellationToken);
 
@@ -177,8 +177,8 @@ namespace jalridex.mdss.workflowmanager.service
                     return (false, new CreateRtpScanCommandResponse
                     {
                         Result = HandlerResponse.ResultType.Failed,
-                        ResponseMessage = startDateError.Value.Message,
-                        ResponseKey = startDateError.Value.Key
+                        ResponseMessage = startDateError.Value.ResponseMessage,
+                        ResponseKey = startDateError.Value.ResponseKey
                     });
                 }
             }

@@ -1,5 +1,5 @@
 using MediatR;
-using jalridex.mdcs.logging;
+using jalridex.mdcs.logging.client;
 using jalridex.mdss.core.infrastructure;
 using System.Diagnostics.CodeAnalysis;
 

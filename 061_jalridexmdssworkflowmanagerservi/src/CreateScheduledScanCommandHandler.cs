@@ -1,3 +1,4 @@
+using jalridex.mdcs.common;
 using System.Threading;
 using System.Threading.Tasks;
 using MediatR;

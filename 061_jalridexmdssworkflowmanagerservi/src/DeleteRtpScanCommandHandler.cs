@@ -1,9 +1,9 @@
 using jalridex.mdcs.common;
-using jalridex.mdcs.logging;
+using jalridex.mdcs.logging.client;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus;
 using jalridex.mdss.eventbus.common;
-using jalridex.mdss.eventbus.events;
+using jalridex.mdss.eventbus.common;
 using MediatR;
 
 namespace jalridex.mdss.workflowmanager.service

@@ -1,4 +1,4 @@
-using jalridex.mdcs.logging;
+using jalridex.mdcs.logging.client;
 using jalridex.mdss.core.infrastructure;
 
 namespace jalridex.mdss.workflowmanager.service

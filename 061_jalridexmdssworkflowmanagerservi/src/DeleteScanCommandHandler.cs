@@ -90,7 +90,7 @@ internal class DeleteScanCommandHandler : IRequestHandler<DeleteScanCommandReque
             ScanId = scan.Id, ForceDelete = true, RetentionDateTime = request.OnDemandDeleteHandling?.RetentionDateTime, ScanType = default
         };
 
-        await CleanupJobsHelper.ScheduleScanCleanupJob(_eventBusService, _eventBusTenantProvider, cleanupJobPayload);
+        await CleanupJobsHelper.ScheduleScanCleanupJob(_eventBusService, _eventBusTenantProvider, cleanupJobPayload, cancellationToken);
 
         return new DeleteScanCommandResponse
         {

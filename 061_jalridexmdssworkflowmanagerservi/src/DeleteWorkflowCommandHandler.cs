@@ -1,3 +1,4 @@
+using jalridex.mdss.core.infrastructure;
 using MediatR;
 using jalridex.mdcs.common;
 using jalridex.mdss.caching;
@@ -55,7 +56,7 @@ internal class DeleteWorkflowCommandHandler : IRequestHandler<DeleteWorkflowComm
     private async Task<DeleteWorkflowCommandResponse> Execute(DeleteWorkflowCommandRequest request, WorkflowCacheDto workflow, CancellationToken cancellationToken)
     {
         // Validation #0001
-        if (workflow.Type == WorkflowTypeDto.Default)
+        if (workflow.Type == WorkflowType.Default)
         {
             return new DeleteWorkflowCommandResponse
             {

@@ -19,7 +19,8 @@ namespace jalridex.mdss.workflowmanager.service
     public enum WorkflowType
     {
         Default,
-        Basic
+        Basic,
+        Standard = Basic
     }
 
     public enum ScanSortOption
@@ -38,7 +39,9 @@ namespace jalridex.mdss.workflowmanager.service
     public enum ScanProcessFlow
     {
         WithScanning,
-        WithoutScanning
+        WithoutScanning,
+        ScanEngine = WithScanning,
+        MetadataCustomsScan
     }
 
     internal enum WorkflowLogAction

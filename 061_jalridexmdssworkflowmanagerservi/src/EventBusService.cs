@@ -206,7 +206,7 @@ internal sealed class EventBusService : EventBusServiceBase, IEventBusService, I
         cancellationToken.ThrowIfCancellationRequested();
         // The options key is GetScheduledScanQueryDbEvent, while the subscribed message type is
         // ScheduledScanDbQueryEvent. Renaming either one does not change which queue is used.
-        var options = GetOptions(nameof(GetScheduledScanQueryDbEvent));
+        var options = GetOptions(WorkflowManagerEvents.GetScheduledScanQueryDb);
         await EventBus.SubscribeRpc<ScheduledScanDbQueryEvent, GetScheduledScanQueryEventRpcResponse>(options, callbackFunction, cancellationToken);
     }
 
@@ -267,7 +267,7 @@ internal sealed class EventBusService : EventBusServiceBase, IEventBusService, I
         // ScanPartition uses the StartDiscoveryEvent options, and any other value uses the
         // StartFolderDiscoveryEvent options. Anything that sets ScanPartition therefore decides
         // which consumer receives the message.
-        var eventName = string.IsNullOrWhiteSpace(message.DiscoveryInformation.ScanPartition) ? nameof(StartDiscoveryEvent) : nameof(StartFolderDiscoveryEvent);
+        var eventName = string.IsNullOrWhiteSpace(message.DiscoveryInformation.ScanPartition) ? nameof(StartDiscoveryEvent) : WorkflowManagerEvents.FolderDiscovery;
         var options = GetOptions(eventName);
         await EventBus.Publish(message, options, cancellationToken);
     }
@@ -286,7 +286,7 @@ internal sealed class EventBusService : EventBusServiceBase, IEventBusService, I
         cancellationToken.ThrowIfCancellationRequested();
         // The payload is a ScanStoppedEvent but it is routed with the RequestStopScanEvent
         // options. The options name, not the message type, decides where it lands.
-        var options = GetOptions(nameof(RequestStopScanEvent));
+        var options = GetOptions(WorkflowManagerEvents.RequestStopScan);
         await EventBus.Publish(message, options, cancellationToken);
     }
 
@@ -448,7 +448,7 @@ internal sealed class EventBusService : EventBusServiceBase, IEventBusService, I
         // The options are looked up under GetTelemetryConfigEvent, while the message sent is a
         // GetTelemetryConfigRpcEvent. The message is built here with an empty TenantId, so callers
         // pass only a token.
-        var options = GetOptions(nameof(GetTelemetryConfigEvent));
+        var options = GetOptions(WorkflowManagerEvents.GetTelemetryConfig);
         // The response type must match what the responding service sends back on this RPC route.
         return await EventBus.PublishRpc<GetTelemetryConfigRpcEvent, GetTelemetryConfigRpcResponse>(
             new GetTelemetryConfigRpcEvent { TenantId = string.Empty }, options, cancellationToken);
@@ -719,21 +719,21 @@ internal sealed class EventBusService : EventBusServiceBase, IEventBusService, I
         cancellationToken.ThrowIfCancellationRequested();
         // The options come from the ExecuteScanCleanupJobEvent name, while deliveries are
         // deserialized as ExecuteScheduledJobEvent.
-        var options = GetOptions(nameof(ExecuteScanCleanupJobEvent));
+        var options = GetOptions(WorkflowManagerEvents.ExecuteScanCleanupJob);
         await EventBus.Subscribe(options, handler, cancellationToken);
     }
 
     public async Task SubscribeToExecuteObjectIdentityCleanupJobEvent(Func<ExecuteScheduledJobEvent, CancellationToken, Task> handler, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
-        var options = GetOptions(nameof(ExecuteObjectIdentityCleanupJobEvent));
+        var options = GetOptions(WorkflowManagerEvents.ExecuteObjectIdentityCleanupJob);
         await EventBus.Subscribe(options, handler, cancellationToken);
     }
 
     public async Task SubscribeToExecuteFilePartitionCleanupJobEvent(Func<ExecuteScheduledJobEvent, CancellationToken, Task> handler, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
-        var options = GetOptions(nameof(ExecuteFilePartitionCleanupJobEvent));
+        var options = GetOptions(WorkflowManagerEvents.ExecuteFilePartitionCleanupJob);
         await EventBus.Subscribe(options, handler, cancellationToken);
     }
 

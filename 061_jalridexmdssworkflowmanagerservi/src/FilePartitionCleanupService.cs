@@ -25,7 +25,7 @@ internal sealed class FilePartitionCleanupService : IFilePartitionCleanupService
     /// </summary>
     public Task<bool> DropEmptyOldPartitions(DateTime retentionDate, CancellationToken cancellationToken)
         => _distributedLock.RunExclusiveAsync(
-            key: LockKey,
+            lockKey: LockKey,
             work: ct => _fileRepository.DropEmptyOldPartitions(retentionDate, ct),
             cancellationToken: cancellationToken);
 }

@@ -28,8 +28,8 @@ internal sealed class GetScanEventFilter
     /// Defaults to newest start time first when the caller gives no sort.
     /// </summary>
     public CustomScanSort ScanSortOrder { get; init; } = new(
-        Column: ScanSortOption.StartTime,
-        Order: SortingOrder.Descending
+        sortBy: [ScanSortOption.StartTime],
+        sortOrder: [SortingOrder.Descending]
     );
     /// <summary>
     /// Every collected condition is applied as its own Where, so the conditions combine with AND.

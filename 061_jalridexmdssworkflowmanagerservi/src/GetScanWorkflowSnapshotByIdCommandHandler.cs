@@ -1,3 +1,4 @@
+using jalridex.mdss.core.infrastructure;
 using MediatR;
 using jalridex.mdcs.common;
 using Serilog;

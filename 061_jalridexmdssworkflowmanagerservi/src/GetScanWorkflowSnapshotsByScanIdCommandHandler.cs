@@ -1,3 +1,4 @@
+using jalridex.mdcs.common;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -40,7 +41,7 @@ internal sealed class GetScanWorkflowSnapshotsByScanIdCommandHandler
         GetScanWorkflowSnapshotsByScanIdCommandRequest request, CancellationToken cancellationToken)
     {
         cancellationToken.ThrowIfCancellationRequested();
-        var cachedWorkflowSnapshots = await _scanWorkflowSnapshotCachedProvider.GetByScanId(
+        var cachedWorkflowSnapshots = await ((ScanWorkflowSnapshotCachedProvider)_scanWorkflowSnapshotCachedProvider).GetByScanId(
             request.ScanId, cancellationToken);
         
         var workflowSnapshots = cachedWorkflowSnapshots

@@ -1,3 +1,4 @@
+using jalridex.mdss.core.infrastructure;
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore.Query;
 

@@ -1,3 +1,4 @@
+using jalridex.mdcs.common;
 using MediatR;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.database.common;
@@ -117,7 +118,7 @@ namespace jalridex.mdss.workflowmanager.service
         {
             return new Remediation
             {
-                Configuration = new KeepRemediationConfigDto().Serialize()!,
+                Configuration = JsonParser<KeepRemediationConfigDto>.Serialize(new KeepRemediationConfigDto(), null)!,
                 HandlingType = request.ImportRemediationDto.HandlingType is RemediationHandlingType.PassThrough or RemediationHandlingType.Block
                     ? RemediationHandlingType.Quarantine
                     : request.ImportRemediationDto.HandlingType,

@@ -1,5 +1,5 @@
 using MediatR;
-using jalridex.mdcs.common.CrossCuttingConcerns.AOP;
+using jalridex.mdcs.common;
 using jalridex.mdss.core.infrastructure;
 
 namespace jalridex.mdss.workflowmanager.service

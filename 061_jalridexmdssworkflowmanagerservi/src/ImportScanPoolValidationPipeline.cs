@@ -100,11 +100,11 @@ internal sealed class ImportScanPoolValidationPipeline : IImportScanPoolValidati
     {
         // With no matching workflows, WhenAll gets an empty set and All returns true, so the
         // import counts as successful.
-        var workflows = await _workflowRepository.GetWorkflowsByScanPoolIdAsync(oldPoolId, cancellationToken);
+        var workflows = await _workflowRepository.GetAllByScanPoolId(oldPoolId, cancellationToken);
 
         // One update definition is built and shared by every workflow update below.
-        var updateDefinition = _workflowCachedProvider.CreateSetProperties(set =>
-            set.SetProperty(w => w.ScanPoolReference, newPoolId));
+        System.Linq.Expressions.Expression<Func<Microsoft.EntityFrameworkCore.Query.SetPropertyCalls<Workflow>, Microsoft.EntityFrameworkCore.Query.SetPropertyCalls<Workflow>>> updateDefinition = set =>
+            set.SetProperty(w => w.ScanPoolId, newPoolId);
 
         // Updates run concurrently through the cached provider; one false result fails the whole
         // remap but does not undo the others.

@@ -1,3 +1,4 @@
+using jalridex.mdcs.common;
 using jalridex.mdss.caching;
 using jalridex.mdss.core.infrastructure;
 
@@ -38,7 +39,7 @@ namespace jalridex.mdss.workflowmanager.service
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            var cacheHashService = _cacheServiceFactory.GetCacheHashService(CacheGlobals.CachedOperationsDB);
+            var cacheHashService = _cacheServiceFactory.CreateHashService();
 
             var remediations = await remediationsRepository.GetByWorkflowId(targetId, cancellationToken);
 
@@ -52,7 +53,7 @@ namespace jalridex.mdss.workflowmanager.service
 
             foreach (var moveCopyRemediation in moveCopyRemediations)
             {
-                var config = moveCopyRemediation.Configuration.Deserialize<MoveCopyRemediationConfigDto>();
+                var config = JsonParser<MoveCopyRemediationConfigDto>.Deserialize(moveCopyRemediation.Configuration);
                 // Configurations that fail to deserialise are skipped silently.
                 if (config is null || !shouldUpdate(config))
                 {
@@ -69,11 +70,11 @@ namespace jalridex.mdss.workflowmanager.service
                     continue;
                 }
 
-                moveCopyRemediation.Configuration = updatedConfig.Serialize();
+                moveCopyRemediation.Configuration = JsonParser<MoveCopyRemediationConfigDto>.Serialize(updatedConfig, null);
 
                 // Each remediation is saved on its own; a failure part way leaves earlier updates
                 // written.
-                await remediationsRepository.Update(moveCopyRemediation, cancellationToken);
+                await remediationsRepository.Update(moveCopyRemediation.Id, calls => calls.SetProperty(r => r.Configuration, moveCopyRemediation.Configuration), cancellationToken);
             }
 
             // The workflow entry is invalidated only when at least one configuration matched.

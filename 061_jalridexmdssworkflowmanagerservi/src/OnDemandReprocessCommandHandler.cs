@@ -1,5 +1,6 @@
 using MediatR;
 using Microsoft.Extensions.Logging;
+using LogLevel = Microsoft.Extensions.Logging.LogLevel;
 using jalridex.mdcs.common;
 using jalridex.mdss.core.infrastructure;
 using System.Diagnostics.CodeAnalysis;
@@ -57,7 +58,7 @@ internal partial class OnDemandReprocessCommandHandler : IRequestHandler<OnDeman
         // or null filter below returns an error with the scan already marked running.
         scan = await MarkScanRunningAndSetWorkflowId(request, scan, cancellationToken);
 
-        if (request.ReprocessType == ReprocessType.MultiSelectFileReprocess)
+        if (request.ReprocessType == OnDemandReprocessType.MultiSelectFileReprocess)
         {
             return await HandleMultiSelectFileReprocess(request, scan, cancellationToken);
         }

@@ -1,6 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using MediatR;
 using Microsoft.Extensions.Logging;
+using LogLevel = Microsoft.Extensions.Logging.LogLevel;
 using jalridex.mdcs.common;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
@@ -74,7 +75,7 @@ internal partial class OnDemandReprocessEventHandler(IServiceScopeFactory servic
             var response = await mediator.Send(request, cancellationToken);
             return new OnDemandReprocessRpcResponse()
             {
-                Result = response.Result,
+                Result = (RpcResponse.ResultType)response.Result,
                 ResponseKey = response.ResponseKey,
                 ResponseMessage = response.ResponseMessage,
                 ResponseMessageParams = response.ResponseMessageParams

@@ -1,5 +1,6 @@
 using MediatR;
 using Microsoft.Extensions.Logging;
+using LogLevel = Microsoft.Extensions.Logging.LogLevel;
 using jalridex.mdcs.common;
 using jalridex.mdcs.logging.client;
 using jalridex.mdss.core.infrastructure;

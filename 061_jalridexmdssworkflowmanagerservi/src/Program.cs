@@ -111,6 +111,14 @@ namespace jalridex.mdss.workflowmanager.service
                     await Shutdown();
                 };
 
+                // Creates the workflow-manager tables and the common and files tables on a new database.
+                using (var scope = _host.Services.CreateScope())
+                {
+                    await scope.ServiceProvider.GetRequiredService<WorkflowManagerDbContext>().Database.EnsureSchemaAsync(Cts.Token);
+                    await scope.ServiceProvider.GetRequiredService<CommonDbContext>().Database.EnsureSchemaAsync(Cts.Token);
+                    await scope.ServiceProvider.GetRequiredService<FilesDbContext>().Database.EnsureSchemaAsync(Cts.Token);
+                }
+
                 // Passing Cts.Token lets Shutdown's cancellation stop the host as well.
                 await _host.RunAsync(Cts.Token);
             }

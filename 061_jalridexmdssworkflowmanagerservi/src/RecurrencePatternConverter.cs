@@ -17,7 +17,7 @@ namespace jalridex.mdss.workflowmanager.service
             {
                 return new RecurrencePatternDto
                 {
-                    Type = scheduledScan.RecurrenceType,
+                    Type = (jalridex.mdss.core.infrastructure.RecurrencePatternDto.RecurrencePatternType)scheduledScan.RecurrenceType,
                     MinutelyRecurrence = BuildMinutely(scheduledScan),
                     HourlyRecurrence = BuildHourly(scheduledScan),
                     DailyRecurrence = BuildDaily(scheduledScan),

@@ -30,10 +30,16 @@ internal static class RemediationConfigHelper
             case RemediationType.AzureBlobStorage:
             case RemediationType.S3:
             case RemediationType.ScsiLocal:
+            case RemediationType.AllowedFileRemediation:
+            case RemediationType.BlockedFileRemediation:
+            case RemediationType.AllowedSanitizedFileRemediation:
+            case RemediationType.BlockedSanitizedFileRemediation:
+            case RemediationType.DiscoveredFileRemediation:
                 return ValidateHandlingTypeConfiguration(handlingType, configuration);
             // DeleteOriginalFile is validated against DeleteEmptyFoldersConfigDto, so any field
             // outside that DTO is dropped from the sanitized result.
             case RemediationType.DeleteOriginalFile:
+            case RemediationType.DeleteEmptyFoldersRemediation:
                 return ValidateGenericRemediation<DeleteEmptyFoldersConfigDto>(configuration);
             case RemediationType.ScanFileVersions:
                 return ValidateGenericRemediation<ScanFileVersionsRemediationConfigDto>(configuration);
@@ -144,7 +150,6 @@ internal static class RemediationConfigHelper
         {
             await remediationsRepository.Update(remediation.Id, r => r
                 .SetProperty(p => p.Type, RemediationType.None)
-                .SetProperty(p => p.EnumValue, (RemediationEnum?)null)
                 .SetProperty(p => p.Configuration, (string?)null), cancellationToken);
         }
     }

@@ -14,7 +14,7 @@ internal static class RemediationLog
   private static readonly Dictionary<RemediationType, string> RemediationTypeDisplayNames = new()
   {
       {RemediationType.Tag, "File Tagging"},
-      {RemediationType.Sanitized, "Allowed Sanitized File Remediation"},
+      {RemediationType.AllowedSanitizedFileRemediation, "Allowed Sanitized File Remediation"},
       {RemediationType.Allowed, "Allowed File Remediation"},
       {RemediationType.CleanupEmptyFolders, "Delete Empty Folders Remediation"},
       {RemediationType.DeepCdr, "Deep CDR"},

@@ -1,4 +1,5 @@
 using jalridex.mdcs.common;
+using Microsoft.Extensions.DependencyInjection;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
 

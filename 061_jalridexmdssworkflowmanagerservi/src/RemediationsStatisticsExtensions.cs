@@ -44,7 +44,7 @@ internal static class RemediationsStatisticsExtensions
             break;
           // Sanitized and BlockedSanitized share one keep block and both read KeepSanitizedCount,
           // so each gets the same total instead of a sum.
-          case RemediationType.Sanitized when remediation.HandlingType == RemediationHandlingType.Keep:
+          case RemediationType.AllowedSanitizedFileRemediation when remediation.HandlingType == RemediationHandlingType.Keep:
           case RemediationType.BlockedSanitized when remediation.HandlingType == RemediationHandlingType.Keep:
             keepSanitizedStatistics = new KeepStatisticsDto { Total = remediationsStatistics.KeepSanitizedCount };
             break;
@@ -88,7 +88,7 @@ internal static class RemediationsStatisticsExtensions
             break;
           }
           // Both sanitized types fall into the moved-sanitized block and read MoveSanitizedCount.
-          case RemediationType.Sanitized when remediation.HandlingType == RemediationHandlingType.Move:
+          case RemediationType.AllowedSanitizedFileRemediation when remediation.HandlingType == RemediationHandlingType.Move:
           case RemediationType.BlockedSanitized when remediation.HandlingType == RemediationHandlingType.Move:
           {
             var destinationStorageInformation = JsonParser<MoveCopyRemediationConfigDto>.Deserialize(remediation.Configuration)?.DestinationStorageInformation;

@@ -27,8 +27,8 @@ internal sealed class Scan : IAuditable, IMultiTenant
 	public List<string> Errors { get; init; } = new();
 	public ScanType ScanType { get; init; }
 	public required string ExecutionId { get; set; }
-	public MessagePriority Priority { get; init; }
-	public required bool RealTimeIsEnabled { get; init; }
+	public MessagePriority Priority { get; set; }
+	public required bool RealTimeIsEnabled { get; set; }
 	public required DateTime RealTimeStartDate { get; set; }
 	public required RealTimeHandlingType RealTimeHandlingType { get; init; }
 	public string? AdditionalProperties { get; init; }

@@ -1,7 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using jalridex.mdcs.common;
 using jalridex.mdcs.logging.client;
-using jalridex.mdss.core.ITM;
+using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.database.common;
 using jalridex.mdss.eventbus;
 using jalridex.mdss.eventbus.common;

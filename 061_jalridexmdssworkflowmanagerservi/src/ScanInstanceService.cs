@@ -1,6 +1,7 @@
 using MediatR;
 
 using jalridex.mdcs.common;
+using Microsoft.Extensions.DependencyInjection;
 
 using jalridex.mdss.database.common;
 using jalridex.mdss.eventbus.common;
@@ -81,7 +82,7 @@ internal sealed class AddScanInstanceValidationOperationHandler : IWorkflowValid
             UserInfo = message.UserInfo
         }, cancellationToken);
         // The handler's result, keys and parameters are copied unchanged into the bus reply.
-        return handlerResponse.ToRpcResponse(handlerResponse.ScanInstanceResponse);
+        return WorkflowValidationScanInstanceResponseHelper.ToRpcResponse(handlerResponse, handlerResponse.ScanInstanceResponse);
     }
 }
 
@@ -106,7 +107,7 @@ internal sealed class DeleteScanInstanceValidationOperationHandler : IWorkflowVa
             ScanInstanceId = deserializedIpRequest.ScanInstanceId,
             UserInfo = message.UserInfo
         }, cancellationToken);
-        return handlerResponse.ToRpcResponse(handlerResponse.ScanInstanceResponse);
+        return WorkflowValidationScanInstanceResponseHelper.ToRpcResponse(handlerResponse, handlerResponse.ScanInstanceResponse);
     }
 }
 
@@ -150,7 +151,7 @@ internal static class WorkflowValidationScanInstanceResponseHelper
         string? scanInstanceResponse = null) =>
         new()
         {
-            Result = result.Result,
+            Result = (RpcResponse.ResultType)result.Result,
             ResponseKey = result.ResponseKey,
             ResponseMessage = result.ResponseMessage,
             ResponseMessageParams = result.ResponseMessageParams,

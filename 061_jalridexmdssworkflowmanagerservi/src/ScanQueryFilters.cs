@@ -4,16 +4,6 @@ using jalridex.mdcs.common;
 namespace jalridex.mdss.workflowmanager.service;
 
 /// <summary>
-/// Enum for the available scan sorting options
-/// </summary>
-public enum ScanSortOption
-{
-    StartTime,
-    Name,
-    WorkflowId
-}
-
-/// <summary>
 /// Class representing a custom scan sort
 /// </summary>
 /// <param name="sortBy"></param>

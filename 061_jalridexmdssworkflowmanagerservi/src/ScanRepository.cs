@@ -43,7 +43,7 @@ internal sealed class ScanRepository : IScanRepository
         var filter = getScanEventFilter.GetFilterDefinition(query);
         // The sort is applied after filtering, so Skip and Take run on the ordered set and pages
         // stay stable.
-        var filterAndOrder = getScanEventFilter.ScanSortOrder.GetSortDefinition(filter);
+        var filterAndOrder = ((ICustomSort<Scan, ScanSortOption>)getScanEventFilter.ScanSortOrder).GetSortDefinition(filter);
 
         var pagination = getScanEventFilter.Pagination;
 

@@ -29,7 +29,7 @@ namespace jalridex.mdss.workflowmanager.service
                 Priority = scheduledScan.Priority,
                 AdditionalProperties = scheduledScan.AdditionalProperties,
 
-                RecurrenceType = scheduledScan.RecurrencePattern.Type,
+                RecurrenceType = (jalridex.mdss.workflowmanager.service.RecurrencePatternType)scheduledScan.RecurrencePattern.Type,
                 StartDate = scheduledScan.RecurrencePattern.StartDate,
                 TimeToStart = scheduledScan.RecurrencePattern.TimeToStart,
                 EveryNumberOfMinutes = scheduledScan.RecurrencePattern.MinutelyRecurrence?.EveryNumberOfMinutes,

@@ -1,3 +1,4 @@
+using jalridex.mdss.core.infrastructure;
 using MediatR;
 using jalridex.mdcs.common;
 using jalridex.mdss.caching;
@@ -12,7 +13,7 @@ namespace jalridex.mdss.workflowmanager.service;
 internal class SetDefaultWorkflowCommandHandler : IRequestHandler<SetDefaultWorkflowCommandRequest, SetDefaultWorkflowCommandResponse>
 {
     private IWorkflowLogService _workflowLogService;
-    private readonly ICachedProvider<WorkflowCacheDto> _workflowCachedProvider;
+    private readonly IExtendedCachedProvider<WorkflowCacheDto, Workflow> _workflowCachedProvider;
     private readonly IWorkflowRepository _workflowRepository;
     
     public SetDefaultWorkflowCommandHandler(IWorkflowRepository workflowRepository, IWorkflowLogService workflowLogService, ICachedProviderFactory cachedProviderFactory)
@@ -113,11 +114,11 @@ internal class SetDefaultWorkflowCommandHandler : IRequestHandler<SetDefaultWork
 
     private async Task<bool> SetDefault(string workflowId, CancellationToken cancellationToken)
     {
-        return await _workflowCachedProvider.ExecuteUpdateCommand(workflowId, cancellationToken, x => { x.IsDefault = true; });
+        return await _workflowCachedProvider.ExecuteUpdateCommand(workflowId, calls => calls.SetProperty(x => x.Type, WorkflowType.Default), cancellationToken);
     }
 
     private async Task<bool> UnsetDefault(string workflowId, CancellationToken cancellationToken)
     {
-        return await _workflowCachedProvider.ExecuteUpdateCommand(workflowId, cancellationToken, x => { x.IsDefault = false; });
+        return await _workflowCachedProvider.ExecuteUpdateCommand(workflowId, calls => calls.SetProperty(x => x.Type, WorkflowType.Basic), cancellationToken);
     }
 }

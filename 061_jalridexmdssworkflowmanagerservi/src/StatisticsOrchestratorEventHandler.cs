@@ -102,7 +102,7 @@ internal sealed partial class StatisticsOrchestratorEventHandler : IEventHandler
             }, cancellationToken);
 
             // Check if both acknowledgements received
-            var ackCount = await cacheHashService.HashIncrement(cacheKey, "AcknowledgementCount", incrementValue: 1, new CacheOptions
+            var ackCount = await cacheHashService.HashIncrement(cacheKey, "AcknowledgementCount", value: 1, new CacheOptions
             {
                 ExpirationType = ExpirationType.Sliding,
                 ExpirationTimeSpan = TimeSpan.FromHours(1)

@@ -33,7 +33,7 @@ internal class TechnologiesStatusHelper : ITechnologiesStatusHelper
 		// matching underlying values.
 		var techStatuses = statuses.Select(dto => (TechnologyStatus)dto).ToList();
 
-		return AggregateStatus(techStatuses);
+		return (jalridex.mdss.core.infrastructure.TechnologyStatusDto)AggregateStatus(techStatuses);
 	}
 
 	/// <summary>

@@ -141,7 +141,7 @@ internal class TestWorkflowCommandHandler : IRequestHandler<TestWorkflowCommandR
     {
         return new TestWorkflowCommandResponse()
         {
-            Result = scanInstanceTestResponse.Result,
+            Result = (HandlerResponse.ResultType)scanInstanceTestResponse.Result,
             ResponseKey = scanInstanceTestResponse.ResponseKey,
             ResponseMessage = scanInstanceTestResponse.ResponseMessage
         };

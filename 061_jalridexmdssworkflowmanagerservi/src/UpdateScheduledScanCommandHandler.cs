@@ -47,7 +47,7 @@ namespace jalridex.mdss.workflowmanager.service
                 var scheduledScan = ScanScheduleConverter.Convert(request.ScheduledScanDto);
                 // The schedule definition is combined first, so the LastScanTime and NextScanTime
                 // assignments added after it come later in the chain.
-                definitionsCalls = ExpressionExtensions.Combine(definitionsCalls, ScanScheduleUpdateDefinitions.UpdateScanScheduleUpdateDefinition(scheduledScan));
+                definitionsCalls = jalridex.mdcs.common.ExpressionExtensions.Combine(definitionsCalls, ScanScheduleUpdateDefinitions.UpdateScanScheduleUpdateDefinition(scheduledScan));
             }
 
             if (request.UpdateParameters != null)
@@ -56,12 +56,12 @@ namespace jalridex.mdss.workflowmanager.service
                 // value unchanged rather than clearing it.
                 if (request.UpdateParameters.LastScanTime.HasValue)
                 {
-                    definitionsCalls = ExpressionExtensions.Combine(definitionsCalls, ScanScheduleUpdateDefinitions.ScanScheduleLastScanTime(request.UpdateParameters.LastScanTime.Value));
+                    definitionsCalls = jalridex.mdcs.common.ExpressionExtensions.Combine(definitionsCalls, ScanScheduleUpdateDefinitions.ScanScheduleLastScanTime(request.UpdateParameters.LastScanTime.Value));
                 }
 
                 if (request.UpdateParameters.NextScanTime.HasValue)
                 {
-                    definitionsCalls = ExpressionExtensions.Combine(definitionsCalls, ScanScheduleUpdateDefinitions.ScanScheduleNextScanTime(request.UpdateParameters.NextScanTime.Value));
+                    definitionsCalls = jalridex.mdcs.common.ExpressionExtensions.Combine(definitionsCalls, ScanScheduleUpdateDefinitions.ScanScheduleNextScanTime(request.UpdateParameters.NextScanTime.Value));
                 }
             }
 
@@ -92,7 +92,7 @@ namespace jalridex.mdss.workflowmanager.service
             {
                 return (false, new UpdateScheduledScanCommandResponse
                 {
-                    Result = ResultType.ResourceNotFound,
+                    Result = ResultType.NotFound,
                     ResponseKey = "REST_API_MSG_UNABLE_TO_GET_SCHEDULED_SCAN_NOT_FOUND",
                     ResponseMessage = "We were unable to retrieve the Scheduled Scan. It could not be found.",
                 });

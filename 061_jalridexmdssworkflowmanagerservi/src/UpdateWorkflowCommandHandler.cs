@@ -3,9 +3,10 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using MediatR;
-using jalridex.mdss.database.utility;
+using jalridex.mdss.database.common;
+using System.Linq.Expressions;
+using Microsoft.EntityFrameworkCore.Query;
 using jalridex.mdcs.common;
-using jalridex.mdcs.common.Logging;
 
 namespace jalridex.mdss.workflowmanager.service;
 
@@ -174,6 +175,53 @@ internal partial class UpdateWorkflowCommandHandler : IRequestHandler<UpdateWork
                (workflow.Rules == null || !workflow.Rules.Any()) &&
                workflow.Filters == null &&
                workflow.FileDefinition == null;
+    }
+
+    /// <summary>
+    /// One set-property call per field the request carries; status is false when it carries none.
+    /// </summary>
+    private static (bool status, Expression<Func<SetPropertyCalls<Filters>, SetPropertyCalls<Filters>>> filterUpdateDefinition,
+        Expression<Func<SetPropertyCalls<Workflow>, SetPropertyCalls<Workflow>>> workflowUpdateDefinition) GetUpdateDefinitions(UpdateWorkflowDto workflow)
+    {
+        Expression<Func<SetPropertyCalls<Workflow>, SetPropertyCalls<Workflow>>> workflowUpdate = calls => calls;
+        Expression<Func<SetPropertyCalls<Filters>, SetPropertyCalls<Filters>>> filterUpdate = calls => calls;
+        var status = false;
+        void Add(Expression<Func<SetPropertyCalls<Workflow>, SetPropertyCalls<Workflow>>> update)
+        {
+            workflowUpdate = workflowUpdate.Combine(update);
+            status = true;
+        }
+
+        if (workflow.Name != null) Add(calls => calls.SetProperty(w => w.Name, workflow.Name));
+        if (workflow.ScanPoolId != null) Add(calls => calls.SetProperty(w => w.ScanPoolId, workflow.ScanPoolId));
+        if (workflow.Rules != null)
+        {
+            var rules = workflow.Rules.ToList();
+            Add(calls => calls.SetProperty(w => w.Rules, rules));
+        }
+        if (workflow.UserAgent != null) Add(calls => calls.SetProperty(w => w.UserAgent, workflow.UserAgent));
+        if (workflow.FailOverDisabled == true) Add(calls => calls.SetProperty(w => w.FailOverScanPoolId, (string?)null));
+        else if (workflow.FailOverScanPoolId != null) Add(calls => calls.SetProperty(w => w.FailOverScanPoolId, workflow.FailOverScanPoolId));
+        if (workflow.FileDefinition != null)
+        {
+            var fileDefinition = BuildFileDefinition(workflow);
+            Add(calls => calls.SetProperty(w => w.FileDefinition, fileDefinition));
+        }
+        if (workflow.ScanProcessFlow.HasValue) Add(calls => calls.SetProperty(w => w.ScanProcessFlow, workflow.ScanProcessFlow.Value));
+        if (workflow.IsIdentityScanningEnabled.HasValue) Add(calls => calls.SetProperty(w => w.IsIdentityScanningEnabled, workflow.IsIdentityScanningEnabled.Value));
+        if (workflow.ScanIntervalDays.HasValue) Add(calls => calls.SetProperty(w => w.ScanIntervalDays, (short?)workflow.ScanIntervalDays));
+        if (workflow.Filters != null)
+        {
+            var filters = workflow.Filters;
+            filterUpdate = calls => calls
+                .SetProperty(f => f.MinimumSize, filters.MinimumSize)
+                .SetProperty(f => f.MaximumSize, filters.MaximumSize)
+                .SetProperty(f => f.MinimumDateTime, filters.MinimumDateTime)
+                .SetProperty(f => f.MaximumDateTime, filters.MaximumDateTime);
+            status = true;
+        }
+
+        return (status, filterUpdate, workflowUpdate);
     }
 
     /// <summary>

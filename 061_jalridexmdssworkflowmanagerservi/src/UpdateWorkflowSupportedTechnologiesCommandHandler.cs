@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using MediatR;
-using jalridex.mdss.database.utility;
+using jalridex.mdss.database.common;
 using jalridex.mdcs.common;
 
 namespace jalridex.mdss.workflowmanager.service;
@@ -29,7 +29,7 @@ internal sealed class UpdateWorkflowSupportedTechnologiesCommandHandler : IReque
         CancellationToken cancellationToken)
     {
         var workflowUpdateResult = await _workflowCachedProvider.ExecuteUpdateCommand(request.WorkflowId,
-            new WorkflowUpdateDefinition().Update(wkf => wkf.SupportedTechnologies, 
+            calls => calls.SetProperty(wkf => wkf.WorkflowSupportedTechnologies,
                 request.SupportedTechnologies), cancellationToken);
         // Nothing is logged when the write fails, so the log only records changes that were
         // stored.
@@ -43,9 +43,11 @@ internal sealed class UpdateWorkflowSupportedTechnologiesCommandHandler : IReque
             };
         }
 
-        // Only FromInspection is copied into the logged value.
-        await _logService.LogAction(request.WorkflowId,
-            new WorkflowSupportedTechnologies { FromInspection = request.SupportedTechnologies.FromInspection },
+        await _logService.LogAction(new WorkflowTechnologiesLogDto
+            {
+                WorkflowId = request.WorkflowId,
+                Technologies = request.SupportedTechnologies.ConvertToDto()
+            },
             cancellationToken);
         return new UpdateWorkflowSupportedTechnologiesCommandResponse
         {

@@ -17,7 +17,7 @@ internal class Workflow : IAuditable, IMultiTenant
 
     public required string Name { get; set; }
 
-    public required WorkflowType Type { get; init; }
+    public required WorkflowType Type { get; set; }
 
     public required ScanProcessFlow ScanProcessFlow { get; set; }
 

@@ -61,6 +61,30 @@ internal static class WorkflowConverter
     }
 
     /// <summary>
+    /// Merges an update request onto the cached workflow: every field the request leaves out keeps
+    /// its cached value.
+    /// </summary>
+    public static Workflow Convert(this UpdateWorkflowDto updateWorkflowDto, WorkflowCacheDto workflow)
+    {
+        return new Workflow
+        {
+            Id = workflow.Id,
+            Name = updateWorkflowDto.Name ?? workflow.Name,
+            Type = workflow.Type,
+            ScanProcessFlow = updateWorkflowDto.ScanProcessFlow ?? (ScanProcessFlow)workflow.ScanProcessFlow,
+            IsIdentityScanningEnabled = updateWorkflowDto.IsIdentityScanningEnabled ?? workflow.IsIdentityScanningEnabled,
+            ScanIntervalDays = (short?)updateWorkflowDto.ScanIntervalDays,
+            Rules = updateWorkflowDto.Rules?.ToList() ?? workflow.Rules,
+            UserAgent = updateWorkflowDto.UserAgent ?? workflow.UserAgent,
+            ScanPoolId = updateWorkflowDto.ScanPoolId ?? workflow.ScanPoolId,
+            FailOverScanPoolId = GetUpdatedFailOverScanPoolId(updateWorkflowDto, workflow),
+            FileDefinition = GetUpdateFileDefinition(updateWorkflowDto, workflow),
+            Filters = GetUpdatedFilters(updateWorkflowDto, workflow),
+            Remediations = ConvertRemediations(workflow.Remediations, workflow.Id),
+        };
+    }
+
+    /// <summary>
     /// An explicit FailOverDisabled of true clears the fail-over pool; otherwise a supplied id
     /// replaces the stored one and a null id keeps it.
     /// </summary>
@@ -128,7 +152,7 @@ internal static class WorkflowConverter
             ScanProcessFlow = workflow.ScanProcessFlow,
             IsIdentityScanningEnabled = workflow.IsIdentityScanningEnabled,
             ScanIntervalDays = workflow.ScanIntervalDays,
-            Type = workflow.Type,
+            Type = (jalridex.mdss.core.infrastructure.WorkflowTypeDto)workflow.Type,
             Name = workflow.Name,
             UserAgent = workflow.UserAgent,
             ScanPool = scanPoolDto,
@@ -161,11 +185,11 @@ internal static class WorkflowConverter
         {
             Id = workflow.Id,
             ScanPoolId = workflow.ScanPoolId,
-            ScanProcessFlow = workflow.ScanProcessFlow,
+            ScanProcessFlow = (jalridex.mdss.core.infrastructure.ScanProcessFlowDto?)workflow.ScanProcessFlow,
             IsIdentityScanningEnabled = workflow.IsIdentityScanningEnabled,
             ScanIntervalDays = ((short?)workflow.ScanIntervalDays),
             Rules = workflow.Rules,
-            Type = workflow.Type,
+            Type = (jalridex.mdss.core.infrastructure.WorkflowTypeDto)workflow.Type,
             Name = workflow.Name,
             UserAgent = workflow.UserAgent,
             ScanPool = scanPoolDto,
@@ -300,7 +324,7 @@ internal static class WorkflowConverter
         {
             Id = workflow.Id,
             ScanPoolId = workflow.ScanPoolId,
-            ScanProcessFlow = workflow.ScanProcessFlow,
+            ScanProcessFlow = (jalridex.mdss.core.infrastructure.ScanProcessFlowDto)workflow.ScanProcessFlow,
             IsIdentityScanningEnabled = workflow.IsIdentityScanningEnabled,
             ScanIntervalDays = ((short?)workflow.ScanIntervalDays),
             Rules = workflow.Rules?.ToList(),

@@ -284,7 +284,7 @@ namespace jalridex.mdss.workflowmanager.service
             {
                 GenerateScanStatistics,
                 new EventBusOptions(
-                    queue: "generate_scan_statistics_queue",
+                    queueName: "generate_scan_statistics_queue",
                     exchange: StatisticsExchange,
                     exchangeType: "direct",
                     routingKey: "generate_scan_statistics",
@@ -295,7 +295,7 @@ namespace jalridex.mdss.workflowmanager.service
             {
                 ReportGenerated,
                 new EventBusOptions(
-                    queue: "report_generated_queue",
+                    queueName: "report_generated_queue",
                     exchange: "to_notification",
                     exchangeType: "direct",
                     routingKey: "report_generated",
@@ -465,10 +465,8 @@ namespace jalridex.mdss.workflowmanager.service
             },
             {
                 GetTelemetryConfig,
-                GetDirectEventBusOptions(
-                    queueName: "get_telemetry_config_queue", 
-                    exchange: "job_dispatcher", 
-                    routingKey: "get_telemetry_config")
+                // Declared non-durable, as the job dispatcher declares it; a durable declare of the same exchange is refused.
+                new EventBusOptions("get_telemetry_config_queue", "job_dispatcher", "direct", "get_telemetry_config", new QueueOptions(false, false, false, false, null))
             },
             {
                 StatisticsAcknowledgement,
@@ -537,7 +535,7 @@ namespace jalridex.mdss.workflowmanager.service
         //direct exchange options
         internal static EventBusOptions GetDirectEventBusOptions(string queueName, string exchange, string routingKey) =>
             new(
-                queue: queueName,
+                queueName: queueName,
                 exchange: exchange,
                 exchangeType: "direct",
                 routingKey: routingKey,
@@ -550,12 +548,12 @@ namespace jalridex.mdss.workflowmanager.service
         /// </summary>
         private static EventBusOptions GetDirectEventBusOptions(string queueName, string exchange, string routingKey, TimeSpan timeout) =>
             new(
-                queue: queueName,
+                queueName: queueName,
                 exchange: exchange,
                 exchangeType: "direct",
                 routingKey: routingKey,
                 queueOptions: new QueueOptions(),
-                timeout: timeout
+                rpcTimeout: timeout
             );
 
         /// <summary>
@@ -564,6 +562,6 @@ namespace jalridex.mdss.workflowmanager.service
         /// own copy of every reconfigure message.
         /// </summary>
         public static EventBusOptions GetReconfigureTelemetryFanoutEventOptions(string queueName) => 
-            EventBusOptions.ForFanoutSubscriber(queueName: queueName, exchange: "reconfigure_telemetry_exchange", queueOptions: new FanoutSubscriberQueueOptions());
+            EventBusOptions.ForFanoutSubscriber(baseName: queueName, exchange: "reconfigure_telemetry_exchange", options: new FanoutSubscriberQueueOptions());
     }
 }

@@ -1,5 +1,5 @@
-using jalridex.mdss.core.ITM;
-using jalridex.mdss.core.oms;
+using jalridex.mdss.core.infrastructure;
+using jalridex.mdss.core.infrastructure;
 
 namespace jalridex.mdss.workflowmanager.service;
 

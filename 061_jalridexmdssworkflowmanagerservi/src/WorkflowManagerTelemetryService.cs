@@ -26,7 +26,7 @@ internal sealed class WorkflowManagerTelemetryService : IWorkflowManagerTelemetr
     public async Task OnStarted(CancellationToken cancellationToken = default)
     {
         // Performance mode skips deployment id and telemetry setup entirely.
-        if (EnvironmentVariable.PerformanceMode == true)
+        if (jalridex.mdss.caching.EnvironmentVariable.PerformanceMode == true)
         {
             return;
         }

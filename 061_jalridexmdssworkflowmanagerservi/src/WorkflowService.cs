@@ -4,13 +4,6 @@ using jalridex.mdcs.common;
 using jalridex.mdss.eventbus;
 using jalridex.mdss.eventbus.common;
 using jalridex.mdss.optel;
-using jalridex.mdss.workflowmanager.service.Application.Features.Commands.ScanWorkflow;
-using jalridex.mdss.workflowmanager.service.Application.Features.Commands.Workflow;
-using jalridex.mdss.workflowmanager.service.Application.Features.Queries.ScanWorkflow;
-using jalridex.mdss.workflowmanager.service.Application.Features.Queries.Workflow;
-using jalridex.mdss.workflowmanager.service.Application.Pipelines.RefreshWorkflowSupportedTechnologies;
-using jalridex.mdss.workflowmanager.service.Application.Pipelines.RefreshAllWorkflowsSupportedTechnologies;
-using jalridex.mdss.workflowmanager.service.Application.Integration;
 using Serilog;
 
 namespace jalridex.mdss.workflowmanager.service;
@@ -103,7 +96,7 @@ internal sealed class WorkflowService : IWorkflowService
             return new AddWorkflowRpcResponse()
             {
                 WorkflowId = addWorkflowCommandResponse.WorkflowId,
-                Result = addWorkflowCommandResponse.Result,
+                Result = (RpcResponse.ResultType)addWorkflowCommandResponse.Result,
                 ResponseKey = addWorkflowCommandResponse.ResponseKey,
                 ResponseMessage = addWorkflowCommandResponse.ResponseMessage
             };
@@ -139,7 +132,7 @@ internal sealed class WorkflowService : IWorkflowService
 
             return new UpdateWorkflowRpcResponse()
             {
-                Result = updateWorkflowCommandResponse.Result,
+                Result = (RpcResponse.ResultType)updateWorkflowCommandResponse.Result,
                 ResponseKey = updateWorkflowCommandResponse.ResponseKey,
                 ResponseMessage = updateWorkflowCommandResponse.ResponseMessage,
                 ResponseMessageParams = updateWorkflowCommandResponse.ResponseMessageParams
@@ -172,7 +165,7 @@ internal sealed class WorkflowService : IWorkflowService
 
             return new DeleteWorkflowRpcResponse()
             {
-                Result = deleteWorkflowCommandResponse.Result,
+                Result = (RpcResponse.ResultType)deleteWorkflowCommandResponse.Result,
                 ResponseKey = deleteWorkflowCommandResponse.ResponseKey,
                 ResponseMessage = deleteWorkflowCommandResponse.ResponseMessage,
                 ResponseMessageParams = deleteWorkflowCommandResponse.ResponseMessageParams
@@ -207,7 +200,7 @@ internal sealed class WorkflowService : IWorkflowService
             return new GetSingleWorkflowRpcResponse()
             {
                 Workflow = getSingleWorkflowQueryResponse.Workflow,
-                Result = getSingleWorkflowQueryResponse.Result,
+                Result = (RpcResponse.ResultType)getSingleWorkflowQueryResponse.Result,
                 ResponseKey = getSingleWorkflowQueryResponse.ResponseKey,
                 ResponseMessage = getSingleWorkflowQueryResponse.ResponseMessage,
 
@@ -243,7 +236,7 @@ internal sealed class WorkflowService : IWorkflowService
             return new GetMultipleWorkflowRpcResponse()
             {
                 Workflows = getMultipleWorkflowResponse.Workflows,
-                Result = getMultipleWorkflowResponse.Result,
+                Result = (RpcResponse.ResultType)getMultipleWorkflowResponse.Result,
                 ResponseKey = getMultipleWorkflowResponse.ResponseKey,
                 ResponseMessage = getMultipleWorkflowResponse.ResponseMessage
             };
@@ -277,7 +270,7 @@ internal sealed class WorkflowService : IWorkflowService
 
             return new SetDefaultWorkflowRpcResponse()
             {
-                Result = setDefaultWorkflowCommandResponse.Result,
+                Result = (RpcResponse.ResultType)setDefaultWorkflowCommandResponse.Result,
                 ResponseKey = setDefaultWorkflowCommandResponse.ResponseKey,
                 ResponseMessage = setDefaultWorkflowCommandResponse.ResponseMessage
             };
@@ -313,7 +306,7 @@ internal sealed class WorkflowService : IWorkflowService
 
             return new ImportWorkflowRpcResponse()
             {
-                Result = setDefaultWorkflowCommandResponse.Result,
+                Result = (RpcResponse.ResultType)setDefaultWorkflowCommandResponse.Result,
                 ResponseKey = setDefaultWorkflowCommandResponse.ResponseKey,
                 ResponseMessage = setDefaultWorkflowCommandResponse.ResponseMessage
             };
@@ -346,7 +339,7 @@ internal sealed class WorkflowService : IWorkflowService
 
             return new GetScanWorkflowSnapshotsFromScanRpcResponse()
             {
-                Result = getScanWorkflowSnapshotResponse.Result,
+                Result = (RpcResponse.ResultType)getScanWorkflowSnapshotResponse.Result,
                 ResponseKey = getScanWorkflowSnapshotResponse.ResponseKey,
                 ResponseMessage = getScanWorkflowSnapshotResponse.ResponseMessage,
                 ScanWorkflowSnapshots = getScanWorkflowSnapshotResponse.ScanWorkflowSnapshots
@@ -379,7 +372,7 @@ internal sealed class WorkflowService : IWorkflowService
 
             return new GetScanWorkflowSnapshotByIdRpcResponse()
             {
-                Result = getScanWorkflowSnapshotResponse.Result,
+                Result = (RpcResponse.ResultType)getScanWorkflowSnapshotResponse.Result,
                 ResponseKey = getScanWorkflowSnapshotResponse.ResponseKey,
                 ResponseMessage = getScanWorkflowSnapshotResponse.ResponseMessage,
                 ScanWorkflowSnapshot = getScanWorkflowSnapshotResponse.ScanWorkflowSnapshot
@@ -414,7 +407,7 @@ internal sealed class WorkflowService : IWorkflowService
             // query.
             return new RefreshWorkflowSupportedTechnologiesRpcResponse()
             {
-                Result = refreshWorkflowSupportedTechnologiesResponse.Result,
+                Result = (RpcResponse.ResultType)refreshWorkflowSupportedTechnologiesResponse.Result,
                 ResponseMessage = refreshWorkflowSupportedTechnologiesResponse.ResponseMessage,
                 ResponseKey = refreshWorkflowSupportedTechnologiesResponse.ResponseKey,
                 Workflow = refreshWorkflowSupportedTechnologiesResponse.Workflow

@@ -1,3 +1,4 @@
+using jalridex.mdss.core.infrastructure;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using jalridex.mdcs.common;

@@ -19,19 +19,19 @@ internal static class WorkflowSupportedTechnologiesConverter
         {
             Dlp = new SupportedTechnologyDto
             {
-                Status = technologies.Dlp.Status,
+                Status = (jalridex.mdss.core.infrastructure.TechnologyStatusDto)technologies.Dlp.Status,
             },
             DeepCdr = new SupportedTechnologyDto
             {
-                Status = technologies.DeepCdr.Status,
+                Status = (jalridex.mdss.core.infrastructure.TechnologyStatusDto)technologies.DeepCdr.Status,
             },
             SandBox = new SupportedTechnologyDto
             {
-                Status = technologies.SandBox.Status,
+                Status = (jalridex.mdss.core.infrastructure.TechnologyStatusDto)technologies.SandBox.Status,
             },
             Metascan = new SupportedTechnologyDto
             {
-                Status = technologies.Metascan.Status,
+                Status = (jalridex.mdss.core.infrastructure.TechnologyStatusDto)technologies.Metascan.Status,
             },
         };
 
@@ -49,19 +49,19 @@ internal static class WorkflowSupportedTechnologiesConverter
         {
             Dlp = new SupportedTechnology
             {
-                Status = technologies.Dlp.Status,
+                Status = (jalridex.mdss.workflowmanager.service.TechnologyStatus)technologies.Dlp.Status,
             },
             DeepCdr = new SupportedTechnology
             {
-                Status = technologies.DeepCdr.Status,
+                Status = (jalridex.mdss.workflowmanager.service.TechnologyStatus)technologies.DeepCdr.Status,
             },
             SandBox = new SupportedTechnology
             {
-                Status = technologies.SandBox.Status,
+                Status = (jalridex.mdss.workflowmanager.service.TechnologyStatus)technologies.SandBox.Status,
             },
             Metascan = new SupportedTechnology
             {
-                Status = technologies.Metascan.Status,
+                Status = (jalridex.mdss.workflowmanager.service.TechnologyStatus)technologies.Metascan.Status,
             },
         };
 

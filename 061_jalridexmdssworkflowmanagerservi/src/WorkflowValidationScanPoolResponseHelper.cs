@@ -43,7 +43,7 @@ internal static class WorkflowValidationScanPoolResponseHelper
         string? scanPoolResponse = null) =>
         new()
         {
-            Result = result.Result,
+            Result = (RpcResponse.ResultType)result.Result,
             ResponseKey = result.ResponseKey,
             ResponseMessage = result.ResponseMessage,
             ResponseMessageParams = result.ResponseMessageParams,

@@ -17,6 +17,8 @@ public sealed class GraphServiceClientFactory : IGraphServiceClientFactory
     /// </summary>
     public const string GraphBaseUrlEnv = "GRAPH_BASE_URL";
 
+    public const string GraphAuthorityHostEnv = "GRAPH_AUTHORITY_HOST";
+
     private const string DefaultGraphBaseUrl = "https://graph.microsoft.com/v1.0";
 
     /// <summary>
@@ -34,6 +36,14 @@ public sealed class GraphServiceClientFactory : IGraphServiceClientFactory
         _managedAesFactory = managedAesFactory ?? throw new ArgumentNullException(nameof(managedAesFactory));
         _httpClientHandlerFactory = httpClientHandlerFactory;
     }
+
+    /// <summary>
+    /// GRAPH_AUTHORITY_HOST (an https address) replaces the identity platform's public address, as GRAPH_BASE_URL does for Graph.
+    /// </summary>
+    private static ClientSecretCredentialOptions CredentialOptions() =>
+        Environment.GetEnvironmentVariable(GraphAuthorityHostEnv) is { Length: > 0 } host
+            ? new ClientSecretCredentialOptions { AuthorityHost = new Uri(host), DisableInstanceDiscovery = true }
+            : new ClientSecretCredentialOptions();
 
     internal static string BaseUrl =>
         (Environment.GetEnvironmentVariable(GraphBaseUrlEnv) is { Length: > 0 } url ? url : DefaultGraphBaseUrl).TrimEnd('/');
@@ -73,9 +83,13 @@ public sealed class GraphServiceClientFactory : IGraphServiceClientFactory
     private GraphServiceClient Create(string? tenantId, string? clientId, string? encryptedClientSecret)
     {
         var credential = Credentials.GetOrAdd((tenantId, clientId, encryptedClientSecret), key =>
-            new ClientSecretCredential(key.Item1, key.Item2, _managedAesFactory.CreateManagedAes().DecryptUtf8FromBase64(key.Item3)));
+            new ClientSecretCredential(key.Item1, key.Item2, _managedAesFactory.CreateManagedAes().DecryptUtf8FromBase64(key.Item3), CredentialOptions()));
         var httpClient = LazyInitializer.EnsureInitialized(ref _httpClient, () => GraphClientFactory.Create(
             finalHandler: _httpClientHandlerFactory?.CreateHandler(CertificateValidationType.Default) ?? new HttpClientHandler()));
-        return new GraphServiceClient(httpClient, credential, null, BaseUrl);
+        // Tokens go only to the hosts the provider allows: Graph's own, or the one GRAPH_BASE_URL names.
+        return Environment.GetEnvironmentVariable(GraphBaseUrlEnv) is { Length: > 0 }
+            ? new GraphServiceClient(httpClient, new Microsoft.Kiota.Authentication.Azure.AzureIdentityAuthenticationProvider(credential,
+                [new Uri(BaseUrl).Host], null, true, "https://graph.microsoft.com/.default"), BaseUrl)
+            : new GraphServiceClient(httpClient, credential, null, BaseUrl);
     }
 }

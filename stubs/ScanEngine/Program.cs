@@ -71,6 +71,12 @@ public static class Program
         app.MapGet("/apiversion", () => Results.Json(new Dictionary<string, object> { ["version"] = "v4" }));
         app.MapGet("/version", () => Results.Json(new Dictionary<string, object> { ["version"] = EngineVersion, ["product_id"] = "scan-engine-stand-in" }));
         app.MapGet("/stat/packages", () => Results.Json(new[] { EngineStatus() }));
+        // The stand-in holds no licence: it answers as an engine whose licence has run out, so the licence check
+        // that adding an instance with an API key runs refuses it.
+        app.MapGet("/admin/license", () => Results.Json(new Dictionary<string, object>
+        {
+            ["product_id"] = "scan-engine-stand-in", ["product_name"] = EngineName, ["days_left"] = 0
+        }));
         app.MapGet("/readyz", () => Results.Json(new Dictionary<string, object>
         {
             ["scan_queue"] = new Dictionary<string, object> { ["number_in_queue"] = 0 }

@@ -1,4 +1,5 @@
 using Moq;
+using Xunit;
 using jalridex.mdss.eventbus.common;
 
 namespace jalridex.mdcs.job.dispatcher.ut;

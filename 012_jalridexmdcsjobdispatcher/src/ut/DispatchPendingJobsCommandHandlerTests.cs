@@ -1,4 +1,5 @@
 using Moq;
+using Xunit;
 
 namespace jalridex.mdcs.job.dispatcher.ut;
 

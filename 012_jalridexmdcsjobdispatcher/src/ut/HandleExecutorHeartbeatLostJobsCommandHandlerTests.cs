@@ -1,4 +1,5 @@
 using Moq;
+using Xunit;
 using jalridex.mdss.caching;
 
 namespace jalridex.mdcs.job.dispatcher.ut;
@@ -86,7 +87,7 @@ public sealed class HandleExecutorHeartbeatLostJobsCommandHandlerTests
         // Assert
         _eventBusServiceMock.Verify(
             e => e.PublishExecuteScheduledJobEvent(
-                It.Is<jalridex.mdss.eventbus.common.ExecuteScheduledJobEvent>(ev => ev is { JobId: "job-1", JobName: "TestJob" }),
+                It.Is<jalridex.mdss.eventbus.common.ExecuteScheduledJobEvent>(ev => ev.JobId == "job-1" && ev.JobName == "TestJob"),
                 "TestQueue",
                 It.IsAny<CancellationToken>()),
             Times.Once);

@@ -1,0 +1,15 @@
+global using AppSettings = jalridex.mdss.core.infrastructure.AppSettings;
+global using JwtToken = jalridex.mdss.core.infrastructure.JwtToken;
+global using ExternalLoggerConfigDto = jalridex.mdss.core.infrastructure.ExternalLoggerConfigDto;
+global using ExternalLoggerConnectionSettingsDto = jalridex.mdss.core.infrastructure.ExternalLoggerConnectionSettingsDto;
+global using SyslogUdpConnectionSettingsDto = jalridex.mdss.core.infrastructure.SyslogUdpConnectionSettingsDto;
+global using SyslogFacilityDto = jalridex.mdss.core.infrastructure.SyslogFacilityDto;
+global using TriggeredActionStatus = jalridex.mdss.core.infrastructure.TriggeredActionStatus;
+global using RealTimeHandlingTypeDto = jalridex.mdss.core.infrastructure.RealTimeHandlingTypeDto;
+global using ObjectDiscoveryInformation = jalridex.mdss.discovery.ObjectDiscoveryInformation;
+global using StorageDiscoveryInformation = jalridex.mdss.discovery.StorageDiscoveryInformation;
+global using TagKeyOrValue = jalridex.mdss.core.infrastructure.TagKeyOrValue;
+global using Models = jalridex.mdcs.models;
+global using jalridex.mdcs.common;
+global using LogLevel = jalridex.mdcs.common.LogLevel;
+global using EventBasedDiscoveryInformation = jalridex.mdss.discovery.EventBasedDiscoveryInformation;

@@ -1,0 +1,14 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using MediatR;
+using jalridex.mdcs.data.layer;
+using jalridex.mdcs.models;
+
+namespace jalridex.mdcs.api.gateway
+{
+    public interface IAddMetaDefenderCorePipeline
+    {
+        Task<AddMetaDefenderCoreCommandResponse> Handle(AddMetaDefenderCoreCommandRequest request, CancellationToken cancellationToken = default);
+    }
+}

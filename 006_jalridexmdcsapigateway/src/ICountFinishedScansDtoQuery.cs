@@ -1,0 +1,12 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using jalridex.mdcs.data.layer;
+
+namespace jalridex.mdcs.api.gateway
+{
+    public interface ICountFinishedScansDtoQuery
+    {
+        Task<FinishedScansCountDto> Execute(CancellationToken cancellationToken = default);
+    }
+}

@@ -1,0 +1,7 @@
+namespace jalridex.mdcs.api.gateway
+{
+    public interface IGetBuildVersionDtoQuery
+    {
+        Task<BuildVersionDto> Execute(CancellationToken cancellationToken = default);
+    }
+}

@@ -1,0 +1,7 @@
+namespace jalridex.mdcs.api.gateway
+{
+    public interface IGetEmailNotificationsConfigDtoQuery
+    {
+        Task<EmailNotificationsConfigDto> Execute(CancellationToken cancellationToken = default);
+    }
+}

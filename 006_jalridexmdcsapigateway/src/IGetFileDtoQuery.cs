@@ -1,0 +1,7 @@
+namespace jalridex.mdcs.api.gateway
+{
+    public interface IGetFileDtoQuery
+    {
+        Task<FileDto> Execute(CancellationToken cancellationToken = default);
+    }
+}

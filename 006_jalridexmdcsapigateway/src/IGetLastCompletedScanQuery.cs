@@ -1,0 +1,7 @@
+namespace jalridex.mdcs.api.gateway
+{
+    public interface IGetLastCompletedScanQuery
+    {
+        Task<ScanDto> Execute(CancellationToken cancellationToken = default);
+    }
+}

@@ -1,0 +1,7 @@
+namespace jalridex.mdcs.api.gateway
+{
+    public interface IGetLicenseValidationQuery
+    {
+        Task<LicenseValidationDto> Execute(CancellationToken cancellationToken = default);
+    }
+}

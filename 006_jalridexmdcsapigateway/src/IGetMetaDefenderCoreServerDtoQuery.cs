@@ -1,0 +1,7 @@
+namespace jalridex.mdcs.api.gateway
+{
+    public interface IGetMetaDefenderCoreServerDtoQuery
+    {
+        Task<MetaDefenderCoreDto> Execute(CancellationToken cancellationToken = default);
+    }
+}

@@ -1,0 +1,7 @@
+namespace jalridex.mdcs.api.gateway
+{
+    public interface IGetRealTimeProtectionDtoQuery
+    {
+        Task<RealTimeScanDto> Execute(CancellationToken cancellationToken = default);
+    }
+}

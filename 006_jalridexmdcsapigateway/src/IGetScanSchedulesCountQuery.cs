@@ -1,0 +1,7 @@
+namespace jalridex.mdcs.api.gateway
+{
+    public interface IGetScanSchedulesCountQuery
+    {
+        Task<GetScanSchedulesCountDto> Execute(CancellationToken cancellationToken = default);
+    }
+}

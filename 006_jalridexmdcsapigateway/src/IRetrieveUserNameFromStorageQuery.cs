@@ -1,0 +1,14 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using jalridex.mdcs.data.layer;
+using jalridex.mdcs.models;
+using jalridex.mdcs.storages;
+
+namespace jalridex.mdcs.api.gateway
+{
+    public interface IRetrieveUserNameFromStorageQuery
+    {
+        Task<GetStorageUserNameDto> Execute(CancellationToken cancellationToken = default);
+    }
+}

@@ -1,0 +1,7 @@
+namespace jalridex.mdcs.job.dispatcher;
+
+public enum GraphSubscriptionActionType
+{
+    Create,
+    Delete
+}

@@ -1,0 +1,3 @@
+namespace jalridex.mdcs.job.dispatcher;
+
+internal interface ITokenValidatorJob : IJob;

@@ -1,0 +1,11 @@
+using Box.V2.Models;
+using jalridex.mdcs.box;
+
+namespace jalridex.mdss.discovery.box.service;
+
+internal interface IObjectDiscoveredHandler
+{
+    Task HandleObjectDiscoveryFinished(IBoxClient boxClient, BoxFile discoveredObject, BoxUser user, ScanMessage scanMessage, ObjectDiscoveryType type, CancellationToken cancellationToken = default);
+
+    Task HandleObjectDiscoveryFailed(ScanMessage scanMessage, ObjectDiscoveryFailedInformation objectDiscoveryFailedInformation, ObjectDiscoveryFailedType type, string reason, CancellationToken cancellationToken = default);
+}

@@ -1,0 +1,8 @@
+using Box.V2.Models;
+
+namespace jalridex.mdss.discovery.box.service;
+
+internal interface IObjectEntryHandler
+{
+    ObjectInformation CreateObjectInformation(BoxFile storageObject, BoxUser user, string scanId);
+}

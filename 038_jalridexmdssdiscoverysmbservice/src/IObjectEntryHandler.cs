@@ -1,0 +1,8 @@
+using jalridex.mdss.grpc.client;
+
+namespace jalridex.mdss.discovery.smb.service;
+
+internal interface IObjectEntryHandler
+{
+    ObjectInformation CreateObjectInformation(SmbObject storageObject, string scanId);
+}

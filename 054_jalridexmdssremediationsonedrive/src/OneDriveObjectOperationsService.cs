@@ -1,0 +1,126 @@
+using jalridex.mdcs.common;
+using jalridex.mdcs.microsoft;
+using jalridex.mdcs.models;
+using jalridex.mdss.downloader;
+using Microsoft.Graph.Models;
+
+namespace jalridex.mdss.remediations.onedrive.service
+{
+    /// <summary>
+    /// The storage operations on OneDrive (and SharePoint drives) through Microsoft Graph.
+    /// </summary>
+    internal sealed class OneDriveObjectOperationsService(
+        IOneDriveFileOperationsRequestsFactory fileOperationsRequestsFactory,
+        IDriveRequestsFactory driveRequestsFactory,
+        IObjectDownloaderFactory objectDownloaderFactory,
+        IStreamHelper streamHelper) : IObjectOperationsService
+    {
+        private const string UserODataType = "#microsoft.graph.user";
+        private const string GroupODataType = "#microsoft.graph.group";
+
+        public async Task<Stream> GetStream(DownloadObjectInformation downloadObjectInformation, string objectName, string storageId,
+            CancellationToken cancellationToken = default)
+        {
+            try
+            {
+                var contentData = await objectDownloaderFactory.CreateObjectDownloader(downloadObjectInformation)
+                    .DownloadObject(downloadObjectInformation, cancellationToken).ConfigureAwait(false);
+                return await streamHelper.CreateFromContentData(contentData, cancellationToken).ConfigureAwait(false);
+            }
+            catch (Exception e) when (e is not OperationCanceledException)
+            {
+                throw new ObjectDownloadException($"Failed to download object {objectName} for storage {storageId}", e);
+            }
+        }
+
+        public async Task<UploadObjectResult> Upload(ObjectUploadInformation objectUploadInformation, CancellationToken cancellationToken = default)
+        {
+            var information = (OneDriveObjectUploadInformation)objectUploadInformation;
+            try
+            {
+                var credentials = Credentials(information.OneDriveStorage, information.Account);
+                var uploadInfo = information.UploadInfo;
+                var driveId = uploadInfo.DriveId ?? await OwnerDriveId(uploadInfo, credentials, cancellationToken).ConfigureAwait(false);
+                var item = await fileOperationsRequestsFactory.UploadFile(driveId, uploadInfo.ParentFolderId, information.ObjectName, information.UploadStream, credentials)
+                    .Execute(cancellationToken).ConfigureAwait(false)
+                    ?? throw new ObjectUploadException($"Graph returned no item for {information.ObjectName}");
+
+                var owner = new ObjectOwnerInformation(uploadInfo.OwnerId, null, null, null, uploadInfo.ODataType);
+                var metadata = new OneDriveObjectStorageMetadata(owner, driveId, item.Id, item.ParentReference?.Id ?? uploadInfo.ParentFolderId);
+                return new UploadObjectResult(item.ETag ?? item.CTag, ItemPath(item), item.LastModifiedDateTime?.UtcDateTime ?? DateTime.UtcNow,
+                    JsonParser<OneDriveObjectStorageMetadata>.Serialize(metadata));
+            }
+            catch (Exception e) when (e is not OperationCanceledException and not ObjectUploadException)
+            {
+                throw new ObjectUploadException($"Failed to upload object {information.ObjectName}", e);
+            }
+        }
+
+        public async Task<RenameObjectResult> Rename(StorageMessage storage, AccountMessage accountMessage, ObjectMessage objectMessage, string newObjectName,
+            CancellationToken cancellationToken = default)
+        {
+            try
+            {
+                var metadata = Metadata(objectMessage);
+                var item = await fileOperationsRequestsFactory.RenameFile(metadata.DriveId, metadata.DriveItemId, newObjectName,
+                        Credentials((OneDriveStorageMessage)storage, accountMessage))
+                    .Execute(cancellationToken).ConfigureAwait(false);
+                return new RenameObjectResult(item?.ETag, ItemPath(item), item?.LastModifiedDateTime?.UtcDateTime ?? DateTime.UtcNow);
+            }
+            catch (Exception e) when (e is not OperationCanceledException)
+            {
+                throw new ObjectRenameException($"Failed to rename object {objectMessage.Name} to {newObjectName}", e);
+            }
+        }
+
+        public async Task Delete(StorageMessage storage, AccountMessage accountMessage, ObjectMessage objectMessage, CancellationToken cancellationToken = default)
+        {
+            try
+            {
+                var metadata = Metadata(objectMessage);
+                await fileOperationsRequestsFactory.DeleteFile(metadata.DriveId, metadata.DriveItemId, Credentials((OneDriveStorageMessage)storage, accountMessage))
+                    .Execute(cancellationToken).ConfigureAwait(false);
+            }
+            catch (Exception e) when (e is not OperationCanceledException)
+            {
+                throw new ObjectDeleteException($"Failed to delete object {objectMessage.Name}", e);
+            }
+        }
+
+        /// <summary>
+        /// The OneDrive worker takes no delete-folders requests (it subscribes to none).
+        /// </summary>
+        public Task<IEnumerable<string>> DeleteEmptyFolders(FolderDeleteInformation folderDeleteInformation, CancellationToken cancellationToken = default) =>
+            throw new NotSupportedException("Deleting empty folders is not supported by OneDrive storage");
+
+        private async Task<string> OwnerDriveId(OneDriveUploadInfo uploadInfo, StorageCredentials credentials, CancellationToken cancellationToken)
+        {
+            var request = ("#" + uploadInfo.ODataType?.TrimStart('#')) switch
+            {
+                GroupODataType => driveRequestsFactory.GetGroupDrives(uploadInfo.OwnerId, credentials),
+                UserODataType => driveRequestsFactory.GetUserDrives(uploadInfo.OwnerId, credentials),
+                _ => driveRequestsFactory.GetSitesDrives(uploadInfo.OwnerId, credentials)
+            };
+            return (await request.Execute(cancellationToken).ConfigureAwait(false)).FirstOrDefault()?.Id
+                   ?? throw new ObjectUploadException($"No drive found for owner {uploadInfo.OwnerId}");
+        }
+
+        private static OneDriveObjectStorageMetadata Metadata(ObjectMessage objectMessage) =>
+            JsonParser<OneDriveObjectStorageMetadata>.Deserialize(objectMessage.ObjectStorageMetadata ?? "null")
+            ?? throw new FailedToCreateMessagesException();
+
+        private static StorageCredentials Credentials(OneDriveStorageMessage storage, AccountMessage account) =>
+            storage.WithAccount(account).OneDriveStorageCredentials?.ToOneDriveCredentials()
+            ?? throw new FailedToCreateMessagesException();
+
+        /// <summary>
+        /// The item's path below its drive root ("/drive/root:/a/b.txt" gives "a/b.txt").
+        /// </summary>
+        private static string ItemPath(DriveItem item)
+        {
+            var parent = item?.ParentReference?.Path;
+            var folder = parent?.Contains(':') == true ? parent[(parent.IndexOf(':') + 1)..].Trim('/') : string.Empty;
+            return PathHelper.PrefixPath(folder, item?.Name ?? string.Empty, '/');
+        }
+    }
+}

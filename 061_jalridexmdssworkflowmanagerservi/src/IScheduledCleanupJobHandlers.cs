@@ -1,0 +1,5 @@
+namespace jalridex.mdss.workflowmanager.service;
+
+internal interface IScanCleanupJobHandler : IScheduledJobHandler;
+internal interface IObjectIdentityCleanupJobHandler : IScheduledJobHandler;
+internal interface IFilePartitionCleanupJobHandler : IScheduledJobHandler;

@@ -1,0 +1,91 @@
+using jalridex.mdcs.common;
+using jalridex.mdss.eventbus.common;
+using Xunit;
+using Storages = jalridex.mdss.storages;
+
+namespace jalridex.mdss.discovery.azurefiles.service.Tests;
+
+public sealed class AzureFilesDiscoveryWorkerTests(WorkerFixture worker) : IClassFixture<WorkerFixture>
+{
+    private static ScanMessage Scan() => new()
+    {
+        Id = Guid.NewGuid().ToString("N"), ExecutionId = "e1", ScanType = ScanTypeMessage.Instant, ScanConfig = new ScanConfigMessage()
+    };
+
+    [Fact]
+    public async Task Discovery_of_a_folder_finishes_each_file_and_starts_discovery_of_the_subfolder()
+    {
+        var share = WorkerFixture.CreateShare("a.txt", "b.txt", "sub/c.txt");
+        var scan = Scan();
+
+        await worker.Bus.Publish(new RequestDiscoveryEvent
+        {
+            TenantId = null,
+            ScanMetadata = JsonParser<ScanMessage>.Serialize(scan)!,
+            StorageMetadata = WorkerFixture.Storage(share),
+            AccountMetadata = WorkerFixture.AccountMetadata(WorkerFixture.Key),
+            WorkflowMetadata = "{}",
+            DiscoveryInformation = new StorageDiscoveryInformation { StorageProtocolType = StorageProtocolType.AzureFilesSdk }
+        }, WorkerFixture.Options(DiscoveryEvents.RequestDiscoveryRoutingKeyPrefix));
+
+        var objects = await worker.WaitFor<ObjectDiscoveryFinishedEvent>(e => e.ScanId == scan.Id, 2);
+        Assert.Equal(["a.txt", "b.txt"], objects.Select(o => o.ObjectInformation.Path).Order());
+        Assert.All(objects, o => Assert.IsType<RestDownloadObjectInformation>(o.DownloadObjectInformation));
+        var finished = Assert.Single(await worker.WaitFor<DiscoveryRequestFinishedEvent>(e => e.ScanId == scan.Id, 1));
+        Assert.Equal(["sub/"], finished.DiscoveryRequestFinishedInformation.SubFolders);
+        var start = Assert.Single(await worker.WaitFor<StartDiscoveryEvent>(e => e.ScanId == scan.Id, 1));
+        Assert.Equal("sub/", Assert.IsType<DirectoryDiscoveryInformation>(start.DiscoveryInformation).DirectoryDetails);
+    }
+
+    [Fact]
+    public async Task Connection_test_passes_with_the_account_key_and_fails_with_a_wrong_one()
+    {
+        var share = WorkerFixture.CreateShare();
+
+        Assert.Equal(StorageValidationRpcResponse.ResultType.Success, (await worker.TestConnection(share, WorkerFixture.Key)).Result);
+        var wrong = await worker.TestConnection(share, Convert.ToBase64String(new byte[64]));
+        Assert.Equal(StorageValidationRpcResponse.ResultType.FailedToTestStorage, wrong.Result);
+        Assert.Equal("REST_API_MSG_TEST_STORAGE_FAILED", wrong.ResponseKey);
+    }
+
+    [Fact]
+    public async Task Download_information_lets_the_file_be_fetched()
+    {
+        var share = WorkerFixture.CreateShare("docs/report.txt");
+
+        var response = await worker.Bus.PublishRpc<GenerateDownloadObjectInformationRpcEvent, GenerateObjectDownloadInformationRpcResponse>(
+            new GenerateDownloadObjectInformationRpcEvent
+            {
+                TenantId = null, ObjectPath = "docs/report.txt", ObjectSize = 22, ObjectStorageMetadata = "{}",
+                StorageMessage = WorkerFixture.Storage(share), AccountMetadata = WorkerFixture.AccountMetadata(WorkerFixture.Key),
+                ProtocolType = StorageProtocolType.AzureFilesSdk
+            }, WorkerFixture.Options(DiscoveryEvents.RequestObjectDownloadKeyPrefix));
+
+        Assert.Equal(RpcResponse.ResultType.Success, response.Result);
+        var link = Assert.IsType<RestDownloadObjectInformation>(response.DownloadObjectInformation);
+        Assert.Equal("content of docs/report.txt", await new HttpClient().GetStringAsync(link.DownloadEndpoint));
+    }
+
+    [Fact]
+    public async Task Storages_service_connection_test_passes_with_the_account_and_fails_with_a_wrong_one()
+    {
+        var bucket = WorkerFixture.CreateShare();
+        async Task<Storages.TestingStorageConnectionRpcResponse> Test(string key) =>
+            await worker.Bus.PublishRpc<Storages.TestingStorageConnectionEvent, Storages.TestingStorageConnectionRpcResponse>(new Storages.TestingStorageConnectionEvent
+            {
+                TenantId = null, StorageId = "s1", GroupId = "g1", AccountId = "a1", ProtocolType = Storages.ProtocolType.AzureFilesSdk,
+                AccountMessage = new Storages.AccountMessage { Credentials = JsonParser<object>.Serialize(new { AccountName = WorkerFixture.Account, AccountKey = key })! },
+                StorageMessage = new Storages.StorageMessage
+                {
+                    Id = "s1", Name = "storage", StorageFunctionality = "Scan", AccountId = "a1", GroupId = "g1",
+                    Source = JsonParser<object>.Serialize(new { ShareName = bucket, FolderLocation = "" })!,
+                    StorageType = new Storages.StorageType("storage", 0, (int)Storages.ProtocolType.AzureFilesSdk, 0), StorageStatus = new Storages.StorageStatus { StatusType = 0 }
+                }
+            }, Storages.StoragesEvents.GetDirectEventBusOptions("test_connection_storage_AzureFilesSdk_queue", "storages_specific_storage", "test_connection_storage_AzureFilesSdk"));
+
+        var passed = await Test(WorkerFixture.Key);
+        Assert.Equal(RpcResponse.ResultType.Success, passed.Result);
+        Assert.Equal("s1", passed.StorageMessage!.Id);
+        Assert.Equal(RpcResponse.ResultType.Error, (await Test(Convert.ToBase64String(new byte[64]))).Result);
+    }
+}

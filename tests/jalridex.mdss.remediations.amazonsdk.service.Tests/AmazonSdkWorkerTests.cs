@@ -1,0 +1,165 @@
+using Amazon.Runtime;
+using Amazon.S3;
+using Amazon.S3.Model;
+using jalridex.mdcs.common;
+using jalridex.mdss.eventbus.common;
+using Xunit;
+
+namespace jalridex.mdss.remediations.amazonsdk.service.Tests;
+
+public sealed class AmazonSdkWorkerTests(WorkerFixture fixture) : IClassFixture<WorkerFixture>
+{
+    private static readonly AmazonS3Client S3 = new(new BasicAWSCredentials("test", "test"), new AmazonS3Config { ServiceURL = "http://127.0.0.1:5000", ForcePathStyle = true });
+
+    private static async Task<(string Bucket, ObjectMessage Object)> PutObject(string key, string content = "payload")
+    {
+        var bucket = $"b{Guid.NewGuid():N}";
+        await S3.PutBucketAsync(bucket);
+        if (content != null) await S3.PutObjectAsync(new PutObjectRequest { BucketName = bucket, Key = key, ContentBody = content });
+        var name = key.Split('/').Last();
+        return (bucket, new ObjectMessage { Id = Guid.NewGuid().ToString("N"), Name = name, Path = key, Hash = "h", ScanId = "scan-1", LastModified = DateTime.UtcNow });
+    }
+
+    private static async Task<string> Read(string bucket, string key)
+    {
+        using var response = await S3.GetObjectAsync(bucket, key);
+        return await new StreamReader(response.ResponseStream).ReadToEndAsync();
+    }
+
+    private static async Task<bool> Exists(string bucket, string key) =>
+        (await S3.ListObjectsV2Async(new ListObjectsV2Request { BucketName = bucket, Prefix = key })).S3Objects?.Any(o => o.Key == key) == true;
+
+    private Task<GetObjectInformationResponse> ObjectInformation(string bucket, ObjectMessage objectMessage) =>
+        fixture.Rpc<GetObjectInformationRpcEvent, GetObjectInformationResponse>(new GetObjectInformationRpcEvent
+        {
+            TenantId = null, ObjectMetadata = JsonParser<ObjectMessage>.Serialize(objectMessage), StorageMetadata = WorkerFixture.Storage(bucket),
+            AccountMetadata = WorkerFixture.Account, StorageProtocolType = ProtocolType.AwsSdk
+        }, RemediationsEvents.GetObjectInformationRoutingKeyPrefix);
+
+    [Fact]
+    public async Task Object_information_is_a_download_link_to_the_object()
+    {
+        var (bucket, objectMessage) = await PutObject("in/info.txt", "info");
+
+        var response = await ObjectInformation(bucket, objectMessage);
+
+        Assert.Equal(RpcResponse.ResultType.Success, response.Result);
+        Assert.Equal(DownloadProtocol.Rest, response.DownloadObjectInformation.Protocol);
+    }
+
+    [Fact]
+    public async Task Move_copies_the_object_into_the_destination_folder_and_the_post_process_deletes_the_original()
+    {
+        var (bucket, objectMessage) = await PutObject("in/move.txt", "moved content");
+        var destination = $"d{Guid.NewGuid():N}";
+        await S3.PutBucketAsync(destination);
+        var presigned = S3.GetPreSignedURL(new GetPreSignedUrlRequest { BucketName = bucket, Key = "in/move.txt", Expires = DateTime.UtcNow.AddHours(1), Protocol = Protocol.HTTP });
+        var metadata = JsonParser<object>.Serialize(new
+        {
+            ObjectDownloadInformation = new RestDownloadObjectInformation(new Uri(presigned)), SourceStorageMetadata = WorkerFixture.Storage(bucket),
+            DestinationStorageMetadata = WorkerFixture.Storage(destination, "moved"), OriginalObjectPath = objectMessage.Path, RelativeObjectName = objectMessage.Name,
+            DestinationAccountMetadata = WorkerFixture.Account, SourceAccountMetadata = WorkerFixture.Account, IsCdrDependentAction = false
+        });
+
+        var completed = await fixture.Run(RemediationActionType.MoveAllowed, metadata, WorkerFixture.Storage(destination, "moved"), objectMessage);
+
+        Assert.Equal(RemediationResult.Success, completed.Result);
+        Assert.Equal("moved content", await Read(destination, "moved/move.txt"));
+        var postProcess = await fixture.Rpc<RemediationActionPostProcessRpcEvent, RemediationActionPostProcessRpcResponse>(new RemediationActionPostProcessRpcEvent
+        {
+            TenantId = null, ObjectMetadata = JsonParser<ObjectMessage>.Serialize(objectMessage), StorageMetadata = WorkerFixture.Storage(bucket),
+            ScanMetadata = "{}", Action = RemediationActionType.MoveAllowed, ShouldDeleteMovedFile = true
+        }, RemediationsEvents.RemediationActionPostProcessRoutingKeyPrefix);
+        Assert.Equal(PostProcessRemediationResult.Success, postProcess.PostProcessResult.Result);
+        Assert.False(await Exists(bucket, "in/move.txt"));
+    }
+
+    [Fact]
+    public async Task Delete_removes_the_object()
+    {
+        var (bucket, objectMessage) = await PutObject("in/delete.txt");
+
+        var completed = await fixture.Run(RemediationActionType.Delete, JsonParser<FileDeleteMetadata>.Serialize(new(false)), WorkerFixture.Storage(bucket), objectMessage);
+
+        Assert.Equal(RemediationResult.Success, completed.Result);
+        Assert.False(await Exists(bucket, "in/delete.txt"));
+    }
+
+    [Fact]
+    public async Task Delete_of_a_missing_object_reports_the_failure()
+    {
+        var (bucket, objectMessage) = await PutObject("in/missing.txt", null);
+
+        var completed = await fixture.Run(RemediationActionType.Delete, JsonParser<FileDeleteMetadata>.Serialize(new(false)), WorkerFixture.Storage(bucket), objectMessage);
+
+        Assert.Equal(RemediationResult.Error, completed.Result);
+        Assert.Contains("NotFound", completed.RemediationError.Summary);
+    }
+
+    [Fact]
+    public async Task Rollback_removes_the_sanitized_copy_and_restores_the_original()
+    {
+        var (bucket, objectMessage) = await PutObject("in/doc.txt", "sanitized");
+        await S3.PutObjectAsync(new PutObjectRequest { BucketName = bucket, Key = "in/doc.txt" + RenameObjectHelpers.TempObjectSuffix, ContentBody = "original" });
+
+        var response = await fixture.Rpc<RollbackToOriginalRpcEvent, RollbackToOriginalRpcResponse>(new RollbackToOriginalRpcEvent
+        {
+            TenantId = null, ObjectMetadata = JsonParser<ObjectMessage>.Serialize(objectMessage), ScanMetadata = JsonParser<ScanMessage>.Serialize(new ScanMessage("scan-1", ScanTypeMessage.Instant)),
+            StorageMetadata = WorkerFixture.Storage(bucket), AccountMetadata = WorkerFixture.Account, StorageProtocolType = ProtocolType.AwsSdk
+        }, "rollback_action_source_start_");
+
+        Assert.Equal(RpcResponse.ResultType.Success, response.Result);
+        Assert.Equal("original", await Read(bucket, "in/doc.txt"));
+        Assert.False(await Exists(bucket, "in/doc.txt" + RenameObjectHelpers.TempObjectSuffix));
+    }
+
+    [Fact]
+    public async Task Revert_encryption_puts_the_decrypted_object_back()
+    {
+        var (bucket, objectMessage) = await PutObject("in/secret.txt", null);
+        using var plain = new MemoryStream("top secret"u8.ToArray());
+        await using var encrypted = new ManagedAesFactory().CreateManagedAes().EncryptStream(plain, out var cleanup);
+        var bytes = new MemoryStream();
+        await encrypted.CopyToAsync(bytes);
+        cleanup();
+        bytes.Position = 0;
+        await S3.PutObjectAsync(new PutObjectRequest { BucketName = bucket, Key = "in/secret_encrypted.txt", InputStream = bytes });
+        var completed = fixture.TriggeredCompleted.GetOrAdd(objectMessage.Id, _ => new());
+        var key = $"{RemediationsEvents.TriggeredActionStartRoutingKeyPrefix}{ProtocolType.AwsSdk}";
+
+        await fixture.Bus.Publish(new TriggeredActionStartEvent
+        {
+            TenantId = null, ObjectId = objectMessage.Id, ObjectMetadata = JsonParser<ObjectMessage>.Serialize(objectMessage), ScanMetadata = "{}",
+            StorageMetadata = WorkerFixture.Storage(bucket), Action = ObjectTriggeredActionType.RevertEncryption, RemediationMetadata = "", StorageProtocolType = ProtocolType.AwsSdk
+        }, RemediationsEvents.GetDirectEventBusOptions(key + RemediationsEvents.QueueTag, RemediationsEvents.RemediationToRemediationsSdkExchange, key));
+
+        Assert.Equal(RemediationResult.Success, (await completed.Task.WaitAsync(TimeSpan.FromMinutes(1))).Result);
+        Assert.Equal("top secret", await Read(bucket, "in/secret.txt"));
+        Assert.False(await Exists(bucket, "in/secret_encrypted.txt"));
+    }
+
+    [Fact]
+    public async Task Tagging_writes_the_scan_result_and_object_id_as_tags()
+    {
+        var (bucket, objectMessage) = await PutObject("in/tag.txt");
+        var metadata = JsonParser<FileTaggingMetadata>.Serialize(new FileTaggingMetadata
+        {
+            Timestamp = "2026-01-01T00:00:00Z", ScanInstanceResultI = ScanInstanceResultI.NoThreatDetected, ResultI = ScanResult.ResultI.Allowed, BlockedReason = "",
+            TaggingConfigMessage = new ObjectTaggingConfigMessage
+            {
+                FileTags =
+                [
+                    new ObjectTagMessage(new ObjectTagKeyMessage("result", "scan-result"), [], TagType.MetaDefenderResult, true),
+                    new ObjectTagMessage(new ObjectTagKeyMessage("id", "file-id"), [], TagType.MetaDefenderFileId, true)
+                ]
+            }
+        });
+
+        var completed = await fixture.Run(RemediationActionType.Tagging, metadata, WorkerFixture.Storage(bucket), objectMessage);
+
+        Assert.Equal(RemediationResult.Success, completed.Result);
+        var tags = (await S3.GetObjectTaggingAsync(new GetObjectTaggingRequest { BucketName = bucket, Key = "in/tag.txt" })).Tagging.ToDictionary(t => t.Key, t => t.Value);
+        Assert.Equal(ScanResult.ConvertToString(ScanInstanceResultI.NoThreatDetected), tags["scan-result"]);
+        Assert.Equal(objectMessage.Id, tags["file-id"]);
+    }
+}

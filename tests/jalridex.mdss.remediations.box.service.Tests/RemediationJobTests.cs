@@ -1,0 +1,172 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Box.V2;
+using Box.V2.Config;
+using Box.V2.JWTAuth;
+using Box.V2.Models;
+using jalridex.mdcs.common;
+using jalridex.mdss.eventbus.common;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace jalridex.mdss.remediations.box.service.Tests;
+
+/// <summary>
+/// The worker's remediation jobs through its own registrations, over the Box stand-in; the bus is a recorder.
+/// </summary>
+public sealed class RemediationJobTests
+{
+    private const string Enterprise = "ent-tests";
+    private readonly RecordingBus _bus = new();
+    private readonly BoxClient _user;
+    private readonly string _storage, _account;
+
+    public RemediationJobTests()
+    {
+        Environment.SetEnvironmentVariable("POLLY_REMEDIATION_RETRY_COUNT", "0");
+        Environment.SetEnvironmentVariable("BOX_STUB_ROOT", Path.Combine(Path.GetTempPath(), "box053-tests-" + Guid.NewGuid().ToString("N")));
+        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable(NaiveObfuscator.PassPhraseVariable)))
+            Environment.SetEnvironmentVariable(NaiveObfuscator.PassPhraseVariable, "box-tests-passphrase");
+        var users = Path.Combine(Environment.GetEnvironmentVariable("BOX_STUB_ROOT")!, Enterprise, "users");
+        Directory.CreateDirectory(users);
+        File.WriteAllText(Path.Combine(users, "u1.json"), "{\"id\":\"u1\",\"type\":\"user\",\"name\":\"Alice\",\"login\":\"alice@example.com\",\"status\":\"active\"}");
+        var auth = new BoxJWTAuth(new BoxConfig("app", "secret", Enterprise, "key", "pass", "kid"));
+        _user = auth.UserClient(auth.UserToken("u1"), "u1");
+
+        var aes = new ManagedAesFactory().CreateManagedAes();
+        var credentials = JsonConvert.SerializeObject(new { ClientId = "app", ClientSecret = aes.EncryptUtf8ToBase64("secret"), EnterpriseId = Enterprise,
+            PrivateKey = aes.EncryptUtf8ToBase64("key"), JwtPrivateKeyPassword = aes.EncryptUtf8ToBase64("pass"), JwtPublicKeyId = "kid" });
+        _account = JsonConvert.SerializeObject(new { Id = "acc1", Name = "box", Description = "", Credentials = credentials, ProtocolType = 2, AutoDiscovery = false, AutodiscoveryDestinationGroupId = "" });
+        _storage = JsonConvert.SerializeObject(new { Id = "st1", Name = "box", ClientId = "c", Source = "{\"UserId\":\"u1\",\"FolderPath\":\"Quarantine\"}",
+            StorageType = new { ProtocolType = 2, VendorType = 2 } });
+
+        var services = new ServiceCollection();
+        Program.ConfigureHost(services, new EventBusFactory());
+        services.AddSingleton<IEventBusService>(_bus);
+        services.BuildServiceProvider().GetRequiredService<IRemediationActionsService>().OnStarted().GetAwaiter().GetResult();
+    }
+
+    [Fact]
+    public async Task Move_uploads_the_source_object_under_the_storage_folder()
+    {
+        using var source = Serve("hello box");
+        var metadata = JsonConvert.SerializeObject(new
+        {
+            ObjectDownloadInformation = new RestDownloadObjectInformation(new Uri(source.Prefixes.Single() + "report.txt"), 9),
+            SourceStorageMetadata = JsonConvert.SerializeObject(new { Id = "web", Name = "web", StorageType = new { ProtocolType = 3 } }),
+            DestinationStorageMetadata = _storage, DestinationAccountMetadata = _account, SourceAccountMetadata = _account,
+            OriginalObjectPath = "docs/report.txt", RelativeObjectName = "report.txt", IsCdrDependentAction = false
+        });
+
+        var completed = await Run(RemediationActionType.MoveAllowed, new { Id = "f1", Name = "report.txt", Path = "docs/report.txt", ScanId = "s1" }, metadata);
+
+        Assert.Equal(RemediationResult.Success, completed.Result);
+        var file = await Find("Quarantine", "docs", "report.txt");
+        using var reader = new StreamReader(await _user.FilesManager.DownloadAsync(file.Id));
+        Assert.Equal("hello box", await reader.ReadToEndAsync());
+    }
+
+    [Fact]
+    public async Task Delete_removes_the_object_from_its_folder()
+    {
+        var file = await _user.FilesManager.UploadAsync(new BoxFileRequest { Name = "old.txt", Parent = new BoxRequestEntity { Id = "0" } },
+            new MemoryStream(Encoding.UTF8.GetBytes("x")));
+
+        var completed = await Run(RemediationActionType.Delete, BoxObject(file.Id), "{\"IsCdrDependentAction\":false}");
+
+        Assert.Equal(RemediationResult.Success, completed.Result);
+        Assert.DoesNotContain((await _user.FoldersManager.GetFolderItemsAsync("0", 100)).Entries, i => i.Id == file.Id);
+    }
+
+    [Fact]
+    public async Task Delete_of_a_missing_object_reports_the_failure()
+    {
+        var completed = await Run(RemediationActionType.Delete, BoxObject("no-such-file"), "{\"IsCdrDependentAction\":false}");
+
+        Assert.Equal(RemediationResult.Failed, completed.Result);
+        Assert.Contains("Failed to delete object", completed.RemediationError.Summary);
+    }
+
+    private static object BoxObject(string fileId) => new
+    {
+        Id = "f2", Name = "old.txt", Path = "old.txt", ScanId = "s1",
+        ObjectStorageMetadata = JsonConvert.SerializeObject(new { UserId = "u1", ObjectId = fileId })
+    };
+
+    private async Task<RemediationActionCompletedEvent> Run(RemediationActionType type, object objectMessage, string actionMetadata)
+    {
+        await _bus.RemediationActionStart(new RemediationActionStartEvent
+        {
+            ObjectId = "f1", ObjectMetadata = JsonConvert.SerializeObject(objectMessage), ScanMetadata = "{\"Id\":\"s1\"}",
+            StorageMetadata = _storage, AccountMetadata = _account, StorageProtocolType = ProtocolType.BoxSdk, TenantId = null, RemediationType = 0,
+            ActionDetails = new RemediationActionDetails { ActionId = "a1", ActionType = type, ActionMetadata = actionMetadata }
+        }, CancellationToken.None);
+        return Assert.Single(_bus.Completed);
+    }
+
+    private async Task<BoxItem> Find(params string[] path)
+    {
+        var id = "0";
+        BoxItem item = null;
+        foreach (var name in path)
+        {
+            item = (await _user.FoldersManager.GetFolderItemsAsync(id, 100)).Entries.Single(i => i.Name == name);
+            id = item.Id;
+        }
+        return item;
+    }
+
+    private static HttpListener Serve(string content)
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        var listener = new HttpListener { Prefixes = { $"http://127.0.0.1:{port}/" } };
+        listener.Start();
+        _ = Task.Run(async () =>
+        {
+            var context = await listener.GetContextAsync();
+            var bytes = Encoding.UTF8.GetBytes(content);
+            await context.Response.OutputStream.WriteAsync(bytes);
+            context.Response.Close();
+        });
+        return listener;
+    }
+
+    private sealed class RecordingBus : IEventBusService
+    {
+        public Func<RemediationActionStartEvent, CancellationToken, Task> RemediationActionStart { get; private set; }
+        public List<RemediationActionCompletedEvent> Completed { get; } = [];
+
+        public Task SubscribeToRemediationActionStartEvent(Func<RemediationActionStartEvent, CancellationToken, Task> callbackFunction, CancellationToken cancellationToken = default)
+        {
+            RemediationActionStart = callbackFunction;
+            return Task.CompletedTask;
+        }
+
+        public Task PublishRemediationActionCompletedEvent(RemediationActionCompletedEvent remediationActionCompletedEvent, CancellationToken cancellationToken = default)
+        {
+            Completed.Add(remediationActionCompletedEvent);
+            return Task.CompletedTask;
+        }
+
+        public Task<TResponse> PublishRpc<TResponse>(EventBusInternalMessage message, CancellationToken cancellationToken = default) where TResponse : RpcResponse, new()
+        {
+            var response = new TResponse { Result = RpcResponse.ResultType.Success };
+            if (response is ObjectIdentityDbEventRpcResponse identity) identity.ObjectIdentityId = "oid1";
+            return Task.FromResult(response);
+        }
+
+        public Task SubscribeToTriggeredActionStartEvent(Func<TriggeredActionStartEvent, CancellationToken, Task> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
+        public Task PublishTriggeredActionCompletedEvent(TriggeredActionCompletedEvent triggeredActionCompletedEvent, CancellationToken cancellationToken = default) => Task.CompletedTask;
+        public Task SubscribeToScanStoppedEvent(Func<ScanStoppedEvent, CancellationToken, Task> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
+        public Task SubscribeToGetObjectInformationRpcEvent(Func<GetObjectInformationRpcEvent, CancellationToken, Task<GetObjectInformationResponse>> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
+        public Task SubscribeToRemediationActionPreProcessRpcEvent(Func<RemediationActionPreProcessRpcEvent, CancellationToken, Task<RemediationActionPreProcessRpcResponse>> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
+        public Task SubscribeToRemediationActionPostProcessRpcEvent(Func<RemediationActionPostProcessRpcEvent, CancellationToken, Task<RemediationActionPostProcessRpcResponse>> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
+        public Task SubscribeToRollbackOnSourceRpcEvent(Func<RollbackToOriginalRpcEvent, CancellationToken, Task<RollbackToOriginalRpcResponse>> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
+        public Task SubscribeToDeleteFoldersSpecificEvent(Func<DeleteFoldersSpecificEvent, CancellationToken, Task<DeleteFoldersSpecificRpcResponse>> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
+    }
+}

@@ -1,0 +1,108 @@
+using System.Text;
+using jalridex.mdcs.common;
+using jalridex.mdcs.models;
+using jalridex.mdcs.smb.client;
+using jalridex.mdss.eventbus.common;
+using Xunit;
+
+namespace jalridex.mdss.remediations.smb.service.Tests;
+
+public sealed class SmbWorkerTests(WorkerFixture fixture) : IClassFixture<WorkerFixture>
+{
+    private static ISmbFileClient Share() => new SmbClientFactory(new ManagedAesFactory(), new FileApi(), new SmbApiRetryPolicyFactory()).CreateSmbFileClient(new SmbCompatibleStorage
+    {
+        StorageCredentials = new SmbCredentials { Server = "127.0.0.1", User = "root", Password = new ManagedAesFactory().CreateManagedAes().EncryptUtf8ToBase64("mdss") },
+        Source = new SmbSource { SharePath = "mdss" }
+    });
+
+    private static async Task<ObjectMessage> PutFile(string path, string content = "payload")
+    {
+        if (content != null) await Share().UploadFile(path, new MemoryStream(Encoding.UTF8.GetBytes(content)));
+        return new ObjectMessage { Id = Guid.NewGuid().ToString("N"), Name = path.Split('/').Last(), Path = path, Hash = "h", ScanId = "scan-1", LastModified = DateTime.UtcNow };
+    }
+
+    private static async Task<string> Read(string path) => await new StreamReader(await Share().GetStream(path)).ReadToEndAsync();
+
+    private static async Task<bool> Exists(string path)
+    {
+        try { await Share().GetFile(path); return true; }
+        catch (SmbException) { return false; }
+    }
+
+    private Task<GetObjectInformationResponse> ObjectInformation(ObjectMessage objectMessage) =>
+        fixture.Rpc<GetObjectInformationRpcEvent, GetObjectInformationResponse>(new GetObjectInformationRpcEvent
+        {
+            TenantId = null, ObjectMetadata = JsonParser<ObjectMessage>.Serialize(objectMessage), StorageMetadata = WorkerFixture.Storage("mdss"),
+            AccountMetadata = WorkerFixture.Account, StorageProtocolType = ProtocolType.Smb
+        }, RemediationsEvents.GetObjectInformationRoutingKeyPrefix);
+
+    [Fact]
+    public async Task Object_information_names_the_file_on_the_share()
+    {
+        var folder = $"t{Guid.NewGuid():N}";
+        var objectMessage = await PutFile($"{folder}/info.txt");
+
+        var response = await ObjectInformation(objectMessage);
+
+        Assert.Equal(RpcResponse.ResultType.Success, response.Result);
+        Assert.Equal(DownloadProtocol.Grpc, response.DownloadObjectInformation.Protocol);
+    }
+
+    [Fact]
+    public async Task Move_copies_the_file_into_the_destination_folder()
+    {
+        var folder = $"t{Guid.NewGuid():N}";
+        var objectMessage = await PutFile($"{folder}/move.txt", "moved content");
+        var download = new GrpcDownloadObjectInformation(objectMessage.Path, WorkerFixture.Credentials, """{"SharePath":"mdss"}""");
+        var metadata = JsonParser<object>.Serialize(new
+        {
+            ObjectDownloadInformation = download, SourceStorageMetadata = WorkerFixture.Storage("mdss"), DestinationStorageMetadata = WorkerFixture.Storage($"mdss/{folder}/moved"),
+            OriginalObjectPath = objectMessage.Path, RelativeObjectName = objectMessage.Name, DestinationAccountMetadata = WorkerFixture.Account,
+            SourceAccountMetadata = WorkerFixture.Account, IsCdrDependentAction = false
+        });
+
+        var completed = await fixture.Run(RemediationActionType.MoveAllowed, metadata, WorkerFixture.Storage($"mdss/{folder}/moved"), objectMessage);
+
+        Assert.Equal(RemediationResult.Success, completed.Result);
+        Assert.Equal("moved content", await Read($"{folder}/moved/move.txt"));
+    }
+
+    [Fact]
+    public async Task Delete_removes_the_file()
+    {
+        var objectMessage = await PutFile($"t{Guid.NewGuid():N}/delete.txt");
+
+        var completed = await fixture.Run(RemediationActionType.Delete, JsonParser<FileDeleteMetadata>.Serialize(new(false)), WorkerFixture.Storage("mdss"), objectMessage);
+
+        Assert.Equal(RemediationResult.Success, completed.Result);
+        Assert.False(await Exists(objectMessage.Path));
+    }
+
+    [Fact]
+    public async Task Delete_of_a_missing_file_reports_the_failure()
+    {
+        var objectMessage = await PutFile($"t{Guid.NewGuid():N}/missing.txt", null);
+
+        var completed = await fixture.Run(RemediationActionType.Delete, JsonParser<FileDeleteMetadata>.Serialize(new(false)), WorkerFixture.Storage("mdss"), objectMessage);
+
+        Assert.Equal(RemediationResult.Error, completed.Result);
+        Assert.Contains("Delete of", completed.RemediationError.Summary);
+    }
+
+    [Fact]
+    public async Task Rollback_removes_the_sanitized_copy_and_renames_the_original_back()
+    {
+        var folder = $"t{Guid.NewGuid():N}";
+        var objectMessage = await PutFile($"{folder}/doc.txt", "sanitized");
+        await PutFile($"{folder}/doc.txt" + RenameObjectHelpers.TempObjectSuffix, "original");
+
+        var response = await fixture.Rpc<RollbackToOriginalRpcEvent, RollbackToOriginalRpcResponse>(new RollbackToOriginalRpcEvent
+        {
+            TenantId = null, ObjectMetadata = JsonParser<ObjectMessage>.Serialize(objectMessage), ScanMetadata = JsonParser<ScanMessage>.Serialize(new ScanMessage("scan-1", ScanTypeMessage.Instant)),
+            StorageMetadata = WorkerFixture.Storage("mdss"), AccountMetadata = WorkerFixture.Account, StorageProtocolType = ProtocolType.Smb
+        }, "rollback_action_source_start_");
+
+        Assert.Equal(RpcResponse.ResultType.Success, response.Result);
+        Assert.Equal("original", await Read($"{folder}/doc.txt"));
+    }
+}
