@@ -68,6 +68,7 @@ if ! up 10000; then
 fi
 
 # SMB: a samba share "mdss" on 127.0.0.1:445 (user root, password mdss) over .local/smb/share
+foreign 445 smb
 if ! up 445; then
   smb="$here/.local/smb"; mkdir -p "$smb"/share "$smb"/private "$smb"/lock "$smb"/state "$smb"/cache "$smb"/run "$smb"/log
   cat > "$smb/smb.conf" <<CONF
