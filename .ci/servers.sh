@@ -43,9 +43,10 @@ mkdir -p "$here/.local"
 [ -s "$here/.local/jwt-secret" ] || head -c 48 /dev/urandom | base64 > "$here/.local/jwt-secret"
 up() { (exec 3<>/dev/tcp/127.0.0.1/$1) 2>/dev/null; }
 wait_up() { for i in $(seq 30); do up "$1" && return; sleep 1; done; }
-# A folder-backed stand-in started from another checkout serves that checkout's folders: stop it, so this tree's starts.
+# A folder-backed stand-in started from another checkout (or from a removed earlier copy of this one, whose files
+# are gone) serves other folders: stop it, so this tree's starts.
 foreign() {
-  if up "$1" && ! pgrep -f "$here/.local/$2/" >/dev/null; then
+  if up "$1" && { ! pgrep -f "$here/.local/$2/" >/dev/null || [ ! -e "$here/.local/$3" ]; }; then
     pkill -f "/.local/$2/" || true
     for i in $(seq 50); do up "$1" || break; sleep 0.2; done
   fi
@@ -68,7 +69,7 @@ if ! up 10000; then
 fi
 
 # SMB: a samba share "mdss" on 127.0.0.1:445 (user root, password mdss) over .local/smb/share
-foreign 445 smb
+foreign 445 smb smb/smb.conf
 if ! up 445; then
   smb="$here/.local/smb"; mkdir -p "$smb"/share "$smb"/private "$smb"/lock "$smb"/state "$smb"/cache "$smb"/run "$smb"/log
   cat > "$smb/smb.conf" <<CONF
@@ -104,7 +105,7 @@ if ! up 27017; then
 fi
 
 # Azure Files stand-in (stubs/AzureFilesServer; 033) on 127.0.0.1:8012: shares are the folders .local/azurefiles/<account>/<share>
-foreign 8012 azurefilesserver
+foreign 8012 azurefilesserver azurefilesserver.log
 if ! up 8012; then
   dotnet build -v q -nologo "$here/stubs/AzureFilesServer/AzureFilesServer.csproj" -o "$here/.local/azurefilesserver" >/dev/null
   nohup dotnet "$here/.local/azurefilesserver/AzureFilesServer.dll" 8012 "$here/.local/azurefiles" >"$here/.local/azurefilesserver.log" 2>&1 &
@@ -113,7 +114,7 @@ fi
 
 # Google Cloud Storage stand-in (stubs/GoogleCloudStorageServer; 035) on 127.0.0.1:8011: buckets are the folders .local/gcs/<bucket>;
 # it writes the service-account key it trusts to .local/gcs-service-account.json
-foreign 8011 gcsserver
+foreign 8011 gcsserver gcs-service-account.json
 if ! up 8011; then
   dotnet build -v q -nologo "$here/stubs/GoogleCloudStorageServer/GoogleCloudStorageServer.csproj" -o "$here/.local/gcsserver" >/dev/null
   nohup dotnet "$here/.local/gcsserver/GoogleCloudStorageServer.dll" 8011 "$here/.local/gcs" >"$here/.local/gcsserver.log" 2>&1 &
@@ -122,7 +123,7 @@ fi
 
 # Microsoft Graph (OneDrive) stand-in (stubs/GraphServer; 036, 054) on https://127.0.0.1:8010: each folder .local/graph/<upn> is
 # that user's drive; its self-signed certificate goes into .local/ca-bundle.pem with the system's CAs (SSL_CERT_FILE in env.sh)
-foreign 8010 graphserver
+foreign 8010 graphserver graph-server.crt
 if ! up 8010; then
   dotnet build -v q -nologo "$here/stubs/GraphServer/GraphServer.csproj" -o "$here/.local/graphserver" >/dev/null
   nohup dotnet "$here/.local/graphserver/GraphServer.dll" 8010 "$here/.local/graph" "$here/.local" >"$here/.local/graphserver.log" 2>&1 &
