@@ -1,18 +1,17 @@
 using System;
 using System.Collections.Generic;
 using MongoDB.Driver;
+using MongoDB.Driver.Linq;
 using jalridex.mdcs.models;
 
 namespace jalridex.mdcs.data.layer;
 
+/// <summary>
+/// FirstMatchingElement() renders the positional "$" operator, so these updates change only
+/// the schedule matched by the query's filter on the array.
+/// </summary>
 public static class ScanScheduleUpdateDefinitions
 {
-    /// <summary>
-    /// Index -1 makes the driver render the positional "$" operator, so these updates change only
-    /// the schedule matched by the query's filter on the array.
-    /// </summary>
-    private const int FirstOccurrence = -1;
-    
     /// <summary>
     /// Removes every schedule whose id is in the list; ids not present are ignored and an empty
     /// list removes nothing.
@@ -30,13 +29,13 @@ public static class ScanScheduleUpdateDefinitions
     public static UpdateDefinition<Storage> ScanScheduleNextScanTime(DateTime nextScanTime)
     {
         return Builders<Storage>.Update
-            .Set(e => e.ScanConfig.ScanSchedules[FirstOccurrence].NextScanTime, nextScanTime);
+            .Set(e => e.ScanConfig.ScanSchedules.FirstMatchingElement().NextScanTime, nextScanTime);
     }
     
     public static UpdateDefinition<Storage> ScanScheduleLastScanTime(DateTime lastScanTime)
     {
         return Builders<Storage>.Update
-            .Set(e => e.ScanConfig.ScanSchedules[FirstOccurrence].LastScanTime, lastScanTime);
+            .Set(e => e.ScanConfig.ScanSchedules.FirstMatchingElement().LastScanTime, lastScanTime);
     }
     
     /// <summary>
@@ -45,6 +44,6 @@ public static class ScanScheduleUpdateDefinitions
     public static UpdateDefinition<Storage> ScanSchedule(ScanSchedule scanSchedule)
     {
         return Builders<Storage>.Update
-            .Set(e => e.ScanConfig.ScanSchedules[FirstOccurrence], scanSchedule);
+            .Set(e => e.ScanConfig.ScanSchedules.FirstMatchingElement(), scanSchedule);
     }
 }

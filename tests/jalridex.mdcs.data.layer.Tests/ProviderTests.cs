@@ -67,6 +67,24 @@ public sealed class ProviderTests(MongoFixture fixture)
     }
 
     [Fact]
+    public async Task ScanScheduleUpdate_ChangesOnlyTheScheduleItNames()
+    {
+        var storages = _factory.StorageProvider;
+        var storage = new BoxStorage { Id = NewId(), ScanConfig = new ScanConfig() };
+        await storages.AddStorage(storage);
+        var first = new ScanSchedule { Id = NewId(), Name = "a" };
+        var second = new ScanSchedule { Id = NewId(), Name = "b" };
+        await storages.AddScanSchedule(first, storage.Id);
+        await storages.AddScanSchedule(second, storage.Id);
+        var next = new DateTime(2030, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
+        await storages.UpdateScanSchedule(second, storage.Id, ScanScheduleUpdateDefinitions.ScanScheduleNextScanTime(next));
+
+        var schedules = (await storages.GetById(storage.Id)).ScanConfig.ScanSchedules;
+        Assert.Equal([default, next], schedules.Select(s => s.NextScanTime));
+    }
+
+    [Fact]
     public async Task ScansReport_PagesNewestFirstByName_AndCountsTheWholeMatch()
     {
         var storageId = NewId();
