@@ -1,6 +1,8 @@
 using jalridex.mdss.eventbus.common;
 using Microsoft.Extensions.Hosting;
 using Newtonsoft.Json.Linq;
+using Serilog;
+using System.Text.Json;
 using Storages = jalridex.mdss.storages;
 
 namespace jalridex.mdss.discovery;
@@ -21,8 +23,44 @@ public abstract class StoragesRpcService(EventBusServiceBase eventBusService, IT
     protected virtual bool SameLocation(Storages.StorageMessage storage, Storages.StorageMessage other) =>
         JToken.DeepEquals(JToken.Parse(storage.Source), JToken.Parse(other.Source));
 
+    /// <summary>
+    /// Id and name of each entry of the storage (its folder's files and subfolders, or its users where the storage is a
+    /// user's drive); null where the protocol cannot list a storage's content.
+    /// </summary>
+    protected virtual Task<IEnumerable<(string Id, string Name)>?> EnumerateContent(StorageMessage storage, CancellationToken cancellationToken) =>
+        Task.FromResult<IEnumerable<(string Id, string Name)>?>(null);
+
+    /// <summary>
+    /// Names of the sources (buckets, containers, shares …) the account's credentials reach; null where the protocol
+    /// has no account sources. Throws when the credentials are refused.
+    /// </summary>
+    protected virtual Task<IEnumerable<string>?> EnumerateSources(string credentials, CancellationToken cancellationToken) =>
+        Task.FromResult<IEnumerable<string>?>(null);
+
+    /// <summary>
+    /// Credentials hold when their sources can be listed; where the protocol has none, when they are a JSON object.
+    /// </summary>
+    protected virtual async Task<bool> CredentialsHold(string credentials, CancellationToken cancellationToken) =>
+        await EnumerateSources(credentials, cancellationToken).ConfigureAwait(false) is not null || JToken.Parse(credentials) is JObject;
+
+    /// <summary>
+    /// A partition (folder) is valid when it neither is, holds nor lies in an existing one; no partition is the whole storage.
+    /// </summary>
+    protected virtual bool IsValidPartition(string? partition, IEnumerable<string?> existingPartitions)
+    {
+        static string Folder(string? p) => (p ?? string.Empty).Replace('\\', '/').Trim('/') + "/";
+        var folder = Folder(partition);
+        return existingPartitions.Select(Folder).All(e => !(e == "/" || folder == "/" || e.StartsWith(folder, StringComparison.Ordinal) || folder.StartsWith(e, StringComparison.Ordinal)));
+    }
+
     public async Task StartAsync(CancellationToken cancellationToken)
     {
+        await eventBusService.SubscribeRpc<Storages.EnumerateStorageContentEvent, Storages.EnumerateStorageContentRpcResponse>(Options(Storages.StoragesEvents.EnumerateStorageContentPrefix), EnumerateStorageContent, cancellationToken).ConfigureAwait(false);
+        await eventBusService.SubscribeRpc<Storages.EnumerateAccountSourcesEvent, Storages.EnumerateAccountSourcesRpcResponse>(Options(Storages.StoragesEvents.EnumerateAccountSourcesPrefix), EnumerateAccountSources, cancellationToken).ConfigureAwait(false);
+        await eventBusService.SubscribeRpc<Storages.EnumerateAccountAvailableStorageUnitsEvent, Storages.EnumerateAccountAvailableStorageUnitsRpcResponse>(Options(Storages.AccountsEvents.EnumerateAccountAvailableStorageUnitsPrefix), EnumerateAccountAvailableStorageUnits, cancellationToken).ConfigureAwait(false);
+        await eventBusService.SubscribeRpc<Storages.ValidateCredentialsEvent, Storages.ValidateCredentialsRpcResponse>(Options(Storages.StoragesEvents.ValidateCredentialsRequestPrefix), ValidateCredentials, cancellationToken).ConfigureAwait(false);
+        await eventBusService.SubscribeRpc<Storages.ValidateStoragePartitionEvent, Storages.ValidateStoragePartitionRpcResponse>(Options(Storages.StoragesEvents.ValidateStoragePartitionEventRoutingKeyPrefix), ValidateStoragePartition, cancellationToken).ConfigureAwait(false);
+        await eventBusService.SubscribeMessage<Storages.ValidateStorageEvent>(Options(Storages.StoragesEvents.ValidateStoragePrefix), ValidateStorage, cancellationToken).ConfigureAwait(false);
         await eventBusService.SubscribeRpc<Storages.CreateStorageEvent, Storages.CreateStorageRpcResponse>(Options(Storages.StoragesEvents.CreateStorageEventRoutingKeyPrefix), CreateStorage, cancellationToken).ConfigureAwait(false);
         await eventBusService.SubscribeRpc<Storages.TestingStorageConnectionEvent, Storages.TestingStorageConnectionRpcResponse>(Options(Storages.StoragesEvents.TestingStorageConnectionPrefix), TestStorageConnection, cancellationToken).ConfigureAwait(false);
         await eventBusService.SubscribeRpc<Storages.EditStorageEvent, Storages.EditStorageRpcResponse>(Options(Storages.StoragesEvents.EditStorageEventRoutingKeyPrefix), EditStorage, cancellationToken).ConfigureAwait(false);
@@ -86,6 +124,110 @@ public abstract class StoragesRpcService(EventBusServiceBase eventBusService, IT
             Result = RpcResponse.ResultType.Success,
             IsUnique = !request.SameVendorTypeStorages.Any(s => s.Id != request.Storage.Id && SameLocation(request.Storage, s))
         });
+
+    public async Task<Storages.EnumerateStorageContentRpcResponse> EnumerateStorageContent(Storages.EnumerateStorageContentEvent request, CancellationToken cancellationToken)
+    {
+        var storage = JObject.Parse(request.Storage);
+        var message = Read((string?)storage.GetValue("Name", StringComparison.OrdinalIgnoreCase) ?? string.Empty,
+            (string?)storage.GetValue("Source", StringComparison.OrdinalIgnoreCase) ?? string.Empty, request.AccountMessage.Credentials);
+        try
+        {
+            var content = message is null ? null : await EnumerateContent(message, cancellationToken).ConfigureAwait(false);
+            if (content is null)
+            {
+                return new Storages.EnumerateStorageContentRpcResponse { Result = RpcResponse.ResultType.Error, ResponseKey = "REST_API_MSG_ENUMERATE_STORAGE_LOCATIONS_FAILED_LOCATION_RETRIEVING_NOT_AVAILABLE", ResponseMessage = "Retrieving the content of this storage is not available" };
+            }
+
+            var filter = request.Content.ValueKind == JsonValueKind.Object ? request.Content.Deserialize<Storages.StorageFilter>() : null;
+            return new Storages.EnumerateStorageContentRpcResponse
+            {
+                Result = RpcResponse.ResultType.Success,
+                ContentCollection = content.Where(c => string.IsNullOrEmpty(filter?.Filter) || (filter.FilterType == Storages.FilterType.ById
+                        ? string.Equals(c.Id, filter.Filter, StringComparison.OrdinalIgnoreCase) : c.Name.Contains(filter.Filter, StringComparison.OrdinalIgnoreCase)))
+                    .Select(c => JsonSerializer.SerializeToElement(new { c.Id, c.Name })).ToList()
+            };
+        }
+        catch (Exception e) when (e is not OperationCanceledException)
+        {
+            Log.Error(e, "Unable to enumerate the content of storage {StorageName}", message?.Name);
+            return new Storages.EnumerateStorageContentRpcResponse { Result = RpcResponse.ResultType.Error, ResponseKey = "REST_API_MSG_REQUEST_STORAGE_LOCATIONS_FAILED", ResponseMessage = "Content of the storage cannot be retrieved" };
+        }
+    }
+
+    public async Task<Storages.EnumerateAccountSourcesRpcResponse> EnumerateAccountSources(Storages.EnumerateAccountSourcesEvent request, CancellationToken cancellationToken)
+    {
+        var sources = await Sources(request.AccountMessage.Credentials, cancellationToken).ConfigureAwait(false);
+        return new Storages.EnumerateAccountSourcesRpcResponse { Result = sources.Result, ResponseKey = sources.ResponseKey, ResponseMessage = sources.ResponseMessage, Sources = sources.Names };
+    }
+
+    public async Task<Storages.EnumerateAccountAvailableStorageUnitsRpcResponse> EnumerateAccountAvailableStorageUnits(Storages.EnumerateAccountAvailableStorageUnitsEvent request, CancellationToken cancellationToken)
+    {
+        var sources = await Sources(request.Credentials, cancellationToken).ConfigureAwait(false);
+        return new Storages.EnumerateAccountAvailableStorageUnitsRpcResponse
+        {
+            Result = sources.Result, ResponseKey = sources.ResponseKey, ResponseMessage = sources.ResponseMessage,
+            ContentCollection = sources.Names?.Select(name => JsonSerializer.SerializeToElement(new Storages.AccountStorage { AutodiscoverySource = name })).ToList()
+        };
+    }
+
+    public async Task<Storages.ValidateCredentialsRpcResponse> ValidateCredentials(Storages.ValidateCredentialsEvent request, CancellationToken cancellationToken)
+    {
+        var credentials = string.IsNullOrWhiteSpace(request.Credentials) ? request.ContentOfCredentialsFile : request.Credentials;
+        try
+        {
+            if (!string.IsNullOrWhiteSpace(credentials) && await CredentialsHold(credentials, cancellationToken).ConfigureAwait(false))
+            {
+                return new Storages.ValidateCredentialsRpcResponse { Result = RpcResponse.ResultType.Success, Credentials = credentials };
+            }
+        }
+        catch (Exception e) when (e is not OperationCanceledException)
+        {
+            Log.Error(e, "Credentials of a {ProtocolType} account were refused", protocolType);
+        }
+
+        return new Storages.ValidateCredentialsRpcResponse { Result = RpcResponse.ResultType.Error, ResponseKey = "REST_API_MSG_ACCOUNT_ERROR", ResponseMessage = "The account's credentials are not valid" };
+    }
+
+    public Task<Storages.ValidateStoragePartitionRpcResponse> ValidateStoragePartition(Storages.ValidateStoragePartitionEvent request, CancellationToken cancellationToken) =>
+        Task.FromResult(new Storages.ValidateStoragePartitionRpcResponse { Result = RpcResponse.ResultType.Success, IsValid = IsValidPartition(request.StoragePartition, request.ExistingStoragePartitions) });
+
+    /// <summary>
+    /// A discovered storage is valid when no other storage of its vendor covers its location; the answer goes back as
+    /// ValidateStorageFinishedEvent (the storage keeps the id of the storage it replaces, none when new).
+    /// </summary>
+    public async Task ValidateStorage(Storages.ValidateStorageEvent request, CancellationToken cancellationToken)
+    {
+        var information = request.StorageInformation;
+        var storage = new Storages.StorageMessage
+        {
+            Id = request.OutdatedStorage?.Id ?? string.Empty, Name = information.Name, Source = information.Source ?? string.Empty,
+            StorageFunctionality = information.StorageFunctionality, StorageStatus = information.StorageStatus, WorkflowId = information.WorkflowId,
+            StorageType = new Storages.StorageType(information.VendorType.ToString(), categoryType, (int)information.ProtocolType, (int)information.VendorType),
+            AccountId = request.AccountId, GroupId = request.GroupId
+        };
+        var valid = !request.SameVendorTypeStorages.Any(s => s.Id != request.OutdatedStorage?.Id && SameLocation(storage, s));
+        await eventBusService.PublishMessage(new Storages.ValidateStorageFinishedEvent
+        {
+            TenantId = request.TenantId, StorageMessage = valid ? storage : null, AccountId = request.AccountId, GroupId = request.GroupId, ProtocolType = request.ProtocolType,
+            Response = valid ? new AsyncResponse { Result = AsyncResponse.ResultType.Success, ResponseKey = string.Empty, ResponseMessage = string.Empty }
+                : new AsyncResponse { Result = AsyncResponse.ResultType.Error, ResponseKey = "REST_API_MSG_ALREADY_EXISTS", ResponseMessage = "A storage with the same location already exists" }
+        }, Storages.StoragesEvents.GetOptions(Storages.StoragesEvents.ValidateStorageFinished), cancellationToken).ConfigureAwait(false);
+    }
+
+    private async Task<(RpcResponse.ResultType Result, string? ResponseKey, string? ResponseMessage, IEnumerable<string>? Names)> Sources(string credentials, CancellationToken cancellationToken)
+    {
+        try
+        {
+            return await EnumerateSources(credentials, cancellationToken).ConfigureAwait(false) is { } names
+                ? (RpcResponse.ResultType.Success, null, null, names.ToList())
+                : (RpcResponse.ResultType.Error, "REST_API_MSG_NOT_SUPPORTED", "This storage type has no account sources", null);
+        }
+        catch (Exception e) when (e is not OperationCanceledException)
+        {
+            Log.Error(e, "Unable to enumerate the sources of a {ProtocolType} account", protocolType);
+            return (RpcResponse.ResultType.Error, "REST_API_MSG_ACCOUNT_ERROR", "Sources of the account cannot be retrieved", null);
+        }
+    }
 
     private async Task<RpcResponse> Test(string name, string source, string credentials, CancellationToken cancellationToken)
     {

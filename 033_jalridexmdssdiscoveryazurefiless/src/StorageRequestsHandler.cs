@@ -7,11 +7,38 @@ namespace jalridex.mdss.discovery.azurefiles.service;
 /// Answers the storages service's (060) per-protocol RPCs for AzureFilesSdk storages (create, edit, test connection, uniqueness)
 /// through 029's StoragesRpcService, testing the storage it sends with this worker's connection test.
 /// </summary>
-internal sealed class StorageRequestsHandler(EventBusService eventBusService, ITestStorageConnectionService testStorageConnectionService)
+internal sealed class StorageRequestsHandler(EventBusService eventBusService, ITestStorageConnectionService testStorageConnectionService,
+    IAzureFilesClientFactory azureFilesClientFactory, IObjectsRetriever objectsRetriever)
     : StoragesRpcService(eventBusService, testStorageConnectionService, StorageProtocolType.AzureFilesSdk, 1)
 {
     protected override StorageMessage? Read(string name, string source, string credentials) =>
         JsonParser<AzureFilesSourceMessage>.Deserialize(source) is { } sourceMessage && JsonParser<AzureFilesCredentialsMessage>.Deserialize(credentials) is { } credentialsMessage
             ? new AzureFilesStorageMessage(name, sourceMessage, credentialsMessage).WithAccount(null)
             : null;
+
+    /// <summary>
+    /// The files and subdirectories of the storage's share folder.
+    /// </summary>
+    protected override async Task<IEnumerable<(string Id, string Name)>?> EnumerateContent(StorageMessage storage, CancellationToken cancellationToken)
+    {
+        var filesStorage = (AzureFilesStorageMessage)storage;
+        var shareClient = azureFilesClientFactory.CreateShareClient(filesStorage.AzureFilesCredentials, cancellationToken);
+        var content = new List<(string, string)>();
+        await foreach (var (files, folders) in objectsRetriever.GetObjectsRecursive(shareClient, filesStorage, new StorageDiscoveryInformation(), cancellationToken).ConfigureAwait(false))
+        {
+            content.AddRange(files.Select(f => (f.Path, f.Name)).Concat(folders.Select(f => (f, f.TrimEnd('/').Split('/')[^1]))));
+        }
+
+        return content;
+    }
+
+    /// <summary>
+    /// An Azure Files account's credentials name its one share: that share, when the account key opens it.
+    /// </summary>
+    protected override async Task<IEnumerable<string>?> EnumerateSources(string credentials, CancellationToken cancellationToken)
+    {
+        var shareClient = azureFilesClientFactory.CreateShareClient(JsonParser<AzureFilesCredentialsMessage>.Deserialize(credentials), cancellationToken);
+        return await shareClient.ExistsAsync(cancellationToken).ConfigureAwait(false) ? [shareClient.Name]
+            : throw new InvalidOperationException($"Share {shareClient.Name} does not exist");
+    }
 }

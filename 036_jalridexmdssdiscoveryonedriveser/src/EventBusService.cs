@@ -74,6 +74,12 @@ namespace jalridex.mdss.discovery.onedrive.service
         }
 
 
+        public async Task SubscribeToProcessDeltaChangesRpcEvent(Func<ProcessDeltaChangesRpcEvent, CancellationToken, Task<ProcessDeltaChangesRpcResponse>> callbackFunction, CancellationToken cancellationToken = default)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            await EventBus.SubscribeRpc(DiscoveryEvents.GetOptions(DiscoveryEvents.ProcessDeltaChanges), callbackFunction, cancellationToken).ConfigureAwait(false);
+        }
+
         public async Task RePublishStartDiscoveryEvent(StartDiscoveryEvent message, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();

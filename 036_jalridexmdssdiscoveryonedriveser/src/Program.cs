@@ -42,6 +42,7 @@ internal static class Program
                 ConfigureOneDriveRequestsFactories(services);
                 services.AddHostedService<DiscoveryServiceHostedService>();
                 services.AddHostedService<StorageRequestsHandler>();
+                services.AddHostedService<DeltaChangesHandler>();
             }).UseConsoleLifetime().Build();
 
             // RunAsync returns only after the host stops, so the two handlers registered below are

@@ -27,6 +27,15 @@ public abstract class EventBusServiceBase : IAsyncDisposable
         CancellationToken cancellationToken = default) where TEvent : EventBusInternalMessage where TResponse : RpcResponse =>
         EventBus.SubscribeRpc(options, callbackFunction, cancellationToken);
 
+    /// <summary>Handles the events named by the options with the callback, for shared handlers outside the service.</summary>
+    public Task SubscribeMessage<TEvent>(EventBusOptions options, Func<TEvent, CancellationToken, Task> callbackFunction,
+        CancellationToken cancellationToken = default) where TEvent : EventBusInternalMessage =>
+        EventBus.Subscribe(options, callbackFunction, cancellationToken);
+
+    /// <summary>Publishes the message with the options, for shared handlers outside the service.</summary>
+    public Task PublishMessage<TEvent>(TEvent message, EventBusOptions options, CancellationToken cancellationToken = default)
+        where TEvent : EventBusInternalMessage => EventBus.Publish(message, options, cancellationToken);
+
     public async ValueTask DisposeAsync()
     {
         // Disposing one service disposes the bus it shares with every other service created from

@@ -87,7 +87,7 @@ namespace jalridex.mdss.remediations.alibabacloud.service
 
         private async Task<(OssClient Client, string Bucket, string Key)> Locate(StorageMessage storageMessage, AccountMessage accountMessage, ObjectMessage objectMessage)
         {
-            var storage = ((AlibabaCloudStorageMessage)storageMessage).WithAccount(accountMessage);
+            var storage = AlibabaCloudStorageMessage.From(storageMessage, accountMessage);
             var client = await alibabaCloudClientFactory.CreateAlibabaCloudClient(storage.AlibabaCloudCredentials).ConfigureAwait(false);
             return (client, storage.AlibabaCloudSource.BucketName, storage.ObjectKey(objectMessage.Path));
         }

@@ -40,6 +40,13 @@ namespace jalridex.mdss.remediations.alibabacloud.service
         }
 
         /// <summary>
+        /// The storage as any event carries it (a plain storage message, e.g. a triggered action's) with the account's keys.
+        /// </summary>
+        public static AlibabaCloudStorageMessage From(StorageMessage storage, AccountMessage account) =>
+            (storage as AlibabaCloudStorageMessage ?? new AlibabaCloudStorageMessage(storage.Name, storage.Id, storage.ClientId, storage.StorageType)
+                { Source = storage.Source, AccountId = storage.AccountId }).WithAccount(account);
+
+        /// <summary>
         /// The object key of a path inside the storage's folder.
         /// </summary>
         public string ObjectKey(string path) => PathHelper.PrefixPath(AlibabaCloudSource.FolderLocation?.Trim('/') ?? string.Empty, path.TrimStart('/'), '/');

@@ -11,7 +11,7 @@ namespace jalridex.mdss.remediations.alibabacloud.service
         public async Task<DownloadObjectInformation> CreateSdkDownloadObjectInformation(string objectPath, StorageMessage storageMessage, AccountMessage accountMessage,
             CancellationToken cancellationToken = default)
         {
-            var storage = ((AlibabaCloudStorageMessage)storageMessage).WithAccount(accountMessage);
+            var storage = AlibabaCloudStorageMessage.From(storageMessage, accountMessage);
             var uri = await presignedUrlService.GeneratePreSignedUrl(storage.AlibabaCloudCredentials, storage.AlibabaCloudSource.BucketName, storage.ObjectKey(objectPath))
                 .ConfigureAwait(false);
             return new RestDownloadObjectInformation(uri);
@@ -20,7 +20,7 @@ namespace jalridex.mdss.remediations.alibabacloud.service
         public ObjectUploadInformation CreateUploadObjectInformation(StorageMessage destinationStorageMessage, AccountMessage accountMessage, Stream uploadStream,
             string uploadLocation)
         {
-            var storage = (AlibabaCloudStorageMessage)destinationStorageMessage;
+            var storage = AlibabaCloudStorageMessage.From(destinationStorageMessage, accountMessage);
             return new AlibabaCloudObjectUploadInformation(storage, accountMessage, uploadStream, storage.ObjectKey(uploadLocation));
         }
     }

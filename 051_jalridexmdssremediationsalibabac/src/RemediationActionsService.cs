@@ -186,10 +186,10 @@ namespace jalridex.mdss.remediations.alibabacloud.service
                                 var deepCdrEventData = JsonParser<ObjectCdrConvertedNameEventData>.Deserialize(remediationActionStartEvent.ActionDetails.ActionMetadata) ??
                                                        throw new FailedToCreateMessagesException();
                                 var deepCdrInputData = new DeepCdrHandlingData(objectMessage, storageMessage, scanMessage, deepCdrEventData.CdrConvertedName) { CurrentAccount = accountMessage };
-                                // The handling strategy comes from the storage scan configuration,
-                                // so the same three action types can behave differently per
+                                // The handling strategy (keep, delete, encrypt) travels in the action
+                                // metadata, so the same action types can behave differently per
                                 // storage.
-                                DeepCdrObjectHandlingResult deepCdrObjectHandlingResult = await _deepCdrObjectHandlingFactory.Create(remediationActionStartEvent.ActionDetails.ActionType is RemediationActionType.KeptOriginal or RemediationActionType.KeptOriginalAfterQuarantine ? DeepCdrObjectHandlingType.Keep : DeepCdrObjectHandlingType.Delete,
+                                DeepCdrObjectHandlingResult deepCdrObjectHandlingResult = await _deepCdrObjectHandlingFactory.Create(deepCdrEventData.DeepCdrObjectHandlingType,
                                                                                                                                    deepCdrInputData)
                                                                                                                               .Execute(cts.Token)
                                                                                                                               .ConfigureAwait(continueOnCapturedContext: false);

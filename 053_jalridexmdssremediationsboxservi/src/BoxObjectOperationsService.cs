@@ -18,6 +18,7 @@ namespace jalridex.mdss.remediations.box.service
     internal sealed class BoxObjectOperationsService(
         IBoxClientFactory boxClientFactory,
         IBoxObjectOperationsRequestsFactory requestsFactory,
+        IBoxRequestsFactory boxRequestsFactory,
         IBoxMetadataService boxMetadataService,
         IObjectDownloaderFactory objectDownloaderFactory,
         IStreamHelper streamHelper,
@@ -70,7 +71,7 @@ namespace jalridex.mdss.remediations.box.service
             try
             {
                 var userClient = await boxClientFactory.CreateUserClient(information.Credentials, information.UserId, cancellationToken).ConfigureAwait(false);
-                var file = await requestsFactory.Update(userClient, new BoxFileRequest { Id = information.ObjectId, Name = newObjectName })
+                var file = await requestsFactory.Update(userClient, new BoxFileRequest { Id = await ItemId(userClient, objectMessage, information.ObjectId, cancellationToken).ConfigureAwait(false), Name = newObjectName })
                     .Execute(cancellationToken).ConfigureAwait(false);
                 var folder = Path.GetDirectoryName(objectMessage.Path)?.Replace('\\', '/') ?? string.Empty;
                 return new RenameObjectResult(file.Sha1, PathHelper.PrefixPath(folder, file.Name, '/'), file.ModifiedAt ?? DateTime.UtcNow);
@@ -88,7 +89,8 @@ namespace jalridex.mdss.remediations.box.service
             try
             {
                 var userClient = await boxClientFactory.CreateUserClient(information.Credentials, information.UserId, cancellationToken).ConfigureAwait(false);
-                await requestsFactory.Delete(userClient, information.ObjectId).Execute(cancellationToken).ConfigureAwait(false);
+                await requestsFactory.Delete(userClient, await ItemId(userClient, objectMessage, information.ObjectId, cancellationToken).ConfigureAwait(false))
+                    .Execute(cancellationToken).ConfigureAwait(false);
             }
             catch (Exception e) when (e is not OperationCanceledException)
             {
@@ -121,8 +123,23 @@ namespace jalridex.mdss.remediations.box.service
             }
         }
 
+        /// <summary>
+        /// Rollback and revert name an object by its path while its metadata keeps the original's ids: the file of that name
+        /// in the object's folder is meant, else the metadata's file.
+        /// </summary>
+        private async Task<string> ItemId(IBoxClient userClient, ObjectMessage objectMessage, string objectId, CancellationToken cancellationToken)
+        {
+            var parentId = JsonParser<BoxObjectStorageMetadata>.Deserialize(objectMessage.ObjectStorageMetadata)?.ParentId;
+            if (string.IsNullOrEmpty(parentId)) return objectId;
+            await foreach (var page in boxRequestsFactory.CreateBoxItemsRequests().GetFolderItems(userClient, parentId, cancellation: cancellationToken).ConfigureAwait(false))
+            {
+                if (page.FirstOrDefault(i => i.Type == "file" && i.Name == objectMessage.Name) is { } item) return item.Id;
+            }
+            return objectId;
+        }
+
         private static BoxStorageMessage WithAccount(StorageMessage storage, AccountMessage account) =>
-            ((BoxStorageMessage)storage).WithAccount(account);
+            BoxStorageMessage.From(storage, account);
 
         private static BoxCredentialsMessage Credentials(BoxStorageMessage storage, AccountMessage account) =>
             storage.WithAccount(account).BoxStorageCredentials ?? throw new ObjectUploadException("Box credentials are missing");

@@ -30,6 +30,13 @@ namespace jalridex.mdss.remediations.box.service
         /// <summary>
         /// Takes the Box credentials from the account that owns this storage.
         /// </summary>
+        /// <summary>
+        /// The storage as any event carries it (a plain storage message, e.g. a triggered action's) with the account's credentials.
+        /// </summary>
+        public static BoxStorageMessage From(StorageMessage storage, AccountMessage account) =>
+            (storage as BoxStorageMessage ?? new BoxStorageMessage(storage.Name, storage.Id, storage.ClientId, storage.StorageType)
+                { Source = storage.Source, AccountId = storage.AccountId }).WithAccount(account);
+
         public BoxStorageMessage WithAccount(AccountMessage account)
         {
             if (account?.Credentials != null)

@@ -10,18 +10,23 @@ namespace jalridex.mdss.remediations.box.service
     internal sealed class ObjectInformationBuilder : IObjectInformationBuilder
     {
         private readonly IPresignedUrlService _presignedUrlService;
+        private readonly IBoxClientFactory _boxClientFactory;
+        private readonly IBoxRequestsFactory _boxRequestsFactory;
 
-        public ObjectInformationBuilder(IPresignedUrlService presignedUrlService)
+        public ObjectInformationBuilder(IPresignedUrlService presignedUrlService, IBoxClientFactory boxClientFactory, IBoxRequestsFactory boxRequestsFactory)
         {
             _presignedUrlService = presignedUrlService ?? throw new ArgumentNullException(nameof(presignedUrlService));
+            _boxClientFactory = boxClientFactory;
+            _boxRequestsFactory = boxRequestsFactory;
         }
         public async Task<DownloadObjectInformation> CreateSdkDownloadObjectInformation(string objectStorageMetadata, StorageMessage storageMessage, AccountMessage accountMessage, CancellationToken cancellationToken)
         {
-            // A direct cast, so a storage message of any other type throws InvalidCastException
-            // instead of returning null.
-            var boxStorageMessage = ((BoxStorageMessage)storageMessage).WithAccount(accountMessage);
+            var boxStorageMessage = BoxStorageMessage.From(storageMessage, accountMessage);
 
-            var objectMetadata = JsonParser<BoxObjectStorageMetadata>.Deserialize(objectStorageMetadata);
+            // Deep CDR encryption and its revert (050) name the object by its path in the storage's folder instead.
+            var objectMetadata = objectStorageMetadata?.TrimStart().StartsWith('{') == false
+                ? await FindByPath(boxStorageMessage, objectStorageMetadata, cancellationToken).ConfigureAwait(false)
+                : JsonParser<BoxObjectStorageMetadata>.Deserialize(objectStorageMetadata);
             // Null JSON or a null result from parsing stops the download before any temporary link
             // is requested.
             if (objectMetadata == null)
@@ -45,9 +50,31 @@ namespace jalridex.mdss.remediations.box.service
         /// <summary>
         /// Uploads as the storage's configured user, under the name the location ends with.
         /// </summary>
-        public ObjectUploadInformation CreateUploadObjectInformation(StorageMessage destinationStorageMessage, AccountMessage accountMessage, Stream uploadStream, string uploadLocation) =>
-            CreateUploadObjectInformation(destinationStorageMessage, uploadStream, new ObjectMessage { Name = Path.GetFileName(uploadLocation) }, uploadLocation,
-                new BoxUploadInfo(((BoxStorageMessage)destinationStorageMessage).BoxStorageSource.UserId), accountMessage);
+        public ObjectUploadInformation CreateUploadObjectInformation(StorageMessage destinationStorageMessage, AccountMessage accountMessage, Stream uploadStream, string uploadLocation)
+        {
+            var storage = BoxStorageMessage.From(destinationStorageMessage, accountMessage);
+            return CreateUploadObjectInformation(storage, uploadStream, new ObjectMessage { Name = Path.GetFileName(uploadLocation) }, uploadLocation,
+                new BoxUploadInfo(storage.BoxStorageSource.UserId), accountMessage);
+        }
+
+        /// <summary>
+        /// The file at a path under the storage's folder, walked from the storage user's root; null when there is none.
+        /// </summary>
+        private async Task<BoxObjectStorageMetadata> FindByPath(BoxStorageMessage storage, string objectPath, CancellationToken cancellationToken)
+        {
+            var userId = storage.BoxStorageSource.UserId;
+            var userClient = await _boxClientFactory.CreateUserClient(storage.BoxStorageCredentials, userId, cancellationToken).ConfigureAwait(false);
+            var names = PathHelper.PrefixPath(storage.BoxStorageSource.FolderPath, objectPath.TrimStart('/'), '/').Split('/', StringSplitOptions.RemoveEmptyEntries);
+            string parentId = null, itemId = BoxConstants.RootFolderId;
+            foreach (var name in names)
+            {
+                (parentId, itemId) = (itemId, null);
+                await foreach (var page in _boxRequestsFactory.CreateBoxItemsRequests().GetFolderItems(userClient, parentId, cancellation: cancellationToken).ConfigureAwait(false))
+                    itemId ??= page.FirstOrDefault(i => i.Name == name)?.Id;
+                if (itemId == null) return null;
+            }
+            return new BoxObjectStorageMetadata(userId, null, null, null, parentId, itemId);
+        }
 
         public ObjectUploadInformation CreateUploadObjectInformation(StorageMessage destinationStorageMessage, Stream uploadStream, ObjectMessage objectMessage, string uploadLocation, BoxUploadInfo boxUploadInfo, AccountMessage accountMessage)
         {

@@ -257,7 +257,7 @@ namespace jalridex.mdss.remediations.box.service
         }
 
         /// <summary>
-        /// The handling strategy is chosen from the action: kept originals stay, others are deleted.
+        /// The handling strategy (keep, delete, encrypt) comes with the action metadata.
         /// </summary>
         private async Task<RemediationActionResult> StartDeepCdrHandling(
             RemediationActionStartEvent remediationActionStartEvent,
@@ -266,11 +266,7 @@ namespace jalridex.mdss.remediations.box.service
         {
             var objectDeepCdrEventData = GetEventData<ObjectCdrConvertedNameEventData>(remediationActionStartEvent);
 
-            var result = await _deepCdrObjectHandlingFactory.Create(remediationActionStartEvent.ActionDetails.ActionType switch
-                    {
-                        RemediationActionType.KeptOriginal or RemediationActionType.KeptOriginalAfterQuarantine => DeepCdrObjectHandlingType.Keep,
-                        _ => DeepCdrObjectHandlingType.Delete
-                    },
+            var result = await _deepCdrObjectHandlingFactory.Create(objectDeepCdrEventData.DeepCdrObjectHandlingType,
                     new DeepCdrHandlingData(objectMessage, storageMessage, scanMessage,
                         objectDeepCdrEventData.CdrConvertedName) { CurrentAccount = accountMessage }).Execute(token)
                 .ConfigureAwait(false);

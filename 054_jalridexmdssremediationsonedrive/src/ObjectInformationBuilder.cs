@@ -12,13 +12,16 @@ namespace jalridex.mdss.remediations.onedrive.service
         public async Task<DownloadObjectInformation> CreateSdkDownloadObjectInformation(string objectStorageMetadata, StorageMessage storageMessage,
             AccountMessage accountMessage, CancellationToken cancellationToken = default)
         {
-            var storage = ((OneDriveStorageMessage)storageMessage).WithAccount(accountMessage);
-            var metadata = JsonParser<OneDriveObjectStorageMetadata>.Deserialize(objectStorageMetadata)
+            var storage = OneDriveStorageMessage.From(storageMessage, accountMessage);
+            // Deep CDR encryption and its revert (050) name the object by its Graph path instead.
+            var (driveId, path) = OneDriveStorageMessage.DrivePath(objectStorageMetadata);
+            var metadata = driveId != null ? null : JsonParser<OneDriveObjectStorageMetadata>.Deserialize(objectStorageMetadata)
                            ?? throw new ObjectDownloadException("Failed to download object due to a deserialization issue.");
-            var driveItem = await driveItemsRequestsFactory
-                .GetFileByDriveAndItemId(metadata.DriveId, metadata.DriveItemId, storage.OneDriveStorageCredentials.ToOneDriveCredentials())
+            var driveItem = await (driveId != null
+                    ? driveItemsRequestsFactory.GetFileFromRoot(driveId, path, storage.OneDriveStorageCredentials.ToOneDriveCredentials())
+                    : driveItemsRequestsFactory.GetFileByDriveAndItemId(metadata.DriveId, metadata.DriveItemId, storage.OneDriveStorageCredentials.ToOneDriveCredentials()))
                 .Execute(cancellationToken).ConfigureAwait(false)
-                ?? throw new ObjectDownloadException($"Drive item {metadata.DriveItemId} was not found");
+                ?? throw new ObjectDownloadException($"Drive item {metadata?.DriveItemId ?? objectStorageMetadata} was not found");
             return presignedUrlService.GeneratePreSignedUrl(driveItem, cancellationToken);
         }
 
@@ -26,9 +29,14 @@ namespace jalridex.mdss.remediations.onedrive.service
         /// Uploads to the drive of the storage's user, under the name the location ends with.
         /// </summary>
         public ObjectUploadInformation CreateUploadObjectInformation(StorageMessage destinationStorageMessage, AccountMessage accountMessage, Stream uploadStream,
-            string uploadLocation) =>
-            CreateUploadObjectInformation(destinationStorageMessage, uploadStream, new ObjectMessage { Name = Path.GetFileName(uploadLocation) }, uploadLocation,
-                new OneDriveUploadInfo(((OneDriveStorageMessage)destinationStorageMessage).UserId, "microsoft.graph.user", null, null), accountMessage);
+            string uploadLocation)
+        {
+            var storage = OneDriveStorageMessage.From(destinationStorageMessage, accountMessage);
+            var (driveId, path) = OneDriveStorageMessage.DrivePath(uploadLocation);
+            return CreateUploadObjectInformation(storage, uploadStream, new ObjectMessage { Name = Path.GetFileName(uploadLocation) }, uploadLocation, driveId != null
+                ? new OneDriveUploadInfo(null, null, driveId, null, Path.GetDirectoryName(path)?.Replace('\\', '/'))
+                : new OneDriveUploadInfo(storage.UserId, "microsoft.graph.user", null, null), accountMessage);
+        }
 
         public ObjectUploadInformation CreateUploadObjectInformation(StorageMessage destinationStorageMessage, Stream uploadStream, ObjectMessage objectMessage,
             string uploadLocation, OneDriveUploadInfo uploadInfo, AccountMessage accountMessage) =>

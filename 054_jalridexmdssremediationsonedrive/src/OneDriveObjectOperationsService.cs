@@ -12,6 +12,7 @@ namespace jalridex.mdss.remediations.onedrive.service
     internal sealed class OneDriveObjectOperationsService(
         IOneDriveFileOperationsRequestsFactory fileOperationsRequestsFactory,
         IDriveRequestsFactory driveRequestsFactory,
+        IDriveItemsRequestsFactory driveItemsRequestsFactory,
         IObjectDownloaderFactory objectDownloaderFactory,
         IStreamHelper streamHelper) : IObjectOperationsService
     {
@@ -41,7 +42,10 @@ namespace jalridex.mdss.remediations.onedrive.service
                 var credentials = Credentials(information.OneDriveStorage, information.Account);
                 var uploadInfo = information.UploadInfo;
                 var driveId = uploadInfo.DriveId ?? await OwnerDriveId(uploadInfo, credentials, cancellationToken).ConfigureAwait(false);
-                var item = await fileOperationsRequestsFactory.UploadFile(driveId, uploadInfo.ParentFolderId, information.ObjectName, information.UploadStream, credentials)
+                var parentFolderId = uploadInfo.ParentFolderId ?? (string.IsNullOrEmpty(uploadInfo.ParentFolderPath) ? null
+                    : (await driveItemsRequestsFactory.GetFolderFromRoot(driveId, uploadInfo.ParentFolderPath, credentials).Execute(cancellationToken).ConfigureAwait(false))?.Id
+                      ?? throw new ObjectUploadException($"Folder {uploadInfo.ParentFolderPath} was not found"));
+                var item = await fileOperationsRequestsFactory.UploadFile(driveId, parentFolderId, information.ObjectName, information.UploadStream, credentials)
                     .Execute(cancellationToken).ConfigureAwait(false)
                     ?? throw new ObjectUploadException($"Graph returned no item for {information.ObjectName}");
 
@@ -62,8 +66,9 @@ namespace jalridex.mdss.remediations.onedrive.service
             try
             {
                 var metadata = Metadata(objectMessage);
-                var item = await fileOperationsRequestsFactory.RenameFile(metadata.DriveId, metadata.DriveItemId, newObjectName,
-                        Credentials((OneDriveStorageMessage)storage, accountMessage))
+                var credentials = Credentials(OneDriveStorageMessage.From(storage, accountMessage), accountMessage);
+                var item = await fileOperationsRequestsFactory.RenameFile(metadata.DriveId, await ItemId(metadata, objectMessage, credentials, cancellationToken).ConfigureAwait(false),
+                        newObjectName, credentials)
                     .Execute(cancellationToken).ConfigureAwait(false);
                 return new RenameObjectResult(item?.ETag, ItemPath(item), item?.LastModifiedDateTime?.UtcDateTime ?? DateTime.UtcNow);
             }
@@ -78,7 +83,8 @@ namespace jalridex.mdss.remediations.onedrive.service
             try
             {
                 var metadata = Metadata(objectMessage);
-                await fileOperationsRequestsFactory.DeleteFile(metadata.DriveId, metadata.DriveItemId, Credentials((OneDriveStorageMessage)storage, accountMessage))
+                var credentials = Credentials(OneDriveStorageMessage.From(storage, accountMessage), accountMessage);
+                await fileOperationsRequestsFactory.DeleteFile(metadata.DriveId, await ItemId(metadata, objectMessage, credentials, cancellationToken).ConfigureAwait(false), credentials)
                     .Execute(cancellationToken).ConfigureAwait(false);
             }
             catch (Exception e) when (e is not OperationCanceledException)
@@ -103,6 +109,19 @@ namespace jalridex.mdss.remediations.onedrive.service
             };
             return (await request.Execute(cancellationToken).ConfigureAwait(false)).FirstOrDefault()?.Id
                    ?? throw new ObjectUploadException($"No drive found for owner {uploadInfo.OwnerId}");
+        }
+
+        /// <summary>
+        /// Rollback and revert name an object by its path while its metadata keeps the original's item id: that id holds
+        /// while its item still bears the object's name, else the item at the object's path is meant.
+        /// </summary>
+        private async Task<string> ItemId(OneDriveObjectStorageMetadata metadata, ObjectMessage objectMessage, StorageCredentials credentials,
+            CancellationToken cancellationToken)
+        {
+            var item = await driveItemsRequestsFactory.GetFileByDriveAndItemId(metadata.DriveId, metadata.DriveItemId, credentials).Execute(cancellationToken).ConfigureAwait(false);
+            if (item?.Name == objectMessage.Name || string.IsNullOrEmpty(objectMessage.Path)) return metadata.DriveItemId;
+            return (await driveItemsRequestsFactory.GetFileFromRoot(metadata.DriveId, OneDriveStorageMessage.DrivePath(objectMessage.Path).Path, credentials).Execute(cancellationToken).ConfigureAwait(false))?.Id
+                   ?? metadata.DriveItemId;
         }
 
         private static OneDriveObjectStorageMetadata Metadata(ObjectMessage objectMessage) =>

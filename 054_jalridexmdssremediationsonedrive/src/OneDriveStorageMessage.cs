@@ -34,6 +34,26 @@ namespace jalridex.mdss.remediations.onedrive.service
         [JsonIgnore]
         public string UserId { get; set; }
 
+        /// <summary>
+        /// The storage as any event carries it (a plain storage message, e.g. a triggered action's) with the account's credentials.
+        /// </summary>
+        public static OneDriveStorageMessage From(StorageMessage storage, AccountMessage account) =>
+            (storage as OneDriveStorageMessage ?? new OneDriveStorageMessage(storage.Name, storage.Id, storage.ClientId, storage.StorageType)
+                { Source = storage.Source, AccountId = storage.AccountId }).WithAccount(account);
+
+        /// <summary>
+        /// An object path as Graph gives it ("/drives/{drive id}/root:/Docs/a.txt") split into the drive and the path from its root;
+        /// no drive for any other path.
+        /// </summary>
+        public static (string DriveId, string Path) DrivePath(string path)
+        {
+            const string drives = "/drives/", root = "/root:";
+            var rootAt = path?.IndexOf(root, StringComparison.Ordinal) ?? -1;
+            return path?.StartsWith(drives, StringComparison.Ordinal) == true && rootAt > drives.Length
+                ? (path[drives.Length..rootAt], path[(rootAt + root.Length)..].TrimStart('/'))
+                : (null, path);
+        }
+
         public OneDriveStorageMessage WithAccount(AccountMessage account)
         {
             if (account?.Credentials != null)
@@ -49,8 +69,9 @@ namespace jalridex.mdss.remediations.onedrive.service
     /// <summary>
     /// Where an object is uploaded: the owner (user, group or site) and, when known, its drive and folder.
     /// </summary>
-    internal sealed class OneDriveUploadInfo(string ownerId, string oDataType, string driveId, string parentFolderId)
+    internal sealed class OneDriveUploadInfo(string ownerId, string oDataType, string driveId, string parentFolderId, string parentFolderPath = null)
     {
+        public string ParentFolderPath { get; } = parentFolderPath;
         public string OwnerId { get; } = ownerId;
         public string ODataType { get; } = oDataType;
         public string DriveId { get; } = driveId;

@@ -235,17 +235,13 @@ namespace jalridex.mdss.remediations.onedrive.service
         }
 
         /// <summary>
-        /// The handling is chosen from the action: kept originals stay, others are deleted.
+        /// The handling (keep, delete, encrypt) comes with the action metadata.
         /// </summary>
         private async Task<RemediationActionResult> StartDeepCdrHandling(RemediationActionStartEvent remediationActionStartEvent, StorageMessage storageMessage, AccountMessage accountMessage, ObjectMessage objectMessage, ScanMessage scanMessage, CancellationToken token)
         {
             var eventData = GetEventData<ObjectCdrConvertedNameEventData>(remediationActionStartEvent);
             
-            var remediationResult = await _deepCdrObjectHandlingFactory.Create(remediationActionStartEvent.ActionDetails.ActionType switch
-                {
-                    RemediationActionType.KeptOriginal or RemediationActionType.KeptOriginalAfterQuarantine => DeepCdrObjectHandlingType.Keep,
-                    _ => DeepCdrObjectHandlingType.Delete
-                },
+            var remediationResult = await _deepCdrObjectHandlingFactory.Create(eventData.DeepCdrObjectHandlingType,
                 new DeepCdrHandlingData(objectMessage, storageMessage, scanMessage, eventData.CdrConvertedName) { CurrentAccount = accountMessage })
                 .Execute(token).ConfigureAwait(false);
             

@@ -28,6 +28,16 @@ public sealed class DriveItemsRequestsFactory : GraphRequestsFactoryBase, IDrive
             return item?.File is null ? null : item;
         }, Wrap);
 
+    public IGraphApiRequest<DriveItem?> GetFolderFromRoot(string driveId, string folderPath, StorageCredentials storageCredentials) =>
+        Request(Client(storageCredentials), $"GetFolderFromRoot ({driveId}, {folderPath})", async (graphClient, token) =>
+        {
+            var path = string.Join('/', folderPath.Split('/', '\\').Where(s => s.Length > 0).Select(Uri.EscapeDataString));
+            var item = await OrIfNotFound(graphClient.Drives[driveId].Items["root"]
+                .WithUrl($"{graphClient.RequestAdapter.BaseUrl}/drives/{driveId}/root:/{path}:")
+                .GetAsync(cancellationToken: token), null).ConfigureAwait(false);
+            return item?.Folder is null ? null : item;
+        }, Wrap);
+
     public IGraphApiPagedRequest<DriveItem> GetFilesFromDrive(string driveId, StorageCredentials storageCredentials) =>
         new DriveFilesRequest(this, Client(storageCredentials), driveId);
 

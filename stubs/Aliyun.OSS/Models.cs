@@ -1,6 +1,11 @@
 // Stands in for the Alibaba Cloud OSS SDK's request, result and error types that the parts use.
 namespace Aliyun.OSS;
 
+public class Bucket(string name)
+{
+    public string Name { get; } = name;
+}
+
 public class ListObjectsRequest(string bucketName)
 {
     public string BucketName { get; set; } = bucketName;

@@ -30,6 +30,12 @@ public class OssClient
         return Directory.Exists(BucketPath(bucketName));
     }
 
+    public IEnumerable<Bucket> ListBuckets()
+    {
+        Authenticate();
+        return Directory.Exists(_root) ? Directory.EnumerateDirectories(_root).Select(d => new Bucket(Path.GetFileName(d))).ToList() : [];
+    }
+
     public ObjectListing ListObjects(ListObjectsRequest request)
     {
         Authenticate();

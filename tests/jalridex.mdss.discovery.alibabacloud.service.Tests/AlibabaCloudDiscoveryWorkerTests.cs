@@ -90,3 +90,5 @@ public sealed class AlibabaCloudDiscoveryWorkerTests(WorkerFixture worker) : ICl
         Assert.Equal(RpcResponse.ResultType.Error, (await Test("wrong-secret")).Result);
     }
 }
+
+public sealed class AlibabaCloudScanStoppedTests() : jalridex.mdss.discovery.Tests.ScanStoppedTests(System.Reflection.Assembly.Load("jalridex.mdss.discovery.alibabacloud.service"));

@@ -192,11 +192,47 @@ public class AmazonSdkDiscoveryJobTests
     [Fact]
     public async Task Storage_on_a_bucket_folder_another_storage_of_any_account_covers_is_not_unique()
     {
-        var response = await new StorageRequestsHandler(null!, null!).VerifyStorageUniqueness(new storages.VerifyStorageUniquenessEvent
+        var response = await new StorageRequestsHandler(null!, null!, null!, null!).VerifyStorageUniqueness(new storages.VerifyStorageUniquenessEvent
         {
             TenantId = "t1", ProtocolType = default, Storage = Stored("new", "a1", "{\"BucketName\":\"b\",\"FolderLocation\":\"docs/\"}"), SameVendorTypeStorages = [Stored("old", "a2", "{\"BucketName\":\"b\",\"FolderLocation\":\"docs\"}")]
         }, CancellationToken.None);
 
         Assert.False(response.IsUnique);
+    }
+
+    private static string Credentials(string serviceUrl = Moto) => JsonConvert.DeserializeAnonymousType(Account(serviceUrl), new { Credentials = "" })!.Credentials;
+
+    [Fact]
+    public async Task Storage_content_lists_the_folders_files_and_subfolders_filtered_by_name_and_fails_on_a_refused_endpoint()
+    {
+        var (_, bus, bucket) = await Shared.Value;
+        storages.EnumerateStorageContentEvent Request(string credentials, object filter) => new()
+        {
+            TenantId = "t1", ProtocolType = storages.ProtocolType.AwsSdk, Storage = Storage(bucket), AccountMessage = new() { Credentials = credentials },
+            Content = System.Text.Json.JsonSerializer.SerializeToElement(filter)
+        };
+        var options = DiscoveryEvents.GetDirectEventBusOptions("enumerate_storage_content_AwsSdk_queue", "storages_specific_storage", "enumerate_storage_content_AwsSdk");
+
+        var all = await bus.PublishRpc<storages.EnumerateStorageContentEvent, storages.EnumerateStorageContentRpcResponse>(Request(Credentials(), new { }), options);
+        var named = await bus.PublishRpc<storages.EnumerateStorageContentEvent, storages.EnumerateStorageContentRpcResponse>(Request(Credentials(), new storages.StorageFilter("SU", storages.FilterType.ByName)), options);
+        var refused = await bus.PublishRpc<storages.EnumerateStorageContentEvent, storages.EnumerateStorageContentRpcResponse>(Request(Credentials("http://127.0.0.1:9"), new { }), options);
+
+        Assert.Equal(["root/a.txt", "root/b.txt", "root/sub/"], all.ContentCollection!.Select(c => c.GetProperty("Id").GetString()).Order());
+        Assert.Equal("sub", Assert.Single(named.ContentCollection!).GetProperty("Name").GetString());
+        Assert.Equal((RpcResponse.ResultType.Error, "REST_API_MSG_REQUEST_STORAGE_LOCATIONS_FAILED"), (refused.Result, refused.ResponseKey));
+    }
+
+    [Fact]
+    public async Task Account_storage_units_are_the_buckets_its_keys_list()
+    {
+        var (_, bus, bucket) = await Shared.Value;
+
+        var units = await bus.PublishRpc<storages.EnumerateAccountAvailableStorageUnitsEvent, storages.EnumerateAccountAvailableStorageUnitsRpcResponse>(new storages.EnumerateAccountAvailableStorageUnitsEvent
+        {
+            TenantId = "t1", ProtocolType = storages.ProtocolType.AwsSdk, Credentials = Credentials()
+        }, DiscoveryEvents.GetDirectEventBusOptions("enumerate_account_available_storage_units_AwsSdk_queue", "storages_specific_storage", "enumerate_account_available_storage_units_AwsSdk"));
+
+        Assert.Equal(RpcResponse.ResultType.Success, units.Result);
+        Assert.Contains(bucket, units.ContentCollection!.Select(u => u.GetProperty("AutodiscoverySource").GetString()));
     }
 }

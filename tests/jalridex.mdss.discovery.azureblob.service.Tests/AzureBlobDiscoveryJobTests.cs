@@ -189,11 +189,28 @@ public class AzureBlobDiscoveryJobTests
     [Fact]
     public async Task Same_container_name_in_another_storage_account_is_unique()
     {
-        var response = await new StorageRequestsHandler(null!, null!).VerifyStorageUniqueness(new storages.VerifyStorageUniquenessEvent
+        var response = await new StorageRequestsHandler(null!, null!, null!, null!).VerifyStorageUniqueness(new storages.VerifyStorageUniquenessEvent
         {
             TenantId = "t1", ProtocolType = default, Storage = Stored("new", "a1", "{\"Container\":\"c\"}"), SameVendorTypeStorages = [Stored("old", "a2", "{\"Container\":\"c\"}")]
         }, CancellationToken.None);
 
         Assert.True(response.IsUnique);
+    }
+
+    [Fact]
+    public async Task Account_sources_are_its_containers_and_a_wrong_key_fails_the_listing()
+    {
+        var (_, bus, container) = await Shared.Value;
+        Task<storages.EnumerateAccountSourcesRpcResponse> Sources(string account) => bus.PublishRpc<storages.EnumerateAccountSourcesEvent, storages.EnumerateAccountSourcesRpcResponse>(new storages.EnumerateAccountSourcesEvent
+        {
+            TenantId = "t1", ProtocolType = storages.ProtocolType.AzureBlobSdk, VendorType = default, Content = System.Text.Json.JsonSerializer.SerializeToElement(new { }),
+            AccountMessage = new() { Credentials = JsonConvert.DeserializeAnonymousType(account, new { Credentials = "" })!.Credentials }
+        }, DiscoveryEvents.GetDirectEventBusOptions("enumerate_account_sources_AzureBlobSdk_queue", "storages_specific_storage", "enumerate_account_sources_AzureBlobSdk"));
+
+        var sources = await Sources(Account());
+        var refused = await Sources(Account(Convert.ToBase64String(new byte[64])));
+
+        Assert.Contains(container, sources.Sources!);
+        Assert.Equal((RpcResponse.ResultType.Error, "REST_API_MSG_ACCOUNT_ERROR", null), (refused.Result, refused.ResponseKey, refused.Sources));
     }
 }

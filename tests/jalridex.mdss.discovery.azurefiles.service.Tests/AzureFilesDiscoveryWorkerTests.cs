@@ -88,4 +88,34 @@ public sealed class AzureFilesDiscoveryWorkerTests(WorkerFixture worker) : IClas
         Assert.Equal("s1", passed.StorageMessage!.Id);
         Assert.Equal(RpcResponse.ResultType.Error, (await Test(Convert.ToBase64String(new byte[64]))).Result);
     }
+
+    [Fact]
+    public async Task Real_time_polling_finishes_only_files_changed_since_the_start_and_past_the_cooldown()
+    {
+        var share = WorkerFixture.CreateShare("old.txt", "new.txt", "fresh.txt");
+        File.SetLastWriteTimeUtc(Path.Combine(WorkerFixture.SharesRoot, share, "old.txt"), DateTime.UtcNow.AddHours(-3));
+        File.SetLastWriteTimeUtc(Path.Combine(WorkerFixture.SharesRoot, share, "new.txt"), DateTime.UtcNow.AddHours(-1));
+        var scan = Scan();
+        scan.ScanType = ScanTypeMessage.RealTime;
+        scan.ScanConfig = new ScanConfigMessage
+        {
+            RealTimeScanConfig = new RealTimeScanConfigMessage { StartDate = DateTime.UtcNow.AddHours(-2), HandlingType = RealTimeHandlingTypeMessage.Polling }
+        };
+
+        await worker.Bus.Publish(new RequestDiscoveryEvent
+        {
+            TenantId = null,
+            ScanMetadata = JsonParser<ScanMessage>.Serialize(scan)!,
+            StorageMetadata = WorkerFixture.Storage(share),
+            AccountMetadata = WorkerFixture.AccountMetadata(WorkerFixture.Key),
+            WorkflowMetadata = "{}",
+            DiscoveryInformation = new StorageDiscoveryInformation { StorageProtocolType = StorageProtocolType.AzureFilesSdk }
+        }, WorkerFixture.Options(DiscoveryEvents.RequestDiscoveryRoutingKeyPrefix));
+
+        await worker.WaitFor<ObjectDiscoveryFinishedEvent>(e => e.ScanId == scan.Id, 1);
+        Assert.Single(await worker.WaitFor<DiscoveryRequestFinishedEvent>(e => e.ScanId == scan.Id, 1));
+        Assert.Equal(["new.txt"], worker.Published.OfType<ObjectDiscoveryFinishedEvent>().Where(e => e.ScanId == scan.Id).Select(o => o.ObjectInformation.Path));
+    }
 }
+
+public sealed class AzureFilesScanStoppedTests() : jalridex.mdss.discovery.Tests.ScanStoppedTests(System.Reflection.Assembly.Load("jalridex.mdss.discovery.azurefiles.service"));

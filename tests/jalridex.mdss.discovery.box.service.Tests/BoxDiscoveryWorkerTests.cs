@@ -134,6 +134,24 @@ public sealed class BoxDiscoveryWorkerTests : IAsyncLifetime
         Assert.Equal(RpcResponse.ResultType.Error, refused.Result);
     }
 
+    [Fact]
+    public async Task StoragesServiceCredentialValidationGivesBackCredentialsTheEnterpriseAccepts()
+    {
+        var rpc = ActivatorUtilities.CreateInstance<StorageRequestsHandler>(_provider, ActivatorUtilities.CreateInstance<EventBusService>(_provider, new EventBusFactory()));
+        Task<Storages.ValidateCredentialsRpcResponse> Validate(string account) => rpc.ValidateCredentials(new Storages.ValidateCredentialsEvent
+        {
+            TenantId = null, ProtocolType = Storages.ProtocolType.BoxSdk, VendorType = default,
+            Credentials = JsonConvert.DeserializeAnonymousType(account, new { Credentials = "" })!.Credentials
+        }, default);
+
+        var accepted = await Validate(Account("secret"));
+        var refused = await Validate(Account(string.Empty));
+
+        Assert.Equal(RpcResponse.ResultType.Success, accepted.Result);
+        Assert.Contains("\"EnterpriseId\":\"ent1\"", accepted.Credentials);
+        Assert.Equal((RpcResponse.ResultType.Error, "REST_API_MSG_ACCOUNT_ERROR", null), (refused.Result, refused.ResponseKey, refused.Credentials));
+    }
+
     private static Storages.CreateStorageEvent CreateRequest(string account) => new()
     {
         TenantId = null, ProtocolType = Storages.ProtocolType.BoxSdk, SameAccountStorages = [],

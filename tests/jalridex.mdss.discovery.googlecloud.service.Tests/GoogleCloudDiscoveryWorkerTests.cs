@@ -89,3 +89,5 @@ public sealed class GoogleCloudDiscoveryWorkerTests(WorkerFixture worker) : ICla
         Assert.Equal(RpcResponse.ResultType.Error, (await Test(WorkerFixture.WrongKey)).Result);
     }
 }
+
+public sealed class GoogleCloudScanStoppedTests() : jalridex.mdss.discovery.Tests.ScanStoppedTests(System.Reflection.Assembly.Load("jalridex.mdss.discovery.googlecloud.service"));

@@ -101,4 +101,30 @@ public sealed class OneDriveDiscoveryWorkerTests(WorkerFixture worker) : IClassF
         Assert.Equal(RpcResponse.ResultType.Success, (await Test("local-secret")).Result);
         Assert.Equal(RpcResponse.ResultType.Error, (await Test("wrong-secret")).Result);
     }
+
+    [Fact]
+    public async Task Graph_delta_changes_return_the_files_changed_since_the_delta_link_and_the_next_link()
+    {
+        var drive = WorkerFixture.CreateDrive("a.txt");
+        async Task<ProcessDeltaChangesRpcResponse> Changes(string link, string secret) =>
+            await worker.Bus.PublishRpc<ProcessDeltaChangesRpcEvent, ProcessDeltaChangesRpcResponse>(new ProcessDeltaChangesRpcEvent
+            {
+                TenantId = null, SubscriptionId = "sub1", SiteId = "site1", ListId = drive, DeltaLink = link,
+                AccountCredentials = System.Text.Json.JsonDocument.Parse(WorkerFixture.AccountMetadata(secret)).RootElement.GetProperty("Credentials").GetString()!
+            }, DiscoveryEvents.GetOptions(DiscoveryEvents.ProcessDeltaChanges));
+        var latest = $"{Environment.GetEnvironmentVariable("GRAPH_BASE_URL")}/sites/site1/lists/{drive}/items/delta?token=latest";
+
+        var first = await Changes(latest, "local-secret");
+        await Task.Delay(50); // past the file system clock's granularity
+        WorkerFixture.AddFiles(drive, "docs/b.txt");
+        var next = await Changes(first.NewDeltaLink!, "local-secret");
+
+        Assert.Empty(first.Items);
+        Assert.Equal(["b.txt"], next.Items.Select(i => i.GetProperty("driveItem").GetProperty("name").GetString()));
+        Assert.NotEqual(first.NewDeltaLink, next.NewDeltaLink);
+        Assert.Equal(RpcResponse.ResultType.Error, (await Changes(latest, "wrong-secret")).Result);
+    }
 }
+
+public sealed class OneDriveScanStoppedTests() : jalridex.mdss.discovery.Tests.ScanStoppedTests(System.Reflection.Assembly.Load("jalridex.mdss.discovery.onedrive.service"),
+    "RtpDiscoveryFactory", "DiscoveryFactory", "ObjectDiscoveredHandler");

@@ -78,14 +78,18 @@ public sealed class WorkerFixture : IAsyncLifetime
     {
         var upn = "u" + Guid.NewGuid().ToString("N")[..8] + "@local.test";
         Directory.CreateDirectory(Path.Combine(Local, "graph", upn));
+        AddFiles(upn, files);
+        return upn;
+    }
+
+    public static void AddFiles(string upn, params string[] files)
+    {
         foreach (var file in files)
         {
             var path = Path.Combine(Local, "graph", upn, file);
             Directory.CreateDirectory(Path.GetDirectoryName(path)!);
             File.WriteAllText(path, "content of " + file);
         }
-
-        return upn;
     }
 
     /// <summary>An HTTP client that trusts the Graph stand-in's own certificate (this process started before SSL_CERT_FILE named it).</summary>

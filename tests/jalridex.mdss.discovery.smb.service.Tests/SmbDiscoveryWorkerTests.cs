@@ -125,6 +125,52 @@ public sealed class SmbDiscoveryWorkerTests : IAsyncLifetime
         Assert.Equal(RpcResponse.ResultType.Error, refused.Result);
     }
 
+    [Fact]
+    public async Task StoragesServicePartitionIsValidOnlyOutsideTheExistingPartitions()
+    {
+        var rpc = ActivatorUtilities.CreateInstance<StorageRequestsHandler>(_provider, ActivatorUtilities.CreateInstance<EventBusService>(_provider, new EventBusFactory()));
+        async Task<bool> IsValid(string? partition, params string?[] existing) => (await rpc.ValidateStoragePartition(new Storages.ValidateStoragePartitionEvent
+        {
+            TenantId = null, StorageId = "st2", StoragePartition = partition, ExistingStoragePartitions = existing, ProtocolType = Storages.ProtocolType.Smb
+        }, default)).IsValid;
+
+        Assert.True(await IsValid("docs/a", "docs/ab", "other"));
+        Assert.False(await IsValid("docs/a/", "docs"));
+        Assert.False(await IsValid("docs", "/docs/a"));
+        Assert.False(await IsValid(null, "docs"));
+    }
+
+    [Fact]
+    public async Task StoragesServiceStorageValidationAnswersWithTheStorageOrRefusesASecondOneOnTheSameShare()
+    {
+        var bus = ActivatorUtilities.CreateInstance<EventBusService>(_provider, new EventBusFactory());
+        var rpc = ActivatorUtilities.CreateInstance<StorageRequestsHandler>(_provider, bus);
+        var finished = new System.Collections.Concurrent.ConcurrentDictionary<string, Storages.ValidateStorageFinishedEvent>();
+        await bus.SubscribeMessage<Storages.ValidateStorageFinishedEvent>(Storages.StoragesEvents.GetOptions(Storages.StoragesEvents.ValidateStorageFinished),
+            (e, _) => { finished[e.GroupId] = e; return Task.CompletedTask; });
+        Storages.ValidateStorageEvent Request(string group, params Storages.StorageMessage[] existing) => new()
+        {
+            TenantId = null, GroupId = group, AccountId = "acc2", ProtocolType = Storages.ProtocolType.Smb, SameVendorTypeStorages = existing,
+            StorageInformation = new Storages.StorageInformation
+            {
+                Name = "smb-storage", Source = """{"SharePath":"mdss"}""", StorageFunctionality = "Scan", VendorType = default, ProtocolType = Storages.ProtocolType.Smb,
+                StorageStatus = new Storages.StorageStatus { StatusType = 0 }
+            }
+        };
+        var (fresh, taken) = (Guid.NewGuid().ToString("N"), Guid.NewGuid().ToString("N"));
+
+        await rpc.ValidateStorage(Request(fresh), default);
+        await rpc.ValidateStorage(Request(taken, new Storages.StorageMessage
+        {
+            Id = "st1", Name = "old", Source = """{ "SharePath": "mdss" }""", StorageFunctionality = "Scan", StorageType = new Storages.StorageType("Smb", 0, 0, 0),
+            StorageStatus = new Storages.StorageStatus { StatusType = 0 }, AccountId = "acc1", GroupId = "g1"
+        }), default);
+        for (var i = 0; i < 100 && finished.Count < 2; i++) await Task.Delay(100);
+
+        Assert.Equal((AsyncResponse.ResultType.Success, "smb-storage", string.Empty), (finished[fresh].Response.Result, finished[fresh].StorageMessage!.Name, finished[fresh].StorageMessage!.Id));
+        Assert.Equal((AsyncResponse.ResultType.Error, null), (finished[taken].Response.Result, finished[taken].StorageMessage));
+    }
+
     private static Storages.CreateStorageEvent CreateRequest(string secret) => new()
     {
         TenantId = null, ProtocolType = Storages.ProtocolType.Smb, SameAccountStorages = [],

@@ -1,6 +1,8 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json;
+using Aliyun.OSS;
 using jalridex.mdcs.common;
 using jalridex.mdss.eventbus.common;
 using Microsoft.Extensions.DependencyInjection;
@@ -14,25 +16,31 @@ namespace jalridex.mdss.remediations.alibabacloud.service.Tests;
 /// </summary>
 public sealed class RemediationJobTests
 {
-    private readonly RecordingBus _bus = new();
+    private readonly RecordingBus _bus;
     private readonly string _bucket;
     private readonly string _storage, _account;
 
     public RemediationJobTests()
     {
         Environment.SetEnvironmentVariable("POLLY_REMEDIATION_RETRY_COUNT", "0");
+        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable(NaiveObfuscator.PassPhraseVariable)))
+            Environment.SetEnvironmentVariable(NaiveObfuscator.PassPhraseVariable, "alibaba-tests-passphrase");
         var root = Path.Combine(Path.GetTempPath(), "oss051-tests-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("ALIBABA_OSS_ROOT", root);
         _bucket = Directory.CreateDirectory(Path.Combine(root, "bkt")).FullName;
         _account = JsonConvert.SerializeObject(new { Id = "acc", Name = "oss", Description = "", ProtocolType = 5, AutoDiscovery = false, AutodiscoveryDestinationGroupId = "",
             Credentials = JsonConvert.SerializeObject(new { AccessKeyId = "local-access-key", AccessKeySecret = "local-access-secret", Endpoint = "oss-local" }) });
         _storage = JsonConvert.SerializeObject(new { Id = "st", Name = "oss", ClientId = "c", Source = "{\"BucketName\":\"bkt\",\"FolderLocation\":\"quarantine\"}",
-            StorageType = new { ProtocolType = 5, VendorType = 9 } });
+            StorageType = new { ProtocolType = 5, VendorType = 9 }, AccountId = "acc" });
+        _bus = new RecordingBus(_account);
 
         var services = new ServiceCollection();
         Program.ConfigureHost(services, new EventBusFactory());
         services.AddSingleton<IEventBusService>(_bus);
-        services.BuildServiceProvider().GetRequiredService<IRemediationActionsService>().OnStarted().GetAwaiter().GetResult();
+        services.AddHttpClient(HttpClientName.BasicClient).ConfigurePrimaryHttpMessageHandler(() => new OssLinks());
+        var provider = services.BuildServiceProvider();
+        provider.GetRequiredService<IRemediationActionsService>().OnStarted().GetAwaiter().GetResult();
+        provider.GetRequiredService<ITriggeredActionsService>().OnStarted().GetAwaiter().GetResult();
     }
 
     [Fact]
@@ -67,6 +75,77 @@ public sealed class RemediationJobTests
 
         Assert.Equal(RemediationResult.Failed, completed.Result);
         Assert.Contains("Failed to download object", completed.RemediationError.Summary);
+    }
+
+    [Fact]
+    public async Task Sanitize_uploads_the_engines_sanitized_file()
+    {
+        using var engine = Serve("clean content");
+        var metadata = JsonConvert.SerializeObject(new ObjectSanitizationMetadata
+        {
+            ScanInstanceMessage = new ScanInstanceMessage { Url = engine.Prefixes.Single(), ScanInstanceType = ScanInstanceType.MdCore, ApiKey = "k", MdCoreSessionCookie = "session_id=s1" }, ScanDataId = "d1",
+            SanitizedObjectMetadata = JsonConvert.SerializeObject(new { Id = "f1s", Name = "clean.txt", Path = "docs/clean.txt", ScanId = "s1" }),
+            ObjectNameWithFolderStructure = "docs/clean.txt", SourceStorageMetadata = _storage, SourceAccountMetadata = _account
+        });
+
+        var completed = await Run(RemediationActionType.KeepSanitized, Report, metadata);
+
+        Assert.Equal(RemediationResult.Success, completed.Result);
+        Assert.Equal("clean content", await File.ReadAllTextAsync(Path.Combine(_bucket, "quarantine", "docs", "clean.txt")));
+    }
+
+    [Fact]
+    public async Task Deep_cdr_encrypt_replaces_the_original_by_its_encrypted_copy()
+    {
+        var folder = Directory.CreateDirectory(Path.Combine(_bucket, "quarantine", "docs")).FullName;
+        await File.WriteAllTextAsync(Path.Combine(folder, "report.txt"), "original");
+
+        var completed = await Run(RemediationActionType.KeptOriginal, Report,
+            JsonConvert.SerializeObject(new ObjectCdrConvertedNameEventData("report.txt") { DeepCdrObjectHandlingType = DeepCdrObjectHandlingType.Encrypt }));
+
+        Assert.Equal(RemediationResult.Success, completed.Result);
+        Assert.False(File.Exists(Path.Combine(folder, "report.txt")));
+        Assert.NotEqual("original", await File.ReadAllTextAsync(Path.Combine(folder, "report_encrypted.txt")));
+    }
+
+    [Fact]
+    public async Task Rollback_removes_the_sanitized_copy_and_restores_the_original()
+    {
+        var folder = Directory.CreateDirectory(Path.Combine(_bucket, "quarantine", "docs")).FullName;
+        await File.WriteAllTextAsync(Path.Combine(folder, "report.txt"), "sanitized");
+        await File.WriteAllTextAsync(Path.Combine(folder, "report.txt" + RenameObjectHelpers.TempObjectSuffix), "original");
+
+        var response = await _bus.Rollback(new RollbackToOriginalRpcEvent
+        {
+            ObjectMetadata = JsonConvert.SerializeObject(Report), ScanMetadata = "{\"Id\":\"s1\"}", StorageMetadata = _storage, AccountMetadata = _account,
+            StorageProtocolType = ProtocolType.AlibabaCloudSdk, TenantId = null
+        }, CancellationToken.None);
+
+        Assert.Equal(RpcResponse.ResultType.Success, response.Result);
+        Assert.Equal("original", await File.ReadAllTextAsync(Path.Combine(folder, "report.txt")));
+        Assert.False(File.Exists(Path.Combine(folder, "report.txt" + RenameObjectHelpers.TempObjectSuffix)));
+    }
+
+    [Fact]
+    public async Task Revert_encryption_puts_the_decrypted_object_back()
+    {
+        var folder = Directory.CreateDirectory(Path.Combine(_bucket, "quarantine", "docs")).FullName;
+        await using (var encrypted = new ManagedAesFactory().CreateManagedAes().EncryptStream(new MemoryStream("top secret"u8.ToArray()), out var cleanup))
+        await using (var file = File.Create(Path.Combine(folder, "report_encrypted.txt")))
+        {
+            await encrypted.CopyToAsync(file);
+            cleanup();
+        }
+
+        await _bus.TriggeredActionStart(new TriggeredActionStartEvent
+        {
+            ObjectId = "f1", ObjectMetadata = JsonConvert.SerializeObject(Report), ScanMetadata = "{}", StorageMetadata = _storage, RemediationMetadata = "",
+            Action = ObjectTriggeredActionType.RevertEncryption, StorageProtocolType = ProtocolType.AlibabaCloudSdk, TenantId = null
+        }, CancellationToken.None);
+
+        Assert.Equal(RemediationResult.Success, Assert.Single(_bus.TriggeredCompleted).Result);
+        Assert.Equal("top secret", await File.ReadAllTextAsync(Path.Combine(folder, "report.txt")));
+        Assert.False(File.Exists(Path.Combine(folder, "report_encrypted.txt")));
     }
 
     private static readonly object Report = new { Id = "f1", Name = "report.txt", Path = "docs/report.txt", ScanId = "s1" };
@@ -108,10 +187,24 @@ public sealed class RemediationJobTests
         return listener;
     }
 
-    private sealed class RecordingBus : IEventBusService
+    /// <summary>
+    /// Answers the OSS stand-in's presigned (file://) links as the service answers a GET on them; other links go to the network.
+    /// </summary>
+    private sealed class OssLinks() : DelegatingHandler(new HttpClientHandler())
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            request.RequestUri!.IsFile
+                ? Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK) { Content = new StreamContent(OssClient.OpenPresigned(request.RequestUri)) })
+                : base.SendAsync(request, cancellationToken);
+    }
+
+    private sealed class RecordingBus(string account) : IEventBusService
     {
         public Func<RemediationActionStartEvent, CancellationToken, Task> RemediationActionStart { get; private set; }
+        public Func<TriggeredActionStartEvent, CancellationToken, Task> TriggeredActionStart { get; private set; }
+        public Func<RollbackToOriginalRpcEvent, CancellationToken, Task<RollbackToOriginalRpcResponse>> Rollback { get; private set; }
         public List<RemediationActionCompletedEvent> Completed { get; } = [];
+        public List<TriggeredActionCompletedEvent> TriggeredCompleted { get; } = [];
 
         public Task SubscribeToRemediationActionStartEvent(Func<RemediationActionStartEvent, CancellationToken, Task> callbackFunction, CancellationToken cancellationToken = default)
         {
@@ -125,16 +218,35 @@ public sealed class RemediationJobTests
             return Task.CompletedTask;
         }
 
-        public Task<TResponse> PublishRpc<TResponse>(EventBusInternalMessage message, CancellationToken cancellationToken = default) where TResponse : RpcResponse, new() =>
-            Task.FromResult(new TResponse { Result = RpcResponse.ResultType.Success });
+        public Task<TResponse> PublishRpc<TResponse>(EventBusInternalMessage message, CancellationToken cancellationToken = default) where TResponse : RpcResponse, new()
+        {
+            var response = new TResponse { Result = RpcResponse.ResultType.Success };
+            if (response is AccountDbQueryRpcResponse accountResponse) accountResponse.Content = JsonDocument.Parse(account).RootElement.Clone();
+            return Task.FromResult(response);
+        }
 
-        public Task SubscribeToTriggeredActionStartEvent(Func<TriggeredActionStartEvent, CancellationToken, Task> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
-        public Task PublishTriggeredActionCompletedEvent(TriggeredActionCompletedEvent triggeredActionCompletedEvent, CancellationToken cancellationToken = default) => Task.CompletedTask;
+        public Task SubscribeToTriggeredActionStartEvent(Func<TriggeredActionStartEvent, CancellationToken, Task> callbackFunction, CancellationToken cancellationToken = default)
+        {
+            TriggeredActionStart = callbackFunction;
+            return Task.CompletedTask;
+        }
+
+        public Task PublishTriggeredActionCompletedEvent(TriggeredActionCompletedEvent triggeredActionCompletedEvent, CancellationToken cancellationToken = default)
+        {
+            TriggeredCompleted.Add(triggeredActionCompletedEvent);
+            return Task.CompletedTask;
+        }
+
         public Task SubscribeToScanStoppedEvent(Func<ScanStoppedEvent, CancellationToken, Task> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
         public Task SubscribeToGetObjectInformationRpcEvent(Func<GetObjectInformationRpcEvent, CancellationToken, Task<GetObjectInformationResponse>> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
         public Task SubscribeToRemediationActionPreProcessRpcEvent(Func<RemediationActionPreProcessRpcEvent, CancellationToken, Task<RemediationActionPreProcessRpcResponse>> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
         public Task SubscribeToRemediationActionPostProcessRpcEvent(Func<RemediationActionPostProcessRpcEvent, CancellationToken, Task<RemediationActionPostProcessRpcResponse>> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
-        public Task SubscribeToRollbackOnSourceRpcEvent(Func<RollbackToOriginalRpcEvent, CancellationToken, Task<RollbackToOriginalRpcResponse>> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
+        public Task SubscribeToRollbackOnSourceRpcEvent(Func<RollbackToOriginalRpcEvent, CancellationToken, Task<RollbackToOriginalRpcResponse>> callbackFunction, CancellationToken cancellationToken = default)
+        {
+            Rollback = callbackFunction;
+            return Task.CompletedTask;
+        }
+
         public Task SubscribeToDeleteFoldersSpecificEvent(Func<DeleteFoldersSpecificEvent, CancellationToken, Task<DeleteFoldersSpecificRpcResponse>> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
     }
 }

@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json;
 using Box.V2;
 using Box.V2.Config;
 using Box.V2.JWTAuth;
@@ -40,12 +41,16 @@ public sealed class RemediationJobTests
             PrivateKey = aes.EncryptUtf8ToBase64("key"), JwtPrivateKeyPassword = aes.EncryptUtf8ToBase64("pass"), JwtPublicKeyId = "kid" });
         _account = JsonConvert.SerializeObject(new { Id = "acc1", Name = "box", Description = "", Credentials = credentials, ProtocolType = 2, AutoDiscovery = false, AutodiscoveryDestinationGroupId = "" });
         _storage = JsonConvert.SerializeObject(new { Id = "st1", Name = "box", ClientId = "c", Source = "{\"UserId\":\"u1\",\"FolderPath\":\"Quarantine\"}",
-            StorageType = new { ProtocolType = 2, VendorType = 2 } });
+            StorageType = new { ProtocolType = 2, VendorType = 2 }, AccountId = "acc1" });
+        _bus.Account = _account;
 
         var services = new ServiceCollection();
         Program.ConfigureHost(services, new EventBusFactory());
         services.AddSingleton<IEventBusService>(_bus);
-        services.BuildServiceProvider().GetRequiredService<IRemediationActionsService>().OnStarted().GetAwaiter().GetResult();
+        services.AddHttpClient(HttpClientName.BasicClient).ConfigurePrimaryHttpMessageHandler(() => new BoxContent(_user));
+        var provider = services.BuildServiceProvider();
+        provider.GetRequiredService<IRemediationActionsService>().OnStarted().GetAwaiter().GetResult();
+        provider.GetRequiredService<ITriggeredActionsService>().OnStarted().GetAwaiter().GetResult();
     }
 
     [Fact]
@@ -89,10 +94,100 @@ public sealed class RemediationJobTests
         Assert.Contains("Failed to delete object", completed.RemediationError.Summary);
     }
 
+    [Fact]
+    public async Task Sanitize_uploads_the_engines_sanitized_file_under_the_storage_folder()
+    {
+        using var engine = Serve("clean content");
+        var metadata = JsonConvert.SerializeObject(new ObjectSanitizationMetadata
+        {
+            ScanInstanceMessage = new ScanInstanceMessage { Url = engine.Prefixes.Single(), ScanInstanceType = ScanInstanceType.MdCore, ApiKey = "k", MdCoreSessionCookie = "session_id=s1" },
+            ScanDataId = "d1", ObjectNameWithFolderStructure = "docs/clean.txt", SourceStorageMetadata = _storage, SourceAccountMetadata = _account,
+            SanitizedObjectMetadata = JsonConvert.SerializeObject(new { Id = "f1s", Name = "clean.txt", Path = "docs/clean.txt", ScanId = "s1",
+                ObjectStorageMetadata = JsonConvert.SerializeObject(new { UserId = "u1" }) })
+        });
+
+        var completed = await Run(RemediationActionType.KeepSanitized, BoxObject("f-orig"), metadata);
+
+        Assert.Equal(RemediationResult.Success, completed.Result);
+        using var reader = new StreamReader(await _user.FilesManager.DownloadAsync((await Find("Quarantine", "docs", "clean.txt")).Id));
+        Assert.Equal("clean content", await reader.ReadToEndAsync());
+    }
+
+    [Fact]
+    public async Task Deep_cdr_delete_removes_the_original()
+    {
+        var file = await Upload("old.txt", "original");
+
+        var completed = await Run(RemediationActionType.KeptOriginal, BoxObject(file.Id),
+            JsonConvert.SerializeObject(new ObjectCdrConvertedNameEventData("old.txt") { DeepCdrObjectHandlingType = DeepCdrObjectHandlingType.Delete }));
+
+        Assert.Equal(RemediationResult.Success, completed.Result);
+        Assert.DoesNotContain((await _user.FoldersManager.GetFolderItemsAsync("0", 100)).Entries, i => i.Id == file.Id);
+    }
+
+    [Fact]
+    public async Task Rollback_removes_the_sanitized_copy_and_restores_the_original()
+    {
+        await Upload("old.txt", "sanitized");
+        var original = await Upload("old.txt" + RenameObjectHelpers.TempObjectSuffix, "original");
+
+        var response = await _bus.Rollback(new RollbackToOriginalRpcEvent
+        {
+            ObjectMetadata = JsonConvert.SerializeObject(BoxObject(original.Id)), ScanMetadata = "{\"Id\":\"s1\"}", StorageMetadata = _storage, AccountMetadata = _account,
+            StorageProtocolType = ProtocolType.BoxSdk, TenantId = null
+        }, CancellationToken.None);
+
+        Assert.Equal(RpcResponse.ResultType.Success, response.Result);
+        var restored = Assert.Single((await _user.FoldersManager.GetFolderItemsAsync("0", 100)).Entries);
+        Assert.Equal(("old.txt", original.Id), (restored.Name, restored.Id));
+    }
+
+    [Fact]
+    public async Task Revert_encryption_puts_the_decrypted_object_back()
+    {
+        var quarantine = await _user.FoldersManager.CreateAsync(new BoxFolderRequest { Name = "Quarantine", Parent = new BoxRequestEntity { Id = "0" } });
+        var docs = await _user.FoldersManager.CreateAsync(new BoxFolderRequest { Name = "docs", Parent = new BoxRequestEntity { Id = quarantine.Id } });
+        var encrypted = new MemoryStream();
+        await using (var stream = new ManagedAesFactory().CreateManagedAes().EncryptStream(new MemoryStream("top secret"u8.ToArray()), out var cleanup))
+        {
+            await stream.CopyToAsync(encrypted);
+            cleanup();
+        }
+        encrypted.Position = 0;
+        await _user.FilesManager.UploadAsync(new BoxFileRequest { Name = "old_encrypted.txt", Parent = new BoxRequestEntity { Id = docs.Id } }, encrypted);
+        var objectMessage = new { Id = "f2", Name = "old.txt", Path = "docs/old.txt", ScanId = "s1",
+            ObjectStorageMetadata = JsonConvert.SerializeObject(new { UserId = "u1", ObjectId = "deleted-original", ParentId = docs.Id }) };
+
+        await _bus.TriggeredActionStart(new TriggeredActionStartEvent
+        {
+            ObjectId = "f2", ObjectMetadata = JsonConvert.SerializeObject(objectMessage), ScanMetadata = "{}", StorageMetadata = _storage, RemediationMetadata = "",
+            Action = ObjectTriggeredActionType.RevertEncryption, StorageProtocolType = ProtocolType.BoxSdk, TenantId = null
+        }, CancellationToken.None);
+
+        Assert.Equal(RemediationResult.Success, Assert.Single(_bus.TriggeredCompleted).Result);
+        var restored = Assert.Single((await _user.FoldersManager.GetFolderItemsAsync(docs.Id, 100)).Entries);
+        using var reader = new StreamReader(await _user.FilesManager.DownloadAsync(restored.Id));
+        Assert.Equal(("old.txt", "top secret"), (restored.Name, await reader.ReadToEndAsync()));
+    }
+
+    private Task<BoxFile> Upload(string name, string content) =>
+        _user.FilesManager.UploadAsync(new BoxFileRequest { Name = name, Parent = new BoxRequestEntity { Id = "0" } }, new MemoryStream(Encoding.UTF8.GetBytes(content)));
+
+    /// <summary>
+    /// Answers the Box content links (https://api.box.com/2.0/files/{id}/content) from the stand-in; other links go to the network.
+    /// </summary>
+    private sealed class BoxContent(BoxClient user) : DelegatingHandler(new HttpClientHandler())
+    {
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            request.RequestUri!.Host == "api.box.com"
+                ? new HttpResponseMessage(HttpStatusCode.OK) { Content = new StreamContent(await user.FilesManager.DownloadAsync(request.RequestUri.Segments[^2].TrimEnd('/'))) }
+                : await base.SendAsync(request, cancellationToken);
+    }
+
     private static object BoxObject(string fileId) => new
     {
         Id = "f2", Name = "old.txt", Path = "old.txt", ScanId = "s1",
-        ObjectStorageMetadata = JsonConvert.SerializeObject(new { UserId = "u1", ObjectId = fileId })
+        ObjectStorageMetadata = JsonConvert.SerializeObject(new { UserId = "u1", ObjectId = fileId, ParentId = "0" })
     };
 
     private async Task<RemediationActionCompletedEvent> Run(RemediationActionType type, object objectMessage, string actionMetadata)
@@ -139,6 +234,10 @@ public sealed class RemediationJobTests
     private sealed class RecordingBus : IEventBusService
     {
         public Func<RemediationActionStartEvent, CancellationToken, Task> RemediationActionStart { get; private set; }
+        public Func<RollbackToOriginalRpcEvent, CancellationToken, Task<RollbackToOriginalRpcResponse>> Rollback { get; private set; }
+        public Func<TriggeredActionStartEvent, CancellationToken, Task> TriggeredActionStart { get; private set; }
+        public List<TriggeredActionCompletedEvent> TriggeredCompleted { get; } = [];
+        public string Account { get; set; }
         public List<RemediationActionCompletedEvent> Completed { get; } = [];
 
         public Task SubscribeToRemediationActionStartEvent(Func<RemediationActionStartEvent, CancellationToken, Task> callbackFunction, CancellationToken cancellationToken = default)
@@ -157,16 +256,32 @@ public sealed class RemediationJobTests
         {
             var response = new TResponse { Result = RpcResponse.ResultType.Success };
             if (response is ObjectIdentityDbEventRpcResponse identity) identity.ObjectIdentityId = "oid1";
+            if (response is AccountDbQueryRpcResponse accountResponse) accountResponse.Content = JsonDocument.Parse(Account).RootElement.Clone();
             return Task.FromResult(response);
         }
 
-        public Task SubscribeToTriggeredActionStartEvent(Func<TriggeredActionStartEvent, CancellationToken, Task> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
-        public Task PublishTriggeredActionCompletedEvent(TriggeredActionCompletedEvent triggeredActionCompletedEvent, CancellationToken cancellationToken = default) => Task.CompletedTask;
+        public Task SubscribeToTriggeredActionStartEvent(Func<TriggeredActionStartEvent, CancellationToken, Task> callbackFunction, CancellationToken cancellationToken = default)
+        {
+            TriggeredActionStart = callbackFunction;
+            return Task.CompletedTask;
+        }
+
+        public Task PublishTriggeredActionCompletedEvent(TriggeredActionCompletedEvent triggeredActionCompletedEvent, CancellationToken cancellationToken = default)
+        {
+            TriggeredCompleted.Add(triggeredActionCompletedEvent);
+            return Task.CompletedTask;
+        }
+
         public Task SubscribeToScanStoppedEvent(Func<ScanStoppedEvent, CancellationToken, Task> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
         public Task SubscribeToGetObjectInformationRpcEvent(Func<GetObjectInformationRpcEvent, CancellationToken, Task<GetObjectInformationResponse>> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
         public Task SubscribeToRemediationActionPreProcessRpcEvent(Func<RemediationActionPreProcessRpcEvent, CancellationToken, Task<RemediationActionPreProcessRpcResponse>> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
         public Task SubscribeToRemediationActionPostProcessRpcEvent(Func<RemediationActionPostProcessRpcEvent, CancellationToken, Task<RemediationActionPostProcessRpcResponse>> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
-        public Task SubscribeToRollbackOnSourceRpcEvent(Func<RollbackToOriginalRpcEvent, CancellationToken, Task<RollbackToOriginalRpcResponse>> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
+        public Task SubscribeToRollbackOnSourceRpcEvent(Func<RollbackToOriginalRpcEvent, CancellationToken, Task<RollbackToOriginalRpcResponse>> callbackFunction, CancellationToken cancellationToken = default)
+        {
+            Rollback = callbackFunction;
+            return Task.CompletedTask;
+        }
+
         public Task SubscribeToDeleteFoldersSpecificEvent(Func<DeleteFoldersSpecificEvent, CancellationToken, Task<DeleteFoldersSpecificRpcResponse>> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
     }
 }

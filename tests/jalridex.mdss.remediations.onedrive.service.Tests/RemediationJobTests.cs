@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json;
 using jalridex.mdcs.common;
 using jalridex.mdss.eventbus.common;
 using Microsoft.Extensions.DependencyInjection;
@@ -16,7 +17,7 @@ namespace jalridex.mdss.remediations.onedrive.service.Tests;
 public sealed class RemediationJobTests
 {
     private const string User = "remediation-tests@local.test";
-    private readonly RecordingBus _bus = new();
+    private readonly RecordingBus _bus;
     private readonly string _drive = Path.Combine(AppContext.BaseDirectory, "../../../../../.local/graph", User);
     private readonly string _storage, _account;
 
@@ -27,12 +28,15 @@ public sealed class RemediationJobTests
         var aes = new ManagedAesFactory().CreateManagedAes();
         _account = JsonConvert.SerializeObject(new { Id = "acc", Name = "od", Description = "", ProtocolType = 1, AutoDiscovery = false, AutodiscoveryDestinationGroupId = "",
             Credentials = JsonConvert.SerializeObject(new { TenantId = "local-tenant", ClientId = "local-client", ClientSecret = aes.EncryptUtf8ToBase64("local-secret") }) });
-        _storage = JsonConvert.SerializeObject(new { Id = "st", Name = "onedrive", ClientId = "c", Source = "{}", StorageType = new { ProtocolType = 1, VendorType = 1 } });
+        _storage = JsonConvert.SerializeObject(new { Id = "st", Name = "onedrive", ClientId = "c", Source = "{}", StorageType = new { ProtocolType = 1, VendorType = 1 }, AccountId = "acc" });
+        _bus = new RecordingBus(_account);
 
         var services = new ServiceCollection();
         Program.ConfigureHost(services, new EventBusFactory());
         services.AddSingleton<IEventBusService>(_bus);
-        services.BuildServiceProvider().GetRequiredService<IRemediationActionsService>().OnStarted().GetAwaiter().GetResult();
+        var provider = services.BuildServiceProvider();
+        provider.GetRequiredService<IRemediationActionsService>().OnStarted().GetAwaiter().GetResult();
+        provider.GetRequiredService<ITriggeredActionsService>().OnStarted().GetAwaiter().GetResult();
     }
 
     [Fact]
@@ -75,12 +79,91 @@ public sealed class RemediationJobTests
         Assert.Contains("Failed to delete object", completed.RemediationError.Summary);
     }
 
-    private Task<RemediationActionCompletedEvent> Delete(string path)
+    [Fact]
+    public async Task Sanitize_uploads_the_engines_sanitized_file_beside_the_original()
     {
-        var itemId = Convert.ToBase64String(Encoding.UTF8.GetBytes(path)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-        return Run(RemediationActionType.Delete, new { Id = "f1", Name = path, Path = path, ScanId = "s1",
-            ObjectStorageMetadata = JsonConvert.SerializeObject(new { UserId = User, DriveId = User, DriveItemId = itemId }) }, "{\"IsCdrDependentAction\":false}");
+        var name = Guid.NewGuid().ToString("N") + ".txt";
+        using var engine = Serve("clean content");
+        var metadata = JsonConvert.SerializeObject(new ObjectSanitizationMetadata
+        {
+            ScanInstanceMessage = new ScanInstanceMessage { Url = engine.Prefixes.Single(), ScanInstanceType = ScanInstanceType.MdCore, ApiKey = "k", MdCoreSessionCookie = "session_id=s1" },
+            ScanDataId = "d1", SanitizedObjectMetadata = JsonConvert.SerializeObject(DriveObject("clean-" + name)), ObjectNameWithFolderStructure = "clean-" + name,
+            SourceStorageMetadata = _storage, SourceAccountMetadata = _account
+        });
+
+        var completed = await Run(RemediationActionType.KeepSanitized, DriveObject(name), metadata);
+
+        Assert.Equal(RemediationResult.Success, completed.Result);
+        Assert.Equal("clean content", await File.ReadAllTextAsync(Path.Combine(_drive, "clean-" + name)));
     }
+
+    [Fact]
+    public async Task Deep_cdr_delete_removes_the_original()
+    {
+        var name = Guid.NewGuid().ToString("N") + ".txt";
+        await File.WriteAllTextAsync(Path.Combine(_drive, name), "original");
+
+        var completed = await Run(RemediationActionType.KeptOriginal, DriveObject(name),
+            JsonConvert.SerializeObject(new ObjectCdrConvertedNameEventData(name) { DeepCdrObjectHandlingType = DeepCdrObjectHandlingType.Delete }));
+
+        Assert.Equal(RemediationResult.Success, completed.Result);
+        Assert.False(File.Exists(Path.Combine(_drive, name)));
+    }
+
+    [Fact]
+    public async Task Rollback_removes_the_sanitized_copy_and_restores_the_original()
+    {
+        var name = Guid.NewGuid().ToString("N") + ".txt";
+        await File.WriteAllTextAsync(Path.Combine(_drive, name), "sanitized");
+        await File.WriteAllTextAsync(Path.Combine(_drive, name + RenameObjectHelpers.TempObjectSuffix), "original");
+
+        var response = await _bus.Rollback(new RollbackToOriginalRpcEvent
+        {
+            ObjectMetadata = JsonConvert.SerializeObject(DriveObject(name)), ScanMetadata = "{\"Id\":\"s1\"}", StorageMetadata = _storage, AccountMetadata = _account,
+            StorageProtocolType = ProtocolType.GraphSdk, TenantId = null
+        }, CancellationToken.None);
+
+        Assert.Equal(RpcResponse.ResultType.Success, response.Result);
+        Assert.Equal("original", await File.ReadAllTextAsync(Path.Combine(_drive, name)));
+        Assert.False(File.Exists(Path.Combine(_drive, name + RenameObjectHelpers.TempObjectSuffix)));
+    }
+
+    [Fact]
+    public async Task Revert_encryption_puts_the_decrypted_object_back()
+    {
+        var folder = Guid.NewGuid().ToString("N");
+        Directory.CreateDirectory(Path.Combine(_drive, folder));
+        await using (var encrypted = new ManagedAesFactory().CreateManagedAes().EncryptStream(new MemoryStream("top secret"u8.ToArray()), out var cleanup))
+        await using (var file = File.Create(Path.Combine(_drive, folder, "doc_encrypted.txt")))
+        {
+            await encrypted.CopyToAsync(file);
+            cleanup();
+        }
+        var objectMessage = new { Id = "f1", Name = "doc.txt", Path = $"/drives/{User}/root:/{folder}/doc.txt", ScanId = "s1",
+            ObjectStorageMetadata = JsonConvert.SerializeObject(new { UserId = User, DriveId = User, DriveItemId = "deleted-original" }) };
+
+        await _bus.TriggeredActionStart(new TriggeredActionStartEvent
+        {
+            ObjectId = "f1", ObjectMetadata = JsonConvert.SerializeObject(objectMessage), ScanMetadata = "{}", StorageMetadata = _storage, RemediationMetadata = "",
+            Action = ObjectTriggeredActionType.RevertEncryption, StorageProtocolType = ProtocolType.GraphSdk, TenantId = null
+        }, CancellationToken.None);
+
+        Assert.Equal(RemediationResult.Success, Assert.Single(_bus.TriggeredCompleted).Result);
+        Assert.Equal("top secret", await File.ReadAllTextAsync(Path.Combine(_drive, folder, "doc.txt")));
+        Assert.False(File.Exists(Path.Combine(_drive, folder, "doc_encrypted.txt")));
+    }
+
+    private Task<RemediationActionCompletedEvent> Delete(string path) => Run(RemediationActionType.Delete, DriveObject(path), "{\"IsCdrDependentAction\":false}");
+
+    private static object DriveObject(string path) => new
+    {
+        Id = "f1", Name = path, Path = path, ScanId = "s1",
+        ObjectStorageMetadata = JsonConvert.SerializeObject(new
+        {
+            UserId = User, DriveId = User, ODataType = "microsoft.graph.user",
+            DriveItemId = Convert.ToBase64String(Encoding.UTF8.GetBytes(path)).TrimEnd('=').Replace('+', '-').Replace('/', '_')
+        })
+    };
 
     private async Task<RemediationActionCompletedEvent> Run(RemediationActionType type, object objectMessage, string actionMetadata)
     {
@@ -110,9 +193,12 @@ public sealed class RemediationJobTests
         return listener;
     }
 
-    private sealed class RecordingBus : IEventBusService
+    private sealed class RecordingBus(string account) : IEventBusService
     {
         public Func<RemediationActionStartEvent, CancellationToken, Task> RemediationActionStart { get; private set; }
+        public Func<RollbackToOriginalRpcEvent, CancellationToken, Task<RollbackToOriginalRpcResponse>> Rollback { get; private set; }
+        public Func<TriggeredActionStartEvent, CancellationToken, Task> TriggeredActionStart { get; private set; }
+        public List<TriggeredActionCompletedEvent> TriggeredCompleted { get; } = [];
         public List<RemediationActionCompletedEvent> Completed { get; } = [];
 
         public Task SubscribeToRemediationActionStartEvent(Func<RemediationActionStartEvent, CancellationToken, Task> callbackFunction, CancellationToken cancellationToken = default)
@@ -127,16 +213,35 @@ public sealed class RemediationJobTests
             return Task.CompletedTask;
         }
 
-        public Task<TResponse> PublishRpc<TResponse>(EventBusInternalMessage message, CancellationToken cancellationToken = default) where TResponse : RpcResponse, new() =>
-            Task.FromResult(new TResponse { Result = RpcResponse.ResultType.Success });
+        public Task<TResponse> PublishRpc<TResponse>(EventBusInternalMessage message, CancellationToken cancellationToken = default) where TResponse : RpcResponse, new()
+        {
+            var response = new TResponse { Result = RpcResponse.ResultType.Success };
+            if (response is AccountDbQueryRpcResponse accountResponse) accountResponse.Content = JsonDocument.Parse(account).RootElement.Clone();
+            return Task.FromResult(response);
+        }
 
-        public Task SubscribeToTriggeredActionStartEvent(Func<TriggeredActionStartEvent, CancellationToken, Task> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
-        public Task PublishTriggeredActionCompletedEvent(TriggeredActionCompletedEvent triggeredActionCompletedEvent, CancellationToken cancellationToken = default) => Task.CompletedTask;
+        public Task SubscribeToTriggeredActionStartEvent(Func<TriggeredActionStartEvent, CancellationToken, Task> callbackFunction, CancellationToken cancellationToken = default)
+        {
+            TriggeredActionStart = callbackFunction;
+            return Task.CompletedTask;
+        }
+
+        public Task PublishTriggeredActionCompletedEvent(TriggeredActionCompletedEvent triggeredActionCompletedEvent, CancellationToken cancellationToken = default)
+        {
+            TriggeredCompleted.Add(triggeredActionCompletedEvent);
+            return Task.CompletedTask;
+        }
+
         public Task SubscribeToScanStoppedEvent(Func<ScanStoppedEvent, CancellationToken, Task> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
         public Task SubscribeToGetObjectInformationRpcEvent(Func<GetObjectInformationRpcEvent, CancellationToken, Task<GetObjectInformationResponse>> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
         public Task SubscribeToRemediationActionPreProcessRpcEvent(Func<RemediationActionPreProcessRpcEvent, CancellationToken, Task<RemediationActionPreProcessRpcResponse>> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
         public Task SubscribeToRemediationActionPostProcessRpcEvent(Func<RemediationActionPostProcessRpcEvent, CancellationToken, Task<RemediationActionPostProcessRpcResponse>> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
-        public Task SubscribeToRollbackOnSourceRpcEvent(Func<RollbackToOriginalRpcEvent, CancellationToken, Task<RollbackToOriginalRpcResponse>> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
+        public Task SubscribeToRollbackOnSourceRpcEvent(Func<RollbackToOriginalRpcEvent, CancellationToken, Task<RollbackToOriginalRpcResponse>> callbackFunction, CancellationToken cancellationToken = default)
+        {
+            Rollback = callbackFunction;
+            return Task.CompletedTask;
+        }
+
         public Task SubscribeToDeleteFoldersSpecificEvent(Func<DeleteFoldersSpecificEvent, CancellationToken, Task<DeleteFoldersSpecificRpcResponse>> callbackFunction, CancellationToken cancellationToken = default) => Task.CompletedTask;
     }
 }
