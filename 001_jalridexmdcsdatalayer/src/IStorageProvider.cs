@@ -55,6 +55,11 @@ public interface IStorageProvider
     Task<Storage> GetByName(string storageName, CancellationToken cancellationToken = default);
 
     /// <summary>
+    /// Get storage by client id
+    /// </summary>
+    Task<Storage> GetByClientId(string clientId, CancellationToken cancellationToken = default);
+
+    /// <summary>
     /// Add storage
     /// </summary>
     /// <param name="storage"></param>

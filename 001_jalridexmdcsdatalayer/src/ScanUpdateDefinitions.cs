@@ -26,6 +26,11 @@ public static class ScanUpdateDefinitions
         return Builders<Scan>.Update.Set(e => e.StartTime, startTime);
     }
 
+    public static UpdateDefinition<Scan> ExecutionId(string executionId)
+    {
+        return Builders<Scan>.Update.Set(e => e.ExecutionId, executionId);
+    }
+
     /// <summary>
     /// Replaces the stats sub-document as a whole; counters are not merged or incremented.
     /// </summary>

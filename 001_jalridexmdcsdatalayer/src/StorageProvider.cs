@@ -44,6 +44,7 @@ namespace jalridex.mdcs.data.layer
         /// </summary>
         public Task<Storage> GetByName(string storageName, CancellationToken cancellationToken = default(CancellationToken)) => _database.GetOneByFilter<Storage>(StorageNameFilter(storageName), StorageCollectionName, new FindOptions<Storage> { Collation = CollationHelper.EnUsInvariantCase }, cancellationToken);
         private static FilterDefinition<Storage> StorageNameFilter(string storageName) => Builders<Storage>.Filter.Eq(storage => storage.Name, storageName);
+        public Task<Storage> GetByClientId(string clientId, CancellationToken cancellationToken = default) => _database.GetOneByFilter<Storage>(Builders<Storage>.Filter.Eq(storage => storage.ClientId, clientId), StorageCollectionName, cancellationToken: cancellationToken);
         public Task<bool> AddStorage(Storage storage, CancellationToken cancellationToken = default(CancellationToken)) => _database.InsertOne(storage, StorageCollectionName, cancellationToken);
         /// <summary>
         /// Push appends to the array without checking for duplicates, so adding the same schedule

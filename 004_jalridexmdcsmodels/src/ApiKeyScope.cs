@@ -1,9 +1,10 @@
 namespace jalridex.mdcs.models;
 
 /// <summary>
-/// AwsEventBridge is the only scope and also the default.
+/// AwsEventBridge is the default; Global is the scope of keys users add for themselves.
 /// </summary>
 public enum ApiKeyScope
 {
-    AwsEventBridge
+    AwsEventBridge,
+    Global
 }

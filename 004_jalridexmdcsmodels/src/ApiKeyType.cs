@@ -2,5 +2,6 @@ namespace jalridex.mdcs.models;
 
 public enum ApiKeyType
 {
-    User
+    User,
+    Service
 }

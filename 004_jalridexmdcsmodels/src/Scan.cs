@@ -26,6 +26,7 @@ namespace jalridex.mdcs.models
         public ScanType ScanType { get; set; }
         public DateTime StartTime { get; set; }
         public DateTime StopTime { get; set; }
+        public string ExecutionId { get; set; }
         /// <summary>
         /// Starts with zero stats, so the field is never null on a new scan.
         /// </summary>

@@ -18,5 +18,7 @@ public enum SecurityChecklistItemTitle
     BucketVersioning = BucketVersion, AmazonS3BucketVersion = BucketVersion,
     BucketServerSideEncryption = ServerSideEncryption, AmazonS3BucketServerSideEncryption = ServerSideEncryption,
     BucketReplication = DataReplication,
-    BucketLockConfiguration = ObjectLocking, AmazonS3BucketLock = ObjectLocking
+    BucketLockConfiguration = ObjectLocking, AmazonS3BucketLock = ObjectLocking,
+    // The title of a failed item update that returned no item.
+    Unknown = ObjectLocking + 1
 }

@@ -26,14 +26,14 @@ namespace jalridex.mdcs.api.gateway
 
             var auditor = await _auditorFactory.CreateApiKeyAuditor(notification.RequestUserId).ConfigureAwait(false);
 
-            // An add failure is logged as FailedToUpdateApiKey; an unmapped result throws instead
+            // An add failure is logged as FailedAction; an unmapped result throws instead
             // of being logged.
             var logResult = notification.AuditData.Result switch
             {
                 AddApiKeyCommandResponse.ResultType.Success => ApiKeyLogResult.Success,
                 AddApiKeyCommandResponse.ResultType.FailedUserNotFound => ApiKeyLogResult.FailedUserNotFound,
                 AddApiKeyCommandResponse.ResultType.FailedApiKeyAlreadyExists => ApiKeyLogResult.FailedApiKeyAlreadyExists,
-                AddApiKeyCommandResponse.ResultType.FailedToAddApiKey => ApiKeyLogResult.FailedToUpdateApiKey,
+                AddApiKeyCommandResponse.ResultType.FailedToAddApiKey => ApiKeyLogResult.FailedAction,
                 _ => throw new ArgumentOutOfRangeException(nameof(notification.AuditData.Result))
             };
 

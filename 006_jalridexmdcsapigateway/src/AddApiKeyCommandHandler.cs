@@ -73,7 +73,7 @@ namespace jalridex.mdcs.api.gateway
                 Value = encryptedValue,
                 CreatedAt = DateTime.UtcNow,
                 Scope = ApiKeyScope.Global,
-                Type = ApiKeyType.UserSpecific,
+                Type = ApiKeyType.User,
                 Details = new ApiKeyUserDetails()
                 {
                     UserId = request.UserId

@@ -35,7 +35,7 @@ namespace jalridex.mdcs.api.gateway
             // Building the record resolves the IP and the default pool, and both are needed by the
             // duplicate check below.
             var createMetadefenderCoreCommandResponse = await _mediator
-                .Send(request.ConvertToCreateMetadefenderCommandRequest(), cancellationToken)
+                .Send(AddOrUpdateMetaDefenderCoreCommandRequestBase.ConvertToCreateMetadefenderCommandRequest(request), cancellationToken)
                 .ConfigureAwait(false);
 
             // The pool is loaded before any check so that failure responses can still report it.
@@ -60,7 +60,7 @@ namespace jalridex.mdcs.api.gateway
             // The scan test is built from the original request, so it uses the request's timeout
             // and settings rather than the created record.
             var testMetadefenderCoreCommandResponse = await _mediator
-                .Send(request.ConvertToTestMetadefenderCoreCommandRequest(), cancellationToken)
+                .Send(AddOrUpdateMetaDefenderCoreCommandRequestBase.ConvertToTestMetadefenderCoreCommandRequest(request), cancellationToken)
                 .ConfigureAwait(false);
 
             AddMetaDefenderCoreCommandResponse addMetadefenderCoreCommandResponse;

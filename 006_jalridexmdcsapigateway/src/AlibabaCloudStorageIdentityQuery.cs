@@ -57,7 +57,7 @@ internal sealed class AlibabaCloudStorageIdentityQuery : IStorageIdentityQuery
     private bool HasSameLocation(System.Collections.Generic.IEnumerable<Storage> storages)
     {
         return storages
-            .Where(e => e.StorageType.ProtocolType == StorageProtocolType.AlibabaCloudStorageProtocol)
+            .Where(e => e.StorageType.ProtocolType == StorageProtocolType.AlibabaCloudSdk)
             .Cast<AlibabaCloudStorage>()
             .Any(e => new AlibabaCloudStorageEqualityComparer().Equals(e, _alibabaCloudStorage));
     }

@@ -11,8 +11,8 @@ internal sealed class AlibabaCloudStorageTypeValidator : IStorageTypeValidator
 {
     public bool IsStorageTypeValid(StorageType storageType)
     {
-        return storageType.ProtocolType == StorageProtocolType.AlibabaCloudStorageProtocol
-            && storageType.CategoryType == StorageCategoryType.StorageApiType
+        return storageType.ProtocolType == StorageProtocolType.AlibabaCloudSdk
+            && storageType.CategoryType == StorageCategoryType.Object
             && storageType.VendorType == StorageVendorType.AlibabaCloud;
     }
 }

@@ -36,7 +36,7 @@ internal class AmendExistingGoogleCloudStorageCommandHandler : IRequestHandler<A
         // credentials are being cleared, for example when ADC is used.
         if (googleCloudConfig == null && storageParameters.Credentials != null)
         {
-            throw new FailedToUpdateStorageException(uiLocalizationKey: UiLocalizationKey.UpdateStorage.FailedInvalidCredentialsFile, UiLocalizationMessage.UpdateStorage.FailedInvalidCredentialsFile);
+            throw new FailedToUpdateStorageException(messageKey: UiLocalizationKey.UpdateStorage.FailedInvalidCredentialsFile, UiLocalizationMessage.UpdateStorage.FailedInvalidCredentialsFile);
         }
 
         IManagedAes managedAes = _managedAesFactory.CreateManagedAes();

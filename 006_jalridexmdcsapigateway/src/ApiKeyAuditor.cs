@@ -28,7 +28,7 @@ namespace jalridex.mdcs.api.gateway
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            await _apiKeyLogService.LogActionApiKey(apiKey, CurrentUser, logAction, logResult, cancellationToken).ConfigureAwait(false);
+            await _apiKeyLogService.LogActionApiKey(apiKey.ToLogDto(), CurrentUser.ToLogDto(), logAction.ToLogEnum<mdss.core.infrastructure.ApiKeyLogAction>(), logResult.ToLogEnum<mdss.core.infrastructure.ApiKeyLogResult>(), cancellationToken).ConfigureAwait(false);
         }
 
         #endregion

@@ -29,6 +29,7 @@ public sealed class AuditorFactory : IAuditorFactory
     private readonly IExternalLoggersLogService _externalLoggersLogService;
     private readonly IDataRetentionLogService _dataRetentionLogService;
     private readonly IApiKeyLogService _apiKeyLogService;
+    private readonly ISsoConfigurationLogService _ssoConfigurationLogService;
 
 	/// <summary>
 	/// The parameter order differs from the field order (external loggers comes before the helper
@@ -54,7 +55,8 @@ public sealed class AuditorFactory : IAuditorFactory
         IAuditorHelper auditorHelper,
         IPostActionsAuditorFactory postActionsAuditorFactory,
 		IDataRetentionLogService dataRetentionLogService,
-        IApiKeyLogService apiKeyLogService
+        IApiKeyLogService apiKeyLogService,
+        ISsoConfigurationLogService ssoConfigurationLogService
 	)
     {
         _authenticationLogService = authenticationAuditLogService ?? throw new ArgumentNullException(nameof(authenticationAuditLogService));
@@ -79,6 +81,7 @@ public sealed class AuditorFactory : IAuditorFactory
         _postActionsAuditorFactory = postActionsAuditorFactory ?? throw new ArgumentNullException(nameof(postActionsAuditorFactory));
         _dataRetentionLogService = dataRetentionLogService ?? throw new ArgumentNullException(nameof(dataRetentionLogService));
         _apiKeyLogService = apiKeyLogService ?? throw new ArgumentNullException(nameof(apiKeyLogService));
+        _ssoConfigurationLogService = ssoConfigurationLogService ?? throw new ArgumentNullException(nameof(ssoConfigurationLogService));
     }
     /// <summary>
     /// Authentication and register auditors take no current user: for a login the acting user is
@@ -187,5 +190,11 @@ public sealed class AuditorFactory : IAuditorFactory
     {
         var user = await _auditorHelper.GetCurrentUser(currentUserId).ConfigureAwait(false);
         return new ApiKeyAuditor(_apiKeyLogService, user);
+    }
+
+    public async Task<ISsoConfigurationAuditor> CreateSsoConfigurationAuditor(string currentUserId)
+    {
+        var user = await _auditorHelper.GetCurrentUser(currentUserId).ConfigureAwait(false);
+        return new SsoConfigurationAuditor(_ssoConfigurationLogService, user);
     }
 }

@@ -23,7 +23,7 @@ internal sealed class AuthenticationAuditor : IAuthenticationAuditor
         // there is no current user to pass in.
         if (resultAuthenticateUserDto.Result == AuthenticateUserDto.ResultType.Success)
         {
-            await _authenticationAuditLogService.LogLoginEvent(resultAuthenticateUserDto.User, cancellationToken).ConfigureAwait(false);
+            await _authenticationAuditLogService.LogLoginEvent(resultAuthenticateUserDto.User.ToLogDto(), cancellationToken).ConfigureAwait(false);
         }
     }
 
@@ -33,7 +33,7 @@ internal sealed class AuthenticationAuditor : IAuthenticationAuditor
             
         if (resultLogoutUserDto.Result == LogoutUserDto.ResultType.Success)
         {
-            await _authenticationAuditLogService.LogLogoutEvent(resultLogoutUserDto.User, cancellationToken).ConfigureAwait(false);
+            await _authenticationAuditLogService.LogLogoutEvent(resultLogoutUserDto.User.ToLogDto(), cancellationToken).ConfigureAwait(false);
         }
     }
 }

@@ -88,7 +88,7 @@ namespace jalridex.mdcs.api.gateway
 
     /// <summary>
     /// An empty or whitespace folder location means the bucket root, which needs no existence
-    /// check. Only PathInvalid is treated as "does not exist"; other service errors propagate to
+    /// check. Only NoSuchKey is treated as "does not exist"; other service errors propagate to
     /// the caller's error mapping.
     /// </summary>
     private async Task<bool> IsFolderLocationValid(CancellationToken cancellationToken)
@@ -109,7 +109,7 @@ namespace jalridex.mdcs.api.gateway
       }
       catch (AmazonServiceException e)
       {
-        if (e.ToErrorCode() == AmazonServiceExceptionCode.PathInvalid)
+        if (e.ToErrorCode() == AmazonServiceExceptionCode.NoSuchKey)
         {
           return false;
         }
@@ -146,7 +146,7 @@ namespace jalridex.mdcs.api.gateway
       // instead.
       return exception.ToErrorCode() switch
       {
-        AmazonServiceExceptionCode.InvalidAccessKey => TestStorageFailedResponse(
+        AmazonServiceExceptionCode.InvalidAccessKeyId => TestStorageFailedResponse(
           UiLocalizationKey.TestStorage.FailedInvalidAccessKey, exception.Message),
         AmazonServiceExceptionCode.SignatureDoesNotMatch => TestStorageFailedResponse(
           UiLocalizationKey.TestStorage.FailedSignatureDoesNotMatch, exception.Message),
@@ -154,7 +154,7 @@ namespace jalridex.mdcs.api.gateway
           UiLocalizationKey.TestStorage.FailedNoSuchBucket, exception.Message),
         AmazonServiceExceptionCode.PermanentRedirect => TestStorageFailedResponse(
           UiLocalizationKey.TestStorage.FailedPermanentRedirect, exception.Message),
-        AmazonServiceExceptionCode.PathInvalid =>
+        AmazonServiceExceptionCode.NoSuchKey =>
           TestStorageFailedResponse("REST_API_MSG_TEST_IF_FILE_EXISTS_FAILED_PATH_IS_INVALID", exception.Message),
         _ => CreateGenericTestStorageFailedResponse()
       };
@@ -247,9 +247,9 @@ namespace jalridex.mdcs.api.gateway
 
       AmazonS3FileValidationResult resultResponse;
       var errorCode = exception.ToErrorCode();
-      // Only PathInvalid gets a specific key here; every other code falls back to the generic
+      // Only NoSuchKey gets a specific key here; every other code falls back to the generic
       // file-exists failure.
-      if (errorCode == AmazonServiceExceptionCode.PathInvalid)
+      if (errorCode == AmazonServiceExceptionCode.NoSuchKey)
       {
         resultResponse = TestIfFileExistsFailedResponse(
           "REST_API_MSG_TEST_IF_FILE_EXISTS_FAILED_PATH_IS_INVALID", exception.Message);

@@ -4,15 +4,15 @@ namespace jalridex.mdcs.api.gateway
 {
     /// <summary>
     /// S3 storage must use the S3 protocol in the cloud object storage category; the vendor may be
-    /// AmazonS3 or General.
+    /// AmazonS3 or S3Compatible.
     /// </summary>
     internal sealed class AwsStorageTypeValidator : IStorageTypeValidator
     {
         public bool IsStorageTypeValid(StorageType storageType) =>
-            storageType.ProtocolType == StorageProtocolType.AmazonS3 &&
-            storageType.CategoryType == StorageCategoryType.ObjectStorageCloud &&
+            storageType.ProtocolType == StorageProtocolType.AwsSdk &&
+            storageType.CategoryType == StorageCategoryType.Object &&
             storageType.VendorType is
                 StorageVendorType.AmazonS3 or
-                StorageVendorType.General;
+                StorageVendorType.S3Compatible;
     }
 }

@@ -50,7 +50,7 @@ namespace jalridex.mdcs.api.gateway
         private bool HasSameStorageAccountAndContainerConfiguration(IEnumerable<Storage> storages)
         {
             return storages
-                .Where(e => e.StorageType.ProtocolType == StorageProtocolType.AzureBlob)
+                .Where(e => e.StorageType.ProtocolType == StorageProtocolType.AzureBlobSdk)
                 .Cast<AzureBlobStorage>()
                 .Any(e => string.Equals(e.StorageCredentials.TenantId, _azureBlobStorage.StorageCredentials.TenantId)
                           && string.Equals(e.StorageCredentials.StorageAccount, _azureBlobStorage.StorageCredentials.StorageAccount)

@@ -10,7 +10,7 @@ namespace jalridex.mdcs.api.gateway
         /// </summary>
         public bool IsStorageTypeValid(StorageType storageType) =>
             storageType.VendorType == StorageVendorType.AzureBlob &&
-            storageType.ProtocolType == StorageProtocolType.AzureBlob &&
-            storageType.CategoryType == StorageCategoryType.ObjectStorageCloud;
+            storageType.ProtocolType == StorageProtocolType.AzureBlobSdk &&
+            storageType.CategoryType == StorageCategoryType.Object;
     }
 }

@@ -56,7 +56,7 @@ internal sealed class AzureFilesStorageIdentityQuery : IStorageIdentityQuery
     private bool HasSameLocation(System.Collections.Generic.IEnumerable<Storage> storages)
     {
         return storages
-            .Where(e => e.StorageType.ProtocolType == StorageProtocolType.AzureFilesStorageProtocol)
+            .Where(e => e.StorageType.ProtocolType == StorageProtocolType.AzureFilesSdk)
             .Cast<AzureFilesStorage>()
             .Any(e => new AzureFilesStorageEqualityComparer().Equals(e, _azureFilesStorage));
     }

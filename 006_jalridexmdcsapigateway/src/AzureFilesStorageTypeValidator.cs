@@ -10,7 +10,7 @@ internal sealed class AzureFilesStorageTypeValidator : IStorageTypeValidator
 {
     public bool IsStorageTypeValid(StorageType storageType)
     {
-        return storageType.ProtocolType == StorageProtocolType.AzureFilesStorageProtocol
+        return storageType.ProtocolType == StorageProtocolType.AzureFilesSdk
             && storageType.VendorType == StorageVendorType.AzureBlob;
     }
 }

@@ -54,9 +54,9 @@ namespace jalridex.mdcs.api.gateway
         private bool HasSamePathAndUsernameAndGroupConfiguration(IEnumerable<Storage> storages)
         {
             return storages
-                .Where(e => e.StorageType.ProtocolType == StorageProtocolType.Box)
+                .Where(e => e.StorageType.ProtocolType == StorageProtocolType.BoxSdk)
                 .Cast<BoxStorage>()
-                .Any(e => new BoxStorageEqualityComparer(BoxEqualityStrategy.CompareAuthentication).Equals(e, _boxStorage));
+                .Any(e => new BoxStorageEqualityComparer(BoxEqualityStrategy.ByAll).Equals(e, _boxStorage));
         }
 
         private bool HasSameName(Storage storage)

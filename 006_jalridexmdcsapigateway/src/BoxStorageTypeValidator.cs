@@ -9,7 +9,7 @@ namespace jalridex.mdcs.api.gateway
         /// </summary>
         public bool IsStorageTypeValid(StorageType storageType) =>
             storageType.VendorType == StorageVendorType.Box &&
-            storageType.ProtocolType == StorageProtocolType.Box &&
+            storageType.ProtocolType == StorageProtocolType.BoxSdk &&
             storageType.CategoryType == StorageCategoryType.Cloud;
     }
 }

@@ -47,10 +47,12 @@ public class ConfigurationController : Microsoft.AspNetCore.Mvc.ControllerBase
 
         var exportedSettings = await _mediator.Send(new ExportSettingsQueryRequest()
             {
-                ExportSettingsParameters = new ExportSettingsParameters(
-                    exportLicense,
-                    exportSmtp,
-                    exportEmailNotifications)
+                ExportSettingsParameters = new ExportSettingsParameters
+                {
+                    ShouldExportLicense = exportLicense,
+                    ShouldExportSmtpSettings = exportSmtp,
+                    ShouldExportEmailNotificationsSettings = exportEmailNotifications
+                }
             },
             cancellationToken).ConfigureAwait(false);
 
@@ -117,9 +119,10 @@ public class ConfigurationController : Microsoft.AspNetCore.Mvc.ControllerBase
         cancellationToken.ThrowIfCancellationRequested();
 
         var requestUserId = this.GetCurrentUserId();
+        using var configurationReader = new StreamReader(importParameters.ConfigurationFile.OpenReadStream());
         var importSettingsCommandResponse = await _importSettingsPipeline.Handle(new ImportSettingsCommandRequest
         {
-            ImportConfiguration = importParameters.ConfigurationFile,
+            JsonConfiguration = await configurationReader.ReadToEndAsync(cancellationToken).ConfigureAwait(false),
             RequestUserId = requestUserId
         }, cancellationToken).ConfigureAwait(false);
         
@@ -131,7 +134,7 @@ public class ConfigurationController : Microsoft.AspNetCore.Mvc.ControllerBase
             {
                 RequestUserId    = this.GetCurrentUserId(),
                 ActivationDto    = importSettingsCommandResponse.ActivationDto,
-                LicenseAction = LicenseAction.ActivateLicenseKeys
+                LicenseAction = LicenseAction.OnlineActivation
             }, cancellationToken).ConfigureAwait(false);
         }
         

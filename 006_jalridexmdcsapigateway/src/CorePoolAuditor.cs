@@ -20,13 +20,13 @@ internal sealed class CorePoolAuditor : AuditorBase, ICorePoolAuditor
         cancellationToken.ThrowIfCancellationRequested();
 
         // Add, update and delete failures map to separate result values (for example
-        // FailedGenericResult, FailedEditGenericResult and FailedDeleteGenericResult) so the log
+        // FailedToAddCorePool, FailedToUpdateCorePool and FailedToDeleteCorePool) so the log
         // can show which operation failed.
         var result = addCorePoolCommandResponse.Result switch
         {
             AddCorePoolCommandResponse.ResultType.Success                           => CorePoolLog.CorePoolLogResult.Success,
-            AddCorePoolCommandResponse.ResultType.FailedToAddCorePool               => CorePoolLog.CorePoolLogResult.FailedGenericResult,
-            AddCorePoolCommandResponse.ResultType.FailedToAddCorePoolNameAlreadyExists=> CorePoolLog.CorePoolLogResult.FailedNameAlreadyExists,
+            AddCorePoolCommandResponse.ResultType.FailedToAddCorePool               => CorePoolLog.CorePoolLogResult.FailedToAddCorePool,
+            AddCorePoolCommandResponse.ResultType.FailedToAddCorePoolNameAlreadyExists=> CorePoolLog.CorePoolLogResult.FailedToAddCorePoolNameAlreadyExists,
             _ => throw new ArgumentOutOfRangeException(nameof(addCorePoolCommandResponse.Result)),
         };
         await _corePoolLogService.LogAddCorePool(addCorePoolCommandResponse.CorePool, CurrentUser, result, cancellationToken).ConfigureAwait(false);
@@ -39,8 +39,8 @@ internal sealed class CorePoolAuditor : AuditorBase, ICorePoolAuditor
         var result = updateCorePoolCommandResponse.Result switch
         {
             UpdateCorePoolCommandResponse.ResultType.Success                                => CorePoolLog.CorePoolLogResult.Success,
-            UpdateCorePoolCommandResponse.ResultType.FailedToUpdateCorePool                 => CorePoolLog.CorePoolLogResult.FailedEditGenericResult,
-            UpdateCorePoolCommandResponse.ResultType.FailedToUpdateCorePoolNameAlreadyExists=> CorePoolLog.CorePoolLogResult.FailedEditNameAlreadyExists,
+            UpdateCorePoolCommandResponse.ResultType.FailedToUpdateCorePool                 => CorePoolLog.CorePoolLogResult.FailedToUpdateCorePool,
+            UpdateCorePoolCommandResponse.ResultType.FailedToUpdateCorePoolNameAlreadyExists=> CorePoolLog.CorePoolLogResult.FailedToUpdateCorePoolNameAlreadyExists,
             _ => throw new ArgumentOutOfRangeException(nameof(updateCorePoolCommandResponse.Result)),
         };
         
@@ -56,10 +56,10 @@ internal sealed class CorePoolAuditor : AuditorBase, ICorePoolAuditor
         var result = deleteCorePoolCommandResponse.Result switch
         {
             DeleteCorePoolCommandResponse.ResultType.Success                                               => CorePoolLog.CorePoolLogResult.Success,
-            DeleteCorePoolCommandResponse.ResultType.FailedToDeleteCorePool                                => CorePoolLog.CorePoolLogResult.FailedDeleteGenericResult,
-            DeleteCorePoolCommandResponse.ResultType.FailedCorePoolIsInUse                                 => CorePoolLog.CorePoolLogResult.FailedDeleteCorePoolIsUsed,
-            DeleteCorePoolCommandResponse.ResultType.FailedCorePoolNotFound                                => CorePoolLog.CorePoolLogResult.FailedDeleteCorePoolNotFound,
-            DeleteCorePoolCommandResponse.ResultType.FailedToDeleteCorePoolCouldNotRemoveAssociatedServers => CorePoolLog.CorePoolLogResult.FailedDeleteCoreServedAssociated,
+            DeleteCorePoolCommandResponse.ResultType.FailedToDeleteCorePool                                => CorePoolLog.CorePoolLogResult.FailedToDeleteCorePool,
+            DeleteCorePoolCommandResponse.ResultType.FailedCorePoolIsInUse                                 => CorePoolLog.CorePoolLogResult.FailedToDeleteCorePoolIsInUse,
+            DeleteCorePoolCommandResponse.ResultType.FailedCorePoolNotFound                                => CorePoolLog.CorePoolLogResult.FailedToDeleteCorePoolNotFound,
+            DeleteCorePoolCommandResponse.ResultType.FailedToDeleteCorePoolCouldNotRemoveAssociatedServers => CorePoolLog.CorePoolLogResult.FailedToDeleteCorePoolCouldNotRemoveAssociatedServers,
             _ => throw new ArgumentOutOfRangeException(nameof(deleteCorePoolCommandResponse.Result)),
         };
 

@@ -64,7 +64,6 @@ internal sealed class CreateSmbStorageCommandHandler : IRequestHandler<CreateSmb
 
     private static bool IsStorageTypeCorrect(StorageVendorType vendorType)
     {
-        return vendorType == StorageVendorType.SmbCompatible || vendorType == StorageVendorType.Cifs ||
-               vendorType == StorageVendorType.Dfs;
+        return vendorType == StorageVendorType.SmbCompatible || vendorType == StorageVendorType.DellIsilon;
     }
 }

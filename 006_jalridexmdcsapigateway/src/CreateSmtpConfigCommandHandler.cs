@@ -51,7 +51,7 @@ internal class CreateSmtpConfigCommandHandler : IRequestHandler<CreateSmtpConfig
     {
         // The submitted password arrives Base64-encoded; it is decoded to text and then encrypted
         // into Base64 again for storage.
-        return _managedAesFactory.CreateManagedAes().EncryptUtf8ToBase64(newPassword.DecodeUtf8FromBase64());
+        return _managedAesFactory.CreateManagedAes().EncryptUtf8ToBase64(System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(newPassword)));
     }
 
     private static Smtp CreateSmtp(UpdateSmtpConfigCommandRequest parameters, Smtp oldSmtp, string password, string username)

@@ -1,6 +1,7 @@
 using jalridex.mdcs.logging.client;
 using jalridex.mdcs.models;
-using static jalridex.mdcs.models.DataRetentionLog;
+using static jalridex.mdss.core.infrastructure.DataRetentionLog;
+using AuditLogLevel = jalridex.mdss.core.infrastructure.AuditLogLevel;
 
 namespace jalridex.mdcs.api.gateway
 {
@@ -43,14 +44,14 @@ namespace jalridex.mdcs.api.gateway
                 if (retentionDays.RetentionAuditDays != configDto.InitialRetentionConfig.RetentionAuditDays)
                 {
                     await _dataRetentionLogService
-                        .LogChangeInDays(CurrentUser, retentionDays.RetentionAuditDays, DataRetentionAction.AuditRetentionDays,AuditLogLevel.Info, cancellationToken)
+                        .LogChangeInDays(CurrentUser.ToLogDto(), retentionDays.RetentionAuditDays, DataRetentionAction.ChangeAuditRetentionDays,AuditLogLevel.Info, cancellationToken)
                         .ConfigureAwait(false);
                 }
             }
             else
             {
                 await _dataRetentionLogService
-                    .LogChangeInDays(CurrentUser, retentionDays.RetentionAuditDays, DataRetentionAction.AuditRetentionDays, AuditLogLevel.Error, cancellationToken)
+                    .LogChangeInDays(CurrentUser.ToLogDto(), retentionDays.RetentionAuditDays, DataRetentionAction.ChangeAuditRetentionDays, AuditLogLevel.Error, cancellationToken)
                     .ConfigureAwait(false);
             }
         }
@@ -69,14 +70,14 @@ namespace jalridex.mdcs.api.gateway
                 if (retentionDays.ReportRetentionConfiguration.IsEnabled != configDto.InitialRetentionConfig.ReportRetentionConfiguration.IsEnabled)
                 {
                     await _dataRetentionLogService
-                        .LogEnableDisable(CurrentUser, retentionDays.ReportRetentionConfiguration.IsEnabled, AuditLogLevel.Info, cancellationToken)
+                        .LogEnableDisable(CurrentUser.ToLogDto(), retentionDays.ReportRetentionConfiguration.IsEnabled, AuditLogLevel.Info, cancellationToken)
                         .ConfigureAwait(false);
                 }
             }
             else
             {
                 await _dataRetentionLogService
-                    .LogEnableDisable(CurrentUser, retentionDays.ReportRetentionConfiguration.IsEnabled, AuditLogLevel.Error, cancellationToken)
+                    .LogEnableDisable(CurrentUser.ToLogDto(), retentionDays.ReportRetentionConfiguration.IsEnabled, AuditLogLevel.Error, cancellationToken)
                     .ConfigureAwait(false);
             }
         }
@@ -96,14 +97,14 @@ namespace jalridex.mdcs.api.gateway
                 if (retentionDays.ReportRetentionConfiguration.RetentionDays != configDto.InitialRetentionConfig.ReportRetentionConfiguration.RetentionDays)
                 {
                     await _dataRetentionLogService
-                        .LogChangeInDays(CurrentUser, retentionDays.ReportRetentionConfiguration.RetentionDays, DataRetentionAction.ReportRetentionDays, AuditLogLevel.Info, cancellationToken)
+                        .LogChangeInDays(CurrentUser.ToLogDto(), retentionDays.ReportRetentionConfiguration.RetentionDays, DataRetentionAction.ChangeReportRetentionDays, AuditLogLevel.Info, cancellationToken)
                         .ConfigureAwait(false);
                 }
             }
             else
             {
                 await _dataRetentionLogService
-                    .LogChangeInDays(CurrentUser, retentionDays.ReportRetentionConfiguration.RetentionDays, DataRetentionAction.ReportRetentionDays,AuditLogLevel.Error, cancellationToken)
+                    .LogChangeInDays(CurrentUser.ToLogDto(), retentionDays.ReportRetentionConfiguration.RetentionDays, DataRetentionAction.ChangeReportRetentionDays,AuditLogLevel.Error, cancellationToken)
                     .ConfigureAwait(false);
             }
         }

@@ -24,14 +24,14 @@ internal sealed class DeepCdrAuditor : AuditorBase, IDeepCdrAuditor
 
         await _deepCdrLogService.LogRevertEncryptedFile(revertEncryptedFileDto.RevertedFilePath,
                 CurrentUser,
-                revertEncryptedFileDto.Result == eventbus.Result.OK,
-                DeepCdrLog.DeepCdrLogAction.RevertEncryptedFile,
+                revertEncryptedFileDto.Result == eventbus.Result.Success,
+                DeepCdrLog.DeepCdrLogAction.RevertComplete,
                 cancellationToken)
             .ConfigureAwait(false);
     }
 
     /// <summary>
-    /// Records the start of a restore under a separate action (RevertEncryptedFileInit), so the
+    /// Records the start of a restore under a separate action (RevertStart), so the
     /// start and the finish of a restore show up as separate entries.
     /// </summary>
     public async Task LogStartRevertForEncryptedFile(
@@ -43,7 +43,7 @@ internal sealed class DeepCdrAuditor : AuditorBase, IDeepCdrAuditor
         await _deepCdrLogService.LogRevertEncryptedFile(revertEncryptedFileStartDto.FilePathToRevert,
                 CurrentUser,
                 revertEncryptedFileStartDto.Result == RevertEncryptedFileStartDto.ResultType.Success,
-                DeepCdrLog.DeepCdrLogAction.RevertEncryptedFileInit,
+                DeepCdrLog.DeepCdrLogAction.RevertStart,
                 cancellationToken)
             .ConfigureAwait(false);
     }

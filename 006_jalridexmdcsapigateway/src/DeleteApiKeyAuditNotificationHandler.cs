@@ -26,18 +26,18 @@ namespace jalridex.mdcs.api.gateway
 
             var auditor = await _auditorFactory.CreateApiKeyAuditor(notification.RequestUserId).ConfigureAwait(false);
 
-            // A failed delete is logged as FailedToUpdateApiKey; an unmapped result throws.
+            // A failed delete is logged as FailedAction; an unmapped result throws.
             var logResult = notification.AuditData.Result switch
             {
                 DeleteApiKeyCommandResponse.ResultType.Success => ApiKeyLogResult.Success,
                 DeleteApiKeyCommandResponse.ResultType.FailedApiKeyNotFound => ApiKeyLogResult.FailedApiKeyNotFound,
-                DeleteApiKeyCommandResponse.ResultType.FailedToDeleteApiKey => ApiKeyLogResult.FailedToUpdateApiKey,
+                DeleteApiKeyCommandResponse.ResultType.FailedToDeleteApiKey => ApiKeyLogResult.FailedAction,
                 _ => throw new ArgumentOutOfRangeException(nameof(notification.AuditData.Result))
             };
 
             // Only the success and failed-delete responses carry an ApiKey; a not-found response
             // has none.
-            await auditor.LogActionApiKey(notification.AuditData.ApiKey!, ApiKeyLogAction.Remove, logResult, cancellationToken).ConfigureAwait(false);
+            await auditor.LogActionApiKey(notification.AuditData.ApiKey!, ApiKeyLogAction.Delete, logResult, cancellationToken).ConfigureAwait(false);
         }
 
         #endregion

@@ -53,7 +53,7 @@ internal class DeleteScansCommandHandler : IRequestHandler<DeleteScansCommandReq
                                      .ConfigureAwait(false);
 
             instantScheduledAndRtpScansFromList = scansFromList
-                                                 .Where(s => s.ScanType is ScanType.InstantScan or ScanType.ScheduledScan or ScanType.RealTimeProtection)
+                                                 .Where(s => s.ScanType is ScanType.Instant or ScanType.Scheduled or ScanType.RealTime)
                                                  .ToList();
         }
         catch (Exception)
@@ -95,7 +95,7 @@ internal class DeleteScansCommandHandler : IRequestHandler<DeleteScansCommandReq
 
         // delete the instant and scheduled scans
         var instantAndScheduledScanIdsFromList = instantScheduledAndRtpScansFromList
-                                                .Where(s => s.ScanType is ScanType.InstantScan or ScanType.ScheduledScan)
+                                                .Where(s => s.ScanType is ScanType.Instant or ScanType.Scheduled)
                                                 .Select(s => s.Id)
                                                 .ToList();
 

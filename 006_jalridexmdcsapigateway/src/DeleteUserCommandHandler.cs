@@ -100,8 +100,8 @@ namespace jalridex.mdcs.api.gateway
                     userToDelete.FullName,
                     userToDelete.Email,
                     userToDelete.UserName,
-                    isDeletion: true,
-                    isAcceptance: false,
+                    isUserRequestProcessed: true,
+                    isUserAccountActivated: false,
                     request.CurrentUserId,
                     cancellationToken).ConfigureAwait(false);
             }

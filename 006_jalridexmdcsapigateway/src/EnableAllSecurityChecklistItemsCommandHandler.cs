@@ -24,7 +24,7 @@ public class EnableAllSecurityChecklistItemsCommandHandler : IRequestHandler<Ena
         // Confirms the storage exists and is Amazon S3 before publishing, so no RPC is sent for
         // other storage types.
         var checkStorageCommandResponse = await _storageChecker.CheckStorageExistsAndIsOfTypeAmazonS3(request.StorageId, cancellationToken).ConfigureAwait(false);
-        if (checkStorageCommandResponse.Result != CheckStorageCommandResponse.ResultType.Success)
+        if (checkStorageCommandResponse.Result != CheckStorageResult.ResultType.Success)
         {
             // Passes the checker's key, message and storage through unchanged.
             return new EnableAllSecurityChecklistItemsCommandResponse

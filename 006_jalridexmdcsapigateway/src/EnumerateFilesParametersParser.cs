@@ -34,8 +34,8 @@ namespace jalridex.mdcs.api.gateway
             if (parsedCount < 0)
                 return CreateUnableToParseGivenCountResult();
 
-            var parsedSortingOrder = SortingOrder.None;
-            // An empty or missing sorting order falls back to SortingOrder.None; only a supplied
+            var parsedSortingOrder = SortingOrder.Ascending;
+            // An empty or missing sorting order falls back to SortingOrder.Ascending; only a supplied
             // value is validated.
             if (!sortingOrder.IsNullOrWhiteSpace())
             {

@@ -70,7 +70,7 @@ internal sealed class EnumerateScanSchedulesQuery : IEnumerateScanSchedulesQuery
             // The filter enum is mapped to the schedule enum by member name. If a filter value has
             // no same-named recurrence type, the parse fails and the schedule is kept rather than
             // skipped.
-            if (_scheduleFilter.Type != ScanScheduleFilter.FilterRecurrencePatternType.All &&
+            if (_scheduleFilter.Type != RecurrencePatternTypeDto.All &&
                 Enum.TryParse(_scheduleFilter.Type.ToString(),
                     out RecurrencePattern.RecurrencePatternType recurrencePatternType) &&
                 scanSchedule.RecurrencePattern.Type != recurrencePatternType)

@@ -65,34 +65,34 @@ namespace jalridex.mdcs.api.gateway
                 Result = revertEncryptedFileCompleteEvent.Result,
                 ResponseKey = revertEncryptedFileCompleteEvent.Result switch
                 {
-                    Result.OK => string.Empty,
-                    Result.FILE_NOT_FOUND => "REST_API_MSG_REVERT_ENCRYPTED_FILE_FAILED_FILE_NOT_FOUND",
-                    Result.SCAN_NOT_FOUND => "REST_API_MSG_REVERT_ENCRYPTED_FILE_FAILED_SCAN_NOT_FOUND",
-                    Result.STORAGE_NOT_FOUND => "REST_API_MSG_REVERT_ENCRYPTED_FILE_FAILED_STORAGE_NOT_FOUND",
-                    Result.FILE_NOT_SANITIZED => "REST_API_MSG_REVERT_ENCRYPTED_FILE_FAILED_FILE_NOT_SANITIZED",
-                    Result.FILE_NOT_ENCRYPTED => "REST_API_MSG_REVERT_ENCRYPTED_FILE_FAILED_FILE_NOT_ENCRYPTED",
-                    Result.ENCRYPTED_FILE_DOWNLOAD_FAILED => "REST_API_MSG_REVERT_ENCRYPTED_FILE_FAILED_ENCRYPTED_FILE_DOWNLOAD_FAILED",
-                    Result.ENCRYPTED_FILE_RENAME_FAILED => "REST_API_MSG_REVERT_ENCRYPTED_FILE_FAILED_ENCRYPTED_FILE_RENAME_FAILED",
-                    Result.FILE_DECRYPTION_FAILED => "REST_API_MSG_REVERT_ENCRYPTED_FILE_FAILED_FILE_DECRYPTION_FAILED",
-                    Result.ENCRYPTED_FILE_DELETION_FAILED => "REST_API_MSG_REVERT_ENCRYPTED_FILE_FAILED_ENCRYPTED_FILE_DELETION_FAILED",
-                    Result.DECRYPED_FILE_UPLOAD_FAILED => "REST_API_MSG_REVERT_ENCRYPTED_FILE_FAILED_DECRYPTED_FILE_UPLOAD_FAILED",
-                    Result.METADATA_COPY_FAILED => "REST_API_MSG_REVERT_ENCRYPTED_FILE_FAILED_METADATA_COPY_FAILED",
+                    Result.Success => string.Empty,
+                    Result.FailedFileNotFound => "REST_API_MSG_REVERT_ENCRYPTED_FILE_FAILED_FILE_NOT_FOUND",
+                    Result.FailedScanNotFound => "REST_API_MSG_REVERT_ENCRYPTED_FILE_FAILED_SCAN_NOT_FOUND",
+                    Result.FailedStorageNotFound => "REST_API_MSG_REVERT_ENCRYPTED_FILE_FAILED_STORAGE_NOT_FOUND",
+                    Result.FailedFileNotSanitized => "REST_API_MSG_REVERT_ENCRYPTED_FILE_FAILED_FILE_NOT_SANITIZED",
+                    Result.FailedFileNotEncrypted => "REST_API_MSG_REVERT_ENCRYPTED_FILE_FAILED_FILE_NOT_ENCRYPTED",
+                    Result.FailedToDownloadEncryptedFile => "REST_API_MSG_REVERT_ENCRYPTED_FILE_FAILED_ENCRYPTED_FILE_DOWNLOAD_FAILED",
+                    Result.FailedToRenameEncryptedFile => "REST_API_MSG_REVERT_ENCRYPTED_FILE_FAILED_ENCRYPTED_FILE_RENAME_FAILED",
+                    Result.FailedToDecryptFile => "REST_API_MSG_REVERT_ENCRYPTED_FILE_FAILED_FILE_DECRYPTION_FAILED",
+                    Result.FailedToDeleteEncryptedFile => "REST_API_MSG_REVERT_ENCRYPTED_FILE_FAILED_ENCRYPTED_FILE_DELETION_FAILED",
+                    Result.FailedToUploadDecryptedFile => "REST_API_MSG_REVERT_ENCRYPTED_FILE_FAILED_DECRYPTED_FILE_UPLOAD_FAILED",
+                    Result.FailedToCopyFileMetadata => "REST_API_MSG_REVERT_ENCRYPTED_FILE_FAILED_METADATA_COPY_FAILED",
                     _ => throw new ArgumentOutOfRangeException(nameof(revertEncryptedFileCompleteEvent.Result)),
                 },
                 ResponseMessage = revertEncryptedFileCompleteEvent.Result switch
                 {
-                    Result.OK => string.Empty,
-                    Result.FILE_NOT_FOUND => "Failed to revert Deep CDR. This file does not exist in our records anymore",
-                    Result.SCAN_NOT_FOUND => "Failed to revert Deep CDR. This scan does not exist in our records anymore",
-                    Result.STORAGE_NOT_FOUND => "Failed to revert Deep CDR. This storage does not exist in our records anymore",
-                    Result.FILE_NOT_SANITIZED => "Failed to revert Deep CDR. This file does not appear to be sanitized",
-                    Result.FILE_NOT_ENCRYPTED => "Failed to revert Deep CDR. The original file was not encrypted so it's not possible to revert Deep CDR for this file",
-                    Result.ENCRYPTED_FILE_DOWNLOAD_FAILED => "Failed to revert Deep CDR. Unable to download the encrypted file from the storage. Please try again.",
-                    Result.ENCRYPTED_FILE_RENAME_FAILED => "Failed to revert Deep CDR. Unable to rename encrypted file from the storage. Please try again.",
-                    Result.FILE_DECRYPTION_FAILED => "Failed to revert Deep CDR. An issue prevents file decryption. Please check the logs for more information.",
-                    Result.ENCRYPTED_FILE_DELETION_FAILED => "Failed to revert Deep CDR. Unable to find the encrypted file in the storage. This can happen if the file was removed.",
-                    Result.DECRYPED_FILE_UPLOAD_FAILED => "Failed to revert Deep CDR. Unable to upload the decrypted file. Please try again.",
-                    Result.METADATA_COPY_FAILED => "Failed to revert Deep CDR. Unable to copy metadata from encrypted file to decrypted file. Please try again.",
+                    Result.Success => string.Empty,
+                    Result.FailedFileNotFound => "Failed to revert Deep CDR. This file does not exist in our records anymore",
+                    Result.FailedScanNotFound => "Failed to revert Deep CDR. This scan does not exist in our records anymore",
+                    Result.FailedStorageNotFound => "Failed to revert Deep CDR. This storage does not exist in our records anymore",
+                    Result.FailedFileNotSanitized => "Failed to revert Deep CDR. This file does not appear to be sanitized",
+                    Result.FailedFileNotEncrypted => "Failed to revert Deep CDR. The original file was not encrypted so it's not possible to revert Deep CDR for this file",
+                    Result.FailedToDownloadEncryptedFile => "Failed to revert Deep CDR. Unable to download the encrypted file from the storage. Please try again.",
+                    Result.FailedToRenameEncryptedFile => "Failed to revert Deep CDR. Unable to rename encrypted file from the storage. Please try again.",
+                    Result.FailedToDecryptFile => "Failed to revert Deep CDR. An issue prevents file decryption. Please check the logs for more information.",
+                    Result.FailedToDeleteEncryptedFile => "Failed to revert Deep CDR. Unable to find the encrypted file in the storage. This can happen if the file was removed.",
+                    Result.FailedToUploadDecryptedFile => "Failed to revert Deep CDR. Unable to upload the decrypted file. Please try again.",
+                    Result.FailedToCopyFileMetadata => "Failed to revert Deep CDR. Unable to copy metadata from encrypted file to decrypted file. Please try again.",
                     _ => throw new ArgumentOutOfRangeException(nameof(revertEncryptedFileCompleteEvent.Result)),
                 },
                 RevertedFilePath = revertEncryptedFileCompleteEvent.FilePath,
@@ -106,7 +106,7 @@ namespace jalridex.mdcs.api.gateway
             };
 
             // Failure details are attached only on failure, so success events carry no DTO.
-            if (revertEncryptedFileDto.Result != Result.OK)
+            if (revertEncryptedFileDto.Result != Result.Success)
             {
                 signalREvent.RevertEncryptedFileDto = revertEncryptedFileDto;
             }

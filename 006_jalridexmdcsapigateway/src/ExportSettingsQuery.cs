@@ -64,7 +64,7 @@ internal sealed class ExportSettingsQuery : IExportSettingsQuery
         return new ImportExportSettings
         {
             BoxStorages = StoragesToStorageImportRequest.CreateBoxStorages(storagesByType.boxStorages),
-            AmazonS3Storages = StoragesToStorageImportRequest.CreateAmazonS3Storages(storagesByType.s3Storages),
+            AmazonS3Storages = StoragesToStorageImportRequest.CreateAmazonS3Storages(storagesByType.amazonS3Storages),
             S3CompatibleStorages =
                 StoragesToStorageImportRequest.CreateS3CompatibleStorages(storagesByType.s3CompatibleStorages),
             OneDriveStorages = StoragesToStorageImportRequest.CreateOneDriveStorages(storagesByType.oneDriveStorages),
@@ -112,7 +112,7 @@ internal sealed class ExportSettingsQuery : IExportSettingsQuery
         {
             var validationResponse = await _licenseClient.Validate(cancellationToken).ConfigureAwait(false);
             // The null-conditional treats a missing response the same as a failed validation.
-            if (validationResponse?.ValidationResult != LicenseValidationResponse.Types.ValidationResult.Success)
+            if (validationResponse?.ValidationResult != LicenseValidationResponse.Types.ValidationResult.Valid)
             {
                 return null;
             }

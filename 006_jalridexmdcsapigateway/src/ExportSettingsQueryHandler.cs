@@ -123,7 +123,7 @@ namespace jalridex.mdcs.api.gateway
             {
                 LicenseValidationResponse validationResponse = await _licenseClient.Validate(cancellationToken).ConfigureAwait(false);
 
-                if (validationResponse == null || validationResponse.ValidationResult != LicenseValidationResponse.Types.ValidationResult.Success) return null;
+                if (validationResponse == null || validationResponse.ValidationResult != LicenseValidationResponse.Types.ValidationResult.Valid) return null;
 
                 return await _licenseClient.GetLicense(cancellationToken).ConfigureAwait(false);
             }

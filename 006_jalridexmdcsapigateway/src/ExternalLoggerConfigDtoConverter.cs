@@ -19,17 +19,17 @@ namespace jalridex.mdcs.api.gateway
             {
                 Id = externalLoggerConfigRpcMessage.Id,
                 IsEnabled = externalLoggerConfigRpcMessage.IsEnabled,
-                LoggerType = externalLoggerConfigRpcMessage.LoggerType,
+                LoggerType = (mdss.core.infrastructure.ExternalLoggerTypeDto)externalLoggerConfigRpcMessage.LoggerType,
                 ConnectionSettings = ConvertToDto(externalLoggerConfigRpcMessage.LoggerType, externalLoggerConfigRpcMessage.ConnectionSettings)
             };
         }
 
         /// <summary>
-        /// Builds the RPC settings from a client DTO; any logger type other than Syslog_UDP throws.
+        /// Builds the RPC settings from a client DTO; any logger type other than SyslogUdp throws.
         /// </summary>
         internal static ExternalLoggerConnectionSettingsRpcMessage ConvertToRpcMessage(ExternalLoggerTypeDto externalLoggerType, ExternalLoggerConnectionSettingsDto externalLoggerConnectionSettings)
         {
-            if (externalLoggerType == ExternalLoggerTypeDto.Syslog_UDP)
+            if (externalLoggerType == ExternalLoggerTypeDto.SyslogUdp)
             {
                 // A mismatched or null settings object yields empty UDP settings instead of an
                 // error.
@@ -69,8 +69,8 @@ namespace jalridex.mdcs.api.gateway
                 {
                     ServerAddress = syslogUdpConnectionSettingsRpcMessage.ServerAddress,
                     Port = syslogUdpConnectionSettingsRpcMessage.Port,
-                    Facility = syslogUdpConnectionSettingsRpcMessage.Facility,
-                    Format = syslogUdpConnectionSettingsRpcMessage.Format
+                    Facility = (SyslogFacilityDto)syslogUdpConnectionSettingsRpcMessage.Facility,
+                    Format = (mdss.core.infrastructure.SyslogOutputFormatDto)syslogUdpConnectionSettingsRpcMessage.Format
                 };
             }
 
@@ -139,14 +139,14 @@ namespace jalridex.mdcs.api.gateway
         }
 
         /// <summary>
-        /// CEF is the only accepted output format; any other value throws.
+        /// RFC5424 is the only accepted output format; any other value throws.
         /// </summary>
-        private static SyslogOutputFormat ConvertToSyslogOutputFormat(SyslogOutputFormatDto syslogOutputFormatDto)
+        private static SyslogOutputFormat ConvertToSyslogOutputFormat(mdss.core.infrastructure.SyslogOutputFormatDto syslogOutputFormatDto)
         {
             switch (syslogOutputFormatDto)
             {
-                case SyslogOutputFormatDto.CEF:
-                    return SyslogOutputFormat.CEF;
+                case mdss.core.infrastructure.SyslogOutputFormatDto.RFC5424:
+                    return SyslogOutputFormat.RFC5424;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(syslogOutputFormatDto), syslogOutputFormatDto, null);
             }

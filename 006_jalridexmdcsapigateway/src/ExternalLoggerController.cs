@@ -102,7 +102,7 @@ namespace jalridex.mdcs.api.gateway
                     new ModifyExternalLoggerCommandRequest
                     {
                         IsEnabled = addUdpSyslogExternalLoggerParameters.IsEnabled,
-                        OperationType = ExternalLoggerOperationType.Create,
+                        OperationType = ExternalLoggerOperationType.Add,
                         LoggerType = addUdpSyslogExternalLoggerParameters.LoggerType,
                         ConnectionSettings = new SyslogUdpConnectionSettingsDto
                         {
@@ -115,7 +115,7 @@ namespace jalridex.mdcs.api.gateway
                     cancellationToken)
                 .ConfigureAwait(false);
 
-            await PublishAuditNotification(addExternalLoggerCommandResponse, ExternalLoggerOperationType.Create, cancellationToken).ConfigureAwait(false);
+            await PublishAuditNotification(addExternalLoggerCommandResponse, ExternalLoggerOperationType.Add, cancellationToken).ConfigureAwait(false);
 
             return GetResult(addExternalLoggerCommandResponse);
         }
@@ -202,7 +202,7 @@ namespace jalridex.mdcs.api.gateway
         }
 
         /// <summary>
-        /// All non-success results, including LoggerNotFound, map to 400 rather than 404. Unmapped
+        /// All non-success results, including FailedNotFound, map to 400 rather than 404. Unmapped
         /// values throw, and the framework turns that into a 500.
         /// </summary>
         private ActionResult GetResult(ModifyExternalLoggerCommandResponse response)
@@ -210,12 +210,12 @@ namespace jalridex.mdcs.api.gateway
             return response.Result switch
             {
                 ModifyExternalLoggerCommandResponse.ResultType.Success => Ok(response),
-                ModifyExternalLoggerCommandResponse.ResultType.Error => BadRequest(response),
-                ModifyExternalLoggerCommandResponse.ResultType.LoggerNotFound => BadRequest(response),
-                ModifyExternalLoggerCommandResponse.ResultType.LicenseIssue => BadRequest(response),
-                ModifyExternalLoggerCommandResponse.ResultType.LoggerAlreadyExists => BadRequest(response),
-                ModifyExternalLoggerCommandResponse.ResultType.InvalidLoggerChoice => BadRequest(response),
-                ModifyExternalLoggerCommandResponse.ResultType.MaxExternalLoggersLimit => BadRequest(response),
+                ModifyExternalLoggerCommandResponse.ResultType.Failed => BadRequest(response),
+                ModifyExternalLoggerCommandResponse.ResultType.FailedNotFound => BadRequest(response),
+                ModifyExternalLoggerCommandResponse.ResultType.FailedToTestConfiguration => BadRequest(response),
+                ModifyExternalLoggerCommandResponse.ResultType.FailedSameConfiguration => BadRequest(response),
+                ModifyExternalLoggerCommandResponse.ResultType.FailedAlreadyEnabledDisabled => BadRequest(response),
+                ModifyExternalLoggerCommandResponse.ResultType.FailedNumberOfIntegrationsExceeded => BadRequest(response),
                 _ => throw new ArgumentOutOfRangeException(nameof(response.Result))
             };
         }

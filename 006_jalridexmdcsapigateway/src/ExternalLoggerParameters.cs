@@ -17,7 +17,7 @@ namespace jalridex.mdcs.api.gateway
         [DataMember] public ExternalLoggerTypeDto LoggerType { get; set; }
         [DataMember, Required] public string ServerAddress { get; set; }
         [DataMember, Range(1, 65535)] public int Port { get; set; }
-        [DataMember] public SyslogOutputFormatDto Format { get; set; }
+        [DataMember] public jalridex.mdss.core.infrastructure.SyslogOutputFormatDto Format { get; set; }
         [DataMember] public SyslogFacilityDto Facility { get; set; }
     }
 

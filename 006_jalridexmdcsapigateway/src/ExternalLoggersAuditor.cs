@@ -29,27 +29,27 @@ internal sealed class ExternalLoggersAuditor : AuditorBase, IExternalLoggersAudi
             ModifyExternalLoggerCommandResponse.ResultType.Success => ModifyExternalLoggerLogResult.Success,
             ModifyExternalLoggerCommandResponse.ResultType.Failed => ModifyExternalLoggerLogResult.Failed,
             ModifyExternalLoggerCommandResponse.ResultType.FailedToTestConfiguration => ModifyExternalLoggerLogResult.FailedToTest,
-            ModifyExternalLoggerCommandResponse.ResultType.FailedSameConfiguration => ModifyExternalLoggerLogResult.FailedSameConfiguration,
+            ModifyExternalLoggerCommandResponse.ResultType.FailedSameConfiguration => ModifyExternalLoggerLogResult.FailedAlreadyExists,
             ModifyExternalLoggerCommandResponse.ResultType.FailedAlreadyEnabledDisabled => ModifyExternalLoggerLogResult.FailedAlreadyExists,
-            ModifyExternalLoggerCommandResponse.ResultType.FailedNotFound => ModifyExternalLoggerLogResult.FailedNotFound,
-            ModifyExternalLoggerCommandResponse.ResultType.FailedNumberOfIntegrationsExceeded => ModifyExternalLoggerLogResult.FailedExceeded,
+            ModifyExternalLoggerCommandResponse.ResultType.FailedNotFound => ModifyExternalLoggerLogResult.FailedToNotFound,
+            ModifyExternalLoggerCommandResponse.ResultType.FailedNumberOfIntegrationsExceeded => ModifyExternalLoggerLogResult.FailedNumberOfIntegrationsExceeded,
             _ => throw new ArgumentOutOfRangeException(nameof(response.Result)),
         };
 
         var auditAction = operation switch
         {
             ExternalLoggerOperationType.Add => ExternalLoggerLogAction.Add,
-            ExternalLoggerOperationType.Edit => ExternalLoggerLogAction.Edit,
-            ExternalLoggerOperationType.Remove => ExternalLoggerLogAction.Remove,
-            ExternalLoggerOperationType.HealthStatus => ExternalLoggerLogAction.HealthStatus,
+            ExternalLoggerOperationType.Update => ExternalLoggerLogAction.Update,
+            ExternalLoggerOperationType.Delete => ExternalLoggerLogAction.Delete,
+            ExternalLoggerOperationType.UpdateStatus => ExternalLoggerLogAction.UpdateStatus,
             _ => throw new ArgumentOutOfRangeException(nameof(operation), operation, null)
         };
 
        var externalLoggerConfigDto = response.ExternalLogger;
 
-        // Add, edit, remove and health status all go through LogExternalLoggerAdded; the action
+        // Add, update, delete and status all go through LogExternalLoggerAdded; the action
         // argument is what tells them apart.
-        await _externalLoggersLogService.LogExternalLoggerAdded(GetExternalLoggerLogDetails(externalLoggerConfigDto), externalLoggerConfigDto.IsEnabled, CurrentUser, auditAction, result, cancellationToken)
+        await _externalLoggersLogService.LogExternalLoggerAdded(GetExternalLoggerLogDetails(externalLoggerConfigDto), externalLoggerConfigDto.IsEnabled, CurrentUser.ToLogDto(), auditAction.ToLogEnum<mdss.core.infrastructure.ExternalLoggerLogAction>(), result.ToLogEnum<mdss.core.infrastructure.ModifyExternalLoggerLogResult>(), cancellationToken)
             .ConfigureAwait(false);
     }
 
@@ -58,7 +58,7 @@ internal sealed class ExternalLoggersAuditor : AuditorBase, IExternalLoggersAudi
 
     private static string GetExternalLoggerLogDetails(ExternalLoggerConfigDto externalLoggerConfigDto)
     {
-        if (externalLoggerConfigDto?.LoggerType != LoggerType.Syslog)
+        if (externalLoggerConfigDto?.LoggerType != mdss.core.infrastructure.ExternalLoggerTypeDto.SyslogUdp)
         {
             return string.Empty;
         }

@@ -130,7 +130,7 @@ namespace jalridex.mdcs.api.gateway
                 StorageName = processFileParameters.StorageName,
                 Items = processFileParameters.FilePaths.Select(p => new AmazonS3FileParameters { FilePath = p })
             };
-            var processFileResponse = await _processFileCommandFactory.ProcessFileCommand(processAmazonS3FileParameters, StorageProtocolType.AmazonS3).Execute(cancellationToken).ConfigureAwait(false);
+            var processFileResponse = await _processFileCommandFactory.ProcessFileCommand(processAmazonS3FileParameters, StorageProtocolType.AwsSdk).Execute(cancellationToken).ConfigureAwait(false);
             return ProcessFileResult(processFileResponse);
         }
 
@@ -144,7 +144,7 @@ namespace jalridex.mdcs.api.gateway
 
             // The protocol type passed with the parameters picks the storage handling; it must
             // match the parameter type, since each endpoint pairs them by hand.
-            var processFileResponse = await _processFileCommandFactory.ProcessFileCommand(processAmazonS3FileParameters, StorageProtocolType.AmazonS3).Execute(cancellationToken).ConfigureAwait(false);
+            var processFileResponse = await _processFileCommandFactory.ProcessFileCommand(processAmazonS3FileParameters, StorageProtocolType.AwsSdk).Execute(cancellationToken).ConfigureAwait(false);
             return ProcessFileResult(processFileResponse);
         }
 
@@ -155,9 +155,9 @@ namespace jalridex.mdcs.api.gateway
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            // OneDrive files are processed under the Office365 protocol type, not a
+            // OneDrive files are processed under the Graph SDK protocol type, not a
             // OneDrive-specific one.
-            var processFileResponse = await _processFileCommandFactory.ProcessFileCommand(processOneDriveFileParameters, StorageProtocolType.Office365).Execute(cancellationToken).ConfigureAwait(false);
+            var processFileResponse = await _processFileCommandFactory.ProcessFileCommand(processOneDriveFileParameters, StorageProtocolType.GraphSdk).Execute(cancellationToken).ConfigureAwait(false);
 
             return ProcessFileResult(processFileResponse);
         }
@@ -179,7 +179,7 @@ namespace jalridex.mdcs.api.gateway
 
             // Whether a user or group is used to locate the file is decided by the stored Box
             // configuration, per the operation description above.
-            var processFileResponse = await _processFileCommandFactory.ProcessFileCommand(processBoxFileParameters, StorageProtocolType.Box).Execute(cancellationToken).ConfigureAwait(false);
+            var processFileResponse = await _processFileCommandFactory.ProcessFileCommand(processBoxFileParameters, StorageProtocolType.BoxSdk).Execute(cancellationToken).ConfigureAwait(false);
 
             return ProcessFileResult(processFileResponse);
         }
@@ -205,7 +205,7 @@ namespace jalridex.mdcs.api.gateway
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            var processFileResponse = await _processFileCommandFactory.ProcessFileCommand(processAzureBlobFileParameters, StorageProtocolType.AzureBlob).Execute(cancellationToken).ConfigureAwait(false);
+            var processFileResponse = await _processFileCommandFactory.ProcessFileCommand(processAzureBlobFileParameters, StorageProtocolType.AzureBlobSdk).Execute(cancellationToken).ConfigureAwait(false);
 
             return ProcessFileResult(processFileResponse);
         }

@@ -26,8 +26,17 @@ namespace jalridex.mdcs.api.gateway
         public CdrRevertBroadcaster(IHubContext<FileHub> hubContext) =>
             _hubContext = hubContext ?? throw new ArgumentNullException(nameof(hubContext));
 
-        public Task SendDecryptStatus(FileDecryptionSignalREvent fileDecryptionSignalREvent, CancellationToken cancellationToken = default) =>
-            _hubContext.Clients.All.SendAsync(nameof(SendDecryptStatus), fileDecryptionSignalREvent, cancellationToken);
+        public async Task SendDecryptStatus(FileDecryptionSignalREvent fileDecryptionSignalREvent, CancellationToken cancellationToken = default)
+        {
+            try
+            {
+                await _hubContext.Clients.All.SendAsync(nameof(SendDecryptStatus), fileDecryptionSignalREvent, cancellationToken).ConfigureAwait(false);
+            }
+            catch (Exception e) when (e is not OperationCanceledException)
+            {
+                throw new CdrRevertBroadcastException(e);
+            }
+        }
     }
 
     public sealed class HubEvent

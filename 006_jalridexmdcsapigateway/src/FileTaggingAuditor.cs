@@ -111,7 +111,7 @@ namespace jalridex.mdcs.api.gateway
 					await _fileTaggingLogService.LogSuccessfulTagUpdate(result.ModifiedPostActionsScanConfig.FileTaggingConfig,
 						CurrentUser,
 						result.Storage,
-						FileTaggingLog.FileTaggingAction.UpdatedTagStatus,
+						FileTaggingLog.FileTaggingAction.TagStatusChanged,
 						fileTag.FileTagType, cancellationToken).ConfigureAwait(false);
 				}
 
@@ -122,7 +122,7 @@ namespace jalridex.mdcs.api.gateway
 					await _fileTaggingLogService.LogSuccessfulTagUpdate(result.ModifiedPostActionsScanConfig.FileTaggingConfig,
 						CurrentUser,
 						result.Storage,
-						FileTaggingLog.FileTaggingAction.UpdatedTagCustomName,
+						FileTaggingLog.FileTaggingAction.TagKeyChanged,
 						fileTag.FileTagType, cancellationToken).ConfigureAwait(false);
 				}
 
@@ -131,7 +131,7 @@ namespace jalridex.mdcs.api.gateway
 					await _fileTaggingLogService.LogSuccessfulTagUpdate(result.ModifiedPostActionsScanConfig.FileTaggingConfig,
 						CurrentUser,
 						result.Storage,
-						FileTaggingLog.FileTaggingAction.UpdatedTagList,
+						FileTaggingLog.FileTaggingAction.TagValuesChanged,
 						fileTag.FileTagType, cancellationToken).ConfigureAwait(false);
 				}
 			});

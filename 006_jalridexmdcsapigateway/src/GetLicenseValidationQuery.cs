@@ -48,6 +48,8 @@ namespace jalridex.mdcs.api.gateway
                     OneDriveLicense = ToStorageLicenseValidationDto(validationResponse.OneDriveLicenseResult),
                     SmbLicense = ToStorageLicenseValidationDto(validationResponse.SmbLicenseResult),
                     AzureBlobLicense = ToStorageLicenseValidationDto(validationResponse.AzureBlobLicenseResult),
+                    AlibabaCloudLicense = ToStorageLicenseValidationDto(validationResponse.AlibabaCloudLicenseResult),
+                    GoogleCloudLicense = ToStorageLicenseValidationDto(validationResponse.GoogleCloudLicenseResult),
                 };
             }
             catch (RpcException e)

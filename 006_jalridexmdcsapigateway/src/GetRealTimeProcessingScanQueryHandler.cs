@@ -5,7 +5,7 @@ using jalridex.mdcs.models;
 namespace jalridex.mdcs.api.gateway;
 
 /// <summary>
-/// Returns the real-time scan (type NewFilesOnScan) of a storage, flagged with whether new-file
+/// Returns the real-time scan (type NewFiles) of a storage, flagged with whether new-file
 /// scanning is enabled in the storage config.
 /// </summary>
 internal class GetRealTimeProcessingScanQueryHandler : IRequestHandler<GetRealTimeProcessingScanQueryRequest, GetRealTimeProcessingScanQueryResponse>
@@ -39,7 +39,7 @@ internal class GetRealTimeProcessingScanQueryHandler : IRequestHandler<GetRealTi
         }
 
         Scan realTimeProcessingScan =
-            await _scanProvider.GetOneByScanTypeAndStorage(request.StorageId, ScanType.NewFilesOnScan, cancellationToken).ConfigureAwait(false);
+            await _scanProvider.GetOneByScanTypeAndStorage(request.StorageId, ScanType.NewFiles, cancellationToken).ConfigureAwait(false);
 
         if (realTimeProcessingScan == null)
         {

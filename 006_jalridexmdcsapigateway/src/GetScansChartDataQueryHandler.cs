@@ -43,7 +43,7 @@ internal class GetScansChartDataQueryHandler : IRequestHandler<GetScansChartData
         foreach (var (minDateTime, maxDateTime) in periods)
         {
             var scans = (await _scanProvider
-                               .GetScansReport(new ScansReportFilter(request.StorageId, dateFromFilter: minDateTime, dateToFilter: maxDateTime),
+                               .GetScansReport(new ScansReportFilter(request.StorageId, null, null, null, minDateTime, maxDateTime, null, null, null),
                                                cancellationToken)
                                .ConfigureAwait(false))
                        .ToList();

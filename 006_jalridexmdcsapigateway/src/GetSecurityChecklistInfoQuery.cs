@@ -56,7 +56,7 @@ namespace jalridex.mdcs.api.gateway
         private static int GetNumberOfResolvedItems(IEnumerable<SecurityChecklistItemDto> securityChecklistItems)
         {
             return securityChecklistItems.Count(o => o.IsEnabled 
-                                                     && o.Status == SecurityChecklistItemStatus.Resolved);
+                                                     && o.Status == SecurityChecklistItemStatus.Passed);
         }
         
         private static int GetNumberOfEnabledItems(IEnumerable<SecurityChecklistItemDto> securityChecklistItems)

@@ -56,7 +56,7 @@ internal sealed class GoogleCloudStorageIdentityQuery : IStorageIdentityQuery
     private bool HasSameLocation(System.Collections.Generic.IEnumerable<Storage> storages)
     {
         return storages
-            .Where(e => e.StorageType.ProtocolType == StorageProtocolType.GoogleCloudStorageProtocol)
+            .Where(e => e.StorageType.ProtocolType == StorageProtocolType.GoogleCloudSdk)
             .Cast<GoogleCloudStorage>()
             .Any(e => new GoogleCloudStorageEqualityComparer().Equals(e, _googleCloudStorage));
     }

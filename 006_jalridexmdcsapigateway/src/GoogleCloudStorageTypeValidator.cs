@@ -10,8 +10,8 @@ internal sealed class GoogleCloudStorageTypeValidator : IStorageTypeValidator
 {
     public bool IsStorageTypeValid(StorageType storageType)
     {
-        return storageType.ProtocolType == StorageProtocolType.GoogleCloudStorageProtocol
-            && storageType.CategoryType == StorageCategoryType.StorageApiType
+        return storageType.ProtocolType == StorageProtocolType.GoogleCloudSdk
+            && storageType.CategoryType == StorageCategoryType.Object
             && storageType.VendorType == StorageVendorType.GoogleCloud;
     }
 }

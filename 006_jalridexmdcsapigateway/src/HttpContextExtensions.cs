@@ -51,13 +51,13 @@ namespace jalridex.mdcs.api.gateway
                 var authProvider = Enum.Parse<SingleSignOnProvider>(provider, true);
                 switch (authProvider)
                 {
-                    case SingleSignOnProvider.AzureActiveDirectory:
+                    case SingleSignOnProvider.Azure:
                         // The user id claims are read only from the first identity, even when the
                         // provider came from the last one.
                         userIdentifier = identity.Claims.FirstOrDefault(o => o.Type == "http://schemas.microsoft.com/identity/claims/objectidentifier")?.Value;
                         break;
                     case SingleSignOnProvider.Okta:
-                    case SingleSignOnProvider.OpenIdConnect:
+                    case SingleSignOnProvider.Auth0:
                         userIdentifier = identity.Claims.FirstOrDefault(o => o.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier")?.Value;
                         break;
                     default:

@@ -30,5 +30,6 @@ namespace jalridex.mdcs.api.gateway
         /// currentUserId names the user who acted; it is not the subject of the audit entry.
         /// </summary>
         Task<IApiKeyAuditor> CreateApiKeyAuditor(string currentUserId);
+        Task<ISsoConfigurationAuditor> CreateSsoConfigurationAuditor(string currentUserId);
     }
 }

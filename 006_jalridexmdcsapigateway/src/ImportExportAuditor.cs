@@ -29,8 +29,8 @@ namespace jalridex.mdcs.api.gateway
 		{
 			cancellationToken.ThrowIfCancellationRequested();
 
-			await _importExportLogService.LogExportConfig(exportSmtp, exportLicense, CurrentUser,
-				ImportExportLogResult.Success, cancellationToken).ConfigureAwait(false);
+			await _importExportLogService.LogExportConfig(new mdss.core.infrastructure.ImportExportOptions(exportSmtp, exportLicense, false, false, false, false), CurrentUser.ToLogDto(),
+				mdss.core.infrastructure.ImportExportLogResult.Success, cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task LogImportConfig(ImportSettingsCommandResponse importSettingsCommandResponse,
@@ -50,9 +50,9 @@ namespace jalridex.mdcs.api.gateway
 				_ => throw new ArgumentOutOfRangeException(nameof(importSettingsCommandResponse.Result))
 			};
 
-			await _importExportLogService.LogImportConfig(importSmtp, importLicense,
-				CurrentUser,
-				importExportLogResult, cancellationToken).ConfigureAwait(false);
+			await _importExportLogService.LogImportConfig(new mdss.core.infrastructure.ImportExportOptions(importSmtp, importLicense, false, false, false, false),
+				CurrentUser.ToLogDto(),
+				importExportLogResult.ToLogEnum<mdss.core.infrastructure.ImportExportLogResult>(), cancellationToken).ConfigureAwait(false);
 		}
 	}
 }

@@ -93,14 +93,14 @@ internal sealed class ImportMdCoreServersCommandHandler :
         var existingMdCores = (await _metaDefenderCoreProvider.GetAll(cancellationToken).ConfigureAwait(false))
             .ToList();
 
-        // Cloud entries match only when all properties are equal; other servers match on machine
-        // name.
+        // Cloud entries match only when all properties are equal; other servers match on IP,
+        // workflow rule and pool, as an added server is checked for duplicates.
         var sameMdCoreInDb = metaDefenderCore.IsMdCloud()
             ? existingMdCores.Find(m =>
-                new MetaDefenderEqualityComparer(MetaDefenderEqualityStrategy.ByAllProperties).Equals(m,
+                new MetaDefenderEqualityComparer(MetaDefenderEqualityStrategy.ByAllFields).Equals(m,
                     metaDefenderCore))
             : existingMdCores.Find(m =>
-                new MetaDefenderEqualityComparer(MetaDefenderEqualityStrategy.ByMachineName).Equals(m,
+                new MetaDefenderEqualityComparer(MetaDefenderEqualityStrategy.ByIpAndWorkflowRuleAndCorePoolId).Equals(m,
                     metaDefenderCore));
         // A matching server counts as already stored and is skipped.
         if (sameMdCoreInDb != null) return true;

@@ -74,5 +74,10 @@ public sealed class ImportSettingsCommandResponse : RestResponse
         /// Type for an <see cref="ImportSettingsCommandResponse"/> which indicates that the command failed to deserialize config file.
         /// </summary>
         FailedToDeserializeConfigFile,
+
+        /// <summary>
+        /// Type for an <see cref="ImportSettingsCommandResponse"/> which indicates that the config file is of a version no longer supported.
+        /// </summary>
+        FailedOutdatedVersion,
     }
 }

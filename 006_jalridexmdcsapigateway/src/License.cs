@@ -38,6 +38,10 @@ namespace jalridex.mdcs.api.gateway
         public StorageLicenseValidationDto? SmbLicense { get; set; }
         [DataMember]
         public StorageLicenseValidationDto? AzureBlobLicense { get; set; }
+        [DataMember]
+        public StorageLicenseValidationDto? AlibabaCloudLicense { get; set; }
+        [DataMember]
+        public StorageLicenseValidationDto? GoogleCloudLicense { get; set; }
         
         /// <summary>
         /// Codes from 100 up mark failures to reach the license source or to count users, not a

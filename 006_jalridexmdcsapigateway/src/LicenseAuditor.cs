@@ -28,7 +28,7 @@ namespace jalridex.mdcs.api.gateway
 
 			if (resultDeactivationDto.Result == DeactivationDto.ResultType.Success)
 			{
-				await _licenseLogService.LogLicenseStatus(LicenseAction.Deactivated, CurrentUser, cancellationToken).ConfigureAwait(false);
+				await _licenseLogService.LogLicenseStatus(LicenseAction.Deactivation, CurrentUser, cancellationToken).ConfigureAwait(false);
 			}
 		}
 

@@ -15,11 +15,13 @@ internal sealed class LicenseStorageTypeValidationFactory : ILicenseStorageTypeV
         // ArgumentOutOfRangeException rather than skipping license validation.
         return storageProtocolType switch
                {
-                   StorageProtocolType.SMB            => new SmbStorageLicenseValidator(licenseValidationDto),
-                   StorageProtocolType.OneDrive       => new GraphSdkStorageLicenseValidator(licenseValidationDto),
-                   StorageProtocolType.Box            => new BoxSdkStorageLicenseValidator(licenseValidationDto),
-                   StorageProtocolType.AmazonS3       => new AwsSdkStorageLicenseValidator(licenseValidationDto),
-                   StorageProtocolType.AzureBlob      => new AzureBlobSdkStorageLicenseValidator(licenseValidationDto),
+                   StorageProtocolType.Smb            => new SmbStorageLicenseValidator(licenseValidationDto),
+                   StorageProtocolType.GraphSdk       => new GraphSdkStorageLicenseValidator(licenseValidationDto),
+                   StorageProtocolType.BoxSdk         => new BoxSdkStorageLicenseValidator(licenseValidationDto),
+                   StorageProtocolType.AwsSdk         => new AwsSdkStorageLicenseValidator(licenseValidationDto),
+                   StorageProtocolType.AzureBlobSdk   => new AzureBlobSdkStorageLicenseValidator(licenseValidationDto),
+                   StorageProtocolType.AlibabaCloudSdk => new AlibabaCloudSdkStorageLicenseValidator(licenseValidationDto),
+                   StorageProtocolType.GoogleCloudSdk => new GoogleCloudSdkStorageLicenseValidator(licenseValidationDto),
                    _                                  => throw new ArgumentOutOfRangeException(nameof(storageProtocolType))
                };
     }

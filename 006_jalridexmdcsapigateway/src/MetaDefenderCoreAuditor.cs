@@ -53,10 +53,10 @@ namespace jalridex.mdcs.api.gateway
 			var result = deleteMetaDefenderCore.Result switch
 			{
 				DeleteMetaDefenderCoreCommandResponse.ResultType.Success => MetaDefenderLogResult.Success,
-				DeleteMetaDefenderCoreCommandResponse.ResultType.FailedToDeleteMetaDefenderCoreServer => MetaDefenderLogResult.FailedCoreServer,
-				DeleteMetaDefenderCoreCommandResponse.ResultType.FailedMetadefenderCoreNotFound => MetaDefenderLogResult.FailedCoreNotFound,
-				DeleteMetaDefenderCoreCommandResponse.ResultType.FailedCorePoolNotFound => MetaDefenderLogResult.FailedCorePoolNotFound,
-				DeleteMetaDefenderCoreCommandResponse.ResultType.FailedLastMdCoreFromPool => MetaDefenderLogResult.FailedLastMetadefenderCoreFromPool,
+				DeleteMetaDefenderCoreCommandResponse.ResultType.FailedToDeleteMetaDefenderCoreServer => MetaDefenderLogResult.MetaDefenderCoreError,
+				DeleteMetaDefenderCoreCommandResponse.ResultType.FailedMetadefenderCoreNotFound => MetaDefenderLogResult.MetaDefenderCoreNotFound,
+				DeleteMetaDefenderCoreCommandResponse.ResultType.FailedCorePoolNotFound => MetaDefenderLogResult.CorePoolNotFound,
+				DeleteMetaDefenderCoreCommandResponse.ResultType.FailedLastMdCoreFromPool => MetaDefenderLogResult.LastMdCoreFromPool,
 				_ => throw new ArgumentOutOfRangeException(nameof(deleteMetaDefenderCore.Result))
 			};
 
@@ -67,18 +67,18 @@ namespace jalridex.mdcs.api.gateway
 
 		/// <summary>
 		/// Unchanged is recorded as a failure result rather than as success. An engine error maps
-		/// to the same FailedCoreServer result that a failed delete uses.
+		/// to the same MetaDefenderCoreError result that a failed delete uses.
 		/// </summary>
 		private static MetaDefenderLogResult GetMetaDefenderLogResult(AddOrUpdateMetaDefenderCoreCommandResponse addOrUpdateMetaDefenderCore)
 		{
 			var result = addOrUpdateMetaDefenderCore.Result switch
 			{
 				AddOrUpdateMetaDefenderCoreCommandResponse.ResultType.Success => MetaDefenderLogResult.Success,
-				AddOrUpdateMetaDefenderCoreCommandResponse.ResultType.Unchanged => MetaDefenderLogResult.FailedUnchanged,
-				AddOrUpdateMetaDefenderCoreCommandResponse.ResultType.FailedDuplicateCore => MetaDefenderLogResult.FailedDuplicateCore,
-				AddOrUpdateMetaDefenderCoreCommandResponse.ResultType.FailedSettingsInvalid => MetaDefenderLogResult.FailedSettingsInvalid,
-				AddOrUpdateMetaDefenderCoreCommandResponse.ResultType.FailedMetaDefenderRuleNotFound => MetaDefenderLogResult.FailedMetaDefenderRuleNotFound,
-				AddOrUpdateMetaDefenderCoreCommandResponse.ResultType.FailedMetaDefenderCoreError => MetaDefenderLogResult.FailedCoreServer,
+				AddOrUpdateMetaDefenderCoreCommandResponse.ResultType.Unchanged => MetaDefenderLogResult.Unchanged,
+				AddOrUpdateMetaDefenderCoreCommandResponse.ResultType.FailedDuplicateCore => MetaDefenderLogResult.DuplicateCore,
+				AddOrUpdateMetaDefenderCoreCommandResponse.ResultType.FailedSettingsInvalid => MetaDefenderLogResult.SettingsInvalid,
+				AddOrUpdateMetaDefenderCoreCommandResponse.ResultType.FailedMetaDefenderRuleNotFound => MetaDefenderLogResult.MetaDefenderRuleNotFound,
+				AddOrUpdateMetaDefenderCoreCommandResponse.ResultType.FailedMetaDefenderCoreError => MetaDefenderLogResult.MetaDefenderCoreError,
 				_ => throw new ArgumentOutOfRangeException(nameof(addOrUpdateMetaDefenderCore.Result))
 			};
 			return result;

@@ -34,7 +34,7 @@ namespace jalridex.mdcs.api.gateway
                     {
                         Id = request.Id,
                         IsEnabled = request.IsEnabled,
-                        LoggerType = request.LoggerType,
+                        LoggerType = (models.ExternalLoggerType)request.LoggerType,
                         ConnectionSettings = ExternalLoggerConfigDtoConverter.ConvertToRpcMessage(request.LoggerType, request.ConnectionSettings)
                     }
                 }, cancellationToken).ConfigureAwait(false);

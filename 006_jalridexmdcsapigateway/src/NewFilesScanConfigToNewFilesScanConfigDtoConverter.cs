@@ -12,7 +12,7 @@ namespace jalridex.mdcs.api.gateway
             return new NewFilesScanConfigDto
             {
                 IsEnabled = newFilesScanConfig.IsEnabled,
-                HandlingType = newFilesScanConfig.HandlingType
+                HandlingType = (NewFilesHandlingTypeDto)newFilesScanConfig.HandlingType
             };
         }
     }

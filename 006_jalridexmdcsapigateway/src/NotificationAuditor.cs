@@ -46,7 +46,7 @@ namespace jalridex.mdcs.api.gateway
 			}
 			else
 			{
-				await _notificationLogService.LogUpdateEmailNotificationsSettingsFailed(CurrentUser, cancellationToken).ConfigureAwait(false);
+				await _notificationLogService.LogUpdateEmailNotificationsSettingsFailed(CurrentUser.ToLogDto(), cancellationToken).ConfigureAwait(false);
 			}
 		}
 
@@ -58,14 +58,14 @@ namespace jalridex.mdcs.api.gateway
 			if (newEmailNotificationsConfig.GeneratedReportNotificationsConfig.IsEnabled !=
 				initialEmailNotificationsConfig.GeneratedReportNotificationsConfig.IsEnabled)
 			{
-				await _notificationLogService.LogGeneratedReportNotificationsEnabledDisabled(CurrentUser,
+				await _notificationLogService.LogGeneratedReportNotificationsEnabledDisabled(CurrentUser.ToLogDto(),
 					newEmailNotificationsConfig.GeneratedReportNotificationsConfig.IsEnabled, cancellationToken).ConfigureAwait(false);
 			}
 
 			if (newEmailNotificationsConfig.GeneratedReportNotificationsConfig.RecipientsType !=
 				initialEmailNotificationsConfig.GeneratedReportNotificationsConfig.RecipientsType)
 			{
-				await _notificationLogService.LogGeneratedReportNotificationRecipientsUpdated(CurrentUser, cancellationToken).ConfigureAwait(false);
+				await _notificationLogService.LogGeneratedReportNotificationRecipientsUpdated(CurrentUser.ToLogDto(), cancellationToken).ConfigureAwait(false);
 			}
 		}
 
@@ -81,7 +81,7 @@ namespace jalridex.mdcs.api.gateway
 			if (newEmailNotificationsConfig.UserRequestNotificationsConfig.IsEnabled !=
 				initialEmailNotificationsConfig.UserRequestNotificationsConfig.IsEnabled)
 			{
-				await _notificationLogService.LogUserRequestNotificationsEnabledDisabled(CurrentUser,
+				await _notificationLogService.LogUserRequestNotificationsEnabledDisabled(CurrentUser.ToLogDto(),
 					newEmailNotificationsConfig.UserRequestNotificationsConfig.IsEnabled, cancellationToken).ConfigureAwait(false);
 			}
 		}
@@ -94,14 +94,14 @@ namespace jalridex.mdcs.api.gateway
 			if (newEmailNotificationsConfig.BlockedFileNotificationsConfig.IsEnabled !=
 				initialEmailNotificationsConfig.BlockedFileNotificationsConfig.IsEnabled)
 			{
-				await _notificationLogService.LogBlockedFileNotificationsEnabledDisabled(CurrentUser,
+				await _notificationLogService.LogBlockedFileNotificationsEnabledDisabled(CurrentUser.ToLogDto(),
 					newEmailNotificationsConfig.BlockedFileNotificationsConfig.IsEnabled, cancellationToken).ConfigureAwait(false);
 			}
 
 			if (newEmailNotificationsConfig.BlockedFileNotificationsConfig.RecipientsType !=
 				initialEmailNotificationsConfig.BlockedFileNotificationsConfig.RecipientsType)
 			{
-				await _notificationLogService.LogBlockedFileNotificationsRecipientsUpdated(CurrentUser, cancellationToken).ConfigureAwait(false);
+				await _notificationLogService.LogBlockedFileNotificationsRecipientsUpdated(CurrentUser.ToLogDto(), cancellationToken).ConfigureAwait(false);
 			}
 		}
 	}

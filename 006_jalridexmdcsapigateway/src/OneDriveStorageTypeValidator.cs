@@ -9,7 +9,7 @@ namespace jalridex.mdcs.api.gateway
         /// </summary>
         public bool IsStorageTypeValid(StorageType storageType) =>
             storageType.VendorType == StorageVendorType.OneDrive &&
-            storageType.ProtocolType == StorageProtocolType.OneDrive &&
+            storageType.ProtocolType == StorageProtocolType.GraphSdk &&
             storageType.CategoryType == StorageCategoryType.Cloud;
     }
 }

@@ -132,7 +132,7 @@ namespace jalridex.mdcs.api.gateway
             bool? sanitizedFileRemediationPostActionStatus;
             switch (movePostActionType)
             {
-                case MoveRemediationType.BlockedFiles:
+                case MoveRemediationType.Blocked:
                     sanitizedFileRemediationPostActionStatus = GetRemediationConfigIfChanged(_initialBlockedFileRemediationConfig,
                         _modifiedBlockedFileRemediationConfig);
                     break;
@@ -159,7 +159,7 @@ namespace jalridex.mdcs.api.gateway
             string destinationStorageId;
             switch (movePostActionType)
             {
-                case MoveRemediationType.BlockedFiles:
+                case MoveRemediationType.Blocked:
                     destinationStorageId = GetDestinationStorageIdIfChanged(_initialBlockedFileRemediationConfig.MoveRemediationStorageConfig,
                         _modifiedBlockedFileRemediationConfig.MoveRemediationStorageConfig);
                     break;
@@ -220,7 +220,7 @@ namespace jalridex.mdcs.api.gateway
             string idOfStorageFromWhereToGetName;
             switch (movePostActionType)
             {
-                case MoveRemediationType.BlockedFiles:
+                case MoveRemediationType.Blocked:
                     // For blocked files, nothing is reported unless the handling type itself
                     // changed. This applies even when the flag or the destination changed.
                     blockedFileHandlingType = GetNewOptionForBlockedFilesRemediation();
@@ -240,7 +240,7 @@ namespace jalridex.mdcs.api.gateway
                     throw new ArgumentOutOfRangeException(nameof(movePostActionType), movePostActionType, null);
             }
 
-            if (movePostActionType == MoveRemediationType.BlockedFiles)
+            if (movePostActionType == MoveRemediationType.Blocked)
             {
                 // Blocked files count only when the handling ends up as Move. The action must
                 // either have just been enabled or be still enabled.
@@ -300,7 +300,7 @@ namespace jalridex.mdcs.api.gateway
             bool postActionIsEnabled;
             switch (moveRemediationType)
             {
-                case MoveRemediationType.BlockedFiles:
+                case MoveRemediationType.Blocked:
                     postActionIsEnabled = _modifiedBlockedFileRemediationConfig.IsEnabled;
                     break;
                 case MoveRemediationType.Sanitized:

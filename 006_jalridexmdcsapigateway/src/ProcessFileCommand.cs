@@ -128,16 +128,16 @@ namespace jalridex.mdcs.api.gateway
         private async Task<Scan> GetProcessFileScan(Storage storage, CancellationToken cancellationToken)
         {
             var scan = await _scanProvider
-                .GetOneByScanTypeAndStorage(storage.Id, ScanType.Process, cancellationToken)
+                .GetOneByScanTypeAndStorage(storage.Id, ScanType.ProcessFile, cancellationToken)
                 .ConfigureAwait(false);
             if (scan != null) return scan;
 
             scan = new Scan
             {
-                ScanType = ScanType.Process,
-                DiscoveryState = DiscoveryState.Pending,
+                ScanType = ScanType.ProcessFile,
+                DiscoveryState = DiscoveryState.NotStarted,
                 Id = ObjectId.GenerateNewId().ToString(),
-                ScanningState = ScanningState.Stopped,
+                ScanningState = ScanningState.Cancelled,
                 StorageId = storage.Id,
                 StartTime = DateTime.UtcNow
             };
@@ -232,7 +232,7 @@ namespace jalridex.mdcs.api.gateway
                 Id = ObjectId.GenerateNewId().ToString(),
                 ScanId = scanId,
                 Progress = new Progress(),
-                ProcessingState = ProcessingState.Queued,
+                ProcessingState = ProcessingState.InProgress,
                 Name = name,
                 Size = size,
                 Path = path,

@@ -49,11 +49,11 @@ internal sealed class ProcessFileCommandFactory : IProcessFileCommandFactory
         // swap of two same-typed providers.
         return storageProtocolType switch
         {
-            StorageProtocolType.AmazonS3    => new ProcessAmazonS3FileCommand(_getLicenseValidationQuery, _storageProvider, _scanProvider, _fileProvider, _eventBus, _storageValidatorFactory, parameters, _licenseStorageTypeValidationFactory),
-            StorageProtocolType.OneDrive    => new ProcessOneDriveFileCommand(_getLicenseValidationQuery, _storageProvider, _scanProvider, _fileProvider, _eventBus, _storageValidatorFactory, parameters, _licenseStorageTypeValidationFactory),
-            StorageProtocolType.Box         => new ProcessBoxFileCommand(_getLicenseValidationQuery, _storageProvider, _scanProvider, _fileProvider, _eventBus, _storageValidatorFactory, parameters, _licenseStorageTypeValidationFactory),
-            StorageProtocolType.SMB         => new ProcessSmbFileCommand(_getLicenseValidationQuery, _storageProvider, _scanProvider, _fileProvider, _eventBus, _storageValidatorFactory, parameters, _licenseStorageTypeValidationFactory),
-            StorageProtocolType.AzureBlob   => new ProcessAzureBlobFileCommand(_getLicenseValidationQuery, _storageProvider, _scanProvider, _fileProvider, _eventBus, _storageValidatorFactory, parameters, _licenseStorageTypeValidationFactory),
+            StorageProtocolType.AwsSdk      => new ProcessAmazonS3FileCommand(_getLicenseValidationQuery, _storageProvider, _scanProvider, _fileProvider, _eventBus, _storageValidatorFactory, parameters, _licenseStorageTypeValidationFactory),
+            StorageProtocolType.GraphSdk    => new ProcessOneDriveFileCommand(_getLicenseValidationQuery, _storageProvider, _scanProvider, _fileProvider, _eventBus, _storageValidatorFactory, parameters, _licenseStorageTypeValidationFactory),
+            StorageProtocolType.BoxSdk      => new ProcessBoxFileCommand(_getLicenseValidationQuery, _storageProvider, _scanProvider, _fileProvider, _eventBus, _storageValidatorFactory, parameters, _licenseStorageTypeValidationFactory),
+            StorageProtocolType.Smb         => new ProcessSmbFileCommand(_getLicenseValidationQuery, _storageProvider, _scanProvider, _fileProvider, _eventBus, _storageValidatorFactory, parameters, _licenseStorageTypeValidationFactory),
+            StorageProtocolType.AzureBlobSdk => new ProcessAzureBlobFileCommand(_getLicenseValidationQuery, _storageProvider, _scanProvider, _fileProvider, _eventBus, _storageValidatorFactory, parameters, _licenseStorageTypeValidationFactory),
             _                               => throw new ArgumentOutOfRangeException(nameof(storageProtocolType), storageProtocolType, message: "Unexpected type")
         };
     }

@@ -12,7 +12,7 @@ namespace jalridex.mdcs.api.gateway
             return new RealTimeScanConfigDto()
             {
                 IsEnabled = realTimeScanConfig.IsEnabled,
-                HandlingType = realTimeScanConfig.HandlingType,
+                HandlingType = (RealTimeHandlingTypeDto)realTimeScanConfig.HandlingType,
             };
         }
     }

@@ -66,7 +66,7 @@ namespace jalridex.mdcs.api.gateway
         private async Task RestartScanDiscovery(Scan realTimeScan, CancellationToken cancellationToken)
         {
             await _scanProvider
-                .Update(realTimeScan.Id, ScanUpdateDefinitions.DiscoveryState(DiscoveryState.Queued), cancellationToken)
+                .Update(realTimeScan.Id, ScanUpdateDefinitions.DiscoveryState(DiscoveryState.NotStarted), cancellationToken)
                 .ConfigureAwait(false);
         }
 
@@ -85,7 +85,7 @@ namespace jalridex.mdcs.api.gateway
 
             if (realTimeScanConfigParams.HandlingType.HasValue)
             {
-                realTimeScanConfig.HandlingType = realTimeScanConfigParams.HandlingType.Value;
+                realTimeScanConfig.HandlingType = (RealTimeHandlingType)realTimeScanConfigParams.HandlingType.Value;
             }
 
             return realTimeScanConfig;
@@ -95,7 +95,7 @@ namespace jalridex.mdcs.api.gateway
         {
             cancellationToken.ThrowIfCancellationRequested();
             var realTimeScan = await _scanProvider
-                .GetOneByScanTypeAndStorage(_storageId, ScanType.Event, cancellationToken).ConfigureAwait(false);
+                .GetOneByScanTypeAndStorage(_storageId, ScanType.NewFiles, cancellationToken).ConfigureAwait(false);
             // At most one event scan is expected per storage; the first one found is reused.
             if (realTimeScan != null)
             {

@@ -27,12 +27,12 @@ namespace jalridex.mdcs.api.gateway
 		{
 			cancellationToken.ThrowIfCancellationRequested();
 
-			// The generic Failed outcome is recorded as FailedToDeleteReportStatus. Unmapped
+			// The generic Failed outcome is recorded as Failed. Unmapped
 			// values throw before anything is logged.
 			var reportLogResult = deleteScansCommandResponse.Result switch
 			{
 				DeleteScansCommandResponse.ResultType.Success => ReportLogResult.Success,
-				DeleteScansCommandResponse.ResultType.Failed => ReportLogResult.FailedToDeleteReportStatus,
+				DeleteScansCommandResponse.ResultType.Failed => ReportLogResult.Failed,
 				DeleteScansCommandResponse.ResultType.FailedToDeleteFiles => ReportLogResult.FailedToDeleteFiles,
 				DeleteScansCommandResponse.ResultType.FailedInvalidListOfIds => ReportLogResult.FailedInvalidListOfIds,
 				DeleteScansCommandResponse.ResultType.FailedToFilterInstantScheduledAndRtpScans => ReportLogResult.FailedToFilterInstantScheduledAndRtpScans,

@@ -56,7 +56,7 @@ namespace jalridex.mdcs.api.gateway
                 
                 // A revert already in progress is refused so a second decryption is not started
                 // for the same file.
-                if (file.Remediation.DeepCdr.DecryptStatus == DecryptStatus.Decrypting)
+                if (file.Remediation.DeepCdr.DecryptStatus == DecryptStatus.InProgress)
                 {
                     return new RevertEncryptedFileStartDto
                     {
@@ -69,7 +69,7 @@ namespace jalridex.mdcs.api.gateway
                 // Clients are told the file is decrypting before the revert event is published; if
                 // this broadcast fails, no event is sent.
                 await _cdrRevertBroadcaster.SendDecryptStatus(new FileDecryptionSignalREvent{FileId = _fileId,
-                    DecryptStatus = DecryptStatus.Decrypting}, cancellationToken).ConfigureAwait(false);
+                    DecryptStatus = DecryptStatus.InProgress}, cancellationToken).ConfigureAwait(false);
                 await _eventBus.Publish(new RevertEncryptedFileStartEvent { FileId = _fileId, UserId = _userId },
                     cancellationToken).ConfigureAwait(false);
                 return new RevertEncryptedFileStartDto

@@ -74,7 +74,7 @@ namespace jalridex.mdcs.api.gateway
                 StorageId = storage.Id,
                 UserId = _userId,
                 ScanType = ScanType.Instant,
-                DiscoveryState = DiscoveryState.Pending,
+                DiscoveryState = DiscoveryState.NotStarted,
                 ScanningState = ScanningState.NotStarted,
                 StartTime = DateTime.UtcNow
             };

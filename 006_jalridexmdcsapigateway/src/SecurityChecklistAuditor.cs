@@ -27,13 +27,13 @@ namespace jalridex.mdcs.api.gateway
 		{
 			cancellationToken.ThrowIfCancellationRequested();
 
-			// FailedToCheckStorage is recorded as FailedStorageNotFound. The activation and
+			// FailedToCheckStorage is recorded as FailedToCheckStorage. The activation and
 			// enable-all methods apply the same mapping.
 			var result = response.Result switch
 			{
 				VerifySecurityChecklistCommandResponse.ResultType.Success => SecurityChecklistLogResult.Success,
 				VerifySecurityChecklistCommandResponse.ResultType.FailedToCheckStorage =>
-					SecurityChecklistLogResult.FailedStorageNotFound,
+					SecurityChecklistLogResult.FailedToCheckStorage,
 				VerifySecurityChecklistCommandResponse.ResultType.Failed => SecurityChecklistLogResult.Failed,
 				_ => throw new ArgumentOutOfRangeException(nameof(response.Result))
 			};
@@ -42,7 +42,7 @@ namespace jalridex.mdcs.api.gateway
 					response.Result == VerifySecurityChecklistCommandResponse.ResultType.Success
 						? AuditLogLevel.Info
 						: AuditLogLevel.Error, CurrentUser,
-					SecurityChecklistAction.Verified, result, cancellationToken)
+					SecurityChecklistAction.Verify, result, cancellationToken)
 				.ConfigureAwait(false);
 		}
 
@@ -55,15 +55,15 @@ namespace jalridex.mdcs.api.gateway
 			{
 				UpdateSecurityChecklistItemDto.ResultType.Success => SecurityChecklistItemLogResult.Success,
 				UpdateSecurityChecklistItemDto.ResultType.FailedToUpdateSecurityChecklistItemCannotRetrieveItem =>
-					SecurityChecklistItemLogResult.FailedToUpdateSecurityChecklistItemCannotRetrieveItem,
+					SecurityChecklistItemLogResult.CannotRetrieveItem,
 				UpdateSecurityChecklistItemDto.ResultType.FailedToUpdateSecurityChecklistItemStorageNotFound =>
-					SecurityChecklistItemLogResult.FailedToUpdateSecurityChecklistItemStorageNotFound,
+					SecurityChecklistItemLogResult.StorageNotFound,
 				UpdateSecurityChecklistItemDto.ResultType.FailedToUpdateSecurityChecklistItemStorageNotOfTypeAmazonS3 =>
-					SecurityChecklistItemLogResult.FailedToUpdateSecurityChecklistItemStorageNotOfTypeAmazonS3,
+					SecurityChecklistItemLogResult.StorageNotOfTypeAmazonS3,
 				UpdateSecurityChecklistItemDto.ResultType.FailedToUpdateSecurityChecklistItemChecklistNotFound =>
-					SecurityChecklistItemLogResult.FailedToUpdateSecurityChecklistItemChecklistNotFound,
+					SecurityChecklistItemLogResult.ChecklistNotFound,
 				UpdateSecurityChecklistItemDto.ResultType.FailedToUpdateSecurityChecklistItemChecklistNotEnabled =>
-					SecurityChecklistItemLogResult.FailedToUpdateSecurityChecklistItemChecklistNotEnabled,
+					SecurityChecklistItemLogResult.ChecklistNotEnabled,
 				_ => throw new ArgumentOutOfRangeException(nameof(updateSecurityChecklistItemDto.Result))
 			};
 
@@ -83,7 +83,7 @@ namespace jalridex.mdcs.api.gateway
 			{
 				UpdateSecurityChecklistActivationCommandResponse.ResultType.Success => SecurityChecklistLogResult.Success,
 				UpdateSecurityChecklistActivationCommandResponse.ResultType.FailedToCheckStorage =>
-					SecurityChecklistLogResult.FailedStorageNotFound,
+					SecurityChecklistLogResult.FailedToCheckStorage,
 				UpdateSecurityChecklistActivationCommandResponse.ResultType.Failed => SecurityChecklistLogResult.Failed,
 				_ => throw new ArgumentOutOfRangeException(nameof(response.Result))
 			};
@@ -92,7 +92,7 @@ namespace jalridex.mdcs.api.gateway
 					response.Result == UpdateSecurityChecklistActivationCommandResponse.ResultType.Success
 						? AuditLogLevel.Info
 						: AuditLogLevel.Error, CurrentUser,
-					response.IsEnabled ? SecurityChecklistAction.Enabled : SecurityChecklistAction.Disabled, result, cancellationToken)
+					response.IsEnabled ? SecurityChecklistAction.Enable : SecurityChecklistAction.Disable, result, cancellationToken)
 				.ConfigureAwait(false);
 		}
 
@@ -105,7 +105,7 @@ namespace jalridex.mdcs.api.gateway
 			{
 				EnableAllSecurityChecklistItemsCommandResponse.ResultType.Success => SecurityChecklistLogResult.Success,
 				EnableAllSecurityChecklistItemsCommandResponse.ResultType.FailedToCheckStorage =>
-					SecurityChecklistLogResult.FailedStorageNotFound,
+					SecurityChecklistLogResult.FailedToCheckStorage,
 				EnableAllSecurityChecklistItemsCommandResponse.ResultType.Failed => SecurityChecklistLogResult.Failed,
 				_ => throw new ArgumentOutOfRangeException(nameof(response.Result))
 			};
@@ -114,12 +114,12 @@ namespace jalridex.mdcs.api.gateway
 					response.Result == EnableAllSecurityChecklistItemsCommandResponse.ResultType.Success
 						? AuditLogLevel.Info
 						: AuditLogLevel.Error, CurrentUser,
-					SecurityChecklistAction.AllItemsEnabled, result, cancellationToken)
+					SecurityChecklistAction.EnableAllItems, result, cancellationToken)
 				.ConfigureAwait(false);
 		}
 
 		/// <summary>
-		/// A null item is logged with the Unknown title and the AllItemsEnabled action, because
+		/// A null item is logged with the Unknown title and the ItemNotFound action, because
 		/// there is no title or state to report.
 		/// </summary>
 		private async Task LogUpdateSecurityChecklistItemMessage(Storage storage, AuditLogLevel auditLogLevel,
@@ -131,8 +131,8 @@ namespace jalridex.mdcs.api.gateway
 					auditLogLevel,
 					item.Title,
 					item.IsEnabled
-						? SecurityChecklistItemAction.Enabled
-						: SecurityChecklistItemAction.Disabled,
+						? SecurityChecklistItemAction.Enable
+						: SecurityChecklistItemAction.Disable,
 					CurrentUser, result, cancellationToken).ConfigureAwait(false);
 			}
 			else
@@ -140,7 +140,7 @@ namespace jalridex.mdcs.api.gateway
 				await _securityChecklistLogService.LogUpdateSecurityChecklistItem(storage,
 					auditLogLevel,
 					SecurityChecklistItemTitle.Unknown,
-					SecurityChecklistItemAction.AllItemsEnabled,
+					SecurityChecklistItemAction.ItemNotFound,
 					CurrentUser, result, cancellationToken).ConfigureAwait(false);
 			}
 		}

@@ -124,7 +124,7 @@ namespace jalridex.mdcs.api.gateway
                 return Failed(UpdateSecurityChecklistItemDto.ResultType.FailedToUpdateSecurityChecklistItemStorageNotFound, null);
             }
 
-            if (storage.StorageType.ProtocolType != StorageProtocolType.AmazonS3)
+            if (storage.StorageType.ProtocolType != StorageProtocolType.AwsSdk)
             {
                 return Failed(UpdateSecurityChecklistItemDto.ResultType.FailedToUpdateSecurityChecklistItemStorageNotOfTypeAmazonS3, storage);
             }

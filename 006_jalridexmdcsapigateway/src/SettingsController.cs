@@ -166,7 +166,7 @@ namespace jalridex.mdcs.api.gateway
                     var licenseAuditor = await _auditorFactory.CreateLicenseAuditor(requestUserId)
                                                               .ConfigureAwait(false);
                     await licenseAuditor
-                          .LogLicenseActivation(importSettingsCommandPayload.ActivationDto, LicenseAction.Online, cancellationToken).ConfigureAwait(false);
+                          .LogLicenseActivation(importSettingsCommandPayload.ActivationDto, LicenseAction.OnlineActivation, cancellationToken).ConfigureAwait(false);
                 }
             }
             else
@@ -360,7 +360,7 @@ namespace jalridex.mdcs.api.gateway
 
             var licenseAuditor = await _auditorFactory.CreateLicenseAuditor(this.GetCurrentUserId())
                                                       .ConfigureAwait(false);
-            await licenseAuditor.LogLicenseActivation(resultActivationDto, LicenseAction.Online, cancellationToken).ConfigureAwait(false);
+            await licenseAuditor.LogLicenseActivation(resultActivationDto, LicenseAction.OnlineActivation, cancellationToken).ConfigureAwait(false);
             return HandleActivationDtoResult(resultActivationDto);
         }
 
@@ -425,7 +425,7 @@ namespace jalridex.mdcs.api.gateway
 
             var licenseAuditor = await _auditorFactory.CreateLicenseAuditor(this.GetCurrentUserId())
                                                       .ConfigureAwait(false);
-            await licenseAuditor.LogLicenseActivation(resultActivationDto, LicenseAction.Offline, cancellationToken).ConfigureAwait(false);
+            await licenseAuditor.LogLicenseActivation(resultActivationDto, LicenseAction.OfflineActivation, cancellationToken).ConfigureAwait(false);
             return HandleActivationDtoResult(resultActivationDto);
         }
 

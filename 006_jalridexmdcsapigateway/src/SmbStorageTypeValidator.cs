@@ -6,13 +6,12 @@ namespace jalridex.mdcs.api.gateway
     {
         /// <summary>
         /// SMB checks only the protocol and vendor; any category is accepted. The vendor may be
-        /// Unc, Samba or NetApp.
+        /// SmbCompatible or DellIsilon.
         /// </summary>
         public bool IsStorageTypeValid(StorageType storageType) =>
             storageType.ProtocolType == StorageProtocolType.Smb &&
             storageType.VendorType is
-                StorageVendorType.Unc or
-                StorageVendorType.Samba or
-                StorageVendorType.NetApp;
+                StorageVendorType.SmbCompatible or
+                StorageVendorType.DellIsilon;
     }
 }

@@ -27,25 +27,25 @@ namespace jalridex.mdcs.api.gateway
                 {
                     if(result.OldSmtpConfig.IsSmtpEnabled) 
                     { 
-                        await _smtpLogService.LogDisableSmtpSuccess(CurrentUser, cancellationToken).ConfigureAwait(false);
+                        await _smtpLogService.LogDisableSmtpSuccess(CurrentUser.ToLogDto(), cancellationToken).ConfigureAwait(false);
 
                         return;
                     }
                 }
                 else if (!result.OldSmtpConfig.IsSmtpEnabled)
                 {
-                    await _smtpLogService.LogEnableSmtpSuccess(CurrentUser, cancellationToken).ConfigureAwait(false);
+                    await _smtpLogService.LogEnableSmtpSuccess(CurrentUser.ToLogDto(), cancellationToken).ConfigureAwait(false);
 
                     return;
                 }
 
-                await _smtpLogService.LogUpdateSmtpConfigSuccess(CurrentUser, cancellationToken).ConfigureAwait(false);
+                await _smtpLogService.LogUpdateSmtpConfigSuccess(CurrentUser.ToLogDto(), cancellationToken).ConfigureAwait(false);
                 return;
             }
 
             // Only reached when the result is not Success. Every failure is logged as a failed
             // update, never as a failed enable or disable.
-            await _smtpLogService.LogUpdateSmtpConfigFailed(CurrentUser, cancellationToken).ConfigureAwait(false);
+            await _smtpLogService.LogUpdateSmtpConfigFailed(CurrentUser.ToLogDto(), cancellationToken).ConfigureAwait(false);
         }
     }
 }

@@ -63,12 +63,5 @@ namespace jalridex.mdcs.api.gateway
         /// Initialised so the forwarding properties never dereference null on a new instance.
         /// </summary>
         public SsoConfig SsoConfig { get; set; } = new();
-
-        public SsoConfigDto()
-        {
-            // Maps the client secret to the secret claim type so the base response can treat that
-            // field as a secret.
-            PropertyMap(nameof(SsoConfig.ClientSecret), AdditionalClaimTypes.Secret);
-        }
     }
 }

@@ -100,8 +100,8 @@ namespace jalridex.mdcs.api.gateway
                         };
                         await _authenticationAuditor.LogLoginUser(model, cancellationToken).ConfigureAwait(false);
                         return Ok(model);
-                    case AuthenticateCommandResponse.ResultType.InvalidSecurityToken:
-                    case AuthenticateCommandResponse.ResultType.Error:
+                    case AuthenticateCommandResponse.ResultType.InvalidSsoProperties:
+                    case AuthenticateCommandResponse.ResultType.AnErrorHasOccurred:
                         model = new AuthenticateUserDto
                         {
                             Result = AuthenticateUserDto.ResultType.FailedSsoAuthentication,

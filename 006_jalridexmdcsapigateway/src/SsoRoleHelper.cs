@@ -12,7 +12,7 @@ namespace jalridex.mdcs.api.gateway;
     /// </summary>
     internal static bool IsInRole(AuthorizationHandlerContext context, UserRole role)
     {
-        var isSsoRole = context.User.Claims.Any(o => o.HasClaimType("groups") && o.Value.Equals(role.ToString()));
+        var isSsoRole = context.User.Claims.Any(o => o.Type == "groups" && o.Value.Equals(role.ToString()));
         return context.User.IsInRole(role.ToString()) || isSsoRole;
     }
 }

@@ -116,6 +116,7 @@ namespace jalridex.mdcs.api.gateway
             services.AddTransient<IStorageChecker, StorageChecker>();
             services.AddTransient<ICorePoolNameChecker, CorePoolNameChecker>();
             services.AddTransient<IStorageTypeValidatorFactory, StorageTypeValidatorFactory>();
+            services.AddTransient<ICredentialsFileInputHelper, CredentialsFileInputHelper>();
         }
 
         private static void ConfigureMediatR(IServiceCollection services)
@@ -224,6 +225,7 @@ namespace jalridex.mdcs.api.gateway
 
             services.AddSingleton<IDataRetentionLogService, DataRetentionLogService>();
             services.AddSingleton<IApiKeyLogService, ApiKeyLogService>();
+            services.AddSingleton<ISsoConfigurationLogService, SsoConfigurationLogService>();
         }
 
         private static void ConfigureLicense(IServiceCollection services)
@@ -293,6 +295,7 @@ namespace jalridex.mdcs.api.gateway
         {
             services.AddSingleton<IAmazonClientFactory, AmazonClientFactory>();
             services.AddTransient<IAmazonS3CredentialsValidator, AmazonS3CredentialsValidator>();
+            services.AddSingleton<IAmazonResponseHelperFactory, AmazonResponseHelperFactory>();
         }
 
         /// <summary>
@@ -375,6 +378,7 @@ namespace jalridex.mdcs.api.gateway
             services.AddSingleton(providerFactory.ResetTokenProvider);
             services.AddSingleton(providerFactory.ApiKeyProvider);
             services.AddSingleton(providerFactory.ScanCacheProvider);
+            services.AddSingleton(providerFactory.SsoConfigProvider);
         }
 
         private static void ConfigureSignalR(IServiceCollection services)

@@ -159,16 +159,16 @@ namespace jalridex.mdcs.api.gateway
         {
             var (isSanitizedFilesRemediationEnabled, storageWhereToMoveSanitizedFiles) =
                 await CreateFilesRemediationAuditConfig(postActionsScanConfigChangeDetector,
-                    Models.MoveRemediationType.SanitizedFiles).ConfigureAwait(false);
+                    Models.MoveRemediationType.Sanitized).ConfigureAwait(false);
 
             var (isAllowedFilesRemediationEnabled, storageWhereToMoveFilesWithNoThreats) =
                 await CreateFilesRemediationAuditConfig(postActionsScanConfigChangeDetector,
-                        Models.MoveRemediationType.AllowedFiles)
+                        Models.MoveRemediationType.Allowed)
                     .ConfigureAwait(false);
 
 
             var (isBlockedFilesRemediationEnabled, storageWhereToMoveBlockedFiles) = await CreateFilesRemediationAuditConfig(postActionsScanConfigChangeDetector,
-                    Models.MoveRemediationType.BlockedFiles).ConfigureAwait(false);
+                    Models.MoveRemediationType.Blocked).ConfigureAwait(false);
 
             var (newMoveDeleteOptionForBlockedFiles,
                     shouldTreatFilesWithSensitiveDataAsBlocked,
@@ -227,8 +227,8 @@ namespace jalridex.mdcs.api.gateway
             if (newFilesScanConfig.IsEnabled != null)
             {
                 var newFilesScanAction = newFilesScanConfig.IsEnabled.Value
-                    ? Models.RtpScanLog.RtpScanAction.Enable
-                    : Models.RtpScanLog.RtpScanAction.Disable;
+                    ? Models.RtpScanLog.RtpScanAction.Enabled
+                    : Models.RtpScanLog.RtpScanAction.Disabled;
 
                 await _storageLogService.LogRtpScan(result.NewFilesScanConfig.Item2,
                     newFilesScanAction,
@@ -240,7 +240,7 @@ namespace jalridex.mdcs.api.gateway
             if (newFilesScanConfig.NewFilesHandlingType != null)
             {
                 await _storageLogService.LogRtpScan(result.NewFilesScanConfig.Item2,
-                    Models.RtpScanLog.RtpScanAction.Updated,
+                    Models.RtpScanLog.RtpScanAction.Changed,
                     result.Storage,
                     user,
                     cancellationToken).ConfigureAwait(false);
@@ -259,8 +259,8 @@ namespace jalridex.mdcs.api.gateway
             if (deepCdrAuditConfig.IsDeepCdrEnabled != null)
             {
                 var deepCdrAction = deepCdrAuditConfig.IsDeepCdrEnabled.Value
-                    ? Models.DeepCdrRemediationLog.DeepCdrAction.Enable
-                    : Models.DeepCdrRemediationLog.DeepCdrAction.Disable;
+                    ? Models.DeepCdrRemediationLog.DeepCdrAction.Enabled
+                    : Models.DeepCdrRemediationLog.DeepCdrAction.Disabled;
 
                 await _storageLogService.LogDeepCdr(result.ModifiedPostActionsScanConfig.DeepCdrConfig,
                     deepCdrAction,
@@ -273,7 +273,7 @@ namespace jalridex.mdcs.api.gateway
             if (deepCdrAuditConfig.NewDeepCdrOption != null)
             {
                 await _storageLogService.LogDeepCdr(result.ModifiedPostActionsScanConfig.DeepCdrConfig,
-                    Models.DeepCdrRemediationLog.DeepCdrAction.Updated,
+                    Models.DeepCdrRemediationLog.DeepCdrAction.Changed,
                     result.Storage,
                     user,
                     cancellationToken).ConfigureAwait(false);
@@ -292,8 +292,8 @@ namespace jalridex.mdcs.api.gateway
             if (moveDeleteAuditConfig.IsSanitizedFilesRemediationEnabled != null)
             {
                 var action = moveDeleteAuditConfig.IsSanitizedFilesRemediationEnabled.Value
-                    ? Models.MoveDeleteLog.MoveDeleteAction.EnableSanitizedFiles
-                    : Models.MoveDeleteLog.MoveDeleteAction.DisableSanitizedFiles;
+                    ? Models.MoveDeleteLog.MoveDeleteAction.SanitizedFilesRemediationEnabled
+                    : Models.MoveDeleteLog.MoveDeleteAction.SanitizedFilesRemediationDisabled;
 
                 await _storageLogService.LogMoveDelete(result.ModifiedPostActionsScanConfig.MoveDeleteRemediationConfig,
                     action, result.Storage, moveDeleteAuditConfig.IsSanitizedFilesRemediationEnabled.Value ? moveDeleteAuditConfig.StorageWhereToMoveSanitizedFiles : null,
@@ -303,7 +303,7 @@ namespace jalridex.mdcs.api.gateway
             else if (!moveDeleteAuditConfig.IsSanitizedFilesRemediationEnabled.HasValue && !moveDeleteAuditConfig.StorageWhereToMoveSanitizedFiles.IsNullOrWhiteSpace())
             {
                 await _storageLogService.LogMoveDelete(result.ModifiedPostActionsScanConfig.MoveDeleteRemediationConfig,
-                    Models.MoveDeleteLog.MoveDeleteAction.UpdateMoveLocationSanitizedFiles,
+                    Models.MoveDeleteLog.MoveDeleteAction.StorageToMoveSanitizedFilesChanged,
                     result.Storage, moveDeleteAuditConfig.StorageWhereToMoveSanitizedFiles,
                     user,
                     cancellationToken).ConfigureAwait(false);
@@ -312,8 +312,8 @@ namespace jalridex.mdcs.api.gateway
             if (moveDeleteAuditConfig.IsAllowedFilesRemediationEnabled != null)
             {
                 var action = moveDeleteAuditConfig.IsAllowedFilesRemediationEnabled.Value
-                    ? Models.MoveDeleteLog.MoveDeleteAction.EnableFilesWithNoThreats
-                    : Models.MoveDeleteLog.MoveDeleteAction.DisableFilesWithNoThreats;
+                    ? Models.MoveDeleteLog.MoveDeleteAction.AllowedFilesRemediationEnabled
+                    : Models.MoveDeleteLog.MoveDeleteAction.AllowedFilesRemediationDisabled;
 
                 await _storageLogService.LogMoveDelete(result.ModifiedPostActionsScanConfig.MoveDeleteRemediationConfig,
                     action, result.Storage, moveDeleteAuditConfig.IsAllowedFilesRemediationEnabled.Value ? moveDeleteAuditConfig.StorageWhereToMoveAllowedFiles : null,
@@ -323,7 +323,7 @@ namespace jalridex.mdcs.api.gateway
             else if (!moveDeleteAuditConfig.IsAllowedFilesRemediationEnabled.HasValue && !moveDeleteAuditConfig.StorageWhereToMoveAllowedFiles.IsNullOrWhiteSpace())
             {
                 await _storageLogService.LogMoveDelete(result.ModifiedPostActionsScanConfig.MoveDeleteRemediationConfig,
-                    Models.MoveDeleteLog.MoveDeleteAction.UpdateMoveLocationFilesWithNoThreats,
+                    Models.MoveDeleteLog.MoveDeleteAction.StorageToMoveAllowedFilesChanged,
                     result.Storage, moveDeleteAuditConfig.StorageWhereToMoveAllowedFiles,
                     user,
                     cancellationToken).ConfigureAwait(false);
@@ -332,8 +332,8 @@ namespace jalridex.mdcs.api.gateway
             if (moveDeleteAuditConfig.IsBlockedFilesRemediationEnabled != null)
             {
                 var action = moveDeleteAuditConfig.IsBlockedFilesRemediationEnabled.Value
-                    ? Models.MoveDeleteLog.MoveDeleteAction.EnableBlockedFiles
-                    : Models.MoveDeleteLog.MoveDeleteAction.DisableBlockedFiles;
+                    ? Models.MoveDeleteLog.MoveDeleteAction.BlockedFilesRemediationEnabled
+                    : Models.MoveDeleteLog.MoveDeleteAction.BlockedFilesRemediationDisabled;
 
                 // Unlike the sanitized and allowed branches, the blocked-files storage name is
                 // passed even on disable.
@@ -351,7 +351,7 @@ namespace jalridex.mdcs.api.gateway
                 if(moveDeleteAuditConfig.NewMoveDeleteOptionForBlockedFiles != null)
                 {
                     await _storageLogService.LogMoveDelete(result.ModifiedPostActionsScanConfig.MoveDeleteRemediationConfig,
-                        Models.MoveDeleteLog.MoveDeleteAction.UpdateMoveBlockedFilesHandlingType, result.Storage, moveDeleteAuditConfig.StorageWhereToMoveBlockedFiles,
+                        Models.MoveDeleteLog.MoveDeleteAction.BlockedFilesRemediationOptionChanged, result.Storage, moveDeleteAuditConfig.StorageWhereToMoveBlockedFiles,
                         user,
                         cancellationToken).ConfigureAwait(false);
                 }
@@ -363,7 +363,7 @@ namespace jalridex.mdcs.api.gateway
                     !moveDeleteAuditConfig.StorageWhereToMoveBlockedFiles.IsNullOrWhiteSpace())
                 {
                     await _storageLogService.LogMoveDelete(result.ModifiedPostActionsScanConfig.MoveDeleteRemediationConfig,
-                        Models.MoveDeleteLog.MoveDeleteAction.UpdateMoveLocationBlockedFiles, result.Storage,
+                        Models.MoveDeleteLog.MoveDeleteAction.StorageToMoveBlockedFilesChanged, result.Storage,
                         moveDeleteAuditConfig.StorageWhereToMoveBlockedFiles,
                         user,
                         cancellationToken).ConfigureAwait(false);
@@ -373,8 +373,8 @@ namespace jalridex.mdcs.api.gateway
             if (moveDeleteAuditConfig.ShouldTreatFilesWithSensitiveDataAsBlocked != null)
             {
                 var action = moveDeleteAuditConfig.ShouldTreatFilesWithSensitiveDataAsBlocked.Value
-                    ? Models.MoveDeleteLog.MoveDeleteAction.EnableTreatFilesWithSensitiveDataAsBlocked
-                    : Models.MoveDeleteLog.MoveDeleteAction.DisableTreatFilesWithSensitiveDataAsBlocked;
+                    ? Models.MoveDeleteLog.MoveDeleteAction.TreatFilesWithSensitiveDataAsBlockedEnabled
+                    : Models.MoveDeleteLog.MoveDeleteAction.TreatFilesWithSensitiveDataAsBlockedDisabled;
 
                 // The treat-as-blocked and strategy flags carry no storage, so null is passed as
                 // the target.
@@ -387,8 +387,8 @@ namespace jalridex.mdcs.api.gateway
             if (moveDeleteAuditConfig.ShouldTreatFilesWithVulnerabilitiesAsBlocked != null)
             {
                 var action = moveDeleteAuditConfig.ShouldTreatFilesWithVulnerabilitiesAsBlocked.Value
-                    ? Models.MoveDeleteLog.MoveDeleteAction.EnableTreatFilesWithVulnerabilitiesAsBlocked
-                    : Models.MoveDeleteLog.MoveDeleteAction.DisableTreatFilesWithVulnerabilitiesAsBlocked;
+                    ? Models.MoveDeleteLog.MoveDeleteAction.TreatFilesWithVulnerabilitiesAsBlockedEnabled
+                    : Models.MoveDeleteLog.MoveDeleteAction.TreatFilesWithVulnerabilitiesAsBlockedDisabled;
 
                 await _storageLogService.LogMoveDelete(result.ModifiedPostActionsScanConfig.MoveDeleteRemediationConfig,
                     action, result.Storage, null,
@@ -400,8 +400,8 @@ namespace jalridex.mdcs.api.gateway
             if (moveDeleteAuditConfig.StrictBlockFileStrategy != null)
             {
                 var action = moveDeleteAuditConfig.StrictBlockFileStrategy.Value
-                    ? Models.MoveDeleteLog.MoveDeleteAction.EnableStrictBlockFile
-                    : Models.MoveDeleteLog.MoveDeleteAction.DisableStrictBlockFile;
+                    ? Models.MoveDeleteLog.MoveDeleteAction.StrictBlockFilesStrategyEnabled
+                    : Models.MoveDeleteLog.MoveDeleteAction.StrictBlockFilesStrategyDisabled;
 
                 await _storageLogService.LogMoveDelete(result.ModifiedPostActionsScanConfig.MoveDeleteRemediationConfig,
                     action, result.Storage, null,
@@ -413,8 +413,8 @@ namespace jalridex.mdcs.api.gateway
             if (moveDeleteAuditConfig.ConfigurableBlockFileStrategy != null)
             {
                 var action = moveDeleteAuditConfig.ConfigurableBlockFileStrategy.Value
-                    ? Models.MoveDeleteLog.MoveDeleteAction.EnableConfigurabledBlokFileStrategy
-                    : Models.MoveDeleteLog.MoveDeleteAction.DisableConfigurabledBlokFileStrategy;
+                    ? Models.MoveDeleteLog.MoveDeleteAction.ConfigurableBlockFilesStrategyEnabled
+                    : Models.MoveDeleteLog.MoveDeleteAction.ConfigurableBlockFilesStrategyDisabled;
 
                 await _storageLogService.LogMoveDelete(result.ModifiedPostActionsScanConfig.MoveDeleteRemediationConfig,
                     action, result.Storage, null,

@@ -39,15 +39,15 @@ namespace jalridex.mdcs.api.gateway
             // new case here.
             switch (storage.StorageType.ProtocolType)
             {
-                case StorageProtocolType.Box:
+                case StorageProtocolType.BoxSdk:
                     return new BoxStorageDto(storage, corePoolDto);
                 case StorageProtocolType.AwsSdk:
                     return new AmazonS3StorageDto(storage, corePoolDto);
-                case StorageProtocolType.OneDrive:
+                case StorageProtocolType.GraphSdk:
                     return new OneDriveStorageDto(storage, corePoolDto);
                 case StorageProtocolType.Smb:
                     return new SmbStorageDto(storage, corePoolDto);
-                case StorageProtocolType.AzureBlob:
+                case StorageProtocolType.AzureBlobSdk:
                     return new AzureBlobStorageDto(storage, corePoolDto);
                 // A protocol with no case fails the whole request rather than returning a partial
                 // DTO.

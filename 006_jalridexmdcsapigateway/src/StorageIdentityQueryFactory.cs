@@ -21,11 +21,11 @@ internal sealed class StorageIdentityQueryFactory : IStorageIdentityQueryFactory
         // storage whose protocol does not match its runtime type throws InvalidCastException.
         return storage.StorageType.ProtocolType switch
         {
-            StorageProtocolType.AmazonS3     => new AwsSdkStorageIdentityQuery(_storageProvider, (AwsSdkStorage)storage),
-            StorageProtocolType.OneDrive     => new OneDriveStorageIdentityQuery(_storageProvider, (OneDriveStorage)storage),
-            StorageProtocolType.Box          => new BoxStorageIdentityQuery(_storageProvider, (BoxStorage)storage),
-            StorageProtocolType.SMB          => new SmbStorageIdentityQuery(_storageProvider, (SmbStorage)storage),
-            StorageProtocolType.AzureBlob    => new AzureBlobStorageIdentityQuery(_storageProvider, (AzureBlobStorage)storage),
+            StorageProtocolType.AwsSdk       => new AwsSdkStorageIdentityQuery(_storageProvider, (AwsSdkStorage)storage),
+            StorageProtocolType.GraphSdk     => new OneDriveStorageIdentityQuery(_storageProvider, (OneDriveStorage)storage),
+            StorageProtocolType.BoxSdk       => new BoxStorageIdentityQuery(_storageProvider, (BoxStorage)storage),
+            StorageProtocolType.Smb          => new SmbStorageIdentityQuery(_storageProvider, (SmbStorage)storage),
+            StorageProtocolType.AzureBlobSdk => new AzureBlobStorageIdentityQuery(_storageProvider, (AzureBlobStorage)storage),
             _                                           => throw new ArgumentOutOfRangeException(nameof(storage))
         };
     }

@@ -138,10 +138,10 @@ namespace jalridex.mdcs.api.gateway
 
         private static StorageProtocolType ProtocolOf(UpdateStorageCommandRequest request) => request switch
         {
-            UpdateAwsStorageCommandRequest => StorageProtocolType.AmazonS3,
-            UpdateAzureBlobStorageCommandRequest => StorageProtocolType.AzureBlob,
-            UpdateBoxStorageCommandRequest => StorageProtocolType.Box,
-            UpdateOneDriveStorageCommandRequest => StorageProtocolType.OneDrive,
+            UpdateAwsStorageCommandRequest => StorageProtocolType.AwsSdk,
+            UpdateAzureBlobStorageCommandRequest => StorageProtocolType.AzureBlobSdk,
+            UpdateBoxStorageCommandRequest => StorageProtocolType.BoxSdk,
+            UpdateOneDriveStorageCommandRequest => StorageProtocolType.GraphSdk,
             UpdateSmbStorageCommandRequest => StorageProtocolType.Smb,
             _ => throw new ArgumentOutOfRangeException(nameof(request))
         };

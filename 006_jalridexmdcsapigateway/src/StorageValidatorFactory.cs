@@ -1,5 +1,6 @@
 using jalridex.mdcs.amazon;
 using jalridex.mdcs.azureblob;
+using jalridex.mdcs.box;
 using jalridex.mdcs.microsoft;
 using jalridex.mdcs.models;
 using jalridex.mdcs.smb.client;
@@ -20,13 +21,16 @@ namespace jalridex.mdcs.api.gateway
         private readonly IAzureBlobRequestsFactory _azureBlobRequestsFactory;
         private readonly IAzureBlobClientValidatorService _azureBlobClientValidatorService;
         private readonly IBoxValidatorFactory _boxValidatorFactory;
+        private readonly IBoxClientFactory _boxClientFactory;
+        private readonly IBoxRequestsFactory _boxRequestsFactory;
 
         public StorageValidatorFactory(IAmazonClientFactory amazonClientFactory, IAmazonResponseHelperFactory amazonResponseHelperFactory,
             IDriveItemsRequestsFactory driveItemsRequestsFactory, IDriveRequestsFactory driveRequestsFactory,
             IGroupsRequestsFactory groupsRequestsFactory, IUsersRequestsFactory usersRequestsFactory,
             IGraphServiceClientFactory graphServiceClientFactory, ISmbClientFactory smbClientFactory,
             IAzureBlobClientFactory azureBlobClientFactory, IAzureBlobRequestsFactory azureBlobRequestsFactory,
-            IAzureBlobClientValidatorService azureBlobClientValidatorService, IBoxValidatorFactory boxValidatorFactory)
+            IAzureBlobClientValidatorService azureBlobClientValidatorService, IBoxValidatorFactory boxValidatorFactory,
+            IBoxClientFactory boxClientFactory, IBoxRequestsFactory boxRequestsFactory)
         {
             _amazonClientFactory = amazonClientFactory;
             _amazonResponseHelperFactory = amazonResponseHelperFactory;
@@ -40,6 +44,8 @@ namespace jalridex.mdcs.api.gateway
             _azureBlobRequestsFactory = azureBlobRequestsFactory;
             _azureBlobClientValidatorService = azureBlobClientValidatorService;
             _boxValidatorFactory = boxValidatorFactory;
+            _boxClientFactory = boxClientFactory;
+            _boxRequestsFactory = boxRequestsFactory;
         }
 
         public IStorageValidator CreateStorageValidator(Storage storage) => storage switch
@@ -60,7 +66,7 @@ namespace jalridex.mdcs.api.gateway
             new OneDriveValidator(_driveItemsRequestsFactory, _driveRequestsFactory, _groupsRequestsFactory, _usersRequestsFactory,
                 _graphServiceClientFactory, oneDriveStorage.StorageCredentials, oneDriveStorage.Source);
 
-        public IStorageValidator CreateBoxValidator(BoxStorage boxStorage) => new BoxValidator(_boxValidatorFactory, boxStorage);
+        public IStorageValidator CreateBoxValidator(BoxStorage boxStorage) => new BoxValidator(_boxValidatorFactory, _boxClientFactory, _boxRequestsFactory, boxStorage);
 
         public IStorageValidator CreateSmbValidator(SmbStorage smbStorage) => new SmbValidator(_smbClientFactory, smbStorage);
 

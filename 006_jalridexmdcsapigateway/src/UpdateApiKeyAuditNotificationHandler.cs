@@ -33,7 +33,7 @@ namespace jalridex.mdcs.api.gateway
                 UpdateApiKeyCommandResponse.ResultType.Success => ApiKeyLogResult.Success,
                 UpdateApiKeyCommandResponse.ResultType.FailedApiKeyNotFound => ApiKeyLogResult.FailedApiKeyNotFound,
                 UpdateApiKeyCommandResponse.ResultType.FailedApiKeyAlreadyExists => ApiKeyLogResult.FailedApiKeyAlreadyExists,
-                UpdateApiKeyCommandResponse.ResultType.FailedToUpdateApiKey => ApiKeyLogResult.FailedToUpdateApiKey,
+                UpdateApiKeyCommandResponse.ResultType.FailedToUpdateApiKey => ApiKeyLogResult.FailedAction,
                 _ => throw new ArgumentOutOfRangeException(nameof(notification.AuditData.Result))
             };
 

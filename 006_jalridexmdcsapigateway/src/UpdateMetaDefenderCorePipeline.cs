@@ -88,7 +88,7 @@ public sealed class UpdateMetaDefenderCorePipeline : IUpdateMetaDefenderCorePipe
                     UpdateMetaDefenderCoreCommandResponse.ResultType.FailedSettingsInvalid);
             case TestMetaDefenderCoreCommandResponse.ResultType.Success:
 
-                var comparer = new MetaDefenderEqualityComparer();
+                var comparer = new MetaDefenderEqualityComparer(MetaDefenderEqualityStrategy.ByAllFields);
                 // An update that changes nothing returns Unchanged without a write and without a
                 // pool notification.
                 if (comparer.Equals(currentMetaDefenderCore, updatedMetaDefenderCore))

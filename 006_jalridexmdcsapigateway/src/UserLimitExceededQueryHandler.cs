@@ -33,7 +33,7 @@ namespace jalridex.mdcs.api.gateway
 
             // A failed count cannot be compared with a limit, so the check fails with an exception
             // instead of reporting that the limit is not exceeded.
-            if (countUsersResponse.Result == CountUsersResponse.Types.Result.LicenseServerUnableToCountUser)
+            if (countUsersResponse.Result == CountUsersResponse.Types.Result.ErrorWhileFetchingUsersCount)
             {
                 throw new UserLimitExceededException(
                     "REST_API_MSG_LICENSE_VALIDATION_FAILED_USER_COUNT_FETCH_FAILED",
@@ -47,10 +47,10 @@ namespace jalridex.mdcs.api.gateway
             var userLimit = request.Storage.StorageType.ProtocolType switch
             {
                 StorageProtocolType.Smb => licenseResponse.SmbUserLimit,
-                StorageProtocolType.OneDrive => licenseResponse.OneDriveUserLimit,
-                StorageProtocolType.Box => licenseResponse.BoxUserLimit,
-                StorageProtocolType.AmazonS3 => licenseResponse.AmazonS3UserLimit,
-                StorageProtocolType.AzureBlob => licenseResponse.AzureBlobUserLimit,
+                StorageProtocolType.GraphSdk => licenseResponse.OneDriveUserLimit,
+                StorageProtocolType.BoxSdk => licenseResponse.BoxUserLimit,
+                StorageProtocolType.AwsSdk => licenseResponse.AmazonS3UserLimit,
+                StorageProtocolType.AzureBlobSdk => licenseResponse.AzureBlobUserLimit,
                 _ => throw new ArgumentOutOfRangeException()
             };
 

@@ -53,7 +53,7 @@ namespace jalridex.mdcs.api.gateway
                 return null;
             }
 
-            var sameMetaDefenderCore = await GetMatchingMetaDefender(newMetaDefenderCore, CoreIpAndWorkflowRule, cancellationToken).ConfigureAwait(false);
+            var sameMetaDefenderCore = await GetMatchingMetaDefender(newMetaDefenderCore, ByIpAndWorkflowRuleAndCorePoolId, cancellationToken).ConfigureAwait(false);
 
             return sameMetaDefenderCore;
         }
@@ -67,7 +67,7 @@ namespace jalridex.mdcs.api.gateway
                 return null;
             }
 
-            var sameMetaDefenderCore = await GetMatchingMetaDefender(newMetaDefenderCore, CloudUrl, cancellationToken).ConfigureAwait(false);
+            var sameMetaDefenderCore = await GetMatchingMetaDefender(newMetaDefenderCore, ByUrlAndCorePoolId, cancellationToken).ConfigureAwait(false);
 
             return sameMetaDefenderCore;
         }

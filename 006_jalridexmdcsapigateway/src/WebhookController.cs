@@ -34,16 +34,15 @@ namespace jalridex.mdcs.api.gateway
             // sent for a dropped call.
             cancellationToken.ThrowIfCancellationRequested();
 
-            // Only bucket, region and object key are passed on; a body without Object throws a
-            // NullReferenceException here.
-            await _mediator.Send(new WebHookObjectCommandRequest
+            // The bucket names the storage (client id or name) and the object key is passed on; a
+            // body without Object throws a NullReferenceException here.
+            await _mediator.Send(new WebhookEventBasedRtpCommandRequest
             {
-                Bucket = eventBridgeEvent.Bucket,
-                Region = eventBridgeEvent.Region,
-                Metadata = new WebHookMetadata
+                StorageClientId = eventBridgeEvent.Bucket,
+                Metadata = new WebHookMetadataRtp(Newtonsoft.Json.JsonConvert.SerializeObject(new WebHookMetadata
                 {
                     ObjectPath = eventBridgeEvent.Object.Key
-                }
+                }))
             }, cancellationToken)
             .ConfigureAwait(false);
 

@@ -21,12 +21,6 @@ namespace jalridex.mdcs.api.gateway;
 /// </summary>
 internal class WebhookEventBasedRtpCommandHandler : IRequestHandler<WebhookEventBasedRtpCommandRequest, WebhookEventBasedRtpCommandResponse>
 {
-    /// <summary>
-    /// Cache database index that holds the licence validation flags; it must match the database the
-    /// flags are written to.
-    /// </summary>
-    private const int LicenseCacheDatabase = 3;
-
     private readonly IEventBusService _eventBusService;
     private readonly IStorageProvider _storageProvider;
     private readonly IScanProvider _scanProvider;
@@ -44,7 +38,7 @@ internal class WebhookEventBasedRtpCommandHandler : IRequestHandler<WebhookEvent
         _storageProvider = storageProvider ?? throw new ArgumentNullException(nameof(storageProvider));
         _scanProvider = scanProvider ?? throw new ArgumentNullException(nameof(scanProvider));
         _cacheHashService = (cacheServiceFactory ?? throw new ArgumentNullException(nameof(cacheServiceFactory)))
-                            .CreateHashService(LicenseCacheDatabase);
+                            .CreateHashService();
     }
 
     public async Task<WebhookEventBasedRtpCommandResponse> Handle(WebhookEventBasedRtpCommandRequest request, CancellationToken cancellationToken = new CancellationToken())
@@ -81,7 +75,7 @@ internal class WebhookEventBasedRtpCommandHandler : IRequestHandler<WebhookEvent
         var isLicenseValid = await _cacheHashService.Get<bool>($"MDSS-Cache-License-Validation.{storage.StorageType.VendorType}", cancellationToken).ConfigureAwait(false);
         if (!isLicenseValid)
         {
-            Log.Warning("License is not valid. Webhook discovery cannot start for storage " + storageLog.Template + ".", storageLog.DataObjects);
+            Log.Warning("License is not valid. Webhook discovery cannot start for storage {Storage}.", storageLog);
             return new WebhookEventBasedRtpCommandResponse
             {
                 Result = WebhookEventBasedRtpCommandResponse.ResultType.Failed,
@@ -94,7 +88,7 @@ internal class WebhookEventBasedRtpCommandHandler : IRequestHandler<WebhookEvent
         // returns NotFound, not Failed.
         if (!storage.ScanConfig.RealTimeScanConfig.IsEnabled)
         {
-            Log.Information("Real Time Processing is not enabled for storage " + storageLog.Template, storageLog.DataObjects);
+            Log.Information("Real Time Processing is not enabled for storage {Storage}", storageLog);
             return new WebhookEventBasedRtpCommandResponse
             {
                 Result = WebhookEventBasedRtpCommandResponse.ResultType.NotFound,
@@ -105,7 +99,7 @@ internal class WebhookEventBasedRtpCommandHandler : IRequestHandler<WebhookEvent
 
         if (storage.ScanConfig.RealTimeScanConfig.HandlingType != RealTimeHandlingType.EventBased)
         {
-            Log.Information("Real Time Processing not set to Event Based handling for storage " + storageLog.Template, storageLog.DataObjects);
+            Log.Information("Real Time Processing not set to Event Based handling for storage {Storage}", storageLog);
             return new WebhookEventBasedRtpCommandResponse
             {
                 Result = WebhookEventBasedRtpCommandResponse.ResultType.NotFound,
@@ -120,7 +114,7 @@ internal class WebhookEventBasedRtpCommandHandler : IRequestHandler<WebhookEvent
 
         if (scan == null)
         {
-            Log.Error("Real Time processing scan does not exist for storage " + storageLog.Template, storageLog.DataObjects);
+            Log.Error("Real Time processing scan does not exist for storage {Storage}", storageLog);
             return new WebhookEventBasedRtpCommandResponse
             {
                 Result = WebhookEventBasedRtpCommandResponse.ResultType.NotFound,
@@ -144,19 +138,14 @@ internal class WebhookEventBasedRtpCommandHandler : IRequestHandler<WebhookEvent
             };
         }
 
-        // A new id is made for each call and returned to the caller, so the webhook request can be
-        // matched to the discovery work it starts.
+        // A new id is made for each call and returned to the caller.
         var correlationId = ObjectId.GenerateNewId().ToString();
-        // If serialization yields null, an empty string is published instead of stopping the
-        // request.
-        var serializedDiscoveryInformation = JsonParser<EventBasedDiscoveryInformation>.Serialize(new EventBasedDiscoveryInformation(correlationId,
-                request.Metadata.SerializedEventMetadata))
-            ?? string.Empty;
 
-        await _eventBusService.Publish(new WebHookDiscoveryObjectEvent
+        // The discovery service that takes this queue parses the metadata itself.
+        await _eventBusService.Publish(new eventbus.WebHookDiscoveryObjectEvent
         {
             ScanId = scan.Id,
-            DiscoveryInformation = new ObjectDiscoveryInformation(serializedDiscoveryInformation, storage.StorageType.ProtocolType)
+            Metadata = request.Metadata.SerializedEventMetadata
         }, cancellationToken).ConfigureAwait(false);
 
         return new WebhookEventBasedRtpCommandResponse

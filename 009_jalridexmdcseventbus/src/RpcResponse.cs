@@ -30,6 +30,8 @@ namespace jalridex.mdcs.eventbus
 
             // The name the terraform service uses for Success.
             Succeed = Success,
+            [EnumMember]
+            NotFound = 3,
         }
     }
 
