@@ -114,6 +114,22 @@ public sealed class AmazonSdkWorkerTests(WorkerFixture fixture) : IClassFixture<
     }
 
     [Fact]
+    public async Task Delete_empty_folders_deletes_only_the_empty_ones()
+    {
+        var (bucket, _) = await PutObject("full/kept.txt");
+        await S3.PutObjectAsync(new PutObjectRequest { BucketName = bucket, Key = "empty/", ContentBody = "" });
+
+        var response = await fixture.Rpc<DeleteFoldersSpecificEvent, DeleteFoldersSpecificRpcResponse>(new DeleteFoldersSpecificEvent
+        {
+            TenantId = null, StorageMetadata = WorkerFixture.Storage(bucket), AccountMetadata = WorkerFixture.Account,
+            FolderPaths = ["empty", "full"], StorageProtocolType = ProtocolType.AwsSdk
+        }, RemediationsEvents.DeleteFoldersSpecificRoutingKeyPrefix);
+
+        Assert.Equal(["empty"], response.SuccessfullyDeletedFolders);
+        Assert.False(await Exists(bucket, "empty/"));
+    }
+
+    [Fact]
     public async Task Revert_encryption_puts_the_decrypted_object_back()
     {
         var (bucket, objectMessage) = await PutObject("in/secret.txt", null);
