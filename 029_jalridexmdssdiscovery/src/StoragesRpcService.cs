@@ -10,8 +10,9 @@ namespace jalridex.mdss.discovery;
 /// <summary>
 /// Answers, for one worker's protocol, the RPCs the storages service (060) sends on "storages_specific_storage": a new
 /// storage is accepted (or an edited one updated) when its connection test passes, a stored one is tested again, and a
-/// storage is unique when no other storage of the same vendor points at the same location. Each worker reads its own
-/// storage message from the storage's source and the account's credentials.
+/// storage is unique when no other storage of the same vendor points at the same location; an account's storages are
+/// tested again and its storage units autodiscovered. Each worker reads its own storage message from the storage's
+/// source and the account's credentials.
 /// </summary>
 public abstract class StoragesRpcService(EventBusServiceBase eventBusService, ITestStorageConnectionService testStorageConnectionService,
     StorageProtocolType protocolType, int categoryType) : IHostedService
@@ -44,6 +45,12 @@ public abstract class StoragesRpcService(EventBusServiceBase eventBusService, IT
         await EnumerateSources(credentials, cancellationToken).ConfigureAwait(false) is not null || JToken.Parse(credentials) is JObject;
 
     /// <summary>
+    /// Source of a storage on one of the account's storage units (as EnumerateSources names them); null where the
+    /// protocol makes no storages from account units.
+    /// </summary>
+    protected virtual string? UnitSource(string unit) => null;
+
+    /// <summary>
     /// A partition (folder) is valid when it neither is, holds nor lies in an existing one; no partition is the whole storage.
     /// </summary>
     protected virtual bool IsValidPartition(string? partition, IEnumerable<string?> existingPartitions)
@@ -61,6 +68,8 @@ public abstract class StoragesRpcService(EventBusServiceBase eventBusService, IT
         await eventBusService.SubscribeRpc<Storages.ValidateCredentialsEvent, Storages.ValidateCredentialsRpcResponse>(Options(Storages.StoragesEvents.ValidateCredentialsRequestPrefix), ValidateCredentials, cancellationToken).ConfigureAwait(false);
         await eventBusService.SubscribeRpc<Storages.ValidateStoragePartitionEvent, Storages.ValidateStoragePartitionRpcResponse>(Options(Storages.StoragesEvents.ValidateStoragePartitionEventRoutingKeyPrefix), ValidateStoragePartition, cancellationToken).ConfigureAwait(false);
         await eventBusService.SubscribeMessage<Storages.ValidateStorageEvent>(Options(Storages.StoragesEvents.ValidateStoragePrefix), ValidateStorage, cancellationToken).ConfigureAwait(false);
+        await eventBusService.SubscribeMessage<Storages.TestStoragesSpecificEvent>(Options(Storages.StoragesEvents.TestStoragesPrefix), TestStorages, cancellationToken).ConfigureAwait(false);
+        await eventBusService.SubscribeMessage<Storages.ProcessAccountStorageUnitsEvent>(Options(Storages.AccountsEvents.ProcessAccountStorageUnitsEventPrefix), ProcessAccountStorageUnits, cancellationToken).ConfigureAwait(false);
         await eventBusService.SubscribeRpc<Storages.CreateStorageEvent, Storages.CreateStorageRpcResponse>(Options(Storages.StoragesEvents.CreateStorageEventRoutingKeyPrefix), CreateStorage, cancellationToken).ConfigureAwait(false);
         await eventBusService.SubscribeRpc<Storages.TestingStorageConnectionEvent, Storages.TestingStorageConnectionRpcResponse>(Options(Storages.StoragesEvents.TestingStorageConnectionPrefix), TestStorageConnection, cancellationToken).ConfigureAwait(false);
         await eventBusService.SubscribeRpc<Storages.EditStorageEvent, Storages.EditStorageRpcResponse>(Options(Storages.StoragesEvents.EditStorageEventRoutingKeyPrefix), EditStorage, cancellationToken).ConfigureAwait(false);
@@ -197,14 +206,7 @@ public abstract class StoragesRpcService(EventBusServiceBase eventBusService, IT
     /// </summary>
     public async Task ValidateStorage(Storages.ValidateStorageEvent request, CancellationToken cancellationToken)
     {
-        var information = request.StorageInformation;
-        var storage = new Storages.StorageMessage
-        {
-            Id = request.OutdatedStorage?.Id ?? string.Empty, Name = information.Name, Source = information.Source ?? string.Empty,
-            StorageFunctionality = information.StorageFunctionality, StorageStatus = information.StorageStatus, WorkflowId = information.WorkflowId,
-            StorageType = new Storages.StorageType(information.VendorType.ToString(), categoryType, (int)information.ProtocolType, (int)information.VendorType),
-            AccountId = request.AccountId, GroupId = request.GroupId
-        };
+        var storage = ToStorageMessage(request.StorageInformation, request.OutdatedStorage?.Id, request.AccountId, request.GroupId);
         var valid = !request.SameVendorTypeStorages.Any(s => s.Id != request.OutdatedStorage?.Id && SameLocation(storage, s));
         await eventBusService.PublishMessage(new Storages.ValidateStorageFinishedEvent
         {
@@ -213,6 +215,76 @@ public abstract class StoragesRpcService(EventBusServiceBase eventBusService, IT
                 : new AsyncResponse { Result = AsyncResponse.ResultType.Error, ResponseKey = "REST_API_MSG_ALREADY_EXISTS", ResponseMessage = "A storage with the same location already exists" }
         }, Storages.StoragesEvents.GetOptions(Storages.StoragesEvents.ValidateStorageFinished), cancellationToken).ConfigureAwait(false);
     }
+
+    /// <summary>
+    /// Tests again each storage of an account whose settings changed (the storages service set them NotTested); each
+    /// result goes back as TestStorageFinishedEvent, Operational or Error with the test's response key.
+    /// </summary>
+    public async Task TestStorages(Storages.TestStoragesSpecificEvent request, CancellationToken cancellationToken)
+    {
+        foreach (var storage in request.StoragesMessage)
+        {
+            RpcResponse test;
+            try
+            {
+                test = await Test(storage.Name, storage.Source, request.AccountMessage.Credentials, cancellationToken).ConfigureAwait(false);
+            }
+            catch (Exception e) when (e is not OperationCanceledException)
+            {
+                Log.Error(e, "Unable to test storage {StorageId}", storage.Id);
+                test = new RpcResponse { Result = RpcResponse.ResultType.Error, ResponseKey = "REST_API_MSG_TEST_STORAGE_FAILED" };
+            }
+
+            await eventBusService.PublishMessage(new Storages.TestStorageFinishedEvent
+            {
+                TenantId = request.TenantId, StorageId = storage.Id,
+                StorageStatus = test.Result == RpcResponse.ResultType.Success ? Storages.StorageStatus.Operational()
+                    : new Storages.StorageStatus { StatusType = (int)Storages.StatusType.Error, Message = test.ResponseKey }
+            }, Storages.StoragesEvents.GetOptions(Storages.StoragesEvents.TestStorageFinishedEvent), cancellationToken).ConfigureAwait(false);
+        }
+    }
+
+    /// <summary>
+    /// Account autodiscovery: each storage unit the account's credentials reach that no storage of the account covers
+    /// yet is asked to be added (AddStorageRequestEvent; the storages service then validates, tests and saves it).
+    /// </summary>
+    public async Task ProcessAccountStorageUnits(Storages.ProcessAccountStorageUnitsEvent request, CancellationToken cancellationToken)
+    {
+        var units = await Sources(request.Credentials, cancellationToken).ConfigureAwait(false);
+        if (units.Names is null)
+        {
+            Log.Error("Storage units of account {AccountId} cannot be processed: {Reason}", request.AccountId, units.ResponseMessage);
+            return;
+        }
+
+        foreach (var unit in units.Names)
+        {
+            if (UnitSource(unit) is not { } source)
+            {
+                Log.Error("Storage units of {ProtocolType} accounts cannot be added as storages", protocolType);
+                return;
+            }
+
+            var information = new Storages.StorageInformation
+            {
+                Name = unit, Source = source, StorageFunctionality = "Scan", VendorType = request.VendorType ?? default, ProtocolType = (Storages.ProtocolType)protocolType,
+                GroupId = request.GroupId, AccountId = request.AccountId, StorageStatus = new Storages.StorageStatus { StatusType = (int)Storages.StatusType.NotTested }
+            };
+            if (!request.Storages.Any(s => SameLocation(ToStorageMessage(information, null, request.AccountId, request.GroupId), s)))
+            {
+                await eventBusService.PublishMessage(new Storages.AddStorageRequestEvent { TenantId = request.TenantId, StorageInformation = information, GroupId = request.GroupId, AccountId = request.AccountId },
+                    Storages.StoragesEvents.GetOptions(Storages.StoragesEvents.AddStorageRequest), cancellationToken).ConfigureAwait(false);
+            }
+        }
+    }
+
+    private Storages.StorageMessage ToStorageMessage(Storages.StorageInformation information, string? id, string accountId, string groupId) => new()
+    {
+        Id = id ?? string.Empty, Name = information.Name, Source = information.Source ?? string.Empty,
+        StorageFunctionality = information.StorageFunctionality, StorageStatus = information.StorageStatus, WorkflowId = information.WorkflowId,
+        StorageType = new Storages.StorageType(information.VendorType.ToString(), categoryType, (int)information.ProtocolType, (int)information.VendorType),
+        AccountId = accountId, GroupId = groupId
+    };
 
     private async Task<(RpcResponse.ResultType Result, string? ResponseKey, string? ResponseMessage, IEnumerable<string>? Names)> Sources(string credentials, CancellationToken cancellationToken)
     {

@@ -34,4 +34,9 @@ internal sealed class StorageRequestsHandler(EventBusService eventBusService, IT
     protected override async Task<IEnumerable<string>?> EnumerateSources(string credentials, CancellationToken cancellationToken) =>
         (await alibabaCloudClientFactory.CreateAlibabaCloudClient(JsonParser<AlibabaCloudCredentialsMessage>.Deserialize(credentials)).ConfigureAwait(false))
             .ListBuckets().Select(b => b.Name).ToList();
+
+    /// <summary>
+    /// A storage on the whole bucket.
+    /// </summary>
+    protected override string? UnitSource(string unit) => JsonParser<AlibabaCloudSourceMessage>.Serialize(new AlibabaCloudSourceMessage { BucketName = unit });
 }

@@ -48,4 +48,9 @@ internal sealed class StorageRequestsHandler(EventBusService eventBusService, IT
         using var client = amazonClientFactory.CreateAmazonS3Client(JsonParser<AmazonSdkCredentialsMessage>.Deserialize(credentials), cancellationToken);
         return ((await client.ListBucketsAsync(cancellationToken).ConfigureAwait(false)).Buckets ?? []).Select(b => b.BucketName).ToList();
     }
+
+    /// <summary>
+    /// A storage on the whole bucket.
+    /// </summary>
+    protected override string? UnitSource(string unit) => JsonParser<AmazonSdkSourceMessage>.Serialize(new AmazonSdkSourceMessage { BucketName = unit });
 }

@@ -54,4 +54,9 @@ internal sealed class StorageRequestsHandler(EventBusService eventBusService, IT
 
         return containers;
     }
+
+    /// <summary>
+    /// A storage on the whole container.
+    /// </summary>
+    protected override string? UnitSource(string unit) => JsonParser<AzureBlobSourceMessage>.Serialize(new AzureBlobSourceMessage { Container = unit });
 }

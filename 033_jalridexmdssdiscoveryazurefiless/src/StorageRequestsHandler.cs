@@ -41,4 +41,9 @@ internal sealed class StorageRequestsHandler(EventBusService eventBusService, IT
         return await shareClient.ExistsAsync(cancellationToken).ConfigureAwait(false) ? [shareClient.Name]
             : throw new InvalidOperationException($"Share {shareClient.Name} does not exist");
     }
+
+    /// <summary>
+    /// A storage on the whole share.
+    /// </summary>
+    protected override string? UnitSource(string unit) => JsonParser<AzureFilesSourceMessage>.Serialize(new AzureFilesSourceMessage { ShareName = unit });
 }

@@ -49,4 +49,9 @@ internal sealed class StorageRequestsHandler(EventBusService eventBusService, IT
 
         return buckets;
     }
+
+    /// <summary>
+    /// A storage on the whole bucket.
+    /// </summary>
+    protected override string? UnitSource(string unit) => JsonParser<GoogleCloudSourceMessage>.Serialize(new GoogleCloudSourceMessage { BucketName = unit });
 }

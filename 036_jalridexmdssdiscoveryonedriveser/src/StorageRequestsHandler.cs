@@ -28,4 +28,9 @@ internal sealed class StorageRequestsHandler(EventBusService eventBusService, IT
     /// </summary>
     protected override async Task<IEnumerable<string>?> EnumerateSources(string credentials, CancellationToken cancellationToken) =>
         (await groupsRequestsFactory.GetGroups(credentials, "id,displayName").Execute(cancellationToken).ConfigureAwait(false)).Select(g => g.DisplayName ?? g.Id!).ToList();
+
+    /// <summary>
+    /// A storage on the group's drives.
+    /// </summary>
+    protected override string? UnitSource(string unit) => JsonParser<OneDriveStorageSourceMessage>.Serialize(new OneDriveStorageSourceMessage { Group = unit });
 }

@@ -14,4 +14,8 @@ public sealed class ProcessAccountStorageUnitsEvent : EventBusInternalMessage
     /// Storage units of one account to be processed together.
     /// </summary>
     public required IEnumerable<StorageMessage> Storages { get; set; }
+    /// <summary>
+    /// Sent by the storages service; null when the account's autodiscovery names no vendor.
+    /// </summary>
+    public VendorType? VendorType { get; set; }
 }

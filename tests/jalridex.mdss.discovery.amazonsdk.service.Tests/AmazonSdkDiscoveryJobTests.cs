@@ -235,4 +235,49 @@ public class AmazonSdkDiscoveryJobTests
         Assert.Equal(RpcResponse.ResultType.Success, units.Result);
         Assert.Contains(bucket, units.ContentCollection!.Select(u => u.GetProperty("AutodiscoverySource").GetString()));
     }
+
+    [Fact]
+    public async Task Account_storages_tested_again_each_report_operational_or_the_tests_error()
+    {
+        var (_, bus, bucket) = await Shared.Value;
+        var finished = new ConcurrentDictionary<string, storages.TestStorageFinishedEvent>();
+        await bus.Subscribe<storages.TestStorageFinishedEvent>(storages.StoragesEvents.GetOptions(storages.StoragesEvents.TestStorageFinishedEvent),
+            (e, _) => { finished[e.StorageId] = e; return Task.CompletedTask; });
+        var (reachable, missing) = ("s" + Guid.NewGuid().ToString("N"), "s" + Guid.NewGuid().ToString("N"));
+
+        await bus.Publish(new storages.TestStoragesSpecificEvent
+        {
+            TenantId = "t1", AccountMessage = new() { Credentials = Credentials() },
+            StoragesMessage = [Stored(reachable, "a", JsonConvert.SerializeObject(new { BucketName = bucket })), Stored(missing, "a", JsonConvert.SerializeObject(new { BucketName = "missing" + bucket }))]
+        }, DiscoveryEvents.GetDirectEventBusOptions("test_storages_AwsSdk_queue", "storages_specific_storage", "test_storages_AwsSdk"));
+
+        for (var i = 0; i < 300 && !(finished.ContainsKey(reachable) && finished.ContainsKey(missing)); i++) await Task.Delay(100);
+        Assert.Equal((int)storages.StatusType.Operational, finished[reachable].StorageStatus.StatusType);
+        Assert.Equal(((int)storages.StatusType.Error, "REST_API_MSG_TEST_STORAGE_FAILED"), (finished[missing].StorageStatus.StatusType, finished[missing].StorageStatus.Message));
+    }
+
+    [Fact]
+    public async Task Account_autodiscovery_asks_to_add_each_bucket_no_storage_of_the_account_is_on()
+    {
+        var (_, bus, bucket) = await Shared.Value;
+        using var s3 = new AmazonS3Client("k", "s", new AmazonS3Config { ServiceURL = Moto, ForcePathStyle = true });
+        var other = $"b{Guid.NewGuid():N}";
+        await s3.PutBucketAsync(other);
+        var expected = (await s3.ListBucketsAsync()).Buckets.Count - 1;
+        var account = "a" + Guid.NewGuid().ToString("N");
+        var added = new ConcurrentQueue<storages.AddStorageRequestEvent>();
+        await bus.Subscribe<storages.AddStorageRequestEvent>(storages.StoragesEvents.GetOptions(storages.StoragesEvents.AddStorageRequest),
+            (e, _) => { if (e.AccountId == account) added.Enqueue(e); return Task.CompletedTask; });
+
+        await bus.Publish(new storages.ProcessAccountStorageUnitsEvent
+        {
+            TenantId = "t1", Credentials = Credentials(), GroupId = "g", AccountId = account, Storages = [Stored("old", account, JsonConvert.SerializeObject(new { BucketName = bucket }))]
+        }, DiscoveryEvents.GetDirectEventBusOptions("process_account_storage_units_AwsSdk_queue", "storages_specific_storage", "process_account_storage_units_AwsSdk"));
+
+        for (var i = 0; i < 300 && added.Count < expected; i++) await Task.Delay(100);
+        var buckets = added.Select(e => JsonConvert.DeserializeAnonymousType(e.StorageInformation.Source!, new { BucketName = "" })!.BucketName).ToList();
+        Assert.Contains(other, buckets);
+        Assert.DoesNotContain(bucket, buckets);
+        Assert.Equal((storages.ProtocolType.AwsSdk, "g"), (added.First().StorageInformation.ProtocolType, added.First().GroupId));
+    }
 }
