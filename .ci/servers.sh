@@ -131,6 +131,13 @@ if ! up 8010; then
   nohup dotnet "$here/.local/graphserver/GraphServer.dll" 8010 "$here/.local/graph" "$here/.local" >"$here/.local/graphserver.log" 2>&1 &
   wait_up 8010
 fi
+# CM8/CM10 central-management stand-in (stubs/CentralManagement; 012) on http://127.0.0.1:8013, in memory
+if ! up 8013; then
+  dotnet build -v q -nologo "$here/stubs/CentralManagement/CentralManagement.csproj" -o "$here/.local/centralmanagement" >/dev/null
+  nohup dotnet "$here/.local/centralmanagement/CentralManagement.dll" 8013 >"$here/.local/centralmanagement.log" 2>&1 &
+  wait_up 8013
+fi
+
 cas="${SSL_CERT_FILE:-/etc/ssl/certs/ca-certificates.crt}"; [ "$cas" = "$here/.local/ca-bundle.pem" ] && cas=/etc/ssl/certs/ca-certificates.crt
 cat "$cas" "$here/.local/graph-server.crt" > "$here/.local/ca-bundle.pem.tmp" 2>/dev/null && mv "$here/.local/ca-bundle.pem.tmp" "$here/.local/ca-bundle.pem" || true
 echo "servers up"

@@ -23,7 +23,8 @@ internal static class OcmEnrollmentHelpers
     {
         var deploymentType = await settingsRepository.GetDeploymentType(cancellationToken);
         // A missing deployment type setting is treated as not enrolled.
-        if (!deploymentType?.Value.EqualsString(OcmDeploymentSettingsKeys.Enrolled.DeploymentType) ?? true)
+        // The value sits in a jsonb column, so it reads back as a JSON string ("OnPremises" with its quotes).
+        if (!deploymentType?.Value.Trim('"').EqualsString(OcmDeploymentSettingsKeys.Enrolled.DeploymentType) ?? true)
         {
             return null;
         }

@@ -142,6 +142,12 @@ public sealed class JobDispatcherTests(ProgramFixture fixture)
             var stored = await scope.ServiceProvider.GetRequiredService<IEventsRepository>().GetByEventName(nameof(ReEncryptionCommandEvent));
             return stored.Count(e => e.Properties.Contains(sagaId)) == ReEncryptionParticipants.All.Count();
         });
+
+        // Stored commands are sent again at every start of the dispatcher: leave none behind.
+        using var cleanup = fixture.Services.CreateScope();
+        var events = cleanup.ServiceProvider.GetRequiredService<IEventsRepository>();
+        foreach (var stored in (await events.GetByEventName(nameof(ReEncryptionCommandEvent))).Where(e => e.Properties.Contains(sagaId)))
+            await events.Delete(stored.Id);
     }
 
     /// <summary>

@@ -1,3 +1,4 @@
+using System.Text.Json;
 using Xunit;
 using jalridex.mdss.database.common;
 using jalridex.mdss.discovery;
@@ -13,8 +14,8 @@ namespace jalridex.mdcs.job.dispatcher.Tests;
 
 /// <summary>
 /// The program's own registrations and subscriptions against the local servers (source .ci/env.sh).
-/// The storages and workflow services' stores answer from here: no storages, accounts or scans, and
-/// one schedule per id asked for that fires within the minute. The bus is never disposed.
+/// The storages and workflow services' stores answer from here: no storages or accounts, the scans a test puts in Scans, and
+/// one schedule per id asked for that fires within the minute, and an account with autodiscovery on per id asked for. The bus is never disposed.
 /// </summary>
 [CollectionDefinition(nameof(ProgramFixture))]
 public sealed class ProgramCollection : ICollectionFixture<ProgramFixture>;
@@ -24,6 +25,10 @@ public sealed class ProgramFixture : IAsyncLifetime
     internal ServiceProvider Services { get; private set; } = null!;
     internal EventBus Bus { get; private set; } = null!;
     internal IScheduler Scheduler { get; private set; } = null!;
+    /// <summary>
+    /// The scans the discovery service's store holds, by id; tests add and remove their own.
+    /// </summary>
+    internal System.Collections.Concurrent.ConcurrentDictionary<string, jalridex.mdss.core.infrastructure.ScanDto> Scans { get; } = new();
     internal TaskCompletionSource<string> ScheduleFired { get; } = new(TaskCreationOptions.RunContinuationsAsynchronously);
 
     public async Task InitializeAsync()
@@ -46,14 +51,20 @@ public sealed class ProgramFixture : IAsyncLifetime
             var database = scope.ServiceProvider.GetRequiredService<JobDispatcherDbContext>().Database;
             await database.EnsureSchemaAsync();
             await database.ExecuteSqlRawAsync(ScheduledJobEntityTypeConfiguration.PendingSingletonIndexSql);
+            // Jobs earlier runs left running would fill the heartbeat check's batch of ten.
+            await scope.ServiceProvider.GetRequiredService<JobDispatcherDbContext>().ScheduledJobs.Where(j => j.CallerServiceName == "Tests").ExecuteDeleteAsync();
         }
 
         await Bus.SubscribeRpc<GetScanEvent, GetScanEventRpcResponse>(DiscoveryEvents.GetOptions(nameof(GetScanEvent)),
-            (_, _) => Task.FromResult(new GetScanEventRpcResponse { Result = RpcResponse.ResultType.Success, Scans = [] }));
+            (query, _) => Task.FromResult(new GetScanEventRpcResponse { Result = RpcResponse.ResultType.Success, Scans = Scans.Values.Where(s => Matches(query.Filter, s)).ToList() }));
         await Bus.SubscribeRpc<StorageDbQueryEvent, StorageDbQueryRpcResponse>(JobDispatcherEvents.GetOptions(nameof(StorageDbQueryEvent)),
             (_, _) => Task.FromResult(new StorageDbQueryRpcResponse { Result = RpcResponse.ResultType.Success, ListContent = [] }));
         await Bus.SubscribeRpc<AccountDbQueryEvent, AccountDbQueryRpcResponse>(JobDispatcherEvents.GetOptions(nameof(AccountDbQueryEvent)),
-            (_, _) => Task.FromResult(new AccountDbQueryRpcResponse { Result = RpcResponse.ResultType.Success, ListContent = [] }));
+            (query, _) => Task.FromResult(new AccountDbQueryRpcResponse
+            {
+                Result = RpcResponse.ResultType.Success, ListContent = [],
+                Content = query.DbQueryType == DbQueryType.GetById ? JsonSerializer.SerializeToElement(AutodiscoveredAccount(query.Content!.Value.GetProperty("AccountId").GetString()!)) : default
+            }));
         await Bus.SubscribeRpc<ScheduledScanDbQueryEvent, GetScheduledScanQueryEventRpcResponse>(
             JobDispatcherEvents.GetOptions(JobDispatcherEvents.GetScheduledScanQueryDb), (query, _) => Task.FromResult(
                 new GetScheduledScanQueryEventRpcResponse
@@ -86,6 +97,15 @@ public sealed class ProgramFixture : IAsyncLifetime
             MinutelyRecurrence = new jalridex.mdss.core.infrastructure.MinutelyRecurrenceDto { EveryNumberOfMinutes = 1 },
             AvoidConcurrentScheduleRuns = false
         }
+    };
+
+    private static bool Matches(GetScanEventFilter? filter, jalridex.mdss.core.infrastructure.ScanDto scan) =>
+        (filter?.ScanId?.Contains(scan.Id) ?? true) && (filter?.ScanType?.Contains(scan.ScanType) ?? true) &&
+        (filter?.ScanningState?.Contains(scan.ScanningState) ?? true) && (filter?.DiscoveryState?.Contains(scan.DiscoveryState) ?? true);
+
+    private static jalridex.mdss.core.infrastructure.AccountDto AutodiscoveredAccount(string id) => new()
+    {
+        Id = id, Name = "Test account", Credentials = "{}", AutoDiscovery = true, AutodiscoveryDestinationGroupId = "group-1"
     };
 
     public Task DisposeAsync() => Task.CompletedTask;

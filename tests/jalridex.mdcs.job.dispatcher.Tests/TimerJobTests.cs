@@ -1,0 +1,324 @@
+using System.Net.Http.Json;
+using System.Reflection;
+using System.Text.Json;
+using Xunit;
+using jalridex.mdcs.common;
+using jalridex.mdss.caching;
+using jalridex.mdss.core.infrastructure;
+using jalridex.mdss.database.common;
+using jalridex.mdss.eventbus.common;
+using jalridex.mdss.security;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace jalridex.mdcs.job.dispatcher.Tests;
+
+/// <summary>
+/// The timer jobs and on-demand handlers, resolved from the program's registrations against the local servers.
+/// What a job sends on the bus is read from a queue of the test's own bound to the same exchange and routing key,
+/// so the services that consume the real queue still get theirs.
+/// </summary>
+[Collection(nameof(ProgramFixture))]
+public sealed class TimerJobTests(ProgramFixture fixture)
+{
+    private const string CentralManagement = "http://127.0.0.1:8013";
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
+
+    private async Task Run<TJob>() where TJob : IJob
+    {
+        using var scope = fixture.Services.CreateScope();
+        await scope.ServiceProvider.GetRequiredService<TJob>().StartJob();
+    }
+
+    private async Task Db(Func<CommonDbContext, Task> action)
+    {
+        using var scope = fixture.Services.CreateScope();
+        await action(scope.ServiceProvider.GetRequiredService<CommonDbContext>());
+    }
+
+    private static string Read(EventBusOptions options, string name) =>
+        (string)typeof(EventBusOptions).GetProperty(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(options)!;
+
+    private static EventBusOptions TapOf(EventBusOptions options) =>
+        new("test_tap_" + Guid.NewGuid().ToString("N")[..8], Read(options, "Exchange"), Read(options, "ExchangeType"), Read(options, "RoutingKey"),
+            new QueueOptions(durable: true, autoDelete: true));
+
+    /// <summary>
+    /// The bus binds a queue only when publishing to it; a tap's queues (one per priority) take both routing-key forms.
+    /// </summary>
+    private static async Task Bind(EventBusOptions tap)
+    {
+        var factory = new RabbitMQ.Client.ConnectionFactory { Uri = new Uri(Environment.GetEnvironmentVariable("RABBITMQ_URI")!) };
+        await using var connection = await factory.CreateConnectionAsync();
+        await using var channel = await connection.CreateChannelAsync();
+        foreach (var priority in Enum.GetValues<MessagePriority>())
+        foreach (var routingKey in new[] { Read(tap, "RoutingKey"), $"{Read(tap, "RoutingKey")}_{priority}" })
+            await channel.QueueBindAsync($"{Read(tap, "QueueName")}_{priority}", Read(tap, "Exchange"), routingKey);
+    }
+
+    private async Task<TaskCompletionSource<T>> Tap<T>(EventBusOptions options) where T : EventBusInternalMessage
+    {
+        var seen = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+        var tap = TapOf(options);
+        await fixture.Bus.Subscribe<T>(tap, (message, _) => { seen.TrySetResult(message); return Task.CompletedTask; });
+        await Bind(tap);
+        return seen;
+    }
+
+    private async Task<TaskCompletionSource<T>> Answer<T, TResponse>(EventBusOptions options, TResponse response)
+        where T : EventBusInternalMessage where TResponse : RpcResponse, new()
+    {
+        var seen = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+        var tap = TapOf(options);
+        await fixture.Bus.SubscribeRpc<T, TResponse>(tap, (message, _) => { seen.TrySetResult(message); return Task.FromResult(response); });
+        await Bind(tap);
+        return seen;
+    }
+
+    [Fact]
+    public async Task RetentionJobs_SendCleanupAndDeletionsFromTheStoredRetentionConfig()
+    {
+        var cleanup = await Answer<CleanupLogsRpcEvent, RpcResponse>(JobDispatcherEvents.GetOptions("CleanupLogs"), new RpcResponse { Result = RpcResponse.ResultType.Success });
+        var deleteScans = await Tap<DeleteScanEvent>(JobDispatcherEvents.GetOptions("DeleteScan"));
+        var deleteRtpScans = await Tap<DeleteRtpScanEvent>(JobDispatcherEvents.GetOptions("DeleteRtpScan"));
+        var config = new RetentionConfig
+        {
+            Id = "test-" + Guid.NewGuid(), RetentionAuditDays = 30,
+            ReportRetentionConfiguration = new ReportRetention { IsEnabled = true, RetentionDays = 10 },
+            RtpHistoryRetentionConfiguration = new ReportRetention { IsEnabled = true, RetentionDays = 5 }
+        };
+        await Db(db => { db.RetentionsConfig.Add(config); return db.SaveChangesAsync(); });
+        try
+        {
+            await Run<IAuditLogsRetentionJob>();
+            await Run<IReportsRetentionJob>();
+            await Run<IRtpHistoryRetentionJob>();
+
+            Assert.InRange((await cleanup.Task.WaitAsync(Wait)).DeleteOlderThanDate, DateTime.UtcNow.AddDays(-30.01), DateTime.UtcNow.AddDays(-29.99));
+            Assert.Equal("System", (await deleteScans.Task.WaitAsync(Wait)).UserInfo.UserId);
+            Assert.Equal("System", (await deleteRtpScans.Task.WaitAsync(Wait)).UserInfo.UserId);
+        }
+        finally
+        {
+            await Db(db => db.RetentionsConfig.Where(r => r.Id == config.Id).ExecuteDeleteAsync());
+        }
+    }
+
+    [Fact]
+    public async Task DetectFinishedJobs_ReportAScanWithNothingLeftAsDiscoveredAndCompleted()
+    {
+        var discovered = await Tap<DiscoveryCompletedEvent>(JobDispatcherEvents.GetOptions("DiscoveryCompleted"));
+        var completed = await Tap<ScanCompletedEvent>(JobDispatcherEvents.GetOptions(nameof(ScanCompletedEvent)));
+        var scan = new jalridex.mdss.core.infrastructure.ScanDto
+        {
+            Id = "scan-" + Guid.NewGuid().ToString("N")[..8], StorageId = "storage-1", ExecutionId = "run-1", ScanType = ScanType.Manual,
+            ScanningState = ScanningState.Scanning, DiscoveryState = DiscoveryState.Done
+        };
+        fixture.Scans[scan.Id] = scan;
+        try
+        {
+            await Run<IDetectFinishedDiscoveryJob>();
+            await Run<IDetectFinishedScansJob>();
+
+            var discovery = await discovered.Task.WaitAsync(Wait);
+            Assert.Equal((scan.Id, 6), (discovery.ScanId, discovery.DiscoveryFinishedState));
+            Assert.Equal(scan.Id, (await completed.Task.WaitAsync(Wait)).ScanId);
+        }
+        finally
+        {
+            fixture.Scans.TryRemove(scan.Id, out _);
+        }
+    }
+
+    [Fact]
+    public async Task TokenValidatorJob_AsksForExpiredRefreshTokensToBeDeleted()
+    {
+        var request = await Answer<DeleteRefreshTokenRpcEvent, DeleteRefreshTokenRpcResponse>(
+            JobDispatcherEvents.GetOptions(nameof(DeleteRefreshTokenRpcEvent)), new DeleteRefreshTokenRpcResponse { Result = RpcResponse.ResultType.Success });
+
+        await Run<ITokenValidatorJob>();
+
+        Assert.Equal(DeleteRefreshTokenQueryType.ByExpiredTokens, (await request.Task.WaitAsync(Wait)).Type);
+    }
+
+    [Fact]
+    public async Task RefreshWorkflowsTechnologiesJob_PublishesTheRefresh()
+    {
+        var refresh = await Tap<RefreshAllWorkflowsSupportedTechnologiesEvent>(JobDispatcherEvents.GetOptions(nameof(RefreshAllWorkflowsSupportedTechnologiesEvent)));
+
+        await Run<IRefreshWorkflowsTechnologiesJob>();
+
+        await refresh.Task.WaitAsync(Wait);
+    }
+
+    [Fact]
+    public async Task DatabasePartitioningJob_CreatesAMissingMonthlyPartition()
+    {
+        var partition = $"logs_{DateTime.UtcNow.AddMonths(35):yyyy_MM}";
+        async Task<bool> Exists()
+        {
+            var found = false;
+            await Db(async db => found = await db.Database.SqlQuery<int>($"SELECT count(*)::int AS \"Value\" FROM pg_class WHERE relname = {partition}").SingleAsync() == 1);
+            return found;
+        }
+        await Db(db => db.Database.ExecuteSqlRawAsync($"DROP TABLE IF EXISTS \"{partition}\""));
+        Assert.False(await Exists());
+
+        await Run<IDatabasePartitioningJob>();
+
+        Assert.True(await Exists());
+    }
+
+    [Fact]
+    public async Task ThrottleQueueInterrogationJob_CachesEachThrottledQueuesDepth()
+    {
+        var cache = fixture.Services.GetRequiredService<ICacheServiceFactory>().CreateHashService();
+        var key = ThrottleQueueCacheKeys.GetKey("object_ready_for_scan_queue", Enum.GetValues<MessagePriority>()[0]);
+        await cache.Set(key, -1, new CacheOptions { ExpirationType = ExpirationType.Absolute, ExpirationTimeSpan = TimeSpan.FromMinutes(1) });
+
+        await Run<IThrottleQueueInterrogationJob>();
+
+        Assert.True(await cache.Get<int>(key) >= 0);
+    }
+
+    [Fact]
+    public async Task ReEncryptionSagaCleanupJob_FailsASagaStuckInProgress()
+    {
+        var saga = new ReEncryptionSaga { Id = Guid.NewGuid().ToString(), Status = ReEncryptionSagaStatus.InProgress, StartTime = DateTime.UtcNow.AddMinutes(-20) };
+        using (var scope = fixture.Services.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<IReEncryptionSagaRepository>().Add(saga);
+
+        await Run<IReEncryptionSagaCleanupJob>();
+
+        using (var scope = fixture.Services.CreateScope())
+            Assert.Equal(ReEncryptionSagaStatus.Failed, (await scope.ServiceProvider.GetRequiredService<IReEncryptionSagaRepository>().GetById(saga.Id))!.Status);
+    }
+
+    [Fact]
+    public async Task StatisticsOnDemand_IsAcknowledgedToTheOrchestrator()
+    {
+        var acknowledgement = await Tap<StatisticsAcknowledgementEvent>(JobDispatcherEvents.GetOptions(nameof(StatisticsAcknowledgementEvent)));
+        var identifier = Guid.NewGuid().ToString();
+
+        await fixture.Bus.Publish(new GenerateScanStatisticsEvent { ScanId = "scan-none", IsOrchestrated = true, ShouldRefreshDailyStats = false, StatisticsIdentifier = identifier, TenantId = "" },
+            JobDispatcherEvents.GetOptions(nameof(GenerateScanStatisticsEvent)));
+
+        var received = await acknowledgement.Task.WaitAsync(Wait);
+        Assert.Equal((identifier, StatisticsEventType.ScanStatistics, true), (received.StatisticsIdentifier, received.EventType, received.IsSuccess));
+    }
+
+    [Fact]
+    public async Task GraphSubscriptionRpc_AnswersDeleteAndRejectsAnUnknownAction()
+    {
+        var options = JobDispatcherEvents.GetOptions(nameof(GraphSubscriptionEvent));
+        GraphSubscriptionEvent Request(GraphSubscriptionActionType action) => new() { ScanId = "scan-none", ActionType = action, TenantId = "" };
+
+        var deleted = await fixture.Bus.PublishRpc<GraphSubscriptionEvent, GraphSubscriptionRpcResponse>(Request(GraphSubscriptionActionType.Delete), options);
+        var unknown = await fixture.Bus.PublishRpc<GraphSubscriptionEvent, GraphSubscriptionRpcResponse>(Request((GraphSubscriptionActionType)99), options);
+
+        Assert.Equal(RpcResponse.ResultType.Success, deleted.Result);
+        Assert.Equal(RpcResponse.ResultType.Error, unknown.Result);
+    }
+
+    [Fact]
+    public async Task AutodiscoveryOnDemand_StartsDiscoveryOfTheAccount()
+    {
+        var started = await Tap<StartAccountAutodiscoveryEvent>(JobDispatcherEvents.GetOptions(nameof(StartAccountAutodiscoveryEvent)));
+        var accountId = "account-" + Guid.NewGuid().ToString("N")[..8];
+
+        await fixture.Bus.Publish(new StartAutodiscoveryJobOnDemandEvent { AccountId = accountId, TenantId = "" },
+            JobDispatcherEvents.GetOptions(nameof(StartAutodiscoveryJobOnDemandEvent)));
+
+        Assert.Equal(accountId, (await started.Task.WaitAsync(Wait)).AccountId);
+    }
+
+    [Fact]
+    public async Task TelemetryConfigRpc_ReturnsTheStoredConfig()
+    {
+        var collector = new jalridex.optel.OptelCollectorEndpoint { EndpointUrl = "http://127.0.0.1:4317", Protocol = jalridex.optel.OptelCollectorEndpointProtocol.GRPC };
+        var stored = new Settings
+        {
+            Id = Guid.NewGuid().ToString(), Key = "telemetry_config",
+            Value = JsonSerializer.Serialize(new jalridex.optel.TelemetryConfig { IsEnabled = false, AutoInstrumentation = false, OptelCollectors = [new() { MetricEndpoint = collector, TraceEndpoint = collector }] })
+        };
+        await Db(db => { db.Settings.Add(stored); return db.SaveChangesAsync(); });
+        try
+        {
+            var response = await fixture.Bus.PublishRpc<jalridex.mdss.eventbus.GetTelemetryConfigRpcEvent, jalridex.mdss.eventbus.GetTelemetryConfigRpcResponse>(
+                new jalridex.mdss.eventbus.GetTelemetryConfigRpcEvent { TenantId = "" },
+                new EventBusOptions("get_telemetry_config_queue", "job_dispatcher", "direct", "get_telemetry_config", new QueueOptions(false, false, false, false, null)));
+
+            Assert.Equal(RpcResponse.ResultType.Success, response.Result);
+            Assert.Equal(collector.EndpointUrl, Assert.Single(response.TelemetryConfig!.OptelCollectors).TraceEndpoint.EndpointUrl);
+        }
+        finally
+        {
+            await Db(db => db.Settings.Where(s => s.Id == stored.Id).ExecuteDeleteAsync());
+        }
+    }
+
+    /// <summary>
+    /// Enrolment is what the jobs read: the on-premises deployment type and an enrolled OCM row. Enrolling through the
+    /// OCM pipeline needs a valid licence, which this environment does not have, so the row it would write is stored here.
+    /// </summary>
+    [Fact]
+    public async Task EnrolledInstance_ReportsAndHeartbeatsToCentralManagement()
+    {
+        var deploymentId = "dep-" + Guid.NewGuid().ToString("N")[..8];
+        var ocm = new OcmInformation
+        {
+            Id = Guid.NewGuid().ToString(), ServerApi = CentralManagement, ApiKey = "key-" + deploymentId, DeploymentId = deploymentId, CmVersion = "8",
+            EnrollStatus = EnrollStatus.Enrolled, ConnectionStatus = ConnectionStatus.Disconnected, LastServerConnection = 0, LastConfigurationSync = 0
+        };
+        var deploymentType = new Settings { Id = Guid.NewGuid().ToString(), Key = "deployment_type", Value = "\"OnPremises\"" };
+        await Db(db => { db.Settings.Add(deploymentType); db.OcmInformation.Add(ocm); return db.SaveChangesAsync(); });
+        try
+        {
+            await Run<ICm8ReportJob>();
+            Assert.Equal(ConnectionStatus.Connected, (await StoredOcm(ocm.Id)).ConnectionStatus);
+            var cm8 = await Received(r => r.Path.StartsWith($"/console/{deploymentId}/"));
+            Assert.Contains(cm8, r => r is { Method: "POST", Path: var p } && p.EndsWith("/v1/system_status") && r.ApiKey == ocm.ApiKey);
+            Assert.Contains(cm8, r => r is { Method: "PUT", Path: var p } && p.EndsWith("/license"));
+
+            var agentToken = "agent-" + deploymentId;
+            await Db(db => db.OcmInformation.Where(o => o.Id == ocm.Id).ExecuteUpdateAsync(s => s
+                .SetProperty(o => o.CmVersion, "10").SetProperty(o => o.AgentToken, agentToken).SetProperty(o => o.InstanceId, "instance-" + deploymentId)
+                .SetProperty(o => o.ConnectionStatus, ConnectionStatus.Disconnected)));
+            await Run<ICm10HeartbeatJob>();
+            await Run<ICm10ReportJob>();
+            var refreshedToken = (await StoredOcm(ocm.Id)).AgentToken;
+            var cm10 = await Received(r => r.ApiKey == agentToken || r.ApiKey == refreshedToken);
+            Assert.Contains(cm10, r => r is { Method: "POST", Path: "/fscan/api/v2/token/refresh" } && r.ApiKey == agentToken);
+            Assert.Contains(cm10, r => r is { Method: "POST", Path: "/fscan/api/v2/instance/heartbeat" } && r.ApiKey == refreshedToken);
+            Assert.Contains(cm10, r => r is { Method: "POST", Path: "/fscan/api/v2/instance/health" });
+            Assert.Equal(ConnectionStatus.Connected, (await StoredOcm(ocm.Id)).ConnectionStatus);
+        }
+        finally
+        {
+            await Db(async db =>
+            {
+                await db.OcmInformation.Where(o => o.Id == ocm.Id).ExecuteDeleteAsync();
+                await db.Settings.Where(s => s.Id == deploymentType.Id).ExecuteDeleteAsync();
+            });
+        }
+    }
+
+    private async Task<OcmInformation> StoredOcm(string id)
+    {
+        OcmInformation? stored = null;
+        await Db(async db => stored = await db.OcmInformation.AsNoTracking().SingleAsync(o => o.Id == id));
+        return stored!;
+    }
+
+    private sealed record Request(string Method, string Path, Dictionary<string, string> Headers)
+    {
+        public string? ApiKey => Headers.GetValueOrDefault("api-key");
+    }
+
+    private static async Task<List<Request>> Received(Func<Request, bool> match)
+    {
+        using var http = new HttpClient();
+        var all = await http.GetFromJsonAsync<List<Request>>(CentralManagement + "/received", new JsonSerializerOptions(JsonSerializerDefaults.Web));
+        return all!.Where(match).ToList();
+    }
+}
