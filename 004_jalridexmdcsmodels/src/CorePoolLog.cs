@@ -21,7 +21,7 @@ public sealed class CorePoolLog : AuditLog
     }
 
     /// <summary>
-    /// The pool name is written verbatim inside quotes. A null Name yields empty quotes.
+    /// The pool name is written verbatim inside quotes. A null Name, or no pool (a failure to find it), yields empty quotes.
     /// </summary>
     private static string GetDetails(CorePool corePool, CorePoolLogAction action, User user,
         CorePoolLogResult result)
@@ -32,7 +32,7 @@ public sealed class CorePoolLog : AuditLog
                 $"MetaDefender Core Pool \"{corePool.Name}\" was {GetActionTextPastTense(action)} by {user.GetNiceName()}.";
         }
 
-        return $"User {user.GetNiceName()} was unable to {GetActionTextPresentTense(action)} MetaDefender Core Pool \"{corePool.Name}\" " +
+        return $"User {user.GetNiceName()} was unable to {GetActionTextPresentTense(action)} MetaDefender Core Pool \"{corePool?.Name}\" " +
                $"because {GetFailureReasonText(result)}.";
     }
 

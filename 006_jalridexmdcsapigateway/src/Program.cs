@@ -49,12 +49,12 @@ namespace jalridex.mdcs.api.gateway
             builder.Services.AddTransient<ISsoConfigValidator, SsoConfigValidator>();
             builder.Services.AddSingleton<OpenIdConnectPostConfigureOptions>();
             builder.Services.AddAuthentication().AddCookie().AddOpenIdConnect();
-            // Every request initialises the OpenID Connect handler, so without a stored configuration it gets a
-            // placeholder that passes validation; SsoController refuses to log in until one is saved.
+            // Every request initialises the OpenID Connect handler, so without an enabled stored configuration (a disabled one
+            // is saved unvalidated) it gets a placeholder that passes validation; SsoController refuses to log in until one is saved.
             builder.Services.AddOptions<OpenIdConnectOptions>(OpenIdConnectDefaults.AuthenticationScheme)
                 .Configure<ISsoConfigProvider, IManagedAesFactory>((options, ssoConfigProvider, managedAesFactory) =>
-                    OpenIdAuthenticator.Configure(options, ssoConfigProvider.GetFirst().GetAwaiter().GetResult()
-                        ?? new SsoConfig { ClientId = "not-configured", Authority = "https://localhost/not-configured" }, managedAesFactory));
+                    OpenIdAuthenticator.Configure(options, ssoConfigProvider.GetFirst().GetAwaiter().GetResult() is { IsEnabled: true } ssoConfig
+                        ? ssoConfig : new SsoConfig { ClientId = "not-configured", Authority = "https://localhost/not-configured" }, managedAesFactory));
 
             builder.Services.AddSingleton<IAuthorizationHandler, LocalOrSsoAdministratorRoleAuthorizationHandler>();
             builder.Services.AddSingleton<IAuthorizationHandler, LocalOrSsoReadOnlyAdministratorRoleAuthorizationHandler>();

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 using IdentityModel;
 using jalridex.mdcs.models;
 using jalridex.mdss.singlesignon;
@@ -11,24 +12,28 @@ namespace jalridex.mdcs.api.gateway
     /// </summary>
     public sealed class SsoConfigDto : RestResponse
     {
+        [DataMember]
         public bool IsEnabled
         {
             get => SsoConfig.IsEnabled;
             set => SsoConfig.IsEnabled = value;
         }
 
+        [DataMember]
         public string ClientId
         {
             get => SsoConfig.ClientId;
             set => SsoConfig.ClientId = value;
         }
 
+        [DataMember]
         public string BaseUrl
         {
             get => SsoConfig.BaseUrl;
             set => SsoConfig.BaseUrl = value;
         }
 
+        [DataMember]
         public string Authority
         {
             get => SsoConfig.Authority;
@@ -41,12 +46,14 @@ namespace jalridex.mdcs.api.gateway
             get => SsoConfig.ClientSecret;
             set => SsoConfig.ClientSecret = value;
         }
+        [DataMember]
         public SingleSignOnType SsoType
         {
             get => SsoConfig.SsoType;
             set => SsoConfig.SsoType = value;
         }
 
+        [DataMember]
         public SingleSignOnProvider SsoProvider
         {
             get => SsoConfig.SsoProvider;

@@ -64,7 +64,7 @@ namespace jalridex.mdcs.api.gateway
             // eagerly, before the container exists.
             ConfigureDatabaseProviders(services);
 
-            services.AddControllers().AddNewtonsoftJson(opt =>
+            services.AddControllers(o => o.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true).AddNewtonsoftJson(opt =>
             {
                 // Null properties are left out of JSON responses instead of being written as null,
                 // so clients must treat a missing field and a null field the same way.

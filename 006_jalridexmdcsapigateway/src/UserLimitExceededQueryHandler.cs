@@ -40,7 +40,8 @@ namespace jalridex.mdcs.api.gateway
                     "License validation failed because fetching user count for the requested storage has failed");
             }
 
-            var licenseResponse = await _licenseClient.GetLicense(cancellationToken).ConfigureAwait(false);
+            // No stored licence (the client answers null) licenses no users.
+            var licenseResponse = await _licenseClient.GetLicense(cancellationToken).ConfigureAwait(false) ?? new LicenseResponse();
 
             // Each protocol has its own limit; a protocol not listed here throws
             // ArgumentOutOfRangeException.

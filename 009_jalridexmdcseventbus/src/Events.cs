@@ -152,9 +152,11 @@ namespace jalridex.mdcs.eventbus
 				StorageDeleted,
 				new EventBusOptions("storage_deleted_queue", "gateway_security_checklist", "direct", "storage_deleted")
 			},
+			// The security checklist service (022) takes these requests on the newer bus's priority queues, which bind the
+			// routing key with the message's priority appended; the gateway's requests carry none, so they go as Low.
 			{
 				VerifySecurityChecklist,
-				new EventBusOptions("verify_security_checklist_queue", "gateway_security_checklist", "direct", "verify_security_checklist")
+				new EventBusOptions("verify_security_checklist_queue", "gateway_security_checklist", "direct", "verify_security_checklist_Low")
 			},
 			{
 				CorePoolUpdated,
@@ -170,11 +172,11 @@ namespace jalridex.mdcs.eventbus
 			},
 			{
 				UpdateSecurityChecklistActivation,
-				new EventBusOptions("update_security_checklist_activation_queue", "gateway_security_checklist", "direct", "update_security_checklist_activation")
+				new EventBusOptions("update_security_checklist_activation_queue", "gateway_security_checklist", "direct", "update_security_checklist_activation_Low")
 			},
             {
                 EnableAllSecurityChecklistItems,
-                new EventBusOptions("enable_all_security_checklist_items_queue", "gateway_security_checklist", "direct", "enable_all_security_checklist_items")
+                new EventBusOptions("enable_all_security_checklist_items_queue", "gateway_security_checklist", "direct", "enable_all_security_checklist_items_Low")
             },
 			{
 				FilePostProcessedEvent,

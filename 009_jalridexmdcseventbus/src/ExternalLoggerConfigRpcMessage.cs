@@ -25,6 +25,7 @@ namespace jalridex.mdcs.eventbus
     /// </summary>
     [DataContract]
     [KnownType(typeof(SyslogUdpConnectionSettingsRpcMessage))]
+    [Newtonsoft.Json.JsonConverter(typeof(KnownTypeNameJsonConverter))]
     public abstract class ExternalLoggerConnectionSettingsRpcMessage
     {
     }
