@@ -99,7 +99,9 @@ CONF
   wait_up 445
 fi
 
-# MongoDB stand-in (stubs/MongoServer), in memory, on 127.0.0.1:27017
+# MongoDB stand-in (stubs/MongoServer), in memory, on 127.0.0.1:27017; one started from another checkout holds secrets
+# encrypted with that checkout's .local pass-phrase, so it is replaced too
+foreign 27017 mongoserver mongoserver.log
 if ! up 27017; then
   dotnet build -v q -nologo "$here/stubs/MongoServer/MongoServer.csproj" -o "$here/.local/mongoserver" >/dev/null
   nohup dotnet "$here/.local/mongoserver/MongoServer.dll" 27017 >"$here/.local/mongoserver.log" 2>&1 &
