@@ -41,7 +41,7 @@ namespace jalridex.mdcs.api.gateway
             var retentionDays = configDto.NewRetentionConfig;
             if (configDto.Result == UpdateRetentionConfigDto.ResultType.Success)
             {
-                if (retentionDays.RetentionAuditDays != configDto.InitialRetentionConfig.RetentionAuditDays)
+                if (retentionDays.RetentionAuditDays != configDto.InitialRetentionConfig?.RetentionAuditDays)
                 {
                     await _dataRetentionLogService
                         .LogChangeInDays(CurrentUser.ToLogDto(), retentionDays.RetentionAuditDays, DataRetentionAction.ChangeAuditRetentionDays,AuditLogLevel.Info, cancellationToken)
@@ -67,7 +67,7 @@ namespace jalridex.mdcs.api.gateway
             var retentionDays = configDto.NewRetentionConfig;
             if (configDto.Result == UpdateRetentionConfigDto.ResultType.Success)
             {
-                if (retentionDays.ReportRetentionConfiguration.IsEnabled != configDto.InitialRetentionConfig.ReportRetentionConfiguration.IsEnabled)
+                if (retentionDays.ReportRetentionConfiguration.IsEnabled != configDto.InitialRetentionConfig?.ReportRetentionConfiguration.IsEnabled)
                 {
                     await _dataRetentionLogService
                         .LogEnableDisable(CurrentUser.ToLogDto(), retentionDays.ReportRetentionConfiguration.IsEnabled, AuditLogLevel.Info, cancellationToken)
@@ -94,7 +94,7 @@ namespace jalridex.mdcs.api.gateway
 
             if (configDto.Result == UpdateRetentionConfigDto.ResultType.Success)
             {
-                if (retentionDays.ReportRetentionConfiguration.RetentionDays != configDto.InitialRetentionConfig.ReportRetentionConfiguration.RetentionDays)
+                if (retentionDays.ReportRetentionConfiguration.RetentionDays != configDto.InitialRetentionConfig?.ReportRetentionConfiguration.RetentionDays)
                 {
                     await _dataRetentionLogService
                         .LogChangeInDays(CurrentUser.ToLogDto(), retentionDays.ReportRetentionConfiguration.RetentionDays, DataRetentionAction.ChangeReportRetentionDays, AuditLogLevel.Info, cancellationToken)
