@@ -104,7 +104,7 @@ internal static class FilesExtensions
     /// </summary>
     public static FileDto ToFile(this File file)
     {
-        var coreScanRest = JsonParser<CoreScanResultRest>.Deserialize(file.ScanResult?.CoreScanResult);
+        var coreScanRest = file.ScanResult?.CoreScanResult is { } stored ? JsonParser<CoreScanResultRest>.Deserialize(stored) : null;
 
         return new FileDto
         {
@@ -161,7 +161,7 @@ internal static class FilesExtensions
                 TenantId = file.ScanResult.TenantId,
                 ObjectIdentityId = file.ScanResult.ObjectIdentityId
             },
-            ScanResult = coreScanRest?.DataId == null ? JsonParser<CoreScanResultDto>.Deserialize(file.ScanResult?.CoreScanResult) : coreScanRest.ToCoreScanResult()
+            ScanResult = file.ScanResult?.CoreScanResult == null ? null : coreScanRest?.DataId == null ? JsonParser<CoreScanResultDto>.Deserialize(file.ScanResult?.CoreScanResult) : coreScanRest.ToCoreScanResult()
         };
     }
 

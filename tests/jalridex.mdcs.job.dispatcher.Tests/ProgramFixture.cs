@@ -29,6 +29,10 @@ public sealed class ProgramFixture : IAsyncLifetime
     /// The scans the discovery service's store holds, by id; tests add and remove their own.
     /// </summary>
     internal System.Collections.Concurrent.ConcurrentDictionary<string, jalridex.mdss.core.infrastructure.ScanDto> Scans { get; } = new();
+    /// <summary>
+    /// The storages the storage store holds, by id; tests add and remove their own.
+    /// </summary>
+    internal System.Collections.Concurrent.ConcurrentDictionary<string, jalridex.mdss.core.infrastructure.NewStorage> Storages { get; } = new();
     internal TaskCompletionSource<string> ScheduleFired { get; } = new(TaskCreationOptions.RunContinuationsAsynchronously);
 
     public async Task InitializeAsync()
@@ -58,7 +62,12 @@ public sealed class ProgramFixture : IAsyncLifetime
         await Bus.SubscribeRpc<GetScanEvent, GetScanEventRpcResponse>(DiscoveryEvents.GetOptions(nameof(GetScanEvent)),
             (query, _) => Task.FromResult(new GetScanEventRpcResponse { Result = RpcResponse.ResultType.Success, Scans = Scans.Values.Where(s => Matches(query.Filter, s)).ToList() }));
         await Bus.SubscribeRpc<StorageDbQueryEvent, StorageDbQueryRpcResponse>(JobDispatcherEvents.GetOptions(nameof(StorageDbQueryEvent)),
-            (_, _) => Task.FromResult(new StorageDbQueryRpcResponse { Result = RpcResponse.ResultType.Success, ListContent = [] }));
+            (query, _) => Task.FromResult(new StorageDbQueryRpcResponse
+            {
+                Result = RpcResponse.ResultType.Success, ListContent = Storages.Values.Select(s => JsonSerializer.SerializeToElement(s)).ToList(),
+                Content = query.DbQueryType == StorageDbQueryType.GetById && Storages.TryGetValue(query.Content!.Value.GetProperty("StorageId").GetString()!, out var storage)
+                    ? JsonSerializer.SerializeToElement(storage) : default
+            }));
         await Bus.SubscribeRpc<AccountDbQueryEvent, AccountDbQueryRpcResponse>(JobDispatcherEvents.GetOptions(nameof(AccountDbQueryEvent)),
             (query, _) => Task.FromResult(new AccountDbQueryRpcResponse
             {
@@ -100,7 +109,7 @@ public sealed class ProgramFixture : IAsyncLifetime
     };
 
     private static bool Matches(GetScanEventFilter? filter, jalridex.mdss.core.infrastructure.ScanDto scan) =>
-        (filter?.ScanId?.Contains(scan.Id) ?? true) && (filter?.ScanType?.Contains(scan.ScanType) ?? true) &&
+        (filter?.ScanId?.Contains(scan.Id) ?? true) && (filter?.StorageId is null || filter.StorageId == scan.StorageId) && (filter?.ScanType?.Contains(scan.ScanType) ?? true) &&
         (filter?.ScanningState?.Contains(scan.ScanningState) ?? true) && (filter?.DiscoveryState?.Contains(scan.DiscoveryState) ?? true);
 
     private static jalridex.mdss.core.infrastructure.AccountDto AutodiscoveredAccount(string id) => new()

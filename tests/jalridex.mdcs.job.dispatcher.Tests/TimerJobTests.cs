@@ -56,11 +56,11 @@ public sealed class TimerJobTests(ProgramFixture fixture)
             await channel.QueueBindAsync($"{Read(tap, "QueueName")}_{priority}", Read(tap, "Exchange"), routingKey);
     }
 
-    private async Task<TaskCompletionSource<T>> Tap<T>(EventBusOptions options) where T : EventBusInternalMessage
+    private async Task<TaskCompletionSource<T>> Tap<T>(EventBusOptions options, Func<T, bool>? match = null) where T : EventBusInternalMessage
     {
         var seen = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
         var tap = TapOf(options);
-        await fixture.Bus.Subscribe<T>(tap, (message, _) => { seen.TrySetResult(message); return Task.CompletedTask; });
+        await fixture.Bus.Subscribe<T>(tap, (message, _) => { if (match?.Invoke(message) ?? true) seen.TrySetResult(message); return Task.CompletedTask; });
         await Bind(tap);
         return seen;
     }
@@ -302,6 +302,236 @@ public sealed class TimerJobTests(ProgramFixture fixture)
             });
         }
     }
+
+    [Fact]
+    public async Task RtpPollingScanJob_StartsDiscoveryOfAnEnabledRealTimeScanThatIsNotRunning()
+    {
+        var storage = AddStorage();
+        var scan = AddScan(storage, ScanType.RealtimeProcess, ScanningState.Running, realTime: true);
+        var started = await Tap<jalridex.mdss.discovery.StartDiscoveryEvent>(jalridex.mdss.discovery.DiscoveryEvents.GetOptions("StartDiscoveryEvent"), e => e.ScanId == scan.Id);
+        var cache = fixture.Services.GetRequiredService<ICacheServiceFactory>().CreateHashService();
+        const string licence = "MDSS-Cache-License-Validation-Status";
+        var recorded = await cache.Get<bool>(licence);
+        await cache.Set(licence, true, new CacheOptions { ExpirationType = ExpirationType.Absolute, ExpirationTimeSpan = TimeSpan.FromMinutes(1) });
+        try
+        {
+            await Run<IRtpPollingScanJob>();
+
+            Assert.IsType<jalridex.mdss.discovery.StorageDiscoveryInformation>((await started.Task.WaitAsync(Wait)).DiscoveryInformation);
+        }
+        finally
+        {
+            await cache.Set(licence, recorded, new CacheOptions { ExpirationType = ExpirationType.Absolute, ExpirationTimeSpan = TimeSpan.FromMinutes(1) });
+            await Remove(storage);
+        }
+    }
+
+    [Fact]
+    public async Task ResetStuckProcessesJob_MarksAFileStuckAfterDiscoveryAsFailed()
+    {
+        var storage = AddStorage();
+        var scan = AddScan(storage, ScanType.Manual, ScanningState.Running);
+        var fileId = await AddFile(scan, ProcessingState.NotStarted, DateTime.UtcNow - EnvironmentVariable.MarkStuckFilesAsFailedTime - TimeSpan.FromHours(1));
+        try
+        {
+            await Run<IResetStuckProcessesJob>();
+
+            var stored = await StoredFile(fileId);
+            Assert.Equal((ProcessingState.Failed, "File processing is stuck after discovery"), (stored.ProcessingState, stored.ExceptionDetails));
+        }
+        finally
+        {
+            await RemoveFile(fileId);
+            await Remove(storage);
+        }
+    }
+
+    [Fact]
+    public async Task ReprocessFailedObjectsJob_ResetsAFailedFileAndSendsItBackToDiscovery()
+    {
+        var storage = AddStorage();
+        var scan = AddScan(storage, ScanType.RealTime, ScanningState.Running, realTime: true);
+        var fileId = await AddFile(scan, ProcessingState.FailedRemediation, DateTime.UtcNow.AddHours(-1));
+        var sent = await Tap<jalridex.mdss.discovery.StartDiscoveryEvent>(jalridex.mdss.discovery.DiscoveryEvents.GetOptions("StartDiscoveryEvent"),
+            e => e.ScanId == scan.Id && e.DiscoveryInformation is jalridex.mdss.discovery.ObjectDiscoveryInformation);
+        try
+        {
+            await Run<IReprocessFailedObjectsJob>();
+
+            var information = (jalridex.mdss.discovery.ObjectDiscoveryInformation)(await sent.Task.WaitAsync(Wait)).DiscoveryInformation;
+            Assert.Contains(fileId, information.ObjectMetadata);
+            Assert.Equal(ProcessingState.Queued, (await StoredFile(fileId)).ProcessingState);
+        }
+        finally
+        {
+            await RemoveFile(fileId);
+            await Remove(storage);
+        }
+    }
+
+    [Fact]
+    public async Task StatisticsJobs_ChartRunningScansWorkflowStatsOfCompletedOnesAndStoreDailyStats()
+    {
+        var storage = AddStorage();
+        var running = AddScan(storage, ScanType.Manual, ScanningState.Running);
+        var completed = AddScan(storage, ScanType.Manual, ScanningState.Completed);
+        var chart = await Tap<ComputeChartDataApiEvent>(jalridex.mdss.eventbus.Events.GetOptions(nameof(ComputeChartDataApiEvent)), e => e.StorageId == storage.Id);
+        var snapshots = await Answer<GetScanWorkflowSnapshotsFromScanEvent, GetScanWorkflowSnapshotsFromScanRpcResponse>(
+            JobDispatcherEvents.GetOptions(nameof(GetScanWorkflowSnapshotsFromScanEvent)), new GetScanWorkflowSnapshotsFromScanRpcResponse { Result = RpcResponse.ResultType.Success, ScanWorkflowSnapshots = [] });
+        var updated = await Tap<UpdateWorkflowSnapShotsRemediationsStatisticsEvent>(JobDispatcherEvents.GetOptions(nameof(UpdateWorkflowSnapShotsRemediationsStatisticsEvent)));
+        try
+        {
+            await Run<IStatisticsJob>();
+            await Run<IWorkflowStatisticsJob>();
+            await Run<IStatisticsRetroactiveJob>();
+
+            await chart.Task.WaitAsync(Wait);
+            Assert.Equal(completed.Id, (await snapshots.Task.WaitAsync(Wait)).ScanId);
+            await updated.Task.WaitAsync(Wait);
+            var daily = false;
+            await Files(async db => daily = await db.DailyScanStats.AnyAsync(d => d.ScanId == completed.Id));
+            Assert.True(daily);
+        }
+        finally
+        {
+            await Remove(storage);
+        }
+    }
+
+    [Fact]
+    public async Task DeleteEmptyFoldersJob_SendsTheRemediationForAScanWhoseWorkflowEnablesIt()
+    {
+        var storage = AddStorage();
+        var scan = AddScan(storage, ScanType.MTH, ScanningState.IN_PROGRESS);
+        var workflow = new WorkflowDto
+        {
+            Id = scan.WorkflowId!, Name = "Test workflow", IsIdentityScanningEnabled = false, Filters = new FiltersDto(),
+            Remediations = [new RemediationDto { Id = "r1", WorkflowId = scan.WorkflowId!, IsEnabled = true, Configuration = "{}", Type = RemediationType.DeleteEmptyFolder, HandlingType = default }]
+        };
+        await Answer<GetSingleWorkflowEvent, GetWorkflowRpcResponse>(JobDispatcherEvents.GetOptions(nameof(GetSingleWorkflowEvent)),
+            new GetWorkflowRpcResponse { Result = RpcResponse.ResultType.Success, Workflow = workflow });
+        var delete = await Answer<DeleteEmptyFoldersEvent, DeleteEmptyFoldersRpcResponse>(JobDispatcherEvents.GetOptions(nameof(DeleteEmptyFoldersEvent)),
+            new DeleteEmptyFoldersRpcResponse { Result = RpcResponse.ResultType.Success });
+        try
+        {
+            await Run<IDeleteEmptyFoldersJob>();
+
+            var sent = await delete.Task.WaitAsync(Wait);
+            Assert.Equal((scan.Id, storage.Id, false), (sent.Scan.Id, sent.Storage.Id, sent.ShouldDeleteEntries));
+        }
+        finally
+        {
+            await Remove(storage);
+        }
+    }
+
+    [Fact]
+    public async Task EngineJobs_CacheHealthStatusAndWorkflowRulesOfAnOnPremisesInstance()
+    {
+        var instance = new ScanInstanceDto { Id = "instance-" + Guid.NewGuid().ToString("N")[..8], ScanPoolId = "pool-1", Url = await Engine.Value, ApiKey = "key", ScanInstanceType = ScanInstanceTypeDto.MdCore };
+        await Answer<GetMultipleScanInstancesEvent, GetMultipleScanInstancesRpcResponse>(JobDispatcherEvents.GetOptions(JobDispatcherEvents.GetMultipleScanInstances),
+            new GetMultipleScanInstancesRpcResponse { Result = RpcResponse.ResultType.Success, ScanInstances = [instance] });
+        var cache = fixture.Services.GetRequiredService<ICacheServiceFactory>().CreateHashService();
+
+        await Run<IScanInstanceHealthStatusJob>();
+        await Run<IWorkflowRulesJob>();
+
+        Assert.NotNull((await cache.Get<jalridex.mdcs.scanning.ScanInstanceHealthStatus>($"ScanInstanceHealthStatus-{instance.Id}"))?.ScanQueue);
+        Assert.NotEmpty((await cache.Get<List<jalridex.mdcs.scanning.CoreWorkflowRule>>($"WorkflowRules-{instance.Id}"))!);
+    }
+
+    private static readonly Lazy<Task<string>> Engine = new(async () =>
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        _ = Task.Run(() => ScanEngine.Program.Main([port.ToString()]));
+        var url = $"http://127.0.0.1:{port}";
+        using var http = new HttpClient();
+        for (var i = 0; i < 50; i++)
+        {
+            try { await http.GetAsync(url + "/version"); break; } catch (HttpRequestException) { await Task.Delay(200); }
+        }
+        return url;
+    });
+
+    private NewStorage AddStorage()
+    {
+        var storage = new NewStorage
+        {
+            Id = "storage-" + Guid.NewGuid().ToString("N")[..8], Name = "Test storage", StorageStatus = new NewStorageStatus(),
+            StorageType = new NewStorageType { Name = "SMB", ProtocolType = StorageProtocolType.Smb }
+        };
+        fixture.Storages[storage.Id] = storage;
+        return storage;
+    }
+
+    private ScanDto AddScan(NewStorage storage, ScanType type, ScanningState state, bool realTime = false)
+    {
+        var scan = new ScanDto
+        {
+            Id = "scan-" + Guid.NewGuid().ToString("N")[..8], StorageId = storage.Id, WorkflowId = "wf-" + storage.Id, ExecutionId = "run-1", ScanType = type,
+            ScanningState = state, DiscoveryState = DiscoveryState.None, StartTime = DateTime.UtcNow.AddMinutes(-1), TenantId = "",
+            ScanConfigDto = new ScanConfigDto { RealTimeScanConfig = new RealTimeScanConfigDto { IsEnabled = realTime, HandlingType = RealTimeHandlingType.Local } }
+        };
+        fixture.Scans[scan.Id] = scan;
+        return scan;
+    }
+
+    /// <summary>
+    /// The storage and its scans leave the stores, and the daily stats the periodic statistics job made of them go.
+    /// </summary>
+    private async Task Remove(NewStorage storage)
+    {
+        fixture.Storages.TryRemove(storage.Id, out _);
+        var scanIds = fixture.Scans.Values.Where(s => s.StorageId == storage.Id).Select(s => s.Id).ToList();
+        foreach (var id in scanIds)
+            fixture.Scans.TryRemove(id, out _);
+        await Files(db => db.DailyScanStats.Where(d => scanIds.Contains(d.ScanId)).ExecuteDeleteAsync());
+    }
+
+    private async Task Files(Func<FilesDbContext, Task> action)
+    {
+        using var scope = fixture.Services.CreateScope();
+        await action(scope.ServiceProvider.GetRequiredService<FilesDbContext>());
+    }
+
+    private async Task<string> AddFile(ScanDto scan, ProcessingState state, DateTime discoveryStarted)
+    {
+        var id = "file-" + Guid.NewGuid().ToString("N")[..8];
+        var now = DateTime.UtcNow;
+        await Files(db =>
+        {
+            db.ObjectIdentity.Add(new ObjectIdentity
+            {
+                Id = "oi" + id, StorageId = scan.StorageId, LastModifiedTime = now, StorageObjectHash = "h", Path = "/a.txt", ProcessingType = ProcessingType.OnDemand,
+                Type = ObjectIdentityType.Original, ObjectIdentityHash = "oih" + id, CreatedAt = now, LastUpdated = now, TenantId = ""
+            });
+            db.Files.Add(new jalridex.mdss.database.common.File
+            {
+                Id = id, ScanId = scan.Id, StorageId = scan.StorageId, Name = "a.txt", Path = "/a.txt", Hash = "h", ObjectStorageMetadata = "{}", Size = 3,
+                LastModified = now, StorageLocation = "/", PathForDisplay = "/a.txt", ObjectIdentityId = "oi" + id, ObjectIdentityHash = "oih" + id,
+                ProgressUpload = 0, ProgressScan = 0, ProcessingState = state, Created = discoveryStarted, DiscoveryStarted = discoveryStarted,
+                DiscoveryStartedDaySec = 0, ScanCompletedTime = DateTimeHelper.MinValueUtc, CreatedAt = now, LastUpdated = now, TenantId = ""
+            });
+            return db.SaveChangesAsync();
+        });
+        return id;
+    }
+
+    private async Task<jalridex.mdss.database.common.File> StoredFile(string id)
+    {
+        jalridex.mdss.database.common.File? stored = null;
+        await Files(async db => stored = await db.Files.AsNoTracking().SingleAsync(f => f.Id == id));
+        return stored!;
+    }
+
+    private Task RemoveFile(string id) => Files(async db =>
+    {
+        await db.Files.Where(f => f.Id == id).ExecuteDeleteAsync();
+        await db.ObjectIdentity.Where(o => o.Id == "oi" + id).ExecuteDeleteAsync();
+    });
 
     private async Task<OcmInformation> StoredOcm(string id)
     {
