@@ -25,7 +25,7 @@ namespace jalridex.mdcs.eventbus
     /// </summary>
     [DataContract]
     [KnownType(typeof(SyslogUdpConnectionSettingsRpcMessage))]
-    [Newtonsoft.Json.JsonConverter(typeof(KnownTypeNameJsonConverter))]
+    [Newtonsoft.Json.JsonConverter(typeof(jalridex.mdcs.common.DerivedTypeNameJsonConverter))]
     public abstract class ExternalLoggerConnectionSettingsRpcMessage
     {
     }

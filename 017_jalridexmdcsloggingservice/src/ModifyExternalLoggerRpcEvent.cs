@@ -49,7 +49,7 @@ public sealed class ExternalLoggerConfigRpcMessage
 [JsonDerivedType(typeof(SyslogUdpConnectionSettingsRpcMessage), nameof(SyslogUdpConnectionSettingsRpcMessage))]
 [JsonDerivedType(typeof(SyslogTcpConnectionSettingsRpcMessage), nameof(SyslogTcpConnectionSettingsRpcMessage))]
 [JsonDerivedType(typeof(KafkaConnectionSettingsRpcMessage), nameof(KafkaConnectionSettingsRpcMessage))]
-[Newtonsoft.Json.JsonConverter(typeof(DerivedTypeJsonConverter))]
+[Newtonsoft.Json.JsonConverter(typeof(jalridex.mdcs.common.DerivedTypeNameJsonConverter))]
 public abstract class ExternalLoggerConnectionSettingsRpcMessage;
 
 [ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Events")]

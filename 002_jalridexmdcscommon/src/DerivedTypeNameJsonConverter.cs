@@ -1,16 +1,18 @@
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Text.Json.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-namespace jalridex.mdcs.logging.service;
+namespace jalridex.mdcs.common;
 
 /// <summary>
-/// The event bus serializes messages with Newtonsoft.Json, which ignores the [JsonDerivedType]
-/// attributes of an abstract message type. This converter carries the subtype the same way: a
-/// "$type" property holding the discriminator the attributes give.
+/// The event buses serialize messages with Newtonsoft.Json, which ignores an abstract message part's [JsonDerivedType]
+/// and [KnownType] attributes. This converter carries the subtype as a "$type" property holding the subtype's class
+/// name, one of the types those attributes list: the form the logging service and the web API exchange external
+/// logger settings in.
 /// </summary>
-internal sealed class DerivedTypeJsonConverter : Newtonsoft.Json.JsonConverter
+public sealed class DerivedTypeNameJsonConverter : Newtonsoft.Json.JsonConverter
 {
     private const string Discriminator = "$type";
 
@@ -23,8 +25,9 @@ internal sealed class DerivedTypeJsonConverter : Newtonsoft.Json.JsonConverter
 
         var json = JObject.Load(reader);
         var name = json.Value<string>(Discriminator);
-        var derivedType = objectType.GetCustomAttributes<JsonDerivedTypeAttribute>()
-                              .FirstOrDefault(a => Equals(a.TypeDiscriminator, name))?.DerivedType
+        var derivedType = objectType.GetCustomAttributes<JsonDerivedTypeAttribute>().Select(a => a.DerivedType)
+                              .Concat(objectType.GetCustomAttributes<KnownTypeAttribute>().Select(a => a.Type))
+                              .FirstOrDefault(t => t.Name == name || t.FullName == name?.Split(',')[0])
                           ?? throw new JsonSerializationException($"Unknown {objectType.Name} type '{name}'.");
         json.Remove(Discriminator);
 
@@ -42,11 +45,9 @@ internal sealed class DerivedTypeJsonConverter : Newtonsoft.Json.JsonConverter
             return;
         }
 
-        var attribute = value.GetType().BaseType!.GetCustomAttributes<JsonDerivedTypeAttribute>()
-            .First(a => a.DerivedType == value.GetType());
         writer.WriteStartObject();
         writer.WritePropertyName(Discriminator);
-        writer.WriteValue(attribute.TypeDiscriminator);
+        writer.WriteValue(value.GetType().Name);
         foreach (var property in value.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
         {
             writer.WritePropertyName(property.Name);
