@@ -32,7 +32,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
 
         /// <summary>
         /// Takes the credentials from the account that 037 and 060 send beside the storage (its Credentials
-        /// are JSON text); the share named in the storage's source completes them.
+        /// are JSON text, {AccountName, AccountKey}); the share is always the one named in the storage's source.
         /// </summary>
         internal AzureFilesStorageMessage WithAccount(string? accountMetadata)
         {
@@ -42,7 +42,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
                 AzureFilesCredentials = JsonParser<AzureFilesCredentialsMessage>.Deserialize(account.Credentials);
             }
 
-            if (AzureFilesCredentials is not null && string.IsNullOrEmpty(AzureFilesCredentials.ShareName))
+            if (AzureFilesCredentials is not null)
             {
                 AzureFilesCredentials.ShareName = AzureFilesSource?.ShareName ?? string.Empty;
             }

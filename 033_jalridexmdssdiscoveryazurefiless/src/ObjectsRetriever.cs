@@ -44,7 +44,7 @@ internal sealed class ObjectsRetriever : IObjectsRetriever
 
             IEnumerable<string> prefixes = filesInPage.Values
                 .Where(o => o.IsDirectory)
-                .Select(o => folderLocation + o.Name + "/");
+                .Select(o => (string.IsNullOrWhiteSpace(folderLocation) ? "" : folderLocation.TrimEnd('/') + "/") + o.Name + "/");
 
             // A page is yielded even when every entry was filtered out, so callers can get empty
             // object lists.

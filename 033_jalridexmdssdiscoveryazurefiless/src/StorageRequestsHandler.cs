@@ -33,13 +33,18 @@ internal sealed class StorageRequestsHandler(EventBusService eventBusService, IT
     }
 
     /// <summary>
-    /// An Azure Files account's credentials name its one share: that share, when the account key opens it.
+    /// The shares of the account, when its key opens it.
     /// </summary>
     protected override async Task<IEnumerable<string>?> EnumerateSources(string credentials, CancellationToken cancellationToken)
     {
-        var shareClient = azureFilesClientFactory.CreateShareClient(JsonParser<AzureFilesCredentialsMessage>.Deserialize(credentials), cancellationToken);
-        return await shareClient.ExistsAsync(cancellationToken).ConfigureAwait(false) ? [shareClient.Name]
-            : throw new InvalidOperationException($"Share {shareClient.Name} does not exist");
+        var client = azureFilesClientFactory.CreateShareServiceClient(JsonParser<AzureFilesCredentialsMessage>.Deserialize(credentials), cancellationToken);
+        var shares = new List<string>();
+        await foreach (var share in client.GetSharesAsync(cancellationToken: cancellationToken).ConfigureAwait(false))
+        {
+            shares.Add(share.Name);
+        }
+
+        return shares;
     }
 
     /// <summary>

@@ -3,7 +3,8 @@ using System.Runtime.Serialization;
 namespace jalridex.mdss.azurefiles;
 
 /// <summary>
-/// Credentials of an Azure Files share: the storage account, its access key and the share.
+/// Credentials of an Azure Files account: the storage account and its access key; the share is the storage's own
+/// (its source's ShareName), set by the worker before a client is made.
 /// </summary>
 [DataContract]
 public sealed class AzureFilesCredentialsMessage

@@ -1,6 +1,6 @@
 // Stands in for the Azure Files REST service, for local runs and tests: the routes the Azure Files SDK
-// (Azure.Storage.Files.Shares) calls to read a share: share and directory properties, directory listing,
-// file range list and download. Path-style addressing: http://127.0.0.1:<port>/<account>/<share>/<path>.
+// (Azure.Storage.Files.Shares) calls to read a share: the account's share list, share and directory properties,
+// directory listing, file range list and download. Path-style addressing: http://127.0.0.1:<port>/<account>/<share>/<path>.
 // Shares are the folders <root>/<account>/<share>. Requests are checked like the service does: a Shared Key
 // signature (Authorization header) or a service SAS signature (sig query), against the account keys given
 // in AZURE_FILES_ACCOUNTS ("name=base64key,..."; default: the public development account devstoreaccount1).
@@ -38,16 +38,22 @@ public static class Program
     {
         var request = context.Request;
         var segments = request.Path.Value!.Trim('/').Split('/', 3);
-        if (segments.Length < 2 || !keys.TryGetValue(segments[0], out var key))
+        if ((segments.Length < 2 && request.Query["comp"] != "list") || !keys.TryGetValue(segments[0], out var key))
         {
             await Error(context, 400, "InvalidUri");
             return;
         }
 
-        var (account, share, path) = (segments[0], segments[1], segments.Length > 2 ? segments[2].Trim('/') : "");
+        var (account, share, path) = (segments[0], segments.Length > 1 ? segments[1] : "", segments.Length > 2 ? segments[2].Trim('/') : "");
         if (!Authorized(request, account, share, path, key))
         {
             await Error(context, 403, "AuthenticationFailed");
+            return;
+        }
+
+        if (share == "")
+        {
+            await ListShares(context, account, new DirectoryInfo(Path.Combine(root, account)));
             return;
         }
 
@@ -117,6 +123,15 @@ public static class Program
         context.Response.ContentLength = file.Length;
         await context.Response.SendFileAsync(file.FullName);
     }
+
+    private static Task ListShares(HttpContext context, string account, DirectoryInfo accountDirectory) =>
+        Xml(context, new XElement("EnumerationResults",
+            new XAttribute("ServiceEndpoint", $"http://{context.Request.Host}/{account}"),
+            new XElement("Shares", (accountDirectory.Exists ? accountDirectory.EnumerateDirectories() : [])
+                .OrderBy(d => d.Name, StringComparer.Ordinal)
+                .Select(d => new XElement("Share", new XElement("Name", d.Name),
+                    new XElement("Properties", new XElement("Last-Modified", d.LastWriteTimeUtc.ToString("R")), new XElement("Etag", ETag(d)))))),
+            new XElement("NextMarker")));
 
     private static async Task List(HttpContext context, string account, string share, string path, DirectoryInfo directory)
     {

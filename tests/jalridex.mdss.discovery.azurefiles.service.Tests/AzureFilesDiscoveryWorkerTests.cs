@@ -38,6 +38,53 @@ public sealed class AzureFilesDiscoveryWorkerTests(WorkerFixture worker) : IClas
     }
 
     [Fact]
+    public async Task Discovery_of_a_subfolder_of_the_storage_folder_reaches_its_files()
+    {
+        var share = WorkerFixture.CreateShare("docs/a.txt", "docs/sub/c.txt");
+        var scan = Scan();
+        Task Discover(DiscoveryInformation information) => worker.Bus.Publish(new RequestDiscoveryEvent
+        {
+            TenantId = null, ScanMetadata = JsonParser<ScanMessage>.Serialize(scan)!, StorageMetadata = WorkerFixture.Storage(share, "docs"),
+            AccountMetadata = WorkerFixture.AccountMetadata(WorkerFixture.Key), WorkflowMetadata = "{}", DiscoveryInformation = information
+        }, WorkerFixture.Options(DiscoveryEvents.RequestDiscoveryRoutingKeyPrefix));
+
+        await Discover(new StorageDiscoveryInformation { StorageProtocolType = StorageProtocolType.AzureFilesSdk });
+        var start = Assert.Single(await worker.WaitFor<StartDiscoveryEvent>(e => e.ScanId == scan.Id, 1));
+        var subfolder = Assert.IsType<DirectoryDiscoveryInformation>(start.DiscoveryInformation);
+        Assert.Equal("docs/sub/", subfolder.DirectoryDetails);
+
+        await Discover(subfolder);
+        Assert.Contains("docs/sub/c.txt", (await worker.WaitFor<ObjectDiscoveryFinishedEvent>(e => e.ScanId == scan.Id, 2)).Select(o => o.ObjectInformation.Path));
+    }
+
+    [Fact]
+    public async Task An_account_of_name_and_key_is_accepted_and_the_storage_share_decides()
+    {
+        var share = WorkerFixture.CreateShare();
+        async Task<RpcResponse.ResultType> Validate(string key) =>
+            (await worker.Bus.PublishRpc<Storages.ValidateCredentialsEvent, Storages.ValidateCredentialsRpcResponse>(new Storages.ValidateCredentialsEvent
+            {
+                TenantId = null, ProtocolType = Storages.ProtocolType.AzureFilesSdk, VendorType = default,
+                Credentials = JsonParser<object>.Serialize(new { AccountName = WorkerFixture.Account, AccountKey = key })!
+            }, Storages.StoragesEvents.GetDirectEventBusOptions("validate_credentials_request_AzureFilesSdk_queue", "storages_specific_storage", "validate_credentials_request_AzureFilesSdk"))).Result;
+        Assert.Equal(RpcResponse.ResultType.Success, await Validate(WorkerFixture.Key));
+        Assert.Equal(RpcResponse.ResultType.Error, await Validate(Convert.ToBase64String(new byte[64])));
+
+        async Task<StorageValidationRpcResponse.ResultType> Test(string storageShare, string credentialsShare) =>
+            (await worker.Bus.PublishRpc<RequestTestStorageConnectionRpcEvent, StorageValidationRpcResponse>(new RequestTestStorageConnectionRpcEvent
+            {
+                TenantId = null, TestStorageConnectionInformation = new TestStorageConnectionInformation(StorageProtocolType.AzureFilesSdk),
+                StorageMetadata = WorkerFixture.Storage(storageShare),
+                AccountMetadata = JsonParser<object>.Serialize(new
+                {
+                    Id = "a1", Credentials = JsonParser<object>.Serialize(new { AccountName = WorkerFixture.Account, AccountKey = WorkerFixture.Key, ShareName = credentialsShare })
+                })!
+            }, WorkerFixture.Options("request_test_storage_connection_"))).Result;
+        Assert.Equal(StorageValidationRpcResponse.ResultType.Success, await Test(share, "missing"));
+        Assert.Equal(StorageValidationRpcResponse.ResultType.FailedToTestStorage, await Test("missing", share));
+    }
+
+    [Fact]
     public async Task Connection_test_passes_with_the_account_key_and_fails_with_a_wrong_one()
     {
         var share = WorkerFixture.CreateShare();

@@ -84,10 +84,10 @@ public sealed class WorkerFixture : IAsyncLifetime
         return share;
     }
 
-    public static string Storage(string share) => JsonParser<object>.Serialize(new
+    public static string Storage(string share, string folder = "") => JsonParser<object>.Serialize(new
     {
         Id = "s1", Name = "azure files", StorageType = new { ProtocolType = 7, VendorType = 0 },
-        Source = JsonParser<object>.Serialize(new { ShareName = share, FolderLocation = "" })
+        Source = JsonParser<object>.Serialize(new { ShareName = share, FolderLocation = folder })
     })!;
 
     public static string AccountMetadata(string key) => JsonParser<object>.Serialize(new
