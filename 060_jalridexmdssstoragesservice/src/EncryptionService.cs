@@ -119,7 +119,7 @@ internal sealed class EncryptionService(
 
     foreach (var account in accounts)
     {
-      var reEncryptedCredentials = ReEncryptSecretOnly(account.Credentials, oldAes, newAes, account.Id);
+      var reEncryptedCredentials = ReEncryptCredentials(account.Credentials, oldAes, newAes);
       // The value lands only in the temporary column, so the live Credentials column keeps the old
       // ciphertext until a promote event moves it across; a rollback can then discard it without
       // touching live data.
@@ -131,33 +131,15 @@ internal sealed class EncryptionService(
   }
 
   /// <summary>
-  /// Only the "Secret" property is re-encrypted; every other property of the credentials object
-  /// keeps its value. Empty or whitespace credentials, and objects without a non-blank "Secret",
-  /// are returned unchanged. Credentials that parse to a JSON array or a primitive throw, which
-  /// fails the whole batch and makes the acknowledgement report failure.
+  /// The whole credentials text is re-encrypted, as 060's account add and import encrypt it whole.
+  /// Empty or whitespace credentials are returned unchanged.
   /// </summary>
-  private static string ReEncryptSecretOnly(string credentialsJson, IManagedAes oldAes, IManagedAes newAes, string accountId)
+  private static string ReEncryptCredentials(string credentials, IManagedAes oldAes, IManagedAes newAes)
   {
-    if (string.IsNullOrWhiteSpace(credentialsJson))
-      return credentialsJson;
+    if (string.IsNullOrWhiteSpace(credentials))
+      return credentials;
 
-    var jsonNode = JsonNode.Parse(credentialsJson);
-    if (jsonNode is not JsonObject jsonObject)
-    {
-      Log.Error("Failed to parse Account {AccountId} credentials; leaving unchanged", accountId);
-      throw new InvalidOperationException("Failed to parse Account credentials");
-    }
-
-    var encryptedSecret = jsonObject["Secret"]?.GetValue<string>();
-    if (string.IsNullOrWhiteSpace(encryptedSecret))
-      return credentialsJson;
-
-    var plainSecret = oldAes.DecryptUtf8FromBase64(encryptedSecret);
-    var reEncryptedSecret = newAes.EncryptUtf8ToBase64(plainSecret);
-    // Assigning the string replaces the node, so ToJsonString returns the full object carrying the
-    // new ciphertext.
-    jsonObject["Secret"] = reEncryptedSecret;
-    return jsonObject.ToJsonString();
+    return newAes.EncryptUtf8ToBase64(oldAes.DecryptUtf8FromBase64(credentials));
   }
 
   internal async Task PromoteAccountsEventHandler(PromoteAccountsEvent promoteEvent, CancellationToken cancellationToken)

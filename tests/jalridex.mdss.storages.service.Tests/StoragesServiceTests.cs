@@ -1,3 +1,4 @@
+using jalridex.mdcs.common;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
 using Npgsql;
@@ -166,7 +167,8 @@ public class StoragesServiceTests(ServiceFixture service) : IClassFixture<Servic
     public async Task ReEncryption_StagesCredentialsInTheTemporaryColumn_AndRollbackDropsIt()
     {
         var group = await service.AddGroup(Unique("group"));
-        await service.AddAccount(group.Id, $$"""{"Username":"{{Guid.NewGuid():N}}","Secret":"s"}""");
+        var secret = $$"""{"Username":"{{Guid.NewGuid():N}}","Secret":"s"}""";
+        var id = await service.AddAccount(group.Id, secret);
         var sagaId = Guid.NewGuid().ToString();
         var acknowledged = new TaskCompletionSource<DataReEncryptionAcknowledgedEvent>();
         await service.Bus.Subscribe<DataReEncryptionAcknowledgedEvent>(
@@ -175,8 +177,14 @@ public class StoragesServiceTests(ServiceFixture service) : IClassFixture<Servic
 
         await service.Bus.Publish(new ReEncryptAccountsEvent { TenantId = null, Id = Guid.NewGuid().ToString(), SagaId = sagaId, NewKey = "new-pass-phrase" },
             StoragesEvents.GetOptions(StoragesEvents.ReEncryptAccountsEvent));
-        Assert.Equal("Accounts", (await acknowledged.Task.WaitAsync(TimeSpan.FromSeconds(30))).ServiceName);
-        Assert.True(await TemporaryColumnExists());
+        var acknowledgement = await acknowledged.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        Assert.Equal(("Accounts", true), (acknowledgement.ServiceName, acknowledgement.IsSuccess));
+        await using (var db = NpgsqlDataSource.Create(Environment.GetEnvironmentVariable("POSTGRESQL_URL")!))
+        {
+            await using var staged = db.CreateCommand("SELECT \"Credentials_reencrypted_temp\" FROM accounts WHERE \"Id\" = $1");
+            staged.Parameters.Add(new NpgsqlParameter { Value = id });
+            Assert.Equal(secret, new ManagedAesFactory().CreateManagedAes("new-pass-phrase").DecryptUtf8FromBase64((string)(await staged.ExecuteScalarAsync())!));
+        }
 
         await service.Bus.Publish(new RollbackAccountsEvent { TenantId = null, Id = Guid.NewGuid().ToString() },
             StoragesEvents.GetOptions(StoragesEvents.RollbackAccountsEvent));
