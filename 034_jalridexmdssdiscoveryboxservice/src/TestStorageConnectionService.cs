@@ -4,7 +4,7 @@ using Serilog;
 namespace jalridex.mdss.discovery.box.service;
 
 /// <summary>
-/// A storage passes when an admin client can be made from its credentials and its users listed.
+/// A storage passes when an admin client can be made from its credentials and its users listed, at least one.
 /// </summary>
 internal sealed class TestStorageConnectionService : ITestStorageConnectionService
 {
@@ -24,14 +24,22 @@ internal sealed class TestStorageConnectionService : ITestStorageConnectionServi
         try
         {
             var adminClient = await _clientFactory.CreateAdminClient(boxStorageMessage.BoxStorageCredentials, cancellationToken).ConfigureAwait(false);
-            await _boxValidatorFactory.CreateBoxValidator(boxStorageMessage).GetUsers(adminClient, cancellationToken).ConfigureAwait(false);
-            return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.Success };
+            if ((await _boxValidatorFactory.CreateBoxValidator(boxStorageMessage).GetUsers(adminClient, cancellationToken).ConfigureAwait(false)).Any())
+            {
+                return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.Success };
+            }
         }
         catch (Exception exception) when (exception is not OperationCanceledException)
         {
             var storageInfo = storageMessage.GetLogInfo();
             Log.Error(exception, $"Connection test of Box storage {storageInfo.Template} failed.", storageInfo.DataObjects);
-            return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.FailedToTestStorage };
         }
+
+        return new StorageValidationRpcResponse
+        {
+            Result = StorageValidationRpcResponse.ResultType.FailedToTestStorage,
+            ResponseKey = "REST_API_MSG_TEST_STORAGE_FAILED",
+            ResponseMessage = "Testing connection to storage has failed. Please make sure data you have entered is valid"
+        };
     }
 }

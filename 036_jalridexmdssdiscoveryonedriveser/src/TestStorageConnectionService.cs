@@ -5,9 +5,11 @@ using Serilog;
 namespace jalridex.mdss.discovery.onedrive.service;
 
 /// <summary>
-/// Proves that the app credentials get a token and may read users, groups and sites.
+/// Proves that the app credentials get a token and may read users, groups and sites, and that the storage's group
+/// (when it names one) exists.
 /// </summary>
-internal sealed class TestStorageConnectionService(IGraphServiceClientFactory graphServiceClientFactory) : ITestStorageConnectionService
+internal sealed class TestStorageConnectionService(IGraphServiceClientFactory graphServiceClientFactory, IGroupsRequestsFactory groupsRequestsFactory)
+    : ITestStorageConnectionService
 {
     public async Task<StorageValidationRpcResponse> TestConnection(StorageMessage storageMessage, CancellationToken cancellationToken = default)
     {
@@ -15,8 +17,11 @@ internal sealed class TestStorageConnectionService(IGraphServiceClientFactory gr
         var oneDriveStorageMessage = (OneDriveStorageMessage)storageMessage;
         try
         {
-            if (await graphServiceClientFactory.ValidateStoragePermissions(oneDriveStorageMessage.OneDriveStorageCredentials.ToOneDriveCredentials(), cancellationToken)
-                    .ConfigureAwait(false))
+            var credentials = oneDriveStorageMessage.OneDriveStorageCredentials.ToOneDriveCredentials();
+            var group = oneDriveStorageMessage.OneDriveStorageSource?.Group;
+            if (await graphServiceClientFactory.ValidateStoragePermissions(credentials, cancellationToken).ConfigureAwait(false) &&
+                (string.IsNullOrWhiteSpace(group) || (await groupsRequestsFactory.GetGroupsByFilter(credentials, group).Execute(cancellationToken).ConfigureAwait(false))
+                    .Any(g => string.Equals(group, g.DisplayName, StringComparison.CurrentCultureIgnoreCase))))
             {
                 return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.Success };
             }

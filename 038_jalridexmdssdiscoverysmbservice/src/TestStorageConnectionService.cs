@@ -33,6 +33,11 @@ internal sealed class TestStorageConnectionService : ITestStorageConnectionServi
             Log.Error(e, $"Connection test of SMB storage {logInformation.Template} failed.", logInformation.DataObjects);
         }
 
-        return new StorageValidationRpcResponse { Result = StorageValidationRpcResponse.ResultType.FailedToTestStorage };
+        return new StorageValidationRpcResponse
+        {
+            Result = StorageValidationRpcResponse.ResultType.FailedToTestStorage,
+            ResponseKey = "REST_API_MSG_TEST_STORAGE_FAILED",
+            ResponseMessage = "Testing connection to storage has failed. Please make sure data you have entered is valid"
+        };
     }
 }

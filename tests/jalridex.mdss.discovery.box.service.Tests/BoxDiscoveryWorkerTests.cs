@@ -79,13 +79,18 @@ public sealed class BoxDiscoveryWorkerTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task ConnectionTestPassesWithTheAccountCredentialsAndFailsWithWrongOnes()
+    public async Task ConnectionTestPassesWithTheAccountCredentialsAndFailsWithWrongOnesOrAUserThatDoesNotExist()
     {
         var good = await _bus.TestConnection(TestRequest(Account("secret")), default);
         var wrong = await _bus.TestConnection(TestRequest(Account(string.Empty)), default);
+        var noUser = await _bus.TestConnection(TestRequest(Account("secret"), JsonConvert.SerializeObject(new
+        {
+            Id = "st1", Name = "box-storage", AccountId = "acc1", Source = """{"UserId":"nobody"}""", StorageType = new { Name = "Box", ProtocolType = 2, VendorType = 0 }
+        })), default);
 
         Assert.Equal(StorageValidationRpcResponse.ResultType.Success, good.Result);
-        Assert.Equal(StorageValidationRpcResponse.ResultType.FailedToTestStorage, wrong.Result);
+        Assert.Equal((StorageValidationRpcResponse.ResultType.FailedToTestStorage, "REST_API_MSG_TEST_STORAGE_FAILED"), (wrong.Result, wrong.ResponseKey));
+        Assert.Equal((StorageValidationRpcResponse.ResultType.FailedToTestStorage, "REST_API_MSG_TEST_STORAGE_FAILED"), (noUser.Result, noUser.ResponseKey));
     }
 
     [Fact]
@@ -102,11 +107,11 @@ public sealed class BoxDiscoveryWorkerTests : IAsyncLifetime
         }, default);
 
         var download = Assert.IsType<RestDownloadObjectInformation>(response.DownloadObjectInformation);
-        var fileId = download.DownloadEndpoint.Segments[^2].TrimEnd('/');
-        var token = download.Headers["Authorization"]["Bearer ".Length..];
-        var userClient = new BoxJWTAuth(new BoxConfig("cid", "secret", "ent1", "key", "pw", "kid")).UserClient(token, "u1");
-        using var content = new StreamReader(await userClient.FilesManager.DownloadAsync(fileId));
-        Assert.Equal("content of a.txt", await content.ReadToEndAsync());
+        using var request = new HttpRequestMessage(HttpMethod.Get, download.DownloadEndpoint);
+        foreach (var (name, value) in download.Headers)
+            request.Headers.Add(name, value);
+        using var content = await new HttpClient().SendAsync(request);
+        Assert.Equal("content of a.txt", await content.EnsureSuccessStatusCode().Content.ReadAsStringAsync());
     }
 
     [Fact]
@@ -182,9 +187,9 @@ public sealed class BoxDiscoveryWorkerTests : IAsyncLifetime
         AccountMetadata = Account("secret"), WorkflowMetadata = """{"Id":"wf1","Filters":{}}""", DiscoveryInformation = discoveryInformation
     };
 
-    private static RequestTestStorageConnectionRpcEvent TestRequest(string account) => new()
+    private static RequestTestStorageConnectionRpcEvent TestRequest(string account, string storage = Storage) => new()
     {
         TenantId = null, TestStorageConnectionInformation = new TestStorageConnectionInformation(StorageProtocolType.BoxSdk),
-        StorageMetadata = Storage, AccountMetadata = account
+        StorageMetadata = storage, AccountMetadata = account
     };
 }

@@ -84,22 +84,24 @@ public sealed class OneDriveDiscoveryWorkerTests(WorkerFixture worker) : IClassF
     }
 
     [Fact]
-    public async Task Storages_service_connection_test_passes_with_the_account_and_fails_with_a_wrong_one()
+    public async Task Storages_service_connection_test_passes_with_the_account_and_fails_with_a_wrong_one_or_a_group_that_does_not_exist()
     {
-        async Task<Storages.TestingStorageConnectionRpcResponse> Test(string secret) =>
+        async Task<Storages.TestingStorageConnectionRpcResponse> Test(string secret, string source = "{}") =>
             await worker.Bus.PublishRpc<Storages.TestingStorageConnectionEvent, Storages.TestingStorageConnectionRpcResponse>(new Storages.TestingStorageConnectionEvent
             {
                 TenantId = null, StorageId = "s1", GroupId = "g1", AccountId = "a1", ProtocolType = Storages.ProtocolType.GraphSdk,
                 AccountMessage = new Storages.AccountMessage { Credentials = JsonParser<AccountMessage>.Deserialize(WorkerFixture.AccountMetadata(secret))!.Credentials },
                 StorageMessage = new Storages.StorageMessage
                 {
-                    Id = "s1", Name = "storage", StorageFunctionality = "Scan", AccountId = "a1", GroupId = "g1", Source = "{}",
+                    Id = "s1", Name = "storage", StorageFunctionality = "Scan", AccountId = "a1", GroupId = "g1", Source = source,
                     StorageType = new Storages.StorageType("storage", 0, (int)Storages.ProtocolType.GraphSdk, 0), StorageStatus = new Storages.StorageStatus { StatusType = 0 }
                 }
             }, Storages.StoragesEvents.GetDirectEventBusOptions("test_connection_storage_GraphSdk_queue", "storages_specific_storage", "test_connection_storage_GraphSdk"));
 
         Assert.Equal(RpcResponse.ResultType.Success, (await Test("local-secret")).Result);
         Assert.Equal(RpcResponse.ResultType.Error, (await Test("wrong-secret")).Result);
+        var noGroup = await Test("local-secret", """{"Group":"no-such-group"}""");
+        Assert.Equal((RpcResponse.ResultType.Error, "REST_API_MSG_TEST_STORAGE_FAILED"), (noGroup.Result, noGroup.ResponseKey));
     }
 
     [Fact]

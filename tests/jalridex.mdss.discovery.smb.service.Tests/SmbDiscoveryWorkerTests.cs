@@ -82,7 +82,7 @@ public sealed class SmbDiscoveryWorkerTests : IAsyncLifetime
         var wrong = await _bus.TestConnection(TestRequest(Account("wrong")), default);
 
         Assert.Equal(StorageValidationRpcResponse.ResultType.Success, good.Result);
-        Assert.Equal(StorageValidationRpcResponse.ResultType.FailedToTestStorage, wrong.Result);
+        Assert.Equal((StorageValidationRpcResponse.ResultType.FailedToTestStorage, "REST_API_MSG_TEST_STORAGE_FAILED"), (wrong.Result, wrong.ResponseKey));
     }
 
     [Fact]
