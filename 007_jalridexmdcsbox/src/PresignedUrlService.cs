@@ -48,8 +48,8 @@ public sealed class PresignedUrlService : IPresignedUrlService
         // nothing here refreshes it.
         var accessToken = boxClient.AuthRepository.Session.AccessToken;
 
-        // objectId is put into the path without escaping.
-        var uriToDownload = $"https://api.box.com/2.0/files/{objectId}/content";
+        // objectId is put into the path without escaping; the files address is the SDK's (its API host).
+        var uriToDownload = $"{boxClient.Config.FilesEndpointUri}{objectId}/content";
 
         var restDownloadObjectInformation = new RestDownloadObjectInformation(new Uri(uriToDownload))
         {

@@ -80,18 +80,23 @@ namespace Box.V2.JWTAuth
             Convert.ToBase64String(Encoding.UTF8.GetBytes(
                 $"{_config.EnterpriseId}\n{userId}\n{Convert.ToHexString(RandomNumberGenerator.GetBytes(16))}"));
 
-        private BoxClient Client(string token)
+        /// <summary>The enterprise, user and nonce a token names; empty when it is not one of these tokens.</summary>
+        internal static string[] Claims(string token)
         {
-            string[] claims;
             try
             {
-                claims = Encoding.UTF8.GetString(Convert.FromBase64String(token ?? string.Empty)).Split('\n');
+                var claims = Encoding.UTF8.GetString(Convert.FromBase64String(token ?? string.Empty)).Split('\n');
+                return claims.Length == 3 ? claims : Array.Empty<string>();
             }
             catch (FormatException)
             {
-                claims = Array.Empty<string>();
+                return Array.Empty<string>();
             }
+        }
 
+        private BoxClient Client(string token)
+        {
+            var claims = Claims(token);
             if (claims.Length != 3 || claims[0] != _config.EnterpriseId)
             {
                 throw BoxException.Of(HttpStatusCode.Unauthorized, "invalid_token", "The access token is not valid");

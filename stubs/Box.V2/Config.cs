@@ -1,4 +1,4 @@
-// Stands in for the Box SDK (Box.V2): the JWT app settings a client is built from.
+// Stands in for the Box SDK (Box.V2): the JWT app settings a client is built from, and the API's files address.
 namespace Box.V2.Config;
 
 public interface IBoxConfig
@@ -9,6 +9,7 @@ public interface IBoxConfig
     string JWTPrivateKey { get; }
     string JWTPrivateKeyPassword { get; }
     string JWTPublicKeyId { get; }
+    Uri FilesEndpointUri { get; }
 }
 
 public sealed class BoxConfig : IBoxConfig
@@ -30,4 +31,7 @@ public sealed class BoxConfig : IBoxConfig
     public string JWTPrivateKey { get; }
     public string JWTPrivateKeyPassword { get; }
     public string JWTPublicKeyId { get; }
+
+    /// <summary>The files route of the stand-in's download server (DownloadServer), on loopback.</summary>
+    public Uri FilesEndpointUri => DownloadServer.FilesEndpointUri;
 }
