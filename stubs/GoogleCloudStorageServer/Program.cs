@@ -1,5 +1,5 @@
 // Stands in for Google Cloud Storage, for local runs and tests: the routes the Google.Cloud.Storage.V1 client calls
-// to read a bucket (bucket and object metadata, listing with a delimiter), the OAuth token endpoint its service
+// to read a bucket (bucket and object metadata, listing with a delimiter in pages, the project's buckets), the OAuth token endpoint its service
 // account credential calls, and downloads through V4 signed URLs. Buckets are the folders <root>/<bucket>.
 // On first start it writes a service-account key (<root>/../gcs-service-account.json, token_uri pointing here);
 // requests must carry a token issued for that key, or a JWT it signed, and signed URLs must verify against it.
@@ -19,6 +19,7 @@ public static class Program
     private static readonly ConcurrentDictionary<string, DateTime> Tokens = new();
     private static RSA _key = null!;
     private static string _email = null!;
+    private static string _project = null!;
     private static string _root = null!;
 
     public static void Main(string[] args)
@@ -53,6 +54,7 @@ public static class Program
 
         var json = JsonNode.Parse(File.ReadAllText(file))!;
         _email = json["client_email"]!.GetValue<string>();
+        _project = json["project_id"]!.GetValue<string>();
         _key = RSA.Create();
         _key.ImportFromPem(json["private_key"]!.GetValue<string>());
     }
@@ -111,6 +113,13 @@ public static class Program
             return;
         }
 
+        // /storage/v1/b?project={project}: the service account's project holds every bucket
+        if (segments is ["storage", _, "b"])
+        {
+            await Buckets(context);
+            return;
+        }
+
         // /storage/v1/b/{bucket}[/o[/{object}]]
         if (segments.Length < 4 || segments[0] != "storage" || segments[2] != "b")
         {
@@ -162,24 +171,46 @@ public static class Program
             .Select(f => Path.GetRelativePath(bucketDir, f).Replace('\\', '/'))
             .Where(n => n.StartsWith(prefix, StringComparison.Ordinal))
             .Order(StringComparer.Ordinal).ToList();
-        var items = new JsonArray();
-        var prefixes = new SortedSet<string>(StringComparer.Ordinal);
+        // Objects and prefixes in name order; a page holds at most maxResults of them and, when more follow, the
+        // last name it holds as nextPageToken (the next page starts after it).
+        var entries = new SortedDictionary<string, bool>(StringComparer.Ordinal);
         foreach (var n in names)
         {
             var cut = delimiter == "" ? -1 : n.IndexOf(delimiter, prefix.Length, StringComparison.Ordinal);
-            if (cut >= 0)
-            {
-                prefixes.Add(n[..(cut + delimiter.Length)]);
-            }
-            else
-            {
-                items.Add(Describe(bucket, n, new FileInfo(Path.Combine(bucketDir, n))));
-            }
+            entries[cut >= 0 ? n[..(cut + delimiter.Length)] : n] = cut >= 0;
+        }
+
+        var pageToken = context.Request.Query["pageToken"].ToString();
+        var maxResults = int.TryParse(context.Request.Query["maxResults"], out var max) && max > 0 ? max : 1000;
+        var after = entries.Where(e => string.CompareOrdinal(e.Key, pageToken) > 0).ToList();
+        var page = after.Take(maxResults).ToList();
+        var result = new JsonObject
+        {
+            ["kind"] = "storage#objects",
+            ["items"] = new JsonArray(page.Where(e => !e.Value).Select(e => (JsonNode)Describe(bucket, e.Key, new FileInfo(Path.Combine(bucketDir, e.Key)))).ToArray()),
+            ["prefixes"] = new JsonArray(page.Where(e => e.Value).Select(e => (JsonNode)e.Key!).ToArray())
+        };
+        if (after.Count > page.Count)
+        {
+            result["nextPageToken"] = page[^1].Key;
+        }
+
+        await context.Response.WriteAsync(result.ToJsonString());
+    }
+
+    private static async Task Buckets(HttpContext context)
+    {
+        if (context.Request.Query["project"] != _project)
+        {
+            await Error(context, 404, "Unknown project id: " + context.Request.Query["project"]);
+            return;
         }
 
         await context.Response.WriteAsync(new JsonObject
         {
-            ["kind"] = "storage#objects", ["items"] = items, ["prefixes"] = new JsonArray(prefixes.Select(p => (JsonNode)p!).ToArray())
+            ["kind"] = "storage#buckets",
+            ["items"] = new JsonArray(Directory.EnumerateDirectories(_root).Select(Path.GetFileName).Order(StringComparer.Ordinal)
+                .Select(b => (JsonNode)new JsonObject { ["kind"] = "storage#bucket", ["id"] = b, ["name"] = b }).ToArray())
         }.ToJsonString());
     }
 

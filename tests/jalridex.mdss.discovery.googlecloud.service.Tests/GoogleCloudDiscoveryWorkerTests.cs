@@ -67,9 +67,9 @@ public sealed class GoogleCloudDiscoveryWorkerTests(WorkerFixture worker) : ICla
     }
 
     [Fact]
-    public async Task Storages_service_connection_test_passes_with_the_account_and_fails_with_a_wrong_one()
+    public async Task Storages_service_connection_test_passes_on_a_folder_of_several_objects_and_the_account_lists_its_buckets()
     {
-        var bucket = WorkerFixture.CreateBucket();
+        var bucket = WorkerFixture.CreateBucket("a.txt", "b.txt", "c.txt");
         async Task<Storages.TestingStorageConnectionRpcResponse> Test(string key) =>
             await worker.Bus.PublishRpc<Storages.TestingStorageConnectionEvent, Storages.TestingStorageConnectionRpcResponse>(new Storages.TestingStorageConnectionEvent
             {
@@ -87,6 +87,13 @@ public sealed class GoogleCloudDiscoveryWorkerTests(WorkerFixture worker) : ICla
         Assert.Equal(RpcResponse.ResultType.Success, passed.Result);
         Assert.Equal("s1", passed.StorageMessage!.Id);
         Assert.Equal(RpcResponse.ResultType.Error, (await Test(WorkerFixture.WrongKey)).Result);
+
+        var sources = await worker.Bus.PublishRpc<Storages.EnumerateAccountSourcesEvent, Storages.EnumerateAccountSourcesRpcResponse>(new Storages.EnumerateAccountSourcesEvent
+        {
+            TenantId = null, ProtocolType = Storages.ProtocolType.GoogleCloudSdk, VendorType = default, Content = System.Text.Json.JsonSerializer.SerializeToElement(new { }),
+            AccountMessage = new Storages.AccountMessage { Credentials = JsonParser<object>.Serialize(new { Json = WorkerFixture.Key, UseAdc = false })! }
+        }, Storages.StoragesEvents.GetDirectEventBusOptions("enumerate_account_sources_GoogleCloudSdk_queue", "storages_specific_storage", "enumerate_account_sources_GoogleCloudSdk"));
+        Assert.Contains(bucket, sources.Sources!);
     }
 }
 
