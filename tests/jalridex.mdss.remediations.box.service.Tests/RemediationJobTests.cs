@@ -47,7 +47,6 @@ public sealed class RemediationJobTests
         var services = new ServiceCollection();
         Program.ConfigureHost(services, new EventBusFactory());
         services.AddSingleton<IEventBusService>(_bus);
-        services.AddHttpClient(HttpClientName.BasicClient).ConfigurePrimaryHttpMessageHandler(() => new BoxContent(_user));
         var provider = services.BuildServiceProvider();
         provider.GetRequiredService<IRemediationActionsService>().OnStarted().GetAwaiter().GetResult();
         provider.GetRequiredService<ITriggeredActionsService>().OnStarted().GetAwaiter().GetResult();
@@ -172,17 +171,6 @@ public sealed class RemediationJobTests
 
     private Task<BoxFile> Upload(string name, string content) =>
         _user.FilesManager.UploadAsync(new BoxFileRequest { Name = name, Parent = new BoxRequestEntity { Id = "0" } }, new MemoryStream(Encoding.UTF8.GetBytes(content)));
-
-    /// <summary>
-    /// Answers the Box content links (https://api.box.com/2.0/files/{id}/content) from the stand-in; other links go to the network.
-    /// </summary>
-    private sealed class BoxContent(BoxClient user) : DelegatingHandler(new HttpClientHandler())
-    {
-        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
-            request.RequestUri!.Host == "api.box.com"
-                ? new HttpResponseMessage(HttpStatusCode.OK) { Content = new StreamContent(await user.FilesManager.DownloadAsync(request.RequestUri.Segments[^2].TrimEnd('/'))) }
-                : await base.SendAsync(request, cancellationToken);
-    }
 
     private static object BoxObject(string fileId) => new
     {
