@@ -1,7 +1,8 @@
 // Stands in for the Alibaba Cloud OSS SDK's client (Aliyun.OSS.OssClient) over a local folder: the folder named by
 // ALIBABA_OSS_ROOT (default ./oss) holds one sub-folder per bucket. Access keys are checked against
 // ALIBABA_OSS_ACCESS_KEYS ("id:secret,..."; default local-access-key:local-access-secret), as the service would.
-// Presigned links are file:// URIs signed with the secret (HMAC-SHA1 over key and expiry); Verify checks them.
+// Presigned links are http links to a loopback server inside the process (PresignedServer), signed with the secret
+// (HMAC-SHA1 over key and expiry); OpenPresigned checks them before the server hands out the object's bytes.
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
@@ -119,7 +120,8 @@ public class OssClient
     {
         Authenticate();
         var expires = new DateTimeOffset(expiration.ToUniversalTime()).ToUnixTimeSeconds().ToString(CultureInfo.InvariantCulture);
-        var builder = new UriBuilder(new Uri(Path.Combine(BucketPath(bucketName), key)))
+        BucketPath(bucketName);
+        var builder = new UriBuilder(new Uri(PresignedServer.BaseUri, $"{Uri.EscapeDataString(bucketName)}/{string.Join('/', key.Split('/').Select(Uri.EscapeDataString))}"))
         {
             Query = $"OSSAccessKeyId={Uri.EscapeDataString(_accessKeyId)}&Expires={expires}&Signature={Uri.EscapeDataString(Sign(_accessKeySecret, bucketName, key, expires))}"
         };
@@ -133,15 +135,17 @@ public class OssClient
     {
         var query = uri.Query.TrimStart('?').Split('&').Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => Uri.UnescapeDataString(p[1]));
         var root = Path.GetFullPath(Environment.GetEnvironmentVariable("ALIBABA_OSS_ROOT") ?? "oss");
-        var relative = Path.GetRelativePath(root, uri.LocalPath).Replace('\\', '/').Split('/', 2);
-        if (!Keys().TryGetValue(query["OSSAccessKeyId"], out var secret) ||
-            Sign(secret, relative[0], relative[1], query["Expires"]) != query["Signature"] ||
+        var relative = Uri.UnescapeDataString(uri.AbsolutePath).TrimStart('/').Split('/', 2);
+        var path = Path.GetFullPath(Path.Combine(root, string.Join('/', relative)));
+        if (relative.Length != 2 || !path.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.Ordinal) ||
+            !Keys().TryGetValue(query.GetValueOrDefault("OSSAccessKeyId") ?? string.Empty, out var secret) ||
+            Sign(secret, relative[0], relative[1], query.GetValueOrDefault("Expires")) != query.GetValueOrDefault("Signature") ||
             long.Parse(query["Expires"], CultureInfo.InvariantCulture) < DateTimeOffset.UtcNow.ToUnixTimeSeconds())
         {
             throw new OssException("AccessDenied", "Request has expired or the signature does not match.");
         }
 
-        return File.OpenRead(uri.LocalPath);
+        return File.Exists(path) ? File.OpenRead(path) : throw new OssException("NoSuchKey", "The specified key does not exist.");
     }
 
     private static string Sign(string secret, string bucket, string key, string expires) =>

@@ -63,8 +63,7 @@ public sealed class AlibabaCloudDiscoveryWorkerTests(WorkerFixture worker) : ICl
 
         Assert.Equal(RpcResponse.ResultType.Success, response.Result);
         var link = Assert.IsType<RestDownloadObjectInformation>(response.DownloadObjectInformation);
-        using var content = new StreamReader(Aliyun.OSS.OssClient.OpenPresigned(link.DownloadEndpoint));
-        Assert.Equal("content of docs/report.txt", await content.ReadToEndAsync());
+        Assert.Equal("content of docs/report.txt", await new HttpClient().GetStringAsync(link.DownloadEndpoint));
     }
 
     [Fact]

@@ -37,7 +37,6 @@ public sealed class RemediationJobTests
         var services = new ServiceCollection();
         Program.ConfigureHost(services, new EventBusFactory());
         services.AddSingleton<IEventBusService>(_bus);
-        services.AddHttpClient(HttpClientName.BasicClient).ConfigurePrimaryHttpMessageHandler(() => new OssLinks());
         var provider = services.BuildServiceProvider();
         provider.GetRequiredService<IRemediationActionsService>().OnStarted().GetAwaiter().GetResult();
         provider.GetRequiredService<ITriggeredActionsService>().OnStarted().GetAwaiter().GetResult();
@@ -185,17 +184,6 @@ public sealed class RemediationJobTests
             context.Response.Close();
         });
         return listener;
-    }
-
-    /// <summary>
-    /// Answers the OSS stand-in's presigned (file://) links as the service answers a GET on them; other links go to the network.
-    /// </summary>
-    private sealed class OssLinks() : DelegatingHandler(new HttpClientHandler())
-    {
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
-            request.RequestUri!.IsFile
-                ? Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK) { Content = new StreamContent(OssClient.OpenPresigned(request.RequestUri)) })
-                : base.SendAsync(request, cancellationToken);
     }
 
     private sealed class RecordingBus(string account) : IEventBusService
