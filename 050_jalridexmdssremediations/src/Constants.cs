@@ -55,8 +55,6 @@ public enum RemediationActionType
     DiscoveryObjectMoved = MovedDiscovered,
     DiscoveryObjectDeleted = DeleteOriginal,
     DiscoveryObjectIsaBackup = CopySanitized,
-    RemoveFromListSending = 100,
-    RemoveFromListDownload = 101,
 }
 
 /// <summary>

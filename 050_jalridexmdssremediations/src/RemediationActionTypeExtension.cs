@@ -60,7 +60,7 @@ public static class RemediationActionTypeExtension {
 		// KeepSanitized is the only sanitized type that sends a post-process request.
 		return type.IsTypeCopiedOriginal() || type
 			is RemediationActionType.MoveAllowed or RemediationActionType.MoveAllowedAfterQuarantine
-			or RemediationActionType.MoveBlocked
+			or RemediationActionType.MoveBlocked or RemediationActionType.MovedDiscovered
 			|| type == RemediationActionType.KeepSanitized;
 	}
 

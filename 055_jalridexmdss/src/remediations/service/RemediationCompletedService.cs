@@ -253,14 +253,14 @@ internal sealed class RemediationCompletedService : IRemediationCompletedService
         string successfullyAppliedRemediationActionMessage = "Successfully applied {remediationActionType} on " +
                                                              $"file {objectLogInfo.Template} from storage {storageLogInfo.Template} and scan {scanLogInfo.Template}.";
         
-        // The moved object is flagged for deletion only for the two RemoveFromList action types.
-        // Even then, it is flagged only when AreAllActionsCompleted reports every action for this
-        // file and remediation type as done, and the current action has already been written as
-        // completed above.
+        // The moved object is flagged for deletion only for the move action types, whose
+        // post-process deletes the original from its source storage. Even then, it is flagged only
+        // when AreAllActionsCompleted reports every action for this file and remediation type as
+        // done, and the current action has already been written as completed above.
         var shouldDeleteMovedObject = false;
         if (remediationActionCompletedEvent.ActionDetails.ActionType is 
-            RemediationActionType.RemoveFromListSending 
-            or RemediationActionType.RemoveFromListDownload)
+            RemediationActionType.MoveAllowed or RemediationActionType.MoveBlocked
+            or RemediationActionType.MoveAllowedAfterQuarantine or RemediationActionType.MovedDiscovered)
         {
              shouldDeleteMovedObject = await context.RemediationStatusCachedProvider.AreAllActionsCompleted(
                 file.Id, objectRemediationType, true, cancellation);
