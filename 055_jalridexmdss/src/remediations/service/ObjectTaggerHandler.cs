@@ -66,9 +66,9 @@ namespace jalridex.mdss.remediations.service
             // context is kept or none is. Auto and None storage keeps none.
             var validDataContexts = _remediationDataContexts.Where(remediationDataContext =>
                 storageDto.StorageType.ProtocolType is not (StorageProtocolType.Auto or StorageProtocolType.None));
-            // Starts true so the method returns true when no context was processed: the helper
-            // returned none, or the storage protocol is Auto or None. It returns false once at
-            // least one context was updated.
+            // Starts true, so the method returns false (nothing claimed) when no context was
+            // processed: the helper returned none, or the storage protocol is Auto or None. It
+            // returns true, as the other handlers do, once at least one context was updated.
             var failedDataContexts = true;
             foreach (var dataContext in validDataContexts)
             {
@@ -76,7 +76,7 @@ namespace jalridex.mdss.remediations.service
                 failedDataContexts = false;
             }
 
-            return failedDataContexts;
+            return !failedDataContexts;
         }
 
         protected override async Task TriggerRemediation(FileDto file, AccountDto accountDto,
