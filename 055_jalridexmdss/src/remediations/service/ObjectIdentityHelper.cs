@@ -88,8 +88,8 @@ internal sealed class ObjectIdentityHelper(IObjectIdentityRepository objectIdent
                 .SetProperty(o => o.Path, newObjectIdentity.Path), cancellationToken);
 
     /// <summary>
-    /// Actions are deleted only if the identity delete succeeded; the result then reflects the
-    /// action delete.
+    /// Actions are deleted only if the identity delete succeeded; the result reflects the identity
+    /// delete, as its actions may already be gone (by cascade) or never have existed.
     /// </summary>
     public async Task<bool> Delete(string objectIdentityId, CancellationToken cancellationToken = default)
     {
@@ -98,7 +98,7 @@ internal sealed class ObjectIdentityHelper(IObjectIdentityRepository objectIdent
 
         if (result)
         {
-            result = await _objectIdentityActionRepository.DeleteByObjectIdentityId(objectIdentityId,
+            await _objectIdentityActionRepository.DeleteByObjectIdentityId(objectIdentityId,
                 cancellationToken);
         }
 
