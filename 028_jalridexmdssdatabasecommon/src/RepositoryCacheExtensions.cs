@@ -5,7 +5,8 @@ namespace jalridex.mdss.database.common;
 
 /// <summary>
 /// Update definitions that write a cached file back to its row: the processing columns that change
-/// while a file is discovered, scanned and remediated. Keys, identity and tenant are not touched.
+/// while a file is discovered, scanned and remediated, and (files) the object's stored details that
+/// an object-information update changes. Keys, identity and tenant are not touched.
 /// </summary>
 public static class RepositoryCacheExtensions
 {
@@ -33,7 +34,14 @@ public static class RepositoryCacheExtensions
             .SetProperty(f => f.HasAppliedRemediation, file.HasAppliedRemediation)
             .SetProperty(f => f.HasAppliedSanitization, file.HasAppliedSanitization)
             .SetProperty(f => f.HasFailedSanitization, file.HasFailedSanitization)
-            .SetProperty(f => f.ObjectTriggeredActions, file.ObjectTriggeredActions);
+            .SetProperty(f => f.ObjectTriggeredActions, file.ObjectTriggeredActions)
+            .SetProperty(f => f.Name, file.Name)
+            .SetProperty(f => f.Path, file.Path)
+            .SetProperty(f => f.PathForDisplay, file.PathForDisplay)
+            .SetProperty(f => f.Hash, file.Hash)
+            .SetProperty(f => f.Size, file.Size)
+            .SetProperty(f => f.LastModified, file.LastModified)
+            .SetProperty(f => f.ObjectStorageMetadata, file.ObjectStorageMetadata);
 
     public static Expression<Func<SetPropertyCalls<FileVersion>, SetPropertyCalls<FileVersion>>> GetCacheUpdateDefinition(this IFileVersionRepository _, FileVersion version) =>
         s => s
