@@ -206,7 +206,7 @@ namespace jalridex.mdss.remediations.service
         }
 
         /// <summary>
-        /// This is an RPC-style handler. Success is returned only after the delete request has
+        /// This is an RPC-style handler. The delete request's result is returned once it has
         /// finished; if Send throws, the exception propagates and no response is built.
         /// </summary>
         private async Task<DeleteEmptyFoldersRpcResponse> DeleteFoldersHandler(DeleteEmptyFoldersEvent deleteEmptyFoldersEvent,
@@ -226,10 +226,10 @@ namespace jalridex.mdss.remediations.service
             };
 
 
-            await mediator.Send(request, cancellationToken);
+            var response = await mediator.Send(request, cancellationToken);
             return new DeleteEmptyFoldersRpcResponse
             {
-                Result = RpcResponse.ResultType.Success
+                Result = (RpcResponse.ResultType)response.Result
             };
 
         }

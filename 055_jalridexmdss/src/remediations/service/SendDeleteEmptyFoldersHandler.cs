@@ -74,6 +74,12 @@ internal sealed class SendDeleteEmptyFoldersHandler(
                 TenantId = _eventBusTenantProvider.TenantId
             }, cancellationToken);
 
+            // A worker that refuses (or never answers) is reported as it replied; the set stays.
+            if (response.Result != RpcResponse.ResultType.Success)
+            {
+                return new SendDeleteEmptyFoldersResponse { Result = (HandlerResponse.ResultType)response.Result };
+            }
+
             // Only folders confirmed as deleted leave the set. Folders that failed stay listed
             // under this scan's key.
             foreach (var folder in response.SuccessfullyDeletedFolders)
@@ -94,8 +100,8 @@ internal sealed class SendDeleteEmptyFoldersHandler(
             await _cacheHashService.RemoveCacheItem(setId, cancellationToken);
         }
 
-        // Success is returned even if some folders were not deleted. Those folders remain in the
-        // set.
+        // Success is returned when every worker reply succeeded, even if some folders were not
+        // deleted. Those folders remain in the set.
         return new SendDeleteEmptyFoldersResponse { Result = HandlerResponse.ResultType.Success };
     }
 }
