@@ -24,6 +24,14 @@ public sealed class RemediationJobTests(ServiceFixture fixture) : IClassFixture<
         ObjectId = fileId, ScanInstanceId = "si1", ObjectType = ObjectType.File, TenantId = "", MessagePriority = MessagePriority.High
     }, ObjectScannedHigh);
 
+    private Task Complete(RemediationActionStartEvent start) => fixture.Bus.Publish(new RemediationActionCompletedEvent
+    {
+        ObjectId = start.ObjectId, ScanInstanceId = start.ScanInstanceId, RetryCount = 0, RemediationError = new RemediationError(),
+        Result = RemediationResult.Success, StorageMetadata = start.StorageMetadata, StorageProtocolType = start.StorageProtocolType,
+        AccountMetadata = start.AccountMetadata, ActionDetails = start.ActionDetails, RemediationType = start.RemediationType,
+        TenantId = ""
+    }, RemediationsEvents.GetOptions(nameof(RemediationActionCompletedEvent)));
+
     [Fact]
     public async Task Blocked_file_is_sent_to_the_protocol_worker_and_its_completion_finishes_the_file()
     {
@@ -36,18 +44,62 @@ public sealed class RemediationJobTests(ServiceFixture fixture) : IClassFixture<
         Assert.Equal(RemediationActionType.DeleteOriginal, start.ActionDetails.ActionType);
         Assert.Empty(fixture.PostProcessed.Where(e => e.ObjectId == fileId));
 
-        await fixture.Bus.Publish(new RemediationActionCompletedEvent
-        {
-            ObjectId = fileId, ScanInstanceId = start.ScanInstanceId, RetryCount = 0, RemediationError = new RemediationError(),
-            Result = RemediationResult.Success, StorageMetadata = start.StorageMetadata, StorageProtocolType = start.StorageProtocolType,
-            AccountMetadata = start.AccountMetadata, ActionDetails = start.ActionDetails, RemediationType = start.RemediationType,
-            TenantId = ""
-        }, RemediationsEvents.GetOptions(nameof(RemediationActionCompletedEvent)));
+        await Complete(start);
 
         var done = await ServiceFixture.Next(fixture.PostProcessed, e => e.ObjectId == fileId);
         Assert.Equal(PostProcessedObjectStatus.Blocked, done.PostProcessedFileStatus);
         await using var files = ServiceFixture.Files();
         Assert.True(await files.ObjectRemediationActions.AnyAsync(a => a.FileId == fileId));
+    }
+
+    [Fact]
+    public async Task Completed_quarantine_move_has_the_post_process_delete_the_original()
+    {
+        var destination = fixture.AddStorage("quarantine");
+        var move = Remediation(RemediationType.BlockedFileRemediation, RemediationHandlingType.Move);
+        move.Configuration = JsonParser<MoveCopyRemediationConfigDto>.Serialize(new MoveCopyRemediationConfigDto
+            { DestinationStorageInformation = destination, DestinationAccountInformation = new AccountDto { Id = destination.AccountId } });
+        var fileId = await fixture.AddScannedFile("Blocked", move);
+
+        await PublishScanned(fileId);
+        var start = await ServiceFixture.Next(fixture.Started, e => e.ObjectId == fileId);
+        Assert.Equal(RemediationActionType.MoveBlocked, start.ActionDetails.ActionType);
+        await Complete(start);
+
+        var postProcess = await ServiceFixture.Next(fixture.PostProcesses, e => e.ObjectMetadata.Contains(fileId));
+        Assert.True(postProcess.ShouldDeleteMovedFile);
+    }
+
+    [Fact]
+    public async Task Tagging_remediation_sends_its_start_event()
+    {
+        var fileId = await fixture.AddScannedFile("Allowed", Remediation(RemediationType.Tagging, RemediationHandlingType.Keep));
+
+        await PublishScanned(fileId);
+
+        var start = await ServiceFixture.Next(fixture.Started, e => e.ObjectId == fileId);
+        Assert.Equal(RemediationActionType.Tagging, start.ActionDetails.ActionType);
+    }
+
+    [Fact]
+    public async Task Object_information_update_changes_the_files_row()
+    {
+        var fileId = await fixture.AddScannedFile("Allowed");
+        var updated = new ObjectMessage
+        {
+            Id = fileId, Name = "b.txt", Path = "/new/b.txt", PathForDisplay = "/new/b.txt", Hash = "h2", Size = 7,
+            LastModified = new DateTime(2026, 1, 2, 0, 0, 0, DateTimeKind.Utc), ObjectStorageMetadata = "{\"v\":2}", ScanId = "scan" + fileId
+        };
+
+        var response = await fixture.Bus.PublishRpc<ObjectInformationDbRpcEvent, ObjectInformationDbRpcResponse>(
+            new ObjectInformationDbRpcEvent(ObjectInformationDbEventType.UpdateObjectInformationDbRequestRpc, fileId, JsonParser<ObjectMessage>.Serialize(updated)) { TenantId = "" },
+            RemediationsEvents.GetOptions(RemediationsEvents.ObjectInformationDbRpc));
+
+        Assert.Equal(RpcResponse.ResultType.Success, response.Result);
+        await using var files = ServiceFixture.Files();
+        var row = await files.Files.SingleAsync(f => f.Id == fileId);
+        Assert.Equal(("b.txt", "/new/b.txt", "h2", 7L, updated.LastModified, "{\"v\":2}"),
+            (row.Name, row.Path, row.Hash, row.Size, row.LastModified, row.ObjectStorageMetadata));
     }
 
     [Fact]
@@ -95,35 +147,37 @@ public sealed class RemediationJobTests(ServiceFixture fixture) : IClassFixture<
             await db.SaveChangesAsync();
         }
 
-        // The rows go (actions by cascade); the response then reports Error, because the
-        // helper's own delete of the actions finds none left (see the report).
-        await fixture.Bus.PublishRpc<ObjectIdentityDbRpcEvent, ObjectIdentityDbEventRpcResponse>(
+        // The rows go (actions by cascade), and the response reports the identity's delete.
+        var response = await fixture.Bus.PublishRpc<ObjectIdentityDbRpcEvent, ObjectIdentityDbEventRpcResponse>(
             new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.DeleteObjectIdentityDbRequest,
                 JsonParser<DeleteObjectIdentityDbRequest>.Serialize(new DeleteObjectIdentityDbRequest { ObjectIdentityId = "oi" + id }),
                 MessagePriority.High) { TenantId = "" },
             RemediationsEvents.GetOptions(RemediationsEvents.ObjectIdentityDbRequestRpc));
 
+        Assert.Equal(RpcResponse.ResultType.Success, response.Result);
         await using var files = ServiceFixture.Files();
         Assert.False(await files.ObjectIdentity.AnyAsync(o => o.Id == "oi" + id));
         Assert.False(await files.ObjectIdentityActions.AnyAsync(o => o.ObjectIdentityId == "oi" + id));
     }
 
-    [Fact]
-    public async Task Delete_empty_folders_sends_the_scan_folders_to_the_protocol_worker()
+    [Theory]
+    [InlineData("/empty", RpcResponse.ResultType.Success)]
+    [InlineData("/refused", RpcResponse.ResultType.Failed)]
+    public async Task Delete_empty_folders_sends_the_scan_folders_to_the_protocol_worker_and_answers_as_it_replies(string folder, RpcResponse.ResultType expected)
     {
         var fileId = await fixture.AddScannedFile("Allowed");
         var scan = fixture.Scans["scan" + fileId];
         using (var redis = await StackExchange.Redis.ConnectionMultiplexer.ConnectAsync(
                    (Environment.GetEnvironmentVariable("REDIS_HOST") ?? "127.0.0.1") + ":6379"))
-            await redis.GetDatabase().SortedSetAddAsync($"EmptyFolders-Scan-{scan.Id}", "/empty", 1);
+            await redis.GetDatabase().SortedSetAddAsync($"EmptyFolders-Scan-{scan.Id}", folder, 1);
 
         var response = await fixture.Bus.PublishRpc<DeleteEmptyFoldersEvent, DeleteEmptyFoldersRpcResponse>(
             new DeleteEmptyFoldersEvent { Scan = scan, Storage = fixture.Storages[scan.StorageId], ShouldDeleteEntries = true, TenantId = "" },
             RemediationsEvents.GetOptions(RemediationsEvents.DeleteFolders));
 
-        Assert.Equal(RpcResponse.ResultType.Success, response.Result);
-        var sent = await ServiceFixture.Next(fixture.FolderDeletes, e => e.FolderPaths.Contains("/empty"));
-        Assert.Contains(scan.StorageId, sent.StorageMetadata);
+        Assert.Equal(expected, response.Result);
+        var sent = await ServiceFixture.Next(fixture.FolderDeletes, e => e.StorageMetadata.Contains(scan.StorageId));
+        Assert.Contains(folder, sent.FolderPaths);
     }
 
     [Fact]

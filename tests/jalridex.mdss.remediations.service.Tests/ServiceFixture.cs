@@ -33,6 +33,7 @@ public sealed class ServiceFixture : IAsyncLifetime
     public ConcurrentQueue<RemediationActionStartEvent> Started { get; } = new();
     public ConcurrentQueue<FilePostProcessedEvent> PostProcessed { get; } = new();
     public ConcurrentQueue<DeleteFoldersSpecificEvent> FolderDeletes { get; } = new();
+    public ConcurrentQueue<RemediationActionPostProcessRpcEvent> PostProcesses { get; } = new();
 
     public async Task InitializeAsync()
     {
@@ -76,7 +77,19 @@ public sealed class ServiceFixture : IAsyncLifetime
             (e, _) => { Started.Enqueue(e); return Task.CompletedTask; });
         await Bus.SubscribeRpc<DeleteFoldersSpecificEvent, DeleteFoldersSpecificRpcResponse>(
             RemediationsEvents.GetDirectEventBusOptions("delete_folders_specific_Smb_queue", RemediationsEvents.RemediationToRemediationsSdkExchange, "delete_folders_specific_Smb"),
-            (e, _) => { FolderDeletes.Enqueue(e); return Task.FromResult(new DeleteFoldersSpecificRpcResponse { Result = RpcResponse.ResultType.Success, SuccessfullyDeletedFolders = e.FolderPaths }); });
+            (e, _) => { FolderDeletes.Enqueue(e); return Task.FromResult(e.FolderPaths.Contains("/refused")
+                ? new DeleteFoldersSpecificRpcResponse { Result = RpcResponse.ResultType.Failed, SuccessfullyDeletedFolders = [] }
+                : new DeleteFoldersSpecificRpcResponse { Result = RpcResponse.ResultType.Success, SuccessfullyDeletedFolders = e.FolderPaths }); });
+        await Bus.SubscribeRpc<GetObjectInformationRpcEvent, GetObjectInformationResponse>(SmbRpc(RemediationsEvents.GetObjectInformationRoutingKeyPrefix),
+            (_, _) => Task.FromResult(new GetObjectInformationResponse
+            {
+                Result = RpcResponse.ResultType.Success, ObjectNameWithFolderStructure = "a.txt",
+                DownloadObjectInformation = new RestDownloadObjectInformation(new Uri("http://127.0.0.1/a.txt"))
+            }));
+        await Bus.SubscribeRpc<RemediationActionPreProcessRpcEvent, RemediationActionPreProcessRpcResponse>(SmbRpc(RemediationsEvents.RemediationActionPreProcessRoutingKeyPrefix),
+            (_, _) => Task.FromResult(RemediationActionPreProcessRpcResponse.CreateRemediationActionPreProcessRpcSuccessResponse()));
+        await Bus.SubscribeRpc<RemediationActionPostProcessRpcEvent, RemediationActionPostProcessRpcResponse>(SmbRpc(RemediationsEvents.RemediationActionPostProcessRoutingKeyPrefix),
+            (e, _) => { PostProcesses.Enqueue(e); return Task.FromResult(RemediationActionPostProcessRpcResponse.CreateRemediationActionPostProcessRpcSuccessResponse()); });
         await Bus.Subscribe<FilePostProcessedEvent>(jalridex.mdss.eventbus.Events.GetOptions(nameof(FilePostProcessedEvent)),
             (e, _) => { PostProcessed.Enqueue(e); return Task.CompletedTask; });
 
@@ -124,11 +137,7 @@ public sealed class ServiceFixture : IAsyncLifetime
         };
         Workflows[workflow.Id] = workflow;
         Scans["scan" + id] = new ScanDto { Id = "scan" + id, StorageId = "st" + id, WorkflowId = workflow.Id, ScanningState = ScanningState.Running, Priority = MessagePriority.High };
-        Storages["st" + id] = new NewStorage
-        {
-            Id = "st" + id, Name = "share", AccountId = "acc" + id,
-            StorageType = new NewStorageType { Name = "SMB", ProtocolType = StorageProtocolType.Smb }
-        };
+        AddStorage("st" + id);
 
         await using var files = Files();
         var now = DateTime.UtcNow;
@@ -157,6 +166,16 @@ public sealed class ServiceFixture : IAsyncLifetime
         await files.SaveChangesAsync();
         return id;
     }
+
+    private static EventBusOptions SmbRpc(string prefix) =>
+        RemediationsEvents.GetDirectEventBusOptions($"{prefix}Smb{RemediationsEvents.QueueTag}", RemediationsEvents.RemediationToRemediationsSdkExchange, $"{prefix}Smb");
+
+    /// <summary>An SMB storage (share) that the storage look-ups answer.</summary>
+    public NewStorage AddStorage(string id) => Storages[id] = new NewStorage
+    {
+        Id = id, Name = "share", AccountId = "acc" + id,
+        StorageType = new NewStorageType { Name = "SMB", ProtocolType = StorageProtocolType.Smb }
+    };
 
     public static async Task<T> Next<T>(ConcurrentQueue<T> queue, Func<T, bool> match)
     {
