@@ -31,13 +31,21 @@ internal sealed class AmazonSdkObjectOperationsService(IAmazonClientFactory amaz
         var upload = (AmazonSdkObjectUploadInformation)objectUploadInformation;
         var storage = upload.AmazonSdkStorage;
         using var client = amazonClientFactory.CreateAmazonS3Client(storage.AmazonSdkStorageCredentials, cancellationToken);
+        // S3 needs the length: a stream without one (the engine's sanitized file) is buffered first.
+        var uploadStream = upload.UploadStream;
+        if (!uploadStream.CanSeek)
+        {
+            uploadStream = new MemoryStream();
+            await upload.UploadStream.CopyToAsync(uploadStream, cancellationToken).ConfigureAwait(false);
+            uploadStream.Position = 0;
+        }
         try
         {
             var response = await client.PutObjectAsync(new PutObjectRequest
             {
                 BucketName = storage.AmazonSdkStorageSource.BucketName,
                 Key = upload.Key,
-                InputStream = upload.UploadStream,
+                InputStream = uploadStream,
                 AutoCloseStream = false
             }, cancellationToken).ConfigureAwait(false);
             return new UploadObjectResult(response.ETag, upload.Key, DateTime.UtcNow, null);
