@@ -200,6 +200,8 @@ namespace jalridex.mdss.remediations.amazonsdk.service
                     case RemediationActionType.MoveBlocked:
                     case RemediationActionType.CopyAllowed:
                     case RemediationActionType.CopyBlocked:
+                    case RemediationActionType.MovedDiscovered:
+                    case RemediationActionType.CopyDiscovered:
                     {
                         var deserializedData = JsonParser<FileMoveCopyMetadata>.Deserialize(remediationActionStartEvent.ActionDetails.ActionMetadata);
 

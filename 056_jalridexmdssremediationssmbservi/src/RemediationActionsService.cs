@@ -189,6 +189,8 @@ internal sealed class RemediationActionsService : IRemediationActionsService
                     case RemediationActionType.MoveBlocked:
                     case RemediationActionType.CopyAllowed:
                     case RemediationActionType.CopyBlocked:
+                    case RemediationActionType.MovedDiscovered:
+                    case RemediationActionType.CopyDiscovered:
                     {
                         var moveEventData =
                             JsonParser<FileMoveCopyMetadata>.Deserialize(remediationActionStartEvent.ActionDetails.ActionMetadata);
