@@ -32,12 +32,13 @@ internal sealed class AmazonSdkStorageMessage : StorageMessage
 
     /// <summary>
     /// The storage as the central service sends it (source JSON in <see cref="StorageMessage.Source"/>)
-    /// with the account's credentials (JSON).
+    /// with the account's credentials (JSON). An account without credentials (they could not be
+    /// decrypted) fails as a missing account does.
     /// </summary>
     public static AmazonSdkStorageMessage From(StorageMessage storage, AccountMessage account) =>
         storage as AmazonSdkStorageMessage ?? new AmazonSdkStorageMessage(storage.Name, storage.Id, storage.ClientId,
             JsonParser<AmazonSdkSourceMessage>.Deserialize(storage.Source) ?? throw new FailedToCreateMessagesException(),
-            JsonParser<AmazonSdkCredentialsMessage>.Deserialize(account.Credentials) ?? throw new FailedToCreateMessagesException())
+            JsonParser<AmazonSdkCredentialsMessage>.Deserialize(account.Credentials ?? throw new FailedToCreateMessagesException()) ?? throw new FailedToCreateMessagesException())
         {
             StorageType = storage.StorageType,
             Source = storage.Source,
