@@ -1,3 +1,6 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using Amazon.Runtime;
 using Amazon.S3;
 using Amazon.S3.Model;
@@ -47,8 +50,10 @@ public sealed class AmazonSdkWorkerTests(WorkerFixture fixture) : IClassFixture<
         Assert.Equal(DownloadProtocol.Rest, response.DownloadObjectInformation.Protocol);
     }
 
-    [Fact]
-    public async Task Move_copies_the_object_into_the_destination_folder_and_the_post_process_deletes_the_original()
+    [Theory]
+    [InlineData(RemediationActionType.MoveAllowed)]
+    [InlineData(RemediationActionType.MovedDiscovered)]
+    public async Task Move_copies_the_object_into_the_destination_folder_and_the_post_process_deletes_the_original(RemediationActionType type)
     {
         var (bucket, objectMessage) = await PutObject("in/move.txt", "moved content");
         var destination = $"d{Guid.NewGuid():N}";
@@ -61,14 +66,14 @@ public sealed class AmazonSdkWorkerTests(WorkerFixture fixture) : IClassFixture<
             DestinationAccountMetadata = WorkerFixture.Account, SourceAccountMetadata = WorkerFixture.Account, IsCdrDependentAction = false
         });
 
-        var completed = await fixture.Run(RemediationActionType.MoveAllowed, metadata, WorkerFixture.Storage(destination, "moved"), objectMessage);
+        var completed = await fixture.Run(type, metadata, WorkerFixture.Storage(destination, "moved"), objectMessage);
 
         Assert.Equal(RemediationResult.Success, completed.Result);
         Assert.Equal("moved content", await Read(destination, "moved/move.txt"));
         var postProcess = await fixture.Rpc<RemediationActionPostProcessRpcEvent, RemediationActionPostProcessRpcResponse>(new RemediationActionPostProcessRpcEvent
         {
             TenantId = null, ObjectMetadata = JsonParser<ObjectMessage>.Serialize(objectMessage), StorageMetadata = WorkerFixture.Storage(bucket),
-            ScanMetadata = "{}", Action = RemediationActionType.MoveAllowed, ShouldDeleteMovedFile = true
+            ScanMetadata = "{}", Action = type, ShouldDeleteMovedFile = true
         }, RemediationsEvents.RemediationActionPostProcessRoutingKeyPrefix);
         Assert.Equal(PostProcessRemediationResult.Success, postProcess.PostProcessResult.Result);
         Assert.False(await Exists(bucket, "in/move.txt"));
@@ -94,6 +99,48 @@ public sealed class AmazonSdkWorkerTests(WorkerFixture fixture) : IClassFixture<
 
         Assert.Equal(RemediationResult.Error, completed.Result);
         Assert.Contains("NotFound", completed.RemediationError.Summary);
+    }
+
+    [Fact]
+    public async Task Account_whose_credentials_could_not_be_decrypted_ends_the_action_in_error()
+    {
+        var (bucket, objectMessage) = await PutObject("in/kept.txt");
+        var account = JsonParser<AccountMessage>.Deserialize(WorkerFixture.Account);
+        account.Credentials = null;
+
+        var completed = await fixture.Run(RemediationActionType.Delete, JsonParser<FileDeleteMetadata>.Serialize(new(false)), WorkerFixture.Storage(bucket), objectMessage, JsonParser<AccountMessage>.Serialize(account));
+
+        Assert.Equal(RemediationResult.Error, completed.Result);
+        Assert.True(await Exists(bucket, "in/kept.txt"));
+    }
+
+    [Fact]
+    public async Task Sanitize_uploads_the_engines_sanitized_file_over_the_object()
+    {
+        var (bucket, objectMessage) = await PutObject("in/doc.txt", "original");
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        using var engine = new HttpListener { Prefixes = { $"http://127.0.0.1:{port}/" } };
+        engine.Start();
+        _ = Task.Run(async () =>
+        {
+            var context = await engine.GetContextAsync();
+            await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(context.Request.Url!.AbsolutePath == "/file/converted/d1" ? "sanitized" : ""));
+            context.Response.Close();
+        });
+        var metadata = JsonParser<ObjectSanitizationMetadata>.Serialize(new ObjectSanitizationMetadata
+        {
+            ScanInstanceMessage = new ScanInstanceMessage { Url = $"http://127.0.0.1:{port}", ScanInstanceType = ScanInstanceType.MdCore, ApiKey = "k", MdCoreSessionCookie = "session_id=s1" },
+            ScanDataId = "d1", ObjectNameWithFolderStructure = "in/doc.txt", SanitizedObjectMetadata = JsonParser<ObjectMessage>.Serialize(objectMessage),
+            SourceStorageMetadata = WorkerFixture.Storage(bucket), SourceAccountMetadata = WorkerFixture.Account
+        });
+
+        var completed = await fixture.Run(RemediationActionType.KeepSanitized, metadata, WorkerFixture.Storage(bucket), objectMessage);
+
+        Assert.Equal(RemediationResult.Success, completed.Result);
+        Assert.Equal("sanitized", await Read(bucket, "in/doc.txt"));
     }
 
     [Fact]

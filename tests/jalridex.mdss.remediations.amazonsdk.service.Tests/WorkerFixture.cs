@@ -56,14 +56,14 @@ public sealed class WorkerFixture : IAsyncLifetime
         await Task.Delay(TimeSpan.FromSeconds(3));
     }
 
-    public async Task<RemediationActionCompletedEvent> Run(RemediationActionType type, string metadata, string storage, ObjectMessage objectMessage)
+    public async Task<RemediationActionCompletedEvent> Run(RemediationActionType type, string metadata, string storage, ObjectMessage objectMessage, string account = null)
     {
         var completed = Completed.GetOrAdd(objectMessage.Id, _ => new());
         var key = $"{RemediationsEvents.RemediationActionStartRoutingKeyPrefix}{ProtocolType.AwsSdk}";
         await Bus.Publish(new RemediationActionStartEvent
         {
             TenantId = null, ObjectId = objectMessage.Id, ObjectMetadata = JsonParser<ObjectMessage>.Serialize(objectMessage),
-            ScanMetadata = JsonParser<ScanMessage>.Serialize(new ScanMessage("scan-1", ScanTypeMessage.Instant)), StorageMetadata = storage, AccountMetadata = Account,
+            ScanMetadata = JsonParser<ScanMessage>.Serialize(new ScanMessage("scan-1", ScanTypeMessage.Instant)), StorageMetadata = storage, AccountMetadata = account ?? Account,
             StorageProtocolType = ProtocolType.AwsSdk, RemediationType = 0,
             ActionDetails = new RemediationActionDetails { ActionId = "a-1", ActionType = type, ActionMetadata = metadata }
         }, RemediationsEvents.GetDirectEventBusOptions(key + RemediationsEvents.QueueTag, RemediationsEvents.RemediationToRemediationsSdkExchange, key));
