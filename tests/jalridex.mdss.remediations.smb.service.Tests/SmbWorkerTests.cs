@@ -48,8 +48,10 @@ public sealed class SmbWorkerTests(WorkerFixture fixture) : IClassFixture<Worker
         Assert.Equal(DownloadProtocol.Grpc, response.DownloadObjectInformation.Protocol);
     }
 
-    [Fact]
-    public async Task Move_copies_the_file_into_the_destination_folder()
+    [Theory]
+    [InlineData(RemediationActionType.MoveAllowed)]
+    [InlineData(RemediationActionType.MovedDiscovered)]
+    public async Task Move_copies_the_file_into_the_destination_folder(RemediationActionType type)
     {
         var folder = $"t{Guid.NewGuid():N}";
         var objectMessage = await PutFile($"{folder}/move.txt", "moved content");
@@ -61,7 +63,7 @@ public sealed class SmbWorkerTests(WorkerFixture fixture) : IClassFixture<Worker
             SourceAccountMetadata = WorkerFixture.Account, IsCdrDependentAction = false
         });
 
-        var completed = await fixture.Run(RemediationActionType.MoveAllowed, metadata, WorkerFixture.Storage($"mdss/{folder}/moved"), objectMessage);
+        var completed = await fixture.Run(type, metadata, WorkerFixture.Storage($"mdss/{folder}/moved"), objectMessage);
 
         Assert.Equal(RemediationResult.Success, completed.Result);
         Assert.Equal("moved content", await Read($"{folder}/moved/move.txt"));
