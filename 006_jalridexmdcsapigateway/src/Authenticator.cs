@@ -140,7 +140,7 @@ namespace jalridex.mdcs.api.gateway
         {
             // Treated as expired from one minute before its stored expiry, e.g. expiry 12:00 fails
             // from 11:59 on.
-            return authToken.Expires.AddMinutes(1) <= DateTime.UtcNow;
+            return authToken.Expires.AddMinutes(-1) <= DateTime.UtcNow;
         }
 #pragma warning disable CA1031
         /// <summary>
