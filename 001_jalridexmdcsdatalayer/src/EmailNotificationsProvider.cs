@@ -28,11 +28,11 @@ namespace jalridex.mdcs.data.layer
 
         /// <summary>
         /// Replaces the whole document by Id, so any field left unset on the argument is
-        /// overwritten in storage.
+        /// overwritten in storage; with no document of that Id (the first save) it is inserted.
         /// </summary>
         public Task<bool> Update(EmailNotificationsConfig emailNotificationsConfig, CancellationToken cancellationToken = default)
         {
-            return _database.ReplaceOne(emailNotificationsConfig.Id, emailNotificationsConfig, CollectionName, cancellationToken);
+            return _database.UpsertOne(Builders<EmailNotificationsConfig>.Filter.Eq(c => c.Id, emailNotificationsConfig.Id), emailNotificationsConfig, CollectionName, cancellationToken);
         }
     }
 }

@@ -264,7 +264,7 @@ public sealed class ImportSettingsPipeline : IImportSettingsPipeline
         var smtp = await _smtpProvider.GetFirst(cancellationToken).ConfigureAwait(false);
         // Only one SMTP config is kept: the imported one takes the id of the first stored config,
         // so the upsert replaces it instead of adding another.
-        importExportSettings.Smtp.Id = smtp.Id;
+        importExportSettings.Smtp.Id = smtp?.Id;
         await _smtpProvider.Upsert(importExportSettings.Smtp, cancellationToken).ConfigureAwait(false);
     }
 
@@ -276,7 +276,7 @@ public sealed class ImportSettingsPipeline : IImportSettingsPipeline
         var emailNotificationsConfig = await _emailNotificationsProvider.GetFirst(cancellationToken).ConfigureAwait(false);
         // The imported notification config takes the id of the first stored config so the update
         // targets that record.
-        importExportSettings.EmailNotificationsConfig.Id = emailNotificationsConfig.Id;
+        importExportSettings.EmailNotificationsConfig.Id = emailNotificationsConfig?.Id ?? MongoDB.Bson.ObjectId.GenerateNewId().ToString();
         await _emailNotificationsProvider.Update(importExportSettings.EmailNotificationsConfig, cancellationToken).ConfigureAwait(false);
     }
 

@@ -56,14 +56,14 @@ namespace jalridex.mdcs.api.gateway
 			cancellationToken.ThrowIfCancellationRequested();
 
 			if (newEmailNotificationsConfig.GeneratedReportNotificationsConfig.IsEnabled !=
-				initialEmailNotificationsConfig.GeneratedReportNotificationsConfig.IsEnabled)
+				initialEmailNotificationsConfig?.GeneratedReportNotificationsConfig.IsEnabled)
 			{
 				await _notificationLogService.LogGeneratedReportNotificationsEnabledDisabled(CurrentUser.ToLogDto(),
 					newEmailNotificationsConfig.GeneratedReportNotificationsConfig.IsEnabled, cancellationToken).ConfigureAwait(false);
 			}
 
 			if (newEmailNotificationsConfig.GeneratedReportNotificationsConfig.RecipientsType !=
-				initialEmailNotificationsConfig.GeneratedReportNotificationsConfig.RecipientsType)
+				initialEmailNotificationsConfig?.GeneratedReportNotificationsConfig.RecipientsType)
 			{
 				await _notificationLogService.LogGeneratedReportNotificationRecipientsUpdated(CurrentUser.ToLogDto(), cancellationToken).ConfigureAwait(false);
 			}
@@ -79,7 +79,7 @@ namespace jalridex.mdcs.api.gateway
 			cancellationToken.ThrowIfCancellationRequested();
 
 			if (newEmailNotificationsConfig.UserRequestNotificationsConfig.IsEnabled !=
-				initialEmailNotificationsConfig.UserRequestNotificationsConfig.IsEnabled)
+				initialEmailNotificationsConfig?.UserRequestNotificationsConfig.IsEnabled)
 			{
 				await _notificationLogService.LogUserRequestNotificationsEnabledDisabled(CurrentUser.ToLogDto(),
 					newEmailNotificationsConfig.UserRequestNotificationsConfig.IsEnabled, cancellationToken).ConfigureAwait(false);
@@ -92,14 +92,14 @@ namespace jalridex.mdcs.api.gateway
 			cancellationToken.ThrowIfCancellationRequested();
 
 			if (newEmailNotificationsConfig.BlockedFileNotificationsConfig.IsEnabled !=
-				initialEmailNotificationsConfig.BlockedFileNotificationsConfig.IsEnabled)
+				initialEmailNotificationsConfig?.BlockedFileNotificationsConfig.IsEnabled)
 			{
 				await _notificationLogService.LogBlockedFileNotificationsEnabledDisabled(CurrentUser.ToLogDto(),
 					newEmailNotificationsConfig.BlockedFileNotificationsConfig.IsEnabled, cancellationToken).ConfigureAwait(false);
 			}
 
 			if (newEmailNotificationsConfig.BlockedFileNotificationsConfig.RecipientsType !=
-				initialEmailNotificationsConfig.BlockedFileNotificationsConfig.RecipientsType)
+				initialEmailNotificationsConfig?.BlockedFileNotificationsConfig.RecipientsType)
 			{
 				await _notificationLogService.LogBlockedFileNotificationsRecipientsUpdated(CurrentUser.ToLogDto(), cancellationToken).ConfigureAwait(false);
 			}

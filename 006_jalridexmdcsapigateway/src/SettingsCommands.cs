@@ -28,20 +28,11 @@ namespace jalridex.mdcs.api.gateway
 
         public async Task<UpdateEmailNotificationsConfigDto> Execute(CancellationToken cancellationToken = default)
         {
+            // With nothing stored yet (a fresh install), the first save creates the configuration.
             var initial = await _emailNotificationsProvider.GetFirst(cancellationToken).ConfigureAwait(false);
-            if (initial == null)
-            {
-                return new UpdateEmailNotificationsConfigDto
-                {
-                    Result = UpdateEmailNotificationsConfigDto.ResultType.NotFound,
-                    ResponseKey = "REST_API_MSG_EMAIL_NOTIFICATIONS_CONFIG_NOT_FOUND",
-                    ResponseMessage = "We were unable to retrieve the notifications configuration. Email notifications configuration could not be found"
-                };
-            }
-
             var updated = new EmailNotificationsConfig
             {
-                Id = initial.Id,
+                Id = initial?.Id ?? MongoDB.Bson.ObjectId.GenerateNewId().ToString(),
                 GeneratedReportNotificationsConfig = GeneratedReportNotificationsConfigConverter.ToGeneratedReportNotificationsConfig(_parameters.GeneratedReportNotificationsConfig),
                 UserRequestNotificationsConfig = UserRequestNotificationsConfigConverter.ToUserRequestNotificationsConfig(_parameters.UserRequestNotificationsConfig),
                 BlockedFileNotificationsConfig = BlockedFileNotificationsConfigConverter.ToBlockedFileNotificationsConfig(_parameters.BlockedFileNotificationsConfig)

@@ -50,18 +50,9 @@ namespace jalridex.mdcs.api.gateway
         /// <exception cref="OperationCanceledException">The Rest Api request has been cancelled by a cancellation request.</exception>
         public async Task<UpdateSmtpConfigCommandResponse> Handle(UpdateSmtpConfigCommandRequest request, CancellationToken cancellationToken)
         {
-            // The stored configuration must already exist. This pipeline updates it and never
-            // creates the first record.
-            Smtp oldSmtpConfig = await _smtpProvider.GetFirst(cancellationToken).ConfigureAwait(false);
-            if (oldSmtpConfig == null)
-            {
-                return new UpdateSmtpConfigCommandResponse
-                {
-                    Result = UpdateSmtpConfigCommandResponse.ResultType.FailedSmtpConfigNotFound,
-                    ResponseKey = UiLocalizationKey.Smtp.UpdateSmtpConfigFailedSmtpNotFound,
-                    ResponseMessage = UiLocalizationMessage.Smtp.UpdateSmtpConfigFailedSmtpNotFound
-                };
-            }
+            // With nothing stored yet (a fresh install), the request is merged with an empty
+            // configuration and the upsert below creates the first record.
+            Smtp oldSmtpConfig = await _smtpProvider.GetFirst(cancellationToken).ConfigureAwait(false) ?? new Smtp();
 
             // The merge of the old configuration with the request fields is done by the
             // CreateSmtpConfig handler through the mediator. The result is what gets validated and
