@@ -672,11 +672,12 @@ public sealed class UserController : ControllerBase
                 await _mediator.Publish(new DeleteRefreshTokensNotification { UserId = result.User?.Id },
                     cancellationToken).ConfigureAwait(false);
                 return Ok(result);
-            // The three validation failures share one 400 response. Any other result value,
-            // including a new one, falls through to the throw and surfaces as a server error.
+            // The validation failures, and a spent or unknown reset token, share one 400 response.
+            // Any other result value, including a new one, falls through to the throw and surfaces as a server error.
             case ResetPasswordCommandResponse.ResultType.FailedEmailInvalid:
             case ResetPasswordCommandResponse.ResultType.FailedPasswordInvalid:
             case ResetPasswordCommandResponse.ResultType.FailedPasswordTooCommon:
+            case ResetPasswordCommandResponse.ResultType.FailedResetTokenInvalid:
                 return BadRequest(result);
             default:
                 throw new ArgumentOutOfRangeException(nameof(result.Result));
