@@ -57,9 +57,9 @@ namespace jalridex.mdcs.api.gateway
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            // Login cannot start without a stored SSO configuration; a missing one yields 400
-            // rather than a challenge.
-            if (await _ssoConfigProvider.GetFirst(cancellationToken).ConfigureAwait(false) is not { } ssoConfig)
+            // Login cannot start without an enabled SSO configuration; a missing or disabled one
+            // yields 400 rather than a challenge.
+            if (await _ssoConfigProvider.GetFirst(cancellationToken).ConfigureAwait(false) is not { IsEnabled: true } ssoConfig)
             {
                 return BadRequest("Missing SSO Configuration");
             }
@@ -237,9 +237,12 @@ namespace jalridex.mdcs.api.gateway
             switch (response.Result)
             {
                 case UpdateSsoConfigCommandResponse.ResultType.Success:
-                    // The handler options are refreshed only after the update succeeded; a failed
-                    // update leaves the running configuration unchanged.
-                    RefreshSsoConfiguration(response.SsoConfig);
+                    // The handler options are refreshed only after the update succeeded, and only for
+                    // an enabled configuration (a disabled one is stored unvalidated and never used to log in).
+                    if (response.SsoConfig.IsEnabled)
+                    {
+                        RefreshSsoConfiguration(response.SsoConfig);
+                    }
                     SsoConfigDto dto = new()
                     {
                         Result = RestResponse.ResultType.Success,
