@@ -9,9 +9,8 @@ namespace jalridex.mdcs.models
         /// </summary>
         public static bool IsFolderLocationIllegal(this AmazonS3Source amazonS3Source)
         {
-            // Throws if FolderLocation is null, because Regex.IsMatch does not accept a null
-            // input.
-            return Regex.IsMatch(amazonS3Source.FolderLocation, @"(\.\/|\/\.)");
+            // A missing FolderLocation is optional and means the bucket's root.
+            return Regex.IsMatch(amazonS3Source.FolderLocation ?? string.Empty, @"(\.\/|\/\.)");
         }
     }
 }
