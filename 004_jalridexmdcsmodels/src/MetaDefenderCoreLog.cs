@@ -21,8 +21,8 @@ namespace jalridex.mdcs.models
         }
 
         /// <summary>
-        /// Every branch but MetaDefenderCoreNotFound reads corePool.Name or formats the server, so
-        /// corePool must be non-null whenever the result is not that value.
+        /// Every branch but MetaDefenderCoreNotFound names the pool or formats the server; a server
+        /// added before any pool existed has none, and the pool's name is then left empty.
         /// </summary>
         private static string GetDetails(MetaDefenderCore metaDefenderCore, CorePool corePool, MetaDefenderLogAction action, User user, MetaDefenderLogResult result)
         {
@@ -31,12 +31,12 @@ namespace jalridex.mdcs.models
             // logging.
             return result switch
             {
-                MetaDefenderLogResult.Success => $"MetaDefender Core server {GetMetaDefenderServerDetails(metaDefenderCore)} was {GetActionTextPastTense(action)} by {user.GetNiceName()} {GetActionPreposition(action)} MetaDefender Core Pool \"{corePool.Name}\".",
-                MetaDefenderLogResult.Unchanged => $"User {user.GetNiceName()} attempted to change the settings for Metadefender Core server {GetMetaDefenderServerDetails(metaDefenderCore)} from MetaDefender Core Pool \"{corePool.Name}\", " +
+                MetaDefenderLogResult.Success => $"MetaDefender Core server {GetMetaDefenderServerDetails(metaDefenderCore)} was {GetActionTextPastTense(action)} by {user.GetNiceName()} {GetActionPreposition(action)} MetaDefender Core Pool \"{corePool?.Name}\".",
+                MetaDefenderLogResult.Unchanged => $"User {user.GetNiceName()} attempted to change the settings for Metadefender Core server {GetMetaDefenderServerDetails(metaDefenderCore)} from MetaDefender Core Pool \"{corePool?.Name}\", " +
                                                    $"but the configuration is identical with the one saved in the database.",
                 MetaDefenderLogResult.MetaDefenderCoreNotFound => $"User {user.GetNiceName()} was unable to {GetActionTextPresentTense(action)} a MetaDefender Core server because {GetFailureReasonText(result)}.",
                 MetaDefenderLogResult.CorePoolNotFound => $"User {user.GetNiceName()} was unable to {GetActionTextPresentTense(action)} MetaDefender Core server {GetMetaDefenderServerDetails(metaDefenderCore)} because {GetFailureReasonText(result)}.",
-                _ => $"User {user.GetNiceName()} was unable to {GetActionTextPresentTense(action)} MetaDefender Core server {GetMetaDefenderServerDetails(metaDefenderCore)} {GetActionPreposition(action)} MetaDefender Core Pool \"{corePool.Name}\" " +
+                _ => $"User {user.GetNiceName()} was unable to {GetActionTextPresentTense(action)} MetaDefender Core server {GetMetaDefenderServerDetails(metaDefenderCore)} {GetActionPreposition(action)} MetaDefender Core Pool \"{corePool?.Name}\" " +
                      $"because {GetFailureReasonText(result, metaDefenderCore)}.",
             };
 

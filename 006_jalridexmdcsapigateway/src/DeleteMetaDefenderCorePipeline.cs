@@ -57,21 +57,10 @@ public sealed class DeleteMetaDefenderCorePipeline : IDeleteMetaDefenderCorePipe
             .GetById(metaDefenderCore.CorePoolId, cancellationToken)
             .ConfigureAwait(false);
 
-        // The server is echoed back so the caller can see which record pointed at a missing pool.
-        if (corePool == null)
-        {
-            return _metaDefenderCoreServerCommandResponseHelpersFactory
-                .CreateDeletePersistMetaDefenderCoreCommandResponse(
-                    metaDefenderCore,
-                    null)
-                .GetResult(
-                    DeleteMetaDefenderCoreCommandResponse.ResultType
-                        .FailedCorePoolNotFound);
-        }
-
+        // A server added before any pool existed has none; it is deleted without the pool checks.
         // This check must run before the delete; once the record is gone the pool could be left
         // with no servers at all.
-        var lastMetaDefenderCoreFromPoolResponse = await _mediator.Send(
+        var lastMetaDefenderCoreFromPoolResponse = corePool == null ? null : await _mediator.Send(
             new LastMetaDefenderCoreFromPoolQueryRequest()
             {
                 MdCoreId = metaDefenderCore.Id,
@@ -79,7 +68,7 @@ public sealed class DeleteMetaDefenderCorePipeline : IDeleteMetaDefenderCorePipe
             },
             cancellationToken).ConfigureAwait(false);
 
-        if (lastMetaDefenderCoreFromPoolResponse.IsLastMdCoreFromPool)
+        if (lastMetaDefenderCoreFromPoolResponse?.IsLastMdCoreFromPool == true)
         {
             return _metaDefenderCoreServerCommandResponseHelpersFactory
                 .CreateDeletePersistMetaDefenderCoreCommandResponse(
