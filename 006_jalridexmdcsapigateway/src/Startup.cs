@@ -539,6 +539,10 @@ namespace jalridex.mdcs.api.gateway
                 });
 
                 c.EnableAnnotations();
+                // Schema ids carry the namespace before the usual id, as types of other parts share names with the
+                // gateway's own (027's ExternalLoggerTypeDto).
+                var schemaId = new Swashbuckle.AspNetCore.SwaggerGen.SchemaGeneratorOptions().SchemaIdSelector;
+                c.CustomSchemaIds(type => $"{type.Namespace}.{schemaId(type)}");
                 // The document filter runs after the document is generated and adjusts how enums
                 // are described.
                 c.DocumentFilter<EnumDescriptionGenerator>();
