@@ -158,9 +158,10 @@ namespace jalridex.mdcs.eventbus
 				VerifySecurityChecklist,
 				new EventBusOptions("verify_security_checklist_queue", "gateway_security_checklist", "direct", "verify_security_checklist_Low")
 			},
+			// The load balancer (015) binds its pool updates the same way.
 			{
 				CorePoolUpdated,
-				new EventBusOptions("core_pool_updated_queue", "gateway_load_balancer", "direct", "core_pool_updated")
+				new EventBusOptions("core_pool_updated_queue", "gateway_load_balancer", "direct", "core_pool_updated_Low")
 			},
 			 {
 				RequestResetPassword,
