@@ -1,7 +1,8 @@
 // Stands in for the scanning engine's REST API (the routes the scanning library calls), for local
 // runs and tests. Listens on 127.0.0.1:<port> (first argument, else SCAN_ENGINE_PORT, else 8008).
 // Every uploaded file is hashed and judged from its own bytes: content holding the EICAR anti-virus
-// test string is infected, anything else has no threat. Results are kept in memory.
+// test string is infected, anything else has no threat. Results are kept in memory. The sanitized copy of
+// a scanned file (/file/converted/<data id>) is its bytes with every EICAR test string taken out.
 // When SCAN_ENGINE_APIKEY is set, requests must carry it in the "apikey" header.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
@@ -59,6 +60,11 @@ public static class Program
 
         app.MapGet("/file/{dataId}", (string dataId) =>
             Scans.TryGetValue(dataId, out var scan) ? Results.Json(scan.Report()) : NotFound(dataId));
+
+        app.MapGet("/file/converted/{dataId}", (string dataId) =>
+            Scans.TryGetValue(dataId, out var scan)
+                ? Results.File(scan.Sanitized(), "application/octet-stream", scan.FileName)
+                : NotFound(dataId));
 
         app.MapPost("/file/{dataId}/cancel", (string dataId) =>
             Scans.ContainsKey(dataId) ? Results.Json(new Dictionary<string, object> { ["data_id"] = dataId }) : NotFound(dataId));
@@ -136,7 +142,7 @@ public static class Program
     };
 
     private sealed record Scan(string DataId, string FileName, string Rule, string UserAgent, bool WithEngines,
-        long Size, string Md5, string Sha1, string Sha256, (string Category, string Description, string Extension) Type,
+        byte[] Content, long Size, string Md5, string Sha1, string Sha256, (string Category, string Description, string Extension) Type,
         bool Infected, DateTime Started, TimeSpan Took)
     {
         public string[] Hashes => [Md5, Sha1, Sha256];
@@ -145,9 +151,23 @@ public static class Program
         {
             var started = DateTime.UtcNow;
             var infected = content.AsSpan().IndexOf(Eicar) >= 0;
-            return new Scan(Guid.NewGuid().ToString("N"), fileName, rule, userAgent, withEngines, content.LongLength,
+            return new Scan(Guid.NewGuid().ToString("N"), fileName, rule, userAgent, withEngines, content, content.LongLength,
                 Convert.ToHexStringLower(MD5.HashData(content)), Convert.ToHexStringLower(SHA1.HashData(content)),
                 Convert.ToHexStringLower(SHA256.HashData(content)), TypeOf(content), infected, started, DateTime.UtcNow - started);
+        }
+
+        public byte[] Sanitized()
+        {
+            using var sanitized = new MemoryStream();
+            var rest = Content.AsSpan();
+            for (var at = rest.IndexOf(Eicar); at >= 0; at = rest.IndexOf(Eicar))
+            {
+                sanitized.Write(rest[..at]);
+                rest = rest[(at + Eicar.Length)..];
+            }
+
+            sanitized.Write(rest);
+            return sanitized.ToArray();
         }
 
         public Dictionary<string, object?> Report()
