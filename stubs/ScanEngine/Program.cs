@@ -2,9 +2,12 @@
 // runs and tests. Listens on 127.0.0.1:<port> (first argument, else SCAN_ENGINE_PORT, else 8008).
 // Every uploaded file is hashed and judged from its own bytes: content holding the EICAR anti-virus
 // test string is infected, anything else has no threat. Results are kept in memory. The sanitized copy of
-// a scanned file (/file/converted/<data id>) is its bytes with every EICAR test string taken out.
+// a scanned file (/file/converted/<data id>) is its bytes with every EICAR test string taken out. A zip is
+// opened and each member scanned as a file of its own (/file/<data id>/extracted_files lists them with their
+// verdicts); the archive is infected when its bytes or any member are.
 // When SCAN_ENGINE_APIKEY is set, requests must carry it in the "apikey" header.
 using System.Collections.Concurrent;
+using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -54,12 +57,15 @@ public static class Program
             var headers = request.Headers;
             var scan = Scan.Of(body.ToArray(), Uri.UnescapeDataString(headers["filename"].ToString()), headers["rule"].ToString(),
                 headers["user_agent"].ToString(), headers["engine_stat"] == "1");
-            Scans[scan.DataId] = scan;
+            foreach (var scanned in scan.WithMembers()) Scans[scanned.DataId] = scanned;
             return Results.Json(new Dictionary<string, object> { ["data_id"] = scan.DataId });
         });
 
         app.MapGet("/file/{dataId}", (string dataId) =>
             Scans.TryGetValue(dataId, out var scan) ? Results.Json(scan.Report()) : NotFound(dataId));
+
+        app.MapGet("/file/{dataId}/extracted_files", (string dataId) =>
+            Scans.TryGetValue(dataId, out var scan) ? Results.Json(scan.ExtractedFiles(true)) : NotFound(dataId));
 
         app.MapGet("/file/converted/{dataId}", (string dataId) =>
             Scans.TryGetValue(dataId, out var scan)
@@ -143,17 +149,71 @@ public static class Program
 
     private sealed record Scan(string DataId, string FileName, string Rule, string UserAgent, bool WithEngines,
         byte[] Content, long Size, string Md5, string Sha1, string Sha256, (string Category, string Description, string Extension) Type,
-        bool Infected, DateTime Started, TimeSpan Took)
+        bool Infected, DateTime Started, TimeSpan Took, Scan[] Members)
     {
         public string[] Hashes => [Md5, Sha1, Sha256];
 
         public static Scan Of(byte[] content, string fileName, string rule, string userAgent, bool withEngines)
         {
             var started = DateTime.UtcNow;
-            var infected = content.AsSpan().IndexOf(Eicar) >= 0;
+            var members = MembersOf(content, rule, userAgent, withEngines);
+            var infected = content.AsSpan().IndexOf(Eicar) >= 0 || members.Any(m => m.Infected);
             return new Scan(Guid.NewGuid().ToString("N"), fileName, rule, userAgent, withEngines, content, content.LongLength,
                 Convert.ToHexStringLower(MD5.HashData(content)), Convert.ToHexStringLower(SHA1.HashData(content)),
-                Convert.ToHexStringLower(SHA256.HashData(content)), TypeOf(content), infected, started, DateTime.UtcNow - started);
+                Convert.ToHexStringLower(SHA256.HashData(content)), TypeOf(content), infected, started, DateTime.UtcNow - started,
+                members);
+        }
+
+        private static Scan[] MembersOf(byte[] content, string rule, string userAgent, bool withEngines)
+        {
+            if (!content.AsSpan().StartsWith("PK\u0003\u0004"u8)) return [];
+            try
+            {
+                using var zip = new ZipArchive(new MemoryStream(content), ZipArchiveMode.Read);
+                return zip.Entries.Where(e => !e.FullName.EndsWith('/')).Select(e =>
+                {
+                    using var member = new MemoryStream();
+                    using (var entry = e.Open()) entry.CopyTo(member);
+                    return Of(member.ToArray(), e.FullName, rule, userAgent, withEngines);
+                }).ToArray();
+            }
+            catch (InvalidDataException)
+            {
+                return [];
+            }
+        }
+
+        public IEnumerable<Scan> WithMembers() => Members.SelectMany(m => m.WithMembers()).Prepend(this);
+
+        public Dictionary<string, object?> ExtractedFiles(bool withFiles)
+        {
+            var extracted = new Dictionary<string, object?>
+            {
+                ["data_id"] = DataId,
+                ["scan_result_i"] = Members.Any(m => m.Infected) ? 1 : 0,
+                ["detected_by"] = Members.Count(m => m.Infected),
+                ["files_extracted_count"] = Members.Length,
+                ["total_extracted_files"] = Members.Length
+            };
+            if (withFiles)
+            {
+                extracted["files_in_archive"] = Members.Select(m => new Dictionary<string, object?>
+                {
+                    ["display_name"] = m.FileName,
+                    ["data_id"] = m.DataId,
+                    ["file_type"] = m.Type.Extension,
+                    ["file_type_description"] = m.Type.Description,
+                    ["scan_result_i"] = m.Infected ? 1 : 0,
+                    ["scan_all_result_i"] = m.Infected ? 1 : 0,
+                    ["detected_by"] = m.Infected ? 1 : 0,
+                    ["scanned_with"] = 1,
+                    ["progress_percentage"] = 100,
+                    ["file_size"] = m.Size,
+                    ["process_info"] = m.Report()["process_info"]
+                }).ToArray();
+            }
+
+            return extracted;
         }
 
         public byte[] Sanitized()
@@ -225,6 +285,11 @@ public static class Program
                     ["post_processing"] = new Dictionary<string, object?> { ["actions_ran"] = string.Empty, ["actions_failed"] = string.Empty }
                 }
             };
+            if (Members.Length > 0)
+            {
+                report["extracted_files"] = ExtractedFiles(false);
+            }
+
             if (WithEngines)
             {
                 report["engines"] = new Dictionary<string, object> { ["av"] = new[] { EngineStatus() } };
