@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -38,14 +39,34 @@ public class ScanningServiceJobTests
     private static readonly ConcurrentDictionary<string, TaskCompletionSource<ObjectScannedEvent>> Scanned = new();
     private static readonly Lazy<Task<(ServiceProvider Services, EventBus Bus, string PoolId)>> Shared = new(Create);
 
+    private static readonly byte[] Archive = Zip(("eicar.txt", Eicar), ("clean.txt", "just text"));
+
+    private static byte[] Zip(params (string Name, string Content)[] members)
+    {
+        using var zip = new MemoryStream();
+        using (var archive = new ZipArchive(zip, ZipArchiveMode.Create))
+            foreach (var (name, content) in members)
+            {
+                using var writer = new StreamWriter(archive.CreateEntry(name).Open());
+                writer.Write(content);
+            }
+
+        return zip.ToArray();
+    }
+
     private static async Task<(ServiceProvider, EventBus, string)> Create()
     {
         Environment.SetEnvironmentVariable("RABBITMQ_URI", "amqp://guest:guest@127.0.0.1:5672/v021");
+        // Archive results are stored, the scan waits for them, and one file a pass hands the rest on.
+        Environment.SetEnvironmentVariable("STORE_ARCHIVE_SCAN_RESULTS", "true");
+        Environment.SetEnvironmentVariable("SCAN_WAITS_FOR_ARCHIVE_COMPLETION", "true");
+        Environment.SetEnvironmentVariable("ARCHIVE_HANDOFF_MAX_NODES", "1");
         _ = Task.Run(() => ScanEngine.Program.Main([new Uri(EngineUrl).Port.ToString()]));
         var files = WebApplication.CreateSlimBuilder();
         files.WebHost.UseUrls(FilesUrl);
         var app = files.Build();
         app.MapGet("/eicar.txt", () => Eicar);
+        app.MapGet("/archive.zip", () => Results.Bytes(Archive));
         app.MapGet("/slow.txt", async (HttpContext c) => { await Task.Delay(TimeSpan.FromMinutes(2), c.RequestAborted); return "late"; });
         await app.StartAsync();
 
@@ -79,6 +100,7 @@ public class ScanningServiceJobTests
         var provider = services.BuildServiceProvider();
         using (var scope = provider.CreateScope())
         {
+            await scope.ServiceProvider.GetRequiredService<CommonDbContext>().Database.EnsureSchemaAsync();
             await scope.ServiceProvider.GetRequiredService<FilesDbContext>().Database.EnsureSchemaAsync();
             await scope.ServiceProvider.GetRequiredService<ScanningDbContext>().Database.EnsureSchemaAsync();
         }
@@ -112,7 +134,7 @@ public class ScanningServiceJobTests
     /// A scan with its workflow and storage in the cache and a file row for the object served at <paramref name="name"/>;
     /// publishes the object's ready-for-scan event and returns the scan and file ids.
     /// </summary>
-    private static async Task<(string ScanId, string FileId)> ScanObject(IServiceProvider services, EventBus bus, string poolId, string name)
+    private static async Task<(string ScanId, string FileId)> ScanObject(IServiceProvider services, EventBus bus, string poolId, string name, long size = 68)
     {
         var id = Guid.NewGuid().ToString("N");
         var cache = services.GetRequiredService<ICacheServiceFactory>().CreateHashService();
@@ -132,7 +154,7 @@ public class ScanningServiceJobTests
             });
             db.Files.Add(new File
             {
-                Id = id, ScanId = "s" + id, StorageId = "st" + id, Name = name, Path = "/" + name, Hash = "h" + id, ObjectStorageMetadata = "{}", Size = 68,
+                Id = id, ScanId = "s" + id, StorageId = "st" + id, Name = name, Path = "/" + name, Hash = "h" + id, ObjectStorageMetadata = "{}", Size = size,
                 LastModified = now, StorageLocation = "/", PathForDisplay = "/" + name, ProcessingState = ProcessingState.InProgress, Created = now, ObjectIdentityId = "oi" + id, ObjectIdentityHash = identityHash,
                 ProgressUpload = 0, ProgressScan = 0, ScanCompletedTime = now,
                 DiscoveryStarted = now, DiscoveryStartedDaySec = 0, CreatedAt = now, LastUpdated = now, TenantId = ""
@@ -143,7 +165,7 @@ public class ScanningServiceJobTests
         await bus.Publish(new ObjectReadyForScanEvent
         {
             ObjectId = id, RetryCount = 0, ScanPoolId = poolId, IsUsingFailOverPool = false, ObjectType = ObjectType.File, TenantId = "",
-            MessagePriority = MessagePriority.High, DownloadObjectInformation = new RestDownloadObjectInformation(new Uri(FilesUrl + name), 68)
+            MessagePriority = MessagePriority.High, DownloadObjectInformation = new RestDownloadObjectInformation(new Uri(FilesUrl + name), size)
         }, ScanningEvents.GetObjectReadyForScanOptions(MessagePriority.High));
         return ("s" + id, id);
     }
@@ -167,6 +189,56 @@ public class ScanningServiceJobTests
         var db = scope.ServiceProvider.GetRequiredService<FilesDbContext>();
         Assert.Equal(1, (await db.ScanResults.AsNoTracking().SingleAsync(r => r.Id == file.ScanResultId)).ScanAllResultI);
         Assert.True(await db.ObjectIdentityActions.AnyAsync(a => a.ObjectIdentityId == "oi" + fileId && a.ActionCategory == ObjectAction.Scanned));
+    }
+
+    /// <summary>Waits until the cached file's archive extraction is complete; returns the archive rows under its scan result.</summary>
+    private static async Task<(FileDto Cached, List<ArchiveScanResult> Rows, bool Pending)> WaitForArchiveExtraction(IServiceProvider services, string scanId, string fileId)
+    {
+        using var scope = services.CreateScope();
+        var files = scope.ServiceProvider.GetRequiredService<IWriteThroughCachedProvider<FileDto>>();
+        FileDto? cached = null;
+        for (var i = 0; i < 300 && (cached = await files.GetById(fileId, default))?.Progress.ArchiveExtraction != 100; i++) await Task.Delay(100);
+        var scanResultId = (await Row(services, fileId)).ScanResultId;
+        var rows = await scope.ServiceProvider.GetRequiredService<FilesDbContext>().ArchiveScanResults.AsNoTracking()
+            .Where(a => a.ScanResultId == scanResultId).ToListAsync();
+        var pending = await services.GetRequiredService<ICacheServiceFactory>().CreateHashService().HashCacheItemKeyExists("ArchivePending-" + scanId, fileId);
+        return (cached!, rows, pending);
+    }
+
+    [Fact]
+    public async Task Archive_gets_one_stored_result_per_member_and_its_extraction_completes()
+    {
+        var (services, bus, poolId) = await Shared.Value;
+
+        var (scanId, fileId) = await ScanObject(services, bus, poolId, "archive.zip", Archive.Length);
+
+        var (cached, rows, pending) = await WaitForArchiveExtraction(services, scanId, fileId);
+        Assert.Equal(100, cached.Progress.ArchiveExtraction);
+        Assert.Equal([("clean.txt", (short)0), ("eicar.txt", (short)1)],
+            rows.Select(r => ((string)Newtonsoft.Json.Linq.JObject.Parse(r.CoreScanResult)["display_name"]!, r.ScanAllResultI)).Order());
+        Assert.False(pending);
+    }
+
+    [Fact]
+    public async Task Archive_results_the_engine_refuses_leave_no_rows_and_the_extraction_completes()
+    {
+        var (services, bus, poolId) = await Shared.Value;
+        var (scanId, fileId) = await ScanObject(services, bus, poolId, "eicar.txt");
+        await Scanned.GetOrAdd(fileId, _ => new()).Task.WaitAsync(TimeSpan.FromSeconds(60));
+        using (var scope = services.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<IWriteThroughCachedProvider<FileDto>>().WriteToCache(fileId, f => f.Progress.ArchiveExtraction = 75, default);
+        await services.GetRequiredService<ICacheServiceFactory>().CreateHashService().HashSet("ArchivePending-" + scanId, fileId, "processing", new CacheOptions());
+
+        await bus.Publish(new RetrieveArchiveResultsEvent
+        {
+            DataId = "unknown", ScanResultId = (await Row(services, fileId)).ScanResultId!, Url = EngineUrl, ApiKey = "", SessionCookie = "",
+            TenantId = "", FileId = fileId, ScanId = scanId
+        }, ScanningEvents.GetOptions("RetrieveArchiveResults"));
+
+        var (cached, rows, pending) = await WaitForArchiveExtraction(services, scanId, fileId);
+        Assert.Equal(100, cached.Progress.ArchiveExtraction);
+        Assert.Empty(rows);
+        Assert.False(pending);
     }
 
     [Fact]
