@@ -146,11 +146,11 @@ namespace jalridex.mdcs.discovery.service
 
             var discoveryData = await InitDiscoveryData(message.ScanId, cancellationToken)
                 .ConfigureAwait(false);
-            // InitDiscoveryData has already logged the reason. As in the webhook path, the map
-            // entry remains here.
+            // InitDiscoveryData has already logged the reason. The map entry is removed, so a
+            // later start for this scan is not skipped.
             if (discoveryData == null)
             {
-                cts.Dispose();
+                RemoveCtFromCancellationMap(message.ScanId, false);
 
                 return;
             }

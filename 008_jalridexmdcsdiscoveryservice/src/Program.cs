@@ -71,7 +71,9 @@ namespace jalridex.mdcs.discovery.service
                 await Shutdown().ConfigureAwait(false);
             };
 
-            AppDomain.CurrentDomain.ProcessExit += async (_, _) => { await Shutdown().ConfigureAwait(false); };
+            // Environment.Exit inside ProcessExit would wait for the exit already under way, so this
+            // path does the shutdown work without it.
+            AppDomain.CurrentDomain.ProcessExit += async (_, _) => { await Shutdown(false).ConfigureAwait(false); };
         }
 
         private static void ConfigureDiscoveryFactories(IServiceCollection services)
@@ -191,9 +193,10 @@ namespace jalridex.mdcs.discovery.service
         /// <summary>
         /// Public so the bus-driven ShutDownService handler can stop the process. It cancels Cts
         /// first so RunAsync in Main unblocks, then stops and disposes the host, then exits with
-        /// code 0. Environment.Exit means code after the await in Main never runs on this path.
+        /// code 0 unless the process is already exiting. Environment.Exit means code after the
+        /// await in Main never runs on this path.
         /// </summary>
-        public static async Task Shutdown()
+        public static async Task Shutdown(bool exitProcess = true)
         {
             ServiceLogger.Log(LoggerName.Both, "Initiated shut down...");
             Cts.Cancel();
@@ -208,7 +211,7 @@ namespace jalridex.mdcs.discovery.service
 
             ServiceLogger.Log(LoggerName.Both, "Shut down completed.");
 
-            Environment.Exit(0);
+            if (exitProcess) Environment.Exit(0);
         }
     }
 }

@@ -103,12 +103,6 @@ internal abstract class StorageDiscovery : IStorageDiscovery
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        // A core pool id is required before any scan state is touched; whitespace counts as
-        // missing.
-        var corePoolId = storage.ScanConfig.CorePoolId;
-
-        if (string.IsNullOrWhiteSpace(corePoolId)) throw new ArgumentNullException(nameof(storage.ScanConfig.CorePoolId));
-
         await _scanProvider.Update(scan.Id, Builders<Scan>.Update.Combine(
                 ScanUpdateDefinitions.DiscoveryState(DiscoveryState.Running),
                 ScanUpdateDefinitions.ScanningState(ScanningState.Running)), cancellationToken)
@@ -120,6 +114,12 @@ internal abstract class StorageDiscovery : IStorageDiscovery
 
         try
         {
+            // A core pool id is required (whitespace counts as missing); without one the scan ends
+            // failed like any other discovery error.
+            var corePoolId = storage.ScanConfig.CorePoolId;
+
+            if (string.IsNullOrWhiteSpace(corePoolId)) throw new ArgumentNullException(nameof(storage.ScanConfig.CorePoolId));
+
             // Discovery is marked Completed only after StartStorageDiscovery returns; the scanning
             // state stays InProgress.
             await StartStorageDiscovery(storage, scan, cancellationToken).ConfigureAwait(false);
@@ -213,10 +213,6 @@ internal abstract class StorageDiscovery : IStorageDiscovery
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        var corePoolId = storage.ScanConfig.CorePoolId;
-
-        if (string.IsNullOrWhiteSpace(corePoolId)) throw new ArgumentNullException(nameof(storage.ScanConfig.CorePoolId));
-
         // These are two separate updates, not one combined update, so a failure between them can
         // leave discovery InProgress while scanning is unchanged.
         await UpdateScanDiscoveryState(scan, DiscoveryState.Running, cancellationToken).ConfigureAwait(false);
@@ -225,6 +221,8 @@ internal abstract class StorageDiscovery : IStorageDiscovery
 
         try
         {
+            if (string.IsNullOrWhiteSpace(storage.ScanConfig.CorePoolId)) throw new ArgumentNullException(nameof(storage.ScanConfig.CorePoolId));
+
             await StartFileDiscovery(storage, scan, cancellationToken).ConfigureAwait(false);
 
             await UpdateScanDiscoveryState(scan, DiscoveryState.Completed, cancellationToken).ConfigureAwait(false);

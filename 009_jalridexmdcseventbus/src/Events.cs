@@ -70,8 +70,7 @@ namespace jalridex.mdcs.eventbus
 		/// <summary>
 		/// Every entry uses a direct exchange, so a queue gets a message only when the routing key
 		/// matches its binding exactly. Several events share one exchange and differ only in queue
-		/// and routing key. Both shutdown events name "shutdown_queue" but use different exchanges
-		/// and routing keys.
+		/// and routing key.
 		/// </summary>
 		private static readonly Dictionary<string, EventBusOptions> Options = new Dictionary<string, EventBusOptions>
 		{
@@ -123,13 +122,14 @@ namespace jalridex.mdcs.eventbus
 				ScanCompleted,
 				new EventBusOptions("scan_completed_queue", "dispatcher_notification", "direct", "scan_completed")
 			},
+			// One queue per shutdown event, acknowledged on delivery: the handler ends the process before it returns.
 			{
 				ShutDownDiscoveryService,
-				new EventBusOptions("shutdown_queue", "gateway_discovery", "direct", "shutdown_discovery_service")
+				new EventBusOptions("shutdown_discovery_service_queue", "gateway_discovery", "direct", "shutdown_discovery_service", autoAcknowledge: true)
 			},
 			{
 				ShutDownPostActionsService,
-				new EventBusOptions("shutdown_queue", "gateway_post_action", "direct", "shutdown_post_actions_service")
+				new EventBusOptions("shutdown_post_actions_service_queue", "gateway_post_action", "direct", "shutdown_post_actions_service", autoAcknowledge: true)
 			},
 			// Security Checklist Operation
 			{

@@ -78,6 +78,8 @@ namespace jalridex.mdcs.load.balancer.service
             services.AddTransient<IGenericProviderRetryPolicy, GenericProviderRetryPolicy>();
         }
 
+        // Reached only from the handlers above, once the process is exiting: Environment.Exit there would
+        // wait for that exit, so none is called.
         private static async Task Shutdown()
         {
             Log.Information("Initiated shut down...");
@@ -90,7 +92,6 @@ namespace jalridex.mdcs.load.balancer.service
             }
 
             Log.Information("Shut down completed.");
-            Environment.Exit(0);
         }
     }
 }

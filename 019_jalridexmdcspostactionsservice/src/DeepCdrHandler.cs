@@ -185,8 +185,8 @@ internal sealed class DeepCdrHandler : PostActionHandler, IDeepCdrHandler
 
         try
         {
-            // ResponseHeadersRead returns once headers arrive, so the body is streamed rather than
-            // buffered in memory.
+            // The body is read into memory before the response is disposed, so the returned stream
+            // still holds the sanitized file when the caller reads it.
             using var responseMessage = await restClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, null, cancellationToken)
                 .ConfigureAwait(false);
 
@@ -197,7 +197,7 @@ internal sealed class DeepCdrHandler : PostActionHandler, IDeepCdrHandler
                 throw new DeepCdrPostActionException(errorMessage);
             }
 
-            return await responseMessage.Content.ReadAsStreamAsync(cancellationToken).ConfigureAwait(false);
+            return new MemoryStream(await responseMessage.Content.ReadAsByteArrayAsync(cancellationToken).ConfigureAwait(false));
         }
         catch (HttpRequestException e)
         {

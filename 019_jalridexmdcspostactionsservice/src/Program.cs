@@ -41,7 +41,9 @@ internal static class Program
         // after shutdown; until then Ctrl+C and process exit go through UseConsoleLifetime.
         await _host.RunAsync(Cts.Token).ConfigureAwait(false);
         Console.CancelKeyPress += async (_, _) => { await Shutdown().ConfigureAwait(false); };
-        AppDomain.CurrentDomain.ProcessExit += async (_, _) => { await Shutdown().ConfigureAwait(false); };
+        // Environment.Exit inside ProcessExit would wait for the exit already under way, so this
+        // path does the shutdown work without it.
+        AppDomain.CurrentDomain.ProcessExit += async (_, _) => { await Shutdown(false).ConfigureAwait(false); };
     }
 
     private static void ConfigureAuditServices(IServiceCollection services)
@@ -176,9 +178,9 @@ internal static class Program
 
     /// <summary>
     /// Cancels the run token first so RunAsync unwinds, then stops and disposes the host, then ends
-    /// the process with exit code 0 whatever happened before.
+    /// the process with exit code 0 whatever happened before, unless the process is already exiting.
     /// </summary>
-    public static async Task Shutdown()
+    public static async Task Shutdown(bool exitProcess = true)
     {
         ServiceLogger.Log(LoggerName.PostActionService, "Initiated shut down...", LogLevel.INF);
         Cts.Cancel();
@@ -190,6 +192,6 @@ internal static class Program
         }
 
         ServiceLogger.Log(LoggerName.PostActionService, "Shut down completed.", LogLevel.INF);
-        Environment.Exit(0);
+        if (exitProcess) Environment.Exit(0);
     }
 }

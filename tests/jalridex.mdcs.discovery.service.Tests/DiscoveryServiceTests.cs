@@ -8,6 +8,7 @@ using jalridex.mdcs.common;
 using jalridex.mdcs.data.layer;
 using jalridex.mdcs.eventbus;
 using jalridex.mdcs.models;
+using MongoDB.Driver;
 using Newtonsoft.Json.Linq;
 using RabbitMQ.Client;
 using RabbitMQ.Client.Events;
@@ -130,6 +131,33 @@ public sealed class DiscoveryServiceTests : IAsyncLifetime
             var file = await files.GetById((string)e["FileId"]!);
             Assert.Equal((scan.Id, (string)e["FileDownloadInformation"]!["KeyName"]!), (file.ScanId, file.Path));
         }
+    }
+
+    [Fact]
+    public async Task StartDiscovery_OfAStorageWithoutAPool_EndsTheScanFailed()
+    {
+        var (storage, scan) = await SeedS3Storage("docs/a.txt");
+        await new StorageProvider(Mongo.Value).Update(storage.Id, Builders<Storage>.Update.Set(s => s.ScanConfig.CorePoolId, null));
+
+        await _bus.Publish(new StartDiscoveryEvent { ScanId = scan.Id }, Events.GetOptions(Events.StartDiscovery));
+
+        var failed = await WaitForScan(scan.Id, s => s.DiscoveryState == DiscoveryState.Failed);
+        Assert.Equal((DiscoveryState.Failed, ScanningState.Failed), (failed.DiscoveryState, failed.ScanningState));
+    }
+
+    [Fact]
+    public async Task StartDiscovery_RefusedForAMissingScan_DoesNotBlockTheNextStartOfThatScan()
+    {
+        var (_, scan) = await SeedS3Storage("docs/a.txt");
+        var scans = new ScanProvider(Mongo.Value);
+        await scans.Delete(scan.Id);
+        await _bus.Publish(new StartDiscoveryEvent { ScanId = scan.Id }, Events.GetOptions(Events.StartDiscovery));
+        await Task.Delay(2000);
+        await scans.Add(scan);
+
+        await _bus.Publish(new StartDiscoveryEvent { ScanId = scan.Id }, Events.GetOptions(Events.StartDiscovery));
+
+        Assert.Equal(DiscoveryState.Completed, (await WaitForScan(scan.Id, s => s.DiscoveryState == DiscoveryState.Completed)).DiscoveryState);
     }
 
     [Fact]

@@ -13,8 +13,8 @@ public class EventsTests
     [Theory]
     [InlineData(Events.FileScanned, "file_scanned_queue", "scanning_post_actions", "file_scanned")]
     [InlineData(Events.DiscoveryError, "discovery_error_queue", "discovery_load_balancer", "discovery_error")]
-    [InlineData(Events.ShutDownDiscoveryService, "shutdown_queue", "gateway_discovery", "shutdown_discovery_service")]
-    [InlineData(Events.ShutDownPostActionsService, "shutdown_queue", "gateway_post_action", "shutdown_post_actions_service")]
+    [InlineData(Events.ShutDownDiscoveryService, "shutdown_discovery_service_queue", "gateway_discovery", "shutdown_discovery_service")]
+    [InlineData(Events.ShutDownPostActionsService, "shutdown_post_actions_service_queue", "gateway_post_action", "shutdown_post_actions_service")]
     [InlineData(Events.RevertEncryptedFileComplete, "revert_encrypted_file_complete_queue", "post_action_gateway", "revert_encrypted_file_complete")]
     public void GetOptions_RoutesEachEventToItsQueueOnADirectExchange(string name, string queue, string exchange, string routingKey)
     {
@@ -25,11 +25,12 @@ public class EventsTests
     }
 
     [Fact]
-    public void EveryEventName_HasAnEntryThatTheHandlerAcknowledges()
+    public void EveryEventName_HasAnEntryThatTheHandlerAcknowledges_ButTheShutdownsAreAcknowledgedOnDelivery()
     {
         var names = AllNames(typeof(Events)).Concat(AllNames(typeof(Events.Names))).ToList();
 
-        Assert.All(names, name => Assert.False(Events.GetOptions(name).AutoAcknowledge));
+        Assert.All(names, name => Assert.Equal(name is Events.ShutDownDiscoveryService or Events.ShutDownPostActionsService,
+            Events.GetOptions(name).AutoAcknowledge));
         Assert.Same(Events.GetOptions(Events.FileScanned), Events.GetOptions(Events.Names.FileScannedEvent));
     }
 

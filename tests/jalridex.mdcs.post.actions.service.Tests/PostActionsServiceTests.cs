@@ -1,11 +1,14 @@
+using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using Amazon.S3;
 using Amazon.S3.Model;
 using jalridex.mdcs.common;
 using jalridex.mdcs.data.layer;
 using jalridex.mdcs.eventbus;
 using jalridex.mdcs.models;
+using RabbitMQ.Client;
 using Xunit;
 using File = jalridex.mdcs.models.File;
 
@@ -13,11 +16,14 @@ namespace jalridex.mdcs.post.actions.service.Tests;
 
 /// <summary>
 /// Starts the program's own Main against an in-process MongoDB stand-in, the local RabbitMQ and moto S3
-/// (.ci/servers.sh), and drives it with the events the scanning service sends.
+/// (.ci/servers.sh), and drives it with the events the scanning service sends. The engine stand-in runs in-process too;
+/// the older workers' own builds run as processes of their own for the shutdown cases.
 /// </summary>
 public sealed class PostActionsServiceTests : IDisposable
 {
     private const string MotoUrl = "http://127.0.0.1:5000";
+    private const string Eicar = @"X5O!P%@AP[4\PZX54(P^)7CC)7}$" + "EICAR-STANDARD-ANTIVIRUS-TEST-FILE!$H+H*";
+    private static readonly string EngineUrl = $"http://localhost:{FreePort()}/";
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
     private static readonly Lazy<MongoDatabase> Mongo = new(StartProgram);
     private static readonly AmazonS3Client S3 = new("testing", "testing", new AmazonS3Config { ServiceURL = MotoUrl, ForcePathStyle = true });
@@ -25,13 +31,20 @@ public sealed class PostActionsServiceTests : IDisposable
     private readonly EventBus _bus = new EventBusFactory().CreateEventBus(10, Environment.GetEnvironmentVariable("RABBITMQ_HOST") ?? "localhost", 5672);
     private readonly FileProvider _files = new(Mongo.Value, new GenericProviderRetryPolicy());
 
-    private static MongoDatabase StartProgram()
+    private static int FreePort()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         var port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
+        return port;
+    }
+
+    private static MongoDatabase StartProgram()
+    {
+        var port = FreePort();
         _ = Task.Run(() => MongoServer.Program.Main([port.ToString()]));
+        _ = Task.Run(() => ScanEngine.Program.Main([new Uri(EngineUrl).Port.ToString()]));
         Environment.SetEnvironmentVariable("MONGO_URL", $"mongodb://127.0.0.1:{port}");
         if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable(NaiveObfuscator.PassPhraseVariable)))
             Environment.SetEnvironmentVariable(NaiveObfuscator.PassPhraseVariable, "post-actions-tests");
@@ -163,5 +176,111 @@ public sealed class PostActionsServiceTests : IDisposable
         await WaitForFile(file.Id, f => f.ProcessingState == ProcessingState.Available);
         var tags = (await S3.GetObjectTaggingAsync(new GetObjectTaggingRequest { BucketName = storage.Source.BucketName, Key = "tagged.txt" })).Tagging;
         Assert.Equal([("scan-id", file.Id), ("verdict", "No Threat Detected")], tags.Select(t => (t.Key, t.Value)).OrderBy(t => t.Key));
+    }
+
+    [Fact]
+    public async Task FileScanned_WithDeepCdr_UploadsTheEnginesSanitizedCopy()
+    {
+        var storage = await NewS3Storage(config => config.PostActionsScanConfig.DeepCdrConfig = new DeepCdrConfig
+        {
+            IsDeepCdrPostActionEnabled = true, DeepCdrOriginalFileHandlingType = DeepCdrOriginalFileHandlingType.Keep
+        });
+        var file = await NewScannedFile(storage, "report.txt", CoreScanResultConstants.BlockedProcessInfoResult);
+        await _files.Update(file.Id, MongoDB.Driver.Builders<File>.Update.Set(f => f.ScanResult.ProcessInfo.PostProcessing,
+            new PostProcessing { ConvertedDestination = "report.txt" }));
+        var core = new MetaDefenderCore { Url = EngineUrl };
+        await new MetaDefenderCoreProvider(Mongo.Value).Add(core);
+        using var http = new HttpClient();
+        var upload = await http.PostAsync(EngineUrl + "file", new StringContent("before " + Eicar + " after"));
+        var dataId = (string)Newtonsoft.Json.Linq.JObject.Parse(await upload.Content.ReadAsStringAsync())["data_id"]!;
+
+        await _bus.Publish(new FileScannedEvent { FileId = file.Id, ScanDataId = dataId, CdrConvertedDestination = "report.txt", MetaDefenderCoreId = core.Id },
+            Events.GetOptions(Events.FileScanned));
+
+        await WaitForFile(file.Id, f => f.Remediation?.DeepCdr?.IsSanitized == true);
+        using var sanitized = await S3.GetObjectAsync(storage.Source.BucketName, "report.txt");
+        Assert.Equal("before  after", await new StreamReader(sanitized.ResponseStream).ReadToEndAsync());
+    }
+
+    /// <summary>Runs the build of an older worker's project as a process of its own, with this process's settings.</summary>
+    private static Process StartWorker(string folder, string assembly)
+    {
+        var output = new DirectoryInfo(AppContext.BaseDirectory);
+        var root = output;
+        while (!System.IO.File.Exists(Path.Combine(root.FullName, "Security.slnx"))) root = root.Parent!;
+        var dll = Path.Combine(root.FullName, folder, "bin", output.Parent!.Name, output.Name, assembly + ".dll");
+        var worker = Process.Start(new ProcessStartInfo("dotnet", [dll])
+            { WorkingDirectory = Path.GetDirectoryName(dll)!, RedirectStandardOutput = true, RedirectStandardError = true })!;
+        worker.OutputDataReceived += (_, _) => { };
+        worker.ErrorDataReceived += (_, _) => { };
+        worker.BeginOutputReadLine();
+        worker.BeginErrorReadLine();
+        return worker;
+    }
+
+    private static async Task StopWorker(Process worker)
+    {
+        if (!worker.HasExited) await Process.Start("kill", ["-TERM", worker.Id.ToString()])!.WaitForExitAsync();
+        try
+        {
+            await worker.WaitForExitAsync().WaitAsync(TimeSpan.FromSeconds(30));
+        }
+        finally
+        {
+            if (!worker.HasExited) worker.Kill(true);
+        }
+    }
+
+    [Theory]
+    [InlineData("008_jalridexmdcsdiscoveryservice", "jalridex.mdcs.discovery.service")]
+    [InlineData("015_jalridexmdcsloadbalancerservice", "jalridex.mdcs.load.balancer.service")]
+    [InlineData("019_jalridexmdcspostactionsservice", "jalridex.mdcs.post.actions.service")]
+    public async Task OlderWorker_ExitsOnOneSigterm(string folder, string assembly)
+    {
+        _ = Mongo.Value;
+        using var worker = StartWorker(folder, assembly);
+        await Task.Delay(TimeSpan.FromSeconds(10));
+        Assert.False(worker.HasExited);
+
+        await StopWorker(worker);
+
+        Assert.True(worker.HasExited);
+    }
+
+    [Fact]
+    public async Task ShutDownDiscoveryService_StopsTheDiscoveryServiceAlone_AndIsNotDeliveredAgain()
+    {
+        // This process runs the post-actions service: a discovery shutdown that reached it would end the test run.
+        _ = Mongo.Value;
+        using var discovery = StartWorker("008_jalridexmdcsdiscoveryservice", "jalridex.mdcs.discovery.service");
+        await WaitForConsumer("shutdown_discovery_service_queue");
+
+        await _bus.Publish(new ShutDownDiscoveryServiceEvent(), Events.GetOptions(Events.ShutDownDiscoveryService));
+
+        await discovery.WaitForExitAsync().WaitAsync(Wait);
+        using var next = StartWorker("008_jalridexmdcsdiscoveryservice", "jalridex.mdcs.discovery.service");
+        await WaitForConsumer("shutdown_discovery_service_queue");
+        await Task.Delay(TimeSpan.FromSeconds(3));
+        Assert.False(next.HasExited);
+        await StopWorker(next);
+    }
+
+    private static async Task WaitForConsumer(string queue)
+    {
+        await using var connection = await new ConnectionFactory { HostName = Environment.GetEnvironmentVariable("RABBITMQ_HOST") ?? "localhost" }.CreateConnectionAsync();
+        var deadline = DateTime.UtcNow + TimeSpan.FromSeconds(60);
+        while (DateTime.UtcNow < deadline)
+        {
+            await using var channel = await connection.CreateChannelAsync();
+            try
+            {
+                if ((await channel.QueueDeclarePassiveAsync(queue)).ConsumerCount > 0) return;
+            }
+            catch (RabbitMQ.Client.Exceptions.OperationInterruptedException)
+            {
+            }
+
+            await Task.Delay(500);
+        }
     }
 }
