@@ -13,5 +13,7 @@ export GOOGLE_CLOUD_STORAGE_ENDPOINT="${GOOGLE_CLOUD_STORAGE_ENDPOINT:-http://12
 export ALIBABA_OSS_ROOT="${ALIBABA_OSS_ROOT:-$_root/.local/oss}"
 if [ -s "$_root/.local/graph-server.crt" ]; then
   export GRAPH_BASE_URL="${GRAPH_BASE_URL:-https://127.0.0.1:8010/v1.0}" GRAPH_AUTHORITY_HOST="${GRAPH_AUTHORITY_HOST:-https://127.0.0.1:8010/}"
+  # 003's Azure Blob clients: azurite (https) and the Graph stand-in's token endpoint
+  export AZURE_BLOB_ENDPOINT="${AZURE_BLOB_ENDPOINT:-https://127.0.0.1:10000/{0}}" AZURE_BLOB_AUTHORITY_HOST="${AZURE_BLOB_AUTHORITY_HOST:-https://127.0.0.1:8010/}"
   if [ -s "$_root/.local/ca-bundle.pem" ]; then export SSL_CERT_FILE="$_root/.local/ca-bundle.pem"; fi
 fi

@@ -63,10 +63,19 @@ if ! up 5000; then
   wait_up 5000
 fi
 
-# Azure Blob: azurite on 127.0.0.1:10000
+# Azure Blob: azurite on https://127.0.0.1:10000, taking the bearer tokens of the Graph stand-in's token endpoint (--oauth basic;
+# 003's AZURE_BLOB_ENDPOINT and AZURE_BLOB_AUTHORITY_HOST in env.sh); its self-signed certificate .local/azurite.crt goes into
+# .local/ca-bundle.pem. One started otherwise (over plain http, or with another checkout's certificate) is replaced.
+[ -s "$here/.local/azurite.crt" ] && [ -s "$here/.local/azurite.key" ] || openssl req -x509 -newkey rsa:2048 -nodes -days 1825 -subj /CN=azurite \
+  -addext "subjectAltName=IP:127.0.0.1,DNS:localhost" -keyout "$here/.local/azurite.key" -out "$here/.local/azurite.crt" >/dev/null 2>&1
+if up 10000 && ! pgrep -f -- "--cert $here/.local/azurite.crt" >/dev/null; then
+  pkill -f "azurite-blob --blobHost 127.0.0.1 (--location|--blobPort 10000 )" || true
+  for i in $(seq 50); do up 10000 || break; sleep 0.2; done
+fi
 if ! up 10000; then
   command -v azurite-blob >/dev/null || npm install -g azurite >/dev/null 2>&1
-  nohup azurite-blob --blobHost 127.0.0.1 --location "$here/.local/azurite" --skipApiVersionCheck >"$here/.local/azurite.log" 2>&1 &
+  nohup azurite-blob --blobHost 127.0.0.1 --blobPort 10000 --location "$here/.local/azurite" --skipApiVersionCheck --disableTelemetry \
+    --cert "$here/.local/azurite.crt" --key "$here/.local/azurite.key" --oauth basic >"$here/.local/azurite.log" 2>&1 &
   wait_up 10000
 fi
 
@@ -141,5 +150,5 @@ if ! up 8013; then
 fi
 
 cas="${SSL_CERT_FILE:-/etc/ssl/certs/ca-certificates.crt}"; [ "$cas" = "$here/.local/ca-bundle.pem" ] && cas=/etc/ssl/certs/ca-certificates.crt
-cat "$cas" "$here/.local/graph-server.crt" > "$here/.local/ca-bundle.pem.tmp" 2>/dev/null && mv "$here/.local/ca-bundle.pem.tmp" "$here/.local/ca-bundle.pem" || true
+cat "$cas" "$here/.local/graph-server.crt" "$here/.local/azurite.crt" > "$here/.local/ca-bundle.pem.tmp" 2>/dev/null && mv "$here/.local/ca-bundle.pem.tmp" "$here/.local/ca-bundle.pem" || true
 echo "servers up"

@@ -12,6 +12,16 @@ namespace jalridex.mdcs.azureblob;
 /// </summary>
 public sealed class AzureBlobClientFactory : IAzureBlobClientFactory
 {
+    /// <summary>
+    /// AZURE_BLOB_ENDPOINT replaces the public blob endpoint ({0} = the storage account), e.g. for a local server.
+    /// </summary>
+    public const string EndpointEnv = "AZURE_BLOB_ENDPOINT";
+
+    /// <summary>
+    /// AZURE_BLOB_AUTHORITY_HOST (an https address) replaces the identity platform's public address.
+    /// </summary>
+    public const string AuthorityHostEnv = "AZURE_BLOB_AUTHORITY_HOST";
+
     private readonly IManagedAesFactory _managedAesFactory;
 
     /// <summary>
@@ -33,15 +43,20 @@ public sealed class AzureBlobClientFactory : IAzureBlobClientFactory
     /// <returns>The default Blob Service Client.</returns>
     public BlobServiceClient GetBlobServiceClient(AzureBlobCredentials azureBlobCredentials)
     {
-        // The account name is placed directly into the public blob endpoint host, for example
-        // "acct" gives acct.blob.core.windows.net.
-        Uri uri = new($"https://{azureBlobCredentials.StorageAccount}.blob.core.windows.net/");
+        // The account name is placed directly into the blob endpoint, for example "acct" gives
+        // acct.blob.core.windows.net unless AZURE_BLOB_ENDPOINT names another address.
+        Uri uri = Environment.GetEnvironmentVariable(EndpointEnv) is { Length: > 0 } endpoint
+            ? new(string.Format(endpoint, azureBlobCredentials.StorageAccount))
+            : new($"https://{azureBlobCredentials.StorageAccount}.blob.core.windows.net/");
 
         // The stored client secret is encrypted, so it is decrypted before a service-principal
         // credential is created.
         TokenCredential tokenCredential = new ClientSecretCredential(
             azureBlobCredentials.TenantId,
-            azureBlobCredentials.ClientId, DecryptKey(azureBlobCredentials.ClientSecret));
+            azureBlobCredentials.ClientId, DecryptKey(azureBlobCredentials.ClientSecret),
+            Environment.GetEnvironmentVariable(AuthorityHostEnv) is { Length: > 0 } host
+                ? new ClientSecretCredentialOptions { AuthorityHost = new Uri(host), DisableInstanceDiscovery = true }
+                : new ClientSecretCredentialOptions());
 
         return new BlobServiceClient(uri, tokenCredential);
     }

@@ -11,16 +11,16 @@ namespace jalridex.mdcs.azureblob.Tests;
 
 public class BlobRequestsTests
 {
-    private readonly AzuriteClientFactory _azurite = new();
+    private readonly AzureBlobClientFactory _azurite = Azurite.Factory;
     private IBlobRequests Requests => new AzureBlobRequestsFactory(_azurite, new FileApi(), new BlobUploadRequestsFactory()).CreateBlobRequest();
 
     private async Task<(string container, byte[] content)> Upload(string blobName, BlobType blobType, int size)
     {
-        var container = await _azurite.NewContainer();
+        var container = await Azurite.NewContainer();
         var content = Enumerable.Range(0, size).Select(i => (byte)i).ToArray();
         await Requests.UploadBlob(new BlobUploadParameters
         {
-            AzureBlobCredentials = AzuriteClientFactory.Credentials, ContainerName = container, BlobName = blobName,
+            AzureBlobCredentials = Azurite.Credentials, ContainerName = container, BlobName = blobName,
             BlobType = blobType, Stream = new MemoryStream(content)
         });
         return (container, content);
@@ -30,7 +30,7 @@ public class BlobRequestsTests
     {
         await using var stream = await Requests.DownloadBlob(new BlobOperationsParameters
         {
-            AzureBlobCredentials = AzuriteClientFactory.Credentials, ContainerName = container, BlobName = blobName
+            AzureBlobCredentials = Azurite.Credentials, ContainerName = container, BlobName = blobName
         });
         using var copy = new MemoryStream();
         await stream.CopyToAsync(copy);
@@ -40,7 +40,7 @@ public class BlobRequestsTests
     [Fact]
     public async Task UploadBlob_FromNonSeekableStream_DownloadsTheSameBytes()
     {
-        var container = await _azurite.NewContainer();
+        var container = await Azurite.NewContainer();
         var content = "scanned object"u8.ToArray();
         var pipe = new Pipe();
         await pipe.Writer.WriteAsync(content);
@@ -48,7 +48,7 @@ public class BlobRequestsTests
 
         var properties = await Requests.UploadBlob(new BlobUploadParameters
         {
-            AzureBlobCredentials = AzuriteClientFactory.Credentials, ContainerName = container, BlobName = "dir/a.txt",
+            AzureBlobCredentials = Azurite.Credentials, ContainerName = container, BlobName = "dir/a.txt",
             BlobType = BlobType.Block, Stream = pipe.Reader.AsStream()
         });
 
@@ -74,40 +74,40 @@ public class BlobRequestsTests
 
         await Requests.RenameBlob(new BlobRenameParameters
         {
-            AzureBlobCredentials = AzuriteClientFactory.Credentials, ContainerName = container, OldFileName = "old.bin", NewFileName = "new.bin"
+            AzureBlobCredentials = Azurite.Credentials, ContainerName = container, OldFileName = "old.bin", NewFileName = "new.bin"
         });
 
         Assert.Equal(content, await Download(container, "new.bin"));
-        Assert.False(await _azurite.GetBlobClient(AzuriteClientFactory.Credentials, container, "old.bin").ExistsAsync());
+        Assert.False(await _azurite.GetBlobClient(Azurite.Credentials, container, "old.bin").ExistsAsync());
     }
 
     [Fact]
     public async Task DeleteBlob_RemovesTheBlob()
     {
         var (container, _) = await Upload("gone.bin", BlobType.Append, 10);
-        var parameters = new BlobOperationsParameters { AzureBlobCredentials = AzuriteClientFactory.Credentials, ContainerName = container, BlobName = "gone.bin" };
+        var parameters = new BlobOperationsParameters { AzureBlobCredentials = Azurite.Credentials, ContainerName = container, BlobName = "gone.bin" };
 
         await Requests.DeleteBlob(parameters, CancellationToken.None);
 
-        Assert.False(await _azurite.GetBlobClient(AzuriteClientFactory.Credentials, container, "gone.bin").ExistsAsync());
+        Assert.False(await _azurite.GetBlobClient(Azurite.Credentials, container, "gone.bin").ExistsAsync());
         await Assert.ThrowsAsync<FileDeleteException>(() => Requests.DeleteBlob(parameters, CancellationToken.None));
     }
 }
 
 public class ContainerRequestsTests
 {
-    private readonly AzuriteClientFactory _azurite = new();
+    private readonly AzureBlobClientFactory _azurite = Azurite.Factory;
     private IContainerRequests Requests => new AzureBlobRequestsFactory(_azurite, new FileApi(), new BlobUploadRequestsFactory()).CreateContainerRequest();
 
     [Fact]
     public async Task ListBlobsInContainer_FollowsEveryPage()
     {
-        var container = await _azurite.NewContainer();
+        var container = await Azurite.NewContainer();
         var names = Enumerable.Range(0, 5).Select(i => $"f{i}.txt").ToList();
         foreach (var name in names)
-            await _azurite.GetBlobClient(AzuriteClientFactory.Credentials, container, name).UploadAsync(BinaryData.FromString(name));
+            await _azurite.GetBlobClient(Azurite.Credentials, container, name).UploadAsync(BinaryData.FromString(name));
 
-        var blobs = await Requests.ListBlobsInContainer(AzuriteClientFactory.Credentials, container);
+        var blobs = await Requests.ListBlobsInContainer(Azurite.Credentials, container);
 
         Assert.Equal(names, blobs.Select(b => b.Name));
     }
@@ -115,11 +115,11 @@ public class ContainerRequestsTests
     [Fact]
     public async Task ListBlobsInContainer_LeavesOutAppendBlobsWrittenInTheLastMinute()
     {
-        var container = await _azurite.NewContainer();
-        await _azurite.GetBlobClient(AzuriteClientFactory.Credentials, container, "done.txt").UploadAsync(BinaryData.FromString("x"));
-        await _azurite.CreateAppendBlobClient(AzuriteClientFactory.Credentials, container, "growing.log").CreateAsync();
+        var container = await Azurite.NewContainer();
+        await _azurite.GetBlobClient(Azurite.Credentials, container, "done.txt").UploadAsync(BinaryData.FromString("x"));
+        await _azurite.CreateAppendBlobClient(Azurite.Credentials, container, "growing.log").CreateAsync();
 
-        var blobs = await Requests.ListBlobsInContainer(AzuriteClientFactory.Credentials, container);
+        var blobs = await Requests.ListBlobsInContainer(Azurite.Credentials, container);
 
         Assert.Equal(["done.txt"], blobs.Select(b => b.Name));
     }
@@ -128,11 +128,11 @@ public class ContainerRequestsTests
     public async Task ListContainers_KeepsOnlyNamesWithThePrefix()
     {
         var prefix = $"p{Guid.NewGuid():N}"[..12];
-        var first = await _azurite.NewContainer(prefix);
-        var second = await _azurite.NewContainer(prefix);
-        await _azurite.NewContainer();
+        var first = await Azurite.NewContainer(prefix);
+        var second = await Azurite.NewContainer(prefix);
+        await Azurite.NewContainer();
 
-        var containers = await Requests.ListContainers(AzuriteClientFactory.Credentials, prefix);
+        var containers = await Requests.ListContainers(Azurite.Credentials, prefix);
 
         Assert.Equal(new[] { first, second }.Order(), containers.Select(c => c.Name).Order());
     }
@@ -140,19 +140,19 @@ public class ContainerRequestsTests
 
 public class AzureBlobContainersRetrieverTests
 {
-    private readonly AzuriteClientFactory _azurite = new();
+    private readonly AzureBlobClientFactory _azurite = Azurite.Factory;
 
     private AzureBlobContainersRetriever Retriever => new(
         new AzureBlobRequestsFactory(_azurite, new FileApi(), new BlobUploadRequestsFactory()),
-        new AzureBlobStorage { Name = "azurite", StorageCredentials = AzuriteClientFactory.Credentials });
+        new AzureBlobStorage { Name = "azurite", StorageCredentials = Azurite.Credentials });
 
     [Fact]
     public async Task RetrieveStorageLocations_ReportsALeasedContainerAsUnavailable()
     {
         var prefix = $"l{Guid.NewGuid():N}"[..12];
-        var free = await _azurite.NewContainer(prefix);
-        var leased = await _azurite.NewContainer(prefix);
-        await _azurite.GetBlobContainerClient(AzuriteClientFactory.Credentials, leased).GetBlobLeaseClient().AcquireAsync(TimeSpan.FromSeconds(-1));
+        var free = await Azurite.NewContainer(prefix);
+        var leased = await Azurite.NewContainer(prefix);
+        await _azurite.GetBlobContainerClient(Azurite.Credentials, leased).GetBlobLeaseClient().AcquireAsync(TimeSpan.FromSeconds(-1));
 
         var locations = (await Retriever.RetrieveStorageLocations(prefix)).ToDictionary(l => l.Id, l => l.IsAvailable);
 
@@ -162,7 +162,7 @@ public class AzureBlobContainersRetrieverTests
     [Fact]
     public async Task RetrieveStorageLocationNameById_ThrowsForAnUnknownContainer()
     {
-        var container = await _azurite.NewContainer();
+        var container = await Azurite.NewContainer();
 
         Assert.Equal(container, await Retriever.RetrieveStorageLocationNameById(container));
         await Assert.ThrowsAsync<UnableToRetrieveLocationsFromStorageException>(() => Retriever.RetrieveStorageLocationNameById(container + "x"));
@@ -174,8 +174,8 @@ public class AzureBlobClientValidatorServiceTests
     [Fact]
     public async Task ValidateBlobContainerClient_WritesReadsAndRemovesItsTestBlob()
     {
-        var azurite = new AzuriteClientFactory();
-        var container = azurite.GetBlobContainerClient(AzuriteClientFactory.Credentials, await azurite.NewContainer());
+        var azurite = Azurite.Factory;
+        var container = azurite.GetBlobContainerClient(Azurite.Credentials, await Azurite.NewContainer());
 
         await new AzureBlobClientValidatorService().ValidateBlobContainerClient(container);
 

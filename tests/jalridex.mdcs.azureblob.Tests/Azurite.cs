@@ -1,18 +1,15 @@
 using System.Runtime.CompilerServices;
-using Azure.Storage.Blobs;
-using Azure.Storage.Blobs.Specialized;
+using jalridex.mdcs.common;
 using jalridex.mdcs.models;
 
 namespace jalridex.mdcs.azureblob.Tests;
 
 /// <summary>
-/// Clients on the Azurite blob server that .ci/servers.sh starts on 127.0.0.1:10000 (the factory under test builds
-/// Entra-authenticated clients for *.blob.core.windows.net, which no local server can answer).
+/// The factory under test on the azurite blob server that .ci/servers.sh starts (https, AZURE_BLOB_ENDPOINT from
+/// .ci/env.sh), signed in at the Graph stand-in's token endpoint (AZURE_BLOB_AUTHORITY_HOST) as its default app.
 /// </summary>
-internal sealed class AzuriteClientFactory : IAzureBlobClientFactory
+internal static class Azurite
 {
-    private readonly BlobServiceClient _service = new("UseDevelopmentStorage=true");
-
     [ModuleInitializer]
     internal static void SmallListingPages()
     {
@@ -21,21 +18,18 @@ internal sealed class AzuriteClientFactory : IAzureBlobClientFactory
         _ = AzureBlobSettings.ListResponsePageSize;
     }
 
-    public static AzureBlobCredentials Credentials { get; } = new() { StorageAccount = "devstoreaccount1" };
+    public static AzureBlobClientFactory Factory { get; } = new(new ManagedAesFactory());
 
-    public async Task<string> NewContainer(string prefix = "t")
+    public static AzureBlobCredentials Credentials { get; } = new()
+    {
+        StorageAccount = "devstoreaccount1", TenantId = "local-tenant", ClientId = "local-client",
+        ClientSecret = new ManagedAesFactory().CreateManagedAes().EncryptUtf8ToBase64("local-secret")
+    };
+
+    public static async Task<string> NewContainer(string prefix = "t")
     {
         var name = $"{prefix}{Guid.NewGuid():N}";
-        await _service.CreateBlobContainerAsync(name);
+        await Factory.GetBlobServiceClient(Credentials).CreateBlobContainerAsync(name);
         return name;
     }
-
-    public BlobServiceClient GetBlobServiceClient(AzureBlobCredentials azureBlobCredentials) => _service;
-    public BlobContainerClient GetBlobContainerClient(AzureBlobCredentials azureBlobCredentials, string containerName) => _service.GetBlobContainerClient(containerName);
-    public BlobClient GetBlobClient(AzureBlobCredentials azureBlobCredentials, string containerName, string blobName) => GetBlobContainerClient(azureBlobCredentials, containerName).GetBlobClient(blobName);
-    public BlockBlobClient CreateBlockBlobClient(AzureBlobCredentials azureBlobCredentials, string containerName, string blobName) => GetBlobContainerClient(azureBlobCredentials, containerName).GetBlockBlobClient(blobName);
-    public PageBlobClient CreatePageBlobClient(AzureBlobCredentials azureBlobCredentials, string containerName, string blobName) => GetBlobContainerClient(azureBlobCredentials, containerName).GetPageBlobClient(blobName);
-    public AppendBlobClient CreateAppendBlobClient(AzureBlobCredentials azureBlobCredentials, string containerName, string blobName) => GetBlobContainerClient(azureBlobCredentials, containerName).GetAppendBlobClient(blobName);
-    public BlobContainerClient GetBlobContainerClient(AzureBlobCredentialsMessage azureBlobCredentials, string containerName) => _service.GetBlobContainerClient(containerName);
-    public BlobClient GetBlobClient(AzureBlobCredentialsMessage azureBlobCredentials, string? containerName, string blobName) => _service.GetBlobContainerClient(containerName).GetBlobClient(blobName);
 }
