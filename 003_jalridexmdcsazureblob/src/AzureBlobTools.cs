@@ -83,14 +83,15 @@ namespace jalridex.mdcs.azureblob
             cancellationToken.ThrowIfCancellationRequested();
             // One instant drives both the delegation key lifetime and the link expiry, so the link
             // never outlives its key.
-            var expiryDuration = DateTimeOffset.UtcNow.AddDays(3);
+            var startsOn = DateTimeOffset.UtcNow;
+            var expiryDuration = startsOn.AddDays(3);
             var blobClient = _azureBlobClientFactory.GetBlobClient(credentials, container, blobName);
             var serviceClient = blobClient.GetParentBlobContainerClient().GetParentBlobServiceClient();
 
             // A user delegation key signs the link with the caller's identity instead of an
-            // account key; a null start means it is valid from now.
+            // account key; it is valid from now (given, as azurite requires the start).
             var userDelegationKey =
-                await serviceClient.GetUserDelegationKeyAsync(null, expiryDuration, cancellationToken)
+                await serviceClient.GetUserDelegationKeyAsync(startsOn, expiryDuration, cancellationToken)
                     .ConfigureAwait(false);
             var sasBuilder = new global::Azure.Storage.Sas.BlobSasBuilder()
             {

@@ -12,8 +12,8 @@ using storages = jalridex.mdss.storages;
 namespace jalridex.mdss.discovery.azureblob.service.Tests;
 
 /// <summary>
-/// The worker's jobs through its own registrations (client factory pointed at Azurite), on the local RabbitMQ, Redis
-/// and Azurite (.ci/servers.sh). Container: root/a.txt, root/b.txt, root/sub/c.txt.
+/// The worker's jobs through its own registrations, on the local RabbitMQ, Redis, azurite and the Graph stand-in's token
+/// endpoint (.ci/servers.sh, .ci/env.sh). Container: root/a.txt, root/b.txt, root/sub/c.txt.
 /// </summary>
 public class AzureBlobDiscoveryJobTests
 {
@@ -27,19 +27,17 @@ public class AzureBlobDiscoveryJobTests
 
     private static async Task<(ServiceProvider, EventBus, string)> Create()
     {
-        var container = $"c{Guid.NewGuid():N}";
-        var containerClient = new AzuriteClientFactory().GetBlobContainerClient(new AzureBlobCredentialsMessage { StorageAccount = AzuriteClientFactory.Account, ClientSecret = AzuriteClientFactory.Key }, container);
-        await containerClient.CreateAsync();
-        foreach (var name in new[] { "root/a.txt", "root/b.txt", "root/sub/c.txt" })
-            await containerClient.GetBlobClient(name).UploadAsync(BinaryData.FromString("content of " + name));
-
         var services = new ServiceCollection();
         var program = typeof(DiscoveryService).Assembly.GetType("jalridex.mdss.discovery.azureblob.service.Program")!;
         foreach (var name in new[] { "ConfigureCache", "ConfigureServices", "ConfigureEventBus", "ConfigureUtils", "ConfigureFactories", "ConfigureLogging" })
             program.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [services]);
-        services.AddTransient<IAzureBlobClientFactory, AzuriteClientFactory>();
-        services.AddTransient<IPresignedUrlService, AzuritePresignedUrlService>();
         var provider = services.BuildServiceProvider();
+        var container = $"c{Guid.NewGuid():N}";
+        var containerClient = provider.GetRequiredService<IAzureBlobClientFactory>().GetBlobContainerClient(Credentials(), container);
+        await containerClient.CreateAsync();
+        foreach (var name in new[] { "root/a.txt", "root/b.txt", "root/sub/c.txt" })
+            await containerClient.GetBlobClient(name).UploadAsync(BinaryData.FromString("content of " + name));
+
         await provider.GetRequiredService<IDiscoveryService>().OnStarted();
         foreach (var hosted in provider.GetServices<Microsoft.Extensions.Hosting.IHostedService>())
             await hosted.StartAsync(CancellationToken.None);
@@ -64,10 +62,14 @@ public class AzureBlobDiscoveryJobTests
         Source = JsonConvert.SerializeObject(new { Container = container })
     });
 
-    private static string Account(string key = AzuriteClientFactory.Key) => JsonConvert.SerializeObject(new
+    // The Graph stand-in's default app; the secret is stored AES-encrypted.
+    private static AzureBlobCredentialsMessage Credentials(string secret = "local-secret") => new()
     {
-        Id = "a", Credentials = JsonConvert.SerializeObject(new { StorageAccount = AzuriteClientFactory.Account, ClientSecret = key, TenantId = "t", ClientId = "c" })
-    });
+        StorageAccount = "devstoreaccount1", TenantId = "local-tenant", ClientId = "local-client",
+        ClientSecret = new ManagedAesFactory().CreateManagedAes().EncryptUtf8ToBase64(secret)
+    };
+
+    private static string Account(string secret = "local-secret") => JsonConvert.SerializeObject(new { Id = "a", Credentials = JsonConvert.SerializeObject(Credentials(secret)) });
 
     private static async Task<List<T>> WaitFor<T>(string scanId, int count)
     {
@@ -104,18 +106,18 @@ public class AzureBlobDiscoveryJobTests
     }
 
     [Fact]
-    public async Task Connection_test_with_credentials_the_storage_refuses_fails()
+    public async Task Connection_test_passes_for_the_container_and_fails_for_one_that_does_not_exist()
     {
         var (_, bus, container) = await Shared.Value;
         var options = DiscoveryEvents.GetDirectEventBusOptions("request_test_storage_connection_AzureBlobSdk_queue", DiscoveryEvents.DiscoveryToDiscoverySdkExchange, "request_test_storage_connection_AzureBlobSdk");
-        RequestTestStorageConnectionRpcEvent Request(string account) => new()
+        RequestTestStorageConnectionRpcEvent Request(string name) => new()
         {
             TenantId = "t1",
-            TestStorageConnectionInformation = new TestStorageConnectionInformation(StorageProtocolType.AzureBlobSdk), StorageMetadata = Storage(container), AccountMetadata = account
+            TestStorageConnectionInformation = new TestStorageConnectionInformation(StorageProtocolType.AzureBlobSdk), StorageMetadata = Storage(name), AccountMetadata = Account()
         };
 
-        var good = await bus.PublishRpc<RequestTestStorageConnectionRpcEvent, StorageValidationRpcResponse>(Request(Account()), options);
-        var refused = await bus.PublishRpc<RequestTestStorageConnectionRpcEvent, StorageValidationRpcResponse>(Request(Account(Convert.ToBase64String(new byte[64]))), options);
+        var good = await bus.PublishRpc<RequestTestStorageConnectionRpcEvent, StorageValidationRpcResponse>(Request(container), options);
+        var refused = await bus.PublishRpc<RequestTestStorageConnectionRpcEvent, StorageValidationRpcResponse>(Request(container + "x"), options);
 
         Assert.Equal(StorageValidationRpcResponse.ResultType.Success, good.Result);
         Assert.Equal(StorageValidationRpcResponse.ResultType.FailedToTestStorage, refused.Result);
@@ -170,7 +172,7 @@ public class AzureBlobDiscoveryJobTests
         }, DiscoveryEvents.GetDirectEventBusOptions("create_storage_AzureBlobSdk_queue", "storages_specific_storage", "create_storage_AzureBlobSdk"));
         var tested = await bus.PublishRpc<storages.TestingStorageConnectionEvent, storages.TestingStorageConnectionRpcResponse>(new storages.TestingStorageConnectionEvent
         {
-            TenantId = "t1", ProtocolType = storages.ProtocolType.AzureBlobSdk, AccountMessage = AccountOf(Account(Convert.ToBase64String(new byte[64]))), StorageMessage = created.StorageMessage!,
+            TenantId = "t1", ProtocolType = storages.ProtocolType.AzureBlobSdk, AccountMessage = AccountOf(Account("wrong-secret")), StorageMessage = created.StorageMessage!,
             StorageId = created.StorageMessage!.Id, GroupId = "g", AccountId = "a"
         }, DiscoveryEvents.GetDirectEventBusOptions("test_connection_storage_AzureBlobSdk_queue", "storages_specific_storage", "test_connection_storage_AzureBlobSdk"));
 
@@ -208,7 +210,7 @@ public class AzureBlobDiscoveryJobTests
         }, DiscoveryEvents.GetDirectEventBusOptions("enumerate_account_sources_AzureBlobSdk_queue", "storages_specific_storage", "enumerate_account_sources_AzureBlobSdk"));
 
         var sources = await Sources(Account());
-        var refused = await Sources(Account(Convert.ToBase64String(new byte[64])));
+        var refused = await Sources(Account("wrong-secret"));
 
         Assert.Contains(container, sources.Sources!);
         Assert.Equal((RpcResponse.ResultType.Error, "REST_API_MSG_ACCOUNT_ERROR", null), (refused.Result, refused.ResponseKey, refused.Sources));
