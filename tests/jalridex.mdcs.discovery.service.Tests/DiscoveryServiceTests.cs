@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Text;
 using Amazon.S3;
 using Amazon.S3.Model;
+using jalridex.mdcs.azureblob;
 using jalridex.mdcs.common;
 using jalridex.mdcs.data.layer;
 using jalridex.mdcs.eventbus;
@@ -16,8 +17,8 @@ using Xunit;
 namespace jalridex.mdcs.discovery.service.Tests;
 
 /// <summary>
-/// Starts the program's own Main against an in-process MongoDB stand-in, the local RabbitMQ and moto S3
-/// (.ci/servers.sh), and drives it with the events the gateway sends.
+/// Starts the program's own Main against an in-process MongoDB stand-in, the local RabbitMQ, moto S3 and azurite
+/// (.ci/servers.sh, .ci/env.sh), and drives it with the events the gateway sends.
 /// </summary>
 public sealed class DiscoveryServiceTests : IAsyncLifetime
 {
@@ -130,6 +131,38 @@ public sealed class DiscoveryServiceTests : IAsyncLifetime
             var file = await files.GetById((string)e["FileId"]!);
             Assert.Equal((scan.Id, (string)e["FileDownloadInformation"]!["KeyName"]!), (file.ScanId, file.Path));
         }
+    }
+
+    [Fact]
+    public async Task StartDiscovery_RecordsEachBlobOfTheAzureBlobContainer()
+    {
+        // The Graph stand-in's default app signs in to azurite (AZURE_BLOB_ENDPOINT, AZURE_BLOB_AUTHORITY_HOST).
+        var credentials = new AzureBlobCredentials
+        {
+            StorageAccount = "devstoreaccount1", TenantId = "local-tenant", ClientId = "local-client",
+            ClientSecret = new ManagedAesFactory().CreateManagedAes().EncryptUtf8ToBase64("local-secret")
+        };
+        var container = $"c{Guid.NewGuid():N}";
+        var blobs = new AzureBlobClientFactory(new ManagedAesFactory()).GetBlobContainerClient(credentials, container);
+        await blobs.CreateAsync();
+        foreach (var name in new[] { "a.txt", "sub/b.txt" }) await blobs.GetBlobClient(name).UploadAsync(BinaryData.FromString(name));
+        var storage = new AzureBlobStorage
+        {
+            Name = container, Source = new AzureBlobSource { Container = container }, StorageCredentials = credentials,
+            ScanConfig = new ScanConfig { CorePoolId = CorePoolId }
+        };
+        await new StorageProvider(Mongo.Value).AddStorage(storage);
+        var scan = new Scan { StorageId = storage.Id, ScanType = ScanType.Instant, StartTime = DateTime.UtcNow };
+        await new ScanProvider(Mongo.Value).Add(scan);
+
+        await _bus.Publish(new StartDiscoveryEvent { ScanId = scan.Id }, Events.GetOptions(Events.StartDiscovery));
+
+        Assert.Equal(DiscoveryState.Completed, (await WaitForScan(scan.Id, s => s.DiscoveryState == DiscoveryState.Completed)).DiscoveryState);
+        var files = new FileProvider(Mongo.Value, new GenericProviderRetryPolicy());
+        var ids = _discovered.Where(e => (string?)e["FileDownloadInformation"]?["ContainerName"] == container).Select(e => (string)e["FileId"]!);
+        var recorded = await Task.WhenAll(ids.Select(id => files.GetById(id)));
+        Assert.Equal([$"{container}/a.txt", $"{container}/sub/b.txt"], recorded.Select(f => f.Path).Order());
+        Assert.All(recorded, f => Assert.Equal(scan.Id, f.ScanId));
     }
 
     [Fact]
