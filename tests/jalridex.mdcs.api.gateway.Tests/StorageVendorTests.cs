@@ -1,17 +1,22 @@
 using System.Net;
 using System.Net.Http.Json;
+using jalridex.mdcs.azureblob;
+using jalridex.mdcs.common;
+using jalridex.mdcs.models;
 using Xunit;
 
 namespace jalridex.mdcs.api.gateway.Tests;
 
 /// <summary>
-/// Each vendor's add is tested against its storage (samba, the Box SDK replacement, the Graph stand-in; Azure Blob's
-/// sign-in host can't be reached here) before the licence, which refuses every new user, is asked.
+/// Each vendor's add is tested against its storage (samba, the Box SDK replacement, the Graph stand-in, azurite with the
+/// Graph stand-in's tokens) before the licence, which refuses every new user, is asked.
 /// </summary>
 [Collection(nameof(GatewayCollection))]
 public sealed class StorageVendorTests(GatewayFixture fixture)
 {
     private const string Guid = "11111111-2222-3333-4444-555555555555";
+    // The Graph stand-in's app with GUID ids (its token endpoint signs in to azurite).
+    private const string AppTenant = "00000000-0000-0000-0000-000000000001", AppClient = "00000000-0000-0000-0000-000000000002";
 
     private static async Task<string?> KeyOf(HttpResponseMessage response) =>
         (await response.JsonAsync()).GetProperty("responseKey").GetString();
@@ -41,6 +46,16 @@ public sealed class StorageVendorTests(GatewayFixture fixture)
         Assert.Contains(await KeyOf(oneDrive), new[] { "REST_API_MSG_FAILED_INVALID_CREDENTIALS", "REST_API_MSG_AN_ERROR_OCCURRED" });
         Assert.Equal("REST_API_MSG_AZURE_BLOB_AUTHENTICATION_FAILED_INVALID_CREDENTIALS", await KeyOf(await client.PostAsJsonAsync("/api/storage/azureblob",
             new { Name = StorageSeed.Unique("ab"), TenantId = Guid, StorageAccount = "devstoreaccount1", ClientId = Guid, ClientSecret = "s", Container = "c1" })));
+        var container = StorageSeed.Unique("c");
+        await new AzureBlobClientFactory(new ManagedAesFactory()).GetBlobServiceClient(new AzureBlobCredentials
+        {
+            StorageAccount = "devstoreaccount1", TenantId = "local-tenant", ClientId = "local-client",
+            ClientSecret = new ManagedAesFactory().CreateManagedAes().EncryptUtf8ToBase64("local-secret")
+        }).CreateBlobContainerAsync(container);
+        Assert.Equal(refused, await KeyOf(await client.PostAsJsonAsync("/api/storage/azureblob", new
+        {
+            Name = StorageSeed.Unique("ab"), TenantId = AppTenant, StorageAccount = "devstoreaccount1", ClientId = AppClient, ClientSecret = "local-secret", Container = container
+        })));
     }
 
     [Fact]
