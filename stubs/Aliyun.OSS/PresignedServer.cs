@@ -3,40 +3,19 @@
 // serves the object's bytes from the stand-in's folder (ALIBABA_OSS_ROOT) when OssClient.OpenPresigned accepts the
 // link, 403 when the signature or expiry does not hold and 404 when there is no such object, as the service does.
 using System.Net;
-using System.Net.Sockets;
+using Stubs;
 
 namespace Aliyun.OSS;
 
 internal static class PresignedServer
 {
-    private static readonly Lazy<Uri> Base = new(Start);
+    private static readonly Lazy<Uri> Base = new(() => LoopbackHttpServer.Start(string.Empty, Serve));
 
     internal static Uri BaseUri => Base.Value;
 
-    private static Uri Start()
-    {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        var baseUri = new Uri($"http://127.0.0.1:{port}/");
-        var listener = new HttpListener();
-        listener.Prefixes.Add(baseUri.ToString());
-        listener.Start();
-        _ = Task.Run(async () =>
-        {
-            while (true)
-            {
-                var context = await listener.GetContextAsync().ConfigureAwait(false);
-                _ = Task.Run(() => Serve(context));
-            }
-        });
-        return baseUri;
-    }
-
     private static async Task Serve(HttpListenerContext context)
     {
-        using var response = context.Response;
+        var response = context.Response;
         try
         {
             await using var content = OssClient.OpenPresigned(context.Request.Url!);

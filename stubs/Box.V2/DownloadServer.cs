@@ -3,42 +3,21 @@
 // port. It serves the file's bytes from the stand-in's folder (BOX_STUB_ROOT) to a token the stand-in issued
 // for the file's owner, as the API does; other requests get the API's 401 or 404.
 using System.Net;
-using System.Net.Sockets;
 using Box.V2.Exceptions;
 using Box.V2.JWTAuth;
+using Stubs;
 
 namespace Box.V2;
 
 internal static class DownloadServer
 {
-    private static readonly Lazy<Uri> Files = new(Start);
+    private static readonly Lazy<Uri> Files = new(() => LoopbackHttpServer.Start("files/", Serve));
 
     internal static Uri FilesEndpointUri => Files.Value;
 
-    private static Uri Start()
-    {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        var files = new Uri($"http://127.0.0.1:{port}/files/");
-        var listener = new HttpListener();
-        listener.Prefixes.Add(files.ToString());
-        listener.Start();
-        _ = Task.Run(async () =>
-        {
-            while (true)
-            {
-                var context = await listener.GetContextAsync().ConfigureAwait(false);
-                _ = Task.Run(() => Serve(context));
-            }
-        });
-        return files;
-    }
-
     private static async Task Serve(HttpListenerContext context)
     {
-        using var response = context.Response;
+        var response = context.Response;
         var authorization = context.Request.Headers["Authorization"] ?? string.Empty;
         var claims = BoxJWTAuth.Claims(authorization.StartsWith("Bearer ", StringComparison.Ordinal) ? authorization["Bearer ".Length..] : null);
         if (claims.Length != 3)
