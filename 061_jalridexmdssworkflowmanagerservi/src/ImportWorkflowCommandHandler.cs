@@ -102,15 +102,11 @@ internal class ImportWorkflowCommandHandler : IRequestHandler<ImportWorkflowComm
             };
         }
 
-        // A default-type workflow is added inside HandleDefaultWorkflowType; a null return there
-        // means success and falls through to the add below.
+        // A default-type workflow is demoted when a default exists, then added below like any
+        // other.
         if (workflowImportResponse.Workflow.Type == WorkflowType.Default)
         {
-            var response = await HandleDefaultWorkflowType(workflowImportResponse.Workflow, cancellationToken);
-            if (response != null)
-            {
-                return response;
-            }
+            await HandleDefaultWorkflowType(workflowImportResponse.Workflow, cancellationToken);
         }
 
         var workflows = await _workflowRepository.GetAll(cancellationToken);
@@ -136,9 +132,9 @@ internal class ImportWorkflowCommandHandler : IRequestHandler<ImportWorkflowComm
 
     /// <summary>
     /// Demotes an imported default to Standard when a default already exists, keeping at most one
-    /// default; returns null on success, an error response otherwise.
+    /// default.
     /// </summary>
-    private async Task<ImportWorkflowCommandResponse?> HandleDefaultWorkflowType(Workflow workflow,
+    private async Task HandleDefaultWorkflowType(Workflow workflow,
         CancellationToken cancellationToken)
     {
         var currentDefaultWorkflow = await _workflowRepository.GetDefault(cancellationToken);
@@ -146,11 +142,6 @@ internal class ImportWorkflowCommandHandler : IRequestHandler<ImportWorkflowComm
         {
             workflow.Type = WorkflowType.Standard;
         }
-
-        var result = await _workflowCachedProvider.ExecuteAddCommand(workflow, cancellationToken);
-
-        return result ? null : CreateErrorResponse("REST_API_MSG_IMPORT_SCAN_CONFIGURATION_FAILED",
-            "We were unable to import the requested Workflow.");
     }
 
     private static ImportWorkflowCommandResponse CreateErrorResponse(string responseKey, string responseMessage)

@@ -196,7 +196,9 @@ internal partial class UpdateWorkflowCommandHandler : IRequestHandler<UpdateWork
         if (workflow.ScanPoolId != null) Add(calls => calls.SetProperty(w => w.ScanPoolId, workflow.ScanPoolId));
         if (workflow.Rules != null)
         {
-            var rules = workflow.Rules.ToList();
+            // Typed as the mapped property, so the value is written through the column's jsonb
+            // mapping instead of being cast from a text array.
+            ICollection<string> rules = workflow.Rules.ToList();
             Add(calls => calls.SetProperty(w => w.Rules, rules));
         }
         if (workflow.UserAgent != null) Add(calls => calls.SetProperty(w => w.UserAgent, workflow.UserAgent));
