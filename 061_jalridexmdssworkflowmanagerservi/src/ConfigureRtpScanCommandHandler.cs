@@ -242,32 +242,29 @@ internal class ConfigureRtpScanCommandHandler : IRequestHandler<ConfigureRtpScan
                 };
             }
         }
-        else
-        {
-            var success = await _scanRepository.ConfigureRtp(request, cancellationToken);
-            if (!success)
-            {
-                Log.Error("Failed to configure RTP scan status");
-                // Audits a second time on failure, so a status change can be logged twice for one
-                // request.
-                await HandleAudit(request, rtpScan, cancellationToken);
-                return new ConfigureRtpScanCommandResponse()
-                {
-                    Result = HandlerResponse.ResultType.Error,
-                    ResponseMessage = "An error occurred",
-                    ResponseKey = "REST_API_MSG_AN_ERROR_OCCURRED"
-                };
-            }
 
-            // Mirrors the stored values onto the in-memory scan so the enabled check below sees
-            // the new state; null fields keep their old values.
-            rtpScan.Priority = request.ConfigureRtpScanDto.Priority ?? rtpScan.Priority;
-            rtpScan.RealTimeIsEnabled = request.ConfigureRtpScanDto.ScanConfigDto.RealTimeScanConfig.IsEnabled;
-            rtpScan.RealTimeStartDate = request.ConfigureRtpScanDto.ScanConfigDto.RealTimeScanConfig.StartDate ?? rtpScan.RealTimeStartDate;
+        // The settings are saved on both paths, after the new snapshot when one is taken.
+        var success = await _scanRepository.ConfigureRtp(request, cancellationToken);
+        if (!success)
+        {
+            Log.Error("Failed to configure RTP scan status");
+            // Audits a second time on failure, so a status change can be logged twice for one
+            // request.
+            await HandleAudit(request, rtpScan, cancellationToken);
+            return new ConfigureRtpScanCommandResponse()
+            {
+                Result = HandlerResponse.ResultType.Error,
+                ResponseMessage = "An error occurred",
+                ResponseKey = "REST_API_MSG_AN_ERROR_OCCURRED"
+            };
         }
 
-        // On the snapshot path rtpScan was not updated, so this reads the enabled state from
-        // before the request.
+        // Mirrors the stored values onto the in-memory scan so the enabled check below sees
+        // the new state; null fields keep their old values.
+        rtpScan.Priority = request.ConfigureRtpScanDto.Priority ?? rtpScan.Priority;
+        rtpScan.RealTimeIsEnabled = request.ConfigureRtpScanDto.ScanConfigDto.RealTimeScanConfig.IsEnabled;
+        rtpScan.RealTimeStartDate = request.ConfigureRtpScanDto.ScanConfigDto.RealTimeScanConfig.StartDate ?? rtpScan.RealTimeStartDate;
+
         if (rtpScan.RealTimeIsEnabled)
         {
             var graphSubscriptionResponse = await HandleGraphSubscription(
