@@ -60,6 +60,10 @@ namespace jalridex.mdss.workflowmanager.service
 
         private async Task<DeleteScanCommandResponse> Execute(Scan scan, DeleteHandling? rtpDeleteHandling, CancellationToken cancellationToken)
         {
+            // The snapshots reference the scan, so they go first. CancellationToken.None lets
+            // cleanup finish, so a cancellation cannot leave snapshots or jobs behind.
+            await RemoveScanDependencies(scan, rtpDeleteHandling, CancellationToken.None);
+
             // A forced delete removes the row, and anything else resets the scan and keeps it, so
             // the same null or false test must drive both this method and the log.
             if (rtpDeleteHandling?.ForceDelete == true)
@@ -70,10 +74,6 @@ namespace jalridex.mdss.workflowmanager.service
             {
                 await ResetRtpState(scan, rtpDeleteHandling, cancellationToken);
             }
-
-            // CancellationToken.None lets cleanup finish once the row has been deleted or reset,
-            // so a cancellation cannot leave snapshots or jobs behind.
-            await RemoveScanDependencies(scan, rtpDeleteHandling, CancellationToken.None);
 
             return new DeleteScanCommandResponse() { Result = HandlerResponse.ResultType.Success, ResponseMessage = "Successful request", ResponseKey = "REST_API_MSG_SUCCESS" };
         }

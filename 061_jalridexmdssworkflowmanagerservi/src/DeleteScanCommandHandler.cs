@@ -59,11 +59,14 @@ internal class DeleteScanCommandHandler : IRequestHandler<DeleteScanCommandReque
     }
 
     /// <summary>
-    /// When the repository reports no deletion, the cache, snapshots and cleanup job are left
-    /// untouched.
+    /// The snapshots reference the scan, so they are deleted first. When the repository then
+    /// reports no deletion, the cache and cleanup job are left untouched.
     /// </summary>
     private async Task<DeleteScanCommandResponse> Execute(Scan scan, StorageDto storage, DeleteScanCommandRequest request, CancellationToken cancellationToken)
     {
+        // KeepLatest is false, so every workflow snapshot of the scan is removed, not just the
+        // older ones.
+        await _mediator.Send(new DeleteScanWorkflowSnapshotCommandRequest { ScanId = scan.Id, KeepLatest = false }, cancellationToken);
         bool deleteScanSuccess = await _scanRepository.Delete(scan.Id, cancellationToken);
 
         if (!deleteScanSuccess)
@@ -79,9 +82,6 @@ internal class DeleteScanCommandHandler : IRequestHandler<DeleteScanCommandReque
         // The cache entry is invalidated only after the database delete succeeded, so a failed
         // delete keeps the cached scan.
         await _scanCachedProvider.InvalidateEntry(scan.Id, cancellationToken);
-        // KeepLatest is false, so every workflow snapshot of the scan is removed, not just the
-        // older ones.
-        await _mediator.Send(new DeleteScanWorkflowSnapshotCommandRequest { ScanId = scan.Id, KeepLatest = false }, cancellationToken);
 
         // ForceDelete is always true here; the retention time is null unless the request carries
         // on-demand delete handling.

@@ -5,8 +5,8 @@ using Serilog;
 namespace jalridex.mdss.workflowmanager.service;
 
 /// <summary>
-/// Deletes a scan's workflow snapshots, optionally keeping the one with the latest start time, and
-/// never deletes snapshots that are still running.
+/// Deletes a scan's workflow snapshots, optionally keeping the one with the latest start time; when
+/// keeping it, snapshots that are still running are not deleted either.
 /// </summary>
 internal sealed class DeleteScanWorkflowSnapshotCommandHandler : IRequestHandler<DeleteScanWorkflowSnapshotCommandRequest, DeleteScanWorkflowSnapshotCommandResponse>
 {
@@ -46,8 +46,8 @@ internal sealed class DeleteScanWorkflowSnapshotCommandHandler : IRequestHandler
         foreach (var snapshot in snapshotsToDelete)
         {
             // A stop timestamp of 0 means the snapshot is still open, as set at creation. It is
-            // skipped rather than failing the request.
-            if(snapshot.StopTimestamp == 0)
+            // skipped rather than failing the request, unless every snapshot goes with its scan.
+            if(request.KeepLatest && snapshot.StopTimestamp == 0)
             {
                 Log.Warning("Cannot delete this snapshot wih id: {SnapshotId} because RTP for this scan ID: {ScanId} is running.", snapshot.Id, request.ScanId);
                 continue;
