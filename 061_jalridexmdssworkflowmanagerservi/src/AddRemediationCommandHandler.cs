@@ -308,14 +308,23 @@ internal class AddRemediationCommandHandler(
     }
 
     /// <summary>
-    /// Expects a JSON array of destinations. A null or empty array is invalid, and null entries are
-    /// skipped.
+    /// Expects a JSON array of destinations. A null or empty array, or JSON of another shape, is
+    /// invalid, and null entries are skipped.
     /// </summary>
     private async Task<(bool isValid, AddRemediationCommandResponse? errorResponse, List<string>? configurations)> HandleMoveCopyConfigUpdate(AddRemediationCommandRequest request, CancellationToken cancellationToken)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        var setting = JsonParser<List<MoveCopyRemediationConfigInternalDto>>.Deserialize(request.AddRemediationDto.Configuration, null);
+        List<MoveCopyRemediationConfigInternalDto>? setting;
+        try
+        {
+            setting = JsonParser<List<MoveCopyRemediationConfigInternalDto>>.Deserialize(request.AddRemediationDto.Configuration, null);
+        }
+        catch (Newtonsoft.Json.JsonException)
+        {
+            setting = null;
+        }
+
         if (setting is null || setting.Count == 0)
         {
             return (false, InvalidConfigResponse(), null);
