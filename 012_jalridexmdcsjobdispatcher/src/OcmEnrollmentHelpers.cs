@@ -23,8 +23,7 @@ internal static class OcmEnrollmentHelpers
     {
         var deploymentType = await settingsRepository.GetDeploymentType(cancellationToken);
         // A missing deployment type setting is treated as not enrolled.
-        // The value sits in a jsonb column, so it reads back as a JSON string ("OnPremises" with its quotes).
-        if (!deploymentType?.Value.Trim('"').EqualsString(OcmDeploymentSettingsKeys.Enrolled.DeploymentType) ?? true)
+        if (!DeploymentType.OnPremises.EqualsString(deploymentType?.Value))
         {
             return null;
         }
