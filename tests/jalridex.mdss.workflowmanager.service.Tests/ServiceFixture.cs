@@ -12,8 +12,8 @@ namespace jalridex.mdss.workflowmanager.tests;
 /// Starts the workflow manager (its own Program and registrations) against the local servers
 /// (.ci/servers.sh), on its own RabbitMQ virtual host, and talks to it over RabbitMQ the way its
 /// callers do. It answers the storage, account, partition and scan-pool look-ups the storages, discovery and
-/// scanning services would answer (storages from Storages; no scan pool), collects discovery starts and collects the scheduled-job completions and re-encryption
-/// acknowledgements the service reports.
+/// scanning services would answer (storages from Storages; no scan pool), collects discovery starts and collects the scheduled-job registrations, completions and re-encryption
+/// acknowledgements the service reports. Its Cloud real-time polling limit is 0 (reached whenever the deployment is Cloud).
 /// </summary>
 public sealed class ServiceFixture : IAsyncLifetime
 {
@@ -23,6 +23,7 @@ public sealed class ServiceFixture : IAsyncLifetime
     public EventBus Bus { get; private set; } = null!;
     public ConcurrentDictionary<string, NewStorage> Storages { get; } = new();
     internal ConcurrentQueue<StartDiscoveryEvent> Discoveries { get; } = new();
+    public ConcurrentQueue<AddScheduledJobEvent> ScheduledJobs { get; } = new();
     public ConcurrentQueue<ScheduledJobCompletionEvent> Completions { get; } = new();
     public ConcurrentQueue<DataReEncryptionAcknowledgedEvent> Acknowledgements { get; } = new();
 
@@ -32,6 +33,7 @@ public sealed class ServiceFixture : IAsyncLifetime
         Environment.SetEnvironmentVariable("RABBITMQ_URI", "amqp://guest:guest@127.0.0.1:5672/v061");
         // The service encrypts account credentials of scan snapshots with the AES pass-phrase (see README).
         Default("MDSS_AES_PASSPHRASE", Convert.ToBase64String(Guid.NewGuid().ToByteArray()));
+        Environment.SetEnvironmentVariable("CLOUD_RTP_POLLING_LIMIT", "0");
         var dir = AppContext.BaseDirectory;
         _service = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(dir, "jalridex.mdss.workflowmanager.service.dll")])
             { WorkingDirectory = dir, RedirectStandardOutput = true, RedirectStandardError = true })!;
@@ -61,6 +63,8 @@ public sealed class ServiceFixture : IAsyncLifetime
         await Bus.Subscribe<DataReEncryptionAcknowledgedEvent>(
             new EventBusOptions("data_re_encryption_acknowledged_queue", "encryption_acknowledged", "direct", "data_re_encryption_acknowledged", new QueueOptions()),
             (e, _) => { Acknowledgements.Enqueue(e); return Task.CompletedTask; });
+        await Bus.Subscribe<AddScheduledJobEvent>(WorkflowManagerEvents.GetOptions(WorkflowManagerEvents.AddScheduledJob),
+            (e, _) => { ScheduledJobs.Enqueue(e); return Task.CompletedTask; });
         await Bus.Subscribe<ScheduledJobCompletionEvent>(WorkflowManagerEvents.GetOptions(WorkflowManagerEvents.ScheduledJobCompletion),
             (e, _) => { Completions.Enqueue(e); return Task.CompletedTask; });
 

@@ -1,0 +1,151 @@
+using jalridex.mdss.core.infrastructure;
+using jalridex.mdss.eventbus.common;
+using jalridex.mdss.workflowmanager.service;
+using Npgsql;
+using Xunit;
+
+namespace jalridex.mdss.workflowmanager.tests;
+
+public sealed partial class WorkflowManagerJobTests
+{
+    [Fact]
+    public async Task Workflow_rules_are_updated_and_a_default_workflow_is_imported()
+    {
+        var id = await AddWorkflow("rules-" + Guid.NewGuid().ToString("N")[..8]);
+        var updated = await fixture.Rpc<UpdateWorkflowEvent, UpdateWorkflowRpcResponse>(new UpdateWorkflowEvent
+            { WorkflowId = id, Workflow = new UpdateWorkflowDto { Rules = ["a", "b"] }, UserInfo = User, TenantId = "" });
+        Assert.Equal(RpcResponse.ResultType.Success, updated.Result);
+        var read = await fixture.Rpc<GetSingleWorkflowEvent, GetSingleWorkflowRpcResponse>(new GetSingleWorkflowEvent
+            { SingleWorkflowFilter = new SingleWorkflowFilter { WorkflowId = id }, TenantId = "" });
+        Assert.Equal(["a", "b"], read.Workflow.Rules);
+
+        var imported = await fixture.Rpc<ImportWorkflowEvent, ImportWorkflowRpcResponse>(new ImportWorkflowEvent
+        {
+            Workflow = new ImportWorkflowDto
+            {
+                Id = Guid.NewGuid().ToString(), Name = "imported", Type = WorkflowTypeDto.Default, Rules = ["rule"],
+                ScanProcessFlow = ScanProcessFlowDto.WithoutScanning, Filters = new FiltersDto(), Remediations = []
+            },
+            Storages = [], UserInfo = User, TenantId = ""
+        });
+        Assert.Equal(RpcResponse.ResultType.Success, imported.Result);
+    }
+
+    private async Task<(string StorageId, string ScanId)> AddRtpScan(string workflowId)
+    {
+        var storageId = Guid.NewGuid().ToString();
+        fixture.Storages[storageId] = new NewStorage
+        {
+            Id = storageId, Name = "smb", AccountId = "acc", StorageType = new NewStorageType { ProtocolType = StorageProtocolType.Smb },
+            StorageStatus = new NewStorageStatus { StatusType = StorageStatusType.Operational }
+        };
+        var created = await fixture.Rpc<CreateRtpScanEvent, CreateRtpScanRpcResponse>(new CreateRtpScanEvent
+            { StorageId = storageId, WorkflowId = workflowId, UserInfo = User, TenantId = "" });
+        Assert.Equal(RpcResponse.ResultType.Success, created.Result);
+        return (storageId, created.ScanId!);
+    }
+
+    private Task<ConfigureRtpScanRpcResponse> EnablePolling(string storageId, string scanId, string workflowId) =>
+        fixture.Rpc<ConfigureRtpScanEvent, ConfigureRtpScanRpcResponse>(new ConfigureRtpScanEvent
+        {
+            StorageId = storageId, ScanId = scanId, WorkflowId = workflowId, UserInfo = User, TenantId = "",
+            ScanConfigDto = new ScanConfigDto { RealTimeScanConfig = new RealTimeScanConfigDto { IsEnabled = true, HandlingType = RealTimeHandlingType.Polling } }
+        });
+
+    private async Task<List<ScanDto>> Scans(string scanId) =>
+        (await fixture.Rpc<GetScanEvent, GetScanEventRpcResponse>(new GetScanEvent
+            { Filter = new GetScanEventFilter { ScanId = [scanId] }, QueryToCall = GetScanQueryToCall.GetByEventFilter, TenantId = "" })).Scans!.ToList();
+
+    [Fact]
+    public async Task Real_time_scan_configured_with_polling_is_stored_enabled()
+    {
+        var workflowId = await AddWorkflow("rtp-" + Guid.NewGuid().ToString("N")[..8]);
+        var (storageId, scanId) = await AddRtpScan(workflowId);
+
+        Assert.Equal(RpcResponse.ResultType.Success, (await EnablePolling(storageId, scanId, workflowId)).Result);
+
+        // The job dispatcher's polling asks for the real-time scans and starts the enabled ones.
+        var polled = await fixture.Rpc<GetScanEvent, GetScanEventRpcResponse>(new GetScanEvent
+            { Filter = new GetScanEventFilter { ScanType = [ScanType.RealtimeProcess] }, QueryToCall = GetScanQueryToCall.GetByEventFilter, TenantId = "" });
+        var scan = Assert.Single(polled.Scans!, s => s.Id == scanId);
+        Assert.True(scan.ScanConfigDto.RealTimeScanConfig!.IsEnabled);
+        Assert.Equal(RealTimeHandlingType.Local, scan.ScanConfigDto.RealTimeScanConfig.HandlingType);
+    }
+
+    [Fact]
+    public async Task Cloud_deployment_applies_the_cloud_polling_limit()
+    {
+        var workflowId = await AddWorkflow("cloud-" + Guid.NewGuid().ToString("N")[..8]);
+        var (storageId, scanId) = await AddRtpScan(workflowId);
+        var settingId = "ffffffff-" + Guid.NewGuid();
+        await using var db = NpgsqlDataSource.Create(Environment.GetEnvironmentVariable("POSTGRESQL_URL")!);
+        // The deployment_type row with the highest id wins; the fixture's CLOUD_RTP_POLLING_LIMIT is 0.
+        await Sql(db, "INSERT INTO settings (\"Id\", \"Key\", \"Value\", \"CreatedAt\", \"LastUpdated\") VALUES ($1, 'deployment_type', '\"Cloud\"', now(), now())", settingId);
+        try
+        {
+            var response = await EnablePolling(storageId, scanId, workflowId);
+            Assert.Equal("REST_API_MSG_START_RTP_SCAN_FAILED_MAX_RUNNING_POLLING_RTP_SCANS_REACHED", response.ResponseKey);
+        }
+        finally
+        {
+            await Sql(db, "DELETE FROM settings WHERE \"Id\" = $1", settingId);
+        }
+    }
+
+    private static async Task Sql(NpgsqlDataSource db, string sql, string value)
+    {
+        await using var command = db.CreateCommand(sql);
+        command.Parameters.Add(new NpgsqlParameter { Value = value });
+        await command.ExecuteNonQueryAsync();
+    }
+
+    [Fact]
+    public async Task Scan_and_real_time_scan_are_deleted_with_their_snapshots_and_cleanup_is_registered()
+    {
+        var workflowId = await AddWorkflow("del-" + Guid.NewGuid().ToString("N")[..8]);
+        var (storageId, rtpScanId) = await AddRtpScan(workflowId);
+        Assert.Equal(RpcResponse.ResultType.Success, (await EnablePolling(storageId, rtpScanId, workflowId)).Result);
+        var started = await fixture.Rpc<StartScanEvent, StartScanRpcResponse>(new StartScanEvent
+            { StorageId = storageId, Name = "scan", WorkflowId = workflowId, ScanType = ScanType.Instant, ScanConfigDto = new ScanConfigDto(), UserInfo = User, TenantId = "" });
+        Assert.Equal(RpcResponse.ResultType.Success, started.Result);
+
+        await fixture.Bus.Publish(new DeleteScanEvent
+            {
+                Scans = [new ScanDeleteInformation { ScanId = started.ScanId!, DeleteHandling = new DeleteHandling { ForceDelete = true, ScanType = ScanType.Instant } }],
+                UserInfo = User, TenantId = ""
+            },
+            WorkflowManagerEvents.GetOptions(WorkflowManagerEvents.DeleteScan));
+        await fixture.Bus.Publish(new DeleteRtpScanEvent
+            {
+                Scans = [new ScanDeleteInformation { ScanId = rtpScanId, DeleteHandling = new DeleteHandling { ForceDelete = true, ScanType = ScanType.RealTime } }],
+                UserInfo = User, TenantId = ""
+            },
+            WorkflowManagerEvents.GetOptions(WorkflowManagerEvents.DeleteRtpScan));
+
+        foreach (var scanId in new[] { started.ScanId!, rtpScanId })
+        {
+            await ServiceFixture.Next(fixture.ScheduledJobs, j => j.JobName == "ScanCleanup" && j.Payload.Contains(scanId));
+            for (var i = 0; (await Scans(scanId)).Count > 0; i++)
+            {
+                Assert.True(i < 50, "scan was not deleted");
+                await Task.Delay(200);
+            }
+        }
+    }
+
+    [Fact]
+    public async Task Move_destinations_given_as_an_object_get_the_invalid_configuration_reply()
+    {
+        var workflowId = await AddWorkflow("move-" + Guid.NewGuid().ToString("N")[..8]);
+        var response = await fixture.Rpc<AddRemediationEvent, AddRemediationResponse>(new AddRemediationEvent
+        {
+            AddRemediationDto = new AddRemediationDto
+            {
+                WorkflowId = workflowId, IsEnabled = true, Configuration = "{\"DestinationStorageId\":\"s1\"}",
+                Type = RemediationType.BlockedFileRemediation, HandlingType = RemediationHandlingType.Move
+            },
+            UserInfo = User, TenantId = ""
+        });
+        Assert.Equal("REST_API_MSG_INVALID_REMEDIATION_CONFIGURATION", response.ResponseKey);
+    }
+}
