@@ -24,6 +24,7 @@ public sealed partial class WorkflowManagerJobTests(ServiceFixture fixture) : IC
     public async Task Workflow_is_added_read_back_updated_and_deleted()
     {
         var name = "wf-" + Guid.NewGuid().ToString("N")[..8];
+        await AddWorkflow(name + "-kept"); // the last workflow is never deleted, so on a new database it needs a second one
         var id = await AddWorkflow(name);
 
         var read = await fixture.Rpc<GetSingleWorkflowEvent, GetSingleWorkflowRpcResponse>(new GetSingleWorkflowEvent
