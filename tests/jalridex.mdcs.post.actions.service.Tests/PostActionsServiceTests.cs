@@ -56,7 +56,17 @@ public sealed class PostActionsServiceTests : IDisposable
         return database;
     }
 
-    public void Dispose() => _bus.Dispose();
+    private readonly List<Process> _workers = [];
+
+    public void Dispose()
+    {
+        foreach (var worker in _workers)
+        {
+            if (!worker.HasExited) worker.Kill(true);
+            worker.Dispose();
+        }
+        _bus.Dispose();
+    }
 
     private static async Task<AmazonS3Storage> NewS3Storage(Action<ScanConfig>? configure = null)
     {
@@ -203,7 +213,7 @@ public sealed class PostActionsServiceTests : IDisposable
     }
 
     /// <summary>Runs the build of an older worker's project as a process of its own, with this process's settings.</summary>
-    private static Process StartWorker(string folder, string assembly)
+    private Process StartWorker(string folder, string assembly)
     {
         var output = new DirectoryInfo(AppContext.BaseDirectory);
         var root = output;
@@ -215,6 +225,7 @@ public sealed class PostActionsServiceTests : IDisposable
         worker.ErrorDataReceived += (_, _) => { };
         worker.BeginOutputReadLine();
         worker.BeginErrorReadLine();
+        _workers.Add(worker);
         return worker;
     }
 
@@ -238,7 +249,7 @@ public sealed class PostActionsServiceTests : IDisposable
     public async Task OlderWorker_ExitsOnOneSigterm(string folder, string assembly)
     {
         _ = Mongo.Value;
-        using var worker = StartWorker(folder, assembly);
+        var worker = StartWorker(folder, assembly);
         await Task.Delay(TimeSpan.FromSeconds(10));
         Assert.False(worker.HasExited);
 
@@ -252,13 +263,13 @@ public sealed class PostActionsServiceTests : IDisposable
     {
         // This process runs the post-actions service: a discovery shutdown that reached it would end the test run.
         _ = Mongo.Value;
-        using var discovery = StartWorker("008_jalridexmdcsdiscoveryservice", "jalridex.mdcs.discovery.service");
+        var discovery = StartWorker("008_jalridexmdcsdiscoveryservice", "jalridex.mdcs.discovery.service");
         await WaitForConsumer("shutdown_discovery_service_queue");
 
         await _bus.Publish(new ShutDownDiscoveryServiceEvent(), Events.GetOptions(Events.ShutDownDiscoveryService));
 
         await discovery.WaitForExitAsync().WaitAsync(Wait);
-        using var next = StartWorker("008_jalridexmdcsdiscoveryservice", "jalridex.mdcs.discovery.service");
+        var next = StartWorker("008_jalridexmdcsdiscoveryservice", "jalridex.mdcs.discovery.service");
         await WaitForConsumer("shutdown_discovery_service_queue");
         await Task.Delay(TimeSpan.FromSeconds(3));
         Assert.False(next.HasExited);
