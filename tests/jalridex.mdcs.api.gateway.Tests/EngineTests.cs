@@ -1,5 +1,8 @@
 using System.Net;
 using System.Net.Http.Json;
+using jalridex.mdcs.data.layer;
+using jalridex.mdcs.models;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace jalridex.mdcs.api.gateway.Tests;
@@ -30,6 +33,29 @@ public sealed class EngineTests(GatewayFixture fixture)
         var serverId = Assert.Single(servers.EnumerateArray()).GetProperty("id").GetString();
         Assert.Contains($"localhost:{port}", await client.GetStringAsync($"/api/metadefendercore/{serverId}"));
         Assert.Contains(serverId!, await client.GetStringAsync("/api/corepool"));
+    }
+
+    [Fact]
+    public async Task Engine_Server_Added_Before_Any_Pool_Is_Deleted()
+    {
+        var client = await fixture.AdminClientAsync();
+        var server = new MetaDefenderCore { Id = MongoDB.Bson.ObjectId.GenerateNewId().ToString(), Url = "http://localhost:9/", Timeout = TimeSpan.FromHours(1) };
+        await fixture.Factory.Services.GetRequiredService<IMetaDefenderCoreProvider>().Add(server); // no pool existed to put it in
+        var deleted = await client.DeleteAsync($"/api/metadefendercore/{server.Id}");
+        Assert.True(deleted.IsSuccessStatusCode, await deleted.Content.ReadAsStringAsync());
+    }
+
+    /// <summary>The pool's announcement goes with the routing key the load balancer (015) binds (041 adds the priority).</summary>
+    [Fact]
+    public async Task Added_Pool_Is_Announced_To_The_Load_Balancer()
+    {
+        var client = await fixture.AdminClientAsync();
+        await using var loadBalancer = await BusProbe.BindAsync("gateway_load_balancer", "core_pool_updated_Low");
+        var pool = StorageSeed.Unique("pool");
+        Assert.Equal(HttpStatusCode.OK, (await client.PostAsJsonAsync("/api/corepool", new { Name = pool })).StatusCode);
+        var poolId = (await (await client.GetAsync("/api/corepool")).JsonAsync()).GetProperty("entries").EnumerateArray()
+            .Single(p => p.GetProperty("name").GetString() == pool).GetProperty("id").GetString();
+        Assert.NotNull(await loadBalancer.ReceiveAsync(poolId!));
     }
 
     [Fact]

@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using jalridex.mdcs.data.layer;
 using jalridex.mdcs.models;
 using Microsoft.Extensions.DependencyInjection;
@@ -14,8 +15,7 @@ namespace jalridex.mdcs.api.gateway.Tests;
 public sealed class SettingsTests(GatewayFixture fixture)
 {
     /// <summary>
-    /// The SMTP and e-mail notification documents are updated in place and nothing in the tree creates the first one
-    /// (a deployment does); the tests put one in through the data layer.
+    /// The tests set the SMTP document (its server and enabled state) through the data layer.
     /// </summary>
     internal static async Task SeedSmtpAsync(GatewayFixture fixture, bool enabled)
     {
@@ -76,6 +76,36 @@ public sealed class SettingsTests(GatewayFixture fixture)
     }
 
     [Fact]
+    public async Task Smtp_And_Notifications_Are_Created_On_A_Fresh_Store_By_Their_First_Save_And_By_An_Import()
+    {
+        await SeedSmtpAsync(fixture, enabled: false);
+        await SeedNotificationsAsync();
+        var admin = await fixture.AdminClientAsync();
+        var export = await (await admin.GetAsync("/api/settings/export?exportSmtp=true&exportEmailNotifications=true")).Content.ReadAsStringAsync();
+
+        await ClearSmtpAndNotificationsAsync();
+        Assert.Equal(HttpStatusCode.OK, (await admin.PatchAsJsonAsync("/api/settings/smtp", new { Host = "mail.example.com", Port = 2525, IsSmtpEnabled = false })).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await admin.PutAsJsonAsync("/api/settings/notifications", new
+        {
+            GeneratedReportNotificationsConfig = new { IsEnabled = true }, UserRequestNotificationsConfig = new { IsEnabled = true },
+            BlockedFileNotificationsConfig = new { IsEnabled = true }
+        })).StatusCode);
+        Assert.Equal("mail.example.com", (await (await admin.GetAsync("/api/settings/smtp")).JsonAsync()).GetProperty("host").GetString());
+
+        await ClearSmtpAndNotificationsAsync();
+        var import = await admin.PostAsync("/api/settings/import", new StringContent(Convert.ToBase64String(Encoding.UTF8.GetBytes(export))));
+        Assert.True(import.IsSuccessStatusCode, await import.Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.OK, (await admin.GetAsync("/api/settings/smtp")).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await admin.GetAsync("/api/settings/notifications")).StatusCode);
+    }
+
+    private static async Task ClearSmtpAndNotificationsAsync()
+    {
+        await new MongoDatabase().GetCollection<Smtp>("smtp").DeleteManyAsync(FilterDefinition<Smtp>.Empty);
+        await new MongoDatabase().GetCollection<EmailNotificationsConfig>("email_config").DeleteManyAsync(FilterDefinition<EmailNotificationsConfig>.Empty);
+    }
+
+    [Fact]
     public async Task Exported_Settings_Import_Back()
     {
         await SeedSmtpAsync(fixture, enabled: false);
@@ -91,6 +121,24 @@ public sealed class SettingsTests(GatewayFixture fixture)
         var import = await admin.PostAsync("/api/settings/import", body);
         Assert.True(import.IsSuccessStatusCode, await import.Content.ReadAsStringAsync());
         Assert.Equal(host, (await (await admin.GetAsync("/api/settings/smtp")).JsonAsync()).GetProperty("host").GetString());
+    }
+
+    /// <summary>The export carries the version the README's start command gives the web API (BUILD_VERSION).</summary>
+    [Fact]
+    public async Task Deleted_Storage_Imports_Back_As_Exported_Under_The_Readme_Version()
+    {
+        var admin = await fixture.AdminClientAsync();
+        var id = await StorageSeed.AddS3Async(fixture, StorageSeed.Unique("exported"));
+        Assert.True((await admin.PatchAsJsonAsync($"/api/storage/{id}/scan_config", new { NewFilesScanConfig = new { IsEnabled = true } })).IsSuccessStatusCode);
+        var settings = JsonNode.Parse(await admin.GetStringAsync("/api/settings/export"))!;
+        var readme = Path.Combine(Path.GetDirectoryName(typeof(SettingsTests).Assembly.Location)!, "../../../../../README.md");
+        settings["Version"] = Regex.Match(await System.IO.File.ReadAllTextAsync(readme), @"BUILD_VERSION=(\S+)").Groups[1].Value;
+        Assert.True((await admin.DeleteAsync($"/api/storage/{id}")).IsSuccessStatusCode);
+
+        var import = await admin.PostAsync("/api/settings/import", new StringContent(Convert.ToBase64String(Encoding.UTF8.GetBytes(settings.ToJsonString()))));
+        Assert.True(import.IsSuccessStatusCode, await import.Content.ReadAsStringAsync());
+        var storage = await (await admin.GetAsync($"/api/storage/{id}")).JsonAsync();
+        Assert.True(storage.GetProperty("newFilesScanConfig").GetProperty("isEnabled").GetBoolean());
     }
 
     [Fact]

@@ -36,6 +36,20 @@ public sealed class SsoTests(GatewayFixture fixture)
     }
 
     [Fact]
+    public async Task Disabled_Config_Is_Saved_Unvalidated_And_Login_Answers_As_Without_One()
+    {
+        var admin = await fixture.AdminClientAsync();
+        var saved = await admin.PatchAsJsonAsync("/api/sso", new
+        {
+            ClientId = "disabled", ClientSecret = "sso-secret", Authority = "http://127.0.0.1:9/nowhere", BaseUrl = "http://127.0.0.1:5006",
+            IsEnabled = false, SsoType = 0, SsoProvider = 0
+        });
+        Assert.True(saved.IsSuccessStatusCode, await saved.Content.ReadAsStringAsync());
+        var browser = fixture.Factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+        Assert.Equal(HttpStatusCode.BadRequest, (await browser.GetAsync("/api/sso/login")).StatusCode);
+    }
+
+    [Fact]
     public async Task Enabled_Config_With_An_Unreachable_Authority_Is_Refused()
     {
         var admin = await fixture.AdminClientAsync();

@@ -18,7 +18,9 @@ public sealed class StorageTests(GatewayFixture fixture)
         var noBucket = await client.PostAsJsonAsync("/api/storage/amazons3", missing);
         Assert.Equal("REST_API_MSG_TEST_STORAGE_FAILED_NO_SUCH_BUCKET", (await noBucket.JsonAsync()).GetProperty("responseKey").GetString());
 
-        var refused = await client.PostAsJsonAsync("/api/storage/amazons3", StorageSeed.S3(StorageSeed.Unique("s3")));
+        var bucketRoot = System.Text.Json.JsonSerializer.SerializeToNode(StorageSeed.S3(StorageSeed.Unique("s3")))!.AsObject();
+        bucketRoot.Remove(nameof(AwsStorageParameters.FolderLocation)); // optional: the bucket's root
+        var refused = await client.PostAsJsonAsync("/api/storage/amazons3", bucketRoot);
         Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
         Assert.Equal("REST_API_MSG_ADD_STORAGE_FAILED_USER_LIMIT_EXCEEDED", (await refused.JsonAsync()).GetProperty("responseKey").GetString());
     }

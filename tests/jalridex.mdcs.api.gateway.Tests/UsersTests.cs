@@ -49,6 +49,7 @@ public sealed class UsersTests(GatewayFixture fixture)
         var client = fixture.CreateClient();
         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", fresh.GetProperty("accessToken").GetString());
         Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("/api/user/logout", null)).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await client.PostAsJsonAsync("/api/user/validation", new { UserName = name, Password })).StatusCode);
         var again = await fixture.CreateClient().PostAsJsonAsync("/api/user/refreshToken",
             new { AccessToken = fresh.GetProperty("accessToken").GetString(), RefreshToken = fresh.GetProperty("refreshToken").GetString() });
         Assert.Equal("REST_API_MSG_REFRESH_TOKEN_EXPIRED", (await again.JsonAsync()).GetProperty("responseKey").GetString());
@@ -74,7 +75,9 @@ public sealed class UsersTests(GatewayFixture fixture)
     {
         var name = await CreateUserAsync();
         var client = await ClientAsync(name, Password);
+        await using var mail = await BusProbe.BindAsync("gateway_notification", "update_user"); // what 018 mails from
         Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync("/api/user", new { FullName = "Renamed User" })).StatusCode);
+        Assert.Contains("Full Name", await mail.ReceiveAsync(name));
         var refused = await client.PutAsJsonAsync("/api/user", new { CurrentPassword = "Not-the-pass-phrase-1", NewPassword = "Another-long-phrase-7" });
         Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
 
@@ -110,6 +113,8 @@ public sealed class UsersTests(GatewayFixture fixture)
         Assert.Equal(HttpStatusCode.OK, (await anonymous.PostAsJsonAsync("/api/user/password/reset/validate", new { SecureToken = token })).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await anonymous.PostAsJsonAsync("/api/user/password", new { SecureToken = token, NewPassword = "Reset-pass-phrase-42" })).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await AuthenticateAsync(name, "Reset-pass-phrase-42")).StatusCode);
+        var spent = await anonymous.PostAsJsonAsync("/api/user/password", new { SecureToken = token, NewPassword = "Reset-pass-phrase-43" });
+        Assert.Equal(HttpStatusCode.BadRequest, spent.StatusCode);
     }
 
     private Task<HttpResponseMessage> AuthenticateAsync(string name, string password) =>

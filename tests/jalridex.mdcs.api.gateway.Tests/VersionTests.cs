@@ -11,4 +11,11 @@ public sealed class VersionTests(GatewayFixture fixture)
         var response = await fixture.CreateClient().GetAsync("/api/version");
         Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
     }
+
+    [Fact]
+    public async Task Swagger_Document_Answers()
+    {
+        var response = await fixture.CreateClient().GetAsync("/api/docs/v1/swagger.json");
+        Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
+    }
 }
