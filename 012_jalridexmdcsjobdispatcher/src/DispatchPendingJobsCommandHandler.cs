@@ -13,14 +13,23 @@ internal sealed partial class DispatchPendingJobsCommandHandler
     {
         foreach (var job in await ClaimPendingJobs(_scheduledJobRepository, cancellationToken))
         {
-            await _eventBusService.PublishExecuteScheduledJobEvent(new ExecuteScheduledJobEvent
+            // A job that can't be sent (e.g. a callback queue not ending in "_queue") fails alone, as a failed try.
+            try
             {
-                JobId = job.Id,
-                JobName = job.JobName,
-                Payload = job.Payload,
-                TenantId = job.TenantId ?? string.Empty
-            }, job.CallbackQueue, cancellationToken);
-            Log.Information("Dispatched scheduled job {JobId} ({JobName}) to {CallbackQueue}", job.Id, job.JobName, job.CallbackQueue);
+                await _eventBusService.PublishExecuteScheduledJobEvent(new ExecuteScheduledJobEvent
+                {
+                    JobId = job.Id,
+                    JobName = job.JobName,
+                    Payload = job.Payload,
+                    TenantId = job.TenantId ?? string.Empty
+                }, job.CallbackQueue, cancellationToken);
+                Log.Information("Dispatched scheduled job {JobId} ({JobName}) to {CallbackQueue}", job.Id, job.JobName, job.CallbackQueue);
+            }
+            catch (Exception ex) when (ex is not OperationCanceledException)
+            {
+                Log.Error(ex, "Failed to dispatch scheduled job {JobId} ({JobName}) to {CallbackQueue}", job.Id, job.JobName, job.CallbackQueue);
+                await _scheduledJobRepository.IncrementRetryCount(job.Id, ScheduledJobStatus.Failed, ex.Message, cancellationToken);
+            }
         }
 
         return Unit.Value;

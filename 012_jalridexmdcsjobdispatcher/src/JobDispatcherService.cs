@@ -469,19 +469,19 @@ internal sealed class JobDispatcherService : IJobDispatcherService
                 return;
             }
             
-            // A failure does not check CompletionTriggered. It raises the retry count and sets the
-            // status to Failed so an executor can pick the job up again. Whether MaxRetries is
-            // enforced is left to the repository and the executors.
+            // A failure does not check CompletionTriggered. It raises the retry count: while
+            // retries are left the job goes back to Pending for another try; the last failure
+            // leaves it Failed and is called back below.
             if (!isSuccess)
             {
-                // Increment retry count and set status to Failed (ready for executor pick-up)
-                await repository.IncrementRetryCount(message.JobId, ScheduledJobStatus.Failed, message.ErrorMessage, cancellationToken);
-                Serilog.Log.Information("Job {OriginalJobId} failed: {ErrorMessage}. Ready for retry.", message.JobId, message.ErrorMessage);
-                return;
+                var counted = await repository.IncrementRetryCount(message.JobId, ScheduledJobStatus.Failed, message.ErrorMessage, cancellationToken);
+                Serilog.Log.Information("Job {OriginalJobId} failed: {ErrorMessage}.", message.JobId, message.ErrorMessage);
+                if (!counted || originalJob.RetryCount < originalJob.MaxRetries)
+                    return;
             }
 
             // 3. Mark as consumed first (prevent double-consume)
-            bool marked = await repository.MarkCompletionTriggered(message.JobId, cancellationToken);
+            bool marked = !isSuccess || await repository.MarkCompletionTriggered(message.JobId, cancellationToken);
             if (!marked)
             {
                 Serilog.Log.Debug("Skipping success trigger for job {JobId} - already marked", message.JobId);
@@ -497,7 +497,7 @@ internal sealed class JobDispatcherService : IJobDispatcherService
                     CallerServiceName = originalJob.CallerServiceName,
                     JobName           = originalJob.JobName,
                     Payload           = originalJob.Payload,
-                    Status = JobCompletionStatus.Completed,
+                    Status = isSuccess ? JobCompletionStatus.Completed : JobCompletionStatus.Failed,
                     ErrorMessage = message.ErrorMessage,
                     TenantId = message.TenantId
                 };

@@ -98,6 +98,14 @@ public sealed partial class ReEncryptionSagaOrchestrator : IDisposable
 
             var eventsRepo = scope.ServiceProvider.GetRequiredService<IEventsRepository>();
 
+            // The saga row the participants' acknowledgements are recorded on.
+            await scope.ServiceProvider.GetRequiredService<IReEncryptionSagaRepository>().Add(new ReEncryptionSaga
+            {
+                Id = eventMessage.SagaId,
+                Status = ReEncryptionSagaStatus.InProgress,
+                StartTime = DateTime.UtcNow
+            }, cancellationToken);
+
             // Publish re-encryption command events to each service
             var eventsToPublish = new List<ReEncryptionCommandEvent>();
             // Commands are saved before they are published. A crash between the two leaves stored

@@ -223,17 +223,20 @@ internal sealed class ScheduledJobRepository : IScheduledJobRepository
     {
         string tenantFilter = IsMultiTenantEnabled() ? "\n  AND \"TenantId\" = @tenantId" : string.Empty;
         // TtlSeconds = 0 means no timeout, so these running jobs are never picked up by
-        // GetTimedOutJobs. This query is the only one here that returns them.
+        // GetTimedOutJobs. This query is the only one here that returns them. A job dispatched
+        // within the heartbeat grace period is left to its executor, which may not have beaten yet.
         var sql = $"""
                    SELECT {AllColumns}
                    FROM scheduled_jobs
                    WHERE "Status" = 1
-                     AND "TtlSeconds" = 0{tenantFilter}
+                     AND "TtlSeconds" = 0
+                     AND "TriggeredAt" < now() - make_interval(secs => @gracePeriodSeconds){tenantFilter}
                    LIMIT @batchSize
                    FOR UPDATE SKIP LOCKED
                    """;
 
-        return ExecuteJobQueryAsync(sql, batchSize, ct);
+        return ExecuteJobQueryAsync(sql, batchSize, ct,
+            new NpgsqlParameter("gracePeriodSeconds", NpgsqlDbType.Integer) { Value = EnvironmentVariable.ExecutorHeartbeatGracePeriodSeconds });
     }
 
     public async Task<bool> ExistsPendingSingleton(string jobName, string tenantId, CancellationToken ct)
@@ -255,7 +258,7 @@ internal sealed class ScheduledJobRepository : IScheduledJobRepository
                            SET "Payload" = @payload::jsonb,
                                "LastUpdated" = now()
                            WHERE "JobName" = @jobName
-                             AND "TenantId" = @tenantId
+                             AND "TenantId" IS NOT DISTINCT FROM @tenantId
                              AND "IsSingleton" = true
                              AND "Status" = 0
                            """;
@@ -270,7 +273,7 @@ internal sealed class ScheduledJobRepository : IScheduledJobRepository
 
         await using var cmd = new NpgsqlCommand(sql, connection, transaction);
         cmd.Parameters.Add(new NpgsqlParameter("jobName", NpgsqlDbType.Text) { Value = jobName });
-        cmd.Parameters.Add(new NpgsqlParameter("tenantId", NpgsqlDbType.Text) { Value = tenantId });
+        cmd.Parameters.Add(new NpgsqlParameter("tenantId", NpgsqlDbType.Text) { Value = (object?)tenantId ?? DBNull.Value });
         cmd.Parameters.Add(new NpgsqlParameter("payload", NpgsqlDbType.Text) { Value = payload });
 
         // The affected row count is discarded, so a call that matches no pending singleton
@@ -372,7 +375,7 @@ internal sealed class ScheduledJobRepository : IScheduledJobRepository
     /// each row to a <see cref="ScheduledJob"/>. Tenant ID is passed as a named parameter
     /// when multi-tenancy is enabled.
     /// </summary>
-    private async Task<IReadOnlyList<ScheduledJob>> ExecuteJobQueryAsync(string sql, int batchSize, CancellationToken ct)
+    private async Task<IReadOnlyList<ScheduledJob>> ExecuteJobQueryAsync(string sql, int batchSize, CancellationToken ct, params NpgsqlParameter[] parameters)
     {
         // This connection belongs to the DbContext and is not disposed here.
         var connection = (NpgsqlConnection)_dbContext.Database.GetDbConnection();
@@ -387,6 +390,7 @@ internal sealed class ScheduledJobRepository : IScheduledJobRepository
 
         await using var cmd = new NpgsqlCommand(sql, connection, transaction);
         cmd.Parameters.Add(new NpgsqlParameter("batchSize", NpgsqlDbType.Integer) { Value = batchSize });
+        cmd.Parameters.AddRange(parameters);
 
         if (IsMultiTenantEnabled())
         {

@@ -30,7 +30,7 @@ public sealed class JobDispatcherTests(ProgramFixture fixture)
     /// <summary>
     /// Queues a job for a fresh executor queue and returns the queue's deliveries.
     /// </summary>
-    private async Task<(string JobName, List<ExecuteScheduledJobEvent> Deliveries, TaskCompletionSource<JobCompletedCallbackEvent> Callback)> AddJob(int ttlSeconds = 0)
+    private async Task<(string JobName, List<ExecuteScheduledJobEvent> Deliveries, TaskCompletionSource<JobCompletedCallbackEvent> Callback)> AddJob(int ttlSeconds = 0, int maxRetries = 0)
     {
         var jobName = "Test" + Guid.NewGuid().ToString("N")[..8];
         var queue = jobName.ToLowerInvariant() + "_queue";
@@ -39,18 +39,24 @@ public sealed class JobDispatcherTests(ProgramFixture fixture)
         await fixture.Bus.Subscribe<CallbackQueueMessage>(JobDispatcherEvents.GetExecuteJobOptions(queue), (message, _) =>
         {
             if (message.OriginalJobId != null)
-                callback.TrySetResult(new JobCompletedCallbackEvent { OriginalJobId = message.OriginalJobId, Payload = message.Payload, TenantId = "" });
+                callback.TrySetResult(new JobCompletedCallbackEvent { OriginalJobId = message.OriginalJobId, Payload = message.Payload, Status = message.Status, TenantId = "" });
             else
                 lock (deliveries) deliveries.Add(new ExecuteScheduledJobEvent { JobId = message.JobId!, JobName = message.JobName!, Payload = message.Payload!, TenantId = "" });
             return Task.CompletedTask;
         });
         await fixture.Bus.Publish(new AddScheduledJobEvent
         {
-            CallerServiceName = "Tests", JobName = jobName, Payload = "{\"n\": 1}", CallbackQueue = queue, TtlSeconds = ttlSeconds, TenantId = ""
+            CallerServiceName = "Tests", JobName = jobName, Payload = "{\"n\": 1}", CallbackQueue = queue, TtlSeconds = ttlSeconds, MaxRetries = maxRetries, TenantId = ""
         }, JobDispatcherEvents.GetOptions(nameof(AddScheduledJobEvent)));
         await WaitFor(async () => await StoredJob(jobName) != null);
         return (jobName, deliveries, callback);
     }
+
+    private Task PublishAddJob(string jobName, string queue, string payload, bool isSingleton = false) =>
+        fixture.Bus.Publish(new AddScheduledJobEvent
+        {
+            CallerServiceName = "Tests", JobName = jobName, Payload = payload, CallbackQueue = queue, IsSingleton = isSingleton, TenantId = null!
+        }, JobDispatcherEvents.GetOptions(nameof(AddScheduledJobEvent)));
 
     private static async Task WaitFor(Func<Task<bool>> condition)
     {
@@ -87,11 +93,62 @@ public sealed class JobDispatcherTests(ProgramFixture fixture)
     }
 
     [Fact]
-    public async Task JobWithoutExecutorHeartbeat_IsRedispatchedOnce()
+    public async Task FailedJob_RunsOncePerTryAndIsCalledBackAfterTheLast()
+    {
+        var (jobName, deliveries, callback) = await AddJob(maxRetries: 1);
+        for (var run = 1; run <= 2; run++)
+        {
+            await Send(new DispatchPendingJobsCommandRequest());
+            await WaitFor(() => Task.FromResult(deliveries.Count == run));
+            await fixture.Bus.Publish(new ScheduledJobCompletionEvent { JobId = deliveries[0].JobId, IsSuccess = false, ErrorMessage = "failed", TenantId = "" },
+                JobDispatcherEvents.GetOptions(nameof(ScheduledJobCompletionEvent)));
+            await WaitFor(async () => (await StoredJob(jobName))!.RetryCount == run);
+        }
+
+        Assert.Equal(JobCompletionStatus.Failed, (await callback.Task.WaitAsync(Wait)).Status);
+        Assert.Equal(ScheduledJobStatus.Failed, (await StoredJob(jobName))!.Status);
+        Assert.Equal(2, deliveries.Count);
+    }
+
+    [Fact]
+    public async Task SingleTenantSingletonRequestedTwice_KeepsOnePendingJobWithTheLatestPayload()
+    {
+        var jobName = "Test" + Guid.NewGuid().ToString("N")[..8];
+        await PublishAddJob(jobName, jobName.ToLowerInvariant() + "_queue", "{\"n\": 1}", isSingleton: true);
+        await WaitFor(async () => await StoredJob(jobName) != null);
+
+        await PublishAddJob(jobName, jobName.ToLowerInvariant() + "_queue", "{\"n\": 2}", isSingleton: true);
+
+        await WaitFor(async () => (await StoredJob(jobName))!.Payload.Contains('2'));
+        using var scope = fixture.Services.CreateScope();
+        Assert.Equal(1, await scope.ServiceProvider.GetRequiredService<JobDispatcherDbContext>().ScheduledJobs.CountAsync(j => j.JobName == jobName));
+    }
+
+    [Fact]
+    public async Task JobWithABadCallbackQueue_FailsAloneInItsDispatchBatch()
+    {
+        var badJob = "Test" + Guid.NewGuid().ToString("N")[..8];
+        await PublishAddJob(badJob, "no-queue-suffix", "{}");
+        await WaitFor(async () => await StoredJob(badJob) != null);
+        var (_, deliveries, _) = await AddJob();
+
+        await Send(new DispatchPendingJobsCommandRequest());
+
+        await WaitFor(() => Task.FromResult(deliveries.Count == 1));
+        Assert.Equal(ScheduledJobStatus.Failed, (await StoredJob(badJob))!.Status);
+    }
+
+    [Fact]
+    public async Task JobWithoutExecutorHeartbeat_IsRedispatchedOnceAfterTheGracePeriod()
     {
         var (_, deliveries, _) = await AddJob();
         await Send(new DispatchPendingJobsCommandRequest());
         await WaitFor(() => Task.FromResult(deliveries.Count == 1));
+
+        // Just dispatched: its executor has the grace period (1 s in these tests) to beat.
+        await Send(new HandleExecutorHeartbeatLostJobsCommandRequest());
+        await Task.Delay(1500);
+        Assert.Single(deliveries);
 
         await Send(new HandleExecutorHeartbeatLostJobsCommandRequest());
         await Send(new HandleExecutorHeartbeatLostJobsCommandRequest());
@@ -143,6 +200,14 @@ public sealed class JobDispatcherTests(ProgramFixture fixture)
             return stored.Count(e => e.Properties.Contains(sagaId)) == ReEncryptionParticipants.All.Count();
         });
 
+        // The saga the participants' acknowledgements are recorded on; removed so no saga stays in progress.
+        using (var scope = fixture.Services.CreateScope())
+        {
+            var saga = await scope.ServiceProvider.GetRequiredService<jalridex.mdss.security.IReEncryptionSagaRepository>().GetById(sagaId);
+            Assert.Equal(ReEncryptionSagaStatus.InProgress, saga!.Status);
+            await scope.ServiceProvider.GetRequiredService<CommonDbContext>().ReEncryptionSagas.Where(s => s.Id == sagaId).ExecuteDeleteAsync();
+        }
+
         // Stored commands are sent again at every start of the dispatcher: leave none behind.
         using var cleanup = fixture.Services.CreateScope();
         var events = cleanup.ServiceProvider.GetRequiredService<IEventsRepository>();
@@ -158,6 +223,7 @@ public sealed class JobDispatcherTests(ProgramFixture fixture)
         public string? JobId { get; set; }
         public string? JobName { get; set; }
         public string? Payload { get; set; }
+        public JobCompletionStatus Status { get; set; }
         public string? OriginalJobId { get; set; }
     }
 }

@@ -37,6 +37,8 @@ public sealed class ProgramFixture : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
+        // A short heartbeat grace period, so a test sees a job redispatched once it has passed.
+        Environment.SetEnvironmentVariable("EXECUTOR_HEARTBEAT_GRACE_PERIOD_SECONDS", "1");
         Serilog.Log.Logger = new Serilog.LoggerConfiguration().WriteTo.Console().CreateLogger();
         Program._eventBusFactory = new EventBusFactory();
         Bus = await Program._eventBusFactory.CreateEventBus(new EventBusConfig("RABBITMQ_DISPATCHER_PREFETCH_COUNT"));
