@@ -167,7 +167,7 @@ internal static class Program
 
     private static void ConfigureLicensing(IServiceCollection services)
     {
-        services.AddScoped<IManagedAesFactory, ManagedAesFactory>();
+        services.AddManagedAesFactoryWithStoredKey();
         services.AddTransient<IKeyGenerator, KeyGenerator>();
         services.AddSingleton<ILicenseClientFactory, LicenseClientFactory>();
         services.AddSingleton<ILicenseClient, LicenseClient>();

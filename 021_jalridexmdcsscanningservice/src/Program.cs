@@ -239,7 +239,7 @@ namespace jalridex.mdcs.scanning.service
 
         private static void ConfigureFactories(IServiceCollection services)
         {
-            services.AddScoped<IManagedAesFactory, ManagedAesFactory>();
+            services.AddManagedAesFactoryWithStoredKey();
             services.AddTransient<IHttpClientHandlerFactory, HttpClientHandlerFactory>();
             // The gRPC channel pool is a singleton, so channels are reused across the transient
             // downloader factories.

@@ -126,7 +126,7 @@ internal static class Program
     private static void ConfigureUtils(IServiceCollection services)
     {
         services.AddTransient<IFileApi, FileApi>();
-        services.AddScoped<IManagedAesFactory, ManagedAesFactory>();
+        services.AddManagedAesFactoryWithStoredKey();
     }
 
     private static void ConfigureLogging(IServiceCollection services)

@@ -39,8 +39,8 @@ internal class AuthenticateApiKeyCommandHandler : IRequestHandler<AuthenticateAp
                 return new AuthenticateApiKeyCommandResponse
                 {
                     Result = HandlerResponse.ResultType.Error,
-                    ResponseMessage = "REST_API_MSG_REQUEST_AUTHENTICATION_FAILED_API_KEY_REQUIRED",
-                    ResponseKey = "API key is required"
+                    ResponseMessage = "API key is required",
+                    ResponseKey = "REST_API_MSG_REQUEST_AUTHENTICATION_FAILED_API_KEY_REQUIRED"
                 };
             }
 
@@ -59,8 +59,8 @@ internal class AuthenticateApiKeyCommandHandler : IRequestHandler<AuthenticateAp
                 return new AuthenticateApiKeyCommandResponse
                 {
                     Result = HandlerResponse.ResultType.Error,
-                    ResponseMessage = "REST_API_MSG_REQUEST_AUTHENTICATION_FAILED_API_KEY_INVALID",
-                    ResponseKey = "Invalid API key"
+                    ResponseMessage = "Invalid API key",
+                    ResponseKey = "REST_API_MSG_REQUEST_AUTHENTICATION_FAILED_API_KEY_INVALID"
                 };
             }
 
@@ -74,8 +74,8 @@ internal class AuthenticateApiKeyCommandHandler : IRequestHandler<AuthenticateAp
                 return new AuthenticateApiKeyCommandResponse
                 {
                     Result = HandlerResponse.ResultType.Error,
-                    ResponseMessage = "REST_API_MSG_REQUEST_AUTHENTICATION_FAILED_USER_DOES_NOT_EXIST",
-                    ResponseKey = "User does not exist"
+                    ResponseMessage = "User does not exist",
+                    ResponseKey = "REST_API_MSG_REQUEST_AUTHENTICATION_FAILED_USER_DOES_NOT_EXIST"
                 };
             }
 
@@ -123,8 +123,8 @@ internal class AuthenticateApiKeyCommandHandler : IRequestHandler<AuthenticateAp
             return new AuthenticateApiKeyCommandResponse
             {
                 Result = HandlerResponse.ResultType.Error,
-                ResponseMessage = "REST_API_MSG_REQUEST_AUTHENTICATION_FAILED",
-                ResponseKey = "Authentication failed"
+                ResponseMessage = "Authentication failed",
+                ResponseKey = "REST_API_MSG_REQUEST_AUTHENTICATION_FAILED"
             };
         }
     }

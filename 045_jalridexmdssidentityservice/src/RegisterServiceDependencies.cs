@@ -280,7 +280,7 @@ namespace jalridex.mdss.identity.service
             services.AddScoped<IUpdateUserDataParametersValidator, UpdateUserDataParametersValidator>();
             services.AddScoped<IUpdateUserRoleParametersValidator, UpdateUserRoleParametersValidator>();
             services.AddScoped<IRegisterUserParametersValidator, RegisterUserParametersValidator>();
-            services.AddScoped<IManagedAesFactory, ManagedAesFactory>();
+            services.AddManagedAesFactoryWithStoredKey();
         }
     }
 }

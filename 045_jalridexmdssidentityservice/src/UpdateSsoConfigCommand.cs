@@ -61,7 +61,10 @@ public class UpdateSsoConfigCommandHandler : IRequestHandler<UpdateSsoConfigComm
                 ReadonlyRoleName = request.ReadonlyRoleName,
             };
 
-            await _ssoConfigRepository.Update(ssoConfig, cancellationToken);
+            // The first configuration is added; later ones replace it.
+            await (existingSsoConfig == null
+                ? _ssoConfigRepository.Add(ssoConfig, cancellationToken)
+                : _ssoConfigRepository.Update(ssoConfig, cancellationToken));
             // The DTO is built from the saved entity, so the response mirrors what was stored.
             var ssoConfigDto = SsoConfigConverter.ConvertToDto(ssoConfig);
 

@@ -62,8 +62,8 @@ internal partial class UpdateUserEmailCommandHandler : IRequestHandler<UpdateUse
             }
 
             // The || short-circuits, so the update runs only when the address is not already in
-            // local use. A failed update is reported the same way as a taken address.
-            var isEmailUsed = await _validateUserHelper.IsLocalEmailUsed(request.NewEmail, cancellationToken) ||
+            // local use by another user. A failed update is reported the same way as a taken address.
+            var isEmailUsed = (request.NewEmail != request.User.Email && await _validateUserHelper.IsLocalEmailUsed(request.NewEmail, cancellationToken)) ||
                 !await _userRepository.Update(request.User.Id, UserUpdateDefinitions.Email(request.NewEmail), cancellationToken);
 
             if (isEmailUsed)

@@ -43,9 +43,8 @@ internal sealed class UserToursRepository : IUserToursRepository
         var user = await _dbContext.Users
             .FindAsync(new object[] { userId }, cancellationToken);
 
-        // A missing user, or a user with no tenant, writes nothing, because a new tour row needs a
-        // tenant id.
-        if (user?.TenantId is null)
+        // A missing user writes nothing; a single-tenant user's tour row has no tenant id, as the user has none.
+        if (user is null)
         {
             return false;
         }

@@ -139,7 +139,7 @@ internal static class Program
         services.AddScoped<ITenantRepository, TenantRepository>();
         
         services.AddScoped<ICachedProviderFactory, CachedProviderFactory>();
-        services.AddScoped<IManagedAesFactory, ManagedAesFactory>();
+        services.AddManagedAesFactoryWithStoredKey();
         services.AddScoped<ICachedProvider<NewStorage>, StorageCachedProvider>();
         services.AddScoped<ICachedProvider<AccountDto>, AccountCachedProvider>();
     }

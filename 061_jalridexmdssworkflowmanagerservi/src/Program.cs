@@ -313,7 +313,7 @@ namespace jalridex.mdss.workflowmanager.service
 
         private static void ConfigureFactories(IServiceCollection services)
         {
-            services.AddScoped<IManagedAesFactory, ManagedAesFactory>();
+            services.AddManagedAesFactoryWithStoredKey();
         }
         
         private static void ConfigureEventBus(IServiceCollection services)

@@ -2,6 +2,7 @@ using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 using jalridex.mdcs.common;
 using jalridex.mdss.core.infrastructure;
+using jalridex.mdss.database.common;
 using MediatR;
 
 namespace jalridex.mdss.identity.service.Tests;
@@ -31,10 +32,17 @@ public sealed class IdentityJobsTests(IdentityServiceFixture fixture)
 
         var ok = await login.Handle(new AuthenticateUserPipelineRequest { UserName = name, Password = Password }, CancellationToken.None);
         var wrong = await login.Handle(new AuthenticateUserPipelineRequest { UserName = name, Password = Password + "x" }, CancellationToken.None);
+        // A single-tenant user (no tenant) finishes a tour, and an update carrying its own email is no clash.
+        var mediator = scope.ServiceProvider.GetRequiredService<IMediator>();
+        var tour = await mediator.Send(new FinalizeUserTourCommandRequest { UserId = ok.User!.Id, TourType = UserTourType.OnboardingUi });
+        var user = await scope.ServiceProvider.GetRequiredService<IUserRepository>().GetById(ok.User.Id, CancellationToken.None);
+        var email = await mediator.Send(new UpdateUserEmailCommandRequest { User = user!, CurrentPassword = Password, NewEmail = user!.Email });
 
         Assert.Equal(HandlerResponse.ResultType.Success, ok.Result);
         Assert.False(string.IsNullOrEmpty(ok.AccessToken));
         Assert.Equal(HandlerResponse.ResultType.Error, wrong.Result);
+        Assert.Equal(HandlerResponse.ResultType.Success, tour.Result);
+        Assert.Equal(HandlerResponse.ResultType.Success, email.Result);
     }
 
     [Fact]
@@ -43,10 +51,10 @@ public sealed class IdentityJobsTests(IdentityServiceFixture fixture)
         using var scope = fixture.Services.CreateScope();
         var mediator = scope.ServiceProvider.GetRequiredService<IMediator>();
         var userId = await RegisterAsync(scope.ServiceProvider, "keys" + Guid.NewGuid().ToString("N")[..8]);
-        var aes = scope.ServiceProvider.GetRequiredService<IManagedAesFactory>().CreateManagedAes();
+        var aes = scope.ServiceProvider.GetRequiredService<IManagedAesFactory>();
         var key = "key-" + Guid.NewGuid();
 
-        var added = await mediator.Send(new AddApiKeyCommandRequest { ApiKey = new AddApiKeyDto { Value = aes.EncryptUtf8ToBase64(key), Type = ApiKeyType.User, UserId = userId } });
+        var added = await mediator.Send(new AddApiKeyCommandRequest { ApiKey = new AddApiKeyDto { Value = aes.CreateManagedAes().EncryptUtf8ToBase64(key), Type = ApiKeyType.User, UserId = userId } });
         var accepted = await mediator.Send(new AuthenticateApiKeyCommandRequest { ApiKey = key });
         var refused = await mediator.Send(new AuthenticateApiKeyCommandRequest { ApiKey = "key-" + Guid.NewGuid() });
 
@@ -54,6 +62,19 @@ public sealed class IdentityJobsTests(IdentityServiceFixture fixture)
         Assert.Equal(HandlerResponse.ResultType.Success, accepted.Result);
         Assert.Equal(userId, accepted.User.UserId);
         Assert.NotEqual(HandlerResponse.ResultType.Success, refused.Result);
+        Assert.Equal("REST_API_MSG_REQUEST_AUTHENTICATION_FAILED_API_KEY_INVALID", refused.ResponseKey);
+        Assert.Equal("Invalid API key", refused.ResponseMessage);
+
+        // After a key rotation (049 rotate or the saga's promote step) the secrets are under the stored key.
+        var newKey = Guid.NewGuid().ToString("N");
+        var rotated = "key-" + Guid.NewGuid();
+        await Microsoft.EntityFrameworkCore.EntityFrameworkQueryableExtensions.ExecuteDeleteAsync(scope.ServiceProvider.GetRequiredService<IdentityDbContext>().ApiKeys);
+        await mediator.Send(new AddApiKeyCommandRequest { ApiKey = new AddApiKeyDto { Value = aes.CreateManagedAes(newKey).EncryptUtf8ToBase64(rotated), Type = ApiKeyType.User, UserId = userId } });
+        await scope.ServiceProvider.GetRequiredService<ISettingsRepository>().AddNullEncryptionKey(
+            System.Text.Json.JsonSerializer.Serialize(new EncryptionKeySql { Value = newKey, CreatedAt = DateTime.UtcNow }));
+        using var after = fixture.Services.CreateScope();
+        Assert.Equal(HandlerResponse.ResultType.Success,
+            (await after.ServiceProvider.GetRequiredService<IMediator>().Send(new AuthenticateApiKeyCommandRequest { ApiKey = rotated })).Result);
     }
 
     [Fact]
@@ -88,13 +109,23 @@ public sealed class IdentityJobsTests(IdentityServiceFixture fixture)
     }
 
     [Fact]
-    public async Task SsoConfig_IsNotFoundBeforeOneIsStored()
+    public async Task SsoConfig_IsNotFoundBeforeOneIsStored_AndTheFirstUpdateStoresIt()
     {
         using var scope = fixture.Services.CreateScope();
-        var response = await scope.ServiceProvider.GetRequiredService<IMediator>()
-            .Send(new GetSsoConfigQueryRequest { QueryToCall = SsoConfigQueryToCall.GetFirst });
+        var mediator = scope.ServiceProvider.GetRequiredService<IMediator>();
+        var response = await mediator.Send(new GetSsoConfigQueryRequest { QueryToCall = SsoConfigQueryToCall.GetFirst });
+
+        var updated = await mediator.Send(new UpdateSsoConfigCommandRequest
+        {
+            IsEnabled = false, SsoProvider = (int)SingleSignOnProvider.PingFederate, SsoType = (int)SingleSignOnType.Saml2, ClientId = "", ClientSecret = "", BaseUrl = "", Authority = "",
+            IdentityProviderIssuer = "", IdentityProviderLoginUrl = "", IdentityProviderLogoutUrl = "",
+            IdentityProviderCertificate = new IdentityProviderCertificate(), AdministratorRoleName = "admins", ReadonlyRoleName = "readers"
+        });
+        var stored = await mediator.Send(new GetSsoConfigQueryRequest { QueryToCall = SsoConfigQueryToCall.GetFirst });
 
         Assert.Equal(GetSsoConfigQueryResponse.ResultType.NotFound, response.Result);
+        Assert.Equal(jalridex.mdss.singlesignon.Response.ResultType.Success, updated.Result);
+        Assert.Equal(GetSsoConfigQueryResponse.ResultType.Success, stored.Result);
     }
 
     [Fact]

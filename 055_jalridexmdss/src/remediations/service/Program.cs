@@ -80,7 +80,7 @@ namespace jalridex.mdss.remediations.service
                         services.AddTransient<IObjectInformationRetriever, ObjectInformationRetriever>();
                         services.AddTransient<IRemediationHandlerManagerFactory, RemediationHandlerManagerFactory>();
                         services.AddTransient<IProcessLogService, ProcessLogService>();
-                        services.AddScoped<IManagedAesFactory, ManagedAesFactory>();
+                        services.AddManagedAesFactoryWithStoredKey();
                         services.AddScoped<IFileProcessingCompletionService, FileProcessingCompletionService>();
                         services.AddMdssTelemetry();
                     })
