@@ -225,16 +225,23 @@ internal static class Program
         var newAes = aesService.CreateManagedAes(newKey);
         var legacyAes = aesService.CreateManagedAesUsingObfuscatedKey();
 
-        await ReEncryptJsonSecretField(conn, legacyAes, newAes, transaction);
+        // A table that no program has created on this database (each program creates its own at start) holds no
+        // secret to rotate, so it is skipped.
+        if (await TableExists(conn, "accounts", transaction))
+            await ReEncryptJsonSecretField(conn, legacyAes, newAes, transaction);
 
-        await ReEncryptLicense(conn, newAes, transaction);
+        if (await TableExists(conn, "licenses", transaction))
+            await ReEncryptLicense(conn, newAes, transaction);
 
-        await ReEncryptSimpleColumn(conn, "api_keys", @"""Value""", legacyAes, newAes, transaction);
+        if (await TableExists(conn, "api_keys", transaction))
+            await ReEncryptSimpleColumn(conn, "api_keys", @"""Value""", legacyAes, newAes, transaction);
         // Every session token is removed inside the same transaction. Tokens are not re-encrypted,
         // so clients must sign in again after a rotation.
-        await DeleteAllTokens(conn, transaction);
+        if (await TableExists(conn, "tokens", transaction))
+            await DeleteAllTokens(conn, transaction);
         
-        await ReEncryptSimpleColumn(conn, "smtp", @"""Password""", legacyAes, newAes, transaction);
+        if (await TableExists(conn, "smtp", transaction))
+            await ReEncryptSimpleColumn(conn, "smtp", @"""Password""", legacyAes, newAes, transaction);
 
         await ReEncryptSimpleColumn(conn, "ssoconfigs", @"""ClientSecret""", legacyAes, newAes, transaction);
 
@@ -339,6 +346,13 @@ internal static class Program
 
             await updateCommand.ExecuteNonQueryAsync();
         }
+    }
+
+    private static async Task<bool> TableExists(NpgsqlConnection conn, string table, NpgsqlTransaction transaction)
+    {
+        await using var command = new NpgsqlCommand("SELECT to_regclass(@t) IS NOT NULL", conn) { Transaction = transaction };
+        command.Parameters.AddWithValue("t", table);
+        return (bool)(await command.ExecuteScalarAsync())!;
     }
 
     private static async Task DeleteAllTokens(NpgsqlConnection conn, NpgsqlTransaction transaction)

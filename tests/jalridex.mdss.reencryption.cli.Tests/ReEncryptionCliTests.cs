@@ -70,6 +70,24 @@ public sealed class ReEncryptionCliTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task Rotate_OnADatabaseWithoutTheOtherProgramsTables_ReEncryptsWhatIsThere()
+    {
+        // Only the SSO configurations (the 028 context every program ensures) hold a secret here.
+        await using (var db = new CommonDbContext(new DbContextOptionsBuilder<CommonDbContext>().UseNpgsql(_connectionString).Options, new TenantProvider()))
+            await db.Database.EnsureSchemaAsync();
+        await ExecuteAsync(_connectionString, $$"""
+            INSERT INTO ssoconfigs ("Id", "IsEnabled", "SsoType", "SsoProvider", "BaseUrl", "ClientId", "ClientSecret", "Authority", "IdentityProviderCertificate",
+                "IdentityProviderIssuer", "LoginUrl", "LogoutUrl", "AdministratorRoleName", "ReadonlyRoleName", "CreatedAt", "LastUpdated")
+            VALUES ('s1', false, 0, 0, '', '', '{{_aes.CreateManagedAesUsingObfuscatedKey().EncryptUtf8ToBase64("sso-secret")}}', '', '', '', '', '', 'a', 'r', now(), now());
+            """);
+
+        Assert.Equal(0, await RunAsync("rotate"));
+
+        var newAes = _aes.CreateManagedAes(await StoredKeyAsync());
+        Assert.Equal("sso-secret", newAes.DecryptUtf8FromBase64(await ScalarAsync("""SELECT "ClientSecret" FROM ssoconfigs""")));
+    }
+
+    [Fact]
     public async Task Create_StoresAKeyOnce()
     {
         Assert.Equal(0, await RunAsync("create"));
