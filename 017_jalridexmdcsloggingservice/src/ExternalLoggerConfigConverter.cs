@@ -30,16 +30,16 @@ internal static class ExternalLoggerConfigConverter
     /// must agree.
     /// </summary>
     private static ExternalLoggerConnectionSettingsRpcMessage ConvertToRpcMessage(ExternalLoggerType externalLoggerType,
-        JsonDocument externalLoggerConnectionSettings)
+        JsonDocument? externalLoggerConnectionSettings)
     {
         switch (externalLoggerType)
         {
             case ExternalLoggerType.UdpSyslog:
             {
-                SyslogUdpConnectionSettings? syslogUdpConnectionSettings = JsonParser<SyslogUdpConnectionSettings>.Deserialize(externalLoggerConnectionSettings.RootElement);
+                SyslogUdpConnectionSettings? syslogUdpConnectionSettings = externalLoggerConnectionSettings is null ? null : JsonParser<SyslogUdpConnectionSettings>.Deserialize(externalLoggerConnectionSettings.RootElement);
 
-                // When the stored settings are JSON null, an empty message of the matching kind is
-                // returned instead of throwing.
+                // When the settings are JSON null or absent (a delete or status update carries none),
+                // an empty message of the matching kind is returned instead of throwing.
                 if (syslogUdpConnectionSettings == null)
                     return new SyslogUdpConnectionSettingsRpcMessage();
 
@@ -53,7 +53,7 @@ internal static class ExternalLoggerConfigConverter
             }
             case ExternalLoggerType.Kafka:
             {
-                KafkaConnectionSettings? kafkaConnectionSettings = JsonParser<KafkaConnectionSettings>.Deserialize(externalLoggerConnectionSettings.RootElement);
+                KafkaConnectionSettings? kafkaConnectionSettings = externalLoggerConnectionSettings is null ? null : JsonParser<KafkaConnectionSettings>.Deserialize(externalLoggerConnectionSettings.RootElement);
 
                 if (kafkaConnectionSettings == null)
                     return new KafkaConnectionSettingsRpcMessage();
@@ -70,7 +70,7 @@ internal static class ExternalLoggerConfigConverter
             case ExternalLoggerType.TcpSyslogWithTls:
             case ExternalLoggerType.TcpSyslog:
             {
-                SyslogTcpConnectionSettings? syslogTcpConnectionSettings = JsonParser<SyslogTcpConnectionSettings>.Deserialize(externalLoggerConnectionSettings.RootElement);
+                SyslogTcpConnectionSettings? syslogTcpConnectionSettings = externalLoggerConnectionSettings is null ? null : JsonParser<SyslogTcpConnectionSettings>.Deserialize(externalLoggerConnectionSettings.RootElement);
 
                 if (syslogTcpConnectionSettings == null)
                     return new SyslogTcpConnectionSettingsRpcMessage();

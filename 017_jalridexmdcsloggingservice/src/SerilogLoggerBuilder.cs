@@ -126,7 +126,7 @@ internal sealed class SerilogLoggerBuilder : ISerilogLoggerBuilder
         // pushed by the caller. LogType and Category are written raw as integers.
         return new Dictionary<string, PostgreSQL.ColumnWriterBase>
         {
-            { "Id", new PostgreSQL.SinglePropertyColumnWriter("Id", PostgreSQL.PropertyWriteMethod.ToString, NpgsqlDbType.Text) },
+            { "Id", new PostgreSQL.SinglePropertyColumnWriter("Id", PostgreSQL.PropertyWriteMethod.Raw, NpgsqlDbType.Text) },
             { "Timestamp", new PostgreSQL.TimestampColumnWriter(NpgsqlDbType.Timestamp) },
             { "Level", new PostgreSQL.LevelColumnWriter(false, NpgsqlDbType.Integer) },
             { "LogType", new PostgreSQL.SinglePropertyColumnWriter("LogType", PostgreSQL.PropertyWriteMethod.Raw, NpgsqlDbType.Integer) },

@@ -73,6 +73,7 @@ public sealed class LoggingServiceTests(ProgramFixture fixture) : IClassFixture<
         var row = (await scope.ServiceProvider.GetRequiredService<ILogsManagerService>().GetLogs(0, 10, SearchFilter(marker))).Single();
         Assert.Contains(marker, row.RenderedMessage);
         Assert.Equal("tester", row.Properties.UserName);
+        Assert.DoesNotContain("\"", row.Id);
     }
 
     [Fact]
@@ -182,6 +183,19 @@ public sealed class LoggingServiceTests(ProgramFixture fixture) : IClassFixture<
         using var timeout = new CancellationTokenSource(Wait);
         var datagram = await listener.ReceiveAsync(timeout.Token);
         return Encoding.UTF8.GetString(datagram.Buffer);
+    }
+
+    [Fact]
+    public async Task DeletingAnUnknownLogger_IsNotFound()
+    {
+        var response = await Rpc<ModifyExternalLoggerRpcEvent, ModifyExternalLoggerRpcResponse>(new ModifyExternalLoggerRpcEvent
+        {
+            TenantId = string.Empty,
+            OperationType = ExternalLoggerOperationType.Delete,
+            Config = new ExternalLoggerConfigRpcMessage { Id = Guid.NewGuid().ToString(), LoggerType = ExternalLoggerType.UdpSyslog }
+        }, LoggingEvents.ModifyExternalLogger);
+
+        Assert.Equal(ModifyExternalLoggerRpcResponse.ResultType.FailedNotFound, response.Result);
     }
 
     [Fact]
