@@ -27,9 +27,8 @@ namespace jalridex.mdss.eventbus.common
         internal async Task DeclareExchangeAndQueues(EventBusOptions options, bool bindQueue = false, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            // A short-lived channel is used for declarations, while the existence checks below use
-            // the long-lived internal channel, because a failed passive declare closes the channel
-            // it runs on.
+            // A short-lived channel is used for declarations, and each existence check below opens
+            // one of its own, because a failed passive declare closes the channel it runs on.
             await using var channel = await _connection.CreateChannelAsync(cancellationToken: cancellationToken);
             await channel.ExchangeDeclareAsync(options.Exchange, options.ExchangeType, options.QueueOptions.Durable, false, options.QueueOptions.Arguments, false, false, cancellationToken);
             if (!await ExchangeExists(options.Exchange, cancellationToken))
@@ -112,9 +111,10 @@ namespace jalridex.mdss.eventbus.common
         private async Task<bool> ExchangeExists(string exchangeName, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
+            await using var channel = await _connection.CreateChannelAsync(cancellationToken: cancellationToken);
             try
             {
-                await _internalChannel.ExchangeDeclarePassiveAsync(exchangeName, cancellationToken);
+                await channel.ExchangeDeclarePassiveAsync(exchangeName, cancellationToken);
             }
             catch (OperationInterruptedException)
             {
@@ -126,9 +126,10 @@ namespace jalridex.mdss.eventbus.common
         private async Task<bool> QueueExists(string queueName, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
+            await using var channel = await _connection.CreateChannelAsync(cancellationToken: cancellationToken);
             try
             {
-                await _internalChannel.QueueDeclarePassiveAsync(queueName, cancellationToken);
+                await channel.QueueDeclarePassiveAsync(queueName, cancellationToken);
             }
             catch (OperationInterruptedException)
             {
