@@ -15,3 +15,4 @@ if [ -s "$_root/.local/graph-server.crt" ]; then
   export GRAPH_BASE_URL="${GRAPH_BASE_URL:-https://127.0.0.1:8010/v1.0}" GRAPH_AUTHORITY_HOST="${GRAPH_AUTHORITY_HOST:-https://127.0.0.1:8010/}"
   if [ -s "$_root/.local/ca-bundle.pem" ]; then export SSL_CERT_FILE="$_root/.local/ca-bundle.pem"; fi
 fi
+export RABBITMQ_DEFAULT_USER="${RABBITMQ_DEFAULT_USER:-guest}" RABBITMQ_DEFAULT_PASS="${RABBITMQ_DEFAULT_PASS:-guest}"
