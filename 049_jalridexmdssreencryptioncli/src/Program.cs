@@ -395,6 +395,14 @@ internal static class Program
                 continue;
             }
 
+            // 060 stores the credentials encrypted whole (002's CredentialHelper); such a value is
+            // re-encrypted whole.
+            if (TryDecrypt(encryptedCredentials, legacyAes) is { } wholeCredentials)
+            {
+                await UpdateCredentials(id, newAes.EncryptUtf8ToBase64(wholeCredentials));
+                continue;
+            }
+
             // Credentials that are not a JSON object, such as an array or a bare value, are left
             // as stored and the row is not updated.
             if (JsonNode.Parse(encryptedCredentials) is not JsonObject node)
@@ -461,8 +469,11 @@ internal static class Program
 
             node[SecretFieldName] = newAes.EncryptUtf8ToBase64(decrypted);
 
-            var updatedJson = node.ToJsonString();
-            
+            await UpdateCredentials(id, node.ToJsonString());
+        }
+
+        async Task UpdateCredentials(string id, string updatedJson)
+        {
             var updateSql = $@"UPDATE {accountsTable} SET {credentialsColumn} = @v WHERE {idColumn} = @id";
 
             await using var updateCmd = new NpgsqlCommand(updateSql, conn) { Transaction = transaction };

@@ -52,6 +52,7 @@ public sealed class ReEncryptionCliTests : IAsyncLifetime
             CREATE TABLE tokens ("Id" text PRIMARY KEY);
             CREATE TABLE smtp ("Id" text PRIMARY KEY, "Password" text);
             INSERT INTO accounts VALUES ('a1', '{"Id":"x","ClientSecret":"{{legacy.EncryptUtf8ToBase64("account-secret")}}"}');
+            INSERT INTO accounts VALUES ('a2', '{{legacy.EncryptUtf8ToBase64("{\"Secret\":\"whole\"}")}}');
             INSERT INTO api_keys VALUES ('k1', '{{legacy.EncryptUtf8ToBase64("api-key")}}');
             INSERT INTO tokens VALUES ('t1');
             """);
@@ -60,7 +61,9 @@ public sealed class ReEncryptionCliTests : IAsyncLifetime
 
         var newAes = _aes.CreateManagedAes(await StoredKeyAsync());
         var apiKey = await ScalarAsync("""SELECT "Value" FROM api_keys""");
-        var credentials = JsonDocument.Parse(await ScalarAsync("""SELECT "Credentials" FROM accounts""")).RootElement;
+        var credentials = JsonDocument.Parse(await ScalarAsync("""SELECT "Credentials" FROM accounts WHERE "Id" = 'a1'""")).RootElement;
+        // 060's accounts: the credentials encrypted whole.
+        Assert.Equal("{\"Secret\":\"whole\"}", newAes.DecryptUtf8FromBase64(await ScalarAsync("""SELECT "Credentials" FROM accounts WHERE "Id" = 'a2'""")));
         Assert.Equal("api-key", newAes.DecryptUtf8FromBase64(apiKey));
         Assert.NotEqual("api-key", TryDecrypt(legacy, apiKey));
         Assert.Equal("account-secret", newAes.DecryptUtf8FromBase64(credentials.GetProperty("Secret").GetString()!));
