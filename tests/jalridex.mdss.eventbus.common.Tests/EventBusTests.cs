@@ -103,4 +103,19 @@ public class EventBusTests
         await secondDelivery.Task.WaitAsync(Wait);
         Assert.Equal(2, calls);
     }
+
+    [Fact]
+    public async Task AFailedExistenceCheck_LeavesTheSharedChannelOpen()
+    {
+        await using var connection = await new RabbitMQ.Client.ConnectionFactory { Uri = new EventBusConfig().RabbitMqUri }.CreateConnectionAsync();
+        var shared = await connection.CreateChannelAsync();
+        var name = "test_" + Guid.NewGuid().ToString("N");
+        // Queues that expire at once are gone when their existence is checked.
+        var expiring = new Dictionary<string, object> { ["x-expires"] = 1 };
+
+        await new ChannelConfigurationHelper(connection, shared).DeclareExchangeAndQueues(
+            new EventBusOptions(name + "_queue", name, "direct", name, new QueueOptions(durable: false, arguments: expiring)));
+
+        Assert.True(shared.IsOpen);
+    }
 }
