@@ -17,3 +17,4 @@ if [ -s "$_root/.local/graph-server.crt" ]; then
   export AZURE_BLOB_ENDPOINT="${AZURE_BLOB_ENDPOINT:-https://127.0.0.1:10000/{0}}" AZURE_BLOB_AUTHORITY_HOST="${AZURE_BLOB_AUTHORITY_HOST:-https://127.0.0.1:8010/}"
   if [ -s "$_root/.local/ca-bundle.pem" ]; then export SSL_CERT_FILE="$_root/.local/ca-bundle.pem"; fi
 fi
+export RABBITMQ_DEFAULT_USER="${RABBITMQ_DEFAULT_USER:-guest}" RABBITMQ_DEFAULT_PASS="${RABBITMQ_DEFAULT_PASS:-guest}"
