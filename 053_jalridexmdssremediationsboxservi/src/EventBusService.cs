@@ -143,6 +143,8 @@ namespace jalridex.mdss.remediations.box.service
                     return RemediationsEvents.GetOptions(RemediationsEvents.ObjectIdentityDbRequestRpc);
                 case nameof(ObjectInformationDbRpcEvent):
                     return RemediationsEvents.GetOptions(RemediationsEvents.ObjectInformationDbRpc);
+                case nameof(AccountDbQueryEvent):
+                    return RemediationsEvents.GetOptions(RemediationsEvents.AccountDbQuery);
                 default:
                     throw new ArgumentOutOfRangeException(nameof(message));
             }
