@@ -15,10 +15,14 @@ using Xunit;
 namespace jalridex.mdss.remediations.box.service.Tests;
 
 /// <summary>
-/// The worker's remediation jobs through its own registrations, over the Box stand-in; the bus is a recorder.
+/// The worker's remediation jobs through its own registrations, over the Box stand-in; the bus is a recorder, but for
+/// revert-encryption, which runs on the real bus (virtual host v053, made by .ci/servers.sh).
 /// </summary>
 public sealed class RemediationJobTests
 {
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void Environment_() => Environment.SetEnvironmentVariable("RABBITMQ_URI", "amqp://guest:guest@127.0.0.1:5672/v053");
+
     private const string Enterprise = "ent-tests";
     private readonly RecordingBus _bus = new();
     private readonly BoxClient _user;
@@ -158,13 +162,27 @@ public sealed class RemediationJobTests
         var objectMessage = new { Id = "f2", Name = "old.txt", Path = "docs/old.txt", ScanId = "s1",
             ObjectStorageMetadata = JsonConvert.SerializeObject(new { UserId = "u1", ObjectId = "deleted-original", ParentId = docs.Id }) };
 
-        await _bus.TriggeredActionStart(new TriggeredActionStartEvent
+        // Through the worker's own bus service on the real bus (v053), which reads the account over RPC.
+        var factory = new EventBusFactory();
+        var bus = await factory.CreateEventBus(new EventBusConfig());
+        var completed = new TaskCompletionSource<TriggeredActionCompletedEvent>();
+        await bus.SubscribeRpc<AccountDbQueryEvent, AccountDbQueryRpcResponse>(RemediationsEvents.GetOptions(RemediationsEvents.AccountDbQuery),
+            (_, _) => Task.FromResult(new AccountDbQueryRpcResponse { Result = RpcResponse.ResultType.Success, Content = JsonDocument.Parse(_account).RootElement.Clone() }));
+        await bus.Subscribe<TriggeredActionCompletedEvent>(RemediationsEvents.GetOptions(RemediationsEvents.TriggeredActionCompletedEvent),
+            (e, _) => { completed.TrySetResult(e); return Task.CompletedTask; });
+        var services = new ServiceCollection();
+        Program.ConfigureHost(services, factory);
+        services.AddHttpClient(HttpClientName.BasicClient).ConfigurePrimaryHttpMessageHandler(() => new BoxContent(_user));
+        await services.BuildServiceProvider().GetRequiredService<ITriggeredActionsService>().OnStarted();
+        var key = RemediationsEvents.TriggeredActionStartRoutingKeyPrefix + ProtocolType.BoxSdk;
+
+        await bus.Publish(new TriggeredActionStartEvent
         {
             ObjectId = "f2", ObjectMetadata = JsonConvert.SerializeObject(objectMessage), ScanMetadata = "{}", StorageMetadata = _storage, RemediationMetadata = "",
             Action = ObjectTriggeredActionType.RevertEncryption, StorageProtocolType = ProtocolType.BoxSdk, TenantId = null
-        }, CancellationToken.None);
+        }, RemediationsEvents.GetDirectEventBusOptions(key + RemediationsEvents.QueueTag, RemediationsEvents.RemediationToRemediationsSdkExchange, key));
 
-        Assert.Equal(RemediationResult.Success, Assert.Single(_bus.TriggeredCompleted).Result);
+        Assert.Equal(RemediationResult.Success, (await completed.Task.WaitAsync(TimeSpan.FromMinutes(1))).Result);
         var restored = Assert.Single((await _user.FoldersManager.GetFolderItemsAsync(docs.Id, 100)).Entries);
         using var reader = new StreamReader(await _user.FilesManager.DownloadAsync(restored.Id));
         Assert.Equal(("old.txt", "top secret"), (restored.Name, await reader.ReadToEndAsync()));
