@@ -66,11 +66,15 @@ namespace jalridex.mdss.remediations.alibabacloud.service
             }
         }
 
+        /// <summary>
+        /// OSS answers a delete of a missing key with success, so the key is looked up first.
+        /// </summary>
         public async Task Delete(StorageMessage storage, AccountMessage accountMessage, ObjectMessage objectMessage, CancellationToken cancellationToken = default)
         {
             try
             {
                 var (client, bucket, key) = await Locate(storage, accountMessage, objectMessage).ConfigureAwait(false);
+                client.GetObject(bucket, key).Dispose();
                 client.DeleteObject(bucket, key);
             }
             catch (Exception e) when (e is not OperationCanceledException)

@@ -124,6 +124,9 @@ namespace jalridex.mdss.remediations.alibabacloud.service
                 {
                     switch (remediationActionStartEvent.ActionDetails.ActionType)
                     {
+                        case RemediationActionType.Tagging:
+                            // Refused as on the other non-S3 storages, reported as an Error result.
+                            throw new NotImplementedException("Object tagging is not supported by Alibaba Cloud storage");
                         case RemediationActionType.KeepAllowed or RemediationActionType.KeepBlocked or RemediationActionType.KeepDiscovered:
                             break;
                         case RemediationActionType.MoveSanitized or RemediationActionType.CopySanitized or RemediationActionType.KeepSanitized
