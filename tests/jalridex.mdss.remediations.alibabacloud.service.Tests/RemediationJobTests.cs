@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -12,10 +13,14 @@ using Xunit;
 namespace jalridex.mdss.remediations.alibabacloud.service.Tests;
 
 /// <summary>
-/// The worker's remediation jobs through its own registrations, over the OSS stand-in folder; the bus is a recorder.
+/// The worker's remediation jobs through its own registrations, over the OSS stand-in folder; the bus is a recorder, but for
+/// the refusals, which run on the real bus (virtual host v051, made by .ci/servers.sh).
 /// </summary>
 public sealed class RemediationJobTests
 {
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void Environment_() => Environment.SetEnvironmentVariable("RABBITMQ_URI", "amqp://guest:guest@127.0.0.1:5672/v051");
+
     private readonly RecordingBus _bus;
     private readonly string _bucket;
     private readonly string _storage, _account;
@@ -75,6 +80,42 @@ public sealed class RemediationJobTests
 
         Assert.Equal(RemediationResult.Failed, completed.Result);
         Assert.Contains("Failed to download object", completed.RemediationError.Summary);
+    }
+
+    private static readonly ConcurrentDictionary<string, TaskCompletionSource<RemediationActionCompletedEvent>> RealBusCompleted = new();
+
+    /// <summary>The worker's own bus service and remediation subscriptions on the real bus, once per test run.</summary>
+    private static readonly Lazy<Task<IEventBus>> RealBus = new(async () =>
+    {
+        var factory = new EventBusFactory();
+        var bus = await factory.CreateEventBus(new EventBusConfig());
+        await bus.Subscribe<RemediationActionCompletedEvent>(RemediationsEvents.GetOptions(RemediationsEvents.RemediationActionCompletedEvent),
+            (e, _) => { RealBusCompleted.GetOrAdd(e.ObjectId, _ => new()).TrySetResult(e); return Task.CompletedTask; });
+        var services = new ServiceCollection();
+        Program.ConfigureHost(services, factory);
+        await services.BuildServiceProvider().GetRequiredService<IRemediationActionsService>().OnStarted();
+        return bus;
+    });
+
+    [Theory]
+    [InlineData(RemediationActionType.Delete, "The specified key does not exist")]
+    [InlineData(RemediationActionType.Tagging, "not supported")]
+    public async Task Delete_of_a_missing_object_and_tagging_are_refused(RemediationActionType type, string reason)
+    {
+        var bus = await RealBus.Value;
+        var completed = RealBusCompleted.GetOrAdd(type.ToString(), _ => new());
+        var key = RemediationsEvents.RemediationActionStartRoutingKeyPrefix + ProtocolType.AlibabaCloudSdk;
+
+        await bus.Publish(new RemediationActionStartEvent
+        {
+            ObjectId = type.ToString(), ScanMetadata = "{\"Id\":\"s1\"}", StorageMetadata = _storage, AccountMetadata = _account,
+            ObjectMetadata = JsonConvert.SerializeObject(Report), StorageProtocolType = ProtocolType.AlibabaCloudSdk, TenantId = null, RemediationType = 0,
+            ActionDetails = new RemediationActionDetails { ActionId = "a1", ActionType = type, ActionMetadata = "{\"IsCdrDependentAction\":false}" }
+        }, RemediationsEvents.GetDirectEventBusOptions(key + RemediationsEvents.QueueTag, RemediationsEvents.RemediationToRemediationsSdkExchange, key));
+
+        var result = await completed.Task.WaitAsync(TimeSpan.FromMinutes(1));
+        Assert.Equal(RemediationResult.Error, result.Result);
+        Assert.Contains(reason, result.RemediationError.Summary + result.RemediationError.Details);
     }
 
     [Fact]
