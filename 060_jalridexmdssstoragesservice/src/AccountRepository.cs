@@ -17,10 +17,10 @@ internal sealed class AccountRepository: IAccountRepository
 
     public async Task<AccountSql?> GetById(string accountId, CancellationToken cancellationToken = default)
     {
-        // FindAsync returns an already tracked entity before querying, and the result stays
-        // tracked.
+        // Read from the database each time: a bulk update (Update below) leaves tracked entities stale.
         return await _dbContext.Accounts
-            .FindAsync(new object[] { accountId }, cancellationToken);
+            .AsNoTracking()
+            .FirstOrDefaultAsync(e => e.Id == accountId, cancellationToken);
     }
 
     public async Task<AccountSql?> GetByName(string name, CancellationToken cancellationToken = default)

@@ -82,11 +82,11 @@ internal sealed class AddStorageEventCommandHandler : IRequestHandler<AddStorage
         }
         
         // The validator's returned storage message, not the request, is what gets persisted.
-        return await AddStorages(request, existingStorages, rpcResponse.StorageMessage, storageLogInfo, cancellationToken);
+        return await AddStorages(request, existingStorages, rpcResponse.StorageMessage, accountMessage, storageLogInfo, cancellationToken);
     }
 
     private async Task<AddStorageCommandResponse> AddStorages(AddStorageCommandRequest request, IReadOnlyCollection<StorageMessage> existingStorages, 
-        StorageMessage storageMessage, TemplateLog storageLogInfo, CancellationToken cancellationToken)
+        StorageMessage storageMessage, AccountMessage accountMessage, TemplateLog storageLogInfo, CancellationToken cancellationToken)
     {
         // A null type means the type data in the validator's message could not be parsed. That
         // response carries no key or message.
@@ -116,6 +116,15 @@ internal sealed class AddStorageEventCommandHandler : IRequestHandler<AddStorage
 
         // The audit entry is written only after the database add succeeds.
         await storageLogService.LogAddStorage(newStorageSql.ToDto(), request.UserInfo, cancellationToken);
+
+        // The storage is saved NotTested; its worker tests it and answers with TestStorageFinishedEvent.
+        await eventBusService.PublishTestStorageEvent(new TestStoragesEvent
+        {
+            StoragesMessage = [newStorageSql.ToDtoNonNull()],
+            AccountMessage = accountMessage,
+            ProtocolType = request.StorageInformation.ProtocolType,
+            TenantId = eventBusTenantProvider.TenantId
+        }, cancellationToken);
 
         return CreateSuccessResponse(newStorageSql.ToDto(), existingStorages);
     }

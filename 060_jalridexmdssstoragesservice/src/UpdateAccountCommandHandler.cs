@@ -102,16 +102,13 @@ internal sealed partial class UpdateAccountCommandHandler(IAccountRepository acc
                     "Unable to update storage. There was a problem with the database");
             }
 
-            // New cached entry
+            // The old entry is dropped first, so the new one is read from the saved row
+            await _accountCachedProvider.InvalidateEntry(newAccountSql.Id, cancellationToken);
             var newAccountDto = await _accountCachedProvider.GetById(newAccountSql.Id, cancellationToken);
 
             // Dependent storages are updated only after the account row has been saved, so
             // re-tests run against the new settings.
             await UpdateAccountReTestStorages(oldAccountDto, newAccountDto, cancellationToken);
-
-            // The entry is invalidated after the re-test step because that step reads the cached
-            // account.
-            await _accountCachedProvider.InvalidateEntry(newAccountSql.Id, cancellationToken);
 
             // Notification to inform autodiscovery
             await _eventBusService.PublishAccountUpdatedEvent(new AccountUpdatedEvent
