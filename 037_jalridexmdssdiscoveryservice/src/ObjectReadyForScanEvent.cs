@@ -18,6 +18,7 @@ public sealed class ObjectReadyForScanEvent : EventBusInternalMessage
     /// </summary>
     public IEnumerable<string> Passwords { get; init; } = [];
 
+    [Newtonsoft.Json.JsonProperty(TypeNameHandling = Newtonsoft.Json.TypeNameHandling.Auto)] // the bus serializes with Newtonsoft: keep the derived download type
     public required DownloadObjectInformation DownloadObjectInformation { get; init; }
 
     public required int RetryCount { get; set; }
