@@ -761,6 +761,12 @@ internal sealed class DiscoveryService : IDiscoveryService
                 eventBusTenantProvider.TenantId, cancellationToken);
         }
 
+        if (discoveryFinishedState == DiscoveryRequestFinishedState.DiscoveryFinished)
+        {
+            await UpdateScanDiscoveryState(discoveryData.Scan, DiscoveryState.Completed,
+                eventBusTenantProvider.TenantId, cancellationToken);
+        }
+
         // Failed and timed-out discoveries both mark the scan failed and stamp a stop time.
         if (discoveryFinishedState is DiscoveryRequestFinishedState.Failed
             or DiscoveryRequestFinishedState.TimedOut)
