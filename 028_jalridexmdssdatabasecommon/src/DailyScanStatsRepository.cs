@@ -46,11 +46,17 @@ public sealed class DailyScanStatsRepository : IDailyScanStatsRepository
     public async Task<bool> Add(IEnumerable<DailyScanStats> dailyScanCaches, CancellationToken cancellationToken = default)
     {
         // The entities are only tracked here. Nothing is written until the SaveChangesAsync call
-        // that follows. Tracked entities stay attached to the shared context after the save.
+        // that follows. They are detached after the save, so that a rebuilt row stored again under
+        // the same id (Delete, then Add) can be tracked in this shared context.
         _objectsDbContext.DailyScanStats.AddRange(dailyScanCaches);
         // SaveChangesAsync returns the number of affected rows. An empty input saves nothing and
         // therefore returns false, even though no error occurred.
-        return (await _objectsDbContext.SaveChangesAsync(cancellationToken)) > 0;
+        var saved = (await _objectsDbContext.SaveChangesAsync(cancellationToken)) > 0;
+        foreach (var dailyScanCache in dailyScanCaches)
+        {
+            _objectsDbContext.Entry(dailyScanCache).State = EntityState.Detached;
+        }
+        return saved;
     }
 
     public async Task<bool> Update(string dailyScanCacheId,
