@@ -22,7 +22,7 @@ internal sealed class DownloadInformationRetriever : IDownloadInformationRetriev
             // DownloadInformationRetrieveException like any other failure.
             var alibabaStorageMessage = (AlibabaCloudStorageMessage)storageMessage;
             return new RestDownloadObjectInformation(await _presignedUrlService.GeneratePreSignedUrl(alibabaStorageMessage.AlibabaCloudCredentials,
-                alibabaStorageMessage.AlibabaCloudSource.BucketName, objectDownloadMetadata.ObjectPath).ConfigureAwait(false));
+                alibabaStorageMessage.AlibabaCloudSource.BucketName, objectDownloadMetadata.ObjectPath).ConfigureAwait(false), objectDownloadMetadata.ObjectSize);
         }
         catch (Exception exception)
         {

@@ -37,7 +37,7 @@ internal sealed class ObjectDiscoveredHandler
             // uses it.
             var downloadObjectInformation =
                 new RestDownloadObjectInformation(await _alibabaCloudPresignedUrlService.GeneratePreSignedUrl(storageMessage.AlibabaCloudCredentials,
-                    storageMessage.AlibabaCloudSource.BucketName, objectInformation.Path).ConfigureAwait(false));
+                    storageMessage.AlibabaCloudSource.BucketName, objectInformation.Path).ConfigureAwait(false), objectInformation.Size);
 
             await _eventBusService.PublishObjectDiscoveryFinishedEvent(
                     new ObjectDiscoveryFinishedEvent(scanMessage.Id, objectInformation, downloadObjectInformation, objectDiscoveryType) { MessagePriority = scanMessage.Priority }, null, cancellationToken)

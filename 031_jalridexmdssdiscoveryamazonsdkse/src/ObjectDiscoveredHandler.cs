@@ -37,7 +37,7 @@ internal sealed class ObjectDiscoveredHandler : IObjectDiscoveredHandler
             // carries the link together with the object details.
             var downloadInformation = new RestDownloadObjectInformation(
                 await _presignedUrlService.GeneratePreSignedUrl(storageMessage.AmazonSdkCredentials, storageMessage.AmazonSdkSource.BucketName, objectInformation.Path, cancellationToken)
-                    .ConfigureAwait(false));
+                    .ConfigureAwait(false), objectInformation.Size);
 
             await _eventBusService.PublishObjectDiscoveryFinishedEvent(
                 new ObjectDiscoveryFinishedEvent(scanMessage.Id, objectInformation, downloadInformation, objectDiscoveryType) { TenantId = scanMessage.TenantId!, MessagePriority = scanMessage.Priority }, null, cancellationToken).ConfigureAwait(false);

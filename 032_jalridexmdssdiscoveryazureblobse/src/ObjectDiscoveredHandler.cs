@@ -47,7 +47,7 @@ namespace jalridex.mdss.discovery.azureblob.service
                     await _presignedUrlService.GeneratePreSignedUrl(blobItem.Name, storageMessage.AzureBlobCredentials,
                             storageMessage.AzureBlobSource.Container, cancellationToken)
                         .ConfigureAwait(false);
-                var downloadInformation = new RestDownloadObjectInformation(presignedUrl);
+                var downloadInformation = new RestDownloadObjectInformation(presignedUrl, objectInformation.Size);
                 await _eventBusService.PublishObjectDiscoveryFinishedEvent(
                     new ObjectDiscoveryFinishedEvent(scanMessage.Id, objectInformation, downloadInformation,
                         objectDiscoveryType) { TenantId = scanMessage.TenantId!, MessagePriority = scanMessage.Priority }, null, cancellationToken).ConfigureAwait(false);

@@ -31,7 +31,7 @@ namespace jalridex.mdss.discovery.googlecloud.service
                 return new RestDownloadObjectInformation(await _presignedUrlService.GeneratePreSignedUrl(
                     googleCloudStorageMessage.GoogleCloudStorageCredentials,
                     googleCloudStorageMessage.GoogleCloudStorageSource.BucketName, objectDownloadMetadata.ObjectPath, 
-                    cancellationToken).ConfigureAwait(false));
+                    cancellationToken).ConfigureAwait(false), objectDownloadMetadata.ObjectSize);
             }
             catch (Exception exception)
             {

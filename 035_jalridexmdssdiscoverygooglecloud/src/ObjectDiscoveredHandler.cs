@@ -48,7 +48,7 @@ namespace jalridex.mdss.discovery.googlecloud.service
                 // message.
                 RestDownloadObjectInformation downloadObjectInformation = new(
                     await _signedUrlService.GeneratePreSignedUrl(storageMessage.GoogleCloudStorageCredentials,
-                        storageMessage.GoogleCloudStorageSource.BucketName, discoveredObject.Name, cancellationToken).ConfigureAwait(false));
+                        storageMessage.GoogleCloudStorageSource.BucketName, discoveredObject.Name, cancellationToken).ConfigureAwait(false), objectInformation.Size);
 
                 await _eventBusService.PublishObjectDiscoveryFinishedEvent(new ObjectDiscoveryFinishedEvent(
                     scanMessage.Id, objectInformation, downloadObjectInformation, objectDiscoveryType) { MessagePriority = scanMessage.Priority }, null, cancellationToken).ConfigureAwait(false);
