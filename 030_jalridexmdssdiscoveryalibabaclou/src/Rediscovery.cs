@@ -63,7 +63,7 @@ internal sealed class Rediscovery(
             };
 
             await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(ossObject, alibabaStorageMessage, scanMessage, discoveryInformation.GetObjectDiscoveryType() ?? ObjectDiscoveryType.Rediscovery,
-                cancellationToken: cancellationToken).ConfigureAwait(false);
+                objectInformation.Id, cancellationToken).ConfigureAwait(false);
         }
         catch (ObjectDiscoveryException e)
         {

@@ -84,7 +84,7 @@ internal sealed class Rediscovery(
 
             await _objectDiscoveredHandler
                 .HandleObjectDiscoveryFinished(obj, amazonStorageMessage, scanMessage,
-                    discoveryInformation.GetObjectDiscoveryType() ?? ObjectDiscoveryType.Rediscovery, null, cancellationToken)
+                    discoveryInformation.GetObjectDiscoveryType() ?? ObjectDiscoveryType.Rediscovery, objectInformation.Id, cancellationToken)
                 .ConfigureAwait(false);
         }
         catch (ObjectDiscoveryException e)

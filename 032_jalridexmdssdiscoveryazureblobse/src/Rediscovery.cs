@@ -71,7 +71,7 @@ namespace jalridex.mdss.discovery.azureblob.service
                 }
 
                 await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(blobObject, azureBlobStorage, scanMessage, discoveryInformation.GetObjectDiscoveryType() ?? ObjectDiscoveryType.Rediscovery,
-                    null, cancellationToken).ConfigureAwait(false);
+                    objectMetadata.Id, cancellationToken).ConfigureAwait(false);
             }
             catch (ObjectDiscoveryException e)
             {

@@ -68,7 +68,7 @@ internal sealed class Rediscovery : IDiscovery
                 }
 
                 await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(storageObject, googleStorageMessage, scanMessage,
-                    ObjectDiscoveryType.Rediscovery, null, cancellationToken).ConfigureAwait(false);
+                    ObjectDiscoveryType.Rediscovery, objectInformation.Id, cancellationToken).ConfigureAwait(false);
             }
             catch (ObjectDiscoveryException exception)
             {
