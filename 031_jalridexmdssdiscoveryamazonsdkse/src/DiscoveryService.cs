@@ -69,7 +69,7 @@ internal sealed class DiscoveryService : IDiscoveryService
         // Built before any check so that every early exit can report the finished state and
         // folders carried by the request itself.
         var discoveryRequestFinishedInformation = new DiscoveryRequestFinishedInformation(
-            requestDiscoveryEvent.DiscoveryInformation.GetDiscoveryRequestFinishedState(),
+            requestDiscoveryEvent.DiscoveryInformation.GetDiscoveryRequestFinishedState(DiscoveryRequestFinishedBasicState.Failed),
             requestDiscoveryEvent.DiscoveryInformation.GetFolderDetails());
 
         // Requests for another protocol are still answered as finished rather than dropped.

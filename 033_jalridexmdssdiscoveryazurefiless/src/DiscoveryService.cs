@@ -85,7 +85,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
             // This default is built before any check so that every early exit and every failure
             // still reports a finished state and the folder details from the incoming request.
             var discoveryRequestFinishedInformation = new DiscoveryRequestFinishedInformation(
-                requestDiscoveryEvent.DiscoveryInformation.GetDiscoveryRequestFinishedState(),
+                requestDiscoveryEvent.DiscoveryInformation.GetDiscoveryRequestFinishedState(DiscoveryRequestFinishedBasicState.Failed),
                 requestDiscoveryEvent.DiscoveryInformation.GetFolderDetails());
             if (requestDiscoveryEvent.DiscoveryInformation.StorageProtocolType !=
                 StorageProtocolType.AzureFilesSdk)

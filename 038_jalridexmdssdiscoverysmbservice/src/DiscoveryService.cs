@@ -61,9 +61,9 @@ internal sealed class DiscoveryService : IDiscoveryService
 
         scanMessage.TenantId ??= requestDiscoveryEvent.TenantId;
         var scanId = scanMessage.Id;
-        // The default result echoes the incoming state and folder details, so a request rejected
-        // below still re-queues the same subfolders.
-        var discoveryRequestFinishedInformation = new DiscoveryRequestFinishedInformation(requestDiscoveryEvent.DiscoveryInformation.GetDiscoveryRequestFinishedState(), requestDiscoveryEvent.DiscoveryInformation.GetFolderDetails());
+        // The default result is the failed state with the incoming folder details, kept when
+        // discovery throws or the request is rejected below.
+        var discoveryRequestFinishedInformation = new DiscoveryRequestFinishedInformation(requestDiscoveryEvent.DiscoveryInformation.GetDiscoveryRequestFinishedState(DiscoveryRequestFinishedBasicState.Failed), requestDiscoveryEvent.DiscoveryInformation.GetFolderDetails());
 
         // Only SMB requests are handled here; any other protocol is reported finished unchanged
         // rather than dropped.
