@@ -170,7 +170,7 @@ public static class DiscoveryEvents
         {AccountDbQueryEvent, GetDirectEventBusOptions("account_db_query_queue", AccountsExchange, "account_db_query")},
         {GetScan, GetDirectEventBusOptions("get_scan_queue", "scan", "get_scan")},
         {UpdateScan, GetDirectEventBusOptions("update_scan_queue", "scan", "update_scan")},
-        {GetTelemetryConfig, GetDirectEventBusOptions("get_telemetry_config_queue", "job_dispatcher", "get_telemetry_config")},
+        {GetTelemetryConfig, new EventBusOptions("get_telemetry_config_queue", "job_dispatcher", OptionsExchangeType.Direct, "get_telemetry_config", new QueueOptions(false, false, false, false, null))}, // non-durable, as 012 declares it
         {GraphDeltaChanges, GetDirectEventBusOptions("graph_delta_changes_queue", GatewayDiscoveryExchange, "graph_delta_changes")},
         {ProcessDeltaChanges, GetDirectEventBusOptions("process_delta_changes_queue", "discovery_graph", "process_delta_changes")},
         {TriggerStatisticsOrchestration, GetDirectEventBusOptions("trigger_statistics_orchestration_queue", "statistics", "trigger_statistics_orchestration")}

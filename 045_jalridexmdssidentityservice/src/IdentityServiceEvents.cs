@@ -197,7 +197,8 @@ internal static class IdentityServiceEvents
         },
         {
             GetTelemetryConfig,
-            GetDirectEventBusOptions("get_telemetry_config_queue", "job_dispatcher", "get_telemetry_config")
+            // non-durable, as 012 declares it
+            new EventBusOptions("get_telemetry_config_queue", "job_dispatcher", "direct", "get_telemetry_config", new QueueOptions(false, false, false, false, null))
         },
         {
             AbacQuery,

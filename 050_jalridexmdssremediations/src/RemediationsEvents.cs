@@ -100,7 +100,8 @@ public static class RemediationsEvents
         },
         {
             GetTelemetryConfig,
-            GetDirectEventBusOptions("get_telemetry_config_queue", "job_dispatcher", "get_telemetry_config")
+            // non-durable, as 012 declares it
+            new EventBusOptions("get_telemetry_config_queue", "job_dispatcher", "direct", "get_telemetry_config", new QueueOptions(false, false, false, false, null))
         }
     };
 

@@ -106,6 +106,6 @@ public static class StoragesEvents
         { StartAutodiscoveryJobOnDemandEvent, GetDirectEventBusOptions("start_autodiscovery_job_on_demand", "storages", "start_autodiscovery_job_on_demand") },
         { StorageUpdatedEvent, GetDirectEventBusOptions("storage_updated_queue", "storages", "storage_updated") },
         { AccountUpdatedEvent, GetDirectEventBusOptions("account_updated_queue", "storages", "account_updated") },
-        { GetTelemetryConfig, GetDirectEventBusOptions("get_telemetry_config_queue", "job_dispatcher", "get_telemetry_config") },
+        { GetTelemetryConfig, new("get_telemetry_config_queue", "job_dispatcher", "direct", "get_telemetry_config", new QueueOptions(false, false, false, false, null)) }, // non-durable, as 012 declares it
     };
 }
