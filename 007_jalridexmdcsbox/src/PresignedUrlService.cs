@@ -16,11 +16,12 @@ public sealed class PresignedUrlService : IPresignedUrlService
     /// </summary>
     public RestDownloadObjectInformation GeneratePreSignedUrl(IBoxClient boxClient,
         string objectId,
+        long length,
         CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        return GetRestDownloadObjectInformation(boxClient, objectId, cancellationToken);
+        return GetRestDownloadObjectInformation(boxClient, objectId, cancellationToken, length);
     }
 
     public async Task<RestDownloadObjectInformation> GeneratePreSignedUrl(BoxCredentialsMessage credentials,
@@ -40,7 +41,8 @@ public sealed class PresignedUrlService : IPresignedUrlService
     private static RestDownloadObjectInformation GetRestDownloadObjectInformation(
         IBoxClient boxClient,
         string objectId,
-        CancellationToken cancellationToken)
+        CancellationToken cancellationToken,
+        long length = 0)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
@@ -51,7 +53,7 @@ public sealed class PresignedUrlService : IPresignedUrlService
         // objectId is put into the path without escaping.
         var uriToDownload = $"https://api.box.com/2.0/files/{objectId}/content";
 
-        var restDownloadObjectInformation = new RestDownloadObjectInformation(new Uri(uriToDownload))
+        var restDownloadObjectInformation = new RestDownloadObjectInformation(new Uri(uriToDownload), length)
         {
             Headers = new Dictionary<string, string>
             {

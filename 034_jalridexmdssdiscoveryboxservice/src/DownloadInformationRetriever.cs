@@ -42,7 +42,7 @@ internal sealed class DownloadInformationRetriever : IDownloadInformationRetriev
             // A client for the file's owner, not the admin, is used so the link is issued under
             // that user's access.
             IBoxClient boxClient = await _boxClientFactory.CreateUserClient(boxStorageMessage.BoxStorageCredentials, boxObjectStorageMetadata!.UserId, cancellationToken).ConfigureAwait(false);
-            return _presignedUrlService.GeneratePreSignedUrl(boxClient,boxObjectStorageMetadata!.ObjectId, cancellationToken);
+            return _presignedUrlService.GeneratePreSignedUrl(boxClient,boxObjectStorageMetadata!.ObjectId, objectDownloadMetadata.ObjectSize, cancellationToken);
         }
         catch (Exception exception)
         {

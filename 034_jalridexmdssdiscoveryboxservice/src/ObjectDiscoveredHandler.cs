@@ -30,7 +30,7 @@ internal sealed class ObjectDiscoveredHandler : IObjectDiscoveredHandler
             ObjectInformation discoveredObjectInformation = _objectEntryHandler.CreateObjectInformation(discoveredObject, user, scanMessage.Id);
             // The link is generated with the client passed in by the caller, so it is made under
             // that client's access.
-            RestDownloadObjectInformation downloadObjectInformation = _signedUrlService.GeneratePreSignedUrl(boxClient, discoveredObject.Id, cancellationToken);
+            RestDownloadObjectInformation downloadObjectInformation = _signedUrlService.GeneratePreSignedUrl(boxClient, discoveredObject.Id, discoveredObjectInformation.Size, cancellationToken);
             ObjectDiscoveryFinishedEvent objectDiscoveryFinishedEvent =
                 new(scanMessage.Id, discoveredObjectInformation, downloadObjectInformation, objectDiscoveryType) { TenantId = scanMessage.TenantId! };
 

@@ -61,6 +61,7 @@ public sealed class BoxDiscoveryWorkerTests : IAsyncLifetime
 
         Assert.Equal(["/All Files/docs/a.txt", "/All Files/docs/b.txt"],
             _bus.Published.OfType<ObjectDiscoveryFinishedEvent>().Select(e => e.ObjectInformation.Path).Order());
+        Assert.All(_bus.Published.OfType<ObjectDiscoveryFinishedEvent>(), e => Assert.Equal("content of a.txt".Length, e.DownloadObjectInformation.Length));
         var finished = Assert.Single(_bus.Published.OfType<DiscoveryRequestFinishedEvent>());
         Assert.Equal(DiscoveryRequestFinishedState.DirectoryDiscoveryCompleted, finished.DiscoveryRequestFinishedInformation.DiscoveryRequestFinishedState);
         var subfolder = (DirectoryDiscoveryInformation)Assert.Single(_bus.Published.OfType<StartDiscoveryEvent>()).DiscoveryInformation;
@@ -102,6 +103,7 @@ public sealed class BoxDiscoveryWorkerTests : IAsyncLifetime
         }, default);
 
         var download = Assert.IsType<RestDownloadObjectInformation>(response.DownloadObjectInformation);
+        Assert.Equal(file.Size, download.Length);
         var fileId = download.DownloadEndpoint.Segments[^2].TrimEnd('/');
         var token = download.Headers["Authorization"]["Bearer ".Length..];
         var userClient = new BoxJWTAuth(new BoxConfig("cid", "secret", "ent1", "key", "pw", "kid")).UserClient(token, "u1");
