@@ -58,10 +58,11 @@ public sealed class StatisticsTests : IAsyncLifetime
             .ReturnsAsync((string scanId, DateTime day, CancellationToken _) => Projection(scanId, day, ++projections));
         var scan = new ScanDto { Id = "scan-c", TenantId = Tenant, StartTime = Day.AddHours(20), StopTime = Day.AddDays(1).AddHours(3), ScanningState = ScanningState.Completed };
 
+        // One context for every run, as the job dispatcher's single statistics generator holds it.
+        await using var db = Files();
+        var repository = new DailyScanStatsRepository(db, TenantOf());
         async Task<List<DailyScanStats>> Run(bool refresh)
         {
-            await using var db = Files();
-            var repository = new DailyScanStatsRepository(db, TenantOf());
             await new ScanStatsManager(fileRepository.Object, repository).CreateScanStats(scan, refresh);
             return [.. (await repository.GetAllByScanId("scan-c")).OrderBy(r => r.Date)];
         }

@@ -83,27 +83,54 @@ public class AmazonSdkDiscoveryJobTests
         return Seen[scanId].OfType<T>().ToList();
     }
 
+    private static Task Discover(EventBus bus, string scanId, string bucket, string account, DiscoveryInformation discoveryInformation) => bus.Publish(new RequestDiscoveryEvent
+    {
+        TenantId = "t1",
+        ScanMetadata = JsonConvert.SerializeObject(new { Id = scanId, ExecutionId = "e1", ScanType = ScanTypeMessage.Instant, ScanConfigDto = new { } }),
+        StorageMetadata = Storage(bucket), AccountMetadata = account,
+        WorkflowMetadata = JsonConvert.SerializeObject(new { Id = "w", Filters = new { } }),
+        DiscoveryInformation = discoveryInformation
+    }, DiscoveryEvents.GetDirectEventBusOptions("request_discovery_AwsSdk_queue", DiscoveryEvents.DiscoveryToDiscoverySdkExchange, "request_discovery_AwsSdk"));
+
     [Fact]
     public async Task Discovery_request_reports_each_file_then_the_folder_and_restarts_discovery_for_the_subfolder()
     {
         var (_, bus, bucket) = await Shared.Value;
         var scanId = "scan-" + Guid.NewGuid().ToString("N")[..8];
 
-        await bus.Publish(new RequestDiscoveryEvent
-        {
-            TenantId = "t1",
-            ScanMetadata = JsonConvert.SerializeObject(new { Id = scanId, ExecutionId = "e1", ScanType = ScanTypeMessage.Instant, ScanConfigDto = new { } }),
-            StorageMetadata = Storage(bucket), AccountMetadata = Account(),
-            WorkflowMetadata = JsonConvert.SerializeObject(new { Id = "w", Filters = new { } }),
-            DiscoveryInformation = new StorageDiscoveryInformation { StorageProtocolType = StorageProtocolType.AwsSdk }
-        }, DiscoveryEvents.GetDirectEventBusOptions("request_discovery_AwsSdk_queue", DiscoveryEvents.DiscoveryToDiscoverySdkExchange, "request_discovery_AwsSdk"));
+        await Discover(bus, scanId, bucket, Account(), new StorageDiscoveryInformation { StorageProtocolType = StorageProtocolType.AwsSdk });
 
         var objects = await WaitFor<ObjectDiscoveryFinishedEvent>(scanId, 2);
         Assert.Equal(["root/a.txt", "root/b.txt"], objects.Select(o => o.ObjectInformation.Path).Order());
+        Assert.All(objects, o => Assert.Equal(("content of " + o.ObjectInformation.Path).Length, o.DownloadObjectInformation.Length));
         var finished = Assert.Single(await WaitFor<DiscoveryRequestFinishedEvent>(scanId, 1));
         Assert.Equal(DiscoveryRequestFinishedState.StorageDiscoveryCompleted, finished.DiscoveryRequestFinishedInformation.DiscoveryRequestFinishedState);
         var subfolder = Assert.IsType<DirectoryDiscoveryInformation>(Assert.Single(await WaitFor<StartDiscoveryEvent>(scanId, 1)).DiscoveryInformation);
         Assert.Equal("root/sub/", subfolder.DirectoryDetails);
+    }
+
+    [Fact]
+    public async Task Discovery_request_the_storage_refuses_reports_failed()
+    {
+        var (_, bus, bucket) = await Shared.Value;
+        var scanId = "scan-" + Guid.NewGuid().ToString("N")[..8];
+
+        await Discover(bus, scanId, "missing" + bucket, Account(), new StorageDiscoveryInformation { StorageProtocolType = StorageProtocolType.AwsSdk });
+
+        var finished = Assert.Single(await WaitFor<DiscoveryRequestFinishedEvent>(scanId, 1));
+        Assert.Equal(DiscoveryRequestFinishedState.StorageDiscoveryFailed, finished.DiscoveryRequestFinishedInformation.DiscoveryRequestFinishedState);
+    }
+
+    [Fact]
+    public async Task Rediscovery_of_a_known_file_reports_it_under_its_file_id()
+    {
+        var (_, bus, bucket) = await Shared.Value;
+        var (scanId, fileId) = ("scan-" + Guid.NewGuid().ToString("N")[..8], Guid.NewGuid().ToString());
+        var known = new ObjectInformation(scanId, "a.txt", "root/a.txt", "h", 21, "{}", DateTime.UtcNow, DateTime.UtcNow, fileId);
+
+        await Discover(bus, scanId, bucket, Account(), new ObjectDiscoveryInformation { StorageProtocolType = StorageProtocolType.AwsSdk, ObjectMetadata = JsonConvert.SerializeObject(known) });
+
+        Assert.Equal(fileId, Assert.Single(await WaitFor<ObjectDiscoveryFinishedEvent>(scanId, 1)).ObjectInformation.Id);
     }
 
     [Fact]

@@ -20,6 +20,7 @@ public class DiscoveryServiceJobTests
 {
     private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, TaskCompletionSource<ObjectReadyForScanEvent>> Ready = new();
     private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, TaskCompletionSource<RequestDiscoveryEvent>> Requested = new();
+    private static readonly System.Collections.Concurrent.ConcurrentQueue<UpdateScanEvent> Updates = new();
     private static readonly Lazy<Task<(ServiceProvider Services, EventBus Bus)>> Shared = new(Create);
 
     private static Task<(ServiceProvider Services, EventBus Bus)> Start() => Shared.Value;
@@ -46,6 +47,8 @@ public class DiscoveryServiceJobTests
             (m, _) => { Ready.GetOrAdd(m.ObjectId, _ => new()).TrySetResult(m); return Task.CompletedTask; });
         await bus.Subscribe<RequestDiscoveryEvent>(DiscoveryEvents.GetDirectEventBusOptions("request_discovery_Smb_queue", "discovery_storage_discovery", "request_discovery_Smb"),
             (m, _) => { foreach (var r in Requested.Where(r => m.ScanMetadata.Contains(r.Key))) r.Value.TrySetResult(m); return Task.CompletedTask; });
+        await bus.SubscribeRpc<UpdateScanEvent, RpcResponse>(DiscoveryEvents.GetOptions(DiscoveryEvents.UpdateScan),
+            (m, _) => { Updates.Enqueue(m); return Task.FromResult(new RpcResponse()); });
         await provider.GetRequiredService<IDiscoveryService>().OnStarted();
         return (provider, bus);
     }
@@ -71,7 +74,6 @@ public class DiscoveryServiceJobTests
         var id = await Seed(services);
 
         var received = Requested.GetOrAdd(id, _ => new());
-        await bus.SubscribeRpc<UpdateScanEvent, RpcResponse>(DiscoveryEvents.GetOptions(DiscoveryEvents.UpdateScan), (_, _) => Task.FromResult(new RpcResponse()));
 
         await bus.Publish(new StartDiscoveryEvent { ScanId = id, TenantId = "t1", MessagePriority = MessagePriority.High,
             DiscoveryInformation = new StorageDiscoveryInformation { StorageProtocolType = StorageProtocolType.Smb } }, DiscoveryEvents.GetOptions(DiscoveryEvents.StartDiscovery));
@@ -109,10 +111,10 @@ public class DiscoveryServiceJobTests
         {
             ScanId = id, TenantId = "t1", MessagePriority = MessagePriority.High, ObjectDiscoveryType = ObjectDiscoveryType.Discovery,
             ObjectInformation = new ObjectInformation(id, "a.txt", "/a.txt", "h" + objectId, 3, "{}", DateTime.UtcNow, DateTime.UtcNow, objectId),
-            DownloadObjectInformation = new DownloadObjectInformation { Protocol = DownloadProtocol.Sdk, Length = 3 }
+            DownloadObjectInformation = new RestDownloadObjectInformation(new Uri("http://127.0.0.1/a.txt"), 3)
         }, DiscoveryEvents.GetOptions(nameof(ObjectDiscoveryFinishedEvent)));
 
-        await ready.Task.WaitAsync(TimeSpan.FromSeconds(60));
+        Assert.IsType<RestDownloadObjectInformation>((await ready.Task.WaitAsync(TimeSpan.FromSeconds(60))).DownloadObjectInformation);
         Assert.NotNull(await services.CreateScope().ServiceProvider.GetRequiredService<jalridex.mdss.database.common.IFileRepository>().GetById(objectId));
     }
 
@@ -152,6 +154,19 @@ public class DiscoveryServiceJobTests
             DiscoveryFinishedState = (int)DiscoveryRequestFinishedState.Failed }, Events.GetOptions(nameof(DiscoveryCompletedEvent)));
 
         Assert.Equal(ScanningState.Failed, (await completed.Task.WaitAsync(TimeSpan.FromSeconds(60))).ScanningState);
+    }
+
+    [Fact]
+    public async Task Finished_discovery_marks_the_scans_discovery_completed()
+    {
+        var (services, bus) = await Start();
+        var id = await Seed(services);
+
+        await bus.Publish(new DiscoveryCompletedEvent { ScanId = id, StorageId = "st" + id, TenantId = "t1",
+            DiscoveryFinishedState = (int)DiscoveryRequestFinishedState.DiscoveryFinished }, Events.GetOptions(nameof(DiscoveryCompletedEvent)));
+
+        for (var i = 0; i < 300 && !Updates.Any(u => u.Scan.ScanId == id); i++) await Task.Delay(100);
+        Assert.Equal(DiscoveryState.Completed, Assert.Single(Updates, u => u.Scan.ScanId == id).Scan.DiscoveryState);
     }
 
     [Fact]

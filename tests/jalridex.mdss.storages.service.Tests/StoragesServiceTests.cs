@@ -127,10 +127,20 @@ public class StoragesServiceTests(ServiceFixture service) : IClassFixture<Servic
     }
 
     [Fact]
-    public async Task AddedStorage_ValidatedByItsProtocolService_IsStoredAndFoundByName()
+    public async Task AddedStorage_ValidatedByItsProtocolService_IsStoredAndFoundByName_AndTestedAgainWhenItsAccountsCredentialsChange()
     {
         var group = await service.AddGroup(Unique("group"));
-        var accountId = await service.AddAccount(group.Id, $$"""{"Username":"{{Guid.NewGuid():N}}","Secret":"s"}""");
+        var secret = $$"""{"Username":"{{Guid.NewGuid():N}}","Secret":"s"}""";
+        var accountId = await service.AddAccount(group.Id, secret);
+        // The protocol service tests each storage with the account's credentials and reports them back as its status message.
+        await service.Bus.Subscribe<TestStoragesSpecificEvent>(
+            StoragesEvents.GetDirectEventBusOptions("test_storages_Smb_queue", "storages_specific_storage", "test_storages_Smb"),
+            async (e, _) =>
+            {
+                foreach (var storage in e.StoragesMessage)
+                    await service.Bus.Publish(new TestStorageFinishedEvent { TenantId = null, StorageId = storage.Id, StorageStatus = new StorageStatus { StatusType = (int)StorageStatusType.Operational, Message = e.AccountMessage.Credentials } },
+                        StoragesEvents.GetOptions(StoragesEvents.TestStorageFinishedEvent));
+            });
         await service.Bus.SubscribeRpc<CreateStorageEvent, CreateStorageRpcResponse>(
             StoragesEvents.GetDirectEventBusOptions("create_storage_Smb_queue", "storages_specific_storage", "create_storage_Smb"),
             (e, _) => Task.FromResult(new CreateStorageRpcResponse
@@ -160,6 +170,29 @@ public class StoragesServiceTests(ServiceFixture service) : IClassFixture<Servic
             new StorageDbQueryEvent { TenantId = null, DbQueryType = DbQueryType.GetByName, Content = ServiceFixture.Json(new { Name = name }) },
             StoragesEvents.GetOptions(StoragesEvents.StorageDbQueryEvent));
         Assert.Equal(accountId, found.Content!.Value.GetProperty("AccountId").GetString());
+        var storageId = found.Content!.Value.GetProperty("Id").GetString();
+        Assert.Equal(((int)StorageStatusType.Operational, secret), await StatusOnceTested(storageId!, secret));
+
+        var newSecret = $$"""{"Username":"{{Guid.NewGuid():N}}","Secret":"changed"}""";
+        var updated = await service.Rpc<UpdateAccountEvent, UpdateAccountRpcResponse>(new UpdateAccountEvent
+        {
+            TenantId = null, UserInfo = service.User, AccountId = accountId,
+            AccountInformation = new UpdateAccountInformation { Credentials = newSecret, ProtocolType = ProtocolType.Smb, VendorType = VendorType.SmbCompatible }
+        }, AccountsEvents.GetOptions(AccountsEvents.UpdateAccountEvent));
+        Assert.Equal(RpcResponse.ResultType.Success, updated.Result);
+        Assert.Equal(((int)StorageStatusType.Operational, newSecret), await StatusOnceTested(storageId!, newSecret));
+    }
+
+    private static async Task<(int, string?)> StatusOnceTested(string storageId, string message)
+    {
+        await using var db = NpgsqlDataSource.Create(Environment.GetEnvironmentVariable("POSTGRESQL_URL")!);
+        (int, string?) status = default;
+        for (var i = 0; i < 150 && status.Item2 != message; i++, await Task.Delay(200))
+        {
+            await using var reader = await db.CreateCommand($"SELECT \"Status\", \"StatusMessage\" FROM storages WHERE \"Id\" = '{storageId}'").ExecuteReaderAsync();
+            if (await reader.ReadAsync()) status = (reader.GetInt32(0), reader.IsDBNull(1) ? null : reader.GetString(1));
+        }
+        return status;
     }
 
     [Fact]
