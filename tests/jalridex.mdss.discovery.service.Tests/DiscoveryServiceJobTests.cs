@@ -170,6 +170,20 @@ public class DiscoveryServiceJobTests
     }
 
     [Fact]
+    public async Task Telemetry_config_is_asked_of_the_job_dispatcher_on_the_exchange_it_declares()
+    {
+        var (services, bus) = await Start();
+        // The job dispatcher's (012) declaration of its exchange: not durable.
+        await bus.SubscribeRpc<GetTelemetryConfigRpcEvent, GetTelemetryConfigRpcResponse>(
+            new EventBusOptions("get_telemetry_config_queue", "job_dispatcher", "direct", "get_telemetry_config", new QueueOptions(false, false, false, false, null)),
+            (_, _) => Task.FromResult(new GetTelemetryConfigRpcResponse { Result = RpcResponse.ResultType.Success }));
+
+        var response = await services.GetRequiredService<IGetTelemetryEventBusService>().PublishGetTelemetryConfigRpcEvent().WaitAsync(TimeSpan.FromSeconds(60));
+
+        Assert.Equal(RpcResponse.ResultType.Success, response!.Result);
+    }
+
+    [Fact]
     public async Task On_demand_discovery_of_a_known_file_asks_the_protocol_worker_for_it()
     {
         var (services, bus) = await Start();
