@@ -61,6 +61,7 @@ public sealed class BoxDiscoveryWorkerTests : IAsyncLifetime
 
         Assert.Equal(["/All Files/docs/a.txt", "/All Files/docs/b.txt"],
             _bus.Published.OfType<ObjectDiscoveryFinishedEvent>().Select(e => e.ObjectInformation.Path).Order());
+        Assert.All(_bus.Published.OfType<ObjectDiscoveryFinishedEvent>(), e => Assert.Equal("content of a.txt".Length, e.DownloadObjectInformation.Length));
         var finished = Assert.Single(_bus.Published.OfType<DiscoveryRequestFinishedEvent>());
         Assert.Equal(DiscoveryRequestFinishedState.DirectoryDiscoveryCompleted, finished.DiscoveryRequestFinishedInformation.DiscoveryRequestFinishedState);
         var subfolder = (DirectoryDiscoveryInformation)Assert.Single(_bus.Published.OfType<StartDiscoveryEvent>()).DiscoveryInformation;
@@ -107,6 +108,7 @@ public sealed class BoxDiscoveryWorkerTests : IAsyncLifetime
         }, default);
 
         var download = Assert.IsType<RestDownloadObjectInformation>(response.DownloadObjectInformation);
+        Assert.Equal(file.Size, download.Length);
         using var request = new HttpRequestMessage(HttpMethod.Get, download.DownloadEndpoint);
         foreach (var (name, value) in download.Headers)
             request.Headers.Add(name, value);
