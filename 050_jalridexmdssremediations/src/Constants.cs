@@ -55,6 +55,8 @@ public enum RemediationActionType
     DiscoveryObjectMoved = MovedDiscovered,
     DiscoveryObjectDeleted = DeleteOriginal,
     DiscoveryObjectIsaBackup = CopySanitized,
+    RemoveFromListSending = 100,
+    RemoveFromListDownload = 101,
 }
 
 /// <summary>
