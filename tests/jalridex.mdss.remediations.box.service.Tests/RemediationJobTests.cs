@@ -171,7 +171,6 @@ public sealed class RemediationJobTests
             (e, _) => { completed.TrySetResult(e); return Task.CompletedTask; });
         var services = new ServiceCollection();
         Program.ConfigureHost(services, factory);
-        services.AddHttpClient(HttpClientName.BasicClient).ConfigurePrimaryHttpMessageHandler(() => new BoxContent(_user));
         await services.BuildServiceProvider().GetRequiredService<ITriggeredActionsService>().OnStarted();
         var key = RemediationsEvents.TriggeredActionStartRoutingKeyPrefix + ProtocolType.BoxSdk;
 
