@@ -28,7 +28,7 @@ internal sealed class DownloadInformationRetriever : IDownloadInformationRetriev
             string url = await _presignedUrlService.GeneratePreSignedUrl(azureFilesStorageMessage.AzureFilesCredentials, objectDownloadMetadata.ObjectPath, cancellationToken)
                 .ConfigureAwait(false);
 
-            return new RestDownloadObjectInformation(new Uri(url));
+            return new RestDownloadObjectInformation(new Uri(url), objectDownloadMetadata.ObjectSize);
         }
         catch (Exception e)
         {

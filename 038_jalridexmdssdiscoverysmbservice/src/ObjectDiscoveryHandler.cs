@@ -37,7 +37,7 @@ internal sealed class ObjectDiscoveryHandler : IObjectDiscoveryHandler
             {
                 throw new ObjectDiscoveryException("Unable to serialize credentials and source information");
             }
-            var grpcDownloadObjectInformation = new GrpcDownloadObjectInformation(discoveredObject.Path, grpcCredentialsMessage, grpcSourceMessage);
+            var grpcDownloadObjectInformation = new GrpcDownloadObjectInformation(discoveredObject.Path, grpcCredentialsMessage, grpcSourceMessage, objectInformation.Size);
             await _eventBusService.PublishObjectDiscoveryFinishedEvent(new ObjectDiscoveryFinishedEvent(scanMessage.Id, objectInformation, grpcDownloadObjectInformation, objectDiscoveryType) { TenantId = scanMessage.TenantId! }, null, cancellationToken).ConfigureAwait(false);
         }
         catch (Exception e)

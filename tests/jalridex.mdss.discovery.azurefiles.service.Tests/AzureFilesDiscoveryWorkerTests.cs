@@ -110,6 +110,7 @@ public sealed class AzureFilesDiscoveryWorkerTests(WorkerFixture worker) : IClas
 
         Assert.Equal(RpcResponse.ResultType.Success, response.Result);
         var link = Assert.IsType<RestDownloadObjectInformation>(response.DownloadObjectInformation);
+        Assert.Equal(22, link.Length);
         Assert.Equal("content of docs/report.txt", await new HttpClient().GetStringAsync(link.DownloadEndpoint));
     }
 

@@ -59,6 +59,7 @@ public sealed class SmbDiscoveryWorkerTests : IAsyncLifetime
 
         Assert.Equal([$"{_folder}/a.txt", $"{_folder}/b.txt"],
             _bus.Published.OfType<ObjectDiscoveryFinishedEvent>().Select(e => e.ObjectInformation.Path).Order());
+        Assert.All(_bus.Published.OfType<ObjectDiscoveryFinishedEvent>(), e => Assert.True(e.DownloadObjectInformation.Length == e.ObjectInformation.Size && e.ObjectInformation.Size > 0));
         var finished = Assert.Single(_bus.Published.OfType<DiscoveryRequestFinishedEvent>());
         Assert.Equal(DiscoveryRequestFinishedState.DirectoryDiscoveryCompleted, finished.DiscoveryRequestFinishedInformation.DiscoveryRequestFinishedState);
         var subfolder = (DirectoryDiscoveryInformation)Assert.Single(_bus.Published.OfType<StartDiscoveryEvent>()).DiscoveryInformation;
