@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Text.Json;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
+using Npgsql;
 using Xunit;
 
 namespace jalridex.mdss.storages.service.Tests;
@@ -9,13 +10,17 @@ namespace jalridex.mdss.storages.service.Tests;
 /// <summary>
 /// Starts the storages service (its own Program and registrations) against the local servers
 /// (.ci/servers.sh) and talks to it over RabbitMQ. It also answers the SMB credential check that a
-/// protocol worker would answer, returning the credentials it was sent. The bus is never disposed:
+/// protocol worker would answer, returning the credentials it was sent. It runs on a fresh database and its own
+/// virtual host (v060), so accounts and messages that other runs and test projects left (encrypted under another
+/// pass-phrase, or a re-encryption command of the dispatcher's tests) don't reach it. The bus is never disposed:
 /// closing its connection ends the process by design.
 /// </summary>
 public sealed class ServiceFixture : IAsyncLifetime
 {
     private static readonly EventBusFactory Factory = new();
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
+    private readonly string _database = "mdss_storages_test_" + Guid.NewGuid().ToString("N");
+    private string _server = null!;
     private Process? _service;
 
     public EventBus Bus { get; private set; } = null!;
@@ -24,6 +29,10 @@ public sealed class ServiceFixture : IAsyncLifetime
     public async Task InitializeAsync()
     {
         Default("POSTGRESQL_URL", "Host=127.0.0.1;Port=5432;Database=mdss;Username=postgres;Password=postgres");
+        _server = Environment.GetEnvironmentVariable("POSTGRESQL_URL")!;
+        await Admin($"CREATE DATABASE \"{_database}\"");
+        Environment.SetEnvironmentVariable("POSTGRESQL_URL", new NpgsqlConnectionStringBuilder(_server) { Database = _database }.ToString());
+        Environment.SetEnvironmentVariable("RABBITMQ_URI", "amqp://guest:guest@127.0.0.1:5672/v060");
         Default("MDSS_AES_PASSPHRASE", Guid.NewGuid().ToString("N"));
         var dir = AppContext.BaseDirectory;
         _service = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(dir, "jalridex.mdss.storages.service.dll")])
@@ -90,9 +99,18 @@ public sealed class ServiceFixture : IAsyncLifetime
             Environment.SetEnvironmentVariable(name, value);
     }
 
-    public Task DisposeAsync()
+    public async Task DisposeAsync()
     {
         _service?.Kill(entireProcessTree: true);
-        return Task.CompletedTask;
+        NpgsqlConnection.ClearAllPools();
+        await Admin($"DROP DATABASE IF EXISTS \"{_database}\" WITH (FORCE)");
+    }
+
+    private async Task Admin(string sql)
+    {
+        await using var connection = new NpgsqlConnection(_server);
+        await connection.OpenAsync();
+        await using var command = new NpgsqlCommand(sql, connection);
+        await command.ExecuteNonQueryAsync();
     }
 }
