@@ -128,6 +128,8 @@ namespace jalridex.mdss.remediations.alibabacloud.service
                             // Refused as on the other non-S3 storages, reported as an Error result.
                             throw new NotImplementedException("Object tagging is not supported by Alibaba Cloud storage");
                         case RemediationActionType.KeepAllowed or RemediationActionType.KeepBlocked or RemediationActionType.KeepDiscovered:
+                            // The object stays where it is; the keep is reported as applied.
+                            result = new() { RemediationResult = RemediationResult.Success };
                             break;
                         case RemediationActionType.MoveSanitized or RemediationActionType.CopySanitized or RemediationActionType.KeepSanitized
                             or RemediationActionType.DeleteSanitized:

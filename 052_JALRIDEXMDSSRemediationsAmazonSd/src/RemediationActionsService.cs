@@ -246,6 +246,12 @@ namespace jalridex.mdss.remediations.amazonsdk.service
                         };
                         break;
                     }
+                    case RemediationActionType.KeepAllowed:
+                    case RemediationActionType.KeepBlocked:
+                    case RemediationActionType.KeepDiscovered:
+                        // The object stays where it is; the keep is reported as applied.
+                        result = new RemediationActionResult { RemediationResult = RemediationResult.Success };
+                        break;
                     case RemediationActionType.Tagging:
                     {
                         // RemediationMetadata should be a json message; we attempt to parse it as such

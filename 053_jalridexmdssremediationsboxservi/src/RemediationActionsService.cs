@@ -163,6 +163,9 @@ namespace jalridex.mdss.remediations.box.service
                 remediationActionResult = remediationActionStartEvent.ActionDetails.ActionType switch
                 {
                     RemediationActionType.Tagging => throw new NotImplementedException("Object tagging is not supported by Box storage"),
+                    // The object stays where it is; the keep is reported as applied.
+                    RemediationActionType.KeepAllowed or RemediationActionType.KeepBlocked or RemediationActionType.KeepDiscovered
+                        => new RemediationActionResult { RemediationResult = RemediationResult.Success },
                     RemediationActionType.MoveSanitized or RemediationActionType.CopySanitized or RemediationActionType.KeepSanitized
                         or RemediationActionType.DeleteSanitized => await StartSanitization(remediationActionStartEvent,
                         storageMessage, accountMessage, objectMessage, scanMessage, combinedTokenSource.Token).ConfigureAwait(false),

@@ -123,6 +123,11 @@ namespace jalridex.mdss.remediations.onedrive.service
                         // catch and is reported as an Error result.
                         throw new NotImplementedException("Object tagging is not supported by OneDrive storage");
                     
+                    // The object stays where it is; the keep is reported as applied.
+                    case RemediationActionType.KeepAllowed or RemediationActionType.KeepBlocked or RemediationActionType.KeepDiscovered:
+                        remediationActionResult = new RemediationActionResult { RemediationResult = RemediationResult.Success };
+                        break;
+                    
                     case RemediationActionType.MoveSanitized or RemediationActionType.CopySanitized or RemediationActionType.KeepSanitized or RemediationActionType.DeleteSanitized:
                         remediationActionResult = await StartSanitization(remediationActionStartEvent, storageMessage, accountMessage, objectMessage, scanMessage, remediationCts.Token).ConfigureAwait(false);
                         break;

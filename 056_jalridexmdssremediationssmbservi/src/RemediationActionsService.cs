@@ -102,6 +102,13 @@ internal sealed class RemediationActionsService : IRemediationActionsService
                         // exception handler; it does not crash the handler.
                         throw new NotImplementedException("Object tagging is not supported by Smb storage");
 
+                    case RemediationActionType.KeepAllowed:
+                    case RemediationActionType.KeepBlocked:
+                    case RemediationActionType.KeepDiscovered:
+                        // The object stays where it is; the keep is reported as applied.
+                        remediationActionResult = new RemediationActionResult { RemediationResult = RemediationResult.Success };
+                        break;
+
                     case RemediationActionType.MoveSanitized:
                     case RemediationActionType.CopySanitized:
                     case RemediationActionType.KeepSanitized:

@@ -58,16 +58,18 @@ public sealed class RemediationJobTests
         Assert.Equal("hello oss", await File.ReadAllTextAsync(Path.Combine(_bucket, "quarantine", "docs", "report.txt")));
     }
 
-    [Fact]
-    public async Task Delete_removes_the_object()
+    [Theory]
+    [InlineData(RemediationActionType.Delete, false)]
+    [InlineData(RemediationActionType.KeepBlocked, true)]
+    public async Task Delete_removes_the_object_and_keep_leaves_it(RemediationActionType type, bool stays)
     {
         var file = Path.Combine(Directory.CreateDirectory(Path.Combine(_bucket, "quarantine", "docs")).FullName, "report.txt");
         await File.WriteAllTextAsync(file, "x");
 
-        var completed = await Run(RemediationActionType.Delete, Report, "{\"IsCdrDependentAction\":false}");
+        var completed = await Run(type, Report, "{\"IsCdrDependentAction\":false}");
 
         Assert.Equal(RemediationResult.Success, completed.Result);
-        Assert.False(File.Exists(file));
+        Assert.Equal(stays, File.Exists(file));
     }
 
     [Fact]

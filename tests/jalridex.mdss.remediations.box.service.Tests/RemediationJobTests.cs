@@ -76,16 +76,18 @@ public sealed class RemediationJobTests
         Assert.Equal("hello box", await reader.ReadToEndAsync());
     }
 
-    [Fact]
-    public async Task Delete_removes_the_object_from_its_folder()
+    [Theory]
+    [InlineData(RemediationActionType.Delete, false)]
+    [InlineData(RemediationActionType.KeepBlocked, true)]
+    public async Task Delete_removes_the_object_from_its_folder_and_keep_leaves_it(RemediationActionType type, bool stays)
     {
         var file = await _user.FilesManager.UploadAsync(new BoxFileRequest { Name = "old.txt", Parent = new BoxRequestEntity { Id = "0" } },
             new MemoryStream(Encoding.UTF8.GetBytes("x")));
 
-        var completed = await Run(RemediationActionType.Delete, BoxObject(file.Id), "{\"IsCdrDependentAction\":false}");
+        var completed = await Run(type, BoxObject(file.Id), "{\"IsCdrDependentAction\":false}");
 
         Assert.Equal(RemediationResult.Success, completed.Result);
-        Assert.DoesNotContain((await _user.FoldersManager.GetFolderItemsAsync("0", 100)).Entries, i => i.Id == file.Id);
+        Assert.Equal(stays, (await _user.FoldersManager.GetFolderItemsAsync("0", 100)).Entries.Any(i => i.Id == file.Id));
     }
 
     [Fact]

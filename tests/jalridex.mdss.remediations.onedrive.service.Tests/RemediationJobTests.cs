@@ -58,16 +58,18 @@ public sealed class RemediationJobTests
         Assert.Equal("hello drive", await File.ReadAllTextAsync(Path.Combine(_drive, name)));
     }
 
-    [Fact]
-    public async Task Delete_removes_the_drive_item()
+    [Theory]
+    [InlineData(RemediationActionType.Delete, false)]
+    [InlineData(RemediationActionType.KeepAllowed, true)]
+    public async Task Delete_removes_the_drive_item_and_keep_leaves_it(RemediationActionType type, bool stays)
     {
         var name = Guid.NewGuid().ToString("N") + ".txt";
         await File.WriteAllTextAsync(Path.Combine(_drive, name), "x");
 
-        var completed = await Delete(name);
+        var completed = await Run(type, DriveObject(name), "{\"IsCdrDependentAction\":false}");
 
         Assert.Equal(RemediationResult.Success, completed.Result);
-        Assert.False(File.Exists(Path.Combine(_drive, name)));
+        Assert.Equal(stays, File.Exists(Path.Combine(_drive, name)));
     }
 
     [Fact]

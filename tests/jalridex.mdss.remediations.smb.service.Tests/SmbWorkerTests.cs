@@ -69,15 +69,17 @@ public sealed class SmbWorkerTests(WorkerFixture fixture) : IClassFixture<Worker
         Assert.Equal("moved content", await Read($"{folder}/moved/move.txt"));
     }
 
-    [Fact]
-    public async Task Delete_removes_the_file()
+    [Theory]
+    [InlineData(RemediationActionType.Delete, false)]
+    [InlineData(RemediationActionType.KeepBlocked, true)]
+    public async Task Delete_removes_the_file_and_keep_leaves_it(RemediationActionType type, bool stays)
     {
         var objectMessage = await PutFile($"t{Guid.NewGuid():N}/delete.txt");
 
-        var completed = await fixture.Run(RemediationActionType.Delete, JsonParser<FileDeleteMetadata>.Serialize(new(false)), WorkerFixture.Storage("mdss"), objectMessage);
+        var completed = await fixture.Run(type, JsonParser<FileDeleteMetadata>.Serialize(new(false)), WorkerFixture.Storage("mdss"), objectMessage);
 
         Assert.Equal(RemediationResult.Success, completed.Result);
-        Assert.False(await Exists(objectMessage.Path));
+        Assert.Equal(stays, await Exists(objectMessage.Path));
     }
 
     [Fact]

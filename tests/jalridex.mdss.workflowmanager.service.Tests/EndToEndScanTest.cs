@@ -15,7 +15,8 @@ namespace jalridex.mdss.workflowmanager.tests;
 /// <summary>
 /// A scan end to end: the programs started the README way (dotnet run --no-build, built beforehand) on the virtual host v025
 /// (.ci/servers.sh), the database of POSTGRESQL_URL and Redis database 13, with the engine stand-in; a storage on a moto bucket
-/// holding clean.txt, docs/eicar.com and docs/notes.txt is added through the storages service and scanned through the workflow manager.
+/// holding clean.txt, docs/eicar.com and docs/notes.txt is added through the storages service and scanned through the workflow manager,
+/// and the default workflow keeps each file.
 /// </summary>
 public sealed class EndToEndScanTest : IAsyncLifetime
 {
@@ -116,6 +117,18 @@ public sealed class EndToEndScanTest : IAsyncLifetime
             stored = (reader.IsDBNull(0) ? null : reader.GetInt64(0), reader.GetInt64(1));
         }
         Assert.Equal((3L, 1L), stored);
+
+        // The default workflow keeps each file: the keep of its verdict is applied by 055 and the S3 worker (052), none fails.
+        var kept = $"SELECT count(*) FILTER (WHERE a.\"ObjectActionState\" = {(int)ObjectActionState.Applied}), count(*) FILTER (WHERE a.\"ObjectActionState\" = {(int)ObjectActionState.Error}) "
+                   + $"FROM object_remediation_actions a JOIN files f ON f.\"Id\" = a.\"FileId\" WHERE f.\"ScanId\" = '{scan.Id}'";
+        (long, long) applied = default;
+        for (var i = 0; i < 30 && applied != (3, 0); i++, await Task.Delay(1000))
+        {
+            await using var reader = await db.CreateCommand(kept).ExecuteReaderAsync();
+            await reader.ReadAsync();
+            applied = (reader.GetInt64(0), reader.GetInt64(1));
+        }
+        Assert.Equal((3L, 0L), applied);
     }
 
     private static EventBusOptions Direct(string routingKey, string exchange) => new(routingKey + "_queue", exchange, "direct", routingKey, new QueueOptions());

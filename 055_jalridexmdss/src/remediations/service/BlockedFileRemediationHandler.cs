@@ -53,13 +53,14 @@ internal sealed class BlockedFileRemediationHandler(
     protected override RemediationActionType GetMoveCopyActionType(RemediationHandlingType handlingType)
     {
         // Maps the handling type to the failure action type recorded when a blocked move, copy or
-        // sanitized-copy backup fails; any other handling type is rejected here rather than
-        // mapped.
+        // sanitized-copy backup fails, and Keep to the blocked keep; any other handling type is
+        // rejected here rather than mapped.
         return handlingType switch
         {
             RemediationHandlingType.Copy => RemediationActionType.BlockedObjectCopyFailed,
             RemediationHandlingType.Move => RemediationActionType.BlockedObjectMoveFailed,
             RemediationHandlingType.CreateSanitizedCopy => RemediationActionType.BlockedObjectIsaBackupFailed,
+            RemediationHandlingType.Keep => RemediationActionType.KeepBlocked,
             _ => throw new ArgumentOutOfRangeException(nameof(handlingType), handlingType,
                 "Invalid handling type for blocked file remediation"),
         };
