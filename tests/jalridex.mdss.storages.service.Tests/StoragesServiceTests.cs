@@ -128,7 +128,7 @@ public class StoragesServiceTests(ServiceFixture service) : IClassFixture<Servic
     }
 
     [Fact]
-    public async Task AddedStorage_ValidatedByItsProtocolService_IsStoredAndFoundByName_AndTestedAgainWhenItsAccountsCredentialsChange()
+    public async Task AddedStorage_ValidatedByItsProtocolService_IsStoredAndFoundByName_AndTestedAgainWhenEditedOrItsAccountsCredentialsChange()
     {
         var group = await service.AddGroup(Unique("group"));
         var secret = $$"""{"Username":"{{Guid.NewGuid():N}}","Secret":"s"}""";
@@ -172,6 +172,22 @@ public class StoragesServiceTests(ServiceFixture service) : IClassFixture<Servic
             StoragesEvents.GetOptions(StoragesEvents.StorageDbQueryEvent));
         Assert.Equal(accountId, found.Content!.Value.GetProperty("AccountId").GetString());
         var storageId = found.Content!.Value.GetProperty("Id").GetString();
+        Assert.Equal(((int)StorageStatusType.Operational, secret), await StatusOnceTested(storageId!, secret));
+
+        // An edit, validated by the protocol service, saves it NotTested, and it is tested again.
+        await service.Bus.SubscribeRpc<EditStorageEvent, EditStorageRpcResponse>(
+            StoragesEvents.GetDirectEventBusOptions("edit_storage_Smb_queue", "storages_specific_storage", "edit_storage_Smb"),
+            (e, _) => { e.Storage.Name = e.StorageInformation.Name; return Task.FromResult(new EditStorageRpcResponse { Result = RpcResponse.ResultType.Success, UpdatedStorage = e.Storage }); });
+        var edited = await service.Rpc<UpdateStorageEvent, UpdateStorageRpcResponse>(new UpdateStorageEvent
+        {
+            TenantId = null, UserInfo = service.User, StorageId = storageId!,
+            StorageInformation = new StorageInformation
+            {
+                Name = name + "-edited", StorageFunctionality = "{}", VendorType = VendorType.SmbCompatible, ProtocolType = ProtocolType.Smb,
+                AccountId = accountId, StorageStatus = new StorageStatus { StatusType = 0 }
+            }
+        }, StoragesEvents.GetOptions(StoragesEvents.UpdateStorageEvent));
+        Assert.Equal(RpcResponse.ResultType.Success, edited.Result);
         Assert.Equal(((int)StorageStatusType.Operational, secret), await StatusOnceTested(storageId!, secret));
 
         var newSecret = $$"""{"Username":"{{Guid.NewGuid():N}}","Secret":"changed"}""";
