@@ -109,26 +109,25 @@ public sealed class EndToEndScanTest : IAsyncLifetime
         Assert.Equal(new Dictionary<string, int> { ["clean.txt"] = 0, ["docs/eicar.com"] = 1, ["docs/notes.txt"] = 0 }, results);
         var statistics = $"SELECT (SELECT sum(\"TotalFilesCount\") FROM daily_scan_caches WHERE \"ScanId\" = '{scan.Id}')::bigint, (SELECT count(*) FROM scan_workflow_snapshots_statistics s "
                          + $"JOIN scan_workflow_snapshots w ON w.\"Id\" = s.\"ScanWorkflowSnapshotId\" WHERE w.\"ScanId\" = '{scan.Id}')";
-        (long?, long) stored = default;
-        for (var i = 0; i < 30 && stored != (3, 1); i++, await Task.Delay(1000))
-        {
-            await using var reader = await db.CreateCommand(statistics).ExecuteReaderAsync();
-            await reader.ReadAsync();
-            stored = (reader.IsDBNull(0) ? null : reader.GetInt64(0), reader.GetInt64(1));
-        }
-        Assert.Equal((3L, 1L), stored);
+        Assert.Equal((3L, 1L), await Counts(db, statistics, (3, 1)));
 
         // The default workflow keeps each file: the keep of its verdict is applied by 055 and the S3 worker (052), none fails.
         var kept = $"SELECT count(*) FILTER (WHERE a.\"ObjectActionState\" = {(int)ObjectActionState.Applied}), count(*) FILTER (WHERE a.\"ObjectActionState\" = {(int)ObjectActionState.Error}) "
                    + $"FROM object_remediation_actions a JOIN files f ON f.\"Id\" = a.\"FileId\" WHERE f.\"ScanId\" = '{scan.Id}'";
-        (long, long) applied = default;
-        for (var i = 0; i < 30 && applied != (3, 0); i++, await Task.Delay(1000))
+        Assert.Equal((3L, 0L), await Counts(db, kept, (3, 0)));
+    }
+
+    /// <summary>The two counts a query answers, read again each second (for up to 30 s) until they are the expected ones.</summary>
+    private static async Task<(long?, long)> Counts(NpgsqlDataSource db, string query, (long?, long) expected)
+    {
+        (long?, long) counts = default;
+        for (var i = 0; i < 30 && counts != expected; i++, await Task.Delay(1000))
         {
-            await using var reader = await db.CreateCommand(kept).ExecuteReaderAsync();
+            await using var reader = await db.CreateCommand(query).ExecuteReaderAsync();
             await reader.ReadAsync();
-            applied = (reader.GetInt64(0), reader.GetInt64(1));
+            counts = (reader.IsDBNull(0) ? null : reader.GetInt64(0), reader.GetInt64(1));
         }
-        Assert.Equal((3L, 0L), applied);
+        return counts;
     }
 
     private static EventBusOptions Direct(string routingKey, string exchange) => new(routingKey + "_queue", exchange, "direct", routingKey, new QueueOptions());

@@ -137,15 +137,7 @@ public sealed partial class WorkflowManagerJobTests
     public async Task Move_destinations_given_as_an_object_get_the_invalid_configuration_reply()
     {
         var workflowId = await AddWorkflow("move-" + Guid.NewGuid().ToString("N")[..8]);
-        var response = await fixture.Rpc<AddRemediationEvent, AddRemediationResponse>(new AddRemediationEvent
-        {
-            AddRemediationDto = new AddRemediationDto
-            {
-                WorkflowId = workflowId, IsEnabled = true, Configuration = "{\"DestinationStorageId\":\"s1\"}",
-                Type = RemediationType.BlockedFileRemediation, HandlingType = RemediationHandlingType.Move
-            },
-            UserInfo = User, TenantId = ""
-        });
+        var response = await AddBlockedFileRemediation(workflowId, "{\"DestinationStorageId\":\"s1\"}", RemediationHandlingType.Move);
         Assert.Equal("REST_API_MSG_INVALID_REMEDIATION_CONFIGURATION", response.ResponseKey);
     }
 }

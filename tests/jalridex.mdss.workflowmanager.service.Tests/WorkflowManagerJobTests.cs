@@ -46,19 +46,22 @@ public sealed partial class WorkflowManagerJobTests(ServiceFixture fixture) : IC
 
 public sealed partial class WorkflowManagerJobTests
 {
+    private Task<AddRemediationResponse> AddBlockedFileRemediation(string workflowId, string configuration, RemediationHandlingType handlingType) =>
+        fixture.Rpc<AddRemediationEvent, AddRemediationResponse>(new AddRemediationEvent
+        {
+            AddRemediationDto = new AddRemediationDto
+            {
+                WorkflowId = workflowId, IsEnabled = true, Configuration = configuration,
+                Type = RemediationType.BlockedFileRemediation, HandlingType = handlingType
+            },
+            UserInfo = User, TenantId = ""
+        });
+
     [Fact]
     public async Task Remediation_config_is_added_read_updated_and_deleted()
     {
         var workflowId = await AddWorkflow("rem-" + Guid.NewGuid().ToString("N")[..8]);
-        var added = await fixture.Rpc<AddRemediationEvent, AddRemediationResponse>(new AddRemediationEvent
-        {
-            AddRemediationDto = new AddRemediationDto
-            {
-                WorkflowId = workflowId, IsEnabled = true, Configuration = "{}",
-                Type = RemediationType.BlockedFileRemediation, HandlingType = RemediationHandlingType.Delete
-            },
-            UserInfo = User, TenantId = ""
-        });
+        var added = await AddBlockedFileRemediation(workflowId, "{}", RemediationHandlingType.Delete);
         Assert.Equal(RpcResponse.ResultType.Success, added.Result);
 
         var read = await fixture.Rpc<GetRemediationsEvent, GetRemediationsResponse>(new GetRemediationsEvent
