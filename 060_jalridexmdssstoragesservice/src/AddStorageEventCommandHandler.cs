@@ -117,14 +117,9 @@ internal sealed class AddStorageEventCommandHandler : IRequestHandler<AddStorage
         // The audit entry is written only after the database add succeeds.
         await storageLogService.LogAddStorage(newStorageSql.ToDto(), request.UserInfo, cancellationToken);
 
-        // The storage is saved NotTested; its worker tests it and answers with TestStorageFinishedEvent.
-        await eventBusService.PublishTestStorageEvent(new TestStoragesEvent
-        {
-            StoragesMessage = [newStorageSql.ToDtoNonNull()],
-            AccountMessage = accountMessage,
-            ProtocolType = request.StorageInformation.ProtocolType,
-            TenantId = eventBusTenantProvider.TenantId
-        }, cancellationToken);
+        // The storage is saved NotTested; its worker tests it.
+        await eventBusService.PublishTestStorageEvent(newStorageSql, accountMessage, request.StorageInformation.ProtocolType,
+            eventBusTenantProvider.TenantId, cancellationToken);
 
         return CreateSuccessResponse(newStorageSql.ToDto(), existingStorages);
     }

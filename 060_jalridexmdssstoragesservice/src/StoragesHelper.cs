@@ -9,6 +9,20 @@ namespace jalridex.mdss.storages.service;
 internal static class StoragesHelper
 {
     /// <summary>
+    /// A storage saved NotTested (added or edited) is sent to its worker's test_storages_ route; the worker answers
+    /// with TestStorageFinishedEvent, which sets its status.
+    /// </summary>
+    public static Task PublishTestStorageEvent(this IEventBusService eventBusService, StorageSql storage, AccountMessage accountMessage,
+        ProtocolType protocolType, string? tenantId, CancellationToken cancellationToken) =>
+        eventBusService.PublishTestStorageEvent(new TestStoragesEvent
+        {
+            StoragesMessage = [storage.ToDtoNonNull()],
+            AccountMessage = accountMessage,
+            ProtocolType = protocolType,
+            TenantId = tenantId
+        }, cancellationToken);
+
+    /// <summary>
     /// Converts between the two type shapes by a JSON round trip, so only members with matching
     /// names carry over. It returns null when serialization yields null.
     /// </summary>

@@ -249,14 +249,9 @@ internal sealed class UpdateStorageCommandHandler : IRequestHandler<UpdateStorag
             TenantId = _eventBusTenantProvider.TenantId
         }, cancellationToken);
 
-        // The storage is saved NotTested again; its worker tests it and answers with TestStorageFinishedEvent, as after an add.
-        await _eventBusService.PublishTestStorageEvent(new TestStoragesEvent
-        {
-            StoragesMessage = [newStorageSql.ToDtoNonNull()],
-            AccountMessage = accountDto.ToAccountMessage(),
-            ProtocolType = request.StorageInformation.ProtocolType,
-            TenantId = _eventBusTenantProvider.TenantId
-        }, cancellationToken);
+        // The storage is saved NotTested again; its worker tests it, as after an add.
+        await _eventBusService.PublishTestStorageEvent(newStorageSql, accountDto.ToAccountMessage(), request.StorageInformation.ProtocolType,
+            _eventBusTenantProvider.TenantId, cancellationToken);
 
         return new UpdateStorageCommandResponse
         {
