@@ -74,7 +74,8 @@ namespace jalridex.mdcs.notification.service
         public async Task SubscribeToObjectPostProcessedEvent(Func<ObjectPostProcessedEvent, CancellationToken, Task> callbackFunction, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            EventBusOptions options = Events.GetOptions("ObjectPostProcessedEvent");
+            // 019 (bus 009) publishes the post-processed files as FilePostProcessedEvent on this route.
+            EventBusOptions options = new EventBusOptions(QueuesManagement.FilePostProcessedQueue, "post_actions_notification", "direct", "file_post_processed");
             await EventBus.Subscribe(options, callbackFunction, cancellationToken).ConfigureAwait(false);
         }
 

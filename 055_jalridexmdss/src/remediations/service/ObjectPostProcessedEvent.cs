@@ -20,5 +20,12 @@ namespace jalridex.mdss.remediations.service
 
         [DataMember(Name = "SourceStorageId")]
         public string? SourceStorageId { get; set; }
+
+        /// <summary>
+        /// The data contract keeps no inherited member, so the object id is read here, under the
+        /// name 019's FilePostProcessedEvent (bus 009) sends it with.
+        /// </summary>
+        [DataMember(Name = "FileId")]
+        public new string ObjectId { get => base.ObjectId; set => base.ObjectId = value; }
     }
 }
