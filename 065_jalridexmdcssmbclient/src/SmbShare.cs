@@ -27,10 +27,12 @@ internal sealed record SmbShare(string Server, string Domain, string User, strin
             segments.FirstOrDefault() ?? string.Empty, string.Join('\\', segments.Skip(1)));
     }
 
-    /// <summary>A file path relative to the share root; a leading share name is dropped.</summary>
+    /// <summary>A file path relative to the share root; a leading server (as in a share path) and share name are dropped.</summary>
     public string ToSharePath(string filePath)
     {
         var segments = Segments(filePath);
+        if (segments.Count > 2 && (filePath.Replace('/', '\\').StartsWith(@"\\") || string.Equals(segments[0], Server, StringComparison.OrdinalIgnoreCase)))
+            segments.RemoveAt(0);
         if (segments.Count > 1 && string.Equals(segments[0], ShareName, StringComparison.OrdinalIgnoreCase))
             segments.RemoveAt(0);
         return string.Join('\\', segments);

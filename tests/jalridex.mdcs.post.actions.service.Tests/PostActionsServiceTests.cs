@@ -136,6 +136,48 @@ public sealed class PostActionsServiceTests : IDisposable
     }
 
     [Fact]
+    public async Task FileScanned_MovesABlockedSmbFileIntoTheFolderOfAServerShareFolderPath()
+    {
+        // Share paths in the form 006 stores them, on the samba share of .ci/servers.sh.
+        static SmbCompatibleStorage Smb(string folder) => new()
+        {
+            Name = folder,
+            Source = new SmbSource { SharePath = $@"\\127.0.0.1\mdss\{folder}" },
+            StorageCredentials = new SmbCredentials
+            {
+                Server = "127.0.0.1", User = "root", Password = new ManagedAesFactory().CreateManagedAes().EncryptUtf8ToBase64("mdss")
+            }
+        };
+        var quarantine = Smb($"q{Guid.NewGuid():N}");
+        var source = Smb($"s{Guid.NewGuid():N}");
+        await new StorageProvider(Mongo.Value).AddStorage(quarantine);
+        var remediation = source.ScanConfig.PostActionsScanConfig.MoveDeleteRemediationConfig;
+        remediation.BlockingStrategy = FileBlockingStrategy.Strict;
+        remediation.BlockedFileRemediationConfig.IsEnabled = true;
+        remediation.BlockedFileRemediationConfig.BlockedFileHandlingType = MoveDeleteRemediationHandlingType.Move;
+        remediation.BlockedFileRemediationConfig.MoveRemediationStorageConfig = new MoveRemediationStorageConfig { StorageId = quarantine.Id };
+        await new StorageProvider(Mongo.Value).AddStorage(source);
+        var smb = new jalridex.mdcs.smb.client.SmbClientFactory(new ManagedAesFactory(), new FileApi(), new jalridex.mdcs.smb.client.SmbApiRetryPolicyFactory());
+        await smb.CreateSmbFileClient(source).UploadFile($@"{source.Name}\eicar.com", new MemoryStream(Encoding.UTF8.GetBytes(Eicar)));
+        var scan = new Scan { StorageId = source.Id, ScanType = ScanType.Instant, StartTime = DateTime.UtcNow };
+        await new ScanProvider(Mongo.Value).Add(scan);
+        var blocked = new File
+        {
+            ScanId = scan.Id, Name = "eicar.com", Path = $@"{source.Name}\eicar.com", FileOwner = FileOwner.SmbFileOwner(), FileSource = new SmbFileSource(),
+            ScanResult = new CoreScanResult { ProcessInfo = new ProcessInfo { Result = CoreScanResultConstants.BlockedProcessInfoResult } }
+        };
+        await _files.AddFile(blocked);
+
+        await _bus.Publish(new FileScannedEvent { FileId = blocked.Id }, Events.GetOptions(Events.FileScanned));
+
+        Assert.True((await WaitForFile(blocked.Id, f => f.ProcessingState == ProcessingState.Available)).Remediation.IsMoved);
+        var files = smb.CreateSmbFileClient(quarantine);
+        Assert.Equal(Eicar.Length, (await files.GetFile($@"{quarantine.Name}\eicar.com")).Size);
+        await files.DeleteFile($@"{quarantine.Name}\eicar.com");
+        await Assert.ThrowsAsync<jalridex.mdcs.smb.client.SmbException>(() => smb.CreateSmbFileClient(source).GetFile(blocked.Path));
+    }
+
+    [Fact]
     public async Task FileScanned_LeavesAnAllowedFileInPlace()
     {
         var quarantine = await NewS3Storage();
