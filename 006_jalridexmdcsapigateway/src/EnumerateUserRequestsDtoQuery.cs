@@ -33,7 +33,8 @@ internal sealed class EnumerateUserRequestsDtoQuery : IEnumerateUserRequestsDtoQ
                 Email = e.Email,
                 UserName = e.UserName,
                 FullName = e.FullName
-            })
+            }),
+            TotalCount = users.Count()
         };
     }
 }

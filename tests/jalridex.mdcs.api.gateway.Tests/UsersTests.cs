@@ -26,6 +26,7 @@ public sealed class UsersTests(GatewayFixture fixture)
         Assert.Equal(HttpStatusCode.Forbidden, (await AuthenticateAsync(name, Password)).StatusCode);
 
         var requests = await (await admin.GetAsync("/api/user/requests")).JsonAsync();
+        Assert.Equal(requests.GetProperty("entries").GetArrayLength(), requests.GetProperty("totalCount").GetInt64());
         var id = requests.GetProperty("entries").EnumerateArray().Single(e => e.GetProperty("userName").GetString() == name).GetProperty("id").GetString();
         Assert.Equal(HttpStatusCode.OK, (await admin.PutAsJsonAsync("/api/user/role", new { UserId = id, Role = "ReadOnlyAdministrator" })).StatusCode);
 
