@@ -293,8 +293,8 @@ internal class ConfigureRtpScanCommandHandler : IRequestHandler<ConfigureRtpScan
         CancellationToken cancellationToken
     )
     {
-        // Only push handling on Azure blob storage gets a subscription; everything else succeeds
-        // without one.
+        // Only push handling on a Graph (SharePoint) storage gets a subscription; everything else
+        // succeeds without one.
         if (IsEligibleForGraphSubscription(request))
         {
             var graphSubscriptionResponse = await _eventBusService.PublishGraphSubscriptionEvent(
@@ -390,8 +390,8 @@ internal class ConfigureRtpScanCommandHandler : IRequestHandler<ConfigureRtpScan
     {
         var isPushHandling =
             request.ConfigureRtpScanDto.ScanConfigDto.RealTimeScanConfig.HandlingType == RealTimeHandlingType.EventBased;
-        var isAzureStorage = request.Storage.StorageType.VendorType == StorageVendorType.AZURE_BLOB_STORAGE;
+        var isGraphStorage = request.Storage.StorageType.VendorType == StorageVendorType.SharepointOnline;
 
-        return isPushHandling && isAzureStorage;
+        return isPushHandling && isGraphStorage;
     }
 }
