@@ -20,6 +20,7 @@ internal partial class UpdateScanCommandHandler
         if (scan.ScanPartition != null) definition = definition.Combine(calls => calls.SetProperty(s => s.ScanPartition, scan.ScanPartition));
         if (scan.ExecutionId != null) definition = definition.Combine(calls => calls.SetProperty(s => s.ExecutionId, scan.ExecutionId));
         if (scan.Priority.HasValue) definition = definition.Combine(calls => calls.SetProperty(s => s.Priority, scan.Priority.Value));
+        if (scan.AdditionalProperties != null) definition = definition.Combine(calls => calls.SetProperty(s => s.AdditionalProperties, scan.AdditionalProperties));
         var realTime = scan.ScanConfigDto?.RealTimeScanConfig;
         if (realTime != null)
         {
