@@ -71,7 +71,7 @@ internal sealed class GraphSubscriptionJob(
         {
             // AdditionalProperties holds a JSON list of GraphSubscriptionCacheItem. Scans where
             // this is missing or empty have nothing to renew and are skipped.
-            var subscriptionInfoList = JsonParser<List<GraphSubscriptionCacheItem>>.Deserialize(scan.AdditionalProperties);
+            var subscriptionInfoList = JsonParser<List<GraphSubscriptionCacheItem>>.Deserialize(scan.AdditionalProperties ?? string.Empty);
             if(subscriptionInfoList == null || subscriptionInfoList.Count == 0)
             {
                 continue;
@@ -195,6 +195,8 @@ internal sealed class GraphSubscriptionJob(
         
         // Delete old subscription
         await graphClient.Subscriptions[item.SubscriptionId].DeleteAsync(cancellationToken: cancellationToken);
+        // The delta link renewal that follows in the same run then keeps the new subscription.
+        (item.SubscriptionId, item.SubscriptionExpiryUtc) = (subscriptionId, subscriptionExpiry);
 
         // Update cache with subscriptionId and other items for later deletion
         await SetGraphSubscriptionCacheItem(new GraphSubscriptionCacheItem
@@ -490,7 +492,7 @@ internal sealed class GraphSubscriptionJob(
         }
 
         // Deserialize subscription info list from AdditionalProperties
-        var subscriptionInfo = JsonParser<List<GraphSubscriptionCacheItem>>.Deserialize(scan.AdditionalProperties);
+        var subscriptionInfo = JsonParser<List<GraphSubscriptionCacheItem>>.Deserialize(scan.AdditionalProperties ?? string.Empty);
         // Without stored items there are no subscription ids to delete, and the method returns
         // without clearing AdditionalProperties.
         if (subscriptionInfo == null || subscriptionInfo.Count == 0)
@@ -918,7 +920,7 @@ internal sealed class GraphSubscriptionJob(
 
     /// <summary>
     /// Sets a GraphSubscriptionCacheItem in the scan's AdditionalProperties. GraphSubscriptionCacheItems are needed to delete the subscription later
-    /// handles multiple GraphSubscriptionCacheItems in AdditionalProperties by appending multiple subscriptions's GraphSubscriptionCacheItems or replacing an existing SubscriptionId
+    /// handles multiple GraphSubscriptionCacheItems in AdditionalProperties by appending multiple subscriptions's GraphSubscriptionCacheItems or replacing the one of the same document library (a renewed subscription has a new SubscriptionId)
     /// AdditionalProperties is a JSON string containing a list of GraphSubscriptionCacheItems
     /// </summary>
     private async Task SetGraphSubscriptionCacheItem(
@@ -935,11 +937,11 @@ internal sealed class GraphSubscriptionJob(
             Serilog.Log.Error("Failed to retrieve scan for subscription update ScanId: {ScanId}", graphSubscriptionCacheItem.ScanId);
             return;
         }
-        var subscriptionList = JsonParser<List<GraphSubscriptionCacheItem>>.Deserialize(scanDto.AdditionalProperties) 
+        var subscriptionList = JsonParser<List<GraphSubscriptionCacheItem>>.Deserialize(scanDto.AdditionalProperties ?? string.Empty) 
                                ?? new List<GraphSubscriptionCacheItem>();
         
         // Update existing or add new
-        var existingIndex = subscriptionList.FindIndex(sub => sub.SubscriptionId == graphSubscriptionCacheItem.SubscriptionId);
+        var existingIndex = subscriptionList.FindIndex(sub => sub.SiteId == graphSubscriptionCacheItem.SiteId && sub.ListId == graphSubscriptionCacheItem.ListId);
         if (existingIndex >= 0)
         {
             subscriptionList[existingIndex] = graphSubscriptionCacheItem;
