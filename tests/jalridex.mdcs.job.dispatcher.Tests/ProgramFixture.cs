@@ -14,8 +14,9 @@ namespace jalridex.mdcs.job.dispatcher.Tests;
 
 /// <summary>
 /// The program's own registrations and subscriptions against the local servers (source .ci/env.sh).
-/// The storages and workflow services' stores answer from here: no storages or accounts, the scans a test puts in Scans, and
-/// one schedule per id asked for that fires within the minute, and an account with autodiscovery on per id asked for. The bus is never disposed.
+/// The storages and workflow services' stores answer from here: the storages, accounts and scans a test puts in Storages, Accounts
+/// and Scans (scan updates change their additional properties), one schedule per id asked for that fires within the minute, and an
+/// account with autodiscovery on per other id asked for. The bus is never disposed.
 /// </summary>
 [CollectionDefinition(nameof(ProgramFixture))]
 public sealed class ProgramCollection : ICollectionFixture<ProgramFixture>;
@@ -33,6 +34,10 @@ public sealed class ProgramFixture : IAsyncLifetime
     /// The storages the storage store holds, by id; tests add and remove their own.
     /// </summary>
     internal System.Collections.Concurrent.ConcurrentDictionary<string, jalridex.mdss.core.infrastructure.NewStorage> Storages { get; } = new();
+    /// <summary>
+    /// The accounts the account store holds, by id; any other id is an account with autodiscovery on.
+    /// </summary>
+    internal System.Collections.Concurrent.ConcurrentDictionary<string, jalridex.mdss.core.infrastructure.AccountDto> Accounts { get; } = new();
     internal TaskCompletionSource<string> ScheduleFired { get; } = new(TaskCreationOptions.RunContinuationsAsynchronously);
 
     public async Task InitializeAsync()
@@ -74,8 +79,16 @@ public sealed class ProgramFixture : IAsyncLifetime
             (query, _) => Task.FromResult(new AccountDbQueryRpcResponse
             {
                 Result = RpcResponse.ResultType.Success, ListContent = [],
-                Content = query.DbQueryType == DbQueryType.GetById ? JsonSerializer.SerializeToElement(AutodiscoveredAccount(query.Content!.Value.GetProperty("AccountId").GetString()!)) : default
+                Content = query.DbQueryType == DbQueryType.GetById
+                    ? JsonSerializer.SerializeToElement(Accounts.GetValueOrDefault(query.Content!.Value.GetProperty("AccountId").GetString()!) ?? AutodiscoveredAccount(query.Content!.Value.GetProperty("AccountId").GetString()!))
+                    : default
             }));
+        // The scan store takes the additional properties the scan cache writes through.
+        await Bus.SubscribeRpc<UpdateScanEvent, UpdateScanRpcResponse>(DiscoveryEvents.GetOptions(nameof(UpdateScanEvent)), (update, _) =>
+        {
+            if (Scans.TryGetValue(update.Scan.ScanId, out var scan)) scan.AdditionalProperties = update.Scan.AdditionalProperties;
+            return Task.FromResult(new UpdateScanRpcResponse { Result = RpcResponse.ResultType.Success });
+        });
         await Bus.SubscribeRpc<ScheduledScanDbQueryEvent, GetScheduledScanQueryEventRpcResponse>(
             JobDispatcherEvents.GetOptions(JobDispatcherEvents.GetScheduledScanQueryDb), (query, _) => Task.FromResult(
                 new GetScheduledScanQueryEventRpcResponse

@@ -73,6 +73,42 @@ public sealed partial class WorkflowManagerJobTests
     }
 
     [Fact]
+    public async Task Event_based_real_time_scan_of_a_SharePoint_storage_asks_for_Graph_subscriptions_which_a_scan_update_stores()
+    {
+        var workflowId = await AddWorkflow("graph-" + Guid.NewGuid().ToString("N")[..8]);
+        var storageId = Guid.NewGuid().ToString();
+        fixture.Storages[storageId] = new NewStorage
+        {
+            Id = storageId, Name = "sharepoint", AccountId = "acc", ClientId = "client", Source = """{"Group":"team"}""",
+            StorageType = new NewStorageType { ProtocolType = StorageProtocolType.GraphSdk, VendorType = StorageVendorType.SharePoint },
+            StorageStatus = new NewStorageStatus { StatusType = StorageStatusType.Operational }
+        };
+        var scanId = (await fixture.Rpc<CreateRtpScanEvent, CreateRtpScanRpcResponse>(new CreateRtpScanEvent { StorageId = storageId, WorkflowId = workflowId, UserInfo = User, TenantId = "" })).ScanId!;
+        var asked = new TaskCompletionSource<GraphSubscriptionEvent>(TaskCreationOptions.RunContinuationsAsynchronously);
+        await fixture.Bus.SubscribeRpc<GraphSubscriptionEvent, GraphSubscriptionRpcResponse>(WorkflowManagerEvents.GetOptions(nameof(GraphSubscriptionEvent)), (e, _) =>
+        {
+            if (e.ScanId == scanId) asked.TrySetResult(e);
+            return Task.FromResult(new GraphSubscriptionRpcResponse { Result = RpcResponse.ResultType.Success });
+        });
+
+        var configured = await fixture.Rpc<ConfigureRtpScanEvent, ConfigureRtpScanRpcResponse>(new ConfigureRtpScanEvent
+        {
+            StorageId = storageId, ScanId = scanId, WorkflowId = workflowId, UserInfo = User, TenantId = "", MdssBaseUrl = "https://mdss.local.test",
+            ScanConfigDto = new ScanConfigDto { RealTimeScanConfig = new RealTimeScanConfigDto { IsEnabled = true, HandlingType = RealTimeHandlingType.EventBased } }
+        });
+
+        Assert.Equal(RpcResponse.ResultType.Success, configured.Result);
+        var request = await asked.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        Assert.Equal((GraphSubscriptionActionType.Create, "acc", """{"Group":"team"}"""), (request.ActionType, request.AccountId, request.StorageSource));
+        // The job dispatcher keeps the subscriptions in the scan's additional properties through a scan update.
+        const string subscriptions = """[{"ListId": "team~Documents", "SubscriptionId": "s1"}]""";
+        var updated = await fixture.Rpc<UpdateScanEvent, UpdateScanRpcResponse>(new UpdateScanEvent
+            { Scan = new UpdateScanDto { ScanId = scanId, AdditionalProperties = subscriptions, LogAudit = false }, UserInfo = User, TenantId = "" });
+        Assert.Equal(RpcResponse.ResultType.Success, updated.Result);
+        Assert.Equal(subscriptions, Assert.Single(await Scans(scanId)).AdditionalProperties);
+    }
+
+    [Fact]
     public async Task Cloud_deployment_applies_the_cloud_polling_limit()
     {
         var workflowId = await AddWorkflow("cloud-" + Guid.NewGuid().ToString("N")[..8]);

@@ -1,0 +1,96 @@
+using Xunit;
+using jalridex.mdcs.common;
+using jalridex.mdcs.microsoft;
+using jalridex.mdss.core.infrastructure;
+using jalridex.mdss.eventbus.common;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Graph.Models.ODataErrors;
+
+namespace jalridex.mdcs.job.dispatcher.Tests;
+
+/// <summary>
+/// The Graph subscriptions of an event-based real-time scan of a group's SharePoint site, against the Graph stand-in of
+/// GRAPH_BASE_URL (.ci/env.sh), whose folder .local/graph holds the group's document libraries as folders &lt;group&gt;~&lt;library&gt;.
+/// </summary>
+[Collection(nameof(ProgramFixture))]
+public sealed class GraphSubscriptionJobTests(ProgramFixture fixture)
+{
+    private static string GraphRoot()
+    {
+        var root = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "Security.slnx"))) root = Path.GetDirectoryName(root)!;
+        return Path.Combine(root, ".local", "graph");
+    }
+
+    private Task<GraphSubscriptionRpcResponse> Subscription(GraphSubscriptionActionType action, string scanId, string group, string accountId) =>
+        fixture.Bus.PublishRpc<GraphSubscriptionEvent, GraphSubscriptionRpcResponse>(new GraphSubscriptionEvent
+        {
+            ActionType = action, ScanId = scanId, AccountId = accountId, ClientId = "client", MdssBaseUrl = "https://mdss.local.test",
+            StorageSource = JsonParser<GraphSource>.Serialize(new GraphSource { Group = group }), TenantId = ""
+        }, JobDispatcherEvents.GetOptions(nameof(GraphSubscriptionEvent))).WaitAsync(TimeSpan.FromMinutes(1));
+
+    private List<GraphSubscriptionCacheItem> Stored(string scanId) =>
+        JsonParser<List<GraphSubscriptionCacheItem>>.Deserialize(fixture.Scans[scanId].AdditionalProperties ?? "") ?? [];
+
+    [Fact]
+    public async Task Subscriptions_are_created_per_document_library_renewed_and_deleted_and_a_missing_group_has_no_libraries()
+    {
+        var group = "g" + Guid.NewGuid().ToString("N")[..8];
+        foreach (var library in new[] { "Documents", "Reports" }) Directory.CreateDirectory(Path.Combine(GraphRoot(), $"{group}~{library}"));
+        var credentials = new GraphStorageCredentialsMessage
+            { TenantId = "local-tenant", ClientId = "local-client", ClientSecret = new ManagedAesFactory().CreateManagedAes().EncryptUtf8ToBase64("local-secret") };
+        var (scanId, storageId, accountId) = ("scan-" + group, "storage-" + group, "account-" + group);
+        fixture.Accounts[accountId] = new AccountDto { Id = accountId, Name = group, Credentials = JsonParser<GraphStorageCredentialsMessage>.Serialize(credentials)! };
+        fixture.Storages[storageId] = new NewStorage
+        {
+            Id = storageId, Name = group, AccountId = accountId, Source = JsonParser<GraphSource>.Serialize(new GraphSource { Group = group })!,
+            StorageType = new NewStorageType { ProtocolType = StorageProtocolType.GraphSdk, VendorType = StorageVendorType.SharePoint }
+        };
+        fixture.Scans[scanId] = new ScanDto
+        {
+            Id = scanId, StorageId = storageId, ScanType = ScanType.RealTime,
+            ScanConfigDto = new ScanConfigDto { RealTimeScanConfig = new RealTimeScanConfigDto { IsEnabled = true, HandlingType = RealTimeHandlingType.EventBased } }
+        };
+        var graph = fixture.Services.GetRequiredService<IGraphServiceClientFactory>().Create(credentials);
+        async Task AssertGone(IEnumerable<string> subscriptionIds)
+        {
+            foreach (var id in subscriptionIds)
+                Assert.Equal(404, (await Assert.ThrowsAsync<ODataError>(() => graph.Subscriptions[id].DeleteAsync())).ResponseStatusCode);
+        }
+
+        try
+        {
+            var created = await Subscription(GraphSubscriptionActionType.Create, scanId, group, accountId);
+
+            Assert.Equal(RpcResponse.ResultType.Success, created.Result);
+            var subscriptions = Stored(scanId);
+            Assert.Equal([$"{group}~Documents", $"{group}~Reports"], subscriptions.Select(s => s.ListId).Order());
+            Assert.All(subscriptions, s => Assert.True(s.SubscriptionExpiryUtc > DateTime.UtcNow.AddDays(29) && s.DeltaLink != null));
+
+            // Due for renewal: the job replaces each subscription (the old one is deleted) and renews each delta link.
+            var due = subscriptions.Select(s => { s.SubscriptionExpiryUtc = s.DeltaLinkExpiryUtc = DateTime.UtcNow.AddDays(1); return s; }).ToList();
+            await fixture.Services.GetRequiredService<IWriteThroughCachedProvider<ScanDto>>().WriteToCacheAndFlushAsync(scanId,
+                s => s.AdditionalProperties = JsonParser<List<GraphSubscriptionCacheItem>>.Serialize(due), CancellationToken.None);
+            using (var scope = fixture.Services.CreateScope()) await scope.ServiceProvider.GetRequiredService<IGraphSubscriptionJob>().StartJob();
+
+            var renewed = Stored(scanId);
+            Assert.Equal([$"{group}~Documents", $"{group}~Reports"], renewed.Select(s => s.ListId).Order());
+            Assert.All(renewed, s => Assert.True(s.SubscriptionExpiryUtc > DateTime.UtcNow.AddDays(29) && s.DeltaLinkExpiryUtc > DateTime.UtcNow.AddDays(6)));
+            Assert.Empty(renewed.Select(s => s.SubscriptionId).Intersect(subscriptions.Select(s => s.SubscriptionId)));
+            await AssertGone(subscriptions.Select(s => s.SubscriptionId));
+
+            Assert.Equal(RpcResponse.ResultType.Success, (await Subscription(GraphSubscriptionActionType.Delete, scanId, group, accountId)).Result);
+            Assert.Empty(Stored(scanId));
+            await AssertGone(renewed.Select(s => s.SubscriptionId));
+
+            var missing = await Subscription(GraphSubscriptionActionType.Create, scanId, "no-such-group-" + group, accountId);
+            Assert.Equal((RpcResponse.ResultType.Error, "REST_API_MSG_GRAPH_DOCUMENT_LIBRARIES_ERROR"), (missing.Result, missing.ResponseKey));
+        }
+        finally
+        {
+            fixture.Scans.TryRemove(scanId, out _);
+            fixture.Storages.TryRemove(storageId, out _);
+            foreach (var library in new[] { "Documents", "Reports" }) Directory.Delete(Path.Combine(GraphRoot(), $"{group}~{library}"), true);
+        }
+    }
+}
