@@ -1,6 +1,7 @@
 // Stands in for the Azure Files REST service, for local runs and tests: the routes the Azure Files SDK
 // (Azure.Storage.Files.Shares) calls to read a share: the account's share list, share and directory properties,
-// directory listing, file range list and download. Path-style addressing: http://127.0.0.1:<port>/<account>/<share>/<path>.
+// directory listing, file range list and download; and those the remediation worker (073) calls to change one:
+// create and delete a directory, create a file, write a range, rename and delete a file. Path-style addressing: http://127.0.0.1:<port>/<account>/<share>/<path>.
 // Shares are the folders <root>/<account>/<share>. Requests are checked like the service does: a Shared Key
 // signature (Authorization header) or a service SAS signature (sig query), against the account keys given
 // in AZURE_FILES_ACCOUNTS ("name=base64key,..."; default: the public development account devstoreaccount1).
@@ -72,6 +73,12 @@ public static class Program
             return;
         }
 
+        if (request.Method is "PUT" or "DELETE" && path != "")
+        {
+            await Change(context, shareDir, full, restype, comp);
+            return;
+        }
+
         if (restype == "share" && path == "")
         {
             SetProperties(context.Response, new DirectoryInfo(shareDir));
@@ -122,6 +129,110 @@ public static class Program
         context.Response.ContentType = "application/octet-stream";
         context.Response.ContentLength = file.Length;
         await context.Response.SendFileAsync(file.FullName);
+    }
+
+    private static async Task Change(HttpContext context, string shareDir, string full, string? restype, string? comp)
+    {
+        var (request, response) = (context.Request, context.Response);
+        if (!Directory.Exists(Path.GetDirectoryName(full)))
+        {
+            await Error(context, 404, "ParentNotFound");
+            return;
+        }
+
+        if (restype == "directory" && request.Method == "PUT")
+        {
+            if (Path.Exists(full))
+            {
+                await Error(context, 409, "ResourceAlreadyExists");
+                return;
+            }
+
+            response.StatusCode = 201;
+            SetProperties(response, Directory.CreateDirectory(full));
+            return;
+        }
+
+        if (restype == "directory")
+        {
+            if (!Directory.Exists(full) || Directory.EnumerateFileSystemEntries(full).Any())
+            {
+                await Error(context, Directory.Exists(full) ? 409 : 404, Directory.Exists(full) ? "DirectoryNotEmpty" : "ResourceNotFound");
+                return;
+            }
+
+            Directory.Delete(full);
+            response.StatusCode = 202;
+            return;
+        }
+
+        if (request.Method == "PUT" && comp is null && request.Headers["x-ms-type"] == "file")
+        {
+            await using (var created = new FileStream(full, FileMode.Create, FileAccess.Write))
+            {
+                created.SetLength(long.Parse(request.Headers["x-ms-content-length"].ToString(), CultureInfo.InvariantCulture));
+            }
+
+            response.StatusCode = 201;
+            SetProperties(response, new FileInfo(full));
+            return;
+        }
+
+        var source = full;
+        if (comp == "rename")
+        {
+            var sourcePath = Uri.UnescapeDataString(new Uri(request.Headers["x-ms-file-rename-source"].ToString()).AbsolutePath).Split('/', 4);
+            source = Path.GetFullPath(Path.Combine(shareDir, sourcePath.Length > 3 ? sourcePath[3] : ""));
+        }
+
+        if (!source.StartsWith(shareDir, StringComparison.Ordinal) || !File.Exists(source))
+        {
+            await Error(context, 404, "ResourceNotFound");
+            return;
+        }
+
+        if (request.Method == "DELETE")
+        {
+            File.Delete(full);
+            response.StatusCode = 202;
+            return;
+        }
+
+        if (comp == "rename")
+        {
+            if (Path.Exists(full) && request.Headers["x-ms-file-rename-replace-if-exists"] != "true")
+            {
+                await Error(context, 409, "ResourceAlreadyExists");
+                return;
+            }
+
+            File.Move(source, full, true);
+            SetProperties(response, new FileInfo(full));
+            return;
+        }
+
+        if (comp != "range")
+        {
+            await Error(context, 400, "UnsupportedHttpVerb");
+            return;
+        }
+
+        var range = request.Headers["x-ms-range"].ToString().Replace("bytes=", "").Split('-').Select(long.Parse).ToArray();
+        await using (var file = new FileStream(full, FileMode.Open, FileAccess.Write))
+        {
+            file.Position = range[0];
+            if (request.Headers["x-ms-write"] == "clear")
+            {
+                await file.WriteAsync(new byte[range[1] - range[0] + 1]);
+            }
+            else
+            {
+                await request.Body.CopyToAsync(file);
+            }
+        }
+
+        response.StatusCode = 201;
+        SetProperties(response, new FileInfo(full));
     }
 
     private static Task ListShares(HttpContext context, string account, DirectoryInfo accountDirectory) =>
