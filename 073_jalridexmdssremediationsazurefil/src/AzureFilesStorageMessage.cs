@@ -30,7 +30,7 @@ namespace jalridex.mdss.remediations.azurefiles.service
         {
             if (account?.Credentials != null)
             {
-                AzureFilesCredentials = JsonParser<AzureFilesCredentialsMessage>.Deserialize(account.Credentials);
+                AzureFilesCredentials = JsonParser<AzureFilesCredentialsMessage>.Deserialize(account.Credentials) ?? throw new FailedToCreateMessagesException();
                 AzureFilesCredentials.ShareName = AzureFilesSource.ShareName;
             }
 
