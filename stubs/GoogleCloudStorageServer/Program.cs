@@ -1,11 +1,13 @@
 // Stands in for Google Cloud Storage, for local runs and tests: the routes the Google.Cloud.Storage.V1 client calls
-// to read a bucket (bucket and object metadata, listing with a delimiter in pages, the project's buckets), the OAuth token endpoint its service
-// account credential calls, and downloads through V4 signed URLs. Buckets are the folders <root>/<bucket>.
+// to read a bucket (bucket and object metadata, listing with a delimiter in pages, the project's buckets), and to change it (resumable
+// uploads, object deletes, rewrites, as 074 calls them), the OAuth token endpoint its service account credential calls, and downloads
+// through V4 signed URLs. Buckets are the folders <root>/<bucket>.
 // On first start it writes a service-account key (<root>/../gcs-service-account.json, token_uri pointing here);
 // requests must carry a token issued for that key, or a JWT it signed, and signed URLs must verify against it.
 // Arguments: [port] [root]; defaults 8011 and ./gcs.
 using System.Collections.Concurrent;
 using System.Globalization;
+using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -17,6 +19,7 @@ namespace GoogleCloudStorageServer;
 public static class Program
 {
     private static readonly ConcurrentDictionary<string, DateTime> Tokens = new();
+    private static readonly ConcurrentDictionary<string, (string Bucket, string Name, string Part)> Uploads = new();
     private static RSA _key = null!;
     private static string _email = null!;
     private static string _project = null!;
@@ -106,6 +109,13 @@ public static class Program
             return;
         }
 
+        // PUT {session}: the content of a resumable upload, whose session id stands for the credential that opened it
+        if (segments is ["upload", "storage", _, "b", _, "o"] && Uploads.ContainsKey(query["upload_id"].ToString()))
+        {
+            await UploadContent(context, query["upload_id"].ToString());
+            return;
+        }
+
         var bearer = context.Request.Headers.Authorization.ToString().Replace("Bearer ", "");
         if (!(Tokens.TryGetValue(bearer, out var expiry) && expiry > DateTime.UtcNow) && !VerifyJwt(bearer))
         {
@@ -117,6 +127,13 @@ public static class Program
         if (segments is ["storage", _, "b"])
         {
             await Buckets(context);
+            return;
+        }
+
+        // POST /upload/storage/v1/b/{bucket}/o?uploadType=resumable: opens an upload session for the object named in the body
+        if (segments is ["upload", "storage", _, "b", var uploadBucket, "o"] && context.Request.Method == "POST")
+        {
+            await StartUpload(context, uploadBucket);
             return;
         }
 
@@ -147,11 +164,26 @@ public static class Program
             return;
         }
 
-        var name = string.Join('/', segments.Skip(5));
+        var rewrite = Array.IndexOf(segments, "rewriteTo");
+        var name = string.Join('/', segments.Skip(5).Take(rewrite < 0 ? int.MaxValue : rewrite - 5));
         var file = new FileInfo(Path.GetFullPath(Path.Combine(bucketDir, name)));
         if (!file.FullName.StartsWith(bucketDir, StringComparison.Ordinal) || !file.Exists)
         {
             await Error(context, 404, "No such object: " + bucket + "/" + name);
+            return;
+        }
+
+        // POST .../o/{object}/rewriteTo/b/{bucket}/o/{object}: the copy is made in one call
+        if (rewrite > 0 && context.Request.Method == "POST" && segments.Length > rewrite + 4)
+        {
+            await Rewrite(context, file, segments[rewrite + 2], string.Join('/', segments.Skip(rewrite + 4)));
+            return;
+        }
+
+        if (context.Request.Method == "DELETE")
+        {
+            file.Delete();
+            context.Response.StatusCode = 204;
             return;
         }
 
@@ -162,6 +194,81 @@ public static class Program
         }
 
         await context.Response.WriteAsync(Describe(bucket, name, file).ToJsonString());
+    }
+
+    private static FileInfo? ObjectFile(string bucket, string name)
+    {
+        var bucketDir = Path.Combine(_root, bucket);
+        var file = new FileInfo(Path.GetFullPath(Path.Combine(bucketDir, name)));
+        return Directory.Exists(bucketDir) && !bucket.Contains("..") && file.FullName.StartsWith(bucketDir + Path.DirectorySeparatorChar, StringComparison.Ordinal) ? file : null;
+    }
+
+    private static async Task StartUpload(HttpContext context, string bucket)
+    {
+        // the client sends the object's metadata gzip-compressed
+        var body = context.Request.Headers.ContentEncoding == "gzip" ? new GZipStream(context.Request.Body, CompressionMode.Decompress) : context.Request.Body;
+        var name = JsonNode.Parse(await new StreamReader(body).ReadToEndAsync())?["name"]?.GetValue<string>() ?? context.Request.Query["name"].ToString();
+        if (ObjectFile(bucket, name) is null || name == "")
+        {
+            await Error(context, 404, "The specified bucket does not exist.");
+            return;
+        }
+
+        var id = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+        Uploads[id] = (bucket, name, Path.Combine(Path.GetTempPath(), "gcs-upload-" + id));
+        context.Response.Headers.Location = $"http://{context.Request.Host}/upload/storage/v1/b/{Uri.EscapeDataString(bucket)}/o?uploadType=resumable&upload_id={id}";
+    }
+
+    /// <summary>
+    /// A chunk at "Content-Range: bytes first-last/total" (total "*" while unknown): appended to the session's part; once the
+    /// part holds the total, it becomes the object (200 with its description), else 308 with the range received so far.
+    /// </summary>
+    private static async Task UploadContent(HttpContext context, string id)
+    {
+        var (bucket, name, part) = Uploads[id];
+        await using (var output = new FileStream(part, FileMode.Append))
+        {
+            await context.Request.Body.CopyToAsync(output);
+        }
+
+        var range = context.Request.Headers.ContentRange.ToString();
+        var total = range.Split('/').Last();
+        var length = new FileInfo(part).Length;
+        if (total == "*" || long.Parse(total, CultureInfo.InvariantCulture) > length)
+        {
+            context.Response.StatusCode = 308;
+            if (length > 0)
+            {
+                context.Response.Headers.Range = $"bytes=0-{length - 1}";
+            }
+
+            return;
+        }
+
+        Uploads.TryRemove(id, out _);
+        var file = ObjectFile(bucket, name)!;
+        Directory.CreateDirectory(file.DirectoryName!);
+        File.Move(part, file.FullName, true);
+        file.Refresh();
+        await context.Response.WriteAsync(Describe(bucket, name, file).ToJsonString());
+    }
+
+    private static async Task Rewrite(HttpContext context, FileInfo source, string bucket, string name)
+    {
+        if (ObjectFile(bucket, name) is not { } target || !Directory.Exists(Path.Combine(_root, bucket)))
+        {
+            await Error(context, 404, "The specified bucket does not exist.");
+            return;
+        }
+
+        Directory.CreateDirectory(target.DirectoryName!);
+        source.CopyTo(target.FullName, true);
+        target.Refresh();
+        await context.Response.WriteAsync(new JsonObject
+        {
+            ["kind"] = "storage#rewriteResponse", ["totalBytesRewritten"] = target.Length.ToString(CultureInfo.InvariantCulture),
+            ["objectSize"] = target.Length.ToString(CultureInfo.InvariantCulture), ["done"] = true, ["resource"] = Describe(bucket, name, target)
+        }.ToJsonString());
     }
 
     private static async Task List(HttpContext context, string bucket, string bucketDir)
@@ -216,16 +323,36 @@ public static class Program
 
     private static JsonObject Describe(string bucket, string name, FileInfo file)
     {
-        var md5 = Convert.ToBase64String(MD5.HashData(File.ReadAllBytes(file.FullName)));
+        var content = File.ReadAllBytes(file.FullName);
+        var md5 = Convert.ToBase64String(MD5.HashData(content));
         return new JsonObject
         {
             ["kind"] = "storage#object", ["id"] = $"{bucket}/{name}/{file.LastWriteTimeUtc.Ticks}", ["name"] = name, ["bucket"] = bucket,
             ["generation"] = file.LastWriteTimeUtc.Ticks.ToString(CultureInfo.InvariantCulture),
-            ["size"] = file.Length.ToString(CultureInfo.InvariantCulture), ["md5Hash"] = md5, ["etag"] = md5,
+            ["size"] = file.Length.ToString(CultureInfo.InvariantCulture), ["md5Hash"] = md5, ["etag"] = md5, ["crc32c"] = Crc32C(content),
             ["contentType"] = "application/octet-stream",
             ["timeCreated"] = file.CreationTimeUtc.ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture),
             ["updated"] = file.LastWriteTimeUtc.ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture)
         };
+    }
+
+    /// <summary>
+    /// The CRC32C (Castagnoli) of the content, big-endian in base64, which the client checks an upload against.
+    /// </summary>
+    private static string Crc32C(byte[] content)
+    {
+        var crc = 0xFFFFFFFFu;
+        foreach (var b in content)
+        {
+            crc ^= b;
+            for (var i = 0; i < 8; i++)
+            {
+                crc = (crc & 1) != 0 ? (crc >> 1) ^ 0x82F63B78u : crc >> 1;
+            }
+        }
+
+        crc = ~crc;
+        return Convert.ToBase64String([(byte)(crc >> 24), (byte)(crc >> 16), (byte)(crc >> 8), (byte)crc]);
     }
 
     private static async Task SignedDownload(HttpContext context, string raw, string[] segments)
