@@ -67,7 +67,7 @@ public sealed class RemediationJobTests
     });
 
     [Fact]
-    public async Task Keep_move_delete_encrypt_and_revert_run_on_the_bucket_and_what_cannot_be_done_is_reported()
+    public async Task Keep_move_delete_encrypt_revert_and_rollback_run_on_the_bucket_and_what_cannot_be_done_is_reported()
     {
         var bus = await Bus.Value;
         var bucket = Path.Combine(Local, "gcs", _bucket);
@@ -126,6 +126,17 @@ public sealed class RemediationJobTests
         Assert.Equal(RemediationResult.Success, ((TriggeredActionCompletedEvent)await revert.Task.WaitAsync(TimeSpan.FromMinutes(1))).Result);
         Assert.Equal("original", await File.ReadAllTextAsync(kept));
         Assert.False(File.Exists(Path.Combine(bucket, "quarantine", "docs", "report_encrypted.txt")));
+
+        // a rollback on the source removes the sanitized copy and renames the kept original back
+        await File.WriteAllTextAsync(kept + RenameObjectHelpers.TempObjectSuffix, "before sanitizing");
+        var rollback = await bus.PublishRpc<RollbackToOriginalRpcEvent, RollbackToOriginalRpcResponse>(new RollbackToOriginalRpcEvent
+        {
+            ObjectMetadata = JsonConvert.SerializeObject(Report), ScanMetadata = "{\"Id\":\"s1\"}", StorageMetadata = _storage, AccountMetadata = _account,
+            StorageProtocolType = Protocol, TenantId = null
+        }, Direct("rollback_action_source_start_"));
+        Assert.Equal(RpcResponse.ResultType.Success, rollback.Result);
+        Assert.Equal("before sanitizing", await File.ReadAllTextAsync(kept));
+        Assert.False(File.Exists(kept + RenameObjectHelpers.TempObjectSuffix));
     }
 
     private static readonly object Report = new { Id = "f1", Name = "report.txt", Path = "docs/report.txt", ScanId = "s1" };
