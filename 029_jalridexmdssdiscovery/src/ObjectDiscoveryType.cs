@@ -11,5 +11,5 @@ public enum ObjectDiscoveryType
     OnDemand = 2,
     ScanJobObject = 3,
     // Names the job dispatcher (012) uses.
-    StorageObject = Discovery,
+    StorageObject = Rediscovery,
 }
