@@ -168,7 +168,7 @@ internal sealed class GetScanEventFilter
         }
         else if (ScanFinish.EndDate != null)
         {
-            filterList.Add(scan => scan.StopTime <= ScanFinish.EndDate);
+            filterList.Add(scan => scan.StopTime != DateTime.MinValue && scan.StopTime <= ScanFinish.EndDate);
         }
     }
 
