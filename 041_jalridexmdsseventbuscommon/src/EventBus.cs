@@ -142,15 +142,16 @@ public sealed class EventBus : IEventBus, IEventBusReconfigurable
 
     public async Task<int> GetNumberOfMessagesInQueue(string queue, MessagePriority priority)
     {
-        // One internal channel serves all depth queries, so the semaphore lets only one caller use
-        // it at a time.
+        // Depth queries take turns, each on a channel of its own, because the broker's refusal for
+        // a missing queue closes the channel it runs on.
         await _semaphoreInternalChannel.WaitAsync();
 
         try
         {
             // Each priority has its own physical queue named "{queue}_{priority}", for example
             // "orders_High" for queue "orders" with MessagePriority.High.
-            var result = await _internalChannel.MessageCountAsync($"{queue}_{priority}");
+            await using var channel = await _connection.CreateChannelAsync();
+            var result = await channel.MessageCountAsync($"{queue}_{priority}");
             return (int)result;
         }
         catch (Exception exception)
