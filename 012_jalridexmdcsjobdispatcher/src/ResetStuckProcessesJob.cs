@@ -81,14 +81,14 @@ internal sealed class ResetStuckProcessesJob : MultiTenantJob, IResetStuckProces
             int pageIndex = 0;
             while (true)
             {
-                // Only files in the NotStarted state are checked here.
+                // Only files not yet processed are checked here: re-queued (NotStarted) and newly discovered ones.
                 var files = await _fileRepository.GetAllPagedFilteredAndSorted(
                     new FileEnumerationFilter(
                         pageIndex * PageSize,
                         PageSize,
                         new CustomFileFilter
                         {
-                            ProcessingStateFilter = [jalridex.mdss.core.infrastructure.ProcessingState.NotStarted],
+                            ProcessingStateFilter = [jalridex.mdss.core.infrastructure.ProcessingState.NotStarted, jalridex.mdss.core.infrastructure.ProcessingState.DISCOVERED],
                             ScanIdFilter = [scan.Id]
                         },
                         new CustomFileSort(

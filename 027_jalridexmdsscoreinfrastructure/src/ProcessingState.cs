@@ -28,5 +28,5 @@ public enum ProcessingState
     Cancelled = Canceled,
     // Names the job dispatcher (012) uses.
     Processed = Available,
-    NotStarted = Pending,
+    NotStarted = InProgress,
 }
