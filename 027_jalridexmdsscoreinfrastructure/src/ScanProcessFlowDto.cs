@@ -8,6 +8,7 @@ public enum ScanProcessFlowDto
     WithScanning,
     WithoutScanning,
     DiscoveryOnly = WithoutScanning,
+    MetadataCustomsScan = 2,
     Sanitization = 10,
     MoveThenDropAccessibility,
     // Names the workflow manager (061) uses.

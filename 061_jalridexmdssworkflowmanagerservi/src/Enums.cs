@@ -41,7 +41,7 @@ namespace jalridex.mdss.workflowmanager.service
         WithScanning,
         WithoutScanning,
         ScanEngine = WithScanning,
-        MetadataCustomsScan
+        MetadataCustomsScan = 2
     }
 
     internal enum WorkflowLogAction
