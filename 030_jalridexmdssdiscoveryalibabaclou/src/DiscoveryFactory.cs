@@ -14,7 +14,8 @@ internal sealed class DiscoveryFactory(
     IObjectsRetriever objectsRetriever,
     IObjectDiscoveredHandler objectDiscoveredHandler,
     ISingleObjectRetriever singleObjectRetriever,
-    IRtpDiscoveryFactory rtpDiscoveryFactory)
+    IRtpDiscoveryFactory rtpDiscoveryFactory,
+    IObjectEntryHandler objectEntryHandler)
     : IDiscoveryFactory
 {
     private readonly IAlibabaCloudClientFactory _alibabaCloudClientFactory = alibabaCloudClientFactory ?? throw new ArgumentNullException(nameof(alibabaCloudClientFactory));
@@ -36,7 +37,7 @@ internal sealed class DiscoveryFactory(
         // factory, and any other value throws.
         return scanType switch
         {
-            ScanTypeMessage.Instant or ScanTypeMessage.Scheduled => new RegularDiscovery(_alibabaCloudClientFactory, _objectsRetriever, _objectDiscoveredHandler),
+            ScanTypeMessage.Instant or ScanTypeMessage.Scheduled => new RegularDiscovery(_alibabaCloudClientFactory, _objectsRetriever, _objectDiscoveredHandler, objectEntryHandler),
             ScanTypeMessage.RealTime => new RtpDiscovery(_rtpDiscoveryFactory),
             _ => throw new ArgumentOutOfRangeException(nameof(scanType), scanType, null)
         };

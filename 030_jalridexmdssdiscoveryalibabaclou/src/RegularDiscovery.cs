@@ -16,7 +16,8 @@ namespace jalridex.mdss.discovery.alibabacloud.service;
 internal sealed class RegularDiscovery(
     IAlibabaCloudClientFactory alibabaCloudClientFactory,
     IObjectsRetriever objectsRetriever,
-    IObjectDiscoveredHandler objectDiscoveredHandler)
+    IObjectDiscoveredHandler objectDiscoveredHandler,
+    IObjectEntryHandler objectEntryHandler)
     : IDiscovery
 {
     private readonly IAlibabaCloudClientFactory _alibabaCloudClientFactory = alibabaCloudClientFactory ?? throw new ArgumentNullException(nameof(alibabaCloudClientFactory));
@@ -49,6 +50,9 @@ internal sealed class RegularDiscovery(
                 foreach (var alibabaObject in objectSummaries)
                 {
                     cancellationToken.ThrowIfCancellationRequested();
+                    // Objects outside the workflow's size and date filters are not reported.
+                    if (Filtering.ShouldSkipObjectBecauseOfFilters(objectEntryHandler.CreateObjectInformation(alibabaObject, scanMessage.Id), workflowMessage.Filters))
+                        continue;
 
                     // A failure on one object is logged and skipped, and the walk moves on to the
                     // next object.

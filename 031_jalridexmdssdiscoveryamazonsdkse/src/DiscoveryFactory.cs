@@ -11,12 +11,14 @@ internal sealed class DiscoveryFactory : IDiscoveryFactory
     private readonly IObjectsRetriever _objectsRetriever;
     private readonly ISingleObjectRetriever _singleObjectRetriever;
     private readonly IRtpDiscoveryFactory _rtpDiscoveryFactory;
+    private readonly IObjectEntryHandler _objectEntryHandler;
 
     public DiscoveryFactory(IAmazonClientFactory amazonClientFactory,
         IObjectDiscoveredHandler objectDiscoveredHandler,
         IObjectsRetriever objectsRetriever,
         ISingleObjectRetriever singleObjectRetriever,
-        IRtpDiscoveryFactory rtpDiscoveryFactory)
+        IRtpDiscoveryFactory rtpDiscoveryFactory,
+        IObjectEntryHandler objectEntryHandler)
     {
         _amazonClientFactory = amazonClientFactory ?? throw new ArgumentNullException(nameof(amazonClientFactory));
         _objectDiscoveredHandler = objectDiscoveredHandler ??
@@ -25,6 +27,7 @@ internal sealed class DiscoveryFactory : IDiscoveryFactory
         _singleObjectRetriever =
             singleObjectRetriever ?? throw new ArgumentNullException(nameof(singleObjectRetriever));
         _rtpDiscoveryFactory = rtpDiscoveryFactory ?? throw new ArgumentNullException(nameof(rtpDiscoveryFactory));
+        _objectEntryHandler = objectEntryHandler ?? throw new ArgumentNullException(nameof(objectEntryHandler));
     }
 
     /// <summary>
@@ -40,7 +43,7 @@ internal sealed class DiscoveryFactory : IDiscoveryFactory
             : scanType switch
             {
                 ScanTypeMessage.Instant or ScanTypeMessage.Scheduled => new RegularDiscovery(_amazonClientFactory,
-                    _objectsRetriever, _objectDiscoveredHandler),
+                    _objectsRetriever, _objectDiscoveredHandler, _objectEntryHandler),
                 ScanTypeMessage.RealTime => new RtpDiscovery(_rtpDiscoveryFactory),
                 _ => throw new ArgumentOutOfRangeException(nameof(scanType), scanType, null)
             };

@@ -19,13 +19,16 @@ internal sealed class RegularDiscovery : IDiscovery
     private readonly IAmazonClientFactory _amazonClientFactory;
     private readonly IObjectsRetriever _objectsRetriever;
     private readonly IObjectDiscoveredHandler _objectDiscoveredHandler;
+    private readonly IObjectEntryHandler _objectEntryHandler;
 
     public RegularDiscovery(
         IAmazonClientFactory amazonClientFactory,
         IObjectsRetriever objectsRetriever,
-        IObjectDiscoveredHandler objectDiscoveredHandler
+        IObjectDiscoveredHandler objectDiscoveredHandler,
+        IObjectEntryHandler objectEntryHandler
     )
     {
+        _objectEntryHandler = objectEntryHandler ?? throw new ArgumentNullException(nameof(objectEntryHandler));
         _amazonClientFactory = amazonClientFactory ?? throw new ArgumentNullException(nameof(amazonClientFactory));
         _objectsRetriever = objectsRetriever ?? throw new ArgumentNullException(nameof(objectsRetriever));
         _objectDiscoveredHandler = objectDiscoveredHandler ??
@@ -69,6 +72,9 @@ internal sealed class RegularDiscovery : IDiscovery
                 foreach (var amazonObject in amazonObjectsPage!)
                 {
                     cancellationToken.ThrowIfCancellationRequested();
+                    // Objects outside the workflow's size and date filters are not reported.
+                    if (Filtering.ShouldSkipObjectBecauseOfFilters(_objectEntryHandler.CreateObjectInformation(amazonObject, scanMessage.Id), workflowMessage.Filters))
+                        continue;
                     try
                     {
                         await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(amazonObject

@@ -16,18 +16,21 @@ namespace jalridex.mdss.discovery.azureblob.service
         private readonly ISingleObjectRetriever _singleObjectRetriever;
         private readonly IObjectDiscoveredHandler _objectDiscoveredHandler;
         private readonly IRtpDiscoveryFactory _rtpDiscoveryFactory;
+        private readonly IObjectEntryHandler _objectEntryHandler;
 
         public DiscoveryFactory(IAzureBlobClientFactory azureBlobClientFactory,
             IObjectsRetriever objectsRetriever,
             ISingleObjectRetriever singleObjectRetriever,
             IObjectDiscoveredHandler objectDiscoveredHandler,
-            IRtpDiscoveryFactory rtpDiscoveryFactory)
+            IRtpDiscoveryFactory rtpDiscoveryFactory,
+            IObjectEntryHandler objectEntryHandler)
         {
             _azureBlobClientFactory = azureBlobClientFactory ?? throw new ArgumentNullException(nameof(azureBlobClientFactory));
             _objectsRetriever = objectsRetriever ?? throw new ArgumentNullException(nameof(objectsRetriever));
             _singleObjectRetriever = singleObjectRetriever ?? throw new ArgumentNullException(nameof(singleObjectRetriever));
             _objectDiscoveredHandler = objectDiscoveredHandler ?? throw new ArgumentNullException(nameof(objectDiscoveredHandler));
             _rtpDiscoveryFactory = rtpDiscoveryFactory ?? throw new ArgumentNullException(nameof(rtpDiscoveryFactory));
+            _objectEntryHandler = objectEntryHandler ?? throw new ArgumentNullException(nameof(objectEntryHandler));
         }
 
         public IDiscovery CreateDiscoveryStrategy(ScanTypeMessage scanType, DiscoveryInformation discoveryInformation)
@@ -43,7 +46,7 @@ namespace jalridex.mdss.discovery.azureblob.service
             // throw rather than falling back to a default.
             return scanType switch
             {
-                ScanTypeMessage.Instant or ScanTypeMessage.Scheduled => new RegularDiscovery(_azureBlobClientFactory, _objectsRetriever, _objectDiscoveredHandler),
+                ScanTypeMessage.Instant or ScanTypeMessage.Scheduled => new RegularDiscovery(_azureBlobClientFactory, _objectsRetriever, _objectDiscoveredHandler, _objectEntryHandler),
                 ScanTypeMessage.RealTime => new RtpDiscovery(_rtpDiscoveryFactory),
                 _ => throw new ArgumentOutOfRangeException(nameof(scanType), scanType, null)
             };

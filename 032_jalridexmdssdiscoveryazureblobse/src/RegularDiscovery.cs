@@ -18,9 +18,12 @@ namespace jalridex.mdss.discovery.azureblob.service
         private readonly IAzureBlobClientFactory _azureBlobClientFactory;
         private readonly IObjectsRetriever _objectsRetriever;
         private readonly IObjectDiscoveredHandler _objectDiscoveredHandler;
+        private readonly IObjectEntryHandler _objectEntryHandler;
 
-        public RegularDiscovery(IAzureBlobClientFactory azureBlobClientFactory, IObjectsRetriever objectsRetriever, IObjectDiscoveredHandler objectDiscoveredHandler)
+        public RegularDiscovery(IAzureBlobClientFactory azureBlobClientFactory, IObjectsRetriever objectsRetriever, IObjectDiscoveredHandler objectDiscoveredHandler,
+            IObjectEntryHandler objectEntryHandler)
         {
+            _objectEntryHandler = objectEntryHandler ?? throw new ArgumentNullException(nameof(objectEntryHandler));
             _azureBlobClientFactory = azureBlobClientFactory ?? throw new ArgumentNullException(nameof(azureBlobClientFactory));
             _objectsRetriever = objectsRetriever ?? throw new ArgumentNullException(nameof(objectsRetriever));
             _objectDiscoveredHandler = objectDiscoveredHandler ?? throw new ArgumentNullException(nameof(objectDiscoveredHandler));
@@ -51,6 +54,9 @@ namespace jalridex.mdss.discovery.azureblob.service
                     foreach (var blobItem in objects)
                     {
                         cancellationToken.ThrowIfCancellationRequested();
+                        // Objects outside the workflow's size and date filters are not reported.
+                        if (Filtering.ShouldSkipObjectBecauseOfFilters(_objectEntryHandler.CreateObjectInformation(blobItem, scanMessage.Id, azureBlobStorage.AzureBlobSource.Container), workflowMessage.Filters))
+                            continue;
 
                         // A failure on one blob is logged and the walk continues; it is not
                         // reported as a failed discovery here.

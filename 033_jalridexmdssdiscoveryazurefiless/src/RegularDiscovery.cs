@@ -8,10 +8,12 @@ namespace jalridex.mdss.discovery.azurefiles.service
         private readonly IAzureFilesClientFactory _azureFilesClientFactory;
         private readonly IObjectsRetriever _objectsRetriever;
         private readonly IObjectDiscoveredHandler _objectDiscoveredHandler;
+        private readonly IObjectEntryHandler _objectEntryHandler;
 
         public RegularDiscovery(IAzureFilesClientFactory azureFilesClientFactory,
-            IObjectsRetriever objectsRetriever, IObjectDiscoveredHandler objectDiscoveredHandler)
+            IObjectsRetriever objectsRetriever, IObjectDiscoveredHandler objectDiscoveredHandler, IObjectEntryHandler objectEntryHandler)
         {
+            _objectEntryHandler = objectEntryHandler ?? throw new ArgumentNullException(nameof(objectEntryHandler));
             _azureFilesClientFactory = azureFilesClientFactory ?? throw new ArgumentNullException(nameof(azureFilesClientFactory));
             _objectsRetriever = objectsRetriever ?? throw new ArgumentNullException(nameof(objectsRetriever));
             _objectDiscoveredHandler = objectDiscoveredHandler ?? throw new ArgumentNullException(nameof(objectDiscoveredHandler));
@@ -49,6 +51,9 @@ namespace jalridex.mdss.discovery.azurefiles.service
                     foreach (var azureFilesObject in objects)
                     {
                         cancellationToken.ThrowIfCancellationRequested();
+                        // Objects outside the workflow's size and date filters are not reported.
+                        if (Filtering.ShouldSkipObjectBecauseOfFilters(_objectEntryHandler.CreateObjectInformation(azureFilesObject, scanMessage.Id), workflowMessage.Filters))
+                            continue;
 
                         try
                         {

@@ -37,6 +37,7 @@ namespace jalridex.mdss.discovery.box.service
 		/// The helper for client.
 		/// </summary>
 		private readonly IBoxClientHelper _boxClientHelper;
+		private readonly IObjectEntryHandler _objectEntryHandler;
 
 		/// <summary>
 		/// Initializes a new instance of <see cref="DiscoveryFactory"/>.
@@ -53,7 +54,8 @@ namespace jalridex.mdss.discovery.box.service
 			IObjectDiscoveredHandler objectDiscoveredHandler,
 			IRtpDiscoveryFactory rtpDiscoveryFactory,
 			IDirectoryDiscoveryHelper directoryDiscoveryHelper,
-			IBoxClientHelper boxClientHelper)
+			IBoxClientHelper boxClientHelper,
+			IObjectEntryHandler objectEntryHandler)
 		{
 			// All six dependencies are checked here, so every strategy built later gets non-null
 			// collaborators.
@@ -66,6 +68,7 @@ namespace jalridex.mdss.discovery.box.service
 			_directoryDiscoveryHelper = directoryDiscoveryHelper ??
 										throw new ArgumentNullException(nameof(directoryDiscoveryHelper));
 			_boxClientHelper = boxClientHelper ?? throw new ArgumentNullException(nameof(boxClientHelper));
+			_objectEntryHandler = objectEntryHandler ?? throw new ArgumentNullException(nameof(objectEntryHandler));
 		}
 
 		/// <summary>
@@ -87,7 +90,8 @@ namespace jalridex.mdss.discovery.box.service
 							 ScanTypeMessage.Instant or ScanTypeMessage.Scheduled => new RegularDiscovery(_objectsRetriever,
 																				_objectDiscoveredHandler,
 																				_directoryDiscoveryHelper,
-																				_boxClientHelper),
+																				_boxClientHelper,
+																				_objectEntryHandler),
 							 ScanTypeMessage.RealTime   => new RtpDiscovery(_rtpDiscoveryFactory),
 							 _                          => throw new ArgumentOutOfRangeException(nameof(scanType), scanType, null)
 						 };

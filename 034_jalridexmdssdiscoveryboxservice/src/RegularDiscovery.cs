@@ -17,10 +17,12 @@ internal sealed class RegularDiscovery : IDiscovery
     private readonly IObjectDiscoveredHandler _objectDiscoveredHandler;
     private readonly IDirectoryDiscoveryHelper _directoryDiscoveryHelper;
     private readonly IBoxClientHelper _boxClientHelper;
+    private readonly IObjectEntryHandler _objectEntryHandler;
 
     public RegularDiscovery(IObjectsRetriever objectsRetriever, IObjectDiscoveredHandler objectDiscoveredHandler,
-        IDirectoryDiscoveryHelper directoryDiscoveryHelper, IBoxClientHelper boxClientHelper)
+        IDirectoryDiscoveryHelper directoryDiscoveryHelper, IBoxClientHelper boxClientHelper, IObjectEntryHandler objectEntryHandler)
     {
+        _objectEntryHandler = objectEntryHandler ?? throw new ArgumentNullException(nameof(objectEntryHandler));
         _objectsRetriever = objectsRetriever ?? throw new ArgumentNullException(nameof(objectsRetriever));
         _objectDiscoveredHandler =
             objectDiscoveredHandler ?? throw new ArgumentNullException(nameof(objectDiscoveredHandler));
@@ -85,6 +87,9 @@ internal sealed class RegularDiscovery : IDiscovery
 
                 foreach (var storageObject in storageObjects)
                 {
+                    // Objects outside the workflow's size and date filters are not reported.
+                    if (Filtering.ShouldSkipObjectBecauseOfFilters(_objectEntryHandler.CreateObjectInformation(storageObject, user, scanMessage.Id), workflowMessage.Filters))
+                        continue;
                     try
                     {
                         await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(userClient!,

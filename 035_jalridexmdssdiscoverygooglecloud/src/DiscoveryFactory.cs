@@ -13,13 +13,15 @@ internal sealed class DiscoveryFactory : IDiscoveryFactory
     private readonly IObjectsRetriever _objectsRetriever;
     private readonly IObjectDiscoveredHandler _objectDiscoveredHandler;
     private readonly IRtpDiscoveryFactory _rtpDiscoveryFactory;
+    private readonly IObjectEntryHandler _objectEntryHandler;
     
     public DiscoveryFactory(
         IGoogleCloudClientFactory clientFactory, 
         ISingleObjectRetriever singleObjectRetriever,
         IObjectsRetriever objectsRetriever, 
         IObjectDiscoveredHandler objectDiscoveredHandler, 
-        IRtpDiscoveryFactory rtpDiscoveryFactory)
+        IRtpDiscoveryFactory rtpDiscoveryFactory,
+        IObjectEntryHandler objectEntryHandler)
     {
         _clientFactory = clientFactory ?? throw new ArgumentNullException(nameof(clientFactory));
         _singleObjectRetriever = 
@@ -28,6 +30,7 @@ internal sealed class DiscoveryFactory : IDiscoveryFactory
         _objectDiscoveredHandler = 
             objectDiscoveredHandler ?? throw new ArgumentNullException(nameof(objectDiscoveredHandler));
         _rtpDiscoveryFactory = rtpDiscoveryFactory ?? throw new ArgumentNullException(nameof(rtpDiscoveryFactory));
+        _objectEntryHandler = objectEntryHandler ?? throw new ArgumentNullException(nameof(objectEntryHandler));
     }
 
     public IDiscovery CreateDiscoveryStrategy(ScanTypeMessage scanType, DiscoveryInformation discoveryInformation)
@@ -43,7 +46,7 @@ internal sealed class DiscoveryFactory : IDiscoveryFactory
         // ArgumentOutOfRangeException.
         IDiscovery discovery = scanType switch
         {
-            ScanTypeMessage.Instant or ScanTypeMessage.Scheduled => new RegularDiscovery(_clientFactory, _objectsRetriever, _objectDiscoveredHandler),
+            ScanTypeMessage.Instant or ScanTypeMessage.Scheduled => new RegularDiscovery(_clientFactory, _objectsRetriever, _objectDiscoveredHandler, _objectEntryHandler),
             ScanTypeMessage.RealTime => new RtpDiscovery(_rtpDiscoveryFactory),
             _ => throw new ArgumentOutOfRangeException(nameof(scanType), scanType, null),
         };

@@ -18,10 +18,12 @@ internal sealed class RegularDiscovery : IDiscovery
     private readonly IGoogleCloudClientFactory _clientFactory;
     private readonly IObjectsRetriever _objectsRetriever;
     private readonly IObjectDiscoveredHandler _objectDiscoveredHandler;
+    private readonly IObjectEntryHandler _objectEntryHandler;
 
     public RegularDiscovery(IGoogleCloudClientFactory clientFactory, IObjectsRetriever objectsRetriever,
-        IObjectDiscoveredHandler objectDiscoveredHandler)
+        IObjectDiscoveredHandler objectDiscoveredHandler, IObjectEntryHandler objectEntryHandler)
     {
+        _objectEntryHandler = objectEntryHandler ?? throw new ArgumentNullException(nameof(objectEntryHandler));
         _clientFactory = clientFactory ?? throw new ArgumentNullException(nameof(clientFactory));
         _objectsRetriever = objectsRetriever ?? throw new ArgumentNullException(nameof(objectsRetriever));
         _objectDiscoveredHandler = objectDiscoveredHandler ??
@@ -60,6 +62,9 @@ internal sealed class RegularDiscovery : IDiscovery
                     
                     foreach (Object storageObject in objectsFromStorage.objects)
                     {
+                        // Objects outside the workflow's size and date filters are not reported.
+                        if (Filtering.ShouldSkipObjectBecauseOfFilters(_objectEntryHandler.CreateObjectInformation(storageObject, scanMessage.Id), workflowMessage.Filters))
+                            continue;
                         // A failure on one object is only logged, so the rest of the batch and
                         // later batches still get processed.
                         try

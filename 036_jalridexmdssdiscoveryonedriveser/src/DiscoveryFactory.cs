@@ -13,16 +13,18 @@ internal sealed class DiscoveryFactory : IDiscoveryFactory
     private readonly IObjectDiscoveredHandler _objectDiscoveredHandler;
     private readonly IRtpDiscoveryFactory _rtpDiscoveryFactory;
     private readonly IObjectOwnerHelper _objectOwnerHelper;
+    private readonly IObjectEntryHandler _objectEntryHandler;
 
     public DiscoveryFactory(ISingleObjectRetriever singleObjectRetriever,
         IObjectsRetriever objectsRetriever, IObjectDiscoveredHandler objectDiscoveredHandler,
-        IRtpDiscoveryFactory rtpDiscoveryFactory, IObjectOwnerHelper objectOwnerHelper)
+        IRtpDiscoveryFactory rtpDiscoveryFactory, IObjectOwnerHelper objectOwnerHelper, IObjectEntryHandler objectEntryHandler)
     {
         _singleObjectRetriever = singleObjectRetriever ?? throw new ArgumentNullException(nameof(singleObjectRetriever));
         _objectsRetriever = objectsRetriever ?? throw new ArgumentNullException(nameof(objectsRetriever));
         _objectDiscoveredHandler = objectDiscoveredHandler ?? throw new ArgumentNullException(nameof(objectDiscoveredHandler));
         _rtpDiscoveryFactory = rtpDiscoveryFactory ?? throw new ArgumentNullException(nameof(rtpDiscoveryFactory));
         _objectOwnerHelper = objectOwnerHelper ?? throw new ArgumentNullException(nameof(objectOwnerHelper));
+        _objectEntryHandler = objectEntryHandler ?? throw new ArgumentNullException(nameof(objectEntryHandler));
     }
 
     /// <summary>
@@ -36,7 +38,7 @@ internal sealed class DiscoveryFactory : IDiscoveryFactory
             : scanType switch
             {
                 ScanTypeMessage.Instant or ScanTypeMessage.Scheduled => new RegularDiscovery(_objectsRetriever,
-                    _objectDiscoveredHandler, _objectOwnerHelper),
+                    _objectDiscoveredHandler, _objectOwnerHelper, _objectEntryHandler),
                 ScanTypeMessage.RealTime => new RtpDiscovery(_rtpDiscoveryFactory),
                 _ => throw new ArgumentOutOfRangeException(nameof(scanType), scanType, null)
             };

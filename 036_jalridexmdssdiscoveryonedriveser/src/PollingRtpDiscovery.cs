@@ -10,14 +10,14 @@ namespace jalridex.mdss.discovery.onedrive.service;
 /// scan started (and left alone for the cooldown) are published; older ones are logged once.
 /// </summary>
 internal sealed class PollingRtpDiscovery(IObjectsRetriever objectsRetriever, IObjectDiscoveredHandler objectDiscoveredHandler,
-    ICommonLogAggregator commonLogAggregator, IObjectOwnerHelper objectOwnerHelper) : IRtpDiscovery
+    ICommonLogAggregator commonLogAggregator, IObjectOwnerHelper objectOwnerHelper, IObjectEntryHandler objectEntryHandler) : IRtpDiscovery
 {
     public async Task<DiscoveryRequestFinishedInformation> StartRealTimeDiscovery(StorageMessage storageMessage, AccountMessage accountMessage,
         ScanMessage scanMessage, DiscoveryInformation discoveryInformation, WorkflowMessage workflowMessage, CancellationToken cancellationToken = default)
     {
         var startDate = scanMessage.ScanConfig.RealTimeScanConfig!.StartDate;
         var recent = new RecentFilesOnly(objectsRetriever, startDate, commonLogAggregator, scanMessage.Id);
-        return await new RegularDiscovery(recent, objectDiscoveredHandler, objectOwnerHelper)
+        return await new RegularDiscovery(recent, objectDiscoveredHandler, objectOwnerHelper, objectEntryHandler)
             .StartDiscovery(storageMessage, accountMessage, scanMessage, discoveryInformation, workflowMessage, cancellationToken).ConfigureAwait(false);
     }
 

@@ -9,7 +9,7 @@ namespace jalridex.mdss.discovery.onedrive.service;
 /// each sub-folder comes back as a folder request of its own.
 /// </summary>
 internal sealed class RegularDiscovery(IObjectsRetriever objectsRetriever, IObjectDiscoveredHandler objectDiscoveredHandler,
-    IObjectOwnerHelper objectOwnerHelper) : IDiscovery
+    IObjectOwnerHelper objectOwnerHelper, IObjectEntryHandler objectEntryHandler) : IDiscovery
 {
     public async Task<DiscoveryRequestFinishedInformation> StartDiscovery(StorageMessage storageMessage, AccountMessage accountMessage,
         ScanMessage scanMessage, DiscoveryInformation discoveryInformation, WorkflowMessage workflowMessage, CancellationToken cancellationToken = default)
@@ -36,6 +36,9 @@ internal sealed class RegularDiscovery(IObjectsRetriever objectsRetriever, IObje
                 foreach (var file in files)
                 {
                     cancellationToken.ThrowIfCancellationRequested();
+                    // Objects outside the workflow's size and date filters are not reported.
+                    if (Filtering.ShouldSkipObjectBecauseOfFilters(objectEntryHandler.CreateObjectInformation(file, owner, scanMessage.Id), workflowMessage.Filters))
+                        continue;
                     try
                     {
                         await objectDiscoveredHandler.HandleObjectDiscoveryFinished(file, owner, scanMessage, ObjectDiscoveryType.Discovery, cancellationToken).ConfigureAwait(false);

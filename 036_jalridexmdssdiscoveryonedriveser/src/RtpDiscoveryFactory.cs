@@ -11,11 +11,13 @@ internal sealed class RtpDiscoveryFactory : IRtpDiscoveryFactory
     private readonly IObjectDiscoveredHandler _objectDiscoveredHandler;
     private readonly ICommonLogAggregator _commonLogAggregator;
     private readonly IObjectOwnerHelper _objectOwnerHelper;
+    private readonly IObjectEntryHandler _objectEntryHandler;
 
     public RtpDiscoveryFactory(IObjectsRetriever objectsRetriever,
         IObjectDiscoveredHandler objectDiscoveredHandler, ICommonLogAggregator commonLogAggregator,
-        IObjectOwnerHelper objectOwnerHelper)
+        IObjectOwnerHelper objectOwnerHelper, IObjectEntryHandler objectEntryHandler)
     {
+        _objectEntryHandler = objectEntryHandler ?? throw new ArgumentNullException(nameof(objectEntryHandler));
         _objectsRetriever = objectsRetriever ?? throw new ArgumentNullException(nameof(objectsRetriever));
         _objectDiscoveredHandler = objectDiscoveredHandler ?? throw new ArgumentNullException(nameof(objectDiscoveredHandler));
         _commonLogAggregator = commonLogAggregator ?? throw new ArgumentNullException(nameof(commonLogAggregator));
@@ -31,7 +33,7 @@ internal sealed class RtpDiscoveryFactory : IRtpDiscoveryFactory
         return handlingType switch
         {
             RealTimeHandlingTypeMessage.Polling => new PollingRtpDiscovery(_objectsRetriever,
-                _objectDiscoveredHandler, _commonLogAggregator, _objectOwnerHelper),
+                _objectDiscoveredHandler, _commonLogAggregator, _objectOwnerHelper, _objectEntryHandler),
             RealTimeHandlingTypeMessage.EventBased => new EventBasedRtpDiscovery(),
             _ => throw new ArgumentOutOfRangeException(nameof(handlingType), handlingType, null)
         };

@@ -9,6 +9,7 @@ internal sealed class DiscoveryFactory : IDiscoveryFactory
     private readonly IObjectDiscoveryHandler _objectDiscoveryHandler;
     private readonly ISingleObjectRetriever _singleObjectRetriever;
     private readonly IRtpDiscoveryFactory _rtpDiscoveryFactory;
+    private readonly IObjectEntryHandler _objectEntryHandler;
 
     /// <summary>
     /// Every dependency is required; a null fails at construction, not later when a strategy is
@@ -19,13 +20,15 @@ internal sealed class DiscoveryFactory : IDiscoveryFactory
         IObjectsRetriever objectsRetriever,
         IObjectDiscoveryHandler objectDiscoveryHandler,
         ISingleObjectRetriever singleObjectRetriever,
-        IRtpDiscoveryFactory rtpDiscoveryFactory)
+        IRtpDiscoveryFactory rtpDiscoveryFactory,
+        IObjectEntryHandler objectEntryHandler)
     {
         _clientFactory = clientFactory ?? throw new ArgumentNullException(nameof(clientFactory));
         _objectsRetriever = objectsRetriever ?? throw new ArgumentNullException(nameof(objectsRetriever));
         _objectDiscoveryHandler = objectDiscoveryHandler ?? throw new ArgumentNullException(nameof(objectDiscoveryHandler));
         _singleObjectRetriever = singleObjectRetriever ?? throw new ArgumentNullException(nameof(singleObjectRetriever));
         _rtpDiscoveryFactory = rtpDiscoveryFactory ?? throw new ArgumentNullException(nameof(rtpDiscoveryFactory));
+        _objectEntryHandler = objectEntryHandler ?? throw new ArgumentNullException(nameof(objectEntryHandler));
     }
 
     /// <summary>
@@ -42,7 +45,7 @@ internal sealed class DiscoveryFactory : IDiscoveryFactory
         return scanType switch
         {
             ScanTypeMessage.Instant or ScanTypeMessage.Scheduled => new RegularDiscovery(_clientFactory,
-                _objectsRetriever, _objectDiscoveryHandler),
+                _objectsRetriever, _objectDiscoveryHandler, _objectEntryHandler),
             ScanTypeMessage.RealTime => new RtpDiscovery(_rtpDiscoveryFactory),
             _ => throw new ArgumentOutOfRangeException(nameof(scanType), scanType, null)
         };

@@ -13,10 +13,12 @@ internal sealed class RegularDiscovery : IDiscovery
     private readonly IGrpcClientFactory _clientFactory;
     private readonly IObjectsRetriever _objectsRetriever;
     private readonly IObjectDiscoveryHandler _objectDiscoveryHandler;
+    private readonly IObjectEntryHandler _objectEntryHandler;
 
     public RegularDiscovery(IGrpcClientFactory clientFactory, IObjectsRetriever objectsRetriever,
-        IObjectDiscoveryHandler objectDiscoveryHandler)
+        IObjectDiscoveryHandler objectDiscoveryHandler, IObjectEntryHandler objectEntryHandler)
     {
+        _objectEntryHandler = objectEntryHandler ?? throw new ArgumentNullException(nameof(objectEntryHandler));
         _clientFactory = clientFactory ?? throw new ArgumentNullException(nameof(clientFactory));
         _objectsRetriever = objectsRetriever ?? throw new ArgumentNullException(nameof(objectsRetriever));
         _objectDiscoveryHandler = objectDiscoveryHandler ?? throw new ArgumentNullException(nameof(objectDiscoveryHandler));
@@ -49,6 +51,9 @@ internal sealed class RegularDiscovery : IDiscovery
                     foreach (var smbObject in smbObjects)
                     {
                         cancellationToken.ThrowIfCancellationRequested();
+                        // Objects outside the workflow's size and date filters are not reported.
+                        if (Filtering.ShouldSkipObjectBecauseOfFilters(_objectEntryHandler.CreateObjectInformation(smbObject, scanMessage.Id), workflowMessage.Filters))
+                            continue;
 
                         // A failed object is logged and skipped, and the rest of the batch
                         // continues.
