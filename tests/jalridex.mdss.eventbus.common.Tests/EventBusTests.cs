@@ -52,6 +52,19 @@ public class EventBusTests
     }
 
     [Fact]
+    public async Task QueueDepth_IsCountedAgain_AfterAMissingQueueAppears()
+    {
+        var bus = await Bus();
+        var options = NewDirectOptions(out var queue);
+
+        Assert.Equal(0, await bus.GetNumberOfMessagesInQueue(queue, MessagePriority.High));
+        await bus.Publish(new TextEvent { TenantId = "t", Text = "hello", MessagePriority = MessagePriority.High }, options);
+        await Task.Delay(500);
+
+        Assert.Equal(1, await bus.GetNumberOfMessagesInQueue(queue, MessagePriority.High));
+    }
+
+    [Fact]
     public async Task RpcRequest_GetsTheSubscribersResponse()
     {
         var bus = await Bus();
