@@ -347,6 +347,28 @@ public sealed class TimerJobTests(ProgramFixture fixture)
     }
 
     [Fact]
+    public async Task ResetStuckProcessesJob_MarksAReQueuedFileStuckAtStreamingAsFailed()
+    {
+        var storage = AddStorage();
+        var scan = AddScan(storage, ScanType.Manual, ScanningState.Running);
+        var stuckSince = DateTime.UtcNow - EnvironmentVariable.MarkStuckFilesAsFailedTime - TimeSpan.FromHours(1);
+        var fileId = await AddFile(scan, ProcessingState.Queued, stuckSince);
+        await Files(db => db.Files.Where(f => f.Id == fileId).ExecuteUpdateAsync(s => s.SetProperty(f => f.StreamingStartedTime, stuckSince)));
+        try
+        {
+            await Run<IResetStuckProcessesJob>();
+
+            var stored = await StoredFile(fileId);
+            Assert.Equal((ProcessingState.Failed, "File processing is stuck at streaming"), (stored.ProcessingState, stored.ExceptionDetails));
+        }
+        finally
+        {
+            await RemoveFile(fileId);
+            await Remove(storage);
+        }
+    }
+
+    [Fact]
     public async Task ReprocessFailedObjectsJob_ResetsAFailedFileAndSendsItBackToDiscovery()
     {
         var storage = AddStorage();
@@ -360,6 +382,7 @@ public sealed class TimerJobTests(ProgramFixture fixture)
 
             var information = (jalridex.mdss.discovery.ObjectDiscoveryInformation)(await sent.Task.WaitAsync(Wait)).DiscoveryInformation;
             Assert.Contains(fileId, information.ObjectMetadata);
+            Assert.Equal(jalridex.mdss.discovery.ObjectDiscoveryType.Rediscovery, information.ObjectDiscoveryType);
             Assert.Equal(ProcessingState.Queued, (await StoredFile(fileId)).ProcessingState);
         }
         finally
