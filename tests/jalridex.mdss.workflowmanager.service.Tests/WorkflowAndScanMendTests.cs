@@ -99,6 +99,48 @@ public sealed partial class WorkflowManagerJobTests
         await command.ExecuteNonQueryAsync();
     }
 
+    /// <summary>
+    /// The query the job dispatcher's report retention sends: scans finished before the cutoff.
+    /// </summary>
+    [Fact]
+    public async Task Finish_cutoff_matches_an_old_finished_scan_and_not_a_running_one()
+    {
+        var workflowId = await AddWorkflow("ret-" + Guid.NewGuid().ToString("N")[..8]);
+        var (storageId, _) = await AddRtpScan(workflowId);
+        var ids = new List<string>();
+        for (var i = 0; i < 2; i++)
+            ids.Add((await fixture.Rpc<StartScanEvent, StartScanRpcResponse>(new StartScanEvent
+                { StorageId = storageId, Name = "scan", WorkflowId = workflowId, ScanType = ScanType.Instant, ScanConfigDto = new ScanConfigDto(), UserInfo = User, TenantId = "" })).ScanId!);
+        await using var db = NpgsqlDataSource.Create(Environment.GetEnvironmentVariable("POSTGRESQL_URL")!);
+        await Sql(db, "UPDATE scans SET \"StopTime\" = now() - interval '30 days' WHERE \"Id\" = $1", ids[0]);
+
+        var old = await fixture.Rpc<GetScanEvent, GetScanEventRpcResponse>(new GetScanEvent
+        {
+            Filter = new GetScanEventFilter { ScanId = ids, ScanFinish = new ScanDateFilter { EndDate = DateTime.UtcNow.AddDays(-10).Date } },
+            QueryToCall = GetScanQueryToCall.GetByEventFilter, TenantId = ""
+        });
+
+        Assert.Equal(ids[0], Assert.Single(old.Scans!).Id);
+    }
+
+    /// <summary>
+    /// The defaults AddWorkflowCommandHandler gives every workflow but a MetadataCustomsScan one (a scanning workflow's
+    /// add is refused here, where no scan pool is served).
+    /// </summary>
+    [Fact]
+    public async Task Discovery_only_workflow_gets_the_default_remediations_of_a_scanning_one()
+    {
+        var added = await fixture.Rpc<AddWorkflowEvent, AddWorkflowRpcResponse>(new AddWorkflowEvent
+        {
+            Workflow = new AddWorkflowDto { Name = "flow-" + Guid.NewGuid().ToString("N")[..8], ScanPoolId = "pool", Rules = ["rule"], ScanProcessFlow = ScanProcessFlow.WithoutScanning },
+            UserInfo = User, TenantId = ""
+        });
+        var read = await fixture.Rpc<GetRemediationsEvent, GetRemediationsResponse>(new GetRemediationsEvent
+            { QueryType = GetRemediationQueryType.ByWorkflowId, WorkflowId = added.WorkflowId, TenantId = "" });
+
+        Assert.Equal(new[] { RemediationType.Keep_Allowed, RemediationType.Keep_Blocked, RemediationType.FileTagging }.Order(), read.Entries!.Select(r => r.Type).Order());
+    }
+
     [Fact]
     public async Task Scan_and_real_time_scan_are_deleted_with_their_snapshots_and_cleanup_is_registered()
     {

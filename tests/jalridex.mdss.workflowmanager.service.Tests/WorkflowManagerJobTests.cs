@@ -13,7 +13,7 @@ public sealed partial class WorkflowManagerJobTests(ServiceFixture fixture) : IC
     {
         var added = await fixture.Rpc<AddWorkflowEvent, AddWorkflowRpcResponse>(new AddWorkflowEvent
         {
-            Workflow = new AddWorkflowDto { Name = name, ScanPoolId = "pool-" + name, Rules = ["rule"], ScanProcessFlow = ScanProcessFlow.WithoutScanning },
+            Workflow = new AddWorkflowDto { Name = name, ScanPoolId = "pool-" + name, Rules = ["rule"], ScanProcessFlow = ScanProcessFlow.MetadataCustomsScan },
             UserInfo = User, TenantId = ""
         });
         Assert.Equal(RpcResponse.ResultType.Success, added.Result);
