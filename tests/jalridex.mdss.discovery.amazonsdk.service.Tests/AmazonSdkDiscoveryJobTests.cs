@@ -83,12 +83,12 @@ public class AmazonSdkDiscoveryJobTests
         return Seen[scanId].OfType<T>().ToList();
     }
 
-    private static Task Discover(EventBus bus, string scanId, string bucket, string account, DiscoveryInformation discoveryInformation) => bus.Publish(new RequestDiscoveryEvent
+    private static Task Discover(EventBus bus, string scanId, string bucket, string account, DiscoveryInformation discoveryInformation, object? filters = null) => bus.Publish(new RequestDiscoveryEvent
     {
         TenantId = "t1",
         ScanMetadata = JsonConvert.SerializeObject(new { Id = scanId, ExecutionId = "e1", ScanType = ScanTypeMessage.Instant, ScanConfigDto = new { } }),
         StorageMetadata = Storage(bucket), AccountMetadata = account,
-        WorkflowMetadata = JsonConvert.SerializeObject(new { Id = "w", Filters = new { } }),
+        WorkflowMetadata = JsonConvert.SerializeObject(new { Id = "w", Filters = filters ?? new { } }),
         DiscoveryInformation = discoveryInformation
     }, DiscoveryEvents.GetDirectEventBusOptions("request_discovery_AwsSdk_queue", DiscoveryEvents.DiscoveryToDiscoverySdkExchange, "request_discovery_AwsSdk"));
 
@@ -107,6 +107,26 @@ public class AmazonSdkDiscoveryJobTests
         Assert.Equal(DiscoveryRequestFinishedState.StorageDiscoveryCompleted, finished.DiscoveryRequestFinishedInformation.DiscoveryRequestFinishedState);
         var subfolder = Assert.IsType<DirectoryDiscoveryInformation>(Assert.Single(await WaitFor<StartDiscoveryEvent>(scanId, 1)).DiscoveryInformation);
         Assert.Equal("root/sub/", subfolder.DirectoryDetails);
+    }
+
+    [Fact]
+    public async Task Discovery_request_reports_only_the_files_within_the_workflows_size_and_date_filters()
+    {
+        var (_, bus, _) = await Shared.Value;
+        using var s3 = new AmazonS3Client("k", "s", new AmazonS3Config { ServiceURL = Moto, ForcePathStyle = true });
+        var bucket = $"b{Guid.NewGuid():N}";
+        await s3.PutBucketAsync(bucket);
+        await s3.PutObjectAsync(new PutObjectRequest { BucketName = bucket, Key = "root/small.txt", ContentBody = "small" });
+        await s3.PutObjectAsync(new PutObjectRequest { BucketName = bucket, Key = "root/large.txt", ContentBody = new string('x', 68) });
+        var (bySize, byDate) = ("scan-" + Guid.NewGuid().ToString("N")[..8], "scan-" + Guid.NewGuid().ToString("N")[..8]);
+
+        await Discover(bus, bySize, bucket, Account(), new StorageDiscoveryInformation { StorageProtocolType = StorageProtocolType.AwsSdk }, new { MaximumSize = 30 });
+        await Discover(bus, byDate, bucket, Account(), new StorageDiscoveryInformation { StorageProtocolType = StorageProtocolType.AwsSdk }, new { MinimumDateTime = DateTime.UtcNow.AddDays(1) });
+
+        await WaitFor<DiscoveryRequestFinishedEvent>(bySize, 1);
+        await WaitFor<DiscoveryRequestFinishedEvent>(byDate, 1);
+        Assert.Equal(["root/small.txt"], Seen[bySize].OfType<ObjectDiscoveryFinishedEvent>().Select(o => o.ObjectInformation.Path));
+        Assert.Empty(Seen[byDate].OfType<ObjectDiscoveryFinishedEvent>());
     }
 
     [Fact]
