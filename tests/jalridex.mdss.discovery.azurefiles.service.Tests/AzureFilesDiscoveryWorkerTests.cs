@@ -24,7 +24,7 @@ public sealed class AzureFilesDiscoveryWorkerTests(WorkerFixture worker) : IClas
             ScanMetadata = JsonParser<ScanMessage>.Serialize(scan)!,
             StorageMetadata = WorkerFixture.Storage(share),
             AccountMetadata = WorkerFixture.AccountMetadata(WorkerFixture.Key),
-            WorkflowMetadata = "{}",
+            WorkflowMetadata = """{"Id":"w","Filters":{}}""",
             DiscoveryInformation = new StorageDiscoveryInformation { StorageProtocolType = StorageProtocolType.AzureFilesSdk }
         }, WorkerFixture.Options(DiscoveryEvents.RequestDiscoveryRoutingKeyPrefix));
 
@@ -45,7 +45,7 @@ public sealed class AzureFilesDiscoveryWorkerTests(WorkerFixture worker) : IClas
         Task Discover(DiscoveryInformation information) => worker.Bus.Publish(new RequestDiscoveryEvent
         {
             TenantId = null, ScanMetadata = JsonParser<ScanMessage>.Serialize(scan)!, StorageMetadata = WorkerFixture.Storage(share, "docs"),
-            AccountMetadata = WorkerFixture.AccountMetadata(WorkerFixture.Key), WorkflowMetadata = "{}", DiscoveryInformation = information
+            AccountMetadata = WorkerFixture.AccountMetadata(WorkerFixture.Key), WorkflowMetadata = """{"Id":"w","Filters":{}}""", DiscoveryInformation = information
         }, WorkerFixture.Options(DiscoveryEvents.RequestDiscoveryRoutingKeyPrefix));
 
         await Discover(new StorageDiscoveryInformation { StorageProtocolType = StorageProtocolType.AzureFilesSdk });
@@ -156,7 +156,7 @@ public sealed class AzureFilesDiscoveryWorkerTests(WorkerFixture worker) : IClas
             ScanMetadata = JsonParser<ScanMessage>.Serialize(scan)!,
             StorageMetadata = WorkerFixture.Storage(share),
             AccountMetadata = WorkerFixture.AccountMetadata(WorkerFixture.Key),
-            WorkflowMetadata = "{}",
+            WorkflowMetadata = """{"Id":"w","Filters":{}}""",
             DiscoveryInformation = new StorageDiscoveryInformation { StorageProtocolType = StorageProtocolType.AzureFilesSdk }
         }, WorkerFixture.Options(DiscoveryEvents.RequestDiscoveryRoutingKeyPrefix));
 

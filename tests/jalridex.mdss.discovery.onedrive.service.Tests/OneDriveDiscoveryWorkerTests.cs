@@ -16,7 +16,7 @@ public sealed class OneDriveDiscoveryWorkerTests(WorkerFixture worker) : IClassF
             ScanMetadata = JsonParser<ScanMessage>.Serialize(scan)!,
             StorageMetadata = WorkerFixture.Storage(),
             AccountMetadata = WorkerFixture.AccountMetadata("local-secret"),
-            WorkflowMetadata = "{}",
+            WorkflowMetadata = """{"Id":"w","Filters":{}}""",
             DiscoveryInformation = information ?? new DirectoryDiscoveryInformation(
                 JsonParser<OneDriveDirectoryDetails>.Serialize(new OneDriveDirectoryDetails(upn, upn, "", "microsoft.graph.user"))!, "e1", StorageProtocolType.GraphSdk)
         }, WorkerFixture.Options(DiscoveryEvents.RequestDiscoveryRoutingKeyPrefix));
@@ -47,7 +47,7 @@ public sealed class OneDriveDiscoveryWorkerTests(WorkerFixture worker) : IClassF
         await worker.Bus.Publish(new RequestDiscoveryEvent
         {
             TenantId = null, ScanMetadata = JsonParser<ScanMessage>.Serialize(scan)!, StorageMetadata = WorkerFixture.Storage(),
-            AccountMetadata = WorkerFixture.AccountMetadata("local-secret"), WorkflowMetadata = "{}",
+            AccountMetadata = WorkerFixture.AccountMetadata("local-secret"), WorkflowMetadata = """{"Id":"w","Filters":{}}""",
             DiscoveryInformation = new StorageDiscoveryInformation { StorageProtocolType = StorageProtocolType.GraphSdk }
         }, WorkerFixture.Options(DiscoveryEvents.RequestDiscoveryRoutingKeyPrefix));
 
