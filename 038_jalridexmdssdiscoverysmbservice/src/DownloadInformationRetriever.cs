@@ -1,3 +1,4 @@
+using System.Text.Json;
 using jalridex.mdcs.common;
 using jalridex.mdss.grpc.client;
 
@@ -24,7 +25,10 @@ internal sealed class DownloadInformationRetriever : IDownloadInformationRetriev
                 // this one as the inner exception.
                 throw new DownloadInformationRetrieveException("Could not serialize credentials or source message for " + objectMetadata);
             }
-            return Task.FromResult((DownloadObjectInformation)new GrpcDownloadObjectInformation(objectMetadata, grpcCredentialsJson, grpcSourceJson, objectDownloadMetadata.ObjectSize));
+            return Task.FromResult((DownloadObjectInformation)new GrpcDownloadObjectInformation(objectMetadata, grpcCredentialsJson, grpcSourceJson, objectDownloadMetadata.ObjectSize)
+            {
+                DownloadObjectConfiguration = JsonSerializer.SerializeToElement(new { Protocol = (int)StorageProtocolType.Smb })
+            });
         }
         catch (Exception e)
         {

@@ -4,5 +4,5 @@ namespace jalridex.mdss.discovery.smb.service;
 
 internal interface IObjectEntryHandler
 {
-    ObjectInformation CreateObjectInformation(SmbObject storageObject, string scanId);
+    ObjectInformation CreateObjectInformation(SmbObject storageObject, string scanId, string? objectId = null);
 }

@@ -1,3 +1,4 @@
+using System.Text.Json;
 using jalridex.mdcs.common;
 using jalridex.mdss.grpc.client;
 using jalridex.mdss.discovery;
@@ -23,12 +24,12 @@ internal sealed class ObjectDiscoveryHandler : IObjectDiscoveryHandler
         _eventBusService = eventBusService ?? throw new ArgumentNullException(nameof(eventBusService));
     }
 
-    public async Task HandleDiscoveredObject(SmbObject discoveredObject, SmbStorageMessage storageMessage, ScanMessage scanMessage, ObjectDiscoveryType objectDiscoveryType, CancellationToken cancellationToken = default)
+    public async Task HandleDiscoveredObject(SmbObject discoveredObject, SmbStorageMessage storageMessage, ScanMessage scanMessage, ObjectDiscoveryType objectDiscoveryType, CancellationToken cancellationToken = default, string? objectId = null)
     {
         cancellationToken.ThrowIfCancellationRequested();
         try
         {
-            var objectInformation = _objectEntryHandler.CreateObjectInformation(discoveredObject, scanMessage.Id);
+            var objectInformation = _objectEntryHandler.CreateObjectInformation(discoveredObject, scanMessage.Id, objectId);
             // An empty or whitespace serialization counts as failure, so an object is never
             // published without usable credentials and source.
             var grpcCredentialsMessage = JsonParser<GrpcCredentialsMessage>.Serialize(storageMessage.GrpcCredentials!) ?? string.Empty;
@@ -37,7 +38,10 @@ internal sealed class ObjectDiscoveryHandler : IObjectDiscoveryHandler
             {
                 throw new ObjectDiscoveryException("Unable to serialize credentials and source information");
             }
-            var grpcDownloadObjectInformation = new GrpcDownloadObjectInformation(discoveredObject.Path, grpcCredentialsMessage, grpcSourceMessage, objectInformation.Size);
+            var grpcDownloadObjectInformation = new GrpcDownloadObjectInformation(discoveredObject.Path, grpcCredentialsMessage, grpcSourceMessage, objectInformation.Size)
+            {
+                DownloadObjectConfiguration = JsonSerializer.SerializeToElement(new { Protocol = (int)StorageProtocolType.Smb })
+            };
             await _eventBusService.PublishObjectDiscoveryFinishedEvent(new ObjectDiscoveryFinishedEvent(scanMessage.Id, objectInformation, grpcDownloadObjectInformation, objectDiscoveryType) { TenantId = scanMessage.TenantId! }, null, cancellationToken).ConfigureAwait(false);
         }
         catch (Exception e)

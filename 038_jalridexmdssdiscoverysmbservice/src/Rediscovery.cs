@@ -64,7 +64,7 @@ internal sealed class Rediscovery : IDiscovery
                 // Reported with the request's object discovery type (Rediscovery unless given), whereas a
                 // regular scan uses Discovery for the same handler.
                 await _objectDiscoveryHandler.HandleDiscoveredObject(smbObject, smbStorage, scanMessage,
-                    discoveryInformation.GetObjectDiscoveryType() ?? ObjectDiscoveryType.Rediscovery, cancellationToken).ConfigureAwait(false);
+                    discoveryInformation.GetObjectDiscoveryType() ?? ObjectDiscoveryType.Rediscovery, cancellationToken, objectInformation.Id).ConfigureAwait(false);
             }
             catch (ObjectDiscoveryException ex)
             {
