@@ -6,7 +6,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
     internal interface IObjectDiscoveredHandler
     {
         Task HandleObjectDiscoveryFinished(AzureFilesObject azureFilesObject, AzureFilesStorageMessage storageMessage, ScanMessage scanMessage,
-            ObjectDiscoveryType objectDiscoveryType, CancellationToken cancellationToken = default);
+            ObjectDiscoveryType objectDiscoveryType, CancellationToken cancellationToken = default, string? objectId = null);
 
         Task HandleObjectDiscoveryFailed(ScanMessage scanMessage, ObjectDiscoveryFailedInformation objectDiscoveryFailedInformation,
             ObjectDiscoveryFailedType objectDiscoveryFailedType, string reason, CancellationToken cancellationToken = default);
@@ -14,7 +14,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
 
     internal interface IObjectEntryHandler
     {
-        ObjectInformation CreateObjectInformation(AzureFilesObject azureFilesObject, string scanId);
+        ObjectInformation CreateObjectInformation(AzureFilesObject azureFilesObject, string scanId, string? objectId = null);
     }
 
     internal interface IObjectsRetriever

@@ -40,13 +40,13 @@ namespace jalridex.mdss.discovery.azurefiles.service
         /// <exception cref="ObjectDiscoveryException">If the discovery for the current object fails.</exception>
         /// <returns>A <see cref="Task"/> representing the asynchronous operation.</returns>
         public async Task HandleObjectDiscoveryFinished(AzureFilesObject azureFilesObject, AzureFilesStorageMessage storageMessage,  ScanMessage scanMessage, ObjectDiscoveryType objectDiscoveryType,
-            CancellationToken cancellationToken = default)
+            CancellationToken cancellationToken = default, string? objectId = null)
         {
             cancellationToken.ThrowIfCancellationRequested();
             
             try
             {
-                var objectInformation = _objectEntryHandler.CreateObjectInformation(azureFilesObject, scanMessage.Id);
+                var objectInformation = _objectEntryHandler.CreateObjectInformation(azureFilesObject, scanMessage.Id, objectId);
                 // The download link is built from the object's path with the storage credentials
                 // before the event is published, so a failure to build the link means no finished
                 // event for that object.

@@ -15,15 +15,14 @@ namespace jalridex.mdss.discovery.azurefiles.service
         /// <param name="azureFilesObject">A <see cref="AzureFilesObject"/> instance.</param>
         /// <param name="scanId">A <see cref="String"/> instance containing the scan ID.</param> 
         /// <returns>A <see cref="ObjectInformation"/> instance.</returns>
-        public ObjectInformation CreateObjectInformation(AzureFilesObject azureFilesObject, string scanId)
+        public ObjectInformation CreateObjectInformation(AzureFilesObject azureFilesObject, string scanId, string? objectId = null)
         {
             // Storage metadata is always an empty AzureFilesObjectStorageMetadata serialized to
-            // JSON, and falls back to an empty string if serialization returns null; the last
-            // argument is always null.
+            // JSON, and falls back to an empty string if serialization returns null.
             return new ObjectInformation(scanId, azureFilesObject.Name, azureFilesObject.Path,
                 azureFilesObject.ETag, azureFilesObject.Size,
                 JsonParser<AzureFilesObjectStorageMetadata>.Serialize(new AzureFilesObjectStorageMetadata()) ?? string.Empty,
-                azureFilesObject.CreatedOn, azureFilesObject.LastModified, null);
+                azureFilesObject.CreatedOn, azureFilesObject.LastModified, objectId);
         }
     }
 }

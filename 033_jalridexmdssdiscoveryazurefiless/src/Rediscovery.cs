@@ -66,7 +66,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
 
                 await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(azureFilesObject,
                     azureFilesStorageMessage, scanMessage,
-                    discoveryInformation.GetObjectDiscoveryType() ?? ObjectDiscoveryType.Rediscovery, cancellationToken).ConfigureAwait(false);
+                    discoveryInformation.GetObjectDiscoveryType() ?? ObjectDiscoveryType.Rediscovery, cancellationToken, objectInformation.Id).ConfigureAwait(false);
             }
             catch (ObjectDiscoveryException ex)
             {

@@ -10,7 +10,7 @@ namespace jalridex.mdss.discovery.box.service;
 /// </summary>
 internal sealed class ObjectEntryHandler : IObjectEntryHandler
 {
-    public ObjectInformation CreateObjectInformation(BoxFile storageObject, BoxUser user, string scanId)
+    public ObjectInformation CreateObjectInformation(BoxFile storageObject, BoxUser user, string scanId, string? objectId = null)
     {
         // The scan id is stored in the execution-id field.
         string executionId = scanId;
@@ -43,6 +43,6 @@ internal sealed class ObjectEntryHandler : IObjectEntryHandler
             objectMetadata,
             objectDataCreationDate,
             objectDataLastModificationDate,
-            null);
+            objectId);
     }
 }

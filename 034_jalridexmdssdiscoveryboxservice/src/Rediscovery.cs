@@ -129,7 +129,8 @@ namespace jalridex.mdss.discovery.box.service
 					user,
 					scanMessage,
 					type: discoveryInformation.GetObjectDiscoveryType() ?? ObjectDiscoveryType.Rediscovery,
-					cancellationToken).ConfigureAwait(false);
+					cancellationToken,
+					objectInformation.Id).ConfigureAwait(false);
 			}
 			catch (ObjectDiscoveryException exception)
 			{

@@ -7,7 +7,7 @@ namespace jalridex.mdss.discovery.onedrive.service;
 internal interface IObjectDiscoveredHandler
 {
     Task HandleObjectDiscoveryFinished(DriveItem discoveredObject, ObjectOwnerInformation owner, ScanMessage scanMessage,
-        ObjectDiscoveryType objectDiscoveryType, CancellationToken cancellationToken = default);
+        ObjectDiscoveryType objectDiscoveryType, CancellationToken cancellationToken = default, string? objectId = null);
 
     Task HandleObjectDiscoveryFailed(ScanMessage scanMessage, ObjectDiscoveryFailedInformation objectDiscoveryFailedInformation,
         ObjectDiscoveryFailedType objectDiscoveryFailedType, string reason, CancellationToken cancellationToken = default);
@@ -15,7 +15,7 @@ internal interface IObjectDiscoveredHandler
 
 internal interface IObjectEntryHandler
 {
-    ObjectInformation CreateObjectInformation(DriveItem storageObject, ObjectOwnerInformation owner, string scanId);
+    ObjectInformation CreateObjectInformation(DriveItem storageObject, ObjectOwnerInformation owner, string scanId, string? objectId = null);
 }
 
 internal interface IObjectOwnerHelper

@@ -17,13 +17,13 @@ namespace jalridex.mdss.discovery.onedrive.service
         /// Publishes one discovered file with its metadata and download details. Any failure is
         /// wrapped in ObjectDiscoveryException, so callers can catch a single type.
         /// </summary>
-        public async Task HandleObjectDiscoveryFinished(DriveItem discoveredObject, ObjectOwnerInformation owner, ScanMessage scanMessage, ObjectDiscoveryType objectDiscoveryType, CancellationToken cancellationToken = default)
+        public async Task HandleObjectDiscoveryFinished(DriveItem discoveredObject, ObjectOwnerInformation owner, ScanMessage scanMessage, ObjectDiscoveryType objectDiscoveryType, CancellationToken cancellationToken = default, string? objectId = null)
         {
             cancellationToken.ThrowIfCancellationRequested();
 
             try
             {
-                ObjectInformation discoveredObjectInformation = _objectEntryHandler.CreateObjectInformation(discoveredObject, owner, scanMessage.Id);
+                ObjectInformation discoveredObjectInformation = _objectEntryHandler.CreateObjectInformation(discoveredObject, owner, scanMessage.Id, objectId);
                 // The download details are built before publishing, so no finished event goes out
                 // without them.
                 RestDownloadObjectInformation restDownloadObjectInformation = _signedUrlService.GeneratePreSignedUrl(discoveredObject, cancellationToken);

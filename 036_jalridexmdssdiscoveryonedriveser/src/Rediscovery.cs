@@ -78,7 +78,7 @@ internal sealed class Rediscovery : IDiscovery
             }
 
             await _objectDiscoveredHandler.HandleObjectDiscoveryFinished(driveItem, objectOwner, scanMessage,
-                discoveryInformation.GetObjectDiscoveryType() ?? ObjectDiscoveryType.Rediscovery, cancellationToken).ConfigureAwait(false);
+                discoveryInformation.GetObjectDiscoveryType() ?? ObjectDiscoveryType.Rediscovery, cancellationToken, objectInformation.Id).ConfigureAwait(false);
         }
         catch (ObjectDiscoveryException odEx)
         {
