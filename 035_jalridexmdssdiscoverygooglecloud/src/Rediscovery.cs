@@ -57,7 +57,7 @@ internal sealed class Rediscovery : IDiscovery
             var objectInformationLogData = objectInformation.GetLogInfo();
             try
             {
-                Object? storageObject = await _singleObjectRetriever.GetSingleObject(client, googleStorageMessage, objectDiscoveryInformation.ObjectMetadata, cancellationToken).ConfigureAwait(false);
+                Object? storageObject = await _singleObjectRetriever.GetSingleObject(client, googleStorageMessage, objectInformation.Path, cancellationToken).ConfigureAwait(false);
 
                 // An object the retriever does not return is logged and treated as finished, not
                 // as failed.
