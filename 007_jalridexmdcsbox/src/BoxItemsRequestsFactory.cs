@@ -27,6 +27,11 @@ namespace jalridex.mdcs.box
             return new BoxFolderRetriever(userClient, itemId, BoxRetryPolicy);
         }
 
+        public IBoxSingleObjectRetriever RetrieveFile(IBoxClient userClient, string fileId)
+        {
+            return new BoxSingleObjectRetriever(userClient, fileId, BoxRetryPolicy);
+        }
+
         public IBoxFolderItemsRetriever RetrieveFolderItems(IBoxClient userClient, string folderId,
             IEnumerable<string> fields, int limit, int offset)
         {

@@ -10,6 +10,8 @@ public interface IBoxItemsRequestsFactory
 
     IBoxFolderRetriever RetrieveItem(IBoxClient userClient, string itemId);
 
+    IBoxSingleObjectRetriever RetrieveFile(IBoxClient userClient, string fileId);
+
     /// <summary>
     /// Takes an explicit limit and offset, so each request covers a single page.
     /// </summary>

@@ -8,11 +8,11 @@ namespace jalridex.mdss.discovery.box.service;
 /// </summary>
 internal sealed class SingleObjectRetriever : ISingleObjectRetriever
 {
-    private readonly IBoxRequestsFactory _boxRequestsFactory;
+    private readonly IBoxItemsRequestsFactory _boxItemsRequestsFactory;
 
-    public SingleObjectRetriever(IBoxRequestsFactory boxRequestsFactory)
+    public SingleObjectRetriever(IBoxItemsRequestsFactory boxItemsRequestsFactory)
     {
-        _boxRequestsFactory = boxRequestsFactory ?? throw new ArgumentNullException(nameof(boxRequestsFactory));
+        _boxItemsRequestsFactory = boxItemsRequestsFactory ?? throw new ArgumentNullException(nameof(boxItemsRequestsFactory));
     }
 
     public async Task<BoxFile?> GetSingleObject(IBoxClient userClient, BoxStorageMessage storageMessage, string objectPath, string objectId, CancellationToken cancellationToken = default)
@@ -20,7 +20,7 @@ internal sealed class SingleObjectRetriever : ISingleObjectRetriever
         cancellationToken.ThrowIfCancellationRequested();
         try
         {
-            return await _boxRequestsFactory.CreateBoxItemsRequests().GetBoxItemById(userClient, objectId, cancellationToken).ConfigureAwait(false) as BoxFile;
+            return await _boxItemsRequestsFactory.RetrieveFile(userClient, objectId).Execute(cancellationToken).ConfigureAwait(false);
         }
         catch (BoxSdkRequestException)
         {
