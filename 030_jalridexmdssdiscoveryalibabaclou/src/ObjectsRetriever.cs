@@ -40,12 +40,14 @@ internal sealed class ObjectsRetriever : IObjectsRetriever
     {
         // Page size per ListObjects call; e.g. 2500 keys need 3 requests.
         const int maxKeyResult = 1000;
+        // The folder is listed as "folder/", so that "folder-other.txt" and "folder2/" stay out.
+        var prefix = discoveryInformation.GetPrefix(storageMessage);
 
         return new ListObjectsRequest(storageMessage.AlibabaCloudSource.BucketName)
         {
             MaxKeys = maxKeyResult,
             Delimiter = "/",
-            Prefix = discoveryInformation.GetPrefix(storageMessage)
+            Prefix = string.IsNullOrEmpty(prefix) || prefix.EndsWith('/') ? prefix : prefix + "/"
         };
     }
 }

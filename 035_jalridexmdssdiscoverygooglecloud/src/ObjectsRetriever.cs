@@ -22,6 +22,8 @@ namespace jalridex.mdss.discovery.googlecloud.service
                 .EnumeratorCancellation] CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
+            // The folder is listed as "folder/", so that "folder-other.txt" and "folder2/" stay out.
+            var prefix = discoveryInformation.GetPrefix(storageMessage);
             ListObjectsOptions listOptions = new()
             {
                 Delimiter = "/", 
@@ -30,7 +32,7 @@ namespace jalridex.mdss.discovery.googlecloud.service
 
             await foreach (var objectResponse in client
                                .ListObjectsAsync(storageMessage.GoogleCloudStorageSource.BucketName,
-                                   discoveryInformation.GetPrefix(storageMessage),
+                                   string.IsNullOrEmpty(prefix) || prefix.EndsWith('/') ? prefix : prefix + "/",
                                    listOptions).AsRawResponses().WithCancellation(cancellationToken))
             {
                 // Pages that have neither items nor prefixes are skipped without yielding
