@@ -95,6 +95,21 @@ public sealed class BoxDiscoveryWorkerTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task ConnectionTestFailsWhenTheConfiguredFolderIsNotFound()
+    {
+        string OnFolder(string folder) => JsonConvert.SerializeObject(new
+        {
+            Id = "st1", Name = "box-storage", AccountId = "acc1", Source = JsonConvert.SerializeObject(new { FolderPath = folder }), StorageType = new { Name = "Box", ProtocolType = 2, VendorType = 0 }
+        });
+
+        var found = await _bus.TestConnection(TestRequest(Account("secret"), OnFolder("docs")), default);
+        var missing = await _bus.TestConnection(TestRequest(Account("secret"), OnFolder("missing")), default);
+
+        Assert.Equal(StorageValidationRpcResponse.ResultType.Success, found.Result);
+        Assert.Equal((StorageValidationRpcResponse.ResultType.FailedToTestStorage, "REST_API_MSG_TEST_STORAGE_FAILED"), (missing.Result, missing.ResponseKey));
+    }
+
+    [Fact]
     public async Task DownloadInformationCarriesATokenThatFetchesTheFile()
     {
         var details = JsonConvert.SerializeObject(new { UserId = "u1", FolderId = _folderId });
