@@ -38,6 +38,28 @@ public sealed class GoogleCloudDiscoveryWorkerTests(WorkerFixture worker) : ICla
     }
 
     [Fact]
+    public async Task Discovery_of_a_storage_on_a_folder_keeps_to_that_folder()
+    {
+        var bucket = WorkerFixture.CreateBucket("docs/a.txt", "docs-other.txt", "docs2/x.txt");
+        var scan = Scan();
+
+        await worker.Bus.Publish(new RequestDiscoveryEvent
+        {
+            TenantId = null,
+            ScanMetadata = JsonParser<ScanMessage>.Serialize(scan)!,
+            StorageMetadata = WorkerFixture.Storage(bucket, "docs"),
+            AccountMetadata = WorkerFixture.AccountMetadata(WorkerFixture.Key),
+            WorkflowMetadata = "{}",
+            DiscoveryInformation = new StorageDiscoveryInformation { StorageProtocolType = StorageProtocolType.GoogleCloudSdk }
+        }, WorkerFixture.Options(DiscoveryEvents.RequestDiscoveryRoutingKeyPrefix));
+
+        await worker.WaitFor<ObjectDiscoveryFinishedEvent>(e => e.ScanId == scan.Id, 1);
+        var finished = Assert.Single(await worker.WaitFor<DiscoveryRequestFinishedEvent>(e => e.ScanId == scan.Id, 1));
+        Assert.Empty(finished.DiscoveryRequestFinishedInformation.SubFolders ?? []);
+        Assert.Equal(["docs/a.txt"], worker.Published.OfType<ObjectDiscoveryFinishedEvent>().Where(e => e.ScanId == scan.Id).Select(o => o.ObjectInformation.Path));
+    }
+
+    [Fact]
     public async Task Connection_test_passes_with_the_account_key_and_fails_with_a_wrong_one()
     {
         var bucket = WorkerFixture.CreateBucket();

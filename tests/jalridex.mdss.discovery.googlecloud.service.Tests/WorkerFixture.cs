@@ -94,10 +94,10 @@ public sealed class WorkerFixture : IAsyncLifetime
         return bucket;
     }
 
-    public static string Storage(string bucket) => JsonParser<object>.Serialize(new
+    public static string Storage(string bucket, string folder = "") => JsonParser<object>.Serialize(new
     {
         Id = "s1", Name = "google cloud", StorageType = new { ProtocolType = 6, VendorType = 0 },
-        Source = JsonParser<object>.Serialize(new { BucketName = bucket, FolderLocation = "" })
+        Source = JsonParser<object>.Serialize(new { BucketName = bucket, FolderLocation = folder })
     })!;
 
     public static string AccountMetadata(string key) => JsonParser<object>.Serialize(new
