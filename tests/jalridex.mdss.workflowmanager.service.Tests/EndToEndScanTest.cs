@@ -221,7 +221,7 @@ public sealed class EndToEndScanTest : IAsyncLifetime
         var workflow = await Rpc<AddWorkflowEvent, AddWorkflowRpcResponse>(new()
             { Workflow = new AddWorkflowDto { Name = name, ScanPoolId = pool.ScanPoolId, Rules = ["multiscan"], ScanProcessFlow = ScanProcessFlow.WithScanning }, UserInfo = User, TenantId = null! },
             WorkflowManagerEvents.GetOptions(nameof(AddWorkflowEvent)));
-        // Without its default keeps (Azure Blob, Azure Files and Google Cloud have no remediation worker here), each scanned file is done.
+        // Without its default keeps, each scanned file is done without a remediation worker (each worker's own tests cover its kind).
         var remediations = new List<string>();
         await using (var reader = await db.CreateCommand($"SELECT \"Id\" FROM remediations WHERE \"WorkflowId\" = '{workflow.WorkflowId}'").ExecuteReaderAsync())
             while (await reader.ReadAsync()) remediations.Add(reader.GetString(0));
