@@ -55,7 +55,8 @@ internal static class ProcessInfoMapper
             BlockedReason = processInfo.BlockedReason,
             FileTypeSkippedScan = processInfo.FileTypeSkippedScan,
             ProcessingTime = processInfo.ProcessingTime,
-            QueueTime = processInfo.QueueTime
+            QueueTime = processInfo.QueueTime,
+            ResultI = Enum.TryParse<Dto.ResultI>(processInfo.Result, true, out var resultI) ? resultI : null
         };
 }
 

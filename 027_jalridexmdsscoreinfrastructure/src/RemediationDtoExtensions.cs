@@ -45,8 +45,11 @@ namespace jalridex.mdss.core.infrastructure
                 RemediationType.BlockedSanitizedFileRemediation when remediation.HandlingType == RemediationHandlingType
                     .Keep => ObjectActionType.BlockedSanitizedKept,
                 RemediationType.FileTagging => ObjectActionType.Tagging,
-                RemediationType.DeepCdr => throw new ArgumentException(
-                    $"Unsupported PostActionType for ObjectActionType conversion ({remediation.Type})."),
+                // A sanitize (Deep CDR) remediation records the Cdr actions, which 055's log maps back to DeepCdr.
+                RemediationType.DeepCdr when remediation.HandlingType == RemediationHandlingType.Move => ObjectActionType.CdrQuarantine,
+                RemediationType.DeepCdr when remediation.HandlingType == RemediationHandlingType.Copy => ObjectActionType.CdrCopy,
+                RemediationType.DeepCdr when remediation.HandlingType == RemediationHandlingType.Delete => ObjectActionType.CdrDelete,
+                RemediationType.DeepCdr when remediation.HandlingType == RemediationHandlingType.Keep => ObjectActionType.CdrAcknowledge,
                 RemediationType.DeleteEmptyFoldersRemediation => throw new ArgumentException(
                     $"Unsupported PostActionType for ObjectActionType conversion ({remediation.Type})."),
                 RemediationType.ScanFileVersions =>
