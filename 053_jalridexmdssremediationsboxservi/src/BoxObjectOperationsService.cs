@@ -48,10 +48,20 @@ namespace jalridex.mdss.remediations.box.service
                 var userClient = await boxClientFactory.CreateUserClient(credentials, information.OwnerId, cancellationToken).ConfigureAwait(false);
                 var folder = Path.GetDirectoryName(information.UploadLocation)?.Replace('\\', '/') ?? string.Empty;
                 var folderId = await EnsureFolder(userClient, folder).ConfigureAwait(false);
-                var file = await requestsFactory.Upload(userClient,
-                        new BoxFileRequest { Name = information.ObjectName, Parent = new BoxRequestEntity { Id = folderId, Type = BoxType.folder } },
-                        information.UploadStream)
-                    .Execute(cancellationToken).ConfigureAwait(false);
+                BoxFile file;
+                try
+                {
+                    file = await requestsFactory.Upload(userClient,
+                            new BoxFileRequest { Name = information.ObjectName, Parent = new BoxRequestEntity { Id = folderId, Type = BoxType.folder } },
+                            information.UploadStream)
+                        .Execute(cancellationToken).ConfigureAwait(false);
+                }
+                catch (BoxFileAlreadyExistsException e) when ((e.InnerException as BoxConflictException<BoxFile>)?.ConflictingItems?.FirstOrDefault() is { } existing)
+                {
+                    // The name is taken: the upload replaces that file as its new version.
+                    file = await userClient.FilesManager.UploadNewVersionAsync(information.ObjectName, existing.Id, information.UploadStream)
+                        .ConfigureAwait(false);
+                }
 
                 var metadata = new BoxObjectStorageMetadata(information.OwnerId, file.OwnedBy?.Login, file.OwnedBy?.Name,
                     file.OwnedBy?.Name, folderId, file.Id);

@@ -152,7 +152,20 @@ internal sealed class BoxStore
     internal BoxFile Upload(string name, string parentId, Stream stream)
     {
         CheckFreeName<BoxFile>(parentId, name, null);
-        var file = NewItem(new BoxFile { Type = "file" }, name, parentId);
+        return WriteContent(NewItem(new BoxFile { Type = "file" }, name, parentId), stream);
+    }
+
+    /// <summary>Replaces a file's content by a new version: the same id, a new size, hash and modification time.</summary>
+    internal BoxFile UploadVersion(string fileId, Stream stream)
+    {
+        var file = Item<BoxFile>(fileId);
+        file.ModifiedAt = file.ContentModifiedAt = DateTime.UtcNow;
+        file.ModifiedBy = new BoxUser { Id = UserId, Type = "user" };
+        return WriteContent(file, stream);
+    }
+
+    private BoxFile WriteContent(BoxFile file, Stream stream)
+    {
         using (var target = File.Create(PathOf("content", file.Id, string.Empty)))
         using (var sha1 = IncrementalHash.CreateHash(HashAlgorithmName.SHA1))
         {

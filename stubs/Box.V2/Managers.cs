@@ -86,6 +86,20 @@ public sealed class BoxFilesManager : BoxResourceManager
             return Store.Upload(fileRequest.Name, fileRequest.Parent?.Id ?? BoxStore.RootId, stream);
         });
 
+    /// <summary>Uploads the stream as the file's new version (from its start unless told otherwise).</summary>
+    public Task<BoxFile> UploadNewVersionAsync(string fileName, string fileId, Stream stream, string etag = null,
+        IEnumerable<string> fields = null, TimeSpan? timeout = null, byte[] contentMD5 = null, bool setStreamPositionToZero = true,
+        Uri uploadUri = null) =>
+        Task.Run(() =>
+        {
+            if (setStreamPositionToZero && stream.CanSeek)
+            {
+                stream.Position = 0;
+            }
+
+            return Store.UploadVersion(fileId, stream);
+        });
+
     /// <summary>Chunked upload for large files; uploads the stream from where it stands.</summary>
     public Task<BoxFile> UploadUsingSessionAsync(Stream stream, string fileName, string folderId, TimeSpan? timeout = null) =>
         Task.Run(() => Store.Upload(fileName, folderId ?? BoxStore.RootId, stream));
