@@ -176,7 +176,7 @@ internal sealed class ObjectIdentityHelper(IObjectIdentityRepository objectIdent
                 Id = Guid.CreateVersion7().ToString(),
                 Date = remediationDetails.Date,
                 ObjectIdentityId = objectId,
-                ObjectIdentityHash = objectIdentityHash,
+                ObjectIdentityHash = await SourceHash(objectId, objectIdentityHash, cancellationToken),
                 Path = remediationDetails.Path,
                 ActionCategory = ObjectAction.Remediate,
                 Remediation = (jalridex.mdss.core.infrastructure.IdentityActionRemediationType)remediationDetails.Remediation
@@ -210,6 +210,12 @@ internal sealed class ObjectIdentityHelper(IObjectIdentityRepository objectIdent
             }, cancellationToken);
         }
     }
+
+    /// <summary>
+    /// The workers name the source identity by its id only; its hash is read from that identity.
+    /// </summary>
+    private async Task<string?> SourceHash(string objectIdentityId, string? objectIdentityHash, CancellationToken cancellationToken) =>
+        objectIdentityHash ?? (await _objectIdentityRepository.GetById(objectIdentityId, cancellationToken))?.ObjectIdentityHash;
 
     /// <summary>
     /// Relabels the Kind without converting, so a local time keeps its clock value and is then
@@ -270,7 +276,7 @@ internal sealed class ObjectIdentityHelper(IObjectIdentityRepository objectIdent
         {
             Id = Guid.CreateVersion7().ToString(),
             ObjectIdentityId = objectIdentityId,
-            ObjectIdentityHash = objectIdentityHash,
+            ObjectIdentityHash = await SourceHash(objectIdentityId, objectIdentityHash, cancellationToken),
             LinkedObjectIdentityId = linkedObjectIdentityId,
             ActionCategory = ObjectAction.Remediate,
             Date = DateTime.UtcNow,
