@@ -74,7 +74,8 @@ internal sealed class SendDeleteEmptyFoldersHandler(
                 TenantId = _eventBusTenantProvider.TenantId
             }, cancellationToken);
 
-            // A worker that refuses (or never answers) is reported as it replied; the set stays.
+            // A worker that refuses (or never answers) is reported as it replied; the set stays,
+            // unless ShouldDeleteEntries removed it before the publish.
             if (response.Result != RpcResponse.ResultType.Success)
             {
                 return new SendDeleteEmptyFoldersResponse { Result = (HandlerResponse.ResultType)response.Result };
