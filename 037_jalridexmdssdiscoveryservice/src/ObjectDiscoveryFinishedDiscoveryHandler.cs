@@ -154,9 +154,8 @@ internal sealed class ObjectDiscoveryFinishedDiscoveryHandler(
 
         // Add a File Scan process to the db
         // if it's existent, use that, if none, create a new one.
-        var processingType = scan.ScanType == ScanType.FirstShot
-            ? ProcessingType.Repeated
-            : ProcessingType.Initial;
+        // Stored under the processing type that 021 and the remediations look the identity up by.
+        var processingType = scan.GetProcessingType();
 
         var objectIdentityHash = _objectIdentityService.CreateObjectIdentityHash(objectInformation, scan.StorageId);
 
