@@ -100,7 +100,7 @@ public class DiscoveryServiceJobTests
     }
 
     [Fact]
-    public async Task Discovered_new_object_gets_its_file_row_and_goes_to_the_scans_priority_queue()
+    public async Task Discovered_new_object_gets_its_file_row_and_identity_and_goes_to_the_scans_priority_queue()
     {
         var (services, bus) = await Start();
         var id = await Seed(services);
@@ -115,7 +115,11 @@ public class DiscoveryServiceJobTests
         }, DiscoveryEvents.GetOptions(nameof(ObjectDiscoveryFinishedEvent)));
 
         Assert.IsType<RestDownloadObjectInformation>((await ready.Task.WaitAsync(TimeSpan.FromSeconds(60))).DownloadObjectInformation);
-        Assert.NotNull(await services.CreateScope().ServiceProvider.GetRequiredService<jalridex.mdss.database.common.IFileRepository>().GetById(objectId));
+        var scope = services.CreateScope().ServiceProvider;
+        var file = await scope.GetRequiredService<IFileRepository>().GetById(objectId);
+        // The identity is found as 021 and the remediation workers look it up: by hash and the scan's processing type.
+        var scan = await services.GetRequiredService<ICacheServiceFactory>().CreateHashService().Get<ScanDto>($"Scan-Content-{id}");
+        Assert.NotNull(await scope.GetRequiredService<IObjectIdentityRepository>().GetByObjectIdentityHash(file!.ObjectIdentityHash, scan!.GetProcessingType()));
     }
 
     private static Task Discover(EventBus bus, string scanId, string objectId) => bus.Publish(new ObjectDiscoveryFinishedEvent

@@ -103,19 +103,29 @@ public sealed class RemediationJobTests
     public async Task Sanitize_uploads_the_engines_sanitized_file_under_the_storage_folder()
     {
         using var engine = Serve("clean content");
-        var metadata = JsonConvert.SerializeObject(new ObjectSanitizationMetadata
-        {
-            ScanInstanceMessage = new ScanInstanceMessage { Url = engine.Prefixes.Single(), ScanInstanceType = ScanInstanceType.MdCore, ApiKey = "k", MdCoreSessionCookie = "session_id=s1" },
-            ScanDataId = "d1", ObjectNameWithFolderStructure = "docs/clean.txt", SourceStorageMetadata = _storage, SourceAccountMetadata = _account,
-            SanitizedObjectMetadata = JsonConvert.SerializeObject(new { Id = "f1s", Name = "clean.txt", Path = "docs/clean.txt", ScanId = "s1",
-                ObjectStorageMetadata = JsonConvert.SerializeObject(new { UserId = "u1" }) })
-        });
 
-        var completed = await Run(RemediationActionType.KeepSanitized, BoxObject("f-orig"), metadata);
+        var completed = await Run(RemediationActionType.KeepSanitized, BoxObject("f-orig"), SanitizeMetadata(engine, "clean.txt"));
 
         Assert.Equal(RemediationResult.Success, completed.Result);
         using var reader = new StreamReader(await _user.FilesManager.DownloadAsync((await Find("Quarantine", "docs", "clean.txt")).Id));
         Assert.Equal("clean content", await reader.ReadToEndAsync());
+    }
+
+    [Fact]
+    public async Task Sanitize_in_place_uploads_the_sanitized_file_as_a_new_version_of_the_taken_name()
+    {
+        var quarantine = await _user.FoldersManager.CreateAsync(new BoxFolderRequest { Name = "Quarantine", Parent = new BoxRequestEntity { Id = "0" } });
+        var docs = await _user.FoldersManager.CreateAsync(new BoxFolderRequest { Name = "docs", Parent = new BoxRequestEntity { Id = quarantine.Id } });
+        var original = await _user.FilesManager.UploadAsync(new BoxFileRequest { Name = "san1.txt", Parent = new BoxRequestEntity { Id = docs.Id } },
+            new MemoryStream("infected"u8.ToArray()));
+        using var engine = Serve("clean content");
+
+        var completed = await Run(RemediationActionType.KeepSanitized, BoxObject(original.Id), SanitizeMetadata(engine, "san1.txt"));
+
+        Assert.Equal(RemediationResult.Success, completed.Result);
+        var file = Assert.Single((await _user.FoldersManager.GetFolderItemsAsync(docs.Id, 100)).Entries);
+        using var reader = new StreamReader(await _user.FilesManager.DownloadAsync(file.Id));
+        Assert.Equal((original.Id, "clean content"), (file.Id, await reader.ReadToEndAsync()));
     }
 
     [Fact]
@@ -187,6 +197,15 @@ public sealed class RemediationJobTests
         using var reader = new StreamReader(await _user.FilesManager.DownloadAsync(restored.Id));
         Assert.Equal(("old.txt", "top secret"), (restored.Name, await reader.ReadToEndAsync()));
     }
+
+    /// <summary>A sanitize of docs/{name} under the storage folder, the sanitized file served by the engine.</summary>
+    private string SanitizeMetadata(HttpListener engine, string name) => JsonConvert.SerializeObject(new ObjectSanitizationMetadata
+    {
+        ScanInstanceMessage = new ScanInstanceMessage { Url = engine.Prefixes.Single(), ScanInstanceType = ScanInstanceType.MdCore, ApiKey = "k", MdCoreSessionCookie = "session_id=s1" },
+        ScanDataId = "d1", ObjectNameWithFolderStructure = "docs/" + name, SourceStorageMetadata = _storage, SourceAccountMetadata = _account,
+        SanitizedObjectMetadata = JsonConvert.SerializeObject(new { Id = "f1s", Name = name, Path = "docs/" + name, ScanId = "s1",
+            ObjectStorageMetadata = JsonConvert.SerializeObject(new { UserId = "u1" }) })
+    });
 
     private Task<BoxFile> Upload(string name, string content) =>
         _user.FilesManager.UploadAsync(new BoxFileRequest { Name = name, Parent = new BoxRequestEntity { Id = "0" } }, new MemoryStream(Encoding.UTF8.GetBytes(content)));

@@ -19,6 +19,16 @@ public sealed class RemediationJobTests(ServiceFixture fixture) : IClassFixture<
         Id = Guid.NewGuid().ToString("N"), WorkflowId = "wf", IsEnabled = true, Configuration = "{}", Type = type, HandlingType = handling
     };
 
+    /// <summary>A remediation whose move or copy goes to a destination storage that the storage look-ups answer.</summary>
+    private RemediationDto To(RemediationType type, RemediationHandlingType handling)
+    {
+        var destination = fixture.AddStorage("quarantine");
+        var remediation = Remediation(type, handling);
+        remediation.Configuration = JsonParser<MoveCopyRemediationConfigDto>.Serialize(new MoveCopyRemediationConfigDto
+            { DestinationStorageInformation = destination, DestinationAccountInformation = new AccountDto { Id = destination.AccountId } });
+        return remediation;
+    }
+
     private Task PublishScanned(string fileId) => fixture.Bus.Publish(new ObjectScannedEvent
     {
         ObjectId = fileId, ScanInstanceId = "si1", ObjectType = ObjectType.File, TenantId = "", MessagePriority = MessagePriority.High
@@ -55,11 +65,7 @@ public sealed class RemediationJobTests(ServiceFixture fixture) : IClassFixture<
     [Fact]
     public async Task Completed_quarantine_move_has_the_post_process_delete_the_original()
     {
-        var destination = fixture.AddStorage("quarantine");
-        var move = Remediation(RemediationType.BlockedFileRemediation, RemediationHandlingType.Move);
-        move.Configuration = JsonParser<MoveCopyRemediationConfigDto>.Serialize(new MoveCopyRemediationConfigDto
-            { DestinationStorageInformation = destination, DestinationAccountInformation = new AccountDto { Id = destination.AccountId } });
-        var fileId = await fixture.AddScannedFile("Blocked", move);
+        var fileId = await fixture.AddScannedFile("Blocked", To(RemediationType.BlockedFileRemediation, RemediationHandlingType.Move));
 
         await PublishScanned(fileId);
         var start = await ServiceFixture.Next(fixture.Started, e => e.ObjectId == fileId);
@@ -68,6 +74,50 @@ public sealed class RemediationJobTests(ServiceFixture fixture) : IClassFixture<
 
         var postProcess = await ServiceFixture.Next(fixture.PostProcesses, e => e.ObjectMetadata.Contains(fileId));
         Assert.True(postProcess.ShouldDeleteMovedFile);
+    }
+
+    [Theory]
+    [InlineData(RemediationType.BlockedFileRemediation, RemediationHandlingType.Copy, RemediationActionType.CopyBlocked, ObjectActionType.BlockedCopied)]
+    [InlineData(RemediationType.Sanitize, RemediationHandlingType.Keep, RemediationActionType.KeepSanitized, ObjectActionType.CdrAcknowledge)]
+    public async Task Completed_blocked_copy_and_sanitize_of_an_infected_file_are_recorded_applied(RemediationType type,
+        RemediationHandlingType handling, RemediationActionType started, ObjectActionType recorded)
+    {
+        var fileId = await fixture.AddScannedFile("Blocked", To(type, handling));
+
+        await PublishScanned(fileId);
+        var start = await ServiceFixture.Next(fixture.Started, e => e.ObjectId == fileId);
+        Assert.Equal(started, start.ActionDetails.ActionType);
+        await Complete(start);
+
+        await ServiceFixture.Next(fixture.PostProcessed, e => e.ObjectId == fileId);
+        await using var files = ServiceFixture.Files();
+        var action = await files.ObjectRemediationActions.SingleAsync(a => a.FileId == fileId);
+        Assert.Equal((recorded, ObjectActionState.Applied), (action.ObjectActionType, action.ObjectActionState));
+    }
+
+    [Fact]
+    public async Task Identity_link_and_action_requests_named_by_the_source_id_are_stored_under_its_hash()
+    {
+        var fileId = await fixture.AddScannedFile("Blocked");
+        var source = "oi" + fileId;
+
+        // As the workers send them after a copy or sanitize (link) and after a move (action): the source identity by id only.
+        var linked = await fixture.Bus.PublishRpc<ObjectIdentityDbRpcEvent, ObjectIdentityDbEventRpcResponse>(
+            new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.Create, JsonParser<CreateAndLinkObjectIdentityDbRequest>.Serialize(new CreateAndLinkObjectIdentityDbRequest(source,
+                new CreateAndLinkObjectIdentityData("h2", "/quarantine/a.txt", "quarantine", ProcessingType.OnDemand, ObjectIdentityType.Original,
+                    IdentityActionRemediationType.Copied, DateTime.UtcNow))), MessagePriority.High) { TenantId = "" },
+            RemediationsEvents.GetOptions(RemediationsEvents.ObjectIdentityDbRequestRpc));
+        var moved = await fixture.Bus.PublishRpc<ObjectIdentityDbRpcEvent, ObjectIdentityDbEventRpcResponse>(
+            new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.UpdateActions, JsonParser<UpdateObjectIdentityActionsDbRequest>.Serialize(new UpdateObjectIdentityActionsDbRequest(source,
+                new RemediationDetails(DateTime.UtcNow, "/quarantine/a.txt", IdentityActionRemediationType.Moved))), MessagePriority.High) { TenantId = "" },
+            RemediationsEvents.GetOptions(RemediationsEvents.ObjectIdentityDbRequestRpc));
+
+        Assert.Equal((RpcResponse.ResultType.Success, RpcResponse.ResultType.Success), (linked.Result, moved.Result));
+        await using var files = ServiceFixture.Files();
+        Assert.True(await files.ObjectIdentity.AnyAsync(o => o.Id == linked.ObjectIdentityId && o.StorageId == "quarantine"));
+        var actions = await files.ObjectIdentityActions.Where(a => a.ObjectIdentityId == source).ToListAsync();
+        Assert.Equal(2, actions.Count(a => a.ObjectIdentityHash == "oih" + fileId));
+        Assert.Contains(actions, a => a.LinkedObjectIdentityId == linked.ObjectIdentityId);
     }
 
     [Fact]

@@ -72,6 +72,12 @@ public sealed class ServiceFixture : IAsyncLifetime
                 Result = RpcResponse.ResultType.Success,
                 Workflow = Workflows.GetValueOrDefault(e.SingleWorkflowFilter.WorkflowId)!
             }));
+        await Bus.SubscribeRpc<GetSingleScanInstanceRpcEvent, GetSingleScanInstanceResponse>(RemediationsEvents.GetOptions(RemediationsEvents.GetSingleScanInstance),
+            (e, _) => Task.FromResult(new GetSingleScanInstanceResponse
+            {
+                Result = RpcResponse.ResultType.Success,
+                ScanInstance = new ScanInstanceDto { Id = e.SingleScanInstanceFilter.ScanInstanceId, ScanPoolId = "pool", Url = "http://127.0.0.1:8008" }
+            }));
         await Bus.Subscribe<RemediationActionStartEvent>(
             RemediationsEvents.GetDirectEventBusOptions("remediation_action_start_Smb_queue", RemediationsEvents.RemediationToRemediationsSdkExchange, "remediation_action_start_Smb"),
             (e, _) => { Started.Enqueue(e); return Task.CompletedTask; });
