@@ -6,5 +6,12 @@ internal static class RestRequestExtensions
 {
     public static void AddHeader(this RestRequest request, string name, string value) => request.Headers.Add(name, value);
 
-    public static void AddCookie(this RestRequest request, string cookie) => request.Headers.Add("Cookie", cookie);
+    /// <summary>No session cookie (none is known for an instance reached by its API key) sends no Cookie header.</summary>
+    public static void AddCookie(this RestRequest request, string? cookie)
+    {
+        if (!string.IsNullOrEmpty(cookie))
+        {
+            request.Headers.Add("Cookie", cookie);
+        }
+    }
 }

@@ -198,10 +198,10 @@ public sealed class RemediationJobTests
         Assert.Equal(("old.txt", "top secret"), (restored.Name, await reader.ReadToEndAsync()));
     }
 
-    /// <summary>A sanitize of docs/{name} under the storage folder, the sanitized file served by the engine.</summary>
+    /// <summary>A sanitize of docs/{name} under the storage folder, the sanitized file served by the engine; as 055 sends it, with no session cookie.</summary>
     private string SanitizeMetadata(HttpListener engine, string name) => JsonConvert.SerializeObject(new ObjectSanitizationMetadata
     {
-        ScanInstanceMessage = new ScanInstanceMessage { Url = engine.Prefixes.Single(), ScanInstanceType = ScanInstanceType.MdCore, ApiKey = "k", MdCoreSessionCookie = "session_id=s1" },
+        ScanInstanceMessage = new ScanInstanceMessage { Url = engine.Prefixes.Single(), ScanInstanceType = ScanInstanceType.MdCore, ApiKey = "k" },
         ScanDataId = "d1", ObjectNameWithFolderStructure = "docs/" + name, SourceStorageMetadata = _storage, SourceAccountMetadata = _account,
         SanitizedObjectMetadata = JsonConvert.SerializeObject(new { Id = "f1s", Name = name, Path = "docs/" + name, ScanId = "s1",
             ObjectStorageMetadata = JsonConvert.SerializeObject(new { UserId = "u1" }) })
