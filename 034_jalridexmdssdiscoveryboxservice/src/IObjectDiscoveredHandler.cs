@@ -5,7 +5,7 @@ namespace jalridex.mdss.discovery.box.service;
 
 internal interface IObjectDiscoveredHandler
 {
-    Task HandleObjectDiscoveryFinished(IBoxClient boxClient, BoxFile discoveredObject, BoxUser user, ScanMessage scanMessage, ObjectDiscoveryType type, CancellationToken cancellationToken = default);
+    Task HandleObjectDiscoveryFinished(IBoxClient boxClient, BoxFile discoveredObject, BoxUser user, ScanMessage scanMessage, string folderPath, ObjectDiscoveryType type, CancellationToken cancellationToken = default);
 
     Task HandleObjectDiscoveryFailed(ScanMessage scanMessage, ObjectDiscoveryFailedInformation objectDiscoveryFailedInformation, ObjectDiscoveryFailedType type, string reason, CancellationToken cancellationToken = default);
 }

@@ -4,5 +4,5 @@ namespace jalridex.mdss.discovery.box.service;
 
 internal interface IObjectEntryHandler
 {
-    ObjectInformation CreateObjectInformation(BoxFile storageObject, BoxUser user, string scanId);
+    ObjectInformation CreateObjectInformation(BoxFile storageObject, BoxUser user, string scanId, string folderPath);
 }

@@ -21,13 +21,13 @@ internal sealed class ObjectDiscoveredHandler : IObjectDiscoveredHandler
         _signedUrlService = signedUrlService ?? throw new ArgumentNullException(nameof(signedUrlService));
     }
 
-    public async Task HandleObjectDiscoveryFinished(IBoxClient boxClient, BoxFile discoveredObject, BoxUser user, ScanMessage scanMessage, ObjectDiscoveryType objectDiscoveryType, CancellationToken cancellationToken = default)
+    public async Task HandleObjectDiscoveryFinished(IBoxClient boxClient, BoxFile discoveredObject, BoxUser user, ScanMessage scanMessage, string folderPath, ObjectDiscoveryType objectDiscoveryType, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
         try
         {
-            ObjectInformation discoveredObjectInformation = _objectEntryHandler.CreateObjectInformation(discoveredObject, user, scanMessage.Id);
+            ObjectInformation discoveredObjectInformation = _objectEntryHandler.CreateObjectInformation(discoveredObject, user, scanMessage.Id, folderPath);
             // The link is generated with the client passed in by the caller, so it is made under
             // that client's access.
             RestDownloadObjectInformation downloadObjectInformation = _signedUrlService.GeneratePreSignedUrl(boxClient, discoveredObject.Id, discoveredObjectInformation.Size, cancellationToken);

@@ -10,12 +10,15 @@ namespace jalridex.mdss.discovery.box.service;
 /// </summary>
 internal sealed class ObjectEntryHandler : IObjectEntryHandler
 {
-    public ObjectInformation CreateObjectInformation(BoxFile storageObject, BoxUser user, string scanId)
+    public ObjectInformation CreateObjectInformation(BoxFile storageObject, BoxUser user, string scanId, string folderPath)
     {
         // The scan id is stored in the execution-id field.
         string executionId = scanId;
         string objectName = storageObject.Name;
-        string objectFullPath = storageObject.GetFullPath();
+        // The path is relative to the storage's folder (as 004's BoxSource shows it), which the remediation
+        // worker (053) joins under a storage's folder: "/All Files/docs/a.txt" in folder "docs" gives "a.txt".
+        string objectPath = PathHelper.RemoveSubPath(storageObject.GetFullPath(),
+            Path.Join("/", storageObject.PathCollection?.Entries.FirstOrDefault()?.Name, folderPath?.Trim('/')));
         string objectHash = storageObject.Sha1;
         // Missing size or dates fall back to 0 and the minimum UTC value rather than null.
         long objectSize = storageObject.Size ?? 0;
@@ -37,7 +40,7 @@ internal sealed class ObjectEntryHandler : IObjectEntryHandler
         return new ObjectInformation(
             executionId,
             objectName,
-            objectFullPath,
+            objectPath,
             objectHash,
             objectSize,
             objectMetadata,

@@ -93,6 +93,7 @@ internal sealed class PollingRtpDiscovery : IRtpDiscovery
                             storageObject,
                             user,
                             scanMessage,
+                            boxStorageMessage.BoxStorageSource.FolderPath,
                             ObjectDiscoveryType.Discovery,
                             cancellationToken).ConfigureAwait(false);
                     }

@@ -128,6 +128,7 @@ namespace jalridex.mdss.discovery.box.service
 					boxFile,
 					user,
 					scanMessage,
+					boxStorageMessage.BoxStorageSource.FolderPath,
 					type: discoveryInformation.GetObjectDiscoveryType() ?? ObjectDiscoveryType.Rediscovery,
 					cancellationToken).ConfigureAwait(false);
 			}

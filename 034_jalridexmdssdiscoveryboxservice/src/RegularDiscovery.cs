@@ -91,6 +91,7 @@ internal sealed class RegularDiscovery : IDiscovery
                             storageObject,
                             user,
                             scanMessage,
+                            boxStorageMessage.BoxStorageSource.FolderPath,
                             ObjectDiscoveryType.Discovery,
                             cancellationToken).ConfigureAwait(false);
                     }

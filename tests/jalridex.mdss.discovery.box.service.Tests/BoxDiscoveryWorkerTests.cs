@@ -1,4 +1,5 @@
 using System.Reflection;
+using Box.V2;
 using Box.V2.Config;
 using Box.V2.JWTAuth;
 using Box.V2.Models;
@@ -19,7 +20,8 @@ public sealed class BoxDiscoveryWorkerTests : IAsyncLifetime
 {
     private readonly string _root = Path.Combine(Path.GetTempPath(), "box-worker-tests-" + Guid.NewGuid().ToString("N"));
     private readonly RecordingEventBus _bus = new();
-    private string _folderId = null!;
+    private string _folderId = null!, _subFolderId = null!;
+    private BoxClient _client = null!;
     private ServiceProvider _provider = null!;
 
     public async Task InitializeAsync()
@@ -35,7 +37,8 @@ public sealed class BoxDiscoveryWorkerTests : IAsyncLifetime
         var docs = await client.FoldersManager.CreateAsync(new BoxFolderRequest { Name = "docs", Parent = new BoxRequestEntity { Id = "0" } });
         foreach (var name in new[] { "a.txt", "b.txt" })
             await client.FilesManager.UploadAsync(new BoxFileRequest { Name = name, Parent = new BoxRequestEntity { Id = docs.Id } }, new MemoryStream("content of "u8.ToArray().Concat(System.Text.Encoding.UTF8.GetBytes(name)).ToArray()));
-        await client.FoldersManager.CreateAsync(new BoxFolderRequest { Name = "sub", Parent = new BoxRequestEntity { Id = docs.Id } });
+        _subFolderId = (await client.FoldersManager.CreateAsync(new BoxFolderRequest { Name = "sub", Parent = new BoxRequestEntity { Id = docs.Id } })).Id;
+        _client = client;
         _folderId = docs.Id;
 
         var services = new ServiceCollection();
@@ -59,7 +62,7 @@ public sealed class BoxDiscoveryWorkerTests : IAsyncLifetime
         var details = JsonConvert.SerializeObject(new { UserId = "u1", FolderId = _folderId });
         await _bus.RequestDiscovery(Request(new DirectoryDiscoveryInformation(details, "exec1", StorageProtocolType.BoxSdk)), default);
 
-        Assert.Equal(["/All Files/docs/a.txt", "/All Files/docs/b.txt"],
+        Assert.Equal(["docs/a.txt", "docs/b.txt"],
             _bus.Published.OfType<ObjectDiscoveryFinishedEvent>().Select(e => e.ObjectInformation.Path).Order());
         Assert.All(_bus.Published.OfType<ObjectDiscoveryFinishedEvent>(), e => Assert.Equal("content of a.txt".Length, e.DownloadObjectInformation.Length));
         var finished = Assert.Single(_bus.Published.OfType<DiscoveryRequestFinishedEvent>());
@@ -67,6 +70,17 @@ public sealed class BoxDiscoveryWorkerTests : IAsyncLifetime
         var subfolder = (DirectoryDiscoveryInformation)Assert.Single(_bus.Published.OfType<StartDiscoveryEvent>()).DiscoveryInformation;
         Assert.Equal(StorageProtocolType.BoxSdk, subfolder.StorageProtocolType);
         Assert.Contains("\"UserId\":\"u1\"", subfolder.DirectoryDetails);
+    }
+
+    [Fact]
+    public async Task FilesOfASubfolderArePublishedWithTheirPathRelativeToTheStorageFolder()
+    {
+        await _client.FilesManager.UploadAsync(new BoxFileRequest { Name = "c.txt", Parent = new BoxRequestEntity { Id = _subFolderId } }, new MemoryStream("c"u8.ToArray()));
+        var details = JsonConvert.SerializeObject(new { UserId = "u1", FolderId = _subFolderId });
+
+        await _bus.RequestDiscovery(Request(new DirectoryDiscoveryInformation(details, "exec1", StorageProtocolType.BoxSdk), Storage.Replace("FolderPath\\\":\\\"", "FolderPath\\\":\\\"docs")), default);
+
+        Assert.Equal("sub/c.txt", Assert.Single(_bus.Published.OfType<ObjectDiscoveryFinishedEvent>()).ObjectInformation.Path);
     }
 
     [Fact]
@@ -183,9 +197,9 @@ public sealed class BoxDiscoveryWorkerTests : IAsyncLifetime
         return JsonConvert.SerializeObject(new { Id = "acc1", Name = "box", Credentials = credentials, ProtocolType = 2 });
     }
 
-    private static RequestDiscoveryEvent Request(DiscoveryInformation discoveryInformation) => new()
+    private static RequestDiscoveryEvent Request(DiscoveryInformation discoveryInformation, string storage = Storage) => new()
     {
-        TenantId = null, ScanMetadata = """{"Id":"scan1","ExecutionId":"exec1","ScanType":1,"ScanConfig":{}}""", StorageMetadata = Storage,
+        TenantId = null, ScanMetadata = """{"Id":"scan1","ExecutionId":"exec1","ScanType":1,"ScanConfig":{}}""", StorageMetadata = storage,
         AccountMetadata = Account("secret"), WorkflowMetadata = """{"Id":"wf1","Filters":{}}""", DiscoveryInformation = discoveryInformation
     };
 
