@@ -25,10 +25,7 @@ internal sealed class ObjectInformationBuilder : IObjectInformationBuilder
     public ObjectUploadInformation CreateUploadObjectInformation(StorageMessage destinationStorageMessage, AccountMessage accountMessage, Stream uploadStream, string uploadLocation)
     {
         var storage = SmbStorageMessage.From(destinationStorageMessage, accountMessage);
-        var sharePath = storage.SmbSource.SharePath ?? string.Empty;
-        var segments = sharePath.Split(['/', '\\'], StringSplitOptions.RemoveEmptyEntries);
-        var folder = string.Join('/', segments.Skip(sharePath.Replace('\\', '/').StartsWith("//") ? 2 : 1));
-        return new SmbObjectUploadInformation(storage, accountMessage, uploadStream, PathHelper.PrefixPath(folder, uploadLocation));
+        return new SmbObjectUploadInformation(storage, accountMessage, uploadStream, storage.ToSharePath(uploadLocation));
     }
 }
 

@@ -21,7 +21,7 @@ internal sealed class SmbObjectOperationsService(ISmbClientFactory smbClientFact
                 JsonParser<SmbSourceMessage>.Deserialize(grpc.SourceMessage), JsonParser<SmbCredentialsMessage>.Deserialize(grpc.CredentialsMessage));
             try
             {
-                return await Client(storage).GetStream(grpc.ObjectPath, cancellationToken).ConfigureAwait(false);
+                return await Client(storage).GetStream(storage.ToSharePath(grpc.ObjectPath), cancellationToken).ConfigureAwait(false);
             }
             catch (SmbException e)
             {
@@ -58,7 +58,8 @@ internal sealed class SmbObjectOperationsService(ISmbClientFactory smbClientFact
     {
         try
         {
-            var file = await Client(SmbStorageMessage.From(storage, accountMessage)).RenameFile(objectMessage.Path, newObjectName, cancellationToken).ConfigureAwait(false);
+            var smbStorage = SmbStorageMessage.From(storage, accountMessage);
+            var file = await Client(smbStorage).RenameFile(smbStorage.ToSharePath(objectMessage.Path), newObjectName, cancellationToken).ConfigureAwait(false);
             return new RenameObjectResult(file.Hash, file.Path, file.LastModifiedDate);
         }
         catch (SmbException e)
@@ -71,7 +72,8 @@ internal sealed class SmbObjectOperationsService(ISmbClientFactory smbClientFact
     {
         try
         {
-            await Client(SmbStorageMessage.From(storage, accountMessage)).DeleteFile(objectMessage.Path, cancellationToken).ConfigureAwait(false);
+            var smbStorage = SmbStorageMessage.From(storage, accountMessage);
+            await Client(smbStorage).DeleteFile(smbStorage.ToSharePath(objectMessage.Path), cancellationToken).ConfigureAwait(false);
         }
         catch (SmbException e)
         {

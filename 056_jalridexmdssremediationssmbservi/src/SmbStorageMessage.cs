@@ -32,6 +32,18 @@ internal sealed class SmbStorageMessage : StorageMessage
         };
 
     /// <summary>
+    /// An object path as 038 discovers it, relative to the folder the share path names after the share, as a path
+    /// from the share root, which the SMB client opens.
+    /// </summary>
+    public string ToSharePath(string objectPath)
+    {
+        var sharePath = SmbSource.SharePath ?? string.Empty;
+        var segments = sharePath.Split(['/', '\\'], StringSplitOptions.RemoveEmptyEntries);
+        var folder = string.Join('/', segments.Skip(sharePath.Replace('\\', '/').StartsWith("//") ? 2 : 1));
+        return PathHelper.PrefixPath(folder, objectPath);
+    }
+
+    /// <summary>
     /// The share for the SMB client, which keeps the password encrypted as stored storages do.
     /// </summary>
     public SmbStorage ToSmbStorage(IManagedAesFactory managedAesFactory) => new SmbCompatibleStorage

@@ -83,6 +83,19 @@ public sealed class SmbWorkerTests(WorkerFixture fixture) : IClassFixture<Worker
     }
 
     [Fact]
+    public async Task Delete_finds_a_file_by_its_path_under_the_share_paths_folder()
+    {
+        var folder = $"t{Guid.NewGuid():N}";
+        var onShare = await PutFile($"{folder}/sub/delete.txt");
+        var discovered = new ObjectMessage { Id = onShare.Id, Name = onShare.Name, Path = "sub/delete.txt", Hash = "h", ScanId = "scan-1", LastModified = onShare.LastModified };
+
+        var completed = await fixture.Run(RemediationActionType.Delete, JsonParser<FileDeleteMetadata>.Serialize(new(false)), WorkerFixture.Storage($"mdss/{folder}"), discovered);
+
+        Assert.Equal(RemediationResult.Success, completed.Result);
+        Assert.False(await Exists(onShare.Path));
+    }
+
+    [Fact]
     public async Task Delete_of_a_missing_file_reports_the_failure()
     {
         var objectMessage = await PutFile($"t{Guid.NewGuid():N}/missing.txt", null);
