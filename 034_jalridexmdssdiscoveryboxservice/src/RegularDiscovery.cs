@@ -88,7 +88,7 @@ internal sealed class RegularDiscovery : IDiscovery
                 foreach (var storageObject in storageObjects)
                 {
                     // Objects outside the workflow's size and date filters are not reported.
-                    if (Filtering.ShouldSkipObjectBecauseOfFilters(_objectEntryHandler.CreateObjectInformation(storageObject, user, scanMessage.Id), workflowMessage.Filters))
+                    if (Filtering.ShouldSkipObjectBecauseOfFilters(_objectEntryHandler.CreateObjectInformation(storageObject, user, scanMessage.Id, boxStorageMessage.BoxStorageSource.FolderPath), workflowMessage.Filters))
                         continue;
                     try
                     {
@@ -96,6 +96,7 @@ internal sealed class RegularDiscovery : IDiscovery
                             storageObject,
                             user,
                             scanMessage,
+                            boxStorageMessage.BoxStorageSource.FolderPath,
                             ObjectDiscoveryType.Discovery,
                             cancellationToken).ConfigureAwait(false);
                     }
