@@ -49,7 +49,7 @@ public sealed class AlibabaCloudDiscoveryWorkerTests(WorkerFixture worker) : ICl
             ScanMetadata = JsonParser<ScanMessage>.Serialize(scan)!,
             StorageMetadata = WorkerFixture.Storage(bucket, "docs"),
             AccountMetadata = WorkerFixture.AccountMetadata(WorkerFixture.Key),
-            WorkflowMetadata = "{}",
+            WorkflowMetadata = """{"Id":"w","Filters":{}}""",
             DiscoveryInformation = new StorageDiscoveryInformation { StorageProtocolType = StorageProtocolType.AlibabaCloudSdk }
         }, WorkerFixture.Options(DiscoveryEvents.RequestDiscoveryRoutingKeyPrefix));
 

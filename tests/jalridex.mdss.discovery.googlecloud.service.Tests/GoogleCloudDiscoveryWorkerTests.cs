@@ -49,7 +49,7 @@ public sealed class GoogleCloudDiscoveryWorkerTests(WorkerFixture worker) : ICla
             ScanMetadata = JsonParser<ScanMessage>.Serialize(scan)!,
             StorageMetadata = WorkerFixture.Storage(bucket, "docs"),
             AccountMetadata = WorkerFixture.AccountMetadata(WorkerFixture.Key),
-            WorkflowMetadata = "{}",
+            WorkflowMetadata = """{"Id":"w","Filters":{}}""",
             DiscoveryInformation = new StorageDiscoveryInformation { StorageProtocolType = StorageProtocolType.GoogleCloudSdk }
         }, WorkerFixture.Options(DiscoveryEvents.RequestDiscoveryRoutingKeyPrefix));
 
