@@ -296,12 +296,13 @@ internal static class Program
     
     private static void ConfigureManagers(IServiceCollection services)
     {
-        services.AddSingleton<IScanStatsManager, ScanStatsManager>();
+        // Scoped, as the repositories it uses: each job and each handled event builds statistics on its own context.
+        services.AddScoped<IScanStatsManager, ScanStatsManager>();
     }
     
     private static void ConfigureScanStatsGenerator(IServiceCollection services)
     {
-        services.AddSingleton<IStatisticsGenerator, StatisticsGenerator>();
+        services.AddScoped<IStatisticsGenerator, StatisticsGenerator>();
     }
     
     private static void ConfigureSemaphore(IServiceCollection services)
