@@ -1,18 +1,29 @@
 using MediatR;
 using jalridex.mdcs.common;
+using jalridex.mdss.eventbus.common;
 using Serilog;
 
 namespace jalridex.mdss.remediations.smb.service;
 
 /// <summary>
 /// Fetches the engine's sanitized copy of an object and uploads it to the target share under the
-/// sanitized object's path.
+/// sanitized object's path, then records it as a clean identity linked to the original's.
 /// </summary>
-internal sealed class Sanitizer(IMediator mediator, ISanitizedObjectRetriever sanitizedObjectRetriever) : ISanitizer
+internal sealed class Sanitizer(IMediator mediator, IEventBusService eventBusService, ISanitizedObjectRetriever sanitizedObjectRetriever) : ISanitizer
 {
     public async Task<SanitizationResult> Sanitize(SanitizerData sanitizerData, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
+        // The original's identity, which the clean copy is linked to, is looked up before anything is downloaded.
+        var processingType = sanitizerData.Scan.GetProcessingType();
+        var original = await eventBusService.PublishRpc<ObjectIdentityDbEventRpcResponse>(new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.GetObjectIdentity,
+            JsonParser<GetObjectIdentityDbRequest>.Serialize(new GetObjectIdentityDbRequest(new ObjectIdentityQueryData(sanitizerData.OriginalObject.Path,
+                sanitizerData.OriginalObject.Hash, sanitizerData.SourceStorage.Id, processingType, sanitizerData.OriginalObject.LastModified)))), cancellationToken).ConfigureAwait(false);
+        if (original.Result != RpcResponse.ResultType.Success)
+        {
+            return new SanitizationResult { RemediationResult = RemediationResult.Failed, Exception = new ArgumentNullException(nameof(original), "Object identity missing for " + sanitizerData.OriginalObject.Path) };
+        }
+
         Stream sanitizedObject;
         try
         {
@@ -35,7 +46,22 @@ internal sealed class Sanitizer(IMediator mediator, ISanitizedObjectRetriever sa
                     SmbStorageMessage.From(sanitizerData.StorageToUploadSanitizedObject, sanitizerData.AccountToUploadSanitizedObject),
                     sanitizerData.SanitizedObject.Path, sanitizerData.SourceStorage) { Account = sanitizerData.AccountToUploadSanitizedObject }, cancellationToken)
                 .ConfigureAwait(false);
-            return new SanitizationResult { RemediationResult = upload.RemediationResult, Exception = upload.Exception };
+            if (upload.RemediationResult != RemediationResult.Success)
+            {
+                return new SanitizationResult { RemediationResult = upload.RemediationResult, Exception = upload.Exception };
+            }
+
+            var sanitized = await eventBusService.PublishRpc<ObjectIdentityDbEventRpcResponse>(new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.Create,
+                JsonParser<CreateAndLinkObjectIdentityDbRequest>.Serialize(new CreateAndLinkObjectIdentityDbRequest(original.ObjectIdentityId,
+                    new CreateAndLinkObjectIdentityData(upload.UploadObjectResult!.Etag, upload.UploadObjectResult.Path, sanitizerData.SourceStorage.Id, processingType,
+                        ObjectIdentityType.Clean, IdentityActionRemediationType.Sanitized, upload.UploadObjectResult.LastModifiedTime)))), cancellationToken).ConfigureAwait(false);
+            if (!sanitizerData.SourceStorage.Id.Equals(sanitizerData.StorageToUploadSanitizedObject.Id))
+            {
+                await eventBusService.PublishRpc<ObjectIdentityDbEventRpcResponse>(new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.UpdateActions, JsonParser<UpdateObjectIdentityActionsDbRequest>.Serialize(
+                    new UpdateObjectIdentityActionsDbRequest(sanitized.ObjectIdentityId, new RemediationDetails(DateTime.UtcNow, upload.UploadObjectResult.Path, IdentityActionRemediationType.General)))), cancellationToken).ConfigureAwait(false);
+            }
+
+            return new SanitizationResult { RemediationResult = RemediationResult.Success };
         }
     }
 }

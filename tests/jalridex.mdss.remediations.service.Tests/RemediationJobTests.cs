@@ -121,14 +121,18 @@ public sealed class RemediationJobTests(ServiceFixture fixture) : IClassFixture<
     }
 
     [Fact]
-    public async Task Tagging_remediation_sends_its_start_event()
+    public async Task Tagging_remediation_sends_its_start_event_with_the_workflows_tags()
     {
-        var fileId = await fixture.AddScannedFile("Allowed", Remediation(RemediationType.Tagging, RemediationHandlingType.Keep));
+        var tagging = Remediation(RemediationType.Tagging, RemediationHandlingType.Keep);
+        tagging.Configuration = JsonParser<TaggingRemediationConfigDto>.Serialize(DefaultFileTaggingConfigDto.Create()); // as 061 stores it
+        var fileId = await fixture.AddScannedFile("Allowed", tagging);
 
         await PublishScanned(fileId);
 
         var start = await ServiceFixture.Next(fixture.Started, e => e.ObjectId == fileId);
         Assert.Equal(RemediationActionType.Tagging, start.ActionDetails.ActionType);
+        var tag = JsonParser<FileTaggingMetadata>.Deserialize(start.ActionDetails.ActionMetadata).TaggingConfigMessage.FileTags.ElementAt(1);
+        Assert.Equal(("MetaDefenderFileId", TagType.MetaDefenderFileId), (tag.ObjectTagKey?.CustomName, tag.TagType));
     }
 
     [Fact]

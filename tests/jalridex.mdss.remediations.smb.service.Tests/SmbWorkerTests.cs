@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using jalridex.mdcs.common;
 using jalridex.mdcs.models;
@@ -121,5 +123,34 @@ public sealed class SmbWorkerTests(WorkerFixture fixture) : IClassFixture<Worker
 
         Assert.Equal(RpcResponse.ResultType.Success, response.Result);
         Assert.Equal("original", await Read($"{folder}/doc.txt"));
+    }
+
+    [Fact]
+    public async Task Sanitize_uploads_the_engines_sanitized_file_and_links_its_identity_to_the_original()
+    {
+        var objectMessage = await PutFile($"t{Guid.NewGuid():N}/doc.txt", "original");
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        using var engine = new HttpListener { Prefixes = { $"http://127.0.0.1:{port}/" } };
+        engine.Start();
+        _ = Task.Run(async () =>
+        {
+            var context = await engine.GetContextAsync();
+            await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes("sanitized"));
+            context.Response.Close();
+        });
+        var metadata = JsonParser<ObjectSanitizationMetadata>.Serialize(new ObjectSanitizationMetadata
+        {
+            ScanInstanceMessage = new ScanInstanceMessage { Url = $"http://127.0.0.1:{port}", ScanInstanceType = ScanInstanceType.MdCore, ApiKey = "k" },
+            ScanDataId = "d1", ObjectNameWithFolderStructure = objectMessage.Path, SanitizedObjectMetadata = JsonParser<ObjectMessage>.Serialize(objectMessage),
+            SourceStorageMetadata = WorkerFixture.Storage("mdss"), SourceAccountMetadata = WorkerFixture.Account
+        });
+
+        var completed = await fixture.Run(RemediationActionType.KeepSanitized, metadata, WorkerFixture.Storage("mdss"), objectMessage);
+
+        Assert.Equal((RemediationResult.Success, "sanitized"), (completed.Result, await Read(objectMessage.Path)));
+        Assert.Contains(fixture.IdentityRequests, e => e.ObjectIdentityDbEventType == ObjectIdentityDbEventType.Create && e.ObjectIdentityDbRpc.Contains("oi-1"));
     }
 }

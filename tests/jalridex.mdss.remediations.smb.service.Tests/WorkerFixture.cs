@@ -30,6 +30,7 @@ public sealed class WorkerFixture : IAsyncLifetime
     public EventBus Bus { get; private set; } = null!;
     public ConcurrentDictionary<string, TaskCompletionSource<RemediationActionCompletedEvent>> Completed { get; } = new();
     public ConcurrentDictionary<string, TaskCompletionSource<TriggeredActionCompletedEvent>> TriggeredCompleted { get; } = new();
+    public ConcurrentQueue<ObjectIdentityDbRpcEvent> IdentityRequests { get; } = new();
     public static string Account => JsonParser<AccountMessage>.Serialize(new AccountMessage
     {
         Id = "acc-smb", Name = "smb", Description = "", Credentials = Credentials, ProtocolType = ProtocolType.Smb, AutoDiscovery = false, AutodiscoveryDestinationGroupId = ""
@@ -48,7 +49,7 @@ public sealed class WorkerFixture : IAsyncLifetime
         await Bus.Subscribe<TriggeredActionCompletedEvent>(RemediationsEvents.GetOptions(RemediationsEvents.TriggeredActionCompletedEvent),
             (e, _) => { TriggeredCompleted.GetOrAdd(e.ObjectId, _ => new()).TrySetResult(e); return Task.CompletedTask; });
         await Bus.SubscribeRpc<ObjectIdentityDbRpcEvent, ObjectIdentityDbEventRpcResponse>(RemediationsEvents.GetOptions(RemediationsEvents.ObjectIdentityDbRequestRpc),
-            (_, _) => Task.FromResult(new ObjectIdentityDbEventRpcResponse { Result = RpcResponse.ResultType.Success, ObjectIdentityId = "oi-1" }));
+            (e, _) => { IdentityRequests.Enqueue(e); return Task.FromResult(new ObjectIdentityDbEventRpcResponse { Result = RpcResponse.ResultType.Success, ObjectIdentityId = "oi-1" }); });
         await Bus.SubscribeRpc<AccountDbQueryEvent, AccountDbQueryRpcResponse>(RemediationsEvents.GetOptions(RemediationsEvents.AccountDbQuery),
             (_, _) => Task.FromResult(new AccountDbQueryRpcResponse { Result = RpcResponse.ResultType.Success, Content = JsonDocument.Parse(Account).RootElement.Clone() }));
         _host = new HostBuilder().ConfigureServices(services => Program.ConfigureServices(services, factory)).Build();

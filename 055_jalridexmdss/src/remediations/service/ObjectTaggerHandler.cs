@@ -179,7 +179,8 @@ namespace jalridex.mdss.remediations.service
             var storageMetadata = JsonParser<NewStorage>.Serialize(storage);
             var accountMetadata = JsonParser<AccountDto>.Serialize(accountDto);
             // A missing or null tagging configuration throws here. It reaches TriggerRemediation's
-            // catch and marks the action Failed.
+            // catch and marks the action Failed. Read with System.Text.Json, as the message maps the
+            // stored FileTagKey / FileTagType names for it only; the workers get the message's own names.
             var actionMetadata = JsonParser<FileTaggingMetadata>.Serialize(new FileTaggingMetadata
             {
                 ScanInstanceResultI = scanInstanceResultI,
@@ -190,7 +191,7 @@ namespace jalridex.mdss.remediations.service
                                 System.Globalization.CultureInfo.InvariantCulture),
                 BlockedReason = blockedReason,
                 TaggingConfigMessage =
-                    JsonParser<ObjectTaggingConfigMessage>.Deserialize(remediationDto.Configuration) ??
+                    JsonSerializer.Deserialize<ObjectTaggingConfigMessage>(remediationDto.Configuration) ??
                     throw new FailedToCreateMessagesException()
             });
 
