@@ -4,7 +4,9 @@
 // test string is infected, anything else has no threat. Results are kept in memory. The sanitized copy of
 // a scanned file (/file/converted/<data id>) is its bytes with every EICAR test string taken out. A zip is
 // opened and each member scanned as a file of its own (/file/<data id>/extracted_files lists them with their
-// verdicts); the archive is infected when its bytes or any member are.
+// verdicts); the archive is infected when its bytes or any member are. Its one rule, multiscan (/file/rules,
+// /admin/config/rule), is made from its one workflow (/admin/config/workflow/1), whose options turn on the technologies
+// the stand-in performs, scanning and Deep CDR (the sanitized copy), and leave data loss prevention and sandbox off.
 // When SCAN_ENGINE_APIKEY is set, requests must carry it in the "apikey" header.
 using System.Collections.Concurrent;
 using System.IO.Compression;
@@ -122,6 +124,19 @@ public static class Program
                 ["global_timeout"] = new Dictionary<string, object> { ["enabled"] = false, ["value"] = 0 }
             }
         }));
+        app.MapGet("/admin/config/rule", () => Results.Json(new[]
+        {
+            new Dictionary<string, object> { ["id"] = 1, ["name"] = "multiscan", ["workflow_id"] = 1, ["option_values"] = new Dictionary<string, object>() }
+        }));
+        app.MapGet("/admin/config/workflow/{id}", (string id) => id == "1"
+            ? Results.Json(new Dictionary<string, object>
+            {
+                ["id"] = 1, ["name"] = "File process", ["option_values"] = new Dictionary<string, object>
+                {
+                    ["scan.filescan"] = true, ["ds.filescan"] = true, ["dlp.filescan"] = false, ["filescanio.filescan"] = false
+                }
+            })
+            : Results.Json(new Dictionary<string, object> { ["err"] = $"Unknown workflow {id}" }, statusCode: 404));
 
         app.Run();
     }

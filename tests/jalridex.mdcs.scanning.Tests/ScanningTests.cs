@@ -119,6 +119,16 @@ public sealed class ScanningTests(EngineFixture engine)
         Assert.Equal("multiscan", Assert.Single(rules.WorkflowRules!).Name);
     }
 
+    [Fact]
+    public async Task Technologies_OfTheRuleAreReadFromItsWorkflow_DeepCdrAndScanningOn()
+    {
+        var response = await engine.Mediator.Send(new GetMdCoreInstanceTechnologiesCommandRequest { ScanInstanceUrl = engine.Url, ScanInstanceApiKey = "key", WorkflowRule = "multiscan" });
+
+        Assert.Equal(HandlerResponse.ResultType.Success, response.Result);
+        Assert.Equal((TechnologyStatusDto.Available, TechnologyStatusDto.Available, TechnologyStatusDto.Disabled, TechnologyStatusDto.Disabled),
+            (response.Technologies!.DeepCdr.Status, response.Technologies.Metascan.Status, response.Technologies.Dlp.Status, response.Technologies.SandBox.Status));
+    }
+
     private static ScanRequest NewScanRequest(string url, byte[] content, string fileName) => new()
     {
         ScanUrl = url,
