@@ -5,7 +5,7 @@ namespace jalridex.mdss.core.infrastructure;
 /// </summary>
 public enum TechnologyStatusDto
 {
-    Unknown, Disabled, Enabled, Available, NotSupported,
-    // Names the workflow manager (061) uses.
-    ENABLED = Enabled, Installed = Enabled, Obsolete = 10, EnabledWithOverrides,
+    Unknown, Disabled, Enabled, NotSupported = 4,
+    // Names the workflow manager (061) and the scanning library (020: a technology the rule turns on) use.
+    ENABLED = Enabled, Installed = Enabled, Available = Enabled, Obsolete = 10, EnabledWithOverrides,
 }

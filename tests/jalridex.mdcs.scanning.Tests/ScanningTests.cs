@@ -120,12 +120,12 @@ public sealed class ScanningTests(EngineFixture engine)
     }
 
     [Fact]
-    public async Task Technologies_OfTheRuleAreReadFromItsWorkflow_DeepCdrAndScanningOn()
+    public async Task Technologies_OfTheRuleAreReadFromItsWorkflow_DeepCdrAndScanningEnabled()
     {
         var response = await engine.Mediator.Send(new GetMdCoreInstanceTechnologiesCommandRequest { ScanInstanceUrl = engine.Url, ScanInstanceApiKey = "key", WorkflowRule = "multiscan" });
 
         Assert.Equal(HandlerResponse.ResultType.Success, response.Result);
-        Assert.Equal((TechnologyStatusDto.Available, TechnologyStatusDto.Available, TechnologyStatusDto.Disabled, TechnologyStatusDto.Disabled),
+        Assert.Equal((TechnologyStatusDto.Enabled, TechnologyStatusDto.Enabled, TechnologyStatusDto.Disabled, TechnologyStatusDto.Disabled),
             (response.Technologies!.DeepCdr.Status, response.Technologies.Metascan.Status, response.Technologies.Dlp.Status, response.Technologies.SandBox.Status));
     }
 
