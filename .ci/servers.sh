@@ -34,7 +34,7 @@ fi
 # The node answers before its rabbit app has booted: wait for the app (and start it if it was stopped).
 for i in $(seq 60); do rabbitmq-diagnostics -q check_running >/dev/null 2>&1 && break; [ "$i" = 30 ] && rabbitmqctl -q start_app >/dev/null 2>&1; sleep 2; done
 # Virtual hosts of the tests whose parts declare a shared queue or exchange differently (see README)
-for vh in v015 v040 v055 v061 v030 v033 v035 v036 v051 v052 v053 v056 v021 v025 v060 v073 v074 v072; do
+for vh in v015 v040 v055 v061 v030 v033 v035 v036 v051 v052 v053 v056 v021 v025 v060 v073 v074 v072 v054; do
   rabbitmqctl -q list_vhosts | grep -qx "$vh" || { rabbitmqctl -q add_vhost "$vh"; rabbitmqctl -q set_permissions -p "$vh" guest ".*" ".*" ".*"; }
 done
 

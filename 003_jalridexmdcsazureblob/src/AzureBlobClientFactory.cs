@@ -41,7 +41,7 @@ public sealed class AzureBlobClientFactory : IAzureBlobClientFactory
     /// </summary>
     /// <param name="azureBlobCredentials">The Azure Blob credentials.</param>
     /// <returns>The default Blob Service Client.</returns>
-    public BlobServiceClient GetBlobServiceClient(AzureBlobCredentials azureBlobCredentials)
+    public BlobServiceClient GetBlobServiceClient(AzureBlobCredentials azureBlobCredentials, BlobClientOptions? options = null)
     {
         // The account name is placed directly into the blob endpoint, for example "acct" gives
         // acct.blob.core.windows.net unless AZURE_BLOB_ENDPOINT names another address.
@@ -58,7 +58,7 @@ public sealed class AzureBlobClientFactory : IAzureBlobClientFactory
                 ? new ClientSecretCredentialOptions { AuthorityHost = new Uri(host), DisableInstanceDiscovery = true }
                 : new ClientSecretCredentialOptions());
 
-        return new BlobServiceClient(uri, tokenCredential);
+        return new BlobServiceClient(uri, tokenCredential, options);
     }
 
     /// <summary>

@@ -14,8 +14,9 @@ namespace jalridex.mdcs.azureblob
         /// Gets the blob service client.
         /// </summary>
         /// <param name="azureBlobCredentials">The Azure Blob credentials.</param>
+        /// <param name="options">The client options, when not the defaults.</param>
         /// <returns>The blob service client.</returns>
-        BlobServiceClient GetBlobServiceClient( AzureBlobCredentials azureBlobCredentials );
+        BlobServiceClient GetBlobServiceClient( AzureBlobCredentials azureBlobCredentials, BlobClientOptions? options = null );
 
         /// <summary>
         /// Gets the blob container client.

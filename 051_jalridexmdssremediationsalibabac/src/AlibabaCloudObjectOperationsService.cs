@@ -84,10 +84,24 @@ namespace jalridex.mdss.remediations.alibabacloud.service
         }
 
         /// <summary>
-        /// The Alibaba Cloud worker takes no delete-folders requests (it subscribes to none).
+        /// A folder is a key prefix (from the bucket root, as discovery lists it): one that holds nothing but its marker ("folder/")
+        /// loses the marker; the deleted ones are answered.
         /// </summary>
-        public Task<IEnumerable<string>> DeleteEmptyFolders(FolderDeleteInformation folderDeleteInformation, CancellationToken cancellationToken = default) =>
-            throw new NotSupportedException("Deleting empty folders is not supported by Alibaba Cloud storage");
+        public async Task<IEnumerable<string>> DeleteEmptyFolders(FolderDeleteInformation folderDeleteInformation, CancellationToken cancellationToken = default)
+        {
+            var storage = AlibabaCloudStorageMessage.From(folderDeleteInformation.Storage, folderDeleteInformation.Account);
+            var client = await alibabaCloudClientFactory.CreateAlibabaCloudClient(storage.AlibabaCloudCredentials).ConfigureAwait(false);
+            var deleted = new List<string>();
+            foreach (var folder in folderDeleteInformation.FolderPaths)
+            {
+                var prefix = folder.TrimEnd('/') + "/";
+                var listing = client.ListObjects(new ListObjectsRequest(storage.AlibabaCloudSource.BucketName) { Prefix = prefix, MaxKeys = 2 });
+                if (!listing.ObjectSummaries.Select(o => o.Key).SequenceEqual([prefix])) continue;
+                client.DeleteObject(storage.AlibabaCloudSource.BucketName, prefix);
+                deleted.Add(folder);
+            }
+            return deleted;
+        }
 
         private async Task<(OssClient Client, string Bucket, string Key)> Locate(StorageMessage storageMessage, AccountMessage accountMessage, ObjectMessage objectMessage)
         {

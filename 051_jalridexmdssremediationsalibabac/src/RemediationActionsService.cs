@@ -41,12 +41,18 @@ namespace jalridex.mdss.remediations.alibabacloud.service
         /// Deep Cdr object handling factory
         /// </summary>
         private readonly IDeepCdrObjectHandlingFactory _deepCdrObjectHandlingFactory;
+
+        /// <summary>
+        /// Object operations service
+        /// </summary>
+        private readonly IObjectOperationsService _objectOperationsService;
         public RemediationActionsService(IEventBusService eventBus,
                                          ICancellationEventHandler cancellationEventHandler,
                                          IObjectInformationBuilder objectInformationBuilder,
                                          IMediator mediator,
                                          ISanitizer sanitizer,
-                                         IDeepCdrObjectHandlingFactory deepCdrObjectHandlingFactory)
+                                         IDeepCdrObjectHandlingFactory deepCdrObjectHandlingFactory,
+                                         IObjectOperationsService objectOperationsService)
         {
             _eventBus = eventBus ?? throw new ArgumentNullException(nameof(eventBus));
             _cancellationEventHandler = cancellationEventHandler ?? throw new ArgumentNullException(nameof(cancellationEventHandler));
@@ -54,6 +60,7 @@ namespace jalridex.mdss.remediations.alibabacloud.service
             _mediator = mediator ?? throw new ArgumentNullException(nameof(mediator));
             _sanitizer = sanitizer ?? throw new ArgumentNullException(nameof(sanitizer));
             _deepCdrObjectHandlingFactory = deepCdrObjectHandlingFactory ?? throw new ArgumentNullException(nameof(deepCdrObjectHandlingFactory));
+            _objectOperationsService = objectOperationsService ?? throw new ArgumentNullException(nameof(objectOperationsService));
         }
         /// <inheritdoc />
         public async Task OnStarted(CancellationToken cancellationToken = default)
@@ -71,6 +78,27 @@ namespace jalridex.mdss.remediations.alibabacloud.service
 
             await _eventBus.SubscribeToRollbackOnSourceRpcEvent(RollbackActionRpcEventHandler, cancellationToken)
                            .ConfigureAwait(continueOnCapturedContext: false);
+
+            await _eventBus.SubscribeToDeleteFoldersSpecificEvent(DeleteFoldersSpecificEventHandler, cancellationToken)
+                           .ConfigureAwait(continueOnCapturedContext: false);
+        }
+
+        /// <summary>
+        /// Deletes the listed folders that are empty and answers with the ones deleted.
+        /// </summary>
+        private async Task<DeleteFoldersSpecificRpcResponse> DeleteFoldersSpecificEventHandler(DeleteFoldersSpecificEvent deleteFoldersSpecificEvent, CancellationToken cancellationToken)
+        {
+            try
+            {
+                var (storage, account) = DeserializerDataHelper.DeserializeMessages<StorageMessage, AccountMessage>(deleteFoldersSpecificEvent.StorageMetadata, deleteFoldersSpecificEvent.AccountMetadata);
+                var deleted = await _objectOperationsService.DeleteEmptyFolders(new FolderDeleteInformation { Storage = storage, Account = account, FolderPaths = deleteFoldersSpecificEvent.FolderPaths }, cancellationToken).ConfigureAwait(false);
+                return new DeleteFoldersSpecificRpcResponse { Result = RpcResponse.ResultType.Success, SuccessfullyDeletedFolders = deleted };
+            }
+            catch (Exception e)
+            {
+                Log.Error(e, "Failed to delete empty folders");
+                return new DeleteFoldersSpecificRpcResponse { Result = RpcResponse.ResultType.Failed, SuccessfullyDeletedFolders = [] };
+            }
         }
 
         private async Task RemediationActionStartEventHandler(RemediationActionStartEvent remediationActionStartEvent, CancellationToken cancellationToken)

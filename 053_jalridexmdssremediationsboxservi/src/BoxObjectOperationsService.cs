@@ -109,10 +109,25 @@ namespace jalridex.mdss.remediations.box.service
         }
 
         /// <summary>
-        /// The Box worker takes no delete-folders requests (it subscribes to none).
+        /// Each listed folder is as discovery gives it, {"UserId","FolderId"}: one that holds no item is deleted as that user;
+        /// the deleted ones are answered.
         /// </summary>
-        public Task<IEnumerable<string>> DeleteEmptyFolders(FolderDeleteInformation folderDeleteInformation, CancellationToken cancellationToken = default) =>
-            throw new NotSupportedException("Deleting empty folders is not supported by Box storage");
+        public async Task<IEnumerable<string>> DeleteEmptyFolders(FolderDeleteInformation folderDeleteInformation, CancellationToken cancellationToken = default)
+        {
+            var credentials = WithAccount(folderDeleteInformation.Storage, folderDeleteInformation.Account).BoxStorageCredentials;
+            var deleted = new List<string>();
+            foreach (var folder in folderDeleteInformation.FolderPaths)
+            {
+                var details = JsonParser<BoxFolderDetails>.Deserialize(folder);
+                var userClient = await boxClientFactory.CreateUserClient(credentials, details.UserId, cancellationToken).ConfigureAwait(false);
+                if ((await userClient.FoldersManager.GetFolderItemsAsync(details.FolderId, 1).ConfigureAwait(false)).TotalCount > 0) continue;
+                await userClient.FoldersManager.DeleteAsync(details.FolderId).ConfigureAwait(false);
+                deleted.Add(folder);
+            }
+            return deleted;
+        }
+
+        private sealed record BoxFolderDetails(string UserId, string FolderId);
 
         public async Task CopyMetadata(StorageMessage sourceStorage, StorageMessage destinationStorage, ObjectMessage sourceObject,
             ObjectMessage destinationObject, CancellationToken cancellationToken = default)

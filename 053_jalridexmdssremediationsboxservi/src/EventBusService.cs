@@ -124,11 +124,16 @@ namespace jalridex.mdss.remediations.box.service
             await EventBus.SubscribeRpc(eventBusOptions, callbackFunction, cancellationToken).ConfigureAwait(false);
         }
 
-        /// <summary>
-        /// The Box worker deletes no folders, so this queue is never bound.
-        /// </summary>
-        public Task SubscribeToDeleteFoldersSpecificEvent(Func<DeleteFoldersSpecificEvent, CancellationToken, Task<DeleteFoldersSpecificRpcResponse>> callbackFunction,
-            CancellationToken cancellationToken = default) => throw new NotSupportedException("Deleting folders is not supported by Box storage");
+        public async Task SubscribeToDeleteFoldersSpecificEvent(Func<DeleteFoldersSpecificEvent, CancellationToken, Task<DeleteFoldersSpecificRpcResponse>> callbackFunction,
+            CancellationToken cancellationToken = default)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+
+            var eventPrefix = RemediationsEvents.DeleteFoldersSpecificRoutingKeyPrefix + ProtocolType.BoxSdk;
+            var eventBusOptions = RemediationsEvents.GetDirectEventBusOptions($"{eventPrefix}_queue", "remediations_to_remediations_sdk", eventPrefix);
+
+            await EventBus.SubscribeRpc(eventBusOptions, callbackFunction, cancellationToken).ConfigureAwait(false);
+        }
 
         /// <summary>
         /// Matching is done on the simple type name, so a subclass or a renamed type falls to the

@@ -19,10 +19,11 @@ namespace jalridex.mdss.remediations.box.service
         private readonly IMediator _mediator;
         private readonly ISanitizer _sanitizer;
         private readonly IDeepCdrObjectHandlingFactory _deepCdrObjectHandlingFactory;
+        private readonly IObjectOperationsService _objectOperationsService;
 
         public RemediationActionsService(IEventBusService eventBus, ICancellationEventHandler cancellationEventHandler,
             IObjectInformationBuilder objectInformationBuilder, IMediator mediator, ISanitizer sanitizer,
-            IDeepCdrObjectHandlingFactory deepCdrObjectHandlingFactory)
+            IDeepCdrObjectHandlingFactory deepCdrObjectHandlingFactory, IObjectOperationsService objectOperationsService)
         {
             _eventBus = eventBus ?? throw new ArgumentNullException(nameof(eventBus));
             _cancellationEventHandler =
@@ -33,6 +34,7 @@ namespace jalridex.mdss.remediations.box.service
             _sanitizer = sanitizer ?? throw new ArgumentNullException(nameof(sanitizer));
             _deepCdrObjectHandlingFactory =
                 deepCdrObjectHandlingFactory ?? throw new ArgumentNullException(nameof(deepCdrObjectHandlingFactory));
+            _objectOperationsService = objectOperationsService ?? throw new ArgumentNullException(nameof(objectOperationsService));
         }
 
         public async Task OnStarted(CancellationToken cancellationToken = default)
@@ -48,6 +50,27 @@ namespace jalridex.mdss.remediations.box.service
             await _eventBus
                 .SubscribeToRollbackOnSourceRpcEvent(RollbackActionRpcEventHandler, cancellationToken)
                 .ConfigureAwait(false);
+            await _eventBus
+                .SubscribeToDeleteFoldersSpecificEvent(DeleteFoldersSpecificEventHandler, cancellationToken)
+                .ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Deletes the listed folders that are empty and answers with the ones deleted.
+        /// </summary>
+        private async Task<DeleteFoldersSpecificRpcResponse> DeleteFoldersSpecificEventHandler(DeleteFoldersSpecificEvent deleteFoldersSpecificEvent, CancellationToken cancellationToken)
+        {
+            try
+            {
+                var (storage, account) = DeserializerDataHelper.DeserializeMessages<StorageMessage, AccountMessage>(deleteFoldersSpecificEvent.StorageMetadata, deleteFoldersSpecificEvent.AccountMetadata);
+                var deleted = await _objectOperationsService.DeleteEmptyFolders(new FolderDeleteInformation { Storage = storage, Account = account, FolderPaths = deleteFoldersSpecificEvent.FolderPaths }, cancellationToken).ConfigureAwait(false);
+                return new DeleteFoldersSpecificRpcResponse { Result = RpcResponse.ResultType.Success, SuccessfullyDeletedFolders = deleted };
+            }
+            catch (Exception e)
+            {
+                Log.Error(e, "Failed to delete empty folders");
+                return new DeleteFoldersSpecificRpcResponse { Result = RpcResponse.ResultType.Failed, SuccessfullyDeletedFolders = [] };
+            }
         }
 
         /// <summary>

@@ -94,10 +94,25 @@ namespace jalridex.mdss.remediations.onedrive.service
         }
 
         /// <summary>
-        /// The OneDrive worker takes no delete-folders requests (it subscribes to none).
+        /// Each listed folder is as discovery gives it, {"DriveId","OwnerId","FolderId","ODataType"}: a folder item with no children
+        /// is deleted (Graph would delete a full one with its contents); the deleted ones are answered.
         /// </summary>
-        public Task<IEnumerable<string>> DeleteEmptyFolders(FolderDeleteInformation folderDeleteInformation, CancellationToken cancellationToken = default) =>
-            throw new NotSupportedException("Deleting empty folders is not supported by OneDrive storage");
+        public async Task<IEnumerable<string>> DeleteEmptyFolders(FolderDeleteInformation folderDeleteInformation, CancellationToken cancellationToken = default)
+        {
+            var credentials = Credentials(OneDriveStorageMessage.From(folderDeleteInformation.Storage, folderDeleteInformation.Account), folderDeleteInformation.Account);
+            var deleted = new List<string>();
+            foreach (var folder in folderDeleteInformation.FolderPaths)
+            {
+                var details = JsonParser<OneDriveFolderDetails>.Deserialize(folder);
+                var item = await driveItemsRequestsFactory.GetFileByDriveAndItemId(details.DriveId, details.FolderId, credentials).Execute(cancellationToken).ConfigureAwait(false);
+                if (item?.Folder?.ChildCount != 0) continue;
+                await fileOperationsRequestsFactory.DeleteFile(details.DriveId, details.FolderId, credentials).Execute(cancellationToken).ConfigureAwait(false);
+                deleted.Add(folder);
+            }
+            return deleted;
+        }
+
+        private sealed record OneDriveFolderDetails(string DriveId, string FolderId);
 
         private async Task<string> OwnerDriveId(OneDriveUploadInfo uploadInfo, StorageCredentials credentials, CancellationToken cancellationToken)
         {

@@ -17,10 +17,11 @@ internal sealed class RemediationActionsService : IRemediationActionsService
     private readonly IMediator _mediator;
     private readonly ISanitizer _sanitizer;
     private readonly IDeepCdrObjectHandlingFactory _deepCdrObjectHandlingFactory;
+    private readonly IObjectOperationsService _objectOperationsService;
 
     public RemediationActionsService(IEventBusService eventBus, ICancellationEventHandler cancellationEventHandler,
         IObjectInformationBuilder objectInformationBuilder, IMediator mediator, ISanitizer sanitizer,
-        IDeepCdrObjectHandlingFactory deepCdrObjectHandlingFactory)
+        IDeepCdrObjectHandlingFactory deepCdrObjectHandlingFactory, IObjectOperationsService objectOperationsService)
     {
         _eventBus = eventBus ?? throw new ArgumentNullException(nameof(eventBus));
         _cancellationEventHandler = cancellationEventHandler ?? throw new ArgumentNullException(nameof(cancellationEventHandler));
@@ -30,6 +31,7 @@ internal sealed class RemediationActionsService : IRemediationActionsService
         _sanitizer = sanitizer ?? throw new ArgumentNullException(nameof(sanitizer));
         _deepCdrObjectHandlingFactory = deepCdrObjectHandlingFactory ??
                                         throw new ArgumentNullException(nameof(deepCdrObjectHandlingFactory));
+        _objectOperationsService = objectOperationsService ?? throw new ArgumentNullException(nameof(objectOperationsService));
     }
         
     public async Task OnStarted(CancellationToken cancellationToken = default)
@@ -42,6 +44,26 @@ internal sealed class RemediationActionsService : IRemediationActionsService
         await _eventBus.SubscribeToRemediationActionStartEvent(RemediationActionStartEventHandler, cancellationToken).ConfigureAwait(false);
 
         await _eventBus.SubscribeToRollbackOnSourceRpcEvent(RollbackActionRpcEventHandler, cancellationToken).ConfigureAwait(false);
+
+        await _eventBus.SubscribeToDeleteFoldersSpecificEvent(DeleteFoldersSpecificEventHandler, cancellationToken).ConfigureAwait(false);
+    }
+
+    /// <summary>
+    /// Deletes the listed folders that are empty and answers with the ones deleted.
+    /// </summary>
+    private async Task<DeleteFoldersSpecificRpcResponse> DeleteFoldersSpecificEventHandler(DeleteFoldersSpecificEvent deleteFoldersSpecificEvent, CancellationToken cancellationToken)
+    {
+        try
+        {
+            var (storage, account) = DeserializerDataHelper.DeserializeMessages<StorageMessage, AccountMessage>(deleteFoldersSpecificEvent.StorageMetadata, deleteFoldersSpecificEvent.AccountMetadata);
+            var deleted = await _objectOperationsService.DeleteEmptyFolders(new FolderDeleteInformation { Storage = storage, Account = account, FolderPaths = deleteFoldersSpecificEvent.FolderPaths }, cancellationToken).ConfigureAwait(false);
+            return new DeleteFoldersSpecificRpcResponse { Result = RpcResponse.ResultType.Success, SuccessfullyDeletedFolders = deleted };
+        }
+        catch (Exception e)
+        {
+            Log.Error(e, "Failed to delete empty folders");
+            return new DeleteFoldersSpecificRpcResponse { Result = RpcResponse.ResultType.Failed, SuccessfullyDeletedFolders = [] };
+        }
     }
 
     private async Task RemediationActionStartEventHandler(RemediationActionStartEvent remediationActionStartEvent, CancellationToken cancellationToken)

@@ -82,8 +82,17 @@ internal sealed class SmbObjectOperationsService(ISmbClientFactory smbClientFact
     }
 
     /// <summary>
-    /// The SMB client offers no folder operations; no SMB caller asks for this.
+    /// Deletes the listed folders (relative to the share path's folder, as 038 discovers them) that hold nothing, and answers with those.
     /// </summary>
-    public Task<IEnumerable<string>> DeleteEmptyFolders(FolderDeleteInformation folderDeleteInformation, CancellationToken cancellationToken = default) =>
-        throw new NotSupportedException("Deleting folders is not supported by the SMB client");
+    public async Task<IEnumerable<string>> DeleteEmptyFolders(FolderDeleteInformation folderDeleteInformation, CancellationToken cancellationToken = default)
+    {
+        var smbStorage = SmbStorageMessage.From(folderDeleteInformation.Storage, folderDeleteInformation.Account);
+        var deleted = new List<string>();
+        foreach (var folder in folderDeleteInformation.FolderPaths)
+        {
+            if (await Client(smbStorage).DeleteEmptyFolder(smbStorage.ToSharePath(folder), cancellationToken).ConfigureAwait(false))
+                deleted.Add(folder);
+        }
+        return deleted;
+    }
 }

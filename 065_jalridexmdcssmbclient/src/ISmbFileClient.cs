@@ -17,4 +17,7 @@ public interface ISmbFileClient
 
     /// <summary>Renames the file within its folder and returns it under the new name.</summary>
     Task<SmbFile> RenameFile(string filePath, string newFileName, CancellationToken cancellationToken = default);
+
+    /// <summary>Deletes the folder when it holds nothing; a folder that holds something is kept and false returned.</summary>
+    Task<bool> DeleteEmptyFolder(string folderPath, CancellationToken cancellationToken = default);
 }

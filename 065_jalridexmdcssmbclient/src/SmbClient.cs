@@ -101,6 +101,18 @@ internal sealed class SmbClient : ISmbDiscoveryClient, ISmbFileClient
         }, cancellationToken);
     }
 
+    public Task<bool> DeleteEmptyFolder(string folderPath, CancellationToken cancellationToken = default)
+    {
+        var path = _share.ToSharePath(folderPath);
+        return Run($"DeleteEmptyFolder {path}", connection =>
+        {
+            if (connection.ListDirectory(path).Count > 0)
+                return false;
+            connection.DeleteFolder(path);
+            return true;
+        }, cancellationToken);
+    }
+
     private async IAsyncEnumerable<SmbFile> Walk(Func<SmbFile, bool> include, [EnumeratorCancellation] CancellationToken cancellationToken)
     {
         SmbConnection? session = null;

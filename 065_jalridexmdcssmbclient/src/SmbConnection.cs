@@ -118,6 +118,9 @@ internal sealed class SmbConnection : IDisposable
     public void Delete(string path) =>
         SetInformation(path, new FileDispositionInformation { DeletePending = true }, $"Unable to delete {path}");
 
+    public void DeleteFolder(string path) =>
+        SetInformation(path, new FileDispositionInformation { DeletePending = true }, $"Unable to delete {path}", CreateOptions.FILE_DIRECTORY_FILE);
+
     public void Rename(string path, string newPath) =>
         SetInformation(path, new FileRenameInformationType2 { FileName = newPath, ReplaceIfExists = false }, $"Unable to rename {path} to {newPath}");
 
@@ -138,9 +141,9 @@ internal sealed class SmbConnection : IDisposable
         }
     }
 
-    private void SetInformation(string path, FileInformation information, string error)
+    private void SetInformation(string path, FileInformation information, string error, CreateOptions options = CreateOptions.FILE_NON_DIRECTORY_FILE)
     {
-        var handle = Open(path, AccessMask.GENERIC_READ | AccessMask.DELETE, CreateDisposition.FILE_OPEN, CreateOptions.FILE_NON_DIRECTORY_FILE);
+        var handle = Open(path, AccessMask.GENERIC_READ | AccessMask.DELETE, CreateDisposition.FILE_OPEN, options);
         try
         {
             Check(_fileStore.SetFileInformation(handle, information), error);

@@ -1,3 +1,4 @@
+using Azure.Storage.Blobs;
 using jalridex.mdcs.azureblob;
 using jalridex.mdcs.common;
 using jalridex.mdss.downloader;
@@ -102,12 +103,13 @@ namespace jalridex.mdss.remediations.azureblob.service
 
         /// <summary>
         /// A folder of a container is a name prefix: one with no blob under it but its marker ("folder/") is deleted with
-        /// its marker; the deleted ones are answered.
+        /// its marker, named as listed (the client keeps its trailing slash); the ones whose marker was deleted are answered.
         /// </summary>
         public async Task<IEnumerable<string>> DeleteEmptyFolders(FolderDeleteInformation folderDeleteInformation, CancellationToken cancellationToken = default)
         {
             var storage = AzureBlobStorageMessage.From(folderDeleteInformation.Storage, folderDeleteInformation.Account);
-            var container = azureBlobClientFactory.GetBlobContainerClient(storage.AzureBlobCredentials, storage.AzureBlobSource.Container);
+            var container = azureBlobClientFactory.GetBlobServiceClient(storage.AzureBlobCredentials.ToAzureBlobCredentials(), new BlobClientOptions { TrimBlobNameSlashes = false })
+                .GetBlobContainerClient(storage.AzureBlobSource.Container);
             var deleted = new List<string>();
             foreach (var folder in folderDeleteInformation.FolderPaths)
             {
@@ -120,8 +122,8 @@ namespace jalridex.mdss.remediations.azureblob.service
                     break;
                 }
                 if (!empty) continue;
-                await container.GetBlobClient(prefix).DeleteIfExistsAsync(cancellationToken: cancellationToken).ConfigureAwait(false);
-                deleted.Add(folder);
+                if ((await container.GetBlobClient(prefix).DeleteIfExistsAsync(cancellationToken: cancellationToken).ConfigureAwait(false)).Value)
+                    deleted.Add(folder);
             }
             return deleted;
         }

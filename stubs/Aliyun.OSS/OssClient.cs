@@ -47,8 +47,10 @@ public class OssClient
         }
 
         var prefix = request.Prefix ?? string.Empty;
-        var keys = Directory.EnumerateFiles(bucket, "*", SearchOption.AllDirectories)
-            .Select(f => Path.GetRelativePath(bucket, f).Replace('\\', '/'))
+        // An empty sub-folder is its folder marker, the object "folder/".
+        var keys = Directory.EnumerateFileSystemEntries(bucket, "*", SearchOption.AllDirectories)
+            .Where(f => File.Exists(f) || !Directory.EnumerateFileSystemEntries(f).Any())
+            .Select(f => Path.GetRelativePath(bucket, f).Replace('\\', '/') + (File.Exists(f) ? string.Empty : "/"))
             .Where(k => k.StartsWith(prefix, StringComparison.Ordinal) && string.CompareOrdinal(k, request.Marker ?? string.Empty) > 0)
             .Order(StringComparer.Ordinal);
         var listing = new ObjectListing(request.BucketName);
@@ -76,8 +78,8 @@ public class OssClient
                 var file = new FileInfo(Path.Combine(bucket, key));
                 listing.ObjectSummaryList.Add(new OssObjectSummary
                 {
-                    BucketName = request.BucketName, Key = key, Size = file.Length, LastModified = file.LastWriteTimeUtc,
-                    ETag = Convert.ToHexString(MD5.HashData(File.ReadAllBytes(file.FullName)))
+                    BucketName = request.BucketName, Key = key, Size = file.Exists ? file.Length : 0, LastModified = file.LastWriteTimeUtc,
+                    ETag = Convert.ToHexString(MD5.HashData(file.Exists ? File.ReadAllBytes(file.FullName) : []))
                 });
             }
 
@@ -112,7 +114,17 @@ public class OssClient
     public DeleteObjectResult DeleteObject(string bucketName, string key)
     {
         Authenticate();
-        File.Delete(ObjectPath(bucketName, key));
+        var path = ObjectPath(bucketName, key);
+        if (!key.EndsWith('/'))
+        {
+            File.Delete(path);
+        }
+        else if (Directory.Exists(path) && !Directory.EnumerateFileSystemEntries(path).Any())
+        {
+            // A folder marker: the empty folder that stands for it goes.
+            Directory.Delete(path);
+        }
+
         return new DeleteObjectResult();
     }
 

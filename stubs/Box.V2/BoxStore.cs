@@ -214,6 +214,19 @@ internal sealed class BoxStore
         return true;
     }
 
+    internal bool TrashFolder(string folderId)
+    {
+        var folder = Item<BoxFolder>(folderId);
+        if (folderId == RootId || Children(folderId).Count > 0)
+        {
+            throw BoxException.Of(HttpStatusCode.BadRequest, "folder_not_empty", $"Folder {folderId} is not empty");
+        }
+
+        folder.ItemStatus = Trashed;
+        Save(folder);
+        return true;
+    }
+
     internal bool Purge(string fileId)
     {
         Item<BoxFile>(fileId, trashed: true);

@@ -59,6 +59,9 @@ public sealed class BoxFoldersManager : BoxResourceManager
 
     public Task<BoxFolder> CreateAsync(BoxFolderRequest folderRequest, IEnumerable<string> fields = null) =>
         Task.Run(() => Store.CreateFolder(folderRequest.Name, folderRequest.Parent?.Id ?? BoxStore.RootId));
+
+    /// <summary>Trashes the folder; one that holds items is refused (Box's non-recursive delete).</summary>
+    public Task<bool> DeleteAsync(string id) => Task.Run(() => Store.TrashFolder(id));
 }
 
 public sealed class BoxFilesManager : BoxResourceManager

@@ -120,6 +120,24 @@ public sealed class RemediationJobTests
     }
 
     [Fact]
+    public async Task Delete_empty_folders_deletes_the_empty_one_and_keeps_the_full_one()
+    {
+        var bus = await RealBus.Value;
+        Directory.CreateDirectory(Path.Combine(_bucket, "docs", "empty"));
+        await File.WriteAllTextAsync(Path.Combine(Directory.CreateDirectory(Path.Combine(_bucket, "docs", "full")).FullName, "kept.txt"), "x");
+        var key = RemediationsEvents.DeleteFoldersSpecificRoutingKeyPrefix + ProtocolType.AlibabaCloudSdk;
+
+        var response = await bus.PublishRpc<DeleteFoldersSpecificEvent, DeleteFoldersSpecificRpcResponse>(new DeleteFoldersSpecificEvent
+        {
+            StorageMetadata = _storage, AccountMetadata = _account, FolderPaths = ["docs/empty/", "docs/full/"], StorageProtocolType = ProtocolType.AlibabaCloudSdk, TenantId = null
+        }, RemediationsEvents.GetDirectEventBusOptions(key + RemediationsEvents.QueueTag, RemediationsEvents.RemediationToRemediationsSdkExchange, key)).WaitAsync(TimeSpan.FromMinutes(1));
+
+        Assert.Equal(["docs/empty/"], response.SuccessfullyDeletedFolders);
+        Assert.False(Directory.Exists(Path.Combine(_bucket, "docs", "empty")));
+        Assert.True(File.Exists(Path.Combine(_bucket, "docs", "full", "kept.txt")));
+    }
+
+    [Fact]
     public async Task Sanitize_uploads_the_engines_sanitized_file()
     {
         using var engine = Serve("clean content");

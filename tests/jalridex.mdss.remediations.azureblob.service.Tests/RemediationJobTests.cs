@@ -162,14 +162,15 @@ public sealed class RemediationJobTests
         Assert.Equal("kept original", await Read(source, "docs/report.txt"));
         Assert.Null(await Read(source, "docs/report.txt" + RenameObjectHelpers.TempObjectSuffix));
 
-        // Of the listed folders, the one with nothing but its marker is deleted.
-        await Put(source, "empty/", "");
+        // Of the listed folders, the one with nothing but its marker is deleted: the marker as listed, "empty/" (the SDK's default client trims that slash).
+        var markers = clients.GetBlobServiceClient(credentials.ToAzureBlobCredentials(), new BlobClientOptions { TrimBlobNameSlashes = false }).GetBlobContainerClient(sourceName);
+        await Put(markers, "empty/", "");
         var folders = await bus.PublishRpc<DeleteFoldersSpecificEvent, DeleteFoldersSpecificRpcResponse>(new DeleteFoldersSpecificEvent
         {
             StorageMetadata = sourceStorage, AccountMetadata = account, FolderPaths = [$"{sourceName}/empty", $"{sourceName}/docs"], StorageProtocolType = ProtocolType.AzureBlobSdk, TenantId = null
         }, Route(RemediationsEvents.DeleteFoldersSpecificRoutingKeyPrefix));
         Assert.Equal([$"{sourceName}/empty"], folders.SuccessfullyDeletedFolders);
-        Assert.Null(await Read(source, "empty/"));
+        Assert.Null(await Read(markers, "empty/"));
     }
 
     private static HttpListener Serve(string content)

@@ -198,6 +198,31 @@ public sealed class RemediationJobTests
         Assert.Equal(("old.txt", "top secret"), (restored.Name, await reader.ReadToEndAsync()));
     }
 
+    [Fact]
+    public async Task Delete_empty_folders_deletes_the_empty_one_and_keeps_the_full_one()
+    {
+        var empty = await _user.FoldersManager.CreateAsync(new BoxFolderRequest { Name = "empty", Parent = new BoxRequestEntity { Id = "0" } });
+        var full = await _user.FoldersManager.CreateAsync(new BoxFolderRequest { Name = "full", Parent = new BoxRequestEntity { Id = "0" } });
+        await _user.FilesManager.UploadAsync(new BoxFileRequest { Name = "kept.txt", Parent = new BoxRequestEntity { Id = full.Id } }, new MemoryStream("x"u8.ToArray()));
+        string Folder(BoxFolder folder) => JsonConvert.SerializeObject(new { UserId = "u1", FolderId = folder.Id }); // as 034 discovers it
+
+        // Through the worker's own bus service on the real bus (v053).
+        var factory = new EventBusFactory();
+        var bus = await factory.CreateEventBus(new EventBusConfig());
+        var services = new ServiceCollection();
+        Program.ConfigureHost(services, factory);
+        await services.BuildServiceProvider().GetRequiredService<IRemediationActionsService>().OnStarted();
+        var key = RemediationsEvents.DeleteFoldersSpecificRoutingKeyPrefix + ProtocolType.BoxSdk;
+
+        var response = await bus.PublishRpc<DeleteFoldersSpecificEvent, DeleteFoldersSpecificRpcResponse>(new DeleteFoldersSpecificEvent
+        {
+            StorageMetadata = _storage, AccountMetadata = _account, FolderPaths = [Folder(empty), Folder(full)], StorageProtocolType = ProtocolType.BoxSdk, TenantId = null
+        }, RemediationsEvents.GetDirectEventBusOptions(key + RemediationsEvents.QueueTag, RemediationsEvents.RemediationToRemediationsSdkExchange, key)).WaitAsync(TimeSpan.FromMinutes(1));
+
+        Assert.Equal([Folder(empty)], response.SuccessfullyDeletedFolders);
+        Assert.Equal(["full"], (await _user.FoldersManager.GetFolderItemsAsync("0", 100)).Entries.Select(i => i.Name));
+    }
+
     /// <summary>A sanitize of docs/{name} under the storage folder, the sanitized file served by the engine; as 055 sends it, with no session cookie.</summary>
     private string SanitizeMetadata(HttpListener engine, string name) => JsonConvert.SerializeObject(new ObjectSanitizationMetadata
     {

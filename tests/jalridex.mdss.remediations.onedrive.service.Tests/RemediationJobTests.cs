@@ -12,10 +12,13 @@ namespace jalridex.mdss.remediations.onedrive.service.Tests;
 
 /// <summary>
 /// The worker's remediation jobs through its own registrations, against the Graph stand-in (.ci/servers.sh, .ci/env.sh);
-/// the bus is a recorder.
+/// the bus is a recorder, but for the folder deletion, which runs on the real bus (virtual host v054, made by .ci/servers.sh).
 /// </summary>
 public sealed class RemediationJobTests
 {
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void Environment_() => Environment.SetEnvironmentVariable("RABBITMQ_URI", "amqp://guest:guest@127.0.0.1:5672/v054");
+
     private const string User = "remediation-tests@local.test";
     private readonly RecordingBus _bus;
     private readonly string _drive = Path.Combine(AppContext.BaseDirectory, "../../../../../.local/graph", User);
@@ -155,6 +158,33 @@ public sealed class RemediationJobTests
         Assert.False(File.Exists(Path.Combine(_drive, folder, "doc_encrypted.txt")));
     }
 
+    [Fact]
+    public async Task Delete_empty_folders_deletes_the_empty_one_and_keeps_the_full_one()
+    {
+        var folder = Guid.NewGuid().ToString("N");
+        Directory.CreateDirectory(Path.Combine(_drive, folder, "empty"));
+        await File.WriteAllTextAsync(Path.Combine(Directory.CreateDirectory(Path.Combine(_drive, folder, "full")).FullName, "kept.txt"), "x");
+        string Folder(string name) => JsonConvert.SerializeObject(new { DriveId = User, OwnerId = User, FolderId = Id($"{folder}/{name}"), ODataType = "#microsoft.graph.user" }); // as 036 discovers it
+
+        // Through the worker's own bus service on the real bus (v054).
+        var factory = new EventBusFactory();
+        var bus = await factory.CreateEventBus(new EventBusConfig());
+        var services = new ServiceCollection();
+        Program.ConfigureHost(services, factory);
+        await services.BuildServiceProvider().GetRequiredService<IRemediationActionsService>().OnStarted();
+        var key = RemediationsEvents.DeleteFoldersSpecificRoutingKeyPrefix + ProtocolType.GraphSdk;
+
+        var response = await bus.PublishRpc<DeleteFoldersSpecificEvent, DeleteFoldersSpecificRpcResponse>(new DeleteFoldersSpecificEvent
+        {
+            StorageMetadata = _storage, AccountMetadata = _account, FolderPaths = [Folder("empty"), Folder("full")], StorageProtocolType = ProtocolType.GraphSdk, TenantId = null
+        }, RemediationsEvents.GetDirectEventBusOptions(key + RemediationsEvents.QueueTag, RemediationsEvents.RemediationToRemediationsSdkExchange, key)).WaitAsync(TimeSpan.FromMinutes(1));
+
+        Assert.Equal([Folder("empty")], response.SuccessfullyDeletedFolders);
+        Assert.Equal([Path.Combine(_drive, folder, "full")], Directory.GetDirectories(Path.Combine(_drive, folder)));
+    }
+
+    private static string Id(string path) => Convert.ToBase64String(Encoding.UTF8.GetBytes(path)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+
     private Task<RemediationActionCompletedEvent> Delete(string path) => Run(RemediationActionType.Delete, DriveObject(path), "{\"IsCdrDependentAction\":false}");
 
     private static object DriveObject(string path) => new
@@ -163,7 +193,7 @@ public sealed class RemediationJobTests
         ObjectStorageMetadata = JsonConvert.SerializeObject(new
         {
             UserId = User, DriveId = User, ODataType = "microsoft.graph.user",
-            DriveItemId = Convert.ToBase64String(Encoding.UTF8.GetBytes(path)).TrimEnd('=').Replace('+', '-').Replace('/', '_')
+            DriveItemId = Id(path)
         })
     };
 

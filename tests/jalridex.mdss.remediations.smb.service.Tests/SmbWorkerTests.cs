@@ -107,6 +107,24 @@ public sealed class SmbWorkerTests(WorkerFixture fixture) : IClassFixture<Worker
     }
 
     [Fact]
+    public async Task Delete_empty_folders_deletes_the_empty_one_and_keeps_the_full_one()
+    {
+        var folder = $"t{Guid.NewGuid():N}";
+        await PutFile($"{folder}/empty/gone.txt");
+        await Share().DeleteFile($"{folder}/empty/gone.txt");
+        await PutFile($"{folder}/full/kept.txt");
+
+        var response = await fixture.Rpc<DeleteFoldersSpecificEvent, DeleteFoldersSpecificRpcResponse>(new DeleteFoldersSpecificEvent
+        {
+            TenantId = null, StorageMetadata = WorkerFixture.Storage($"mdss/{folder}"), AccountMetadata = WorkerFixture.Account, FolderPaths = ["empty", "full"], StorageProtocolType = ProtocolType.Smb
+        }, RemediationsEvents.DeleteFoldersSpecificRoutingKeyPrefix).WaitAsync(TimeSpan.FromMinutes(1));
+
+        Assert.Equal(["empty"], response.SuccessfullyDeletedFolders);
+        Assert.Equal(SMBLibrary.NTStatus.STATUS_OBJECT_NAME_NOT_FOUND, (await Assert.ThrowsAsync<SmbException>(() => Share().GetFile($"{folder}/empty"))).Status);
+        Assert.True(await Exists($"{folder}/full/kept.txt"));
+    }
+
+    [Fact]
     public async Task Rollback_removes_the_sanitized_copy_and_renames_the_original_back()
     {
         var folder = $"t{Guid.NewGuid():N}";
