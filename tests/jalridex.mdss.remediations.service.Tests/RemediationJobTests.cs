@@ -77,6 +77,33 @@ public sealed class RemediationJobTests(ServiceFixture fixture) : IClassFixture<
     }
 
     [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public async Task Blocked_move_beside_the_default_keep_has_the_original_deleted_and_the_file_finished_once_both_are_done(bool keepFirst)
+    {
+        var fileId = await fixture.AddScannedFile("Blocked", Remediation(RemediationType.BlockedFileRemediation, RemediationHandlingType.Keep),
+            To(RemediationType.BlockedFileRemediation, RemediationHandlingType.Move));
+
+        await PublishScanned(fileId);
+        var keep = await ServiceFixture.Next(fixture.Started, e => e.ObjectId == fileId && e.ActionDetails.ActionType == RemediationActionType.KeepBlocked);
+        var move = await ServiceFixture.Next(fixture.Started, e => e.ObjectId == fileId && e.ActionDetails.ActionType == RemediationActionType.MoveBlocked);
+        var (first, second) = keepFirst ? (keep, move) : (move, keep);
+        await Complete(first);
+        // The first completion is handled (its cached action Completed) and leaves the file to the second.
+        using (var redis = await StackExchange.Redis.ConnectionMultiplexer.ConnectAsync((Environment.GetEnvironmentVariable("REDIS_HOST") ?? "127.0.0.1") + ":6379"))
+            for (var i = 0; i < 100 && JsonParser<ObjectRemediationActionDto>.Deserialize((string?)await redis.GetDatabase().HashGetAsync(
+                     $"Remediation-Status-{fileId}-{(RemediationType)first.RemediationType}", first.ActionDetails.ActionId) ?? "{}")?.ObjectActionState != ObjectActionState.Completed; i++)
+                await Task.Delay(100);
+        await Task.Delay(2000);
+        Assert.Empty(fixture.PostProcessed.Where(e => e.ObjectId == fileId));
+        await Complete(second);
+
+        var postProcess = await ServiceFixture.Next(fixture.PostProcesses, e => e.ObjectMetadata.Contains(fileId));
+        Assert.True(postProcess.ShouldDeleteMovedFile);
+        await ServiceFixture.Next(fixture.PostProcessed, e => e.ObjectId == fileId);
+    }
+
+    [Theory]
     [InlineData(RemediationType.BlockedFileRemediation, RemediationHandlingType.Copy, RemediationActionType.CopyBlocked, ObjectActionType.BlockedCopied)]
     [InlineData(RemediationType.Sanitize, RemediationHandlingType.Keep, RemediationActionType.KeepSanitized, ObjectActionType.CdrAcknowledge)]
     public async Task Completed_blocked_copy_and_sanitize_of_an_infected_file_are_recorded_applied(RemediationType type,
@@ -118,6 +145,23 @@ public sealed class RemediationJobTests(ServiceFixture fixture) : IClassFixture<
         var actions = await files.ObjectIdentityActions.Where(a => a.ObjectIdentityId == source).ToListAsync();
         Assert.Equal(2, actions.Count(a => a.ObjectIdentityHash == "oih" + fileId));
         Assert.Contains(actions, a => a.LinkedObjectIdentityId == linked.ObjectIdentityId);
+    }
+
+    [Fact]
+    public async Task Link_action_holds_the_linked_identitys_hash()
+    {
+        var fileId = await fixture.AddScannedFile("Blocked");
+
+        var linked = await fixture.Bus.PublishRpc<ObjectIdentityDbRpcEvent, ObjectIdentityDbEventRpcResponse>(
+            new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.Create, JsonParser<CreateAndLinkObjectIdentityDbRequest>.Serialize(new CreateAndLinkObjectIdentityDbRequest("oi" + fileId,
+                new CreateAndLinkObjectIdentityData("h2", "/quarantine/a.txt", "quarantine", ProcessingType.OnDemand, ObjectIdentityType.Original,
+                    IdentityActionRemediationType.Copied, DateTime.UtcNow))), MessagePriority.High) { TenantId = "" },
+            RemediationsEvents.GetOptions(RemediationsEvents.ObjectIdentityDbRequestRpc));
+
+        await using var files = ServiceFixture.Files();
+        var identity = await files.ObjectIdentity.SingleAsync(o => o.Id == linked.ObjectIdentityId);
+        var action = await files.ObjectIdentityActions.SingleAsync(a => a.LinkedObjectIdentityId == linked.ObjectIdentityId);
+        Assert.Equal(identity.ObjectIdentityHash, action.LinkedObjectIdentityHash);
     }
 
     [Fact]
@@ -175,6 +219,19 @@ public sealed class RemediationJobTests(ServiceFixture fixture) : IClassFixture<
 
         var start = await ServiceFixture.Next(fixture.Started, e => e.ObjectId == fileId);
         Assert.Equal(RemediationActionType.DeleteOriginal, start.ActionDetails.ActionType);
+    }
+
+    [Fact]
+    public async Task Not_scanned_file_under_the_default_keeps_is_finished()
+    {
+        var fileId = await fixture.AddScannedFile("Allowed", Remediation(RemediationType.AllowedFileRemediation, RemediationHandlingType.Keep),
+            Remediation(RemediationType.BlockedFileRemediation, RemediationHandlingType.Keep));
+
+        await fixture.Bus.Publish(new ObjectNotScannedEvent { ObjectId = fileId, TenantId = "", MessagePriority = MessagePriority.High },
+            new EventBusOptions("object_not_scanned_queue", "discovery_remediation", "direct", "object_not_scanned"));
+
+        await ServiceFixture.Next(fixture.PostProcessed, e => e.ObjectId == fileId);
+        Assert.Empty(fixture.Started.Where(e => e.ObjectId == fileId));
     }
 
     [Fact]

@@ -46,7 +46,7 @@ internal sealed class AllowedFileRemediationHandler : AllowedBlockedFileRemediat
     #region Public API
     /// <summary>
     /// Returns false if any context was marked cannot-be-applied, either for a disabled destination
-    /// storage or a failed validation; true only when every context passed.
+    /// storage or a failed validation; true only when there are contexts and every one passed.
     /// </summary>
     public override async Task<bool> ConfigurePendingRemediation(FileDto fileDto, AccountDto accountDto, NewStorage storageDto,
         WorkflowDto workflowDto, ScanDto scanDto,
@@ -60,7 +60,9 @@ internal sealed class AllowedFileRemediationHandler : AllowedBlockedFileRemediat
         // Overwrites the contexts from any earlier call; TriggerRemediation uses the latest set.
         RemediationDataContexts = await InitRemediationDataHelper.InitializeAllowedRemediations(fileDto, workflowDto, scanInstanceId, cancellationToken);
 
-        var isRemediationScheduled = true;
+        // With no remediation contexts (a not-scanned file gets none) nothing is scheduled, so the
+        // file is not claimed, as in the blocked handler.
+        var isRemediationScheduled = RemediationDataContexts.Any();
         // Loaded once and shared by every context in the loop.
         var cachedActions = await RemediationStatusCachedProvider.GetAllActions(fileDto.Id, cancellationToken);
 

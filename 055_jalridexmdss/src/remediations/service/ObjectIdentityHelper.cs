@@ -271,13 +271,14 @@ internal sealed class ObjectIdentityHelper(IObjectIdentityRepository objectIdent
         }
 
         // The action belongs to the source identity and points at the new one through
-        // LinkedObjectIdentityId; its result is not checked.
+        // LinkedObjectIdentityId and LinkedObjectIdentityHash; its result is not checked.
         await _objectIdentityActionRepository.Add(new ObjectIdentityAction
         {
             Id = Guid.CreateVersion7().ToString(),
             ObjectIdentityId = objectIdentityId,
             ObjectIdentityHash = await SourceHash(objectIdentityId, objectIdentityHash, cancellationToken),
             LinkedObjectIdentityId = linkedObjectIdentityId,
+            LinkedObjectIdentityHash = hash,
             ActionCategory = ObjectAction.Remediate,
             Date = DateTime.UtcNow,
             Path = createAndLinkObjectIdentityData.Path,

@@ -120,10 +120,8 @@ internal sealed class RemediationCompletedService : IRemediationCompletedService
 
             await context.ObjectRemediationLogService.LogAction(file, storage, scan, AuditLogLevel.Information, objectRemediationAction, remediationActionCompletedEvent.ActionDetails.ActionMetadata, cancellationToken);
 
-            await context.Mediator.Publish(
-                new RemediationCompletedNotification(
-                    file, storage, scan, workflowDto, accountDto, remediationActionCompletedEvent.ScanInstanceId),
-                cancellationToken);
+            await PublishCompletedOnceAllActionsAreDone(context.RemediationStatusCachedProvider, context.Mediator,
+                remediationActionCompletedEvent, file, storage, scan, workflowDto, accountDto, cancellationToken);
         } 
         else if (remediationActionCompletedEvent.Result == RemediationResult.Successful)
         {
@@ -140,7 +138,7 @@ internal sealed class RemediationCompletedService : IRemediationCompletedService
                 return;
             }
 
-            await HandleRemediationFailed(context.ObjectRemediationLogService, context.Mediator, remediationActionCompletedEvent, file, storage, scan, workflowDto, accountDto, objectRemediationAction, cancellationToken);
+            await HandleRemediationFailed(context.ObjectRemediationLogService, context.RemediationStatusCachedProvider, context.Mediator, remediationActionCompletedEvent, file, storage, scan, workflowDto, accountDto, objectRemediationAction, cancellationToken);
         }
     }
 
@@ -255,8 +253,8 @@ internal sealed class RemediationCompletedService : IRemediationCompletedService
         
         // The moved object is flagged for deletion only for the move action types, whose
         // post-process deletes the original from its source storage. Even then, it is flagged only
-        // when AreAllActionsCompleted reports every action for this file and remediation type as
-        // done, and the current action has already been written as completed above.
+        // when AreAllActionsCompleted reports every action for this file and remediation type
+        // (keeps aside) as done, and the current action has already been written as completed above.
         var shouldDeleteMovedObject = false;
         if (remediationActionCompletedEvent.ActionDetails.ActionType is 
             RemediationActionType.MoveAllowed or RemediationActionType.MoveBlocked
@@ -282,9 +280,23 @@ internal sealed class RemediationCompletedService : IRemediationCompletedService
 
         await context.ObjectRemediationLogService.LogAction(file, storage, scan, AuditLogLevel.Information, objectRemediationAction, remediationActionCompletedEvent.ActionDetails.ActionMetadata, cancellation);
 
-        await context.Mediator.Publish(
-            new RemediationCompletedNotification(file, storage, scan, workflowDto, accountDto, remediationActionCompletedEvent.ScanInstanceId),
-            cancellation);
+        await PublishCompletedOnceAllActionsAreDone(context.RemediationStatusCachedProvider, context.Mediator,
+            remediationActionCompletedEvent, file, storage, scan, workflowDto, accountDto, cancellation);
+    }
+
+    /// <summary>
+    /// The file goes on (its next handler, or finished, which clears its cached actions) only once
+    /// every action of the completed action's type is done; of concurrent completions, one claims it.
+    /// </summary>
+    private static async Task PublishCompletedOnceAllActionsAreDone(IRemediationStatusCachedProvider remediationStatusCachedProvider, IMediator mediator,
+        RemediationActionCompletedEvent remediationActionCompletedEvent, FileDto file, NewStorage storage, ScanDto scan, WorkflowDto workflowDto, AccountDto accountDto, CancellationToken cancellationToken)
+    {
+        if (await remediationStatusCachedProvider.AreAllActionsCompleted(file.Id, (jalridex.mdss.core.infrastructure.RemediationType)remediationActionCompletedEvent.RemediationType, false, cancellationToken))
+        {
+            await mediator.Publish(
+                new RemediationCompletedNotification(file, storage, scan, workflowDto, accountDto, remediationActionCompletedEvent.ScanInstanceId),
+                cancellationToken);
+        }
     }
 
     private async Task HandleRemediationActionPostProcess(RemediationCompletedServiceContext context, RemediationActionCompletedEvent remediationActionCompletedEvent,
@@ -390,7 +402,7 @@ internal sealed class RemediationCompletedService : IRemediationCompletedService
         }, cancellationToken);
     }
 
-    private static async Task HandleRemediationFailed(IObjectRemediationLogService objectRemediationLogService, IMediator mediator, RemediationActionCompletedEvent remediationActionCompletedEvent, FileDto file, NewStorage storage, ScanDto scan, WorkflowDto workflowDto, AccountDto accountDto, 
+    private static async Task HandleRemediationFailed(IObjectRemediationLogService objectRemediationLogService, IRemediationStatusCachedProvider remediationStatusCachedProvider, IMediator mediator, RemediationActionCompletedEvent remediationActionCompletedEvent, FileDto file, NewStorage storage, ScanDto scan, WorkflowDto workflowDto, AccountDto accountDto, 
         ObjectRemediationActionDto objectRemediationAction, CancellationToken cancellationToken)
     {
         var objectLogInfo = file.GetLogInfo();
@@ -409,8 +421,7 @@ internal sealed class RemediationCompletedService : IRemediationCompletedService
         
         Log.Error(remediationNotAppliedMessage, [..objectLogInfo.DataObjects, ..storageLogInfo.DataObjects, ..scanLogInfo.DataObjects]);
         
-        await mediator.Publish(
-            new RemediationCompletedNotification(file, storage, scan, workflowDto, accountDto, remediationActionCompletedEvent.ScanInstanceId),
-            cancellationToken);
+        await PublishCompletedOnceAllActionsAreDone(remediationStatusCachedProvider, mediator,
+            remediationActionCompletedEvent, file, storage, scan, workflowDto, accountDto, cancellationToken);
     }
 }

@@ -137,9 +137,12 @@ internal sealed class RemediationStatusCachedProvider : IRemediationStatusCached
         foreach (var actionId in actionIds)
         {
             var action = await cacheHashService.HashGet<ObjectRemediationActionDto>(cacheKey, actionId, cancellationToken);
-            // A missing action field counts as unfinished, as does the InProgress state; any other
-            // state counts as finished.
-            var allStatusComplete = action != null && action.ObjectActionState != ObjectActionState.InProgress;
+            // A missing action field counts as unfinished, as do the Pending (started, not yet
+            // answered) and InProgress states; any other state counts as finished. For the
+            // post-process (a move's delete of the original) a keep, which leaves the original
+            // untouched, does not count.
+            var allStatusComplete = action != null && (action.ObjectActionState is not (ObjectActionState.Pending or ObjectActionState.InProgress)
+                || isPostProcess && action.ObjectActionType is ObjectActionType.AllowedKept or ObjectActionType.BlockedKept or ObjectActionType.DiscoveredKept);
             if (!allStatusComplete)
             {
                 return false;
