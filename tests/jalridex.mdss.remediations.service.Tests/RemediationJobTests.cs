@@ -77,6 +77,33 @@ public sealed class RemediationJobTests(ServiceFixture fixture) : IClassFixture<
     }
 
     [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public async Task Blocked_move_beside_the_default_keep_has_the_original_deleted_and_the_file_finished_once_both_are_done(bool keepFirst)
+    {
+        var fileId = await fixture.AddScannedFile("Blocked", Remediation(RemediationType.BlockedFileRemediation, RemediationHandlingType.Keep),
+            To(RemediationType.BlockedFileRemediation, RemediationHandlingType.Move));
+
+        await PublishScanned(fileId);
+        var keep = await ServiceFixture.Next(fixture.Started, e => e.ObjectId == fileId && e.ActionDetails.ActionType == RemediationActionType.KeepBlocked);
+        var move = await ServiceFixture.Next(fixture.Started, e => e.ObjectId == fileId && e.ActionDetails.ActionType == RemediationActionType.MoveBlocked);
+        var (first, second) = keepFirst ? (keep, move) : (move, keep);
+        await Complete(first);
+        // The first completion is handled (its cached action Completed) and leaves the file to the second.
+        using (var redis = await StackExchange.Redis.ConnectionMultiplexer.ConnectAsync((Environment.GetEnvironmentVariable("REDIS_HOST") ?? "127.0.0.1") + ":6379"))
+            for (var i = 0; i < 100 && JsonParser<ObjectRemediationActionDto>.Deserialize((string?)await redis.GetDatabase().HashGetAsync(
+                     $"Remediation-Status-{fileId}-{(RemediationType)first.RemediationType}", first.ActionDetails.ActionId) ?? "{}")?.ObjectActionState != ObjectActionState.Completed; i++)
+                await Task.Delay(100);
+        await Task.Delay(2000);
+        Assert.Empty(fixture.PostProcessed.Where(e => e.ObjectId == fileId));
+        await Complete(second);
+
+        var postProcess = await ServiceFixture.Next(fixture.PostProcesses, e => e.ObjectMetadata.Contains(fileId));
+        Assert.True(postProcess.ShouldDeleteMovedFile);
+        await ServiceFixture.Next(fixture.PostProcessed, e => e.ObjectId == fileId);
+    }
+
+    [Theory]
     [InlineData(RemediationType.BlockedFileRemediation, RemediationHandlingType.Copy, RemediationActionType.CopyBlocked, ObjectActionType.BlockedCopied)]
     [InlineData(RemediationType.Sanitize, RemediationHandlingType.Keep, RemediationActionType.KeepSanitized, ObjectActionType.CdrAcknowledge)]
     public async Task Completed_blocked_copy_and_sanitize_of_an_infected_file_are_recorded_applied(RemediationType type,
@@ -96,7 +123,7 @@ public sealed class RemediationJobTests(ServiceFixture fixture) : IClassFixture<
     }
 
     [Fact]
-    public async Task Identity_link_and_action_requests_named_by_the_source_id_are_stored_under_its_hash()
+    public async Task Identity_link_and_action_requests_named_by_the_source_id_are_stored_under_its_hash_with_the_linked_hash()
     {
         var fileId = await fixture.AddScannedFile("Blocked");
         var source = "oi" + fileId;
@@ -117,7 +144,8 @@ public sealed class RemediationJobTests(ServiceFixture fixture) : IClassFixture<
         Assert.True(await files.ObjectIdentity.AnyAsync(o => o.Id == linked.ObjectIdentityId && o.StorageId == "quarantine"));
         var actions = await files.ObjectIdentityActions.Where(a => a.ObjectIdentityId == source).ToListAsync();
         Assert.Equal(2, actions.Count(a => a.ObjectIdentityHash == "oih" + fileId));
-        Assert.Contains(actions, a => a.LinkedObjectIdentityId == linked.ObjectIdentityId);
+        var linkedHash = (await files.ObjectIdentity.SingleAsync(o => o.Id == linked.ObjectIdentityId)).ObjectIdentityHash;
+        Assert.Contains(actions, a => a.LinkedObjectIdentityId == linked.ObjectIdentityId && a.LinkedObjectIdentityHash == linkedHash);
     }
 
     [Fact]
@@ -179,6 +207,19 @@ public sealed class RemediationJobTests(ServiceFixture fixture) : IClassFixture<
 
         var start = await ServiceFixture.Next(fixture.Started, e => e.ObjectId == fileId);
         Assert.Equal(RemediationActionType.DeleteOriginal, start.ActionDetails.ActionType);
+    }
+
+    [Fact]
+    public async Task Not_scanned_file_under_the_default_keeps_is_finished()
+    {
+        var fileId = await fixture.AddScannedFile("Allowed", Remediation(RemediationType.AllowedFileRemediation, RemediationHandlingType.Keep),
+            Remediation(RemediationType.BlockedFileRemediation, RemediationHandlingType.Keep));
+
+        await fixture.Bus.Publish(new ObjectNotScannedEvent { ObjectId = fileId, TenantId = "", MessagePriority = MessagePriority.High },
+            new EventBusOptions("object_not_scanned_queue", "discovery_remediation", "direct", "object_not_scanned"));
+
+        await ServiceFixture.Next(fixture.PostProcessed, e => e.ObjectId == fileId);
+        Assert.Empty(fixture.Started.Where(e => e.ObjectId == fileId));
     }
 
     [Fact]
