@@ -19,7 +19,7 @@ namespace jalridex.mdss.discovery.azureblob.service
         }
 
         /// <summary>
-        /// objectMetadata is used as the blob name when signing.
+        /// The object's path, without its container, is used as the blob name when signing.
         /// </summary>
         public async Task<DownloadObjectInformation> Get(StorageMessage storageMessage, AccountMessage accountMessage,
             ObjectDownloadMetadata objectDownloadMetadata, CancellationToken cancellationToken = default)
@@ -31,7 +31,7 @@ namespace jalridex.mdss.discovery.azureblob.service
                 // DownloadInformationRetrieveException.
                 var azureBlobStorageMessage = (AzureBlobStorageMessage)storageMessage;
                 var presignedUrl =
-                    await _presignedUrlService.GeneratePreSignedUrl(objectDownloadMetadata.ObjectPath,
+                    await _presignedUrlService.GeneratePreSignedUrl(AzureBlobHelpers.RemoveContainerFromPath(objectDownloadMetadata.ObjectPath, azureBlobStorageMessage.AzureBlobSource.Container)!,
                             azureBlobStorageMessage.AzureBlobCredentials,
                             azureBlobStorageMessage.AzureBlobSource.Container, cancellationToken)
                         .ConfigureAwait(false);

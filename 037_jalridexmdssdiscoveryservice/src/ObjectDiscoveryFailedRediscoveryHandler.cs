@@ -6,7 +6,7 @@ using jalridex.optel;
 namespace jalridex.mdss.discovery.service;
 
 /// <summary>
-/// Reprocessing looks up the entry by path and hash alone, without a scan id, marks it failed and
+/// Reprocessing looks up the entry of the event's scan by path and hash, marks it failed and
 /// logs it. When no entry is found, the failure is dropped silently.
 /// </summary>
 internal sealed class ObjectDiscoveryFailedRediscoveryHandler(
@@ -26,7 +26,7 @@ internal sealed class ObjectDiscoveryFailedRediscoveryHandler(
 
         tracer.AddAttribute("Fail_Type", "Rediscovery_ObjectFailedDiscoveryHandler");
 
-        var objectReceived = await this.objectEntryService.GetObjectEntry(objectDiscoveryFailedEvent.ObjectDiscoveryFailedInformation.Path, objectDiscoveryFailedEvent.ObjectDiscoveryFailedInformation.Hash ?? string.Empty, cancellationToken);
+        var objectReceived = await this.objectEntryService.GetObjectEntryInScanId(objectDiscoveryFailedEvent.ScanId, objectDiscoveryFailedEvent.ObjectDiscoveryFailedInformation.Path, objectDiscoveryFailedEvent.ObjectDiscoveryFailedInformation.Hash ?? string.Empty, cancellationToken);
 
         if (objectReceived == null)
         {

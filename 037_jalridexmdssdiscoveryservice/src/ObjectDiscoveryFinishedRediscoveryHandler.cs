@@ -57,7 +57,7 @@ internal sealed class ObjectDiscoveryFinishedRediscoveryHandler(IObjectEntryServ
             return;
         }
 
-        var objectToReprocess = await _objectEntryService.GetObjectEntry(objectInformation.Path, objectInformation.Hash, cancellationToken);
+        var objectToReprocess = await _objectEntryService.GetObjectEntryInScanId(objectDiscoveryFinishedEvent.ScanId, objectInformation.Path, objectInformation.Hash, cancellationToken);
 
         // Rediscovery only reprocesses objects that already have an entry; no new object entry is
         // created here.

@@ -293,9 +293,9 @@ namespace jalridex.mdss.discovery.service
 
                 await _objectRemediationActionRepository.DeleteByIds([objectFile.Id], cancellationToken);
 
-                // A single write-through call updates cache and database together, unlike the
-                // invalidate, write and flush sequence used by the reset methods.
+                // The write changes the cached copy only; the flush then stores the failed state.
                 await _fileCachedProvider.WriteToCache(objectFile.Id, objectFile, cancellationToken);
+                await _fileCachedProvider.FlushToDatabaseAsync(objectFile.Id, cancellationToken);
             }
             finally
             {

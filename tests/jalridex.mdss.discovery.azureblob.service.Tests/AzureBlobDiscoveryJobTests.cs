@@ -125,14 +125,15 @@ public class AzureBlobDiscoveryJobTests
     }
 
     [Fact]
-    public async Task Download_information_lets_the_file_be_fetched()
+    public async Task Download_information_for_the_path_the_worker_publishes_lets_the_file_be_fetched()
     {
         var (_, bus, container) = await Shared.Value;
 
+        // The path as discovery publishes it (and 037 sends it back): the container, then the blob name.
         var response = await bus.PublishRpc<GenerateDownloadObjectInformationRpcEvent, RestDownloadResponse>(new GenerateDownloadObjectInformationRpcEvent
         {
             TenantId = "t1",
-            ObjectPath = "root/a.txt", StorageMessage = Storage(container), AccountMetadata = Account(), ObjectStorageMetadata = "{}",
+            ObjectPath = container + "/root/a.txt", StorageMessage = Storage(container), AccountMetadata = Account(), ObjectStorageMetadata = "{}",
             ProtocolType = StorageProtocolType.AzureBlobSdk, ObjectSize = 19
         }, DiscoveryEvents.GetDirectEventBusOptions("request_object_download_AzureBlobSdk_queue", DiscoveryEvents.DiscoveryToDiscoverySdkExchange, "request_object_download_AzureBlobSdk"));
 

@@ -122,12 +122,53 @@ public class DiscoveryServiceJobTests
         Assert.NotNull(await scope.GetRequiredService<IObjectIdentityRepository>().GetByObjectIdentityHash(file!.ObjectIdentityHash, scan!.GetProcessingType()));
     }
 
-    private static Task Discover(EventBus bus, string scanId, string objectId) => bus.Publish(new ObjectDiscoveryFinishedEvent
+    private static Task Discover(EventBus bus, string scanId, string objectId, string? hash = null, ObjectDiscoveryType type = ObjectDiscoveryType.Discovery) => bus.Publish(new ObjectDiscoveryFinishedEvent
     {
-        ScanId = scanId, TenantId = "t1", MessagePriority = MessagePriority.High, ObjectDiscoveryType = ObjectDiscoveryType.Discovery,
-        ObjectInformation = new ObjectInformation(scanId, "a.txt", "/a.txt", "h" + objectId, 3, "{}", DateTime.UtcNow, DateTime.UtcNow, objectId),
+        ScanId = scanId, TenantId = "t1", MessagePriority = MessagePriority.High, ObjectDiscoveryType = type,
+        ObjectInformation = new ObjectInformation(scanId, "a.txt", "/a.txt", hash ?? "h" + objectId, 3, "{}", DateTime.UtcNow, DateTime.UtcNow, objectId),
         DownloadObjectInformation = new DownloadObjectInformation { Protocol = DownloadProtocol.Sdk, Length = 3 }
     }, DiscoveryEvents.GetOptions(nameof(ObjectDiscoveryFinishedEvent)));
+
+    /// <summary>The same file (path and hash) discovered in two scans (an instant and a real-time one, say); the other scan's row is the newer.</summary>
+    private static async Task<(string ScanId, string Id, string OtherId, string Hash)> SameFileInTwoScans(IServiceProvider services, EventBus bus)
+    {
+        var hash = "h" + Guid.NewGuid();
+        string[] scans = [await Seed(services), await Seed(services)], ids = new[] { Guid.NewGuid().ToString(), Guid.NewGuid().ToString() }.Order().ToArray();
+        for (var i = 0; i < 2; i++)
+        {
+            var ready = Ready.GetOrAdd(ids[i], _ => new());
+            await Discover(bus, scans[i], ids[i], hash);
+            await ready.Task.WaitAsync(TimeSpan.FromSeconds(60));
+            Ready.TryRemove(ids[i], out _);
+        }
+        return (scans[0], ids[0], ids[1], hash);
+    }
+
+    [Fact]
+    public async Task Reprocessed_file_gone_from_the_storage_is_stored_failed_in_its_own_scan()
+    {
+        var (services, bus) = await Start();
+        var (scanId, id, otherId, hash) = await SameFileInTwoScans(services, bus);
+
+        await bus.Publish(new ObjectDiscoveryFailedEvent(scanId, new ObjectDiscoveryFailedInformation("/a.txt", hash), ObjectDiscoveryFailedType.Rediscovery, "gone") { TenantId = "t1" },
+            DiscoveryEvents.GetOptions(nameof(ObjectDiscoveryFailedEvent)));
+
+        async Task<ProcessingState> State(string fileId) => (await services.CreateScope().ServiceProvider.GetRequiredService<IFileRepository>().GetById(fileId)).ProcessingState;
+        for (var i = 0; i < 300 && await State(id) != ProcessingState.Failed; i++) await Task.Delay(100);
+        Assert.Equal((ProcessingState.Failed, ProcessingState.Pending), (await State(id), await State(otherId)));
+    }
+
+    [Fact]
+    public async Task Rediscovered_file_is_rescanned_under_its_own_scans_row()
+    {
+        var (services, bus) = await Start();
+        var (scanId, id, _, hash) = await SameFileInTwoScans(services, bus);
+        var ready = Ready.GetOrAdd(id, _ => new());
+
+        await Discover(bus, scanId, id, hash, ObjectDiscoveryType.Rediscovery);
+
+        await ready.Task.WaitAsync(TimeSpan.FromSeconds(60));
+    }
 
     [Fact]
     public async Task Object_of_a_discovery_only_workflow_is_not_queued_for_scanning()
