@@ -357,7 +357,8 @@ namespace jalridex.mdss.remediations.alibabacloud.service
                 {
                     Result = RpcResponse.ResultType.Success,
                     DownloadObjectInformation = await _objectInformationBuilder.CreateSdkDownloadObjectInformation(objectInformation.Path ?? string.Empty, storageMessage,
-                                                  JsonParser<AccountMessage>.Deserialize(getObjectInformationRpcEvent.AccountMetadata), cancellationToken).ConfigureAwait(false)
+                                                  JsonParser<AccountMessage>.Deserialize(getObjectInformationRpcEvent.AccountMetadata), cancellationToken).ConfigureAwait(false),
+                    ObjectNameWithFolderStructure = PathHelper.RemoveSubPath(objectInformation.Path ?? string.Empty, storageMessage.AlibabaCloudSource.FolderLocation)
                 };
             }
             catch (Exception ex)

@@ -370,6 +370,7 @@ namespace jalridex.mdss.remediations.amazonsdk.service
 		        getObjectInformationResponse2.Result = RpcResponse.ResultType.Success;
 		        // A missing object path is passed as an empty string rather than null.
 		        getObjectInformationResponse2.DownloadObjectInformation = await _objectInformationBuilder.CreateSdkDownloadObjectInformation(objectMessage.Path ?? string.Empty, storageMessage, accountMessage, cancellationToken);
+		        getObjectInformationResponse2.ObjectNameWithFolderStructure = PathHelper.RemoveSubPath(objectMessage.Path ?? string.Empty, AmazonSdkStorageMessage.From(storageMessage, accountMessage).AmazonSdkStorageSource.FolderLocation);
 		        return await Task.FromResult(getObjectInformationResponse2);
 	        }
 	        catch (Exception e)

@@ -90,7 +90,8 @@ namespace jalridex.mdss.remediations.box.service
                     Result = RpcResponse.ResultType.Success,
                     DownloadObjectInformation =
                         await _objectInformationBuilder.CreateSdkDownloadObjectInformation(objectInformation.ObjectStorageMetadata ?? string.Empty, boxStorageMessage,
-                            JsonParser<AccountMessage>.Deserialize(getObjectInformationRpcEvent.AccountMetadata), cancellationToken)
+                            JsonParser<AccountMessage>.Deserialize(getObjectInformationRpcEvent.AccountMetadata), cancellationToken),
+                    ObjectNameWithFolderStructure = objectInformation.Path
                 };
             }
             catch (Exception e)

@@ -69,7 +69,8 @@ namespace jalridex.mdss.remediations.onedrive.service
                 {
                     Result = RpcResponse.ResultType.Success,
                     DownloadObjectInformation = await _objectInformationBuilder.CreateSdkDownloadObjectInformation(getObjectInformation.ObjectStorageMetadata ?? string.Empty, oneDriveStorage,
-                        JsonParser<AccountMessage>.Deserialize(getObjectInformationRpcEvent.AccountMetadata), cancellationToken)
+                        JsonParser<AccountMessage>.Deserialize(getObjectInformationRpcEvent.AccountMetadata), cancellationToken),
+                    ObjectNameWithFolderStructure = OneDriveStorageMessage.DrivePath(getObjectInformation.Path).Path
                 };
             }
             catch (Exception exception)

@@ -342,7 +342,8 @@ internal sealed class RemediationActionsService : IRemediationActionsService
             {
                 Result = RpcResponse.ResultType.Success,
                 DownloadObjectInformation = await _objectInformationBuilder.CreateSdkDownloadObjectInformation(
-                    getObjectInformation.Path ?? string.Empty, storageMessage, accountMessage, cancellationToken)
+                    getObjectInformation.Path ?? string.Empty, storageMessage, accountMessage, cancellationToken),
+                ObjectNameWithFolderStructure = getObjectInformation.Path
             };
         }
         catch (Exception e)

@@ -220,7 +220,8 @@ namespace jalridex.mdss.remediations.azureblob.service
                 {
                     Result = RpcResponse.ResultType.Success,
                     DownloadObjectInformation = await objectInformationBuilder.CreateSdkDownloadObjectInformation(objectInformation.Path ?? string.Empty, storageMessage,
-                        JsonParser<AccountMessage>.Deserialize(getObjectInformationRpcEvent.AccountMetadata), cancellationToken).ConfigureAwait(false)
+                        JsonParser<AccountMessage>.Deserialize(getObjectInformationRpcEvent.AccountMetadata), cancellationToken).ConfigureAwait(false),
+                    ObjectNameWithFolderStructure = storageMessage.BlobName(objectInformation.Path ?? string.Empty)
                 };
             }
             catch (Exception ex)

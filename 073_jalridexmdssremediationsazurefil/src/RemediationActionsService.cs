@@ -385,7 +385,8 @@ namespace jalridex.mdss.remediations.azurefiles.service
                 {
                     Result = RpcResponse.ResultType.Success,
                     DownloadObjectInformation = await _objectInformationBuilder.CreateSdkDownloadObjectInformation(objectInformation.Path ?? string.Empty, storageMessage,
-                                                  JsonParser<AccountMessage>.Deserialize(getObjectInformationRpcEvent.AccountMetadata), cancellationToken).ConfigureAwait(false)
+                                                  JsonParser<AccountMessage>.Deserialize(getObjectInformationRpcEvent.AccountMetadata), cancellationToken).ConfigureAwait(false),
+                    ObjectNameWithFolderStructure = PathHelper.RemoveSubPath(objectInformation.Path ?? string.Empty, storageMessage.AzureFilesSource.FolderLocation)
                 };
             }
             catch (Exception ex)

@@ -32,22 +32,23 @@ public sealed class AmazonSdkWorkerTests(WorkerFixture fixture) : IClassFixture<
     private static async Task<bool> Exists(string bucket, string key) =>
         (await S3.ListObjectsV2Async(new ListObjectsV2Request { BucketName = bucket, Prefix = key })).S3Objects?.Any(o => o.Key == key) == true;
 
-    private Task<GetObjectInformationResponse> ObjectInformation(string bucket, ObjectMessage objectMessage) =>
+    private Task<GetObjectInformationResponse> ObjectInformation(string bucket, ObjectMessage objectMessage, string folder = null) =>
         fixture.Rpc<GetObjectInformationRpcEvent, GetObjectInformationResponse>(new GetObjectInformationRpcEvent
         {
-            TenantId = null, ObjectMetadata = JsonParser<ObjectMessage>.Serialize(objectMessage), StorageMetadata = WorkerFixture.Storage(bucket),
+            TenantId = null, ObjectMetadata = JsonParser<ObjectMessage>.Serialize(objectMessage), StorageMetadata = WorkerFixture.Storage(bucket, folder),
             AccountMetadata = WorkerFixture.Account, StorageProtocolType = ProtocolType.AwsSdk
         }, RemediationsEvents.GetObjectInformationRoutingKeyPrefix);
 
     [Fact]
-    public async Task Object_information_is_a_download_link_to_the_object()
+    public async Task Object_information_is_a_download_link_to_the_object_and_its_path_in_the_storage_folder()
     {
-        var (bucket, objectMessage) = await PutObject("in/info.txt", "info");
+        var (bucket, objectMessage) = await PutObject("in/docs/info.txt", "info");
 
-        var response = await ObjectInformation(bucket, objectMessage);
+        var response = await ObjectInformation(bucket, objectMessage, "in");
 
         Assert.Equal(RpcResponse.ResultType.Success, response.Result);
         Assert.Equal(DownloadProtocol.Rest, response.DownloadObjectInformation.Protocol);
+        Assert.Equal("docs/info.txt", response.ObjectNameWithFolderStructure);
     }
 
     [Theory]

@@ -46,6 +46,7 @@ public sealed class SmbWorkerTests(WorkerFixture fixture) : IClassFixture<Worker
 
         Assert.Equal(RpcResponse.ResultType.Success, response.Result);
         Assert.Equal(DownloadProtocol.Grpc, response.DownloadObjectInformation.Protocol);
+        Assert.Equal($"{folder}/info.txt", response.ObjectNameWithFolderStructure);
     }
 
     [Theory]
