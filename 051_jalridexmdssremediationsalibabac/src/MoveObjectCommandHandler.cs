@@ -38,12 +38,11 @@ namespace jalridex.mdss.remediations.alibabacloud.service
                     };
                 }
 
-                // Name may hold a relative path. For example, Name "a/b.txt" gives "b.txt", Path
-                // ".../b.txt" becomes ".../a/b.txt", and then Name is set to "b.txt". Replace
-                // changes every occurrence of that last segment in the path.
-                string objectPath = request.SourceObject.Path;
+                // Name is the destination name 055 gives: the file name, or with KeepFolderStructure the
+                // object's path in its storage ("a/b.txt"). It is the upload location, and then Name is
+                // set to its last segment ("b.txt").
+                string objectPath = request.SourceObject.Name;
                 string oldObjectName = request.SourceObject.Name.Split('/').Last();
-                objectPath = objectPath.Replace(oldObjectName, request.SourceObject.Name);
                 // This mutates the request's object, so later steps see only the short name.
                 request.SourceObject.Name = oldObjectName;
 

@@ -43,10 +43,10 @@ namespace jalridex.mdss.remediations.azureblob.service
                 return new MoveObjectCommandResponse { RemediationResult = RemediationResult.Failed, Exception = download.Exception };
             }
 
-            // Name may hold a relative path ("a/b.txt"): the path gets it in place of its last segment, the name keeps the
-            // last segment only.
+            // Name is the destination name 055 gives: the file name, or with KeepFolderStructure the object's path in its
+            // storage ("a/b.txt"). It is the upload location; the name keeps the last segment only.
             var oldObjectName = request.SourceObject.Name.Split('/').Last();
-            var objectPath = request.SourceObject.Path.Replace(oldObjectName, request.SourceObject.Name);
+            var objectPath = request.SourceObject.Name;
             request.SourceObject.Name = oldObjectName;
 
             var upload = await mediator.Send(new UploadObjectCommandRequest(download.DownloadStream, request.SourceObject, request.DestinationStorage, objectPath)

@@ -48,11 +48,12 @@ public sealed class RemediationJobTests
     }
 
     [Fact]
-    public async Task Move_puts_the_source_object_under_the_storage_folder()
+    public async Task Move_puts_the_object_under_its_destination_name_in_the_storage_folder()
     {
         using var source = Serve("hello oss");
 
-        var completed = await Run(RemediationActionType.MoveAllowed, Report, Move(source.Prefixes.Single() + "report.txt"));
+        var completed = await Run(RemediationActionType.MoveAllowed, new { Id = "f1", Name = "docs/report.txt", Path = "docs/report.txt", ScanId = "s1" },
+            Move(source.Prefixes.Single() + "report.txt"));
 
         Assert.Equal(RemediationResult.Success, completed.Result);
         Assert.Equal("hello oss", await File.ReadAllTextAsync(Path.Combine(_bucket, "quarantine", "docs", "report.txt")));

@@ -90,21 +90,22 @@ public sealed class RemediationJobTests
         Assert.Equal(RemediationResult.Success, (await Run("keep", RemediationActionType.KeepBlocked, sourceStorage, Object("keep", "docs/clean.txt"), new { IsCdrDependentAction = false })).Result);
         Assert.Equal("clean", await Read(source, "docs/clean.txt"));
 
-        // A blocked move to a quarantine storage: the source's download link from its get-object-information route, the copy
-        // under the source path in the quarantine container.
+        // A blocked move to a quarantine storage: the source's download link and the blob's name in its container from its
+        // get-object-information route, the copy under that name in the quarantine container.
         await Put(source, "docs/eicar.com", "infected");
         var information = await bus.PublishRpc<GetObjectInformationRpcEvent, GetObjectInformationResponse>(new GetObjectInformationRpcEvent
         {
             ObjectMetadata = Object("move", "docs/eicar.com"), StorageMetadata = sourceStorage, AccountMetadata = account, StorageProtocolType = ProtocolType.AzureBlobSdk, TenantId = null
         }, Route(RemediationsEvents.GetObjectInformationRoutingKeyPrefix));
         Assert.Equal(RpcResponse.ResultType.Success, information.Result);
-        var moved = await Run("move", RemediationActionType.MoveBlocked, quarantineStorage, Object("move", "docs/eicar.com"), new
+        var moved = await Run("move", RemediationActionType.MoveBlocked, quarantineStorage,
+            JsonConvert.SerializeObject(new { Id = "move", Name = information.ObjectNameWithFolderStructure, Path = $"{sourceName}/docs/eicar.com", ScanId = "s1" }), new
         {
             ObjectDownloadInformation = information.DownloadObjectInformation, SourceStorageMetadata = sourceStorage, SourceAccountMetadata = account, DestinationStorageMetadata = quarantineStorage,
             DestinationAccountMetadata = account, OriginalObjectPath = $"{sourceName}/docs/eicar.com", RelativeObjectName = "eicar.com", IsCdrDependentAction = false
         });
         Assert.Equal(RemediationResult.Success, moved.Result);
-        Assert.Equal("infected", await Read(quarantine, $"{sourceName}/docs/eicar.com"));
+        Assert.Equal("infected", await Read(quarantine, "docs/eicar.com"));
 
         // A delete removes the object; a missing object is reported failed.
         Assert.Equal(RemediationResult.Success, (await Run("delete", RemediationActionType.Delete, sourceStorage, Object("delete", "docs/eicar.com"), new { IsCdrDependentAction = false })).Result);

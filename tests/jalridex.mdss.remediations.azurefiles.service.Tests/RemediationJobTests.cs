@@ -89,7 +89,7 @@ public sealed class RemediationJobTests
                 {
                     ObjectDownloadInformation = information.DownloadObjectInformation, SourceStorageMetadata = source, SourceAccountMetadata = AccountMetadata,
                     OriginalObjectPath = "q/docs/report.txt", RelativeObjectName = "report.txt", IsCdrDependentAction = false
-                }));
+                }), new { Id = "f1", Name = information.ObjectNameWithFolderStructure, Path = "q/docs/report.txt", ScanId = "s1" });
                 Assert.Equal(RemediationResult.Success, moved.Result);
                 Assert.Equal("original", await File.ReadAllTextAsync(Path.Combine(SharesRoot, quarantine, "quarantine", "q", "docs", "report.txt")));
                 break;
@@ -171,13 +171,13 @@ public sealed class RemediationJobTests
         RemediationsEvents.GetDirectEventBusOptions($"{prefix}{ProtocolType.AzureFilesSdk}{RemediationsEvents.QueueTag}", RemediationsEvents.RemediationToRemediationsSdkExchange,
             $"{prefix}{ProtocolType.AzureFilesSdk}");
 
-    private static async Task<RemediationActionCompletedEvent> Run(IEventBus bus, RemediationActionType type, string storage, string actionMetadata)
+    private static async Task<RemediationActionCompletedEvent> Run(IEventBus bus, RemediationActionType type, string storage, string actionMetadata, object objectMessage = null)
     {
         var id = Guid.NewGuid().ToString("N");
         await bus.Publish(new RemediationActionStartEvent
         {
             ObjectId = id, ScanMetadata = "{\"Id\":\"s1\"}", StorageMetadata = storage, AccountMetadata = AccountMetadata,
-            ObjectMetadata = JsonConvert.SerializeObject(Report), StorageProtocolType = ProtocolType.AzureFilesSdk, TenantId = null, RemediationType = 0,
+            ObjectMetadata = JsonConvert.SerializeObject(objectMessage ?? Report), StorageProtocolType = ProtocolType.AzureFilesSdk, TenantId = null, RemediationType = 0,
             ActionDetails = new RemediationActionDetails { ActionId = "a1", ActionType = type, ActionMetadata = actionMetadata }
         }, Options(RemediationsEvents.RemediationActionStartRoutingKeyPrefix));
         return (RemediationActionCompletedEvent)await Completed.GetOrAdd(id, _ => new()).Task.WaitAsync(TimeSpan.FromMinutes(1));

@@ -68,7 +68,7 @@ public sealed class RemediationJobTests
             OriginalObjectPath = "docs/report.txt", RelativeObjectName = "report.txt", IsCdrDependentAction = false
         });
 
-        var completed = await Run(RemediationActionType.MoveAllowed, new { Id = "f1", Name = "report.txt", Path = "docs/report.txt", ScanId = "s1" }, metadata);
+        var completed = await Run(RemediationActionType.MoveAllowed, new { Id = "f1", Name = "docs/report.txt", Path = "docs/report.txt", ScanId = "s1" }, metadata);
 
         Assert.Equal(RemediationResult.Success, completed.Result);
         var file = await Find("Quarantine", "docs", "report.txt");

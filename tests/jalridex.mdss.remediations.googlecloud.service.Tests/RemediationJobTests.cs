@@ -90,7 +90,7 @@ public sealed class RemediationJobTests
             AccountMetadata = _account, StorageProtocolType = Protocol, TenantId = null
         }, Direct(RemediationsEvents.GetObjectInformationRoutingKeyPrefix));
         Assert.Equal(RpcResponse.ResultType.Success, information.Result);
-        var move = await Run(bus, RemediationActionType.MoveBlocked, _storage, new { Id = "e1", Name = "eicar.txt", Path = "docs/eicar.txt", ScanId = "s1" },
+        var move = await Run(bus, RemediationActionType.MoveBlocked, _storage, new { Id = "e1", Name = information.ObjectNameWithFolderStructure, Path = "docs/eicar.txt", ScanId = "s1" },
             JsonConvert.SerializeObject(new
             {
                 ObjectDownloadInformation = information.DownloadObjectInformation, SourceStorageMetadata = _source, SourceAccountMetadata = _account,
