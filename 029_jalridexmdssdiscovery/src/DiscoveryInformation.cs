@@ -87,6 +87,12 @@ namespace jalridex.mdss.discovery
         public required string DirectoryDetails { get; set; }
 
         public required string ScanExecutionId { get; set; }
+
+        /// <summary>
+        /// Level of the folder below the scanned root (0 for a root); each worker gives a subfolder
+        /// its parent's depth plus one.
+        /// </summary>
+        public int Depth { get; set; }
     }
 
     [Serializable]

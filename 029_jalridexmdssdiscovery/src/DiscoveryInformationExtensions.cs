@@ -32,5 +32,18 @@ namespace jalridex.mdss.discovery
 
             return String.Empty;
         }
+
+        /// <summary>
+        /// A listed folder below the root carries its depth and is no longer flagged as root, so
+        /// the discovery service can record it for the delete-empty-folders remediation.
+        /// </summary>
+        public static void SetFolderDepth(this DiscoveryRequestFinishedInformation discoveryRequestFinishedInformation, DiscoveryInformation discoveryInformation)
+        {
+            if (discoveryInformation is DirectoryDiscoveryInformation { Depth: > 0 } directoryDiscoveryInformation && !string.IsNullOrEmpty(discoveryRequestFinishedInformation.CurrentFolderDetails))
+            {
+                discoveryRequestFinishedInformation.Depth = directoryDiscoveryInformation.Depth;
+                discoveryRequestFinishedInformation.EmptyFolderOrRoot = false;
+            }
+        }
     }
 }

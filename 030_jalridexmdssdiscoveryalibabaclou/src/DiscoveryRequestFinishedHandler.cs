@@ -40,7 +40,7 @@ internal sealed class DiscoveryRequestFinishedHandler
             await _eventBusService.RePublishStartDiscoveryEvent(
                     new StartDiscoveryEvent(scanMessage.Id,
                         new DirectoryDiscoveryInformation(folder, scanMessage.ExecutionId,
-                            StorageProtocolType.AlibabaCloudSdk)) { MessagePriority = messagePriority },
+                            StorageProtocolType.AlibabaCloudSdk) { Depth = discoveryRequestFinishedInformation.Depth + 1 }) { MessagePriority = messagePriority },
                     cancellationToken)
                 .ConfigureAwait(false);
         }

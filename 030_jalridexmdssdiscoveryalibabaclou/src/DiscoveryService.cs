@@ -105,6 +105,7 @@ internal sealed class DiscoveryService : IDiscoveryService
                     requestDiscoveryEvent.DiscoveryInformation, JsonParser<WorkflowMessage>.Deserialize(requestDiscoveryEvent.WorkflowMetadata),
                     registeredCancellationTokenSource.Token)
                 .ConfigureAwait(false);
+            discoveryRequestFinishedInformation.SetFolderDepth(requestDiscoveryEvent.DiscoveryInformation);
         }
         catch (OperationCanceledException)
         {

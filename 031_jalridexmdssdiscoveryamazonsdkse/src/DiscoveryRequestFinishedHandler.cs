@@ -34,7 +34,7 @@ internal sealed class DiscoveryRequestFinishedHandler : IDiscoveryRequestFinishe
                 new DirectoryDiscoveryInformation(
                     directoryPath,
                     scanMessage.ExecutionId,
-                    StorageProtocolType.AwsSdk)) { TenantId = scanMessage.TenantId!, MessagePriority = messagePriority }, cancellationToken)
+                    StorageProtocolType.AwsSdk) { Depth = discoveryRequestFinishedInformation.Depth + 1 }) { TenantId = scanMessage.TenantId!, MessagePriority = messagePriority }, cancellationToken)
                 .ConfigureAwait(false);
         }
     }

@@ -97,6 +97,7 @@ internal sealed class DiscoveryService : IDiscoveryService
 
             discoveryRequestFinishedInformation = await _discoveryFactory.CreateDiscoveryStrategy(scanMessage.ScanType ?? ScanTypeMessage.Instant, requestDiscoveryEvent.DiscoveryInformation)
                 .StartDiscovery(storageMessage, JsonParser<AccountMessage>.Deserialize(requestDiscoveryEvent.AccountMetadata)!, scanMessage, requestDiscoveryEvent.DiscoveryInformation, JsonParser<WorkflowMessage>.Deserialize(requestDiscoveryEvent.WorkflowMetadata)!, cts.Token).ConfigureAwait(false);
+            discoveryRequestFinishedInformation.SetFolderDepth(requestDiscoveryEvent.DiscoveryInformation);
         }
         catch (OperationCanceledException)
         {

@@ -33,7 +33,7 @@ namespace jalridex.mdss.discovery.azureblob.service
             // toward the same run; no subfolders means only the finished event goes out.
             foreach (var discoveryInformation in discoveryRequestFinishedInformation.SubFolders.Select(subFolder =>
                          new DirectoryDiscoveryInformation(subFolder, scanMessage.ExecutionId,
-                             StorageProtocolType.AzureBlobSdk)))
+                             StorageProtocolType.AzureBlobSdk) { Depth = discoveryRequestFinishedInformation.Depth + 1 }))
             {
                 // Checked per subfolder so a cancel stops fan-out midway; already published starts
                 // are not withdrawn.

@@ -86,6 +86,7 @@ internal sealed class DiscoveryService : IDiscoveryService
             // lets a scan-stopped event cancel this discovery.
             var linkedCancellationTokenSource = _cancellationEventHandler.RegisterCancellationToken(requestDiscoveryEvent.Id, scanId, cancellationToken);
             discoveryRequestFinishedInformation = await _discoveryFactory.CreateDiscoveryStrategy(scanMessage.ScanType ?? ScanTypeMessage.Instant, requestDiscoveryEvent.DiscoveryInformation).StartDiscovery(storageMessage, JsonParser<AccountMessage>.Deserialize(requestDiscoveryEvent.AccountMetadata)!, scanMessage, requestDiscoveryEvent.DiscoveryInformation, JsonParser<WorkflowMessage>.Deserialize(requestDiscoveryEvent.WorkflowMetadata)!, linkedCancellationTokenSource.Token).ConfigureAwait(false);
+            discoveryRequestFinishedInformation.SetFolderDepth(requestDiscoveryEvent.DiscoveryInformation);
         }
         catch (OperationCanceledException)
         {

@@ -50,7 +50,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
                 // Recursively re-publish start discovery
                 await _eventBusService.RePublishStartDiscoveryEvent(
                     new StartDiscoveryEvent(scanMessage.Id,
-                        new DirectoryDiscoveryInformation(subfolder, scanMessage.ExecutionId, StorageProtocolType.AzureFilesSdk)) { MessagePriority = messagePriority },
+                        new DirectoryDiscoveryInformation(subfolder, scanMessage.ExecutionId, StorageProtocolType.AzureFilesSdk) { Depth = discoveryRequestFinishedInformation.Depth + 1 }) { MessagePriority = messagePriority },
                     cancellationToken)
                     .ConfigureAwait(false);
             }

@@ -137,6 +137,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
                         JsonParser<WorkflowMessage>.Deserialize(requestDiscoveryEvent.WorkflowMetadata),
                         ctUpdated.Token)
                     .ConfigureAwait(false);
+                discoveryRequestFinishedInformation.SetFolderDepth(requestDiscoveryEvent.DiscoveryInformation);
             }
             catch (OperationCanceledException)
             {

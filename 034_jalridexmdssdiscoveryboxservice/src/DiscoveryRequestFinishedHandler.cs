@@ -38,9 +38,9 @@ internal sealed class DiscoveryRequestFinishedHandler : IDiscoveryRequestFinishe
             cancellationToken.ThrowIfCancellationRequested();
 
             // Each subfolder string becomes the directory of a new job under the same scan and
-            // execution ids.
+            // execution ids. A user's root, listed by the storage request, is a root (depth 0).
             DirectoryDiscoveryInformation discoveryInformation =
-                new(subFolder, scanMessage.ExecutionId, StorageProtocolType.BoxSdk);
+                new(subFolder, scanMessage.ExecutionId, StorageProtocolType.BoxSdk) { Depth = string.IsNullOrEmpty(discoveryRequestFinishedInformation.CurrentFolderDetails) ? 0 : discoveryRequestFinishedInformation.Depth + 1 };
             StartDiscoveryEvent startDiscoveryEvent = new(scanMessage.Id, discoveryInformation) { TenantId = scanMessage.TenantId!, MessagePriority = messagePriority };
 
             await _eventBusService.RePublishStartDiscoveryEvent(startDiscoveryEvent, cancellationToken)

@@ -127,6 +127,7 @@ internal sealed class DiscoveryService : IDiscoveryService
                         source.Token)
                     .ConfigureAwait(false);
             }
+            discoveryRequestFinishedInformation.SetFolderDepth(requestDiscoveryEvent.DiscoveryInformation);
         }
         catch (OperationCanceledException)
         {

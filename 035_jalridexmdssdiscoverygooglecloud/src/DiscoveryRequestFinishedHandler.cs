@@ -34,7 +34,7 @@ namespace jalridex.mdss.discovery.googlecloud.service
                 cancellationToken.ThrowIfCancellationRequested();
                 await _eventBusService.RePublishStartDiscoveryEvent(new StartDiscoveryEvent(scanMessage.Id,
                             new DirectoryDiscoveryInformation(subDirectory, scanMessage.ExecutionId,
-                                StorageProtocolType.GoogleCloudSdk)) { MessagePriority = messagePriority }, cancellationToken)
+                                StorageProtocolType.GoogleCloudSdk) { Depth = discoveryRequestFinishedInformation.Depth + 1 }) { MessagePriority = messagePriority }, cancellationToken)
                         .ConfigureAwait(false);
             }
         }

@@ -93,6 +93,7 @@ internal sealed class DiscoveryService : IDiscoveryService
 				.StartDiscovery(storageMessage, JsonParser<AccountMessage>.Deserialize(requestDiscoveryEvent.AccountMetadata), scanMessage,
 					requestDiscoveryEvent.DiscoveryInformation, JsonParser<WorkflowMessage>.Deserialize(requestDiscoveryEvent.WorkflowMetadata), cancellationTokenSource.Token)
 				.ConfigureAwait(false);
+			discoveryRequestFinishedInformation.SetFolderDepth(requestDiscoveryEvent.DiscoveryInformation);
 		}
 		catch (OperationCanceledException)
 		{

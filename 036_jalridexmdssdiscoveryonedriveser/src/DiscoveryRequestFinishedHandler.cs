@@ -19,11 +19,12 @@ namespace jalridex.mdss.discovery.onedrive.service
             await _eventBusService.PublishDiscoveryRequestFinished(new DiscoveryRequestFinishedEvent(scanMessage.Id, scanMessage.ExecutionId, discoveryRequestFinishedInformation) { MessagePriority = messagePriority }, cancellationToken).ConfigureAwait(false);
 
             // Each subfolder keeps the parent's scan id and execution id, so every follow-up scan
-            // counts as part of the same run. An empty list queues nothing.
+            // counts as part of the same run. An empty list queues nothing. A drive, listed by the
+            // storage request, is a root (depth 0).
             foreach (string subFolderWebUrl in discoveryRequestFinishedInformation.SubFolders)
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                DirectoryDiscoveryInformation directoryDiscoveryInformation = new DirectoryDiscoveryInformation(subFolderWebUrl, scanMessage.ExecutionId, StorageProtocolType.GraphSdk);
+                DirectoryDiscoveryInformation directoryDiscoveryInformation = new DirectoryDiscoveryInformation(subFolderWebUrl, scanMessage.ExecutionId, StorageProtocolType.GraphSdk) { Depth = string.IsNullOrEmpty(discoveryRequestFinishedInformation.CurrentFolderDetails) ? 0 : discoveryRequestFinishedInformation.Depth + 1 };
                 await _eventBusService.RePublishStartDiscoveryEvent(new StartDiscoveryEvent(scanMessage.Id, directoryDiscoveryInformation) { MessagePriority = messagePriority }, cancellationToken).ConfigureAwait(false);
             }
         }

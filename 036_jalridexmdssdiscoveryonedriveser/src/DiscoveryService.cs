@@ -144,6 +144,7 @@ namespace jalridex.mdss.discovery.onedrive.service
                         JsonParser<WorkflowMessage>.Deserialize(requestDiscoveryEvent.WorkflowMetadata),
                         ctUpdated.Token)
                     .ConfigureAwait(false);
+                discoveryRequestFinishedInformation.SetFolderDepth(requestDiscoveryEvent.DiscoveryInformation);
             }
             catch (OperationCanceledException)
             {

@@ -29,7 +29,7 @@ internal sealed class DiscoveryRequestFinishedHandler : IDiscoveryRequestFinishe
         {
             // A cancellation between subfolders leaves the remaining ones unqueued.
             cancellationToken.ThrowIfCancellationRequested();
-            await _eventBusService.RePublishStartDiscoveryEvent(new StartDiscoveryEvent(scanMessage.Id, new DirectoryDiscoveryInformation(subFolder, scanMessage.ExecutionId, StorageProtocolType.Smb)) { TenantId = scanMessage.TenantId!, MessagePriority = messagePriority }, cancellationToken).ConfigureAwait(false);
+            await _eventBusService.RePublishStartDiscoveryEvent(new StartDiscoveryEvent(scanMessage.Id, new DirectoryDiscoveryInformation(subFolder, scanMessage.ExecutionId, StorageProtocolType.Smb) { Depth = discoveryRequestFinishedInformation.Depth + 1 }) { TenantId = scanMessage.TenantId!, MessagePriority = messagePriority }, cancellationToken).ConfigureAwait(false);
         }
     }
 }

@@ -93,6 +93,7 @@ internal sealed class DiscoveryService : IDiscoveryService
                 .StartDiscovery(storageMessage, DeserializerDataHelper.DeserializeMessage<AccountMessage>(requestDiscoveryEvent.AccountMetadata)!, scanMessage,
                     requestDiscoveryEvent.DiscoveryInformation, DeserializerDataHelper.DeserializeMessage<WorkflowMessage>(requestDiscoveryEvent.WorkflowMetadata)!, cancellationTokenSource.Token)
                 .ConfigureAwait(false);
+            discoveryRequestFinishedInformation.SetFolderDepth(requestDiscoveryEvent.DiscoveryInformation);
         }
         catch (OperationCanceledException)
         {

@@ -110,6 +110,20 @@ public class AmazonSdkDiscoveryJobTests
     }
 
     [Fact]
+    public async Task A_subfolder_is_requested_one_level_deeper_and_reported_finished_at_that_depth_as_no_root()
+    {
+        var (_, bus, bucket) = await Shared.Value;
+        var (root, sub) = ("scan-" + Guid.NewGuid().ToString("N")[..8], "scan-" + Guid.NewGuid().ToString("N")[..8]);
+
+        await Discover(bus, root, bucket, Account(), new StorageDiscoveryInformation { StorageProtocolType = StorageProtocolType.AwsSdk });
+        var subfolder = Assert.IsType<DirectoryDiscoveryInformation>(Assert.Single(await WaitFor<StartDiscoveryEvent>(root, 1)).DiscoveryInformation);
+        await Discover(bus, sub, bucket, Account(), subfolder);
+
+        var finished = Assert.Single(await WaitFor<DiscoveryRequestFinishedEvent>(sub, 1)).DiscoveryRequestFinishedInformation;
+        Assert.Equal((1, "root/sub/", 1, false), (subfolder.Depth, finished.CurrentFolderDetails, finished.Depth, finished.EmptyFolderOrRoot));
+    }
+
+    [Fact]
     public async Task Discovery_request_reports_only_the_files_within_the_workflows_size_and_date_filters()
     {
         var (_, bus, _) = await Shared.Value;
