@@ -172,6 +172,7 @@ namespace jalridex.mdcs.api.gateway
                 return new DeleteStorageCommandResponse { Result = DeleteStorageCommandResponse.ResultType.NotFound };
             }
 
+            await _mediator.Send(new CleanEventBridgeTerraformEnvCommandRequest { StorageId = storage.Id }, cancellationToken).ConfigureAwait(false);
             if (!await _storageProvider.Delete(storage.Id, cancellationToken).ConfigureAwait(false))
             {
                 return new DeleteStorageCommandResponse { Result = DeleteStorageCommandResponse.ResultType.Error, Storage = storage };

@@ -102,7 +102,7 @@ internal static class Program
         ConfigureAudit(services);
 
         services.AddTransient<IHttpClientHandlerFactory, HttpClientHandlerFactory>();
-        services.AddTransient<IGraphServiceClientFactory, GraphServiceClientFactory>();
+        services.AddTransient<IGraphServiceClientFactory>(provider => new GraphServiceClientFactory(new ManagedAesFactory(), provider.GetRequiredService<IHttpClientHandlerFactory>()));
         services.AddSingleton<IJobDispatcherService, JobDispatcherService>();
         services.AddHostedService<JobDispatcherServiceHostedService>();
         services.AddSingleton(TimeProvider.System);

@@ -1,5 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
+using jalridex.mdcs.eventbus;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace jalridex.mdcs.api.gateway.Tests;
@@ -95,6 +97,32 @@ public sealed class MiscTests(GatewayFixture fixture)
         Assert.Contains(StorageSeed.Bucket, await client.GetStringAsync($"/api/eventbridgeterraform/{id}"));
         var smb = await StorageSeed.AddSmbAsync(fixture, StorageSeed.Unique("smb"));
         Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync($"/api/eventbridgeterraform/{smb}")).StatusCode);
+    }
+
+    [Fact]
+    public async Task Deleting_An_S3_Storage_Removes_Its_EventBridge_Workspace_And_Script()
+    {
+        StorageSeed.UseTerraformService();
+        var client = await fixture.AdminClientAsync();
+        var id = await StorageSeed.AddS3Async(fixture, StorageSeed.Unique("s3"));
+        Assert.True((await client.PostAsJsonAsync("/api/eventbridgeterraform", new
+        {
+            IsEnabled = true, StorageId = id, Region = "us-east-1", ApiEndpoint = "https://gateway.example.com/api/webhook/aws",
+            BucketName = StorageSeed.Bucket, ApiValue = Guid.NewGuid().ToString(), AccessKey = "test", SecretKey = "test", Prefix = ""
+        })).IsSuccessStatusCode);
+        Assert.True((await client.PostAsJsonAsync("/api/eventbridgeterraform/run", new { StorageId = id, TerraformCommand = TerraformCommandEnum.Apply })).IsSuccessStatusCode);
+        // 025's workspace: TERRAFORM_WORKING_DIRECTORY is unset, so under the temp folder.
+        var workspace = Path.Combine(Path.GetTempPath(), "mdss-terraform", "eventbridge_" + id);
+        for (var i = 0; i < 60 && !File.Exists(Path.Combine(workspace, "terraform.tfstate")); i++) await Task.Delay(500);
+        Assert.True(File.Exists(Path.Combine(workspace, "terraform.tfstate")));
+
+        Assert.True((await client.DeleteAsync($"/api/storage/{id}")).IsSuccessStatusCode);
+
+        var bus = fixture.Factory.Services.GetRequiredService<IEventBusService>();
+        Task<GetTerraformScriptRpcResponse> Script() => bus.PublishRpc<GetTerraformScriptRpcResponse>(new RetrieveTerraformScriptRpcEvent { StorageId = id });
+        for (var i = 0; i < 60 && (await Script()).Result != GetTerraformScriptRpcResponse.ResultType.NotFound; i++) await Task.Delay(500);
+        Assert.Equal(GetTerraformScriptRpcResponse.ResultType.NotFound, (await Script()).Result);
+        Assert.False(Directory.Exists(workspace));
     }
 
     [Fact]

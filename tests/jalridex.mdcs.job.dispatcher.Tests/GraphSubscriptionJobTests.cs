@@ -2,7 +2,9 @@ using Xunit;
 using jalridex.mdcs.common;
 using jalridex.mdcs.microsoft;
 using jalridex.mdss.core.infrastructure;
+using jalridex.mdss.database.common;
 using jalridex.mdss.eventbus.common;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Graph.Models.ODataErrors;
 
@@ -18,7 +20,7 @@ public sealed class GraphSubscriptionJobTests(ProgramFixture fixture)
     private static string GraphRoot()
     {
         var root = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "Security.slnx"))) root = Path.GetDirectoryName(root)!;
+        while (!System.IO.File.Exists(Path.Combine(root, "Security.slnx"))) root = Path.GetDirectoryName(root)!;
         return Path.Combine(root, ".local", "graph");
     }
 
@@ -32,13 +34,17 @@ public sealed class GraphSubscriptionJobTests(ProgramFixture fixture)
     private List<GraphSubscriptionCacheItem> Stored(string scanId) =>
         JsonParser<List<GraphSubscriptionCacheItem>>.Deserialize(fixture.Scans[scanId].AdditionalProperties ?? "") ?? [];
 
-    [Fact]
-    public async Task Subscriptions_are_created_per_document_library_renewed_and_deleted_and_a_missing_group_has_no_libraries()
+    /// <summary>
+    /// Graph credentials with the client secret under the built-in key, as 036 and 054 read it.
+    /// </summary>
+    private static GraphStorageCredentialsMessage Credentials(string tenantId, string clientId) =>
+        new() { TenantId = tenantId, ClientId = clientId, ClientSecret = new ManagedAesFactory().CreateManagedAes().EncryptUtf8ToBase64("local-secret") };
+
+    /// <summary>
+    /// An account, its group storage and an event-based real-time scan of it in the fixture's stores.
+    /// </summary>
+    private (string ScanId, string StorageId, string AccountId) Seed(string group, GraphStorageCredentialsMessage credentials)
     {
-        var group = "g" + Guid.NewGuid().ToString("N")[..8];
-        foreach (var library in new[] { "Documents", "Reports" }) Directory.CreateDirectory(Path.Combine(GraphRoot(), $"{group}~{library}"));
-        var credentials = new GraphStorageCredentialsMessage
-            { TenantId = "local-tenant", ClientId = "local-client", ClientSecret = new ManagedAesFactory().CreateManagedAes().EncryptUtf8ToBase64("local-secret") };
         var (scanId, storageId, accountId) = ("scan-" + group, "storage-" + group, "account-" + group);
         fixture.Accounts[accountId] = new AccountDto { Id = accountId, Name = group, Credentials = JsonParser<GraphStorageCredentialsMessage>.Serialize(credentials)! };
         fixture.Storages[storageId] = new NewStorage
@@ -51,6 +57,16 @@ public sealed class GraphSubscriptionJobTests(ProgramFixture fixture)
             Id = scanId, StorageId = storageId, ScanType = ScanType.RealTime,
             ScanConfigDto = new ScanConfigDto { RealTimeScanConfig = new RealTimeScanConfigDto { IsEnabled = true, HandlingType = RealTimeHandlingType.EventBased } }
         };
+        return (scanId, storageId, accountId);
+    }
+
+    [Fact]
+    public async Task Subscriptions_are_created_per_document_library_renewed_and_deleted_and_a_missing_group_has_no_libraries()
+    {
+        var group = "g" + Guid.NewGuid().ToString("N")[..8];
+        foreach (var library in new[] { "Documents", "Reports" }) Directory.CreateDirectory(Path.Combine(GraphRoot(), $"{group}~{library}"));
+        var credentials = Credentials("local-tenant", "local-client");
+        var (scanId, storageId, accountId) = Seed(group, credentials);
         var graph = fixture.Services.GetRequiredService<IGraphServiceClientFactory>().Create(credentials);
         async Task AssertGone(IEnumerable<string> subscriptionIds)
         {
@@ -91,6 +107,34 @@ public sealed class GraphSubscriptionJobTests(ProgramFixture fixture)
             fixture.Scans.TryRemove(scanId, out _);
             fixture.Storages.TryRemove(storageId, out _);
             foreach (var library in new[] { "Documents", "Reports" }) Directory.Delete(Path.Combine(GraphRoot(), $"{group}~{library}"), true);
+        }
+    }
+
+    [Fact]
+    public async Task After_a_key_rotation_a_subscription_is_still_created_with_the_secret_under_the_built_in_key()
+    {
+        // 049 rotate stores a key and re-encrypts the outer credentials only; the inner client secret stays under the built-in key.
+        var group = "g" + Guid.NewGuid().ToString("N")[..8];
+        Directory.CreateDirectory(Path.Combine(GraphRoot(), $"{group}~Documents"));
+        // The stand-in's second app, so no client of another test is reused.
+        var (scanId, storageId, accountId) = Seed(group, Credentials("00000000-0000-0000-0000-000000000001", "00000000-0000-0000-0000-000000000002"));
+        var key = System.Text.Json.JsonSerializer.Serialize(new EncryptionKeySql { Value = Guid.NewGuid().ToString("N"), CreatedAt = DateTime.UtcNow });
+        using var scope = fixture.Services.CreateScope();
+        await scope.ServiceProvider.GetRequiredService<ISettingsRepository>().AddNullEncryptionKey(key);
+        try
+        {
+            var created = await Subscription(GraphSubscriptionActionType.Create, scanId, group, accountId);
+
+            Assert.Equal(RpcResponse.ResultType.Success, created.Result);
+            Assert.Equal($"{group}~Documents", Assert.Single(Stored(scanId)).ListId);
+            await Subscription(GraphSubscriptionActionType.Delete, scanId, group, accountId);
+        }
+        finally
+        {
+            await scope.ServiceProvider.GetRequiredService<CommonDbContext>().Settings.Where(s => s.Value == key).ExecuteDeleteAsync();
+            fixture.Scans.TryRemove(scanId, out _);
+            fixture.Storages.TryRemove(storageId, out _);
+            Directory.Delete(Path.Combine(GraphRoot(), $"{group}~Documents"), true);
         }
     }
 }
