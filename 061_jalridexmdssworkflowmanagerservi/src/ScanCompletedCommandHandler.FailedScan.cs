@@ -28,7 +28,7 @@ internal sealed partial class ScanCompletedCommandHandler
         }
         else if (request.ScanningState == ScanningState.Completed)
         {
-            var snapshot = await _scanWorkflowSnapshotCachedProvider.GetById(scan.Id, cancellationToken);
+            var snapshot = (await ((ScanWorkflowSnapshotCachedProvider)_scanWorkflowSnapshotCachedProvider).GetByScanId(scan.Id, cancellationToken)).MaxBy(s => s.StartTimestamp);
             if (snapshot?.Workflow?.Remediations?.Any(r => r.Type == RemediationType.DeleteEmptyFolders && r.IsEnabled) == true)
             {
                 await _eventBusService.PublishDeleteEmptyFolderEvent(new DeleteEmptyFoldersEvent

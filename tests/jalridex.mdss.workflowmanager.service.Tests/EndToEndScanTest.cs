@@ -84,7 +84,7 @@ public sealed class EndToEndScanTest : IAsyncLifetime
         using (var s3 = new AmazonS3Client("testing", "testing", new AmazonS3Config { ServiceURL = Moto, ForcePathStyle = true }))
         {
             await s3.PutBucketAsync(bucket);
-            foreach (var (key, body) in new[] { ("clean.txt", "clean"), ("docs/eicar.com", Eicar), ("docs/notes.txt", "notes") })
+            foreach (var (key, body) in new[] { ("clean.txt", "clean"), ("docs/eicar.com", Eicar), ("docs/notes.txt", "notes"), ("empty/", "") })
                 await s3.PutObjectAsync(new PutObjectRequest { BucketName = bucket, Key = key, ContentBody = body });
         }
 
@@ -109,6 +109,9 @@ public sealed class EndToEndScanTest : IAsyncLifetime
         var workflow = await Rpc<AddWorkflowEvent, AddWorkflowRpcResponse>(new()
             { Workflow = new AddWorkflowDto { Name = bucket, ScanPoolId = pool.ScanPoolId, Rules = ["multiscan"], ScanProcessFlow = ScanProcessFlow.WithScanning }, UserInfo = User, TenantId = null! },
             WorkflowManagerEvents.GetOptions(nameof(AddWorkflowEvent)));
+        await Rpc<AddRemediationEvent, AddRemediationResponse>(new()
+            { AddRemediationDto = new AddRemediationDto { WorkflowId = workflow.WorkflowId, IsEnabled = true, Configuration = "{\"Depth\":0}", Type = RemediationType.DeleteEmptyFolders, HandlingType = RemediationHandlingType.Delete }, UserInfo = User, TenantId = null! },
+            WorkflowManagerEvents.GetOptions(nameof(AddRemediationEvent)));
 
         var started = await Rpc<StartScanEvent, StartScanRpcResponse>(new()
         {
@@ -132,6 +135,13 @@ public sealed class EndToEndScanTest : IAsyncLifetime
         var kept = $"SELECT count(*) FILTER (WHERE a.\"ObjectActionState\" = {(int)ObjectActionState.Applied}), count(*) FILTER (WHERE a.\"ObjectActionState\" = {(int)ObjectActionState.Error}) "
                    + $"FROM object_remediation_actions a JOIN files f ON f.\"Id\" = a.\"FileId\" WHERE f.\"ScanId\" = '{scan.Id}'";
         Assert.Equal((3L, 0L), await Counts(db, kept, (3, 0)));
+
+        // The workflow's delete-empty-folders: discovery records the folders, 061 asks for it when the scan completes, 052 deletes the empty one.
+        using var bucketClient = new AmazonS3Client("testing", "testing", new AmazonS3Config { ServiceURL = Moto, ForcePathStyle = true });
+        var keys = new List<string>();
+        for (var i = 0; i < 30 && (i == 0 || keys.Contains("empty/")); i++, await Task.Delay(1000))
+            keys = (await bucketClient.ListObjectsV2Async(new ListObjectsV2Request { BucketName = bucket })).S3Objects.Select(o => o.Key).ToList();
+        Assert.Equal(["clean.txt", "docs/eicar.com", "docs/notes.txt"], keys.Order());
     }
 
     [Fact]
