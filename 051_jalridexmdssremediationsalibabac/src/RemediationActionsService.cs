@@ -79,26 +79,8 @@ namespace jalridex.mdss.remediations.alibabacloud.service
             await _eventBus.SubscribeToRollbackOnSourceRpcEvent(RollbackActionRpcEventHandler, cancellationToken)
                            .ConfigureAwait(continueOnCapturedContext: false);
 
-            await _eventBus.SubscribeToDeleteFoldersSpecificEvent(DeleteFoldersSpecificEventHandler, cancellationToken)
+            await _eventBus.SubscribeToDeleteFoldersSpecificEvent(_objectOperationsService.DeleteFoldersSpecific, cancellationToken)
                            .ConfigureAwait(continueOnCapturedContext: false);
-        }
-
-        /// <summary>
-        /// Deletes the listed folders that are empty and answers with the ones deleted.
-        /// </summary>
-        private async Task<DeleteFoldersSpecificRpcResponse> DeleteFoldersSpecificEventHandler(DeleteFoldersSpecificEvent deleteFoldersSpecificEvent, CancellationToken cancellationToken)
-        {
-            try
-            {
-                var (storage, account) = DeserializerDataHelper.DeserializeMessages<StorageMessage, AccountMessage>(deleteFoldersSpecificEvent.StorageMetadata, deleteFoldersSpecificEvent.AccountMetadata);
-                var deleted = await _objectOperationsService.DeleteEmptyFolders(new FolderDeleteInformation { Storage = storage, Account = account, FolderPaths = deleteFoldersSpecificEvent.FolderPaths }, cancellationToken).ConfigureAwait(false);
-                return new DeleteFoldersSpecificRpcResponse { Result = RpcResponse.ResultType.Success, SuccessfullyDeletedFolders = deleted };
-            }
-            catch (Exception e)
-            {
-                Log.Error(e, "Failed to delete empty folders");
-                return new DeleteFoldersSpecificRpcResponse { Result = RpcResponse.ResultType.Failed, SuccessfullyDeletedFolders = [] };
-            }
         }
 
         private async Task RemediationActionStartEventHandler(RemediationActionStartEvent remediationActionStartEvent, CancellationToken cancellationToken)

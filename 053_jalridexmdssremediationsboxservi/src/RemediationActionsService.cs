@@ -51,26 +51,8 @@ namespace jalridex.mdss.remediations.box.service
                 .SubscribeToRollbackOnSourceRpcEvent(RollbackActionRpcEventHandler, cancellationToken)
                 .ConfigureAwait(false);
             await _eventBus
-                .SubscribeToDeleteFoldersSpecificEvent(DeleteFoldersSpecificEventHandler, cancellationToken)
+                .SubscribeToDeleteFoldersSpecificEvent(_objectOperationsService.DeleteFoldersSpecific, cancellationToken)
                 .ConfigureAwait(false);
-        }
-
-        /// <summary>
-        /// Deletes the listed folders that are empty and answers with the ones deleted.
-        /// </summary>
-        private async Task<DeleteFoldersSpecificRpcResponse> DeleteFoldersSpecificEventHandler(DeleteFoldersSpecificEvent deleteFoldersSpecificEvent, CancellationToken cancellationToken)
-        {
-            try
-            {
-                var (storage, account) = DeserializerDataHelper.DeserializeMessages<StorageMessage, AccountMessage>(deleteFoldersSpecificEvent.StorageMetadata, deleteFoldersSpecificEvent.AccountMetadata);
-                var deleted = await _objectOperationsService.DeleteEmptyFolders(new FolderDeleteInformation { Storage = storage, Account = account, FolderPaths = deleteFoldersSpecificEvent.FolderPaths }, cancellationToken).ConfigureAwait(false);
-                return new DeleteFoldersSpecificRpcResponse { Result = RpcResponse.ResultType.Success, SuccessfullyDeletedFolders = deleted };
-            }
-            catch (Exception e)
-            {
-                Log.Error(e, "Failed to delete empty folders");
-                return new DeleteFoldersSpecificRpcResponse { Result = RpcResponse.ResultType.Failed, SuccessfullyDeletedFolders = [] };
-            }
         }
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace jalridex.mdss.remediations.azureblob.service
             await eventBus.SubscribeToGetObjectInformationRpcEvent(GetObjectInformationRpcEventHandler, cancellationToken).ConfigureAwait(false);
             await eventBus.SubscribeToRemediationActionStartEvent(RemediationActionStartEventHandler, cancellationToken).ConfigureAwait(false);
             await eventBus.SubscribeToRollbackOnSourceRpcEvent(RollbackActionRpcEventHandler, cancellationToken).ConfigureAwait(false);
-            await eventBus.SubscribeToDeleteFoldersSpecificEvent(DeleteFoldersSpecificEventHandler, cancellationToken).ConfigureAwait(false);
+            await eventBus.SubscribeToDeleteFoldersSpecificEvent(objectOperationsService.DeleteFoldersSpecific, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -273,26 +273,6 @@ namespace jalridex.mdss.remediations.azureblob.service
             return response.RemediationResult == RemediationResult.Success
                 ? new() { Result = RpcResponse.ResultType.Success }
                 : new() { Result = RpcResponse.ResultType.Error };
-        }
-
-        /// <summary>
-        /// Deletes the listed folders that are empty and answers with the ones deleted.
-        /// </summary>
-        private async Task<DeleteFoldersSpecificRpcResponse> DeleteFoldersSpecificEventHandler(DeleteFoldersSpecificEvent deleteFoldersSpecificEvent, CancellationToken cancellationToken)
-        {
-            try
-            {
-                var (storage, account) = DeserializerDataHelper.DeserializeMessages<StorageMessage, AccountMessage>(deleteFoldersSpecificEvent.StorageMetadata,
-                    deleteFoldersSpecificEvent.AccountMetadata);
-                var deleted = await objectOperationsService.DeleteEmptyFolders(new FolderDeleteInformation { Storage = storage, Account = account, FolderPaths = deleteFoldersSpecificEvent.FolderPaths },
-                    cancellationToken).ConfigureAwait(false);
-                return new DeleteFoldersSpecificRpcResponse { Result = RpcResponse.ResultType.Success, SuccessfullyDeletedFolders = deleted };
-            }
-            catch (Exception e)
-            {
-                Log.Error(e, "Failed to delete empty folders");
-                return new DeleteFoldersSpecificRpcResponse { Result = RpcResponse.ResultType.Failed, SuccessfullyDeletedFolders = [] };
-            }
         }
     }
 }
