@@ -34,10 +34,10 @@ public sealed class RemediationJobTests(ServiceFixture fixture) : IClassFixture<
         ObjectId = fileId, ScanInstanceId = "si1", ObjectType = ObjectType.File, TenantId = "", MessagePriority = MessagePriority.High
     }, ObjectScannedHigh);
 
-    private Task Complete(RemediationActionStartEvent start) => fixture.Bus.Publish(new RemediationActionCompletedEvent
+    private Task Complete(RemediationActionStartEvent start, RemediationResult result = RemediationResult.Success) => fixture.Bus.Publish(new RemediationActionCompletedEvent
     {
         ObjectId = start.ObjectId, ScanInstanceId = start.ScanInstanceId, RetryCount = 0, RemediationError = new RemediationError(),
-        Result = RemediationResult.Success, StorageMetadata = start.StorageMetadata, StorageProtocolType = start.StorageProtocolType,
+        Result = result, StorageMetadata = start.StorageMetadata, StorageProtocolType = start.StorageProtocolType,
         AccountMetadata = start.AccountMetadata, ActionDetails = start.ActionDetails, RemediationType = start.RemediationType,
         TenantId = ""
     }, RemediationsEvents.GetOptions(nameof(RemediationActionCompletedEvent)));
@@ -120,6 +120,24 @@ public sealed class RemediationJobTests(ServiceFixture fixture) : IClassFixture<
         await using var files = ServiceFixture.Files();
         var action = await files.ObjectRemediationActions.SingleAsync(a => a.FileId == fileId);
         Assert.Equal((recorded, ObjectActionState.Applied), (action.ObjectActionType, action.ObjectActionState));
+    }
+
+    [Theory]
+    [InlineData(RemediationType.BlockedFileRemediation, RemediationHandlingType.Move, RemediationResult.Success, true, false, false)]
+    [InlineData(RemediationType.Sanitize, RemediationHandlingType.Keep, RemediationResult.Success, true, true, false)]
+    [InlineData(RemediationType.Sanitize, RemediationHandlingType.Keep, RemediationResult.Failed, false, false, true)]
+    public async Task Finished_files_row_carries_the_remediation_flags_of_its_actions_final_states(RemediationType type, RemediationHandlingType handling,
+        RemediationResult result, bool remediated, bool sanitized, bool failedSanitization)
+    {
+        var fileId = await fixture.AddScannedFile("Blocked", To(type, handling));
+
+        await PublishScanned(fileId);
+        await Complete(await ServiceFixture.Next(fixture.Started, e => e.ObjectId == fileId), result);
+
+        await ServiceFixture.Next(fixture.PostProcessed, e => e.ObjectId == fileId);
+        await using var files = ServiceFixture.Files();
+        var row = await files.Files.SingleAsync(f => f.Id == fileId);
+        Assert.Equal((remediated, sanitized, failedSanitization), (row.HasAppliedRemediation, row.HasAppliedSanitization, row.HasFailedSanitization));
     }
 
     [Fact]

@@ -200,6 +200,9 @@ internal sealed class FileProcessingCompletionService : IFileProcessingCompletio
             Log.Warning(ex, "Duplicate key violation when persisting remediation actions for file {FileId}. Actions were already persisted by a concurrent completion path", file.Id);
         }
 
+        // The actions' final states set the file's remediation flags on the cached file, which the caller flushes.
+        await _fileCachedProvider.WriteToCache(file.Id, cachedFile => actions.ForEach(a => FileRemediationActionHelper.GetFileWithUpdatedRemediationInformation(cachedFile, a)), cancellationToken);
+
         return actions;
     }
 }

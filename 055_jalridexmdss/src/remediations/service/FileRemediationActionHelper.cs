@@ -14,20 +14,10 @@ internal static class FileRemediationActionHelper
     /// </summary>
     private static readonly ObjectActionType[] SanitizationActionTypes =
     [
-        ObjectActionType.ConvertToPdf,
-        ObjectActionType.RedactPdf,
-        ObjectActionType.SanitizeXmlHtml,
-        ObjectActionType.RemoveMacros,
-        ObjectActionType.RemoveJavascript,
-        ObjectActionType.ConvertImage,
-        ObjectActionType.RemoveClosedRedaction,
-        ObjectActionType.ConvertAudio,
-        ObjectActionType.TruncateMedia,
-        ObjectActionType.ConvertVideo,
-        ObjectActionType.RemoveActiveContent,
-        ObjectActionType.RemovePrintRights,
-        ObjectActionType.RemoveEditRights,
-        ObjectActionType.RemovePageRange
+        ObjectActionType.AllowedSanitizedMoved,
+        ObjectActionType.AllowedSanitizedKept,
+        ObjectActionType.BlockedSanitizedMoved,
+        ObjectActionType.BlockedSanitizedKept
     ];
 
     /// <summary>
@@ -38,15 +28,15 @@ internal static class FileRemediationActionHelper
     /// <returns>The updated file with new remediation information.</returns>
     public static FileDto GetFileWithUpdatedRemediationInformation(FileDto file, ObjectRemediationAction objectRemediationAction)
     {
-        // A sanitization type in any state other than ApplyAction counts as failed sanitization,
-        // not only ActionFailed. Types missing from SanitizationActionTypes can set only
+        // A sanitization type in any state other than Applied counts as failed sanitization,
+        // not only Failed. Types missing from SanitizationActionTypes can set only
         // HasAppliedRemediation.
-        var isApplyingAction = objectRemediationAction.ObjectActionState == jalridex.mdss.core.infrastructure.ObjectActionState.ApplyAction;
-        var isApplyingSanitizationAction = objectRemediationAction.ObjectActionState == jalridex.mdss.core.infrastructure.ObjectActionState.ApplyAction && SanitizationActionTypes.Contains(objectRemediationAction.ObjectActionType);
-        var hasFailedSanitization = objectRemediationAction.ObjectActionState != jalridex.mdss.core.infrastructure.ObjectActionState.ApplyAction && SanitizationActionTypes.Contains(objectRemediationAction.ObjectActionType);
+        var isApplyingAction = objectRemediationAction.ObjectActionState == jalridex.mdss.core.infrastructure.ObjectActionState.Applied;
+        var isApplyingSanitizationAction = objectRemediationAction.ObjectActionState == jalridex.mdss.core.infrastructure.ObjectActionState.Applied && SanitizationActionTypes.Contains(objectRemediationAction.ObjectActionType);
+        var hasFailedSanitization = objectRemediationAction.ObjectActionState != jalridex.mdss.core.infrastructure.ObjectActionState.Applied && SanitizationActionTypes.Contains(objectRemediationAction.ObjectActionType);
 
         // The flags are OR-ed, so a later action can set a flag but never clear it. For example,
-        // an applied ConvertToPdf followed by a non-applied RemoveMacros leaves both
+        // an applied AllowedSanitizedMoved followed by a failed BlockedSanitizedKept leaves both
         // HasAppliedSanitization and HasFailedSanitization true.
         file.HasAppliedRemediation = file.HasAppliedRemediation || isApplyingAction;
         file.HasAppliedSanitization = file.HasAppliedSanitization || isApplyingSanitizationAction;
@@ -66,9 +56,9 @@ internal static class FileRemediationActionHelper
     {
         // This is the same rule as the overload above, but against the core.infrastructure
         // ObjectActionState enum. Keep both overloads in step.
-        var isApplyingAction = objectRemediationAction.ObjectActionState == jalridex.mdss.core.infrastructure.ObjectActionState.ApplyAction;
-        var isApplyingSanitizationAction = objectRemediationAction.ObjectActionState == jalridex.mdss.core.infrastructure.ObjectActionState.ApplyAction && SanitizationActionTypes.Contains(objectRemediationAction.ObjectActionType);
-        var hasFailedSanitization = objectRemediationAction.ObjectActionState != jalridex.mdss.core.infrastructure.ObjectActionState.ApplyAction && SanitizationActionTypes.Contains(objectRemediationAction.ObjectActionType);
+        var isApplyingAction = objectRemediationAction.ObjectActionState == jalridex.mdss.core.infrastructure.ObjectActionState.Applied;
+        var isApplyingSanitizationAction = objectRemediationAction.ObjectActionState == jalridex.mdss.core.infrastructure.ObjectActionState.Applied && SanitizationActionTypes.Contains(objectRemediationAction.ObjectActionType);
+        var hasFailedSanitization = objectRemediationAction.ObjectActionState != jalridex.mdss.core.infrastructure.ObjectActionState.Applied && SanitizationActionTypes.Contains(objectRemediationAction.ObjectActionType);
 
         file.HasAppliedRemediation = file.HasAppliedRemediation || isApplyingAction;
         file.HasAppliedSanitization = file.HasAppliedSanitization || isApplyingSanitizationAction;
