@@ -38,18 +38,19 @@ namespace jalridex.mdss.remediations.onedrive.service
                     };
                 }
 
-                // Name may hold a relative path. For example, Name "a/b.txt" gives "b.txt", Path
-                // ".../b.txt" becomes ".../a/b.txt", and then Name is set to "b.txt". Replace
-                // changes every occurrence of that last segment in the path.
-                string objectPath = request.SourceObject.Path;
+                // Name is the destination name 055 gives: the file name, or with KeepFolderStructure the
+                // object's path in its storage ("a/b.txt"). It is the upload location, its folder ("a") the
+                // upload's parent folder, and then Name is set to its last segment ("b.txt").
+                string objectPath = request.SourceObject.Name;
                 string oldObjectName = request.SourceObject.Name.Split('/').Last();
-                objectPath = objectPath.Replace(oldObjectName, request.SourceObject.Name);
                 // This mutates the request's object, so later steps see only the short name.
                 request.SourceObject.Name = oldObjectName;
+                var uploadInfo = request.OneDriveUploadInfo;
 
                 UploadObjectCommandResponse uploadResult = await _mediator.Send<UploadObjectCommandResponse>(
                     new UploadObjectCommandRequest(downloadObjectCommandResponse.DownloadStream, request.SourceObject, request.DestinationStorage, objectPath,
-                       request.SourceStorage, request.OneDriveUploadInfo) { Account = request.DestinationAccount }, cancellationToken).ConfigureAwait(false);
+                       request.SourceStorage, new OneDriveUploadInfo(uploadInfo.OwnerId, uploadInfo.ODataType, uploadInfo.DriveId, uploadInfo.ParentFolderId,
+                           Path.GetDirectoryName(objectPath)?.Replace('\\', '/'))) { Account = request.DestinationAccount }, cancellationToken).ConfigureAwait(false);
                 
                 if (uploadResult.RemediationResult != RemediationResult.Success)
                 {

@@ -42,9 +42,7 @@ namespace jalridex.mdss.remediations.onedrive.service
                 var credentials = Credentials(information.OneDriveStorage, information.Account);
                 var uploadInfo = information.UploadInfo;
                 var driveId = uploadInfo.DriveId ?? await OwnerDriveId(uploadInfo, credentials, cancellationToken).ConfigureAwait(false);
-                var parentFolderId = uploadInfo.ParentFolderId ?? (string.IsNullOrEmpty(uploadInfo.ParentFolderPath) ? null
-                    : (await driveItemsRequestsFactory.GetFolderFromRoot(driveId, uploadInfo.ParentFolderPath, credentials).Execute(cancellationToken).ConfigureAwait(false))?.Id
-                      ?? throw new ObjectUploadException($"Folder {uploadInfo.ParentFolderPath} was not found"));
+                var parentFolderId = uploadInfo.ParentFolderId ?? await EnsureFolder(driveId, uploadInfo.ParentFolderPath, credentials, cancellationToken).ConfigureAwait(false);
                 var item = await fileOperationsRequestsFactory.UploadFile(driveId, parentFolderId, information.ObjectName, information.UploadStream, credentials)
                     .Execute(cancellationToken).ConfigureAwait(false)
                     ?? throw new ObjectUploadException($"Graph returned no item for {information.ObjectName}");
@@ -124,6 +122,24 @@ namespace jalridex.mdss.remediations.onedrive.service
             };
             return (await request.Execute(cancellationToken).ConfigureAwait(false)).FirstOrDefault()?.Id
                    ?? throw new ObjectUploadException($"No drive found for owner {uploadInfo.OwnerId}");
+        }
+
+        /// <summary>
+        /// Walks the folder path from the drive's root, creating each folder that is not there yet; null (the root) for no path.
+        /// </summary>
+        private async Task<string> EnsureFolder(string driveId, string folderPath, StorageCredentials credentials, CancellationToken cancellationToken)
+        {
+            string folderId = null;
+            var names = (folderPath ?? string.Empty).Split('/', StringSplitOptions.RemoveEmptyEntries);
+            for (var i = 0; i < names.Length; i++)
+            {
+                var path = string.Join('/', names[..(i + 1)]);
+                folderId = (await driveItemsRequestsFactory.GetFolderFromRoot(driveId, path, credentials).Execute(cancellationToken).ConfigureAwait(false))?.Id
+                           ?? (await fileOperationsRequestsFactory.CreateFolder(driveId, folderId, names[i], credentials).Execute(cancellationToken).ConfigureAwait(false))?.Id
+                           ?? throw new ObjectUploadException($"Folder {path} was not created");
+            }
+
+            return folderId;
         }
 
         /// <summary>

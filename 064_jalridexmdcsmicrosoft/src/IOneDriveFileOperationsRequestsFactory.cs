@@ -17,6 +17,9 @@ public interface IOneDriveFileOperationsRequestsFactory
     /// </summary>
     IGraphApiRequest<DriveItem?> UploadFile(string driveId, string? parentFolderId, string fileName, Stream content, StorageCredentials storageCredentials);
 
+    /// <summary>Creates the folder folderName in the parent folder ("root" when null or empty); fails when the name is taken.</summary>
+    IGraphApiRequest<DriveItem?> CreateFolder(string driveId, string? parentFolderId, string folderName, StorageCredentials storageCredentials);
+
     IGraphApiRequest<bool> DeleteFile(string driveId, string driveItemId, StorageCredentials storageCredentials);
 
     IGraphApiRequest<DriveItem?> RenameFile(string driveId, string driveItemId, string newFileName, StorageCredentials storageCredentials);

@@ -29,6 +29,13 @@ public sealed class OneDriveFileOperationsRequestsFactory : GraphRequestsFactory
                 .PutAsync(content, cancellationToken: token);
         }, Wrap);
 
+    public IGraphApiRequest<DriveItem?> CreateFolder(string driveId, string? parentFolderId, string folderName, StorageCredentials storageCredentials) =>
+        Request(Client(storageCredentials), $"CreateFolder ({driveId}, {parentFolderId}, {folderName})", (graphClient, token) =>
+            graphClient.Drives[driveId].Items[string.IsNullOrEmpty(parentFolderId) ? "root" : parentFolderId].Children.PostAsync(new DriveItem
+            {
+                Name = folderName, Folder = new Folder(), AdditionalData = new Dictionary<string, object> { ["@microsoft.graph.conflictBehavior"] = "fail" }
+            }, cancellationToken: token), Wrap);
+
     public IGraphApiRequest<bool> DeleteFile(string driveId, string driveItemId, StorageCredentials storageCredentials) =>
         Request(Client(storageCredentials), $"DeleteFile ({driveId}, {driveItemId})", async (graphClient, token) =>
         {

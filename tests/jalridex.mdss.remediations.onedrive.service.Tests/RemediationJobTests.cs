@@ -42,10 +42,12 @@ public sealed class RemediationJobTests
         provider.GetRequiredService<ITriggeredActionsService>().OnStarted().GetAwaiter().GetResult();
     }
 
-    [Fact]
-    public async Task Move_uploads_the_source_object_to_the_users_drive()
+    [Theory]
+    [InlineData("")]
+    [InlineData("/docs/eicar")] // named as 055 names it with KeepFolderStructure on: the folders are made in the drive
+    public async Task Move_uploads_the_source_object_to_the_users_drive(string folders)
     {
-        var name = Guid.NewGuid().ToString("N") + ".txt";
+        var name = Guid.NewGuid().ToString("N") + folders + ".txt";
         using var source = Serve("hello drive");
         var metadata = JsonConvert.SerializeObject(new
         {
