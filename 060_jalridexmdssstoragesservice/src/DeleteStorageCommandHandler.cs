@@ -198,9 +198,9 @@ internal sealed class DeleteStorageCommandHandler(
         foreach (var remediation in remediations)
         {
             var moveCopyRemediationConfig = JsonParser<MoveCopyRemediationConfigDto>.Deserialize(remediation.Configuration);
-            // An unparsable configuration or one without a user id fails the whole check, even
-            // when it would not reference this storage.
-            if (moveCopyRemediationConfig == null || moveCopyRemediationConfig.UserId == null)
+            // An unparsable configuration fails the whole check, even when it would not reference
+            // this storage.
+            if (moveCopyRemediationConfig == null)
             {
                 var errorResponse = CreateErrorResponse(HandlerResponse.ResultType.ValidationError, "REST_API_MSG_INVALID_REMEDIATION_CONFIGURATION", "Remediation configuration in invalid.");
                 // Workflow and remediation ids are added so the caller can point to the exact

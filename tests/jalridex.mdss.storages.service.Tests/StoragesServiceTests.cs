@@ -242,12 +242,17 @@ public class StoragesServiceTests(ServiceFixture service) : IClassFixture<Servic
     }
 
     [Fact]
-    public async Task DeletedStorage_NotUsedByAnyWorkflow_LeavesTheDatabase()
+    public async Task DeletedStorage_NotUsedByAnyWorkflow_LeavesTheDatabase_WhileAMoveWithoutUserIdKeepsItsDestination()
     {
         var group = await service.AddGroup(Unique("group"));
-        var storageId = await InsertStorage(group.Id, await service.AddAccount(group.Id, $$"""{"Username":"{{Guid.NewGuid():N}}","Secret":"s"}"""));
+        var accountId = await service.AddAccount(group.Id, $$"""{"Username":"{{Guid.NewGuid():N}}","Secret":"s"}""");
+        var (storageId, destinationId) = (await InsertStorage(group.Id, accountId), await InsertStorage(group.Id, accountId));
+        // A Move to S3, SMB, Box or OSS has no UserId: only a OneDrive destination sets one.
+        var move = new RemediationDto { Id = "r", WorkflowId = "w", IsEnabled = true, Type = RemediationType.BlockedFileRemediation, HandlingType = RemediationHandlingType.Move,
+            Configuration = $$"""{"DestinationStorageInformation":{"Id":"{{destinationId}}"},"DestinationAccountInformation":{},"UserId":null}""" };
         await service.Bus.SubscribeRpc<GetMultipleWorkflowsEvent, GetMultipleWorkflowsResponse>(WorkflowsEvents.GetOptions(WorkflowsEvents.GetMultipleWorkflow),
-            (_, _) => Task.FromResult(new GetMultipleWorkflowsResponse { Result = RpcResponse.ResultType.Success }));
+            (_, _) => Task.FromResult(new GetMultipleWorkflowsResponse { Result = RpcResponse.ResultType.Success,
+                Workflows = [new() { Id = "w", Name = "w", IsIdentityScanningEnabled = false, Filters = null!, Remediations = [move] }] }));
         await service.Bus.SubscribeRpc<ScheduledScanDbQueryEvent, GetScheduledScanQueryEventRpcResponse>(ScanEvents.GetOptions(ScanEvents.GetScheduledScanQueryDb),
             (_, _) => Task.FromResult(new GetScheduledScanQueryEventRpcResponse { Result = RpcResponse.ResultType.NotFound }));
 
@@ -257,6 +262,9 @@ public class StoragesServiceTests(ServiceFixture service) : IClassFixture<Servic
 
         await using var db = NpgsqlDataSource.Create(Environment.GetEnvironmentVariable("POSTGRESQL_URL")!);
         Assert.Equal(0L, await db.CreateCommand($"SELECT count(*) FROM storages WHERE \"Id\" = '{storageId}'").ExecuteScalarAsync());
+        var refused = await service.Rpc<DeleteStorageEvent, DeleteStorageRpcResponse>(
+            new DeleteStorageEvent { TenantId = null, UserInfo = service.User, StorageId = destinationId }, StoragesEvents.GetOptions(StoragesEvents.DeleteStorageEvent));
+        Assert.Equal("REST_API_MSG_FAILED_TO_DELETE_STORAGE_USED_AS_DESTINATION", refused.ResponseKey);
     }
 
     private static async Task<string> InsertStorage(string groupId, string accountId)
