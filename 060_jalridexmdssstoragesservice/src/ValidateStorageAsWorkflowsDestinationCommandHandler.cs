@@ -81,11 +81,11 @@ namespace jalridex.mdss.storages.service
             foreach (var remediation in workflow.Remediations.Where(x => x.HandlingType == RemediationHandlingType.Copy ||
                                                                              x.HandlingType == RemediationHandlingType.Move))
             {
-                // A copy or move remediation whose configuration has no user fails the whole
+                // A copy or move remediation whose configuration is unparsable fails the whole
                 // check, even when it targets another storage.
                 var configuration = JsonParser<MoveCopyRemediationConfigDto>.Deserialize(remediation.Configuration);
 
-                if (configuration == null || configuration?.UserId == null)
+                if (configuration == null)
                 {
                     var invalidConfigurationResponse = CreateErrorResponse("REST_API_MSG_INVALID_REMEDIATION_CONFIGURATION", "Remediation configuration in invalid.", remediation.WorkflowId, remediation.Id);
                     return (false, invalidConfigurationResponse);

@@ -242,7 +242,7 @@ public class StoragesServiceTests(ServiceFixture service) : IClassFixture<Servic
     }
 
     [Fact]
-    public async Task DeletedStorage_NotUsedByAnyWorkflow_LeavesTheDatabase_WhileAMoveWithoutUserIdKeepsItsDestination()
+    public async Task DeletedStorage_NotUsedByAnyWorkflow_LeavesTheDatabase_AndAnEditedOneDriveOneIsSaved_WhileAMoveWithoutUserIdKeepsItsDestination()
     {
         var group = await service.AddGroup(Unique("group"));
         var accountId = await service.AddAccount(group.Id, $$"""{"Username":"{{Guid.NewGuid():N}}","Secret":"s"}""");
@@ -265,17 +265,33 @@ public class StoragesServiceTests(ServiceFixture service) : IClassFixture<Servic
         var refused = await service.Rpc<DeleteStorageEvent, DeleteStorageRpcResponse>(
             new DeleteStorageEvent { TenantId = null, UserInfo = service.User, StorageId = destinationId }, StoragesEvents.GetOptions(StoragesEvents.DeleteStorageEvent));
         Assert.Equal("REST_API_MSG_FAILED_TO_DELETE_STORAGE_USED_AS_DESTINATION", refused.ResponseKey);
+
+        // An edited OneDrive storage is checked against the workflows' destinations before it is saved.
+        var oneDriveId = await InsertStorage(group.Id, accountId, ProtocolType.GraphSdk, VendorType.OneDrive);
+        await service.Bus.SubscribeRpc<EditStorageEvent, EditStorageRpcResponse>(
+            StoragesEvents.GetDirectEventBusOptions("edit_storage_GraphSdk_queue", "storages_specific_storage", "edit_storage_GraphSdk"),
+            (e, _) => Task.FromResult(new EditStorageRpcResponse { Result = RpcResponse.ResultType.Success, UpdatedStorage = e.Storage }));
+        var edited = await service.Rpc<UpdateStorageEvent, UpdateStorageRpcResponse>(new UpdateStorageEvent
+        {
+            TenantId = null, UserInfo = service.User, StorageId = oneDriveId,
+            StorageInformation = new StorageInformation
+            {
+                Name = Unique("onedrive"), StorageFunctionality = "{}", VendorType = VendorType.OneDrive, ProtocolType = ProtocolType.GraphSdk,
+                AccountId = accountId, StorageStatus = new StorageStatus { StatusType = 0 }
+            }
+        }, StoragesEvents.GetOptions(StoragesEvents.UpdateStorageEvent));
+        Assert.Equal(RpcResponse.ResultType.Success, edited.Result);
     }
 
-    private static async Task<string> InsertStorage(string groupId, string accountId)
+    private static async Task<string> InsertStorage(string groupId, string accountId, ProtocolType protocolType = ProtocolType.Smb, VendorType vendorType = VendorType.SmbCompatible)
     {
         var storageId = Guid.NewGuid().ToString();
         await using var db = NpgsqlDataSource.Create(Environment.GetEnvironmentVariable("POSTGRESQL_URL")!);
         await using var insert = db.CreateCommand("""
             INSERT INTO storages ("Id","Name","ClientId","Source","StorageFunctionality","TypeName","CategoryType","ProtocolType","VendorType","Status","GroupId","AccountId","CreatedAt","LastUpdated")
-            VALUES ($1,$2,$3,'{}','{}','SMB',0,0,5,0,$4,$5,now(),now())
+            VALUES ($1,$2,$3,'{}','{}','SMB',0,$6,$7,0,$4,$5,now(),now())
             """);
-        foreach (var value in new[] { storageId, Unique("storage"), Guid.NewGuid().ToString(), groupId, accountId })
+        foreach (var value in new object[] { storageId, Unique("storage"), Guid.NewGuid().ToString(), groupId, accountId, (int)protocolType, (int)vendorType })
             insert.Parameters.Add(new NpgsqlParameter { Value = value });
         await insert.ExecuteNonQueryAsync();
         return storageId;
