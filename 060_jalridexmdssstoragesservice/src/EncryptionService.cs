@@ -165,6 +165,10 @@ internal sealed class EncryptionService(
         Log.Information("Starting promote operation for accounts");
 
         await ProcessAccountPromotion(scope, promoteEvent.TenantId, cancellationToken);
+        // A read between staging and promote caches the account again under the old key.
+        var cacheHashService = scope.ServiceProvider.GetRequiredService<ICacheServiceFactory>().CreateHashService();
+        foreach (var account in accounts)
+          await cacheHashService.RemoveCacheItem($"Account-{account.Id}", cancellationToken);
         // The event record is deleted only after promotion completes; on cancellation or failure
         // it stays stored and the exception is logged, not rethrown.
         await eventsRepository.Delete(promoteEvent.Id, cancellationToken);

@@ -242,6 +242,26 @@ public class StoragesServiceTests(ServiceFixture service) : IClassFixture<Servic
     }
 
     [Fact]
+    public async Task ReEncryption_Promote_RemovesTheAccountCachedAgainSinceStaging()
+    {
+        var group = await service.AddGroup(Unique("group"));
+        var id = await service.AddAccount(group.Id, $$"""{"Username":"{{Guid.NewGuid():N}}","Secret":"s"}""");
+        var eventId = Guid.NewGuid().ToString();
+        // Re-encrypted to the same pass-phrase, so the accounts of the other tests stay readable.
+        await service.Bus.Publish(new ReEncryptAccountsEvent { TenantId = null, Id = eventId, SagaId = eventId, NewKey = Environment.GetEnvironmentVariable("MDSS_AES_PASSPHRASE")! },
+            StoragesEvents.GetOptions(StoragesEvents.ReEncryptAccountsEvent));
+        // The acknowledgement is stored under the command's id once every account is staged.
+        await using var db = NpgsqlDataSource.Create(Environment.GetEnvironmentVariable("POSTGRESQL_URL")!);
+        for (var i = 0; i < 150 && await db.CreateCommand($"SELECT count(*) FROM events WHERE \"Id\" = '{eventId}'").ExecuteScalarAsync() is 0L; i++) await Task.Delay(200);
+        await GetAccount(id);
+
+        await service.Bus.Publish(new PromoteAccountsEvent { TenantId = null, Id = Guid.NewGuid().ToString() }, StoragesEvents.GetOptions(StoragesEvents.PromoteAccountsEvent));
+        using var redis = await StackExchange.Redis.ConnectionMultiplexer.ConnectAsync(jalridex.mdss.caching.CacheServerSettings.GetCacheConnectionString());
+        for (var i = 0; i < 50 && await redis.GetDatabase().KeyExistsAsync($"Account-{id}"); i++) await Task.Delay(200);
+        Assert.False(await redis.GetDatabase().KeyExistsAsync($"Account-{id}"));
+    }
+
+    [Fact]
     public async Task DeletedStorage_NotUsedByAnyWorkflow_LeavesTheDatabase()
     {
         var group = await service.AddGroup(Unique("group"));
