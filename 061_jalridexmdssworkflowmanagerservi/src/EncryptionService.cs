@@ -843,8 +843,10 @@ internal sealed class EncryptionService : IEncryptionService
     }
 
     /// <summary>
-    /// Decrypts and re-encrypts ONLY the 'Secret' field within Credentials JSON.
-    /// Returns updated JSON string. If credentials are empty or no Secret, returns as-is.
+    /// Re-encrypts credentials that decrypt whole under the old key (as 061 stores a Move's or Copy's
+    /// destination account, through 002's CredentialHelper) whole; otherwise decrypts and re-encrypts
+    /// ONLY the 'Secret' field within Credentials JSON and returns the updated JSON string.
+    /// If credentials are empty or no Secret, returns as-is.
     /// </summary>
     private static string ReEncryptSecretOnly(string credentialsJson, IManagedAes oldAes, IManagedAes newAes, string contextId)
     {
@@ -853,6 +855,21 @@ internal sealed class EncryptionService : IEncryptionService
         if (string.IsNullOrWhiteSpace(credentialsJson))
         {
             return credentialsJson;
+        }
+
+        string? wholeCredentials;
+        try
+        {
+            wholeCredentials = oldAes.DecryptUtf8FromBase64(credentialsJson);
+        }
+        catch
+        {
+            wholeCredentials = null;
+        }
+
+        if (wholeCredentials != null)
+        {
+            return newAes.EncryptUtf8ToBase64(wholeCredentials);
         }
 
         var credentials = JsonNode.Parse(credentialsJson) as JsonObject;

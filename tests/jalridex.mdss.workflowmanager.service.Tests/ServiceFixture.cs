@@ -50,7 +50,7 @@ public sealed class ServiceFixture : IAsyncLifetime
                 : new StorageDbQueryRpcResponse { Result = RpcResponse.ResultType.NotFound }));
         await Bus.SubscribeRpc<AccountDbQueryEvent, AccountDbQueryRpcResponse>(WorkflowManagerEvents.GetOptions(WorkflowManagerEvents.AccountDbQueryEvent),
             (e, _) => Task.FromResult(new AccountDbQueryRpcResponse
-                { Result = RpcResponse.ResultType.Success, Content = JsonSerializer.SerializeToElement(new AccountDto { Id = e.Content!.Value.GetProperty("AccountId").GetString()! }) }));
+                { Result = RpcResponse.ResultType.Success, Content = JsonSerializer.SerializeToElement(new AccountDto { Id = e.Content!.Value.GetProperty("AccountId").GetString()!, Credentials = "{\"AccessKeyId\":\"a\"}" }) }));
         await Bus.SubscribeRpc<ValidateStoragePartitionEvent, ValidateStoragePartitionRpcResponse>(WorkflowManagerEvents.GetOptions(WorkflowManagerEvents.ValidateStoragePartitionEvent),
             (_, _) => Task.FromResult(new ValidateStoragePartitionRpcResponse { Result = RpcResponse.ResultType.Success, IsValid = true }));
         // The scan-stopped fan-out exchange, as the discovery service (its subscriber) declares it.

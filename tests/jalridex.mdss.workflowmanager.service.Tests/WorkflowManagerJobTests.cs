@@ -87,15 +87,21 @@ public sealed partial class WorkflowManagerJobTests
         Assert.Null(response.ScanWorkflowSnapshot);
     }
 
-    [Fact]
-    public async Task Scan_is_started_read_and_stopped()
+    private string AddStorage(StorageProtocolType protocolType)
     {
         var storageId = Guid.NewGuid().ToString();
         fixture.Storages[storageId] = new NewStorage
         {
-            Id = storageId, Name = "smb", AccountId = "acc", StorageType = new NewStorageType { ProtocolType = StorageProtocolType.Smb },
+            Id = storageId, Name = protocolType.ToString(), AccountId = "acc", StorageType = new NewStorageType { ProtocolType = protocolType },
             StorageStatus = new NewStorageStatus { StatusType = StorageStatusType.Operational }
         };
+        return storageId;
+    }
+
+    [Fact]
+    public async Task Scan_is_started_read_and_stopped()
+    {
+        var storageId = AddStorage(StorageProtocolType.Smb);
         var workflowId = await AddWorkflow("scan-" + Guid.NewGuid().ToString("N")[..8]);
 
         var unknown = await fixture.Rpc<StartScanEvent, StartScanRpcResponse>(new StartScanEvent
@@ -147,6 +153,22 @@ public sealed partial class WorkflowManagerJobTests
 
         var ack = await ServiceFixture.Next(fixture.Acknowledgements, a => a.SagaId == sagaId);
         Assert.True(ack.IsSuccess);
+    }
+
+    [Fact]
+    public async Task Re_encryption_of_remediations_is_acknowledged_for_a_workflow_holding_a_move()
+    {
+        var storageId = AddStorage(StorageProtocolType.AwsSdk);
+        var workflowId = await AddWorkflow("reenc-" + Guid.NewGuid().ToString("N")[..8]);
+        var added = await AddBlockedFileRemediation(workflowId, $"[{{\"DestinationStorageId\":\"{storageId}\"}}]", RemediationHandlingType.Move);
+        Assert.Equal(RpcResponse.ResultType.Success, added.Result);
+
+        var sagaId = Guid.NewGuid().ToString();
+        await fixture.Bus.Publish(new ReEncryptAccountRemediationsEvent { Id = sagaId, SagaId = sagaId, NewKey = "key", TenantId = "" },
+            WorkflowManagerEvents.GetOptions(WorkflowManagerEvents.ReEncryptAccountRemediationsEvent));
+
+        var ack = await ServiceFixture.Next(fixture.Acknowledgements, a => a.SagaId == sagaId);
+        Assert.True(ack.IsSuccess, ack.ErrorMessage);
     }
 
     [Fact]
