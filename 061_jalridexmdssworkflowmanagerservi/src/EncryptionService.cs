@@ -347,6 +347,10 @@ internal sealed class EncryptionService : IEncryptionService
                 Serilog.Log.Information("Starting promote operation for credentials configuration from remediations");
 
                 await ProcessRemediationsPromotion(scope, promoteEvent.TenantId, cancellationToken);
+                // A read between staging and promote caches the workflow again under the old key.
+                var cacheHashService = scope.ServiceProvider.GetRequiredService<ICacheServiceFactory>().CreateHashService();
+                foreach (var workflowId in allRemediations.Where(r => r.Configuration != null && r.HandlingType.IsTypeMoveOrCopy()).Select(r => r.WorkflowId).Distinct())
+                    await cacheHashService.RemoveCacheItem("Workflow-" + workflowId, cancellationToken);
 
                 await eventsRepository.Delete(promoteEvent.Id, cancellationToken);
                 Serilog.Log.Information("Successfully completed promote operation for credentials configuration from remediations");
@@ -760,8 +764,8 @@ internal sealed class EncryptionService : IEncryptionService
                 await dbContext.UpdateTemporaryColumnAsync(RemediationsTableName, ConfigurationTempColumnName, remediation.Id, updatedConfigJson, cancellationToken);
 
                 // Invalidate cache immediately after successful update
-                await cacheHashService.RemoveCacheItem("Remediation-" + remediation.Id, cancellationToken);
-                Serilog.Log.Debug("Successfully re-encrypted and invalidated cache for remediation {RemediationId}", remediation.Id);
+                await cacheHashService.RemoveCacheItem("Workflow-" + remediation.WorkflowId, cancellationToken);
+                Serilog.Log.Debug("Successfully re-encrypted and invalidated the cached workflow of remediation {RemediationId}", remediation.Id);
             }
         }
     }

@@ -1,6 +1,7 @@
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
 using jalridex.mdss.workflowmanager.service;
+using Npgsql;
 using Xunit;
 
 namespace jalridex.mdss.workflowmanager.tests;
@@ -158,10 +159,20 @@ public sealed partial class WorkflowManagerJobTests
     [Fact]
     public async Task Re_encryption_of_remediations_is_acknowledged_for_a_workflow_holding_a_move()
     {
+        // The step reads every Move and Copy row; those an earlier checkout left are encrypted under its own pass-phrase.
+        await using var db = NpgsqlDataSource.Create(Environment.GetEnvironmentVariable("POSTGRESQL_URL")!);
+        await using (var delete = db.CreateCommand("DELETE FROM remediations WHERE \"HandlingType\" = ANY($1)"))
+        {
+            delete.Parameters.Add(new NpgsqlParameter { Value = new[] { (int)RemediationHandlingType.Move, (int)RemediationHandlingType.Copy } });
+            await delete.ExecuteNonQueryAsync();
+        }
         var storageId = AddStorage(StorageProtocolType.AwsSdk);
         var workflowId = await AddWorkflow("reenc-" + Guid.NewGuid().ToString("N")[..8]);
         var added = await AddBlockedFileRemediation(workflowId, $"[{{\"DestinationStorageId\":\"{storageId}\"}}]", RemediationHandlingType.Move);
         Assert.Equal(RpcResponse.ResultType.Success, added.Result);
+        // The read caches the workflow with its Move's credentials under the old key.
+        await fixture.Rpc<GetSingleWorkflowEvent, GetSingleWorkflowRpcResponse>(new GetSingleWorkflowEvent
+            { SingleWorkflowFilter = new SingleWorkflowFilter { WorkflowId = workflowId }, TenantId = "" });
 
         var sagaId = Guid.NewGuid().ToString();
         await fixture.Bus.Publish(new ReEncryptAccountRemediationsEvent { Id = sagaId, SagaId = sagaId, NewKey = "key", TenantId = "" },
@@ -169,6 +180,8 @@ public sealed partial class WorkflowManagerJobTests
 
         var ack = await ServiceFixture.Next(fixture.Acknowledgements, a => a.SagaId == sagaId);
         Assert.True(ack.IsSuccess, ack.ErrorMessage);
+        using var redis = await StackExchange.Redis.ConnectionMultiplexer.ConnectAsync(jalridex.mdss.caching.CacheServerSettings.GetCacheConnectionString());
+        Assert.False(await redis.GetDatabase().KeyExistsAsync("Workflow-" + workflowId));
     }
 
     [Fact]
