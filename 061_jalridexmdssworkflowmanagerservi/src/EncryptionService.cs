@@ -336,7 +336,8 @@ internal sealed class EncryptionService : IEncryptionService
 
             // IsTypeMoveOrCopy is used here, while the other handlers compare against Move and
             // Copy directly.
-            if (!allRemediations.Any(r => r.Configuration != null && r.HandlingType.IsTypeMoveOrCopy()))
+            var moveCopyWorkflowIds = allRemediations.Where(r => r.Configuration != null && r.HandlingType.IsTypeMoveOrCopy()).Select(r => r.WorkflowId).Distinct().ToList();
+            if (moveCopyWorkflowIds.Count == 0)
             {
                 await eventsRepository.Delete(promoteEvent.Id, cancellationToken);
                 return;
@@ -349,7 +350,7 @@ internal sealed class EncryptionService : IEncryptionService
                 await ProcessRemediationsPromotion(scope, promoteEvent.TenantId, cancellationToken);
                 // A read between staging and promote caches the workflow again under the old key.
                 var cacheHashService = scope.ServiceProvider.GetRequiredService<ICacheServiceFactory>().CreateHashService();
-                foreach (var workflowId in allRemediations.Where(r => r.Configuration != null && r.HandlingType.IsTypeMoveOrCopy()).Select(r => r.WorkflowId).Distinct())
+                foreach (var workflowId in moveCopyWorkflowIds)
                     await cacheHashService.RemoveCacheItem("Workflow-" + workflowId, cancellationToken);
 
                 await eventsRepository.Delete(promoteEvent.Id, cancellationToken);
