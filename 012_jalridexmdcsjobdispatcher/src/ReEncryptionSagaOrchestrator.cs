@@ -84,8 +84,8 @@ public sealed partial class ReEncryptionSagaOrchestrator : IDisposable
     }
 
     /// <summary>
-    /// Starts a saga by storing one command per participant and then publishing them. Errors are
-    /// logged and swallowed, so the bus does not see a failure.
+    /// Starts a saga by storing one command per participant and then publishing them, unless one is
+    /// in progress. Errors are logged and swallowed, so the bus does not see a failure.
     /// </summary>
     private async Task BeginReEncryptionEventHandler(BeginReEncryptionEvent eventMessage,
         CancellationToken cancellationToken)
@@ -97,9 +97,19 @@ public sealed partial class ReEncryptionSagaOrchestrator : IDisposable
             tenantProvider.ConfigureFromEvent(eventMessage);
 
             var eventsRepo = scope.ServiceProvider.GetRequiredService<IEventsRepository>();
+            var sagaRepository = scope.ServiceProvider.GetRequiredService<IReEncryptionSagaRepository>();
+
+            // One saga at a time: a second one would re-stage the participants under its key while
+            // the first one's acknowledgements store the first key.
+            if (await sagaRepository.AnyReEncryptionInProgress(cancellationToken))
+            {
+                Log.Warning("Re-encryption saga {SagaId} refused: {Message}", eventMessage.SagaId,
+                    jalridex.mdss.security.UiLocalizationMessage.EncryptionKeyRotationInProgress);
+                return;
+            }
 
             // The saga row the participants' acknowledgements are recorded on.
-            await scope.ServiceProvider.GetRequiredService<IReEncryptionSagaRepository>().Add(new ReEncryptionSaga
+            await sagaRepository.Add(new ReEncryptionSaga
             {
                 Id = eventMessage.SagaId,
                 Status = ReEncryptionSagaStatus.InProgress,

@@ -187,23 +187,30 @@ public sealed class JobDispatcherTests(ProgramFixture fixture)
     }
 
     [Fact]
-    public async Task BeginReEncryption_StoresAndSendsOneCommandPerParticipant()
+    public async Task BeginReEncryption_StoresAndSendsOneCommandPerParticipant_AndRefusesASecondWhileItIsInProgress()
     {
-        var sagaId = Guid.NewGuid().ToString();
-        await fixture.Bus.Publish(new BeginReEncryptionEvent { SagaId = sagaId, OldKey = "old", NewKey = "new", TenantId = "" },
-            JobDispatcherEvents.GetOptions(nameof(BeginReEncryptionEvent)));
+        // Sagas earlier runs left in progress would have this begin refused.
+        using (var scope = fixture.Services.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<CommonDbContext>().ReEncryptionSagas.Where(s => s.Status == ReEncryptionSagaStatus.InProgress)
+                .ExecuteUpdateAsync(s => s.SetProperty(saga => saga.Status, ReEncryptionSagaStatus.Failed));
 
-        await WaitFor(async () =>
-        {
-            using var scope = fixture.Services.CreateScope();
-            var stored = await scope.ServiceProvider.GetRequiredService<IEventsRepository>().GetByEventName(nameof(ReEncryptionCommandEvent));
-            return stored.Count(e => e.Properties.Contains(sagaId)) == ReEncryptionParticipants.All.Count();
-        });
+        var sagaId = Guid.NewGuid().ToString();
+        var secondSagaId = Guid.NewGuid().ToString();
+        await PublishBegin(sagaId);
+
+        await WaitFor(async () => (await StoredCommands(sagaId)).Count() == ReEncryptionParticipants.All.Count());
+
+        // A second begin while the first saga is in progress adds no saga and sends no command.
+        await PublishBegin(secondSagaId);
+        await Task.Delay(TimeSpan.FromSeconds(5));
+        Assert.Empty(await StoredCommands(secondSagaId));
 
         // The saga the participants' acknowledgements are recorded on; removed so no saga stays in progress.
         using (var scope = fixture.Services.CreateScope())
         {
-            var saga = await scope.ServiceProvider.GetRequiredService<jalridex.mdss.security.IReEncryptionSagaRepository>().GetById(sagaId);
+            var sagas = scope.ServiceProvider.GetRequiredService<jalridex.mdss.security.IReEncryptionSagaRepository>();
+            Assert.Null(await sagas.GetById(secondSagaId));
+            var saga = await sagas.GetById(sagaId);
             Assert.Equal(ReEncryptionSagaStatus.InProgress, saga!.Status);
             await scope.ServiceProvider.GetRequiredService<CommonDbContext>().ReEncryptionSagas.Where(s => s.Id == sagaId).ExecuteDeleteAsync();
         }
@@ -211,8 +218,19 @@ public sealed class JobDispatcherTests(ProgramFixture fixture)
         // Stored commands are sent again at every start of the dispatcher: leave none behind.
         using var cleanup = fixture.Services.CreateScope();
         var events = cleanup.ServiceProvider.GetRequiredService<IEventsRepository>();
-        foreach (var stored in (await events.GetByEventName(nameof(ReEncryptionCommandEvent))).Where(e => e.Properties.Contains(sagaId)))
+        foreach (var stored in await StoredCommands(sagaId))
             await events.Delete(stored.Id);
+    }
+
+    private Task PublishBegin(string sagaId) =>
+        fixture.Bus.Publish(new BeginReEncryptionEvent { SagaId = sagaId, OldKey = "old", NewKey = "new", TenantId = "" },
+            JobDispatcherEvents.GetOptions(nameof(BeginReEncryptionEvent)));
+
+    private async Task<IEnumerable<MdssEvent>> StoredCommands(string sagaId)
+    {
+        using var scope = fixture.Services.CreateScope();
+        var stored = await scope.ServiceProvider.GetRequiredService<IEventsRepository>().GetByEventName(nameof(ReEncryptionCommandEvent));
+        return stored.Where(e => e.Properties.Contains(sagaId));
     }
 
     /// <summary>
