@@ -15,7 +15,7 @@ public sealed class CertificateValidationHandler : HttpClientHandler
             case CertificateValidationType.IgnoreChainErrors:
                 ServerCertificateCustomValidationCallback = (_, _, _, sslPolicyErrors) =>
                 {
-                    return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None || sslPolicyErrors.HasFlag(System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors);
+                    return (sslPolicyErrors & ~System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors) == System.Net.Security.SslPolicyErrors.None;
                 };
                 break;
             case CertificateValidationType.IgnoreAllErrors:
