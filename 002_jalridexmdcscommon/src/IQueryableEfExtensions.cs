@@ -76,7 +76,7 @@ public static partial class IQueryableEfExtensions
                 // If the value was modified, rebuild the SetProperty call
                 if (fixedValue != valueExpr)
                 {
-                    return Expression.Call(node.Object, node.Method, propertyExpr, fixedValue);
+                    return Expression.Call(Visit(node.Object), node.Method, propertyExpr, fixedValue);
                 }
             }
             return base.VisitMethodCall(node);
