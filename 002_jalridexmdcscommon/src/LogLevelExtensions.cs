@@ -19,11 +19,11 @@ internal static class LogLevelExtensions
     /// <returns></returns>
     public static bool Contains(this LogLevel logLevel, LogLevel contained)
     {
-        // Debug through Error turn on their own level and every higher one. Verbose turns on only
-        // Verbose, Fatal turns on only Fatal, and unknown values log nothing.
+        // Debug through Error turn on their own level and every higher one. Verbose turns on
+        // every level, Fatal turns on only Fatal, and unknown values log nothing.
         return logLevel switch
         {
-            LogLevel.Verbose => contained == LogLevel.Verbose,
+            LogLevel.Verbose => contained >= LogLevel.Verbose,
             LogLevel.Debug => contained >= LogLevel.Debug,
             LogLevel.Information => contained >= LogLevel.Information,
             LogLevel.Warning => contained >= LogLevel.Warning,
