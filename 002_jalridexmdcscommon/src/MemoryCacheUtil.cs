@@ -28,7 +28,7 @@ public static class MemoryCacheUtil
         // two calls, default is returned.
         if (cache.Contains(cacheItemName))
         {
-            // A cached null is a hit, so a factory result of null stays cached until it expires.
+            // A factory result of null is not cached, so the factory runs again on the next lookup.
             return (T?)cache[cacheItemName];
         }
 
@@ -40,7 +40,10 @@ public static class MemoryCacheUtil
 
         // The expiry is fixed before the factory runs, so time spent in the factory reduces how
         // long the item stays cached.
-        cache.Set(cacheItemName, objReturned, cacheExpiration);
+        if (objReturned is not null)
+        {
+            cache.Set(cacheItemName, objReturned, cacheExpiration);
+        }
 
         return objReturned;
     }
@@ -76,7 +79,10 @@ public static class MemoryCacheUtil
         // caller.
         T objReturned = await objectSettingFunction.Invoke(cancellationToken).ConfigureAwait(false);
 
-        cache.Set(cacheItemName, objReturned, cacheExpiration);
+        if (objReturned is not null)
+        {
+            cache.Set(cacheItemName, objReturned, cacheExpiration);
+        }
 
         return objReturned;
     }
