@@ -36,10 +36,10 @@ public sealed class TcpSender : TcpClient, ITcpSender
             
             await sendTask;
 
-            // Every message ends in CR LF. The whole data array is sent and the bytes parameter is
-            // not used.
-            var buffer = new byte[data.Length + CrLfLength];
-            Buffer.BlockCopy(data, 0, buffer, 0, data.Length);
+            // Every message ends in CR LF. The first bytes of the data array are sent, as given by
+            // the bytes parameter.
+            var buffer = new byte[bytes + CrLfLength];
+            Buffer.BlockCopy(data, 0, buffer, 0, bytes);
             buffer[buffer.Length - 2] = (byte)'\r';
             buffer[buffer.Length - 1] = (byte)'\n';
 
