@@ -104,7 +104,16 @@ internal static class AzureBlobExtensions
 
         // Snapshots are deleted together with the blob; the service rejects deleting a blob that
         // still has snapshots unless they are included.
-        await blobClient.DeleteAsync(DeleteSnapshotsOption.IncludeSnapshots, blobRequestConditions, cancellationToken).ConfigureAwait(false);
+        try
+        {
+            await blobClient.DeleteAsync(DeleteSnapshotsOption.IncludeSnapshots, blobRequestConditions, cancellationToken).ConfigureAwait(false);
+        }
+        catch
+        {
+            // The blob is still there, so our lease is released before the error goes to the caller.
+            await blobLeaseClient.ReleaseAsync(cancellationToken: CancellationToken.None).ConfigureAwait(false);
+            throw;
+        }
     }
 
     private static async Task<BlobProperties> GetBlobProperties(BlobBaseClient blobBaseClient, CancellationToken cancellationToken = default)
