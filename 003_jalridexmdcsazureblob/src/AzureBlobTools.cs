@@ -11,7 +11,7 @@ namespace jalridex.mdcs.azureblob
     public static class AzureBlobHelpers
     {
         /// <summary>
-        /// Removes the first occurrence of the container name plus the one character after it,
+        /// Removes the first occurrence of the container name plus the one character after it, if any,
         /// usually the separator; for "data/a/b.txt" and "data" this gives "a/b.txt". The match may
         /// sit anywhere in the path, not only at the start. Paths without the name come back
         /// unchanged.
@@ -19,7 +19,8 @@ namespace jalridex.mdcs.azureblob
         public static string? RemoveContainerFromPath(string path, string containerName)
         {
             return path.IndexOf(containerName, StringComparison.Ordinal) != -1
-                ? path.Remove(path.IndexOf(containerName, StringComparison.Ordinal), containerName.Length + 1)
+                ? path.Remove(path.IndexOf(containerName, StringComparison.Ordinal),
+                    Math.Min(containerName.Length + 1, path.Length - path.IndexOf(containerName, StringComparison.Ordinal)))
                 : path;
         }
     }
