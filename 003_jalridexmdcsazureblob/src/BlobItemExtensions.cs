@@ -153,9 +153,10 @@ public static class BlobItemExtensions
     
     private static string? RemoveContainerFromPath(string path, string containerName)
     {
-        // Replace removes every occurrence, not only the leading one, so a blob path that repeats
-        // "docs/" loses each copy.
-        return string.IsNullOrWhiteSpace(containerName) ? path : path.Replace(containerName + "/", "");
+        // Only the leading container prefix is removed, so a blob path that repeats
+        // "docs/" keeps the later copies.
+        return string.IsNullOrWhiteSpace(containerName) ? path
+            : path.StartsWith(containerName + "/", StringComparison.Ordinal) ? path.Substring(containerName.Length + 1) : path;
     }
 
 }
