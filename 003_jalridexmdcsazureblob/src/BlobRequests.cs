@@ -249,13 +249,16 @@ namespace jalridex.mdcs.azureblob
             // old one.
             var blobClient = _azureBlobClientFactory.GetBlobClient(blobRenameParameters.AzureBlobCredentials, blobRenameParameters.ContainerName, blobRenameParameters.NewFileName);
             
-            var blobExists = await blobClient.BlobExists(cancellationToken).ConfigureAwait(false);
+            var blobExists = false;
+            var sourceDeleted = false;
             var blobLeaseClient = blobClient.GetBlobLeaseClient();
 
             BlobProperties currentBlobProperties;
 
             try
             {
+                blobExists = await blobClient.BlobExists(cancellationToken).ConfigureAwait(false);
+
                 // A destination that already exists is overwritten, unless it is leased.
                 if (blobExists)
                 {
@@ -283,7 +286,12 @@ namespace jalridex.mdcs.azureblob
                 // The service copies asynchronously; this call returns once the copy is accepted,
                 // not when it completes, so completion is polled below.
                 await blobClient.StartCopyFromUriAsync(
-                        oldBlobClient.Uri, cancellationToken: cancellationToken)
+                        oldBlobClient.Uri,
+                        new BlobCopyFromUriOptions
+                        {
+                            DestinationConditions = blobExists ? new BlobRequestConditions { LeaseId = blobLeaseClient.LeaseId } : null
+                        },
+                        cancellationToken: cancellationToken)
                     .ConfigureAwait(false);
                 
                 // Polls once a second until the copy leaves Pending. Cancelling during Task.Delay
@@ -317,12 +325,18 @@ namespace jalridex.mdcs.azureblob
                     await oldBlobClient.DeleteAsync(DeleteSnapshotsOption.IncludeSnapshots,
                         new BlobRequestConditions { LeaseId = oldBlobLeaseClient.LeaseId },
                         cancellationToken).ConfigureAwait(false);
+                    sourceDeleted = true;
 
                     break;
                 }
             }
             finally
             {
+                if (!sourceDeleted)
+                {
+                    await oldBlobLeaseClient.ReleaseAsync(cancellationToken: CancellationToken.None).ConfigureAwait(false);
+                }
+
                 // Only an existing destination was leased, so only then is there a lease to
                 // release.
                 if (blobExists)
