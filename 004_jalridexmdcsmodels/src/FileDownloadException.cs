@@ -14,6 +14,7 @@ public sealed class FileDownloadException : Exception
     private int ErrorCode { get; set; }
     private WebResponse Response { get; }
     private int NativeErrorCode { get; set; }
+    private string responseBody;
 
     /// <summary>
     /// Here Response stays null and WebExceptionStatus keeps its default, Success, so ToString
@@ -50,13 +51,14 @@ public sealed class FileDownloadException : Exception
     public override string ToString()
     {
         // Stays empty when there is no response or the response has no stream.
-        var responseStr = string.Empty;
-        var responseStream = Response?.GetResponseStream();
+        var responseStr = responseBody ?? string.Empty;
+        var responseStream = responseBody is null ? Response?.GetResponseStream() : null;
         if (responseStream is not null)
         {
             // Disposing the reader also closes the response stream.
             using var sr = new Streams.StreamReader(responseStream);
             responseStr = sr.ReadToEnd();
+            responseBody = responseStr;
         }
 
         return $"A FileDownloadException occurred\n" +
