@@ -60,7 +60,7 @@ namespace jalridex.mdcs.models
 
         private static string GetDetails(FileTaggingConfig fileTaggingConfig, UpdateScanConfigLogResult result, FileTaggingAction action,Storage storage, User user)
         {
-            var actionExecutedBy = $"by {user.GetNiceName()} for storage {storage.Name}";
+            var actionExecutedBy = $"by {user.GetNiceName()} for storage {storage?.Name}";
 
             var tagDisplayName = GetDisplayNameBasedOnFileTagType();
             // Resolved even for Enabled, Disabled and UpdateFailed, whose messages never use it;
