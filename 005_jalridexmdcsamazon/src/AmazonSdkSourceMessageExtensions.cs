@@ -16,7 +16,7 @@ public static class AmazonSdkSourceMessageExtensions
     {
         // Flags any "./" or "/." sequence in the folder location. The 100 ms timeout makes a slow
         // match throw RegexMatchTimeoutException rather than hang.
-        return Regex.IsMatch(source.FolderLocation, @"(\.\/|\/\.)", RegexOptions.None,
+        return Regex.IsMatch(source.FolderLocation ?? string.Empty, @"(\.\/|\/\.)", RegexOptions.None,
             TimeSpan.FromMilliseconds(100));
     }
 
