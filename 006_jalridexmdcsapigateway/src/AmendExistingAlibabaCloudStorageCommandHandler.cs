@@ -45,8 +45,8 @@ internal class AmendExistingAlibabaCloudStorageCommandHandler : IRequestHandler<
                                                         },
                                                         new AlibabaCloudCredentials
                                                         {
-                                                            AccessKeyId = storageParameters.AccessKeyId ?? string.Empty,
-                                                            AccessKeySecret = !string.IsNullOrWhiteSpace(storageParameters.AccessKeySecret) ? managedAes.EncryptUtf8ToBase64(storageParameters.AccessKeySecret) : string.Empty,
+                                                            AccessKeyId = storageParameters.AccessKeyId ?? alibabaCloudStorage.StorageCredentials.AccessKeyId,
+                                                            AccessKeySecret = !string.IsNullOrWhiteSpace(storageParameters.AccessKeySecret) ? managedAes.EncryptUtf8ToBase64(storageParameters.AccessKeySecret) : alibabaCloudStorage.StorageCredentials.AccessKeySecret,
                                                             Endpoint = storageParameters.Endpoint ?? alibabaCloudStorage.StorageCredentials.Endpoint,
                                                             UseRamRole = storageParameters.UseRamRole
                                                         },
