@@ -195,7 +195,7 @@ namespace jalridex.mdcs.api.gateway
         var fileToScan = PathHelper.PrefixPath(_storageSource.FolderLocation, filePath, '/');
         var getObjectRequest = new GetObjectRequest { BucketName = _storageSource.BucketName, Key = fileToScan };
 
-        var getObjectResponse = await _amazonS3Client.GetObjectAsync(getObjectRequest, cancellationToken)
+        using var getObjectResponse = await _amazonS3Client.GetObjectAsync(getObjectRequest, cancellationToken)
           .ConfigureAwait(false);
         if (_responseHelperFactory.CreateGetObjectResponseHelper().IsObjectFolder(getObjectResponse))
         {
