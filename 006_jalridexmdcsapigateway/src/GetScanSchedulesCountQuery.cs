@@ -34,13 +34,13 @@ namespace jalridex.mdcs.api.gateway
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            // The storage and its schedule list are used without null checks; a missing storage or
-            // list throws instead of reporting zero.
+            // A missing storage reports zero; the schedule list is used without a null check, so a
+            // missing list throws instead of reporting zero.
             Models.Storage storage = await _storageProvider.GetById(_storageId, cancellationToken).ConfigureAwait(false);
 
             return new GetScanSchedulesCountDto
             {
-                ScanSchedulesCount = storage.ScanConfig.ScanSchedules.Count
+                ScanSchedulesCount = storage?.ScanConfig.ScanSchedules.Count ?? 0
             };
         }
 
