@@ -78,10 +78,10 @@ internal sealed class ImportMdCoreServersCommandHandler :
         if (mdCoresToAdd.Any())
         {
             await _metaDefenderCoreProvider.InsertMany(mdCoresToAdd, cancellationToken).ConfigureAwait(false);
-            // As with the pool import, these async void publishes are not awaited.
-            mdCoresToAdd.ForEach(async e =>
+            // Each publish is awaited in turn.
+            foreach (var e in mdCoresToAdd)
                 await _corePoolEventPublisher.PublishCorePoolUpdatedEvent(e.CorePoolId, cancellationToken)
-                    .ConfigureAwait(false));
+                    .ConfigureAwait(false);
         }
     }
 
