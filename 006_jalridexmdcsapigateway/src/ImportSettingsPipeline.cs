@@ -75,7 +75,7 @@ public sealed class ImportSettingsPipeline : IImportSettingsPipeline
                 ResponseMessage = "Failed to import settings. Your config file is either corrupted or it represents an old version which could not be upgraded.",
             };
         }
-        catch (JsonSerializationException e)
+        catch (Exception e) when (e is JsonSerializationException || e is JsonReaderException)
         {
             ServiceLogger.LogException(LoggerName.ApiGateway, "Failed to deserialize config file", e, LogLevel.Error);
             return new ImportSettingsCommandResponse
