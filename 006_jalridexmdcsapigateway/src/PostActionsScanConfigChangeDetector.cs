@@ -222,9 +222,10 @@ namespace jalridex.mdcs.api.gateway
             {
                 case MoveRemediationType.Blocked:
                     // For blocked files, nothing is reported unless the handling type itself
-                    // changed. This applies even when the flag or the destination changed.
+                    // changed or is Move in the changed config.
                     blockedFileHandlingType = GetNewOptionForBlockedFilesRemediation();
-                    if (!blockedFileHandlingType.HasValue)
+                    if (!blockedFileHandlingType.HasValue &&
+                        _modifiedBlockedFileRemediationConfig.BlockedFileHandlingType != MoveDeleteRemediationHandlingType.Move)
                     {
                         return null;
                     }
