@@ -216,8 +216,7 @@ namespace jalridex.mdcs.discovery.service
 
         /// <summary>
         /// Step order: both scan states are written, then the process log entry, then the cache is
-        /// refreshed from the in-memory Scan. That in-memory object does not reflect the two
-        /// updates just written.
+        /// refreshed from the scan as re-read after the two updates just written.
         /// </summary>
         private async Task HandleDiscoveryCancelledException(DiscoveryData discoveryData)
         {
@@ -230,7 +229,9 @@ namespace jalridex.mdcs.discovery.service
             await _processLogService.LogProcessStatus(discoveryData.Storage, discoveryData.Scan,
                 ProcessActionType.Cancelled, null).ConfigureAwait(false);
 
-            await _scanCacheManager.Set(discoveryData.Scan).ConfigureAwait(false);
+            var updatedScan = await _scanProvider.GetById(discoveryData.Scan.Id, CancellationToken.None)
+                .ConfigureAwait(false);
+            await _scanCacheManager.Set(updatedScan ?? discoveryData.Scan).ConfigureAwait(false);
         }
 
         private async Task StartSingleFileDiscovery(StartSingleFileDiscoveryEvent message,
@@ -266,9 +267,9 @@ namespace jalridex.mdcs.discovery.service
             }
             finally
             {
-                // Passing true here cancels whatever entry is stored under this scan ID. If a full
-                // scan with the same ID is running, finishing a single-file discovery cancels it.
-                RemoveCtFromCancellationMap(message.ScanId, true);
+                // The local source was never added to the map, so only it is released here. A full
+                // scan with the same ID keeps its map entry.
+                cts.Dispose();
             }
         }
 
