@@ -46,7 +46,9 @@ namespace jalridex.mdcs.discovery.service
             await ProcessFailedAndCancelledFilesDuringRtpScan(scan, _oneDriveStorage.ScanConfig.CorePoolId, cancellationToken).ConfigureAwait(false);
 
             var fileDiscoveredHandler = new OneDriveBatchFilesDiscoveredHandler();
-            fileDiscoveredHandler.OneDriveBatchFilesDiscoveredEventHandler += OnBatchFilesDiscovered;
+            var batches = new List<Task>();
+            EventHandler<OneDriveBatchFilesDiscoveredHandlerArgs> onBatchFilesDiscovered = (_, e) => batches.Add(OnBatchFilesDiscovered(e));
+            fileDiscoveredHandler.OneDriveBatchFilesDiscoveredEventHandler += onBatchFilesDiscovered;
             try
             {
                 // Here a whitespace-only name also means a full scan, unlike regular discovery,
@@ -70,42 +72,53 @@ namespace jalridex.mdcs.discovery.service
             finally
             {
                 // Unsubscribing in finally keeps later batch events from reaching this instance
-                // after an error.
-                fileDiscoveredHandler.OneDriveBatchFilesDiscoveredEventHandler -= OnBatchFilesDiscovered;
+                // after an error. The discovery ends only when the batches already handed on are done.
+                fileDiscoveredHandler.OneDriveBatchFilesDiscoveredEventHandler -= onBatchFilesDiscovered;
+                await Task.WhenAll(batches).ConfigureAwait(false);
             }
         }
 
         /// <summary>
-        /// Files in a batch run one after another. Since this is async void, an exception or
-        /// cancellation here does not reach StartDiscoveryProcess.
+        /// Files in a batch run one after another. An exception or cancellation here is logged or
+        /// ignored and does not reach StartDiscoveryProcess.
         /// </summary>
-        private async void OnBatchFilesDiscovered(object s, OneDriveBatchFilesDiscoveredHandlerArgs e)
+        private async Task OnBatchFilesDiscovered(OneDriveBatchFilesDiscoveredHandlerArgs e)
         {
-            e.CancellationToken.ThrowIfCancellationRequested();
-
-            var filesCreatedOrModifiedBeforeDiscoveryStarted = GetCreatedAndModifiedFilesBeforeStartingDate(e.BatchDriveFiles);
-            foreach (var oneDriveFile in filesCreatedOrModifiedBeforeDiscoveryStarted)
-            {
-                LogNotProcessedFile(oneDriveFile);
-            }
-
-            // Files with no modified time fail both filters, so they are neither logged nor
-            // processed.
-            var createdOrModifiedFiles = GetCreatedAndModifiedFilesAfterStartingDate(e.BatchDriveFiles).ToList();
-            foreach (var newOneDriveFile in createdOrModifiedFiles)
+            try
             {
                 e.CancellationToken.ThrowIfCancellationRequested();
 
-                var isNewFile = await CreateFileIdentity(newOneDriveFile, e.Scan.StorageId, true, e.CancellationToken).ConfigureAwait(false);
-                // Files already recorded are skipped, so the same real-time change is not scanned
-                // twice.
-                if (!isNewFile)
+                var filesCreatedOrModifiedBeforeDiscoveryStarted = GetCreatedAndModifiedFilesBeforeStartingDate(e.BatchDriveFiles);
+                foreach (var oneDriveFile in filesCreatedOrModifiedBeforeDiscoveryStarted)
                 {
-                    LogAlreadyProcessedFile(newOneDriveFile);
-                    continue;
+                    LogNotProcessedFile(oneDriveFile);
                 }
 
-                await ProcessDiscoveredFile(newOneDriveFile, e.Scan, e.CancellationToken).ConfigureAwait(false);
+                // Files with no modified time fail both filters, so they are neither logged nor
+                // processed.
+                var createdOrModifiedFiles = GetCreatedAndModifiedFilesAfterStartingDate(e.BatchDriveFiles).ToList();
+                foreach (var newOneDriveFile in createdOrModifiedFiles)
+                {
+                    e.CancellationToken.ThrowIfCancellationRequested();
+
+                    var isNewFile = await CreateFileIdentity(newOneDriveFile, e.Scan.StorageId, true, e.CancellationToken).ConfigureAwait(false);
+                    // Files already recorded are skipped, so the same real-time change is not scanned
+                    // twice.
+                    if (!isNewFile)
+                    {
+                        LogAlreadyProcessedFile(newOneDriveFile);
+                        continue;
+                    }
+
+                    await ProcessDiscoveredFile(newOneDriveFile, e.Scan, e.CancellationToken).ConfigureAwait(false);
+                }
+            }
+            catch (System.OperationCanceledException)
+            {
+            }
+            catch (System.Exception ex)
+            {
+                ServiceLogger.Log(LoggerName.Console, $"Processing of a discovered batch failed: {ex}");
             }
         }
 
@@ -140,7 +153,7 @@ namespace jalridex.mdcs.discovery.service
             // before pickup, so files still being edited wait. The cast cannot fail here because a
             // null time already fails the first test.
             return batchDriveFiles.Where(o => o.DriveItem.LastModifiedDateTime >= _oneDriveStorage.ScanConfig.NewFilesScanConfig.StartDate &&
-                                              DateTimeHelper.CooldownHasPassed(System.DateTime.UtcNow, ((System.DateTimeOffset)o.DriveItem.LastModifiedDateTime).DateTime.ToUniversalTime(), 10));
+                                              DateTimeHelper.CooldownHasPassed(System.DateTime.UtcNow, ((System.DateTimeOffset)o.DriveItem.LastModifiedDateTime).UtcDateTime, 10));
         }
         private IEnumerable<OneDriveFile> GetCreatedAndModifiedFilesBeforeStartingDate(IEnumerable<OneDriveFile> batchDriveFiles)
         {
