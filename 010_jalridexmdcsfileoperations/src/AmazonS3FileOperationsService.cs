@@ -199,7 +199,7 @@ namespace jalridex.mdcs.file.operations
 
             try
             {
-                await amazonS3Client.GetObjectAsync(new GetObjectRequest
+                using var existingObjectResponse = await amazonS3Client.GetObjectAsync(new GetObjectRequest
                 {
                     BucketName = s3Source.BucketName,
                     Key = s3FileUploadInformation.FilePath
@@ -336,12 +336,11 @@ namespace jalridex.mdcs.file.operations
 
             try
             {
-                // Replace swaps every occurrence of the file name within the key, not only the
-                // last segment. For example, with "dir/a/a" and new name "b", the result is
-                // "dir/b/b".
-                var newKeyName = s3RenameFileInformation.KeyName.Replace(
-                    Path.GetFileName(s3RenameFileInformation.KeyName ?? string.Empty),
-                    s3RenameFileInformation.NewFileName);
+                // Only the last segment of the key is swapped for the new name. For example,
+                // with "dir/a/a" and new name "b", the result is "dir/a/b".
+                var newKeyName = s3RenameFileInformation.KeyName.Remove(
+                    s3RenameFileInformation.KeyName.Length - Path.GetFileName(s3RenameFileInformation.KeyName ?? string.Empty).Length)
+                    + s3RenameFileInformation.NewFileName;
 
                 // S3 has no rename, so the object is copied to the new key and the old key's
                 // versions are then deleted. If the delete fails, the copy stays in place.
