@@ -9,9 +9,9 @@ namespace jalridex.mdcs.import.data
         /// Member order fixes the numbers, Delete = 0 and Move = 1, so reordering changes stored
         /// choices.
         /// </summary>
-        [DataMember]
+        [EnumMember]
         Delete,
-        [DataMember]
+        [EnumMember]
         Move
     }
 }
