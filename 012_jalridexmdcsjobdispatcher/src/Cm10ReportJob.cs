@@ -102,7 +102,7 @@ internal sealed class Cm10ReportJob(
         catch (Exception ex)
         {
             Log.Error(ex, "{JobName}: Failed to send report to CM10", JobName);
-            newConnectionStatus = ConnectionStatus.InvalidToken;
+            newConnectionStatus = ConnectionStatus.Disconnected;
         }
 
         // Read the DB in one query and update in one query to minimise round trips.
