@@ -84,6 +84,8 @@ internal sealed class Cm8ReportJob(
       // Any failure marks the record Disconnected but keeps LastServerConnection, so it still
       // shows the last successful contact.
       ocmInformation.ConnectionStatus = ConnectionStatus.Disconnected;
+      if (!string.Equals(apiKey, ocmInformation.ApiKey, StringComparison.Ordinal))
+        ocmInformation.ApiKey = apiKey;
     }
 
     // Runs on both the success and the failure path, so the connection status is always saved.
