@@ -74,9 +74,9 @@ public sealed class FileCachedProvider : ICachedProvider<FileDto>, IReadCachedPr
             await _cacheHashService.Set($"Object-Content-{id}", objectFileVersion, CacheOptionsHelper.GetObjectContentCacheOptions(), cancellationToken);
         }
 
-        // objectFile is always null here, so this returns null even after a version row was found
-        // and cached; that cached version is returned only by a later lookup.
-        return objectFile.ToFileNullable();
+        // Returns the version row, read as a file the way a later lookup reads it from the cache,
+        // or null when none was found.
+        return objectFileVersion is null ? null : JsonParser<File>.Deserialize(JsonParser<FileVersion>.Serialize(objectFileVersion)!).ToFileNullable();
     }
 
 
