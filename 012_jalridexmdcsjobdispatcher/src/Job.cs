@@ -127,7 +127,14 @@ internal abstract class Job : IJob
             // runs overlap.
             if (UseSemaphore && lockAcquired)
             {
-                Semaphore.Release();
+                try
+                {
+                    Semaphore.Release();
+                }
+                catch (ObjectDisposedException)
+                {
+                    // The job was disposed while this run was executing; there is nothing left to release.
+                }
             }
         }
     }
