@@ -22,6 +22,7 @@ internal sealed class JobDispatcherServiceHostedService : IHostedService
     private readonly string _executionGuid;
     private bool _hasRegistered;
     private bool _hasStartedOrchestrator;
+    private int _isTickRunning;
     private Timer _timer;
 
     public JobDispatcherServiceHostedService( IServiceScopeFactory scopeFactory )
@@ -59,11 +60,26 @@ internal sealed class JobDispatcherServiceHostedService : IHostedService
 
         Log.Information( "Registered " + this._executionGuid );
         this._timer = new Timer( RunInterval.TotalMilliseconds );
-        // Elapsed fires on a pool thread and does not wait for an async handler, so a slow tick
-        // can overlap the next one five seconds later.
+        // Elapsed fires on a pool thread and does not wait for an async handler, so a tick that
+        // arrives while another is still running is skipped.
         this._timer.Elapsed += async ( _, _ ) =>
         {
-            await this.DoJob( cancellationToken );
+            if ( Interlocked.Exchange( ref this._isTickRunning, 1 ) == 1 )
+            {
+                return;
+            }
+            try
+            {
+                await this.DoJob( cancellationToken );
+            }
+            catch ( Exception ex )
+            {
+                Log.Error( ex, "Job dispatcher tick failed" );
+            }
+            finally
+            {
+                Interlocked.Exchange( ref this._isTickRunning, 0 );
+            }
         };
         this._timer.AutoReset = true;
         this._timer.Enabled = true;
@@ -119,7 +135,7 @@ internal sealed class JobDispatcherServiceHostedService : IHostedService
                 break;
             default:
                 Log.Error( "Unable to handle Semaphore result" );
-                // The exception escapes an async void handler, so it is not caught by the timer.
+                // The exception is caught and logged by the timer handler.
                 throw new InvalidOperationException( $"Unexpected semaphore result: {executionState}" );
         }
     }
