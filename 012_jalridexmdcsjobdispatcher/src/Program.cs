@@ -83,6 +83,7 @@ internal static class Program
                   !string.Equals(ex.Source, "Microsoft.EntityFrameworkCore.Design", StringComparison.Ordinal))
         {
             Log.Fatal(ex, "Unable to start Job Dispatcher service");
+            Environment.ExitCode = 1;
             await Shutdown();
         }
     }
@@ -330,6 +331,6 @@ internal static class Program
         _eventBusFactory?.Dispose();
         Log.Information("Shut down completed.");
         await Log.CloseAndFlushAsync();
-        Environment.Exit(0);
+        Environment.Exit(Environment.ExitCode);
     }
 }
