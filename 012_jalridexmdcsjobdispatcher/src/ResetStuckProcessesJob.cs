@@ -20,6 +20,7 @@ internal sealed class ResetStuckProcessesJob : MultiTenantJob, IResetStuckProces
     private readonly IEventBusTenantProvider _eventBusTenantProvider;
 
     private const int PageSize = 1000;
+    private int _markedFileCount;
     private readonly TimeSpan _delayBetweenBatchRequests;
     private readonly ICacheHashService _cacheService;
 
@@ -76,15 +77,16 @@ internal sealed class ResetStuckProcessesJob : MultiTenantJob, IResetStuckProces
         }
         foreach (var scan in scans.Scans)
         {
-            // Pages use offset = pageIndex * 1000, sorted by Id so the page order stays the same
-            // between queries.
+            // Pages use offset = pageIndex * 1000 minus the files already marked (which leave the
+            // filter), sorted by discovery time so the page order stays the same between queries.
             int pageIndex = 0;
+            _markedFileCount = 0;
             while (true)
             {
                 // Only files not yet processed are checked here: re-queued (NotStarted) and newly discovered ones.
                 var files = await _fileRepository.GetAllPagedFilteredAndSorted(
                     new FileEnumerationFilter(
-                        pageIndex * PageSize,
+                        pageIndex * PageSize - _markedFileCount,
                         PageSize,
                         new CustomFileFilter
                         {
@@ -159,6 +161,7 @@ internal sealed class ResetStuckProcessesJob : MultiTenantJob, IResetStuckProces
             // Marking the failure comes before cache cleanup, so a failed update leaves the cached
             // state in place.
             await _fileRepository.MarkObjectAsStuckException(file, exception, cancellationToken);
+            _markedFileCount++;
 
             await CleanupFileCache(file.Id, cancellationToken);
 
