@@ -124,16 +124,16 @@ internal sealed class TriggerBuilder : ITriggerBuilder
 
     private static DateTime GetWeeklyStartTime(ScheduledScanDto scanSchedule, DayOfWeek dayOfWeek)
     {
-        // With both a start date and a time, the start is shifted onto the requested weekday
-        // within the same week.
+        // With both a start date and a time, the start is shifted forward onto the first
+        // requested weekday on or after the start date.
         if (scanSchedule.RecurrencePattern.StartDate.HasValue &&
             scanSchedule.RecurrencePattern.TimeToStart.HasValue)
         {
-            // C# % keeps the sign of the left operand, so the difference lies in -6..6. A Friday
-            // start with Monday wanted gives 4 and moves back to Monday; a Monday start with
-            // Friday wanted gives -4 and moves forward.
-            var daysDifference = (scanSchedule.RecurrencePattern.StartDate.Value.DayOfWeek - dayOfWeek) % 7;
-            var startDate = scanSchedule.RecurrencePattern.StartDate.Value.AddDays(-daysDifference);
+            // Adding 7 before % keeps the difference in 0..6. A Friday start with Monday wanted
+            // gives 3 and moves forward to the next Monday; a Monday start with Friday wanted
+            // gives 4 and moves forward.
+            var daysDifference = ((int)dayOfWeek - (int)scanSchedule.RecurrencePattern.StartDate.Value.DayOfWeek + 7) % 7;
+            var startDate = scanSchedule.RecurrencePattern.StartDate.Value.AddDays(daysDifference);
             return new DateTime(
                 startDate.Year,
                 startDate.Month,
