@@ -635,13 +635,13 @@ namespace jalridex.mdcs.job.dispatcher
             // example, current {A, B} and package {B, C} send an update check for B, an add for C
             // and a delete for A.
             var enabledStatusUpdateList = updatedExternalLoggersList
-                .Where(updated => current.Any(current => updated.Id == current.Id && current.HasEnabledStatusChanged(updated)))
+                .Where(updated => current.Any(current => updated.Id == current.Id && current.HasEnabledStatusChanged(updated) && !current.HasConnectionSettingsChanged(updated)))
                 .ToList();
-            // A logger goes into this list only when its connection settings changed and it is not
-            // already in the status list. Each logger therefore gets at most one modify request
-            // per import.
+            // A logger goes into this list whenever its connection settings changed. The full
+            // update also carries the enabled flag, so such a logger is left out of the status
+            // list. Each logger therefore gets at most one modify request per import.
             var connectionSettingsUpdateList = updatedExternalLoggersList
-                .Where(updated => current.Any(current => updated.Id == current.Id && current.HasConnectionSettingsChanged(updated)) && !enabledStatusUpdateList.Any(enabled => enabled.Id == updated.Id))
+                .Where(updated => current.Any(current => updated.Id == current.Id && current.HasConnectionSettingsChanged(updated)))
                 .ToList();
             var addList = updatedExternalLoggersList
                 .Where(updated => current.All(current => updated.Id != current.Id))
