@@ -40,12 +40,18 @@ internal sealed class ExternalLoggerConfigComparer(ExternalLoggerType type) : IE
     }
 
     /// <summary>
-    /// The hash uses the JsonDocument instance, not its content, so two loggers that Equals calls
-    /// equal can still hash differently.
+    /// The hash uses the settings content, read as the same settings type that Equals uses, so two
+    /// loggers that Equals calls equal hash the same.
     /// </summary>
     public int GetHashCode(ExternalLogger obj)
     {
-        return HashCode.Combine(obj.ConnectionSettings);
+        return type switch
+        {
+            ExternalLoggerType.UdpSyslog => JsonParser<SyslogUdpConnectionSettings>.Deserialize(obj.ConnectionSettings.RootElement) is { } udp ? new SyslogUdpConnectionSettingsComparer().GetHashCode(udp) : 0,
+            ExternalLoggerType.TcpSyslogWithTls or ExternalLoggerType.TcpSyslog => JsonParser<SyslogTcpConnectionSettings>.Deserialize(obj.ConnectionSettings.RootElement) is { } tcp ? new SyslogTcpConnectionSettingsComparer().GetHashCode(tcp) : 0,
+            ExternalLoggerType.Kafka => JsonParser<KafkaConnectionSettings>.Deserialize(obj.ConnectionSettings.RootElement) is { } kafka ? new KafkaConnectionSettingsComparer().GetHashCode(kafka) : 0,
+            _ => 0
+        };
     }
 }
 
