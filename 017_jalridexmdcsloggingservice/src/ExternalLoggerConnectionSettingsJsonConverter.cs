@@ -41,6 +41,6 @@ internal sealed class ExternalLoggerConnectionSettingsJsonConverter : JsonConver
 
     public override void Write(Utf8JsonWriter writer, ExternalLoggerConnectionSettings value, JsonSerializerOptions options)
     {
-        JsonSerializer.Serialize(writer, value, options);
+        JsonSerializer.Serialize(writer, value, value.GetType(), options);
     }
 }
