@@ -27,8 +27,17 @@ internal sealed class LoggingHostedService: IHostedService
         {
             // Services are resolved from the root provider at the moment the callback runs, not
             // when this hosted service is built.
-            await _serviceProvider.GetRequiredService<ILoggingService>().OnStarted(cancellationToken);
-            await _serviceProvider.GetRequiredService<ILoggingTelemetryService>().OnStarted(cancellationToken);
+            try
+            {
+                await _serviceProvider.GetRequiredService<ILoggingService>().OnStarted(cancellationToken);
+                await _serviceProvider.GetRequiredService<ILoggingTelemetryService>().OnStarted(cancellationToken);
+            }
+            catch (Exception ex)
+            {
+                Log.Fatal(ex, "Startup callback failed");
+                Environment.ExitCode = 1;
+                _appLifetime.StopApplication();
+            }
         });
         
         // StartAsync returns without waiting for the callback, so host startup is not held up by
