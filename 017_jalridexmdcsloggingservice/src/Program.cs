@@ -80,6 +80,7 @@ internal static class Program
         {
             // Failures from building the host or from RunAsync also land here.
             Log.Fatal(e, "Unable to start Logging Service");
+            Environment.ExitCode = 1;
             await Shutdown();
         }
     }
@@ -173,9 +174,9 @@ internal static class Program
         SerilogLoggerCache.ClearAll();
 
         Log.Information("Shut down completed.");
-        // Flushing must come before Environment.Exit, which ends the process; the exit code is 0
-        // on every path, including a failed start.
+        // Flushing must come before Environment.Exit, which ends the process; the exit code is
+        // non-zero after a failed start.
         await Log.CloseAndFlushAsync();
-        Environment.Exit(0);
+        Environment.Exit(Environment.ExitCode);
     }
 }
