@@ -401,8 +401,14 @@ namespace jalridex.mdcs.post.actions.service
                 {
                     // If the upload fails, the original is renamed back so it is not left under
                     // the temp name.
-                    await RenameFile(fileOperationsService, postActionData, postActionData.File.Name, cancellationToken)
+                    var fileNameBeforeRename = postActionData.File.Name;
+                    var filePathBeforeRename = postActionData.File.Path;
+                    postActionData.File.Name += "_temp";
+                    postActionData.File.Path += "_temp";
+                    await RenameFile(fileOperationsService, postActionData, fileNameBeforeRename, cancellationToken)
                         .ConfigureAwait(false);
+                    postActionData.File.Name = fileNameBeforeRename;
+                    postActionData.File.Path = filePathBeforeRename;
                     throw new SanitizationException(
                         $"Error encountered on server when writing an object to {postActionData.Storage.Name}", e);
                 }
