@@ -82,6 +82,11 @@ namespace jalridex.mdcs.scanning
                                 $"{GetResponseLog} Failed - No response content {_objectTemplateLog.GetRenderedMessage()}");
                         }
 
+                        if (responseString.Contains("no available rule", StringComparison.InvariantCultureIgnoreCase))
+                        {
+                            throw new MetaDefenderCoreRuleException("MetaDefender Core Rule " + _scanRequest.WorkflowRule + " is not available");
+                        }
+
                         if (!responseMessage.IsSuccessStatusCode)
                         {
                             throw new FailedToInitiateScanException(
