@@ -82,6 +82,10 @@ namespace jalridex.mdcs.scanning
             {
                 return HandleHttpRequestException(defaultEnginesResult, ex);
             }
+            catch (TaskCanceledException ex) when (!cancellationToken.IsCancellationRequested)
+            {
+                return HandleHttpRequestException(defaultEnginesResult, new HttpRequestException(ex.Message, ex));
+            }
             catch (FailedToRetrieveCoreEngines ex)
             {
                 return HandleFailedToRetrieveCoreEngines(request, defaultEnginesResult, ex);
