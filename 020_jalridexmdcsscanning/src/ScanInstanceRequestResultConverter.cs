@@ -60,10 +60,9 @@ internal sealed class ScanInstanceRequestResultConverter : JsonConverter<ScanIns
                 // The code may be sent as a number or as a string; both end up as a string.
                 errorCode = codeObject.TryGetInt32(out var code) ? code.ToString() : codeObject.GetString();
             }
-            // A missing "messages" property leaves a default element, and EnumerateArray then
-            // throws, so an "error" object without messages fails the whole read.
-            errorObject.TryGetProperty("messages", out var messagesObject);
-            var messageStrings = messagesObject.EnumerateArray().Select(x => x.GetString()).ToList()!;
+            // A missing "messages" property is treated as an empty message list.
+            var hasMessages = errorObject.TryGetProperty("messages", out var messagesObject);
+            var messageStrings = (hasMessages ? messagesObject.EnumerateArray().Select(x => x.GetString()) : Enumerable.Empty<string?>()).ToList()!;
             // Several messages are joined with commas, e.g. ["a","b"] becomes "a,b"; an empty list
             // gives an empty string.
             errorMessage = messageStrings.Count switch
