@@ -141,23 +141,46 @@ namespace jalridex.mdcs.scanning.service
                 return null; // No old pool to replace — proceed with a normal import
             }
 
+            var remappedInstances = (await _scanInstanceRepository.GetAllByScanPoolId(oldPool.Id, cancellationToken)).ToList();
             var remapResult = await RemapScanInstances(scanPool, oldPool, cancellationToken);
             if (remapResult != null) return remapResult;
 
-            // Removal happens only after every instance moved, so no instance is left on a deleted
-            // pool; its return value is not checked.
-            await _scanPoolRepository.Delete(oldPool.Id, cancellationToken);
-
             // The default replacement bypasses the ID and name checks in Execute, so a default
             // pool is added under its imported name.
-            return await AddValidScanPool(scanPool, cancellationToken);
+            ImportScanPoolCommandResponse addResponse = null;
+            try
+            {
+                addResponse = await AddValidScanPool(scanPool, cancellationToken);
+            }
+            finally
+            {
+                // When the new pool could not be stored, its instances go back to the old default,
+                // which is kept.
+                if (addResponse?.Result != HandlerResponse.ResultType.Success)
+                {
+                    foreach (var scanInstance in remappedInstances)
+                    {
+                        await _scanInstanceRepository.Update(scanInstance.Id,
+                            setters => setters.SetProperty(i => i.ScanPoolId, oldPool.Id), CancellationToken.None);
+                    }
+                }
+            }
+
+            // Removal happens only after every instance moved and the new pool is stored, so no
+            // instance is left on a deleted pool; its return value is not checked.
+            if (addResponse.Result == HandlerResponse.ResultType.Success)
+            {
+                await _scanPoolRepository.Delete(oldPool.Id, cancellationToken);
+            }
+            return addResponse;
         }
 
         private async Task<ImportScanPoolCommandResponse> RemapScanInstances(ScanPool scanPool, ScanPool oldPool, CancellationToken cancellationToken)
         {
             // Instances are read from the old pool before it is removed; after Remove they could
             // no longer be found by its ID and would be left pointing at a missing pool.
-            var remapTasks = (await _scanInstanceRepository.GetAllByScanPoolId(oldPool.Id, cancellationToken))
+            var scanInstances = (await _scanInstanceRepository.GetAllByScanPoolId(oldPool.Id, cancellationToken)).ToList();
+            var remapTasks = scanInstances
                 .Select(async scanInstance =>
                 {
                     // The lambda runs lazily, so updates start only when Task.WhenAll enumerates
@@ -166,17 +189,26 @@ namespace jalridex.mdcs.scanning.service
                         setters => setters.SetProperty(i => i.ScanPoolId, scanPool.Id), cancellationToken);
                 });
 
+            async Task RestoreScanInstances()
+            {
+                foreach (var instance in scanInstances)
+                {
+                    await _scanInstanceRepository.Update(instance.Id,
+                        setters => setters.SetProperty(i => i.ScanPoolId, oldPool.Id), CancellationToken.None);
+                }
+            }
+
             try
             {
-                // Updates run concurrently and are not rolled back, so a partial failure leaves
-                // some instances pointing at the new pool ID while the old pool is kept and the
-                // new one is never added.
+                // Updates run concurrently; on a partial failure the instances are moved back to
+                // the old pool, which is kept, and the new one is never added.
                 var remapResults = await Task.WhenAll(remapTasks);
                 // Each Update returns false on failure; one false fails the whole import. An old
                 // pool with no instances yields an empty array and counts as success.
                 if (remapResults.Any(r => !r))
                 {
                     LogRemapFailed(scanPool.Id, oldPool.Id);
+                    await RestoreScanInstances();
                     return new ImportScanPoolCommandResponse
                     {
                         Result = HandlerResponse.ResultType.Error,
@@ -188,6 +220,7 @@ namespace jalridex.mdcs.scanning.service
             catch (Exception ex)
             {
                 LogRemapException(ex, scanPool.Id);
+                await RestoreScanInstances();
                 return new ImportScanPoolCommandResponse
                 {
                     Result = HandlerResponse.ResultType.Error,
