@@ -149,6 +149,12 @@ public sealed class InitiateScanCommandPipeline(
       {
         return await UnwrapNfsSislContent(objectContentData, scanningData.File.Name, cancellationToken);
       }
+      catch (OperationCanceledException)
+      {
+        // Cancellation is passed on to the caller after releasing the original content.
+        await objectContentData.DisposeAsync();
+        throw;
+      }
       catch (Exception ex)
       {
         // Failures of the unwrap step are logged and returned as an invalid content result rather
