@@ -68,7 +68,7 @@ internal sealed class LoadBalancerService(
     /// Each event gets its own scope, so tenant context set from one event does not leak into
     /// another.
     /// </summary>
-    private Task RefreshScanPoolEventHandler(RefreshScanPoolEvent refreshScanPoolEvent, CancellationToken cancellationToken)
+    private async Task RefreshScanPoolEventHandler(RefreshScanPoolEvent refreshScanPoolEvent, CancellationToken cancellationToken)
     {
         cancellationToken.ThrowIfCancellationRequested();
         
@@ -79,7 +79,7 @@ internal sealed class LoadBalancerService(
         tenantProvider.ConfigureFromEvent(refreshScanPoolEvent);
         
         var loadBalancerManager = scope.ServiceProvider.GetRequiredService<IScanPoolLoadBalancerManager>();
-        return loadBalancerManager.UpdateLoadBalancers(refreshScanPoolEvent, cancellationToken);
+        await loadBalancerManager.UpdateLoadBalancers(refreshScanPoolEvent, cancellationToken);
     }
 
     private async Task ScanInstanceUnavailableEventHandler(ScanInstanceUnavailableEvent message, CancellationToken cancellationToken)
