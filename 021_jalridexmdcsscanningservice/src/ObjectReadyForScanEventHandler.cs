@@ -197,9 +197,10 @@ internal sealed class ObjectReadyForScanEventHandler : IEventHandler<ObjectReady
         }
         finally
         {
-            // Removes the pair without cancelling its source, so the map never keeps entries for
-            // finished scans.
-            RemoveObjectFromCancellationSources(scanObjectPair, false);
+            // Removes this handler's own pair without cancelling its source, so the map never keeps
+            // entries for finished scans.
+            _objectCancellationSources.TryRemove(new KeyValuePair<string, CancellationTokenSource>(scanObjectPair, cts));
+            cts.Dispose();
         }
     }
 
@@ -337,7 +338,7 @@ internal sealed class ObjectReadyForScanEventHandler : IEventHandler<ObjectReady
 
         // The rate-limit policy is inner, so each exception retry starts a new set of rate-limit
         // retries; the worst case is the two counters multiplied.
-        return await policy.WrapAsync(remoteRateLimitRetryPolicy).ExecuteAsync(async () =>
+        return await policy.WrapAsync(remoteRateLimitRetryPolicy).ExecuteAsync(async ct =>
         {
             return await initiateScanCommandPipeline.Handle(
                 new InitiateScanCommandPipelineRequest
@@ -346,9 +347,9 @@ internal sealed class ObjectReadyForScanEventHandler : IEventHandler<ObjectReady
                     DownloadObjectInformation = message.DownloadObjectInformation,
 
                 },
-                cts.Token
+                ct
             );
-        });
+        }, cts.Token);
     }
 
     /// <summary>
