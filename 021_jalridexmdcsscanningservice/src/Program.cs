@@ -141,6 +141,7 @@ namespace jalridex.mdcs.scanning.service
             catch (Exception e)
             {
                 Log.Fatal(e, "Service cannot be started");
+                Environment.ExitCode = 1;
                 // Shutdown is also run when startup fails, so whatever parts were already created
                 // are released and the process exits.
                 await Shutdown();
@@ -340,9 +341,9 @@ namespace jalridex.mdcs.scanning.service
             // and buffered Serilog sinks would otherwise lose the last entries.
             await Log.CloseAndFlushAsync();
 
-            // The process always exits with code 0, even when Shutdown was reached from the
-            // startup failure path.
-            Environment.Exit(0);
+            // The process exits with Environment.ExitCode, which the startup failure path sets
+            // to 1.
+            Environment.Exit(Environment.ExitCode);
         }
     }
 
