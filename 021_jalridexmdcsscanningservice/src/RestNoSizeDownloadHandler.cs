@@ -118,7 +118,8 @@ namespace jalridex.mdcs.scanning.service
             // File.Create truncates the temporary file made earlier and writes the content into
             // it.
             await using var outputFileStream = File.Create(fileName);
-            await downloadObjectResult.ToHttpContent().CopyToAsync(outputFileStream, cancellationToken);
+            using var httpContent = downloadObjectResult.ToHttpContent();
+            await httpContent.CopyToAsync(outputFileStream, cancellationToken);
         }
     }
 }
