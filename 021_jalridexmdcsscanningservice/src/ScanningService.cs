@@ -150,7 +150,7 @@ internal sealed partial class ScanningService : IScanningService
 
         // TryAdd does not overwrite. If a key for the same scan and file is already present, this
         // handler's cts is never registered and cannot be cancelled from outside. The finally
-        // block then removes and disposes the other handler's source.
+        // block removes only this handler's own entry and disposes its own source.
         _objectCancellationSources.TryAdd(scanObjectPair, cts);
         // When the caller's token is cancelled, the per-object source is removed and cancelled, so
         // the pipeline stops. The registration is not disposed, so it still fires after this
@@ -211,9 +211,11 @@ internal sealed partial class ScanningService : IScanningService
         finally
         {
             // Removal without cancelling always runs here, so the dictionary never keeps an entry
-            // for an object whose handler has finished. It also disposes the source that was
-            // registered under this key.
-            RemoveObjectFromCancellationSources(scanObjectPair, shouldCancelCts: false);
+            // for an object whose handler has finished. Only this handler's own source is removed,
+            // and it is disposed.
+            _objectCancellationSources.TryRemove(
+                new KeyValuePair<string, CancellationTokenSource>(scanObjectPair, cts));
+            cts.Dispose();
         }
     }
 
@@ -405,15 +407,12 @@ internal sealed partial class ScanningService : IScanningService
         }
 
         // This skips the key scan when no objects are in flight. The statistics event below is
-        // still skipped as well.
-        if (_objectCancellationSources.IsEmpty)
-        {
-            return;
-        }
-
-        var objectsToCancel = _objectCancellationSources.Keys
-            .Where(scanCancellationMapKey => scanCancellationMapKey.StartsWith(scan.Id, StringComparison.Ordinal))
-            .ToList();
+        // still published.
+        var objectsToCancel = _objectCancellationSources.IsEmpty
+            ? new List<string>()
+            : _objectCancellationSources.Keys
+                .Where(scanCancellationMapKey => scanCancellationMapKey.StartsWith(scan.Id, StringComparison.Ordinal))
+                .ToList();
 
         foreach (var key in objectsToCancel)
         {
