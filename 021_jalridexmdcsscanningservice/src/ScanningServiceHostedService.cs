@@ -27,6 +27,8 @@ internal sealed class ScanningServiceHostedService : IHostedService
         // has started; StartAsync returns without waiting for it.
         _appLifetime.ApplicationStarted.Register(async () =>
         {
+            try
+            {
             // The services start one after another in this order, each awaited before the next;
             // the scanning service's OnStarted is not awaited.
             var scanningService = _serviceProvider.GetRequiredService<IScanningService>();
@@ -47,6 +49,11 @@ internal sealed class ScanningServiceHostedService : IHostedService
             // listening.
             var telemetryService = _serviceProvider.GetRequiredService<IScanningTelemetryService>();
             await telemetryService.OnStarted(cancellationToken);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Service startup failed");
+            }
         });
         await Task.CompletedTask;
     }
