@@ -25,12 +25,20 @@ public sealed class UploadMessageHandler(IServiceScopeFactory serviceScopeFactor
     {
         // The event sender is checked against UploadRestRequest, so other request types are
         // ignored. Writes happen inside the event and are not awaited by SendAsync.
-        HttpSendProgress += async (s, e) =>
+        EventHandler<HttpProgressEventArgs> progressHandler = async (s, e) =>
         {
             if (cancellationToken.IsCancellationRequested) return;
             if (s is UploadRestRequest uploadRestRequest) await UploadProgress(uploadRestRequest.RequestId, e, uploadRestRequest, cancellationToken);
         };
-        return await base.SendAsync(request, cancellationToken);
+        HttpSendProgress += progressHandler;
+        try
+        {
+            return await base.SendAsync(request, cancellationToken);
+        }
+        finally
+        {
+            HttpSendProgress -= progressHandler;
+        }
     }
 
     /// <summary>
