@@ -51,7 +51,7 @@ internal sealed class AmazonS3BucketObjectLockHandler : IAmazonS3SecurityCheckli
             // A bucket that never had object lock set up comes back as this service error, not as
             // an empty response. It is reported as NotConfigured so the checklist item is not
             // failed as unreadable.
-            if (string.Equals(((Amazon.Runtime.AmazonServiceException)ex)?.ErrorCode, ObjectLockConfigurationNotFoundErrorCode))
+            if (string.Equals((ex as Amazon.Runtime.AmazonServiceException)?.ErrorCode, ObjectLockConfigurationNotFoundErrorCode))
             {
                 Log.Information($"{nameof(AmazonS3BucketObjectLockHandler)}: Check Failed! Object-lock is not configured for storage {storageLogInfo.Template} ({storageSourceLogInfo.Template})",
                     storageLogInfo.DataObjects.Concat(storageSourceLogInfo.DataObjects).ToArray());
