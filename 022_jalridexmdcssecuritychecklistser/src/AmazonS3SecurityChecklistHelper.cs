@@ -21,7 +21,7 @@ namespace jalridex.mdcs.security.checklist.service
             };
         }
 
-        private static readonly SecurityChecklistItem Https = new SecurityChecklistItem
+        private static SecurityChecklistItem Https => new SecurityChecklistItem
         {
             Id = ObjectId.GenerateNewId().ToString(),
             Title = SecurityChecklistItemTitle.Https,
@@ -32,7 +32,7 @@ namespace jalridex.mdcs.security.checklist.service
             FailureReason = string.Empty
         };
 
-        private static readonly SecurityChecklistItem AuthenticatedAccess = new SecurityChecklistItem
+        private static SecurityChecklistItem AuthenticatedAccess => new SecurityChecklistItem
         {
             Id = ObjectId.GenerateNewId().ToString(),
             Title = SecurityChecklistItemTitle.AuthenticatedAccess,
@@ -43,7 +43,7 @@ namespace jalridex.mdcs.security.checklist.service
             FailureReason = string.Empty
         };
 
-        private static readonly SecurityChecklistItem LeastPrivilege = new SecurityChecklistItem
+        private static SecurityChecklistItem LeastPrivilege => new SecurityChecklistItem
         {
             Id = ObjectId.GenerateNewId().ToString(),
             Title = SecurityChecklistItemTitle.LeastPrivileges,
@@ -54,7 +54,7 @@ namespace jalridex.mdcs.security.checklist.service
             FailureReason = string.Empty
         };
 
-        private static readonly SecurityChecklistItem BucketVersion = new SecurityChecklistItem
+        private static SecurityChecklistItem BucketVersion => new SecurityChecklistItem
         {
             Id = ObjectId.GenerateNewId().ToString(),
             Title = SecurityChecklistItemTitle.BucketVersion,
@@ -65,7 +65,7 @@ namespace jalridex.mdcs.security.checklist.service
             FailureReason = string.Empty
         };
 
-        private static readonly SecurityChecklistItem ServerSideEncryption = new SecurityChecklistItem
+        private static SecurityChecklistItem ServerSideEncryption => new SecurityChecklistItem
         {
             Id = ObjectId.GenerateNewId().ToString(),
             Title = SecurityChecklistItemTitle.ServerSideEncryption,
@@ -76,7 +76,7 @@ namespace jalridex.mdcs.security.checklist.service
             FailureReason = string.Empty
         };
 
-        private static readonly SecurityChecklistItem BucketAccessLogging = new SecurityChecklistItem
+        private static SecurityChecklistItem BucketAccessLogging => new SecurityChecklistItem
         {
             Id = ObjectId.GenerateNewId().ToString(),
             Title = SecurityChecklistItemTitle.BucketAccessLogging,
@@ -87,7 +87,7 @@ namespace jalridex.mdcs.security.checklist.service
             FailureReason = string.Empty
         };
 
-        private static readonly SecurityChecklistItem DataReplication = new SecurityChecklistItem
+        private static SecurityChecklistItem DataReplication => new SecurityChecklistItem
         {
             Id = ObjectId.GenerateNewId().ToString(),
             Title = SecurityChecklistItemTitle.DataReplication,
@@ -98,7 +98,7 @@ namespace jalridex.mdcs.security.checklist.service
             FailureReason = string.Empty
         };
 
-        private static readonly SecurityChecklistItem ObjectLocking = new SecurityChecklistItem
+        private static SecurityChecklistItem ObjectLocking => new SecurityChecklistItem
         {
             Id = ObjectId.GenerateNewId().ToString(),
             Title = SecurityChecklistItemTitle.ObjectLocking,
