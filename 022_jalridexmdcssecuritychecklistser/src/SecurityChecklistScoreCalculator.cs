@@ -31,11 +31,11 @@ namespace jalridex.mdcs.security.checklist.service
             int majorItemsEnabledCount = majorItemsEnabled.Count(item => item.IsEnabled);
             int minorItemsEnabledCount = minorItemsEnabled.Count(item => item.IsEnabled);
 
-            // Passes are counted over every item of a severity, disabled ones included, while the
-            // enabled counts only count enabled items.
-            var passedCriticalItemsCount = criticalItemsEnabled.Count(item => item.Status == SecurityChecklistItemStatus.Passed);
-            var passedMajorItemsCount = majorItemsEnabled.Count(item => item.Status == SecurityChecklistItemStatus.Passed);
-            var passedMinorItemsCount = minorItemsEnabled.Count(item => item.Status == SecurityChecklistItemStatus.Passed);
+            // Passes are counted over enabled items only, the same items the enabled counts
+            // count.
+            var passedCriticalItemsCount = criticalItemsEnabled.Count(item => item.IsEnabled && item.Status == SecurityChecklistItemStatus.Passed);
+            var passedMajorItemsCount = majorItemsEnabled.Count(item => item.IsEnabled && item.Status == SecurityChecklistItemStatus.Passed);
+            var passedMinorItemsCount = minorItemsEnabled.Count(item => item.IsEnabled && item.Status == SecurityChecklistItemStatus.Passed);
 
             var sumUpItemsEnabled = criticalItemsEnabledCount * CriticalItemScore + majorItemsEnabledCount * MajorItemScore + minorItemsEnabledCount * MinorItemScore;
             var sumUpPassedItems = passedCriticalItemsCount * CriticalItemScore + passedMajorItemsCount * MajorItemScore + passedMinorItemsCount * MinorItemScore;
