@@ -81,6 +81,15 @@ namespace jalridex.mdcs.security.checklist.service
                 };
             }
 
+            if (securityChecklist != null)
+            {
+                Log.Information("StorageAddedEventHandler: Security checklist for storage (storageId: {storageId}) already exists.", message.StorageId);
+                return new RpcResponse
+                {
+                    Result = RpcResponse.ResultType.Success
+                };
+            }
+
             // Every new storage gets the default Amazon checklist, keyed by the storage id.
             var securityCheckList = AmazonS3SecurityChecklistHelper.GetDefaultAmazonSecurityChecklist(message.StorageId);
             await AddSecurityChecklist(securityCheckList, storage, cancellationToken).ConfigureAwait(false);
