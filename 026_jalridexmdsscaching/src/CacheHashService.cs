@@ -129,16 +129,14 @@ namespace jalridex.mdss.caching
             try
             {
 
-                await _cacheServiceRetryPolicy.CreateRetryPolicy().ExecuteAsync(async (_) =>
+                long decrementedValue = await _cacheServiceRetryPolicy.CreateRetryPolicy().ExecuteAsync(async (_) =>
                 {
-                    // Expiry is applied inside the retried delegate, so if setting the expiry
-                    // fails the policy repeats the whole step and the decrement runs again. A
-                    // value of 5 that fails once on expiry can end at 3 rather than 4, and only
-                    // the last successful result is kept in currentValue.
-                    long decrementedValue = await _cacheWrapper.HashDecrement(key, name, value);
-                    await HashCacheItemProcessExpiration(key, name, cacheOptions, cancellationToken);
-                    currentValue = decrementedValue;
+                    // Only the decrement is retried. Expiry is applied after the retry has
+                    // finished, so a failed expiry never repeats the decrement.
+                    return await _cacheWrapper.HashDecrement(key, name, value);
                 }, cancellationToken);
+                await HashCacheItemProcessExpiration(key, name, cacheOptions, cancellationToken);
+                currentValue = decrementedValue;
 
             }
             catch (OperationCanceledException)
@@ -165,7 +163,7 @@ namespace jalridex.mdss.caching
                 }, cancellationToken);
 
                 currentValue = returnCurrentValue;
-                // Unlike HashDecrement, expiry is applied after the retry has finished, so a
+                // As in HashDecrement, expiry is applied after the retry has finished, so a
                 // failed expiry is never retried and the increment is not repeated. Any exception
                 // here is logged and the method returns null even though the increment already
                 // happened.
