@@ -130,9 +130,9 @@ public sealed class CacheWrapper : ICacheWrapper
 
         do
         {
-            // The start and objectsPerIteration values go to SortedSetRangeByScoreAsync as score
-            // bounds, not as ranks.
-            entries = (await _db.SortedSetRangeByScoreAsync(key, start, objectsPerIteration, order: Order.Descending)).ToStringArray().ToList();
+            // The start and objectsPerIteration values go to SortedSetRangeByRankAsync as rank
+            // bounds, not as scores.
+            entries = (await _db.SortedSetRangeByRankAsync(key, start, start + objectsPerIteration - 1, order: Order.Descending)).ToStringArray().ToList();
 
             // Advances by the batch size. With the default of 1000, the values used are 0, then
             // 1000, then 2000.
