@@ -25,7 +25,8 @@ public sealed class DateTimeConverter : JsonConverter<DateTime>
 			// falls back to a general parse.
 			if (DateTime.TryParseExact(
 				    serialized, Format, System.Globalization.CultureInfo.InvariantCulture,
-				    System.Globalization.DateTimeStyles.AssumeUniversal, out var result))
+				    System.Globalization.DateTimeStyles.AssumeUniversal |
+				    System.Globalization.DateTimeStyles.AdjustToUniversal, out var result))
 			{
 				return result;
 			}
