@@ -32,7 +32,7 @@ public sealed class EncryptionLog : LogMessageDto
             EncryptionLogType.KeyGeneration => new LogTemplate
             {
                 Template = $"Key generation {{ActionAndUser}}.",
-                Tokens = [action.ToString(), GetActionAndUser(action, user)]
+                Tokens = [GetActionAndUser(action, user)]
             },
             EncryptionLogType.RequestCancelledEncryptionInProgress => new LogTemplate
             {
