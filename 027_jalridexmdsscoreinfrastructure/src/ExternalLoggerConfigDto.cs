@@ -24,7 +24,7 @@ public abstract class ExternalLoggerConnectionSettingsDto
 }
 
 /// <summary>
-/// Has the same fields as the TCP variant, but the change check only matches UDP.
+/// Has the same fields as the TCP variant.
 /// </summary>
 [Serializable]
 public sealed class SyslogUdpConnectionSettingsDto : ExternalLoggerConnectionSettingsDto

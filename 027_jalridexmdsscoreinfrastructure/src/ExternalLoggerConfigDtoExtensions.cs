@@ -23,17 +23,19 @@ public static class ExternalLoggerConfigDtoExtensions
 
     private static bool ConnectionSettingsChanged(ExternalLoggerConnectionSettingsDto current, ExternalLoggerConnectionSettingsDto updated)
     {
-        // A change of transport type, or any TCP settings, falls to the default arm and reports no
-        // change.
+        // A change of transport type is reported as a change by the default arm.
         return current switch
         {
             SyslogUdpConnectionSettingsDto currentSyslogUdp when updated is SyslogUdpConnectionSettingsDto updatedSyslogUdp =>
                 HasSyslogConnectionSettingsChanged(currentSyslogUdp, updatedSyslogUdp),
 
+            SyslogTcpConnectionSettingsDto currentSyslogTcp when updated is SyslogTcpConnectionSettingsDto updatedSyslogTcp =>
+                HasSyslogConnectionSettingsChanged(currentSyslogTcp, updatedSyslogTcp),
+
             KafkaConnectionSettingsDto currentKafka when updated is KafkaConnectionSettingsDto updatedKafka =>
                 HasKafkaConnectionSettingsChanged(currentKafka, updatedKafka),
 
-            _ => false
+            _ => current.GetType() != updated.GetType()
         };
     }
 
@@ -45,6 +47,15 @@ public static class ExternalLoggerConfigDtoExtensions
                || currentSyslogUdp.Port != updatedSyslogUdp.Port
                || currentSyslogUdp.Facility != updatedSyslogUdp.Facility
                || currentSyslogUdp.Format != updatedSyslogUdp.Format;
+    }
+
+    private static bool HasSyslogConnectionSettingsChanged(SyslogTcpConnectionSettingsDto currentSyslogTcp,
+        SyslogTcpConnectionSettingsDto updatedSyslogTcp)
+    {
+        return currentSyslogTcp.ServerAddress != updatedSyslogTcp.ServerAddress
+               || currentSyslogTcp.Port != updatedSyslogTcp.Port
+               || currentSyslogTcp.Facility != updatedSyslogTcp.Facility
+               || currentSyslogTcp.Format != updatedSyslogTcp.Format;
     }
 
     private static bool HasKafkaConnectionSettingsChanged(KafkaConnectionSettingsDto currentKafka,
