@@ -62,8 +62,8 @@ public sealed class CustomFileSort : ICustomSort<File, FileSortOption>
     private static IOrderedQueryable<File> ApplyFirstSort(
         IQueryable<File> query, FileSortOption sortField, SortingOrder sortDirection)
     {
-        // When the first field lives on ScanResult, files without a ScanResult are filtered out,
-        // not sorted last. Only the continuation path keeps them and places them at the end.
+        // When the first field lives on ScanResult, files without a ScanResult are kept and
+        // placed at the end, as on the continuation path.
         return sortField switch
         {
             FileSortOption.DiscoveryStarted => sortDirection == SortingOrder.Asc
@@ -79,30 +79,30 @@ public sealed class CustomFileSort : ICustomSort<File, FileSortOption>
                 : query.OrderByDescending(f => f.ProcessingState),
 
             FileSortOption.Result => sortDirection == SortingOrder.Asc
-                ? query.Where(f => f.ScanResult != null).OrderBy(f => f.ScanResult!.ResultI)
-                : query.Where(f => f.ScanResult != null).OrderByDescending(f => f.ScanResult!.ResultI),
+                ? query.OrderBy(f => f.ScanResult == null ? 1 : 0).ThenBy(f => f.ScanResult!.ResultI)
+                : query.OrderBy(f => f.ScanResult == null ? 1 : 0).ThenByDescending(f => f.ScanResult!.ResultI),
 
             FileSortOption.ScanAllResultI => sortDirection == SortingOrder.Asc
-                ? query.Where(f => f.ScanResult != null).OrderBy(f => f.ScanResult!.ScanAllResultI)
-                : query.Where(f => f.ScanResult != null).OrderByDescending(f => f.ScanResult!.ScanAllResultI),
+                ? query.OrderBy(f => f.ScanResult == null ? 1 : 0).ThenBy(f => f.ScanResult!.ScanAllResultI)
+                : query.OrderBy(f => f.ScanResult == null ? 1 : 0).ThenByDescending(f => f.ScanResult!.ScanAllResultI),
 
             FileSortOption.SandboxVerdict => sortDirection == SortingOrder.Asc
-                ? query.Where(f => f.ScanResult != null)
-                    .OrderBy(f => f.ScanResult!.SandboxVerdict)
-                : query.Where(f => f.ScanResult != null)
-                    .OrderByDescending(f => f.ScanResult!.SandboxVerdict),
+                ? query.OrderBy(f => f.ScanResult == null ? 1 : 0)
+                    .ThenBy(f => f.ScanResult!.SandboxVerdict)
+                : query.OrderBy(f => f.ScanResult == null ? 1 : 0)
+                    .ThenByDescending(f => f.ScanResult!.SandboxVerdict),
 
             FileSortOption.ScanResultICount => sortDirection == SortingOrder.Asc
-                ? query.Where(f => f.ScanResult != null)
-                    .OrderBy(f => f.ScanResult!.TotalDetections)
-                : query.Where(f => f.ScanResult != null)
-                    .OrderByDescending(f => f.ScanResult!.TotalDetections),
+                ? query.OrderBy(f => f.ScanResult == null ? 1 : 0)
+                    .ThenBy(f => f.ScanResult!.TotalDetections)
+                : query.OrderBy(f => f.ScanResult == null ? 1 : 0)
+                    .ThenByDescending(f => f.ScanResult!.TotalDetections),
 
             FileSortOption.VulnerabilityCount => sortDirection == SortingOrder.Asc
-                ? query.Where(f => f.ScanResult != null)
-                    .OrderBy(f => f.ScanResult!.Vulnerabilities)
-                : query.Where(f => f.ScanResult != null)
-                    .OrderByDescending(f => f.ScanResult!.Vulnerabilities),
+                ? query.OrderBy(f => f.ScanResult == null ? 1 : 0)
+                    .ThenBy(f => f.ScanResult!.Vulnerabilities)
+                : query.OrderBy(f => f.ScanResult == null ? 1 : 0)
+                    .ThenByDescending(f => f.ScanResult!.Vulnerabilities),
 
             _ => throw new ArgumentOutOfRangeException(nameof(sortField), sortField, null)
         };
