@@ -38,9 +38,9 @@ public class DailyScanStatsProjectionHelper : IProjectionHelper<DailyScanStatsPr
         // start of the day being reported; a day with a clock change is still treated as 24 hours.
         for (int hour = 0; hour < HoursInDay; hour++)
         {
-            // BETWEEN in the queries is inclusive at both ends, so a row stamped exactly on an
-            // hour boundary falls in two adjacent windows and is counted twice in the daily sum.
-            // For example, a file failed at 01:00:00 matches both 00:00–01:00 and 01:00–02:00.
+            // Each window in the queries includes its start and excludes its end, so a row stamped
+            // exactly on an hour boundary falls in one window only and is counted once in the daily sum.
+            // For example, a file failed at 01:00:00 matches only 01:00–02:00.
             var hourStart = minDate.AddHours(hour);
             var hourEnd = hourStart.AddHours(1);
 
@@ -138,7 +138,7 @@ WITH failed_files AS (
     FROM files f
     WHERE 
         f.""ScanId"" = {0} AND 
-        f.""ProcessingFailedTime"" BETWEEN {1} AND {2}
+        f.""ProcessingFailedTime"" >= {1} AND f.""ProcessingFailedTime"" < {2}
 )
 SELECT
     COUNT(*) FILTER (WHERE ""ProcessingState"" = 1) AS ""ProcessingStateFailedCount"",
@@ -187,7 +187,7 @@ WITH completed_files AS (
     FROM files f
     WHERE 
         f.""ScanId"" = {0} AND 
-        f.""ScanCompletedTime"" BETWEEN {1} AND {2}
+        f.""ScanCompletedTime"" >= {1} AND f.""ScanCompletedTime"" < {2}
 )
 SELECT
     COUNT(*) AS ""TotalFilesCount"",
@@ -252,7 +252,7 @@ WITH completed_files AS MATERIALIZED (
     FROM files f
     WHERE 
         f.""ScanId"" = {0} AND 
-        f.""ScanCompletedTime"" BETWEEN {1} AND {2} AND
+        f.""ScanCompletedTime"" >= {1} AND f.""ScanCompletedTime"" < {2} AND
         f.""ProcessingState"" = 3
 )
 SELECT
