@@ -115,10 +115,10 @@ public class FileRepository : IFileRepository
         bool includeFileVersions = false,
         [EnumeratorCancellation] CancellationToken cancellationToken = default)
     {
-        // Keyset cursor: each page starts strictly after the last DiscoveryStarted seen. Rows
-        // sharing that exact timestamp across a page boundary are not returned by the next page,
-        // because the comparison is strict.
+        // Keyset cursor: each page starts strictly after the last (DiscoveryStarted, Id) pair seen,
+        // so rows sharing a timestamp across a page boundary are still returned by the next page.
         DateTime? lastDiscoveryStarted = null;
+        string? lastId = null;
 
         while (true)
         {
@@ -132,9 +132,10 @@ public class FileRepository : IFileRepository
                 query = query.Include(x => x.Versions);
             
             if (lastDiscoveryStarted.HasValue)
-                query = query.Where(f => f.DiscoveryStarted > lastDiscoveryStarted.Value);
+                query = query.Where(f => f.DiscoveryStarted > lastDiscoveryStarted.Value
+                                         || (f.DiscoveryStarted == lastDiscoveryStarted.Value && string.Compare(f.Id, lastId) > 0));
 
-            var page = await query.OrderBy(f => f.DiscoveryStarted).Take(fileEnumerationFilter.Count)
+            var page = await query.OrderBy(f => f.DiscoveryStarted).ThenBy(f => f.Id).Take(fileEnumerationFilter.Count)
                 .Include(x => x.ScanResult)
                 .Include(x => x.ScanResult!.CoreEnginesInformation)
                 .Include(x => x.ObjectRemediationActions)
@@ -146,6 +147,7 @@ public class FileRepository : IFileRepository
             // Taken from the last element, which holds the largest DiscoveryStarted because the
             // page is ordered ascending.
             lastDiscoveryStarted = page.Last().DiscoveryStarted;
+            lastId = page.Last().Id;
 
             yield return page;
 
@@ -331,7 +333,7 @@ public class FileRepository : IFileRepository
 
     /// <summary>
     /// Keyset pages over failed-remediation files of one scan, ordered by DiscoveryStarted, with
-    /// the same strict-greater cursor as GetPaginatedFilesIteration.
+    /// the same (DiscoveryStarted, Id) cursor as GetPaginatedFilesIteration.
     /// </summary>
     public async IAsyncEnumerable<IEnumerable<File>> GetFailedFilesPaginatedForReprocess(
         string scanId,
@@ -339,6 +341,7 @@ public class FileRepository : IFileRepository
         [EnumeratorCancellation] CancellationToken cancellationToken = default)
     {
         DateTime? lastDiscovery = null;
+        string? lastFileId = null;
 
         while (true)
         {
@@ -353,10 +356,12 @@ public class FileRepository : IFileRepository
                             && (f.ProcessingRetryCount == null || f.ProcessingRetryCount < 3));
 
             if (lastDiscovery.HasValue)
-                query = query.Where(f => f.DiscoveryStarted > lastDiscovery.Value);
+                query = query.Where(f => f.DiscoveryStarted > lastDiscovery.Value
+                                         || (f.DiscoveryStarted == lastDiscovery.Value && string.Compare(f.Id, lastFileId) > 0));
 
             var pageResult = await query
                 .OrderBy(f => f.DiscoveryStarted)
+                .ThenBy(f => f.Id)
                 .Take(pageSize)
                 .Include(x => x.ScanResult)
                 .Include(x => x.ScanResult!.CoreEnginesInformation)
@@ -369,6 +374,7 @@ public class FileRepository : IFileRepository
 
             var last = pageResult.Last();
             lastDiscovery = last.DiscoveryStarted;
+            lastFileId = last.Id;
 
             yield return pageResult;
 
@@ -499,12 +505,15 @@ public class FileRepository : IFileRepository
     /// <summary>
     /// Update an existing file progress upload if has less than 100
     /// </summary>      
-    public Task<bool> UpdateProgressUploadIfLessThan100(string fileId,
+    public async Task<bool> UpdateProgressUploadIfLessThan100(string fileId,
         short progressValue,
         CancellationToken cancellationToken = new CancellationToken())
     {
-        // Sets ProgressUpload through the audited Update; no check against 100 is applied in this
-        // query.
-        return Update(fileId, p => p.SetProperty(o => o.ProgressUpload, progressValue), cancellationToken);
+        // Sets ProgressUpload through the audited update, only while the stored value is below 100.
+        var updatedRows = await _dbcontext.Files
+            .Where(o => o.Id == fileId && o.ProgressUpload < 100)
+            .ExecuteAuditedUpdateAsync(p => p.SetProperty(o => o.ProgressUpload, progressValue), _tenantProvider, cancellationToken);
+
+        return updatedRows > 0;
     }
 }
