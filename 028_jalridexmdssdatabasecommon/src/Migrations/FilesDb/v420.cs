@@ -326,17 +326,17 @@ namespace jalridex.mdss.database.common.Migrations.FilesDb
                 constraints: table =>
                 {
                     // The primary key on CoreEnginesHash allows exactly one row per engine set.
-                    // The ON CONFLICT (CoreEnginesHash) DO NOTHING clauses in the inserts below
-                    // depend on this unique key. They also let the second insert, from
-                    // file_versions, skip hashes already taken from files.
+                    // The ON CONFLICT (CoreEnginesHash) clauses in the inserts below
+                    // depend on this unique key. The second insert, from file_versions, only
+                    // replaces an empty engine list already taken from files.
                     table.PrimaryKey("PK_core_engines_information", x => x.CoreEnginesHash);
                 }
             );
 
             // This index is created before core_engines_information is filled and before the
             // foreign key is added. The two inserts that follow take one row per distinct
-            // CoreEnginesHash, and which file's CoreEngines value is kept for a hash is not fixed
-            // by any ORDER BY. When a hash has no joined file row, the LEFT JOIN plus COALESCE
+            // CoreEnginesHash, and the ORDER BY prefers a joined row whose CoreEngines value is
+            // not NULL. When a hash has no joined file row, the LEFT JOIN plus COALESCE
             // stores an empty JSON array instead of NULL, which the non-null Engines column
             // requires. The foreign key that follows needs every non-null scan_results hash to
             // already exist in the new table. Otherwise adding the constraint fails.
@@ -363,6 +363,7 @@ namespace jalridex.mdss.database.common.Migrations.FilesDb
                 FROM scan_results sr
                 LEFT JOIN files f ON f.""ScanResultId"" = sr.""Id""
                 WHERE sr.""CoreEnginesHash"" IS NOT NULL
+                ORDER BY sr.""CoreEnginesHash"", f.""CoreEngines"" IS NULL
                 ON CONFLICT (""CoreEnginesHash"") DO NOTHING;
             ");
 
@@ -378,7 +379,10 @@ namespace jalridex.mdss.database.common.Migrations.FilesDb
                 FROM scan_results sr
                 LEFT JOIN file_versions f ON f.""ScanResultId"" = sr.""Id""
                 WHERE sr.""CoreEnginesHash"" IS NOT NULL
-                ON CONFLICT (""CoreEnginesHash"") DO NOTHING;
+                ORDER BY sr.""CoreEnginesHash"", f.""CoreEngines"" IS NULL
+                ON CONFLICT (""CoreEnginesHash"") DO UPDATE
+                SET ""Engines"" = EXCLUDED.""Engines""
+                WHERE core_engines_information.""Engines"" = '[]'::jsonb;
             ");
 
             // CREATETABLECOREENGINESINFORMATION
@@ -809,6 +813,54 @@ namespace jalridex.mdss.database.common.Migrations.FilesDb
                 name: "ScanWorkflowSnapshotId",
                 table: "scan_results");
 
+            // scan_caches is recreated empty. The statistics it held before Up dropped it are not
+            // restored. Its column set is wider than the columns Up added, so it contains every
+            // counter the table is declared with here.
+            migrationBuilder.CreateTable(
+                name: "scan_caches",
+                columns: table => new
+                {
+                    Id = table.Column<string>(type: "text", nullable: false),
+                    AllowedFilesCount = table.Column<long>(type: "bigint", nullable: true),
+                    ApplicationFilesCount = table.Column<long>(type: "bigint", nullable: true),
+                    ArchivesFilesCount = table.Column<long>(type: "bigint", nullable: true),
+                    AudioVideoFilesCount = table.Column<long>(type: "bigint", nullable: true),
+                    BlockedFilesCount = table.Column<long>(type: "bigint", nullable: true),
+                    CreatedAt = table.Column<DateTime>(type: "timestamp with time zone", nullable: false),
+                    DiskImageFilesCount = table.Column<long>(type: "bigint", nullable: true),
+                    DocumentsEncryptedFilesCount = table.Column<long>(type: "bigint", nullable: true),
+                    DocumentsFilesCount = table.Column<long>(type: "bigint", nullable: true),
+                    ExecutablesFilesCount = table.Column<long>(type: "bigint", nullable: true),
+                    FailedRemediationFilesCount = table.Column<long>(type: "bigint", nullable: true),
+                    FailedSanitizedFilesCount = table.Column<long>(type: "bigint", nullable: true),
+                    FilesWithSensitiveDataCount = table.Column<long>(type: "bigint", nullable: true),
+                    FilesWithVulnerabilitiesCount = table.Column<long>(type: "bigint", nullable: true),
+                    GraphicalFilesCount = table.Column<long>(type: "bigint", nullable: true),
+                    InfectedFilesCount = table.Column<long>(type: "bigint", nullable: true),
+                    LastUpdated = table.Column<DateTime>(type: "timestamp with time zone", nullable: false),
+                    MailFilesCount = table.Column<long>(type: "bigint", nullable: true),
+                    OpenSSlEncryptedFilesCount = table.Column<long>(type: "bigint", nullable: true),
+                    OtherFilesCount = table.Column<long>(type: "bigint", nullable: true),
+                    PdfFilesCount = table.Column<long>(type: "bigint", nullable: true),
+                    ProcessingStateFailedCount = table.Column<long>(type: "bigint", nullable: true),
+                    ProcessingStateFailedSize = table.Column<long>(type: "bigint", nullable: true),
+                    ProcessingStateInProgressFilesCount = table.Column<long>(type: "bigint", nullable: true),
+                    ProcessingStateInProgressFilesSize = table.Column<long>(type: "bigint", nullable: true),
+                    RemediatedFilesCount = table.Column<long>(type: "bigint", nullable: true),
+                    SanitizedFilesCount = table.Column<long>(type: "bigint", nullable: true),
+                    ScanId = table.Column<string>(type: "text", nullable: true),
+                    ScannedFilesCount = table.Column<long>(type: "bigint", nullable: true),
+                    SkippedFilesScanCount = table.Column<long>(type: "bigint", nullable: true),
+                    TenantId = table.Column<string>(type: "text", nullable: true),
+                    TextFilesCount = table.Column<long>(type: "bigint", nullable: true),
+                    TotalFilesCount = table.Column<long>(type: "bigint", nullable: true),
+                    TotalFilesSize = table.Column<long>(type: "bigint", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_scan_caches", x => x.Id);
+                });
+
             // TABLESCANCACHES
             migrationBuilder.DropColumn(
                 name: "ApplicationFilesCount",
@@ -876,20 +928,12 @@ namespace jalridex.mdss.database.common.Migrations.FilesDb
                 table: "files");
 
             migrationBuilder.DropColumn(
-                name: "FileTypeCategory",
-                table: "files");
-
-            migrationBuilder.DropColumn(
                 name: "SkippedScan",
                 table: "files");
 
             // TABLEFILEVERSIONS
             migrationBuilder.DropColumn(
                 name: "Extension",
-                table: "file_versions");
-
-            migrationBuilder.DropColumn(
-                name: "FileTypeCategory",
                 table: "file_versions");
 
             // TABLEDAILYSCANSCACHES
@@ -993,61 +1037,19 @@ namespace jalridex.mdss.database.common.Migrations.FilesDb
                 name: "TotalFilesSize",
                 table: "daily_scan_caches");
 
-            // scan_caches is recreated empty. The statistics it held before Up dropped it are not
-            // restored. Its column set is wider than the columns Up added, so it contains every
-            // counter the table is declared with here.
-            migrationBuilder.CreateTable(
-                name: "scan_caches",
-                columns: table => new
-                {
-                    Id = table.Column<string>(type: "text", nullable: false),
-                    AllowedFilesCount = table.Column<long>(type: "bigint", nullable: true),
-                    ApplicationFilesCount = table.Column<long>(type: "bigint", nullable: true),
-                    ArchivesFilesCount = table.Column<long>(type: "bigint", nullable: true),
-                    AudioVideoFilesCount = table.Column<long>(type: "bigint", nullable: true),
-                    BlockedFilesCount = table.Column<long>(type: "bigint", nullable: true),
-                    CreatedAt = table.Column<DateTime>(type: "timestamp with time zone", nullable: false),
-                    DiskImageFilesCount = table.Column<long>(type: "bigint", nullable: true),
-                    DocumentsEncryptedFilesCount = table.Column<long>(type: "bigint", nullable: true),
-                    DocumentsFilesCount = table.Column<long>(type: "bigint", nullable: true),
-                    ExecutablesFilesCount = table.Column<long>(type: "bigint", nullable: true),
-                    FailedRemediationFilesCount = table.Column<long>(type: "bigint", nullable: true),
-                    FailedSanitizedFilesCount = table.Column<long>(type: "bigint", nullable: true),
-                    FilesWithSensitiveDataCount = table.Column<long>(type: "bigint", nullable: true),
-                    FilesWithVulnerabilitiesCount = table.Column<long>(type: "bigint", nullable: true),
-                    GraphicalFilesCount = table.Column<long>(type: "bigint", nullable: true),
-                    InfectedFilesCount = table.Column<long>(type: "bigint", nullable: true),
-                    LastUpdated = table.Column<DateTime>(type: "timestamp with time zone", nullable: false),
-                    MailFilesCount = table.Column<long>(type: "bigint", nullable: true),
-                    OpenSSlEncryptedFilesCount = table.Column<long>(type: "bigint", nullable: true),
-                    OtherFilesCount = table.Column<long>(type: "bigint", nullable: true),
-                    PdfFilesCount = table.Column<long>(type: "bigint", nullable: true),
-                    ProcessingStateFailedCount = table.Column<long>(type: "bigint", nullable: true),
-                    ProcessingStateFailedSize = table.Column<long>(type: "bigint", nullable: true),
-                    ProcessingStateInProgressFilesCount = table.Column<long>(type: "bigint", nullable: true),
-                    ProcessingStateInProgressFilesSize = table.Column<long>(type: "bigint", nullable: true),
-                    RemediatedFilesCount = table.Column<long>(type: "bigint", nullable: true),
-                    SanitizedFilesCount = table.Column<long>(type: "bigint", nullable: true),
-                    ScanId = table.Column<string>(type: "text", nullable: true),
-                    ScannedFilesCount = table.Column<long>(type: "bigint", nullable: true),
-                    SkippedFilesScanCount = table.Column<long>(type: "bigint", nullable: true),
-                    TenantId = table.Column<string>(type: "text", nullable: true),
-                    TextFilesCount = table.Column<long>(type: "bigint", nullable: true),
-                    TotalFilesCount = table.Column<long>(type: "bigint", nullable: true),
-                    TotalFilesSize = table.Column<long>(type: "bigint", nullable: true)
-                },
-                constraints: table =>
-                {
-                    table.PrimaryKey("PK_scan_caches", x => x.Id);
-                });
-
             // This column is nullable because the UPDATE below fills it only for files whose
             // ScanResultId leads through scan_results to an existing core_engines_information row.
-            // Every other file keeps NULL. file_versions does not get its CoreEngines column back
-            // in this method.
+            // Every other file keeps NULL. file_versions gets its CoreEngines column back in the
+            // same way.
             migrationBuilder.AddColumn<ICollection<CoreEngine>>(
                 name: "CoreEngines",
                 table: "files",
+                type: "jsonb",
+                nullable: true);
+
+            migrationBuilder.AddColumn<ICollection<CoreEngine>>(
+                name: "CoreEngines",
+                table: "file_versions",
                 type: "jsonb",
                 nullable: true);
 
@@ -1058,10 +1060,16 @@ namespace jalridex.mdss.database.common.Migrations.FilesDb
                 FROM scan_results sr
                 INNER JOIN core_engines_information cei ON cei.""CoreEnginesHash"" = sr.""CoreEnginesHash""
                 WHERE f.""ScanResultId"" = sr.""Id"";
+
+                UPDATE file_versions fv
+                SET ""CoreEngines"" = cei.""Engines""
+                FROM scan_results sr
+                INNER JOIN core_engines_information cei ON cei.""CoreEnginesHash"" = sr.""CoreEnginesHash""
+                WHERE fv.""ScanResultId"" = sr.""Id"";
             ");
 
             // The foreign key, its index and the table must be removed only after the UPDATE above
-            // has copied Engines back into files. The foreign key has to go before DropTable,
+            // has copied Engines back into files and file_versions. The foreign key has to go before DropTable,
             // because the constraint on scan_results depends on the table.
             migrationBuilder.DropForeignKey(
                 name: "FK_scan_results_core_engines_information_CoreEnginesHash",
@@ -1071,8 +1079,8 @@ namespace jalridex.mdss.database.common.Migrations.FilesDb
                 name: "IX_scan_results_CoreEnginesHash",
                 table: "scan_results");
 
-            // Dropping this table discards every stored engine set. From here on, only files rows
-            // filled by the UPDATE above still hold engine data.
+            // Dropping this table discards every stored engine set. From here on, only files and
+            // file_versions rows filled by the UPDATE above still hold engine data.
             migrationBuilder.DropTable(
                 name: "core_engines_information");
 
@@ -1281,12 +1289,20 @@ namespace jalridex.mdss.database.common.Migrations.FilesDb
                 table: "scan_results");
 
             migrationBuilder.DropIndex(
-                name: "IX_files_ScanId_ProcessingFailedTime",
+                name: "IX_files_statistics_ScanId_failed",
                 table: "files");
 
             migrationBuilder.DropIndex(
-                name: "IX_files_ScanId_ScanCompletedTime",
+                name: "IX_files_statistics_ScanId_failed_inclusive",
                 table: "files");
+
+            migrationBuilder.Sql(@"
+                DROP INDEX IF EXISTS ""IX_files_statistics_ScanId_Completed"";
+            ");
+
+            migrationBuilder.Sql(@"
+                DROP INDEX IF EXISTS ""IX_files_statistics_ScanId_Completed_Available"";
+            ");
 
             migrationBuilder.DropIndex(
                 name: "IX_files_ScanId_ScanCompletedTime_FileTypeCategory",
@@ -1305,6 +1321,14 @@ namespace jalridex.mdss.database.common.Migrations.FilesDb
             migrationBuilder.DropColumn(
                 name: "HasFailedSanitization",
                 table: "files");
+
+            migrationBuilder.DropColumn(
+                name: "FileTypeCategory",
+                table: "files");
+
+            migrationBuilder.DropColumn(
+                name: "FileTypeCategory",
+                table: "file_versions");
 
             // IX_scan_results_Id is rebuilt as a plain index without INCLUDE columns, which is the
             // form Up replaced. The DropIndex of the same name above must run first so the name is
