@@ -244,9 +244,9 @@ public sealed class SettingsRepository : ISettingsRepository
         CancellationToken cancellationToken = default)
     {
         var telemetryConfigJson = JsonSerializer.Serialize(telemetryConfig);
-        // This looks the row up through the tenant-scoped context; SingleOrDefaultAsync throws if
+        // This looks the row up through the cross-tenant context; SingleOrDefaultAsync throws if
         // more than one row matches.
-        var toUpdateSettings = await _commonDbContext.Settings
+        var toUpdateSettings = await _crossTenantCommonDbContext.Settings
             .Where(s => s.Key == TelemetryConfigKey)
             .AsNoTracking()
             .SingleOrDefaultAsync(cancellationToken);
@@ -254,7 +254,7 @@ public sealed class SettingsRepository : ISettingsRepository
         if (toUpdateSettings is null)
         {
             // The row is created on first save, so this method acts as an upsert.
-            _commonDbContext.Settings.Add(new Settings
+            _crossTenantCommonDbContext.Settings.Add(new Settings
             {
                 Id = Guid.NewGuid().ToString(),
                 Key = TelemetryConfigKey,
@@ -264,9 +264,9 @@ public sealed class SettingsRepository : ISettingsRepository
         else
         {
             toUpdateSettings.Value = telemetryConfigJson;
-            _commonDbContext.Settings.Update(toUpdateSettings);
+            _crossTenantCommonDbContext.Settings.Update(toUpdateSettings);
         }
 
-        await _commonDbContext.SaveChangesAsync(cancellationToken);
+        await _crossTenantCommonDbContext.SaveChangesAsync(cancellationToken);
     }
 }
