@@ -12,6 +12,7 @@ namespace jalridex.mdss.discovery
     [JsonDerivedType(typeof(DirectoryDiscoveryInformation), nameof(DirectoryDiscoveryInformation))]
     [JsonDerivedType(typeof(ObjectDiscoveryInformation), nameof(ObjectDiscoveryInformation))]
     [JsonDerivedType(typeof(StorageDiscoveryInformation), nameof(StorageDiscoveryInformation))]
+    [JsonDerivedType(typeof(ObjectDatabaseDiscoveryInformation), nameof(ObjectDatabaseDiscoveryInformation))]
     [Newtonsoft.Json.JsonConverter(typeof(DiscoveryInformationJsonConverter))]
     public class DiscoveryInformation
     {
