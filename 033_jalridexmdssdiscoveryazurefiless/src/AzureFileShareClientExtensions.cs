@@ -23,7 +23,8 @@ namespace jalridex.mdss.discovery.azurefiles.service
                 return false;
             }
 
-            return rangeInfo.FileContentLength <= rangeInfo.Ranges?.Last().Length + 1;
+            var lastRange = rangeInfo.Ranges.Last();
+            return rangeInfo.FileContentLength <= lastRange.Offset + lastRange.Length;
         }
     }
 }
