@@ -698,7 +698,8 @@ internal sealed class DiscoveryService : IDiscoveryService
         using var tracer = traceService.StartActiveSpan("DiscoveryEventHandler",
             ActivityKind.Server);
 
-        // No tenant is configured from this event before the lookup, unlike the other handlers.
+        // The tenant is configured from this event before the lookup, as in the other handlers.
+        scope.ServiceProvider.GetRequiredService<ITenantProvider>().ConfigureFromEvent(objectDiscoveryFailedEvent);
         var discoveryData = await scope.ServiceProvider.GetRequiredService<IDiscoveryDataProvider>()
             .GetDiscoveryData(objectDiscoveryFailedEvent.ScanId, cancellationToken);
 
