@@ -33,8 +33,15 @@ internal sealed class DiscoveryServiceHostedService(
         {
             // Discovery starts before telemetry, and an exception here prevents telemetry from
             // starting because both awaits share one callback.
-            await _serviceProvider.GetRequiredService<IDiscoveryService>().OnStarted(cancellationToken);
-            await _serviceProvider.GetRequiredService<IDiscoveryTelemetryService>().OnStarted(cancellationToken);
+            try
+            {
+                await _serviceProvider.GetRequiredService<IDiscoveryService>().OnStarted(cancellationToken);
+                await _serviceProvider.GetRequiredService<IDiscoveryTelemetryService>().OnStarted(cancellationToken);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Discovery startup failed");
+            }
         });
         await Task.CompletedTask;
     }
