@@ -188,7 +188,7 @@ internal static class ObjectConverter
             ProgressScan = (short)ProgressOperationStates.Completed,
             ProgressUpload = (short)ProgressOperationStates.Completed,
             ProcessingState = EnvironmentVariable.ExperimentalMetadataHashLookupScanning ? ProcessingState.SCAN_COMPLETED : ProcessingState.DISCOVERED,
-            Created = discoveryStarted,
+            Created = objectInformation.Created,
             DiscoveryStarted = discoveryStarted,
             DiscoveryStartedDaySec = discoveryStartedDaySec,
 
