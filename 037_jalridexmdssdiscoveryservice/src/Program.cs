@@ -100,8 +100,9 @@ internal static class Program
         catch (Exception ex)
         {
             // Any failure during startup or while running is logged as fatal and then routed
-            // through the same shutdown path, which ends the process with exit code 0.
+            // through the same shutdown path, which ends the process with a non-zero exit code.
             Log.Fatal(ex, "Unable to start Discovery service");
+            Environment.ExitCode = 1;
             await Shutdown();
         }
     }
@@ -258,6 +259,6 @@ internal static class Program
         await Log.CloseAndFlushAsync();
         // Calling Exit from inside a ProcessExit handler is a re-entry. The _isShuttingDown flag
         // makes the second Shutdown call return at once.
-        Environment.Exit(0);
+        Environment.Exit(Environment.ExitCode);
     }
 }
