@@ -228,6 +228,7 @@ public sealed class EventBus : IEventBus, IEventBusReconfigurable
         await _subscribeRpcHandler.DisposeAsync();
         await _publishRpcHandler.DisposeAsync();
 
+        _connection.ConnectionShutdownAsync -= Connection_ConnectionShutdownAsync;
         await _connection.CloseAsync();
         await _connection.DisposeAsync();
 
