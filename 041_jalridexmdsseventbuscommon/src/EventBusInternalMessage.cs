@@ -10,10 +10,10 @@ namespace jalridex.mdss.eventbus.common;
 public abstract class EventBusInternalMessage
 {
     /// <summary>
-    /// A fresh Id and creation time are generated each time an instance is constructed. Id has a
-    /// getter only and carries no JsonInclude.
+    /// A fresh Id and creation time are generated each time an instance is constructed. Id is
+    /// included in serialization so it is kept across a round trip.
     /// </summary>
-    public Guid Id { get; } = Guid.NewGuid();
+    [JsonInclude, Newtonsoft.Json.JsonProperty] public Guid Id { get; private set; } = Guid.NewGuid();
     [JsonInclude] public DateTime Created { get; } = DateTime.UtcNow;
     [JsonInclude] public MessagePriority MessagePriority { get; set; }
     /// <summary>
