@@ -74,6 +74,7 @@ public sealed class PublishHandler : IAsyncDisposable
             var logInfo = message.GetLogInfo<T>();
             var errorMessage = "Event " + logInfo.Template + " failed to be sent";
             Log.Error(exception, errorMessage, logInfo.DataObjects);
+            throw;
         }
     }
 
