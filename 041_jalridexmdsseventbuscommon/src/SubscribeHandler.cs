@@ -170,10 +170,34 @@ public sealed class SubscribeHandler : IAsyncDisposable
         var consumer = new AsyncEventingBasicConsumer(subscribeChannel);
         // The cancellation token from subscribe time is captured, so cancelling it makes every
         // later delivery throw before the message is processed.
-        consumer.ReceivedAsync += async (sender, ea) => await AcknowledgeMessage(ea, callbackFunction,  sender, cancellationToken);
-        // With AutoAcknowledge set, the broker already treats deliveries as acked, yet
-        // AcknowledgeMessage still acks, requeues or discards them explicitly.
+        consumer.ReceivedAsync += async (sender, ea) =>
+        {
+            if (options.QueueOptions.AutoAcknowledge)
+                await ProcessAutoAcknowledged(ea, callbackFunction, cancellationToken);
+            else
+                await AcknowledgeMessage(ea, callbackFunction,  sender, cancellationToken);
+        };
+        // With AutoAcknowledge set, the broker already treats deliveries as acked, so those
+        // deliveries are processed without any explicit ack, requeue or discard.
         return await subscribeChannel.BasicConsumeAsync(queueName, options.QueueOptions.AutoAcknowledge, consumer);
+    }
+
+    private static async Task ProcessAutoAcknowledged<T>(BasicDeliverEventArgs eventArgs,
+        Func<T, CancellationToken, Task> callbackFunction, CancellationToken cancellationToken)
+        where T : EventBusInternalMessage
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+        try
+        {
+            var message = EventBus.GetMessageFromBody<T>(eventArgs.Body.Span);
+            var logInfo = message.GetLogInfo();
+            Log.Information("Event " + logInfo.Template + " was received", logInfo.DataObjects);
+            await callbackFunction(message, cancellationToken);
+        }
+        catch (Exception ex)
+        {
+            Log.Error(ex, "Processing of an auto-acknowledged event failed");
+        }
     }
 
     private static async Task AcknowledgeMessage<T>(BasicDeliverEventArgs eventArgs,
