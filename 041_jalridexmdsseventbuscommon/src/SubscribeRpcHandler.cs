@@ -162,7 +162,7 @@ public sealed class SubscribeRpcHandler : IAsyncDisposable
     {
         var consumer = new AsyncEventingBasicConsumer(subscribeRpcChannel);
         consumer.ReceivedAsync += async (sender, ea) => await AcknowledgeMessageRpc(ea, callbackFunction,  sender, cancellationToken);
-        return await subscribeRpcChannel.BasicConsumeAsync(queueName, options.QueueOptions.AutoAcknowledge, consumer);
+        return await subscribeRpcChannel.BasicConsumeAsync(queueName, autoAck: false, consumer);
     }
 
     private static async Task AcknowledgeMessageRpc<TMessage, TResponse>(BasicDeliverEventArgs eventArgs,
