@@ -57,7 +57,7 @@ namespace jalridex.mdss.identity.service
             // tenant id stops the run before anything is saved.
             if (!success || role == null || (string.IsNullOrWhiteSpace(tenantId) && EnvironmentVariable.MultiTenantEnabled))
             {
-                return errorResponse;
+                return success ? CreateErrorResponse() : errorResponse;
             }
 
             // The cast is safe because the null role was rejected just above.
