@@ -55,7 +55,20 @@ public class ConsumeSamlAssertionsCommandHandler : IRequestHandler<ConsumeSamlAs
         }
 
         // Claims come into being only after unbinding, so the added claims must follow this call.
-        request.HttpRequest.Binding.Unbind(request.HttpRequest, saml2AuthnResponse);
+        try
+        {
+            request.HttpRequest.Binding.Unbind(request.HttpRequest, saml2AuthnResponse);
+        }
+        catch (Exception exc)
+        {
+            Log.Error(exc, "Failed to unbind SAML response.");
+            return Task.FromResult(new ConsumeSamlAssertionsCommandResponse
+            {
+                Result = ConsumeSamlAssertionsCommandResponse.ResultType.AnErrorHasOccurred,
+                ResponseKey = "REST_API_MSG_AN_ERROR_OCCURRED",
+                ResponseMessage = "An error occurred"
+            });
+        }
         saml2AuthnResponse.ClaimsIdentity.AddClaim(new Claim("AuthProvider", request.MdssSaml2Configuration.SsoConfig.SsoProvider.ToString()));
         saml2AuthnResponse.ClaimsIdentity.AddClaim(new Claim("MdssAdminRoleName", request.MdssSaml2Configuration.SsoConfig.AdministratorRoleName));
         saml2AuthnResponse.ClaimsIdentity.AddClaim(new Claim("MdssReadonlyRoleName", request.MdssSaml2Configuration.SsoConfig.ReadonlyRoleName));
