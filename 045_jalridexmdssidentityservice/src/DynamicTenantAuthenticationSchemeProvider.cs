@@ -85,6 +85,7 @@ internal sealed class DynamicTenantAuthenticationSchemeProvider(
 
         // Removing both markers makes the next GetSchemeAsync rebuild the scheme even inside a
         // negative window.
+        RemoveScheme(name);
         _initialized.TryRemove(name, out _);
         _missing.TryRemove(name, out _);
         Log.Debug("Invalidated dynamic OIDC scheme {Scheme}; will rebuild on next request.", name);
