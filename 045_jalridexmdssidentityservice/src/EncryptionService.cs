@@ -777,11 +777,20 @@ internal sealed class EncryptionService(
         var dbContext = scope.ServiceProvider.GetRequiredService<CommonDbContext>();
         // Each temporary column is cleared before it is dropped. The client secret is handled
         // first, then the certificate.
-        await dbContext.NullifyTempColumnAsync(SsoTableName, ClientSecretTempColumnName, tenantId, cancellationToken);
-        await dbContext.RemoveTemporaryColumnAsync(SsoTableName, ClientSecretTempColumnName, cancellationToken);
+        var ssoConfigRepository = scope.ServiceProvider.GetRequiredService<ISsoConfigRepository>();
+        var ssoConfig = await ssoConfigRepository.GetFirst(cancellationToken);
 
-        await dbContext.NullifyTempColumnAsync(SsoTableName, IdentityProviderCertificateTempColumnName, tenantId, cancellationToken);
-        await dbContext.RemoveTemporaryColumnAsync(SsoTableName, IdentityProviderCertificateTempColumnName, cancellationToken);
+        if (!string.IsNullOrWhiteSpace(ssoConfig?.ClientSecret))
+        {
+            await dbContext.NullifyTempColumnAsync(SsoTableName, ClientSecretTempColumnName, tenantId, cancellationToken);
+            await dbContext.RemoveTemporaryColumnAsync(SsoTableName, ClientSecretTempColumnName, cancellationToken);
+        }
+
+        if (!string.IsNullOrWhiteSpace(ssoConfig?.IdentityProviderCertificate))
+        {
+            await dbContext.NullifyTempColumnAsync(SsoTableName, IdentityProviderCertificateTempColumnName, tenantId, cancellationToken);
+            await dbContext.RemoveTemporaryColumnAsync(SsoTableName, IdentityProviderCertificateTempColumnName, cancellationToken);
+        }
     }
 
     #endregion Sso helper methods
