@@ -44,11 +44,12 @@ public class ImportSsoConfigCommandHandler : IRequestHandler<ImportSsoConfigComm
         }
 
         var managedAes = _managedAesFactory.CreateManagedAes();
-        // The stored Id is kept so the update replaces the existing row. Fields not assigned here
-        // take their defaults, including TenantId.
+        // The stored Id and TenantId are kept so the update replaces the existing row. Fields not
+        // assigned here take their defaults.
         var ssoConfig = new SsoConfig
         {
             Id = ssoConfigInDb.Id,
+            TenantId = ssoConfigInDb.TenantId,
             IsEnabled = request.SsoConfig.IsEnabled,
             SsoType = request.SsoConfig.SsoType,
             SsoProvider = request.SsoConfig.SsoProvider,
