@@ -206,9 +206,11 @@ internal class RefreshSsoAccessTokenCommandHandler : IRequestHandler<RefreshSsoA
                         ssoSessionId, provider);
                     return false;
                 }
+
+                return true;
             }
 
-            // The provider refresh call always runs, even when UserInfo succeeded, so the cached
+            // The provider refresh call also runs when UserInfo succeeded, so the cached
             // tokens are renewed on every use.
             var idpRefreshTokenRequest = await _openIdConnectRequestsFactory.CreateRefreshAccessTokenRequest(provider, cancellationToken);
             var refreshResponse = await idpRefreshTokenRequest.Execute(cookieAccessToken, cookieRefreshToken, cancellationToken);
