@@ -108,10 +108,12 @@ internal sealed class RefreshTokensService : IRefreshTokenService
         // Tenant context is set before the update so only the caller's tenant's token can match
         // the ID.
         tenantProvider.ConfigureFromEvent(request);
-        // ExpirationTime is dereferenced without a check; a null value throws
-        // InvalidOperationException and escapes the handler.
+        // Without an ExpirationTime the request leaves the expiry as it is, so there is nothing
+        // to update.
+        if (request.ExpirationTime is null)
+            return new() { Result = RpcResponse.ResultType.Success };
         var isUpdated = await refreshTokenRepository.Update(request.RefreshTokenId,
-            AuthTokenUpdateDefinitions.ExpirationTime(request.ExpirationTime!.Value), cancellationToken)
+            AuthTokenUpdateDefinitions.ExpirationTime(request.ExpirationTime.Value), cancellationToken)
             .ConfigureAwait(false);
         
         if (!isUpdated)
