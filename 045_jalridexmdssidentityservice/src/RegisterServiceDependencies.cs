@@ -199,7 +199,7 @@ namespace jalridex.mdss.identity.service
             var dataSourceCommon = DataSourceBuilder.BuildContextDataSource(minPoolSizeCommon, maxPoolSizeCommon);
 
             var minPoolSizeUsers = int.TryParse(Environment.GetEnvironmentVariable("USERSDBCONTEXT_MIN_POOL_SIZE"), out int usersMinPool) ? usersMinPool : 1;
-            var maxPoolSizeUsers = int.TryParse(Environment.GetEnvironmentVariable("USERSBCONTEXT_MAX_POOL_SIZE"), out int usersMaxPool) ? usersMaxPool : 2;
+            var maxPoolSizeUsers = int.TryParse(Environment.GetEnvironmentVariable("USERSDBCONTEXT_MAX_POOL_SIZE") ?? Environment.GetEnvironmentVariable("USERSBCONTEXT_MAX_POOL_SIZE"), out int usersMaxPool) ? usersMaxPool : 2;
             var dataSourceUsers = DataSourceBuilder.BuildContextDataSource(minPoolSizeUsers, maxPoolSizeUsers);
 
             services.AddDbContext<CommonDbContext>(options =>
