@@ -168,6 +168,7 @@ internal sealed class TenantOpenIdConnectOptionsConfigurator : IConfigureNamedOp
                 catch (SsoException e)
                 {
                     Log.Error(e, "Sso OpenId authentication failed.");
+                    context.Fail(e);
                 }
             },
             OnSignedOutCallbackRedirect = async context =>
