@@ -74,7 +74,7 @@ internal class UpdateUserRoleCommandHandler : IRequestHandler<UpdateUserRoleComm
             }
 
             // The stored role is written before the bindings are changed. If binding replacement
-            // then fails, the new role stays and success is still returned.
+            // then fails, the new role stays and an error is returned.
             var isConfigurationUpdated = await _userRepository.Update(userToUpdate,
             UserUpdateDefinitions.Role(newRole),
             cancellationToken);
@@ -153,6 +153,7 @@ internal class UpdateUserRoleCommandHandler : IRequestHandler<UpdateUserRoleComm
         catch (Exception ex) when (ex is not OperationCanceledException)
         {
             Log.Error(ex, "Failed to update Abac role for user {UserId}", userId);
+            throw;
         }
     }
 
