@@ -51,7 +51,8 @@ public sealed class UserLog : LogMessageDto
                 Template = $"{TargetUserNameTemplate} could not be {{Action}} by {{UserName}}.",
                 Tokens = [
                     createLogParameters.User.UserName,
-                    GetActionTextPastTense(createLogParameters.Action)
+                    GetActionTextPastTense(createLogParameters.Action),
+                    createLogParameters.CurrentUser?.UserName ?? createLogParameters.User.UserName
                 ],
             };
 
