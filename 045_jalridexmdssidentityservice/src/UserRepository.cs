@@ -151,12 +151,12 @@ internal sealed class UserRepository : IUserRepository
                     return false;
                 }
 
-                // When the new id has no row yet, that row is renamed to the existing id. The
-                // later delete of newId then finds nothing to remove.
+                // When the new id has no row yet, the existing row is renamed to the new id. The
+                // later delete of existingId then finds nothing to remove.
                 var replacementUser = await GetById(newId, cancellationToken);
                 if (replacementUser == null)
                 {
-                    await Update(newId, setters => setters.SetProperty(user => user.Id, _ => existingId), cancellationToken);
+                    await Update(existingId, setters => setters.SetProperty(user => user.Id, _ => newId), cancellationToken);
                 }
 
                 // {0} is newId and {1} is existingId, from the argument array below. Audit columns
@@ -172,11 +172,11 @@ UPDATE {Tables.TenantsTable} SET ""UpdatedBy"" = {{0}} WHERE ""UpdatedBy"" = {{1
 
                 // Values are passed as parameters, and only the table names are put into the SQL
                 // text.
-                await _dbContext.Database.ExecuteSqlRawAsync(dependentTableQuery, [existingId, newId], cancellationToken);
+                await _dbContext.Database.ExecuteSqlRawAsync(dependentTableQuery, [newId, existingId], cancellationToken);
 
-                // Deleting the row for newId must come after the audit columns are rewritten,
+                // Deleting the row for existingId must come after the audit columns are rewritten,
                 // inside the same transaction.
-                await Delete(newId, cancellationToken);
+                await Delete(existingId, cancellationToken);
 
                 await transaction.CommitAsync(cancellationToken);
                 return true;
