@@ -44,7 +44,8 @@ public static class SmtpVPackDtoExtensions
     {
         return current.SenderAddress != updated.SenderAddress ||
                current.SenderName != updated.SenderName ||
-               current.Username != updated.Username;
+               current.Username != updated.Username ||
+               current.Password != updated.Password;
     }
 
     private static bool ConnectionSettingsChanged(SmtpVPackDto current, SmtpVPackDto updated)
