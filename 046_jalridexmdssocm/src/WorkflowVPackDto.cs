@@ -56,7 +56,7 @@ public static class WorkflowVPackDtoExtensions
     /// </summary>
     private static bool HasRulesChanged(WorkflowVPackDto current, WorkflowVPackDto updated)
     {
-        return current.Rules?.First() != updated.Rules?.First();
+        return current.Rules?.FirstOrDefault() != updated.Rules?.FirstOrDefault();
     }
 
     /// <summary>
