@@ -586,7 +586,7 @@ internal sealed class MetricsService(IOptelMeter optelMeter, IMdssOptelEnricher 
 
         DiscoveryQueueTimeHistogram.Record(totalTime, tagList);
 
-        NumberOfFilesInScanningProcessQueue.Add(1, tagList);
+        NumberOfFilesInScanningProcessQueue.Add(-1, tagList);
     }
     #endregion
 
