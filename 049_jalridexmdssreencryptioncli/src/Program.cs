@@ -420,9 +420,8 @@ internal static class Program
                 if (!string.IsNullOrWhiteSpace(privateKeyValueAsString) &&
                     TryDecrypt(privateKeyValueAsString, legacyAes) is { } decryptedPrivateKey)
                 {
-                    // The password is written back decrypted, as plain text. It is not encrypted
-                    // with the new key on this path.
-                    node["JwtPrivateKeyPassword"] = decryptedPrivateKey;
+                    // The password is written back encrypted with the new key.
+                    node["JwtPrivateKeyPassword"] = newAes.EncryptUtf8ToBase64(decryptedPrivateKey);
                 }
 
                 // Same as above but for the client secret.
@@ -432,7 +431,7 @@ internal static class Program
                     if (!string.IsNullOrWhiteSpace(clientSecretValueAsString) &&
                         TryDecrypt(clientSecretValueAsString, legacyAes) is { } decryptedClientSecret)
                     {
-                        node["ClientSecret"] = decryptedClientSecret;
+                        node["ClientSecret"] = newAes.EncryptUtf8ToBase64(decryptedClientSecret);
                     }
                 }
             }
