@@ -24,6 +24,8 @@ namespace jalridex.mdss.remediations {
 				ScanId = originalObject.ScanId,
 				Size = originalObject.Size,
 				ObjectStorageMetadata = originalObject.ObjectStorageMetadata,
+				ObjectTriggeredActions = originalObject.ObjectTriggeredActions,
+				ObjectRemediationActions = originalObject.ObjectRemediationActions,
 				PathForDisplay = originalObject.PathForDisplay };
 
 		/// <summary>
