@@ -74,13 +74,14 @@ public static class RemediationActionTypeExtension {
 	}
 
 	/// <summary>
-	/// MoveAllowedAfterQuarantine is not in this list, though ShouldSendPostProcess treats it like
+	/// MoveAllowedAfterQuarantine is in this list, as ShouldSendPostProcess treats it like
 	/// a move.
 	/// </summary>
 	private static bool IsTypeMovedOriginal(this RemediationActionType type) {
 		return type switch {
 			RemediationActionType.MoveAllowed or RemediationActionType.MoveBlocked
-				or RemediationActionType.MovedDiscovered => true,
+				or RemediationActionType.MovedDiscovered
+				or RemediationActionType.MoveAllowedAfterQuarantine => true,
 			_ => false
 		};
 	}
