@@ -29,11 +29,12 @@ internal class DecryptObjectCommandHandler : IRequestHandler<DecryptObjectComman
         // Set by DecryptStream through its out parameter; it stays null if the call throws first,
         // hence the null-conditional invoke in finally.
         Action cleanup = null;
+        Stream decryptedObjectStream = null;
         try
         {
             // The temp file is opened with FileMode.Open, so it must already exist; the decrypted
             // bytes are written from its current position.
-            Stream decryptedObjectStream = _fileApi.CreateFileStream(request.TempObjectPath, FileMode.Open, FileAccess.ReadWrite);
+            decryptedObjectStream = _fileApi.CreateFileStream(request.TempObjectPath, FileMode.Open, FileAccess.ReadWrite);
             Stream cryptoStream = managedAes.DecryptStream(request.ObjectStream, out cleanup);
             // Disposing the crypto stream flushes and releases it, but the file stream survives
             // because it is returned in the response.
@@ -51,6 +52,7 @@ internal class DecryptObjectCommandHandler : IRequestHandler<DecryptObjectComman
         catch (CryptographicException e)
         {
             Log.Error(e, $"Failed to decrypt object {objMessageLogInfo.Template} because the encrypted object is missing", objMessageLogInfo.DataObjects);
+            decryptedObjectStream?.Dispose();
             return new DecryptObjectCommandResponse
             {
                 RemediationResult = RemediationResult.Error,
@@ -60,11 +62,17 @@ internal class DecryptObjectCommandHandler : IRequestHandler<DecryptObjectComman
         catch (IOException e)
         {
             Log.Error(e, $"Failed to decrypt object {objMessageLogInfo.Template}.", objMessageLogInfo.DataObjects);
+            decryptedObjectStream?.Dispose();
             return new DecryptObjectCommandResponse
             {
                 RemediationResult = RemediationResult.Error,
                 Exception = new RevertEncryptedObjectException(RevertEncryptedObjectResult.FailedToDecrypt)
             };
+        }
+        catch
+        {
+            decryptedObjectStream?.Dispose();
+            throw;
         }
         finally
         {
