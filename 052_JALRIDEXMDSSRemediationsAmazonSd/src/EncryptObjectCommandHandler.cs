@@ -24,20 +24,24 @@ internal class EncryptObjectCommandHandler : IRequestHandler<EncryptObjectComman
         
         IManagedAes managedAes = _managedAesFactory.CreateManagedAes();
         Action cleanup = null;
+        Stream encryptedObjectStream = null;
+        bool succeeded = false;
         try
         {
             // FileMode.Open requires the temp file to exist already.
-            Stream encryptedObjectStream = _fileApi.CreateFileStream(request.TempObjectPath, FileMode.Open, FileAccess.ReadWrite);
+            encryptedObjectStream = _fileApi.CreateFileStream(request.TempObjectPath, FileMode.Open, FileAccess.ReadWrite);
             var cryptoStream = managedAes.EncryptStream(request.ObjectStream, out cleanup);
             await using (cryptoStream)
             {
                 await cryptoStream.CopyToAsync(encryptedObjectStream, cancellationToken).ConfigureAwait(false);
-                return new EncryptObjectCommandResponse
+                var response = new EncryptObjectCommandResponse
                 {
                     RemediationResult = RemediationResult.Success,
                     EncryptedObjectStream = encryptedObjectStream,
                     EncryptedObjectStreamLength = encryptedObjectStream.Length
                 };
+                succeeded = true;
+                return response;
             }
         }
         catch (IOException e)
@@ -50,6 +54,10 @@ internal class EncryptObjectCommandHandler : IRequestHandler<EncryptObjectComman
         }
         finally
         {
+            if (!succeeded)
+            {
+                encryptedObjectStream?.Dispose();
+            }
             cleanup?.Invoke();
         }
     }
