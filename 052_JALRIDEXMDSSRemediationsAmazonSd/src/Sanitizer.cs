@@ -99,6 +99,12 @@ internal sealed class Sanitizer : ISanitizer
                     IdentityActionRemediationType.Sanitized,
                     uploadObjectResponse.UploadObjectResult.LastModifiedTime)))), cancellationToken).ConfigureAwait(false);
 
+            if (createAndLinkObjectIdentityDbEventRpcResponse.Result != RpcResponse.ResultType.Success)
+            {
+                Serilog.Log.Error("ObjectIdentity cannot be created for the sanitized object {sanitizedObjectName}", sanitizerData.SanitizedObject.Name);
+                return new SanitizationResult { RemediationResult = RemediationResult.Failed, Exception = new SanitizationException($"ObjectIdentity cannot be created for the sanitized object {sanitizerData.SanitizedObject.Name}") };
+            }
+
             // When the clean copy lands in another storage, the new identity also gets an action
             // entry pointing at the uploaded path.
             if (!IsUploadedToTheSameStorage(sanitizerData))
