@@ -10,7 +10,7 @@ namespace jalridex.mdss.remediations.box.service
     {
         public override void WriteJson(JsonWriter writer, StorageMessage value, JsonSerializer serializer)
         {
-            serializer.Serialize(writer, value);
+            JToken.FromObject(value).WriteTo(writer);
         }
 
         /// <summary>
