@@ -29,12 +29,15 @@ namespace jalridex.mdss.remediations.box.service
             IManagedAes managedAes = _managedAesFactory.CreateManagedAes();
 
             Action? cleanup = null;
+            Stream? decryptedObjectStream = null;
+            bool copied = false;
+            bool handedOff = false;
 
             try
             {
                 // The file stream is not disposed here on success, because it is handed back in
                 // the response.
-                Stream decryptedObjectStream = _fileApi.CreateFileStream(request.TempObjectPath, FileMode.Open, FileAccess.ReadWrite);
+                decryptedObjectStream = _fileApi.CreateFileStream(request.TempObjectPath, FileMode.Open, FileAccess.ReadWrite);
 
                 // The cleanup action set here runs in the outer finally on both success and
                 // failure.
@@ -43,6 +46,7 @@ namespace jalridex.mdss.remediations.box.service
                 try
                 {
                     await cryptoStream.CopyToAsync(decryptedObjectStream, cancellationToken).ConfigureAwait(false);
+                    copied = true;
 
                     return new DecryptObjectCommandResponse
                     {
@@ -59,6 +63,7 @@ namespace jalridex.mdss.remediations.box.service
                     {
                         await cryptoStream.DisposeAsync();
                     }
+                    handedOff = copied;
                 }
             }
             catch (System.Security.Cryptography.CryptographicException ex)
@@ -84,6 +89,10 @@ namespace jalridex.mdss.remediations.box.service
             finally
             {
                 cleanup?.Invoke();
+                if (!handedOff)
+                {
+                    decryptedObjectStream?.Dispose();
+                }
             }
         }
     }
