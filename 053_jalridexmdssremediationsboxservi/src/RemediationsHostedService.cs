@@ -45,22 +45,54 @@ namespace jalridex.mdss.remediations.box.service
             // StartAsync, and the captured startup token is reused for the subscriptions.
             _appLifetime.ApplicationStarted.Register(async () =>
             {
-                await _remediationActionsService.OnStarted(cancellationToken);
+                try
+                {
+                    await _remediationActionsService.OnStarted(cancellationToken);
+                }
+                catch (Exception ex)
+                {
+                    Log.Fatal(ex, "Remediation actions service failed to start");
+                    _appLifetime.StopApplication();
+                }
             });
 
             _appLifetime.ApplicationStarted.Register(async () =>
             {
-                await _triggeredActionsService.OnStarted(cancellationToken);
+                try
+                {
+                    await _triggeredActionsService.OnStarted(cancellationToken);
+                }
+                catch (Exception ex)
+                {
+                    Log.Fatal(ex, "Triggered actions service failed to start");
+                    _appLifetime.StopApplication();
+                }
             });
 
             _appLifetime.ApplicationStarted.Register(async () =>
             {
-                await _preProcessRemediationActionsService.OnStarted(cancellationToken);
+                try
+                {
+                    await _preProcessRemediationActionsService.OnStarted(cancellationToken);
+                }
+                catch (Exception ex)
+                {
+                    Log.Fatal(ex, "Pre-process remediation actions service failed to start");
+                    _appLifetime.StopApplication();
+                }
             });
 
             _appLifetime.ApplicationStarted.Register(async () =>
             {
-                await _postProcessRemediationActionsService.OnStarted(cancellationToken);
+                try
+                {
+                    await _postProcessRemediationActionsService.OnStarted(cancellationToken);
+                }
+                catch (Exception ex)
+                {
+                    Log.Fatal(ex, "Post-process remediation actions service failed to start");
+                    _appLifetime.StopApplication();
+                }
             });
 
             await Task.CompletedTask;
