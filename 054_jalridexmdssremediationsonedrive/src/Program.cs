@@ -59,13 +59,13 @@ namespace jalridex.mdss.remediations.onedrive.service
                     .Build();
 
                 // RunAsync returns only after the host has stopped, so the handlers below are
-                // attached only after the run is already over.
-                await _host.RunAsync(Cts.Token).ConfigureAwait(false);
-
+                // attached before the run starts.
                 Console.CancelKeyPress += async (_, _) =>
                     await Shutdown().ConfigureAwait(false);
-                AppDomain.CurrentDomain.ProcessExit += async (_, _) =>
-                    await Shutdown().ConfigureAwait(false);
+                AppDomain.CurrentDomain.ProcessExit += (_, _) =>
+                    Cts.Cancel();
+
+                await _host.RunAsync(Cts.Token).ConfigureAwait(false);
             }
             catch (Exception e)
             {
