@@ -140,15 +140,14 @@ internal sealed class AllowedObjectMoveRemediationHandler : RemediationHandler, 
                 return;
             }
             var name = file.Name;
-            // The destination path is computed from the bare file name before the name may be
-            // swapped for the folder-structure form. The path therefore never includes the source
-            // folders.
-            var objectPath = GetObjectPathInDestinationStorage(destinationStorage, name);
+            // The destination path is computed after the name may be swapped for the
+            // folder-structure form, so the path keeps the source folders when that is configured.
 
             if(storage.ScanConfig.PostActionsScanConfig.MoveDeleteRemediationConfig.AllowedFileRemediationConfig.MoveRemediationStorageConfig.KeepFolderStructure)
             {
                 name = GetObjectNameWithFolderStructure(storage.Source, file.Path);
             }
+            var objectPath = GetObjectPathInDestinationStorage(destinationStorage, name);
             // The outgoing file state carries the new name and path. The move event data keeps the
             // original file.Path and source storage so the consumer can locate the source object.
             var newObjectState = file.CloneToFileBase(name, objectPath);
@@ -173,14 +172,24 @@ internal sealed class AllowedObjectMoveRemediationHandler : RemediationHandler, 
         }
         catch (Exception ex)
         {
-            // The failure is appended as a new entry rather than replacing the Pending one, so the
-            // file can end up with both a Pending and a Failed MoveAllowedFile action.
-            file.ObjectRemediationActions.Add(new ObjectRemediationAction
+            // The failure replaces the Pending MoveAllowedFile action when one exists; otherwise it
+            // is appended as a new entry.
+            var pendingAction = file.ObjectRemediationActions.FirstOrDefault(o =>
+                o.ObjectActionType == ObjectActionType.MoveAllowedFile && o.ObjectActionState == ObjectActionState.Pending);
+            if (pendingAction != null)
             {
-                ObjectActionType = ObjectActionType.MoveAllowedFile,
-                ObjectActionState = ObjectActionState.Failed,
-                Exceptions = new List<string> { ex.ToString() }
-            });
+                pendingAction.ObjectActionState = ObjectActionState.Failed;
+                pendingAction.Exceptions = new List<string> { ex.ToString() };
+            }
+            else
+            {
+                file.ObjectRemediationActions.Add(new ObjectRemediationAction
+                {
+                    ObjectActionType = ObjectActionType.MoveAllowedFile,
+                    ObjectActionState = ObjectActionState.Failed,
+                    Exceptions = new List<string> { ex.ToString() }
+                });
+            }
             await _fileProvider.Update(file.Id, FileUpdateDefinitions.UpdateObjectRemediationActions(file.ObjectRemediationActions), cancellationToken).ConfigureAwait(false);
             throw new RemediationHandlerException($"AllowedObjectMoveRemediationHandler error", ex);
         }
