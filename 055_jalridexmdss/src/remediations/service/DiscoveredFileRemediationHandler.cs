@@ -206,12 +206,12 @@ internal class DiscoveredFileRemediationHandler(
                     {
                         var (objectMetadata, scanMetadata, sourceStorageMetadata, sourceAccountMetadata) =
                             JsonMetadataHelper.BuildMetadataFields(file, scan, storage, accountDto);
-                        // The pre-process event here is tagged as a sanitized remediation, not
-                        // CopyMoveOnly, although the context belongs to this discovery handler.
+                        // The pre-process event here is tagged as CopyMoveOnly, since the context
+                        // belongs to this discovery handler.
                         var preProcessResponse = await RemediationHandlerHelpers.PublishPreProcessEvent(
                             file, storage, remediationDataContext, scan,
                             scanMetadata, sourceStorageMetadata, sourceAccountMetadata,
-                            eventBusService, _eventBusTenantProvider, RemediationType.Sanitized, cancellationToken);
+                            eventBusService, _eventBusTenantProvider, RemediationType.CopyMoveOnly, cancellationToken);
 
                         await eventBusService.PublishRemediationActionStartEvent(new RemediationActionStartEvent
                         {
