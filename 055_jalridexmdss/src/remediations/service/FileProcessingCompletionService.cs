@@ -51,13 +51,19 @@ internal sealed class FileProcessingCompletionService : IFileProcessingCompletio
 
         // Only the fields set here are copied onto the cached entry, and its other fields are
         // kept.
-        await _fileCachedProvider.WriteToCacheAndFlushAsync(file.Id, cachedFile =>
+        bool flushed = await _fileCachedProvider.WriteToCacheAndFlushAsync(file.Id, cachedFile =>
         {
             cachedFile.ProcessingState = file.ProcessingState;
             cachedFile.FileProcessingDetails.ProcessingFailedTime = file.FileProcessingDetails.ProcessingFailedTime;
             cachedFile.FileProcessingDetails.ProcessingRetryCount = file.FileProcessingDetails.ProcessingRetryCount;
             cachedFile.ExceptionDetails = file.ExceptionDetails;
         }, cancellationToken);
+
+        if (!flushed)
+        {
+            Log.Warning("Could not flush the failed processing state for file {FileId}; the cache entries are kept and no event is published", file.Id);
+            return;
+        }
 
         // The actions were read from this cache, so it is cleared only after they have been
         // persisted.
