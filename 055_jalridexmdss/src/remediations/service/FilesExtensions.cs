@@ -183,6 +183,7 @@ internal static class FilesExtensions
             {
                 ObjectActionState = a.ObjectActionState,
                 ObjectActionType = a.ObjectActionType,
+                CdrObjectState = (jalridex.mdss.core.infrastructure.CdrObjectState?)a.CdrObjectState,
                 Id = a.Id,
                 TenantId = a.TenantId,
                 FileId = a.FileId,
