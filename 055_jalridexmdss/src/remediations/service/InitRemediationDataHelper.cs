@@ -157,8 +157,8 @@ namespace jalridex.mdss.remediations.service
             // sanitize and cleanup remediation in the workflow.
             var shouldReplaceOriginalObject = GetShouldReplaceProperty(workflowDto);
 
-            // Unlike the other filters this one does not skip null entries.
-            var sanitizeRemediations = workflowDto.Remediations.Where(r => r.Type == RemediationType.Sanitize && r.IsEnabled);
+            // Like the other filters this one skips null entries.
+            var sanitizeRemediations = workflowDto.Remediations.Where(r => r != null && r.Type == RemediationType.Sanitize && r.IsEnabled);
 
             foreach (var remediation in sanitizeRemediations)
             {
@@ -178,7 +178,7 @@ namespace jalridex.mdss.remediations.service
                 }
             }
             
-            var cleanRemediations = workflowDto.Remediations.Where(r => r.Type == RemediationType.CleanUpRetentionPeriodExpiredObjects && r.IsEnabled);
+            var cleanRemediations = workflowDto.Remediations.Where(r => r != null && r.Type == RemediationType.CleanUpRetentionPeriodExpiredObjects && r.IsEnabled);
 
             foreach (var remediation in cleanRemediations)
             {
@@ -215,7 +215,7 @@ namespace jalridex.mdss.remediations.service
         {
             return JsonParser<DeepCdrRemediationConfigDto>
                        .Deserialize(workflowDto.Remediations
-                                                .FirstOrDefault(r => r.Type == RemediationType.AntiMalware)?.Configuration)
+                                                .FirstOrDefault(r => r != null && r.Type == RemediationType.AntiMalware)?.Configuration)
                    ?.ReplaceOriginalObject ?? false;
         }
 
