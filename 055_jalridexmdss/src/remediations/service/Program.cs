@@ -102,6 +102,7 @@ namespace jalridex.mdss.remediations.service
             catch (Exception ex)
             {
                 Log.Fatal(ex, "Unable to start Remediations service");
+                Environment.ExitCode = 1;
                 await Shutdown();
             }
         }
@@ -247,8 +248,8 @@ namespace jalridex.mdss.remediations.service
             _eventBusFactory?.Dispose();
             Log.Information("Shut down completed");
             await Log.CloseAndFlushAsync();
-            // Forces exit code 0 even when shutdown follows a startup failure.
-            Environment.Exit(0);
+            // Exits with the current exit code, which a startup failure sets to non-zero.
+            Environment.Exit(Environment.ExitCode);
         }
     }
 }
