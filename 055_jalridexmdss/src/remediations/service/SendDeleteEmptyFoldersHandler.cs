@@ -45,10 +45,11 @@ internal sealed class SendDeleteEmptyFoldersHandler(
         }
 
         // Folder paths are fetched in pages of ObjectsPerIteration (100), so each event carries at
-        // most 100 paths.
+        // most 100 paths. The pages are read by rank, so all are read before deleted folders leave
+        // the set and shift the ranks.
         var folderPathBatches = await _cacheListService.GetPaginatedSortedSet(setId, ObjectsPerIteration, cancellationToken);
 
-        await foreach (var folderBatch in folderPathBatches.WithCancellation(cancellationToken))
+        foreach (var folderBatch in await folderPathBatches.ToListAsync(cancellationToken))
         {
             var folderBatchList = folderBatch.ToList();
 
@@ -56,11 +57,6 @@ internal sealed class SendDeleteEmptyFoldersHandler(
             if (folderBatchList.Count == 0)
             {
                 continue;
-            }
-
-            if (deleteEmptyFoldersRequest.ShouldDeleteEntries)
-            {
-                await _cacheHashService.RemoveCacheItem(setId, cancellationToken);
             }
 
             // One delete event is sent per page, and its response is awaited to learn which
@@ -74,8 +70,7 @@ internal sealed class SendDeleteEmptyFoldersHandler(
                 TenantId = _eventBusTenantProvider.TenantId
             }, cancellationToken);
 
-            // A worker that refuses (or never answers) is reported as it replied; the set stays,
-            // unless ShouldDeleteEntries removed it before the publish.
+            // A worker that refuses (or never answers) is reported as it replied; the set stays.
             if (response.Result != RpcResponse.ResultType.Success)
             {
                 return new SendDeleteEmptyFoldersResponse { Result = (HandlerResponse.ResultType)response.Result };
