@@ -49,6 +49,7 @@ using System.Threading.Tasks;
 			var objMessageLogInfo = request.ObjectMessage.GetLogInfo();
 			var managedAes = _managedAesFactory.CreateManagedAes();
 			Action? cleanup = null;
+			IDisposable? openedStream = null;
 
 			try
 			{
@@ -58,17 +59,20 @@ using System.Threading.Tasks;
 					request.TempObjectPath,
 					FileMode.Open,
 					FileAccess.ReadWrite);
+				openedStream = decryptedObjectStream;
 
 				// DecryptStream assigns cleanup. Once DecryptStream has returned, cleanup runs in
 				// the finally block whether the copy completes or throws.
 				await using var cryptoStream = managedAes.DecryptStream(request.ObjectStream, out cleanup);
 				await cryptoStream.CopyToAsync(decryptedObjectStream, cancellationToken).ConfigureAwait(false);
+				var decryptedObjectStreamLength = decryptedObjectStream.Length;
+				openedStream = null;
 
 				return new DecryptObjectCommandResponse
 				{
 					RemediationResult = RemediationResult.Success,
 					DecryptedObjectStream = decryptedObjectStream,
-					DecryptedObjectStreamLength = decryptedObjectStream.Length
+					DecryptedObjectStreamLength = decryptedObjectStreamLength
 				};
 			}
 			catch (CryptographicException ex)
@@ -101,6 +105,7 @@ using System.Threading.Tasks;
 			}
 			finally
 			{
+				openedStream?.Dispose();
 				cleanup?.Invoke();
 			}
 		}
