@@ -117,13 +117,13 @@ internal class AccountDbQueryCommandHandler : IRequestHandler<AccountDbQueryComm
         cancellationToken.ThrowIfCancellationRequested();
         var account = await _accountCachedProvider.GetById(accountId, cancellationToken);
 
-        // A missing account is reported with ResultType.Deleting, not Error. Callers that check
+        // A missing account is reported with ResultType.Error. Callers that check
         // the result type see that value.
         if (account == null)
         {
             return new AccountDbQueryCommandResponse
             {
-                Result = HandlerResponse.ResultType.Deleting,
+                Result = HandlerResponse.ResultType.Error,
                 ResponseKey = "REST_API_MSG_GET_ACCOUNT_BY_ID_FAILED_ACCOUNT_NOT_FOUND",
                 ResponseMessage = "Failed to retrieve an account using the provided account ID. Account could not be found",
             };
