@@ -63,7 +63,7 @@ internal sealed class EnumerateStorageContentCommandHandler : IRequestHandler<En
         {
             return new EnumerateStorageContentCommandResponse
             {
-                Result = HandlerResponse.ResultType.Failure,
+                Result = HandlerResponse.ResultType.Failed,
                 ResponseKey = "REST_API_MSG_FAILED_ACTION_PROTOCOL_TYPE_NOT_ENABLED",
                 ResponseMessage = "Unable to perform action. The requested storage type is not enabled."
             };
