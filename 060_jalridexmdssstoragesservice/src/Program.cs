@@ -93,6 +93,7 @@ internal static class Program
         catch (Exception ex)
         {
             Log.Fatal(ex, "Unable to start Storages service");
+            Environment.ExitCode = 1;
             await Shutdown();
         }
     }
@@ -175,6 +176,6 @@ internal static class Program
         // Log output is flushed before Environment.Exit, which ends the process without returning
         // to Main.
         await Log.CloseAndFlushAsync();
-        Environment.Exit(0);
+        Environment.Exit(Environment.ExitCode);
     }
 }
