@@ -33,17 +33,28 @@ namespace jalridex.mdss.storages.service
             // StartAsync or the host.
             _appLifetime.ApplicationStarted.Register(async () =>
             {
-                // The services start one after another in this order; if one fails, the later ones
-                // never subscribe. The startup token is captured here and is still used after
-                // StartAsync has returned.
-                await _serviceProvider.GetRequiredService<IStoragesService>().OnStarted(cancellationToken);
-                await _serviceProvider.GetRequiredService<IGroupsService>().OnStarted(cancellationToken);
-                await _serviceProvider.GetRequiredService<IAccountsService>().OnStarted(cancellationToken);
-                await _serviceProvider.GetRequiredService<IAutodiscoveryService>().OnStarted(cancellationToken);
-                await _serviceProvider.GetRequiredService<IEncryptionService>().OnStarted(cancellationToken);
-                await _serviceProvider.GetRequiredService<IStorageTelemetryService>().OnStarted(cancellationToken);
+                // The services start one after another in this order; if one fails, the failure is
+                // logged and the later ones still start. The startup token is captured here and is
+                // still used after StartAsync has returned.
+                await StartSafely(nameof(IStoragesService), () => _serviceProvider.GetRequiredService<IStoragesService>().OnStarted(cancellationToken));
+                await StartSafely(nameof(IGroupsService), () => _serviceProvider.GetRequiredService<IGroupsService>().OnStarted(cancellationToken));
+                await StartSafely(nameof(IAccountsService), () => _serviceProvider.GetRequiredService<IAccountsService>().OnStarted(cancellationToken));
+                await StartSafely(nameof(IAutodiscoveryService), () => _serviceProvider.GetRequiredService<IAutodiscoveryService>().OnStarted(cancellationToken));
+                await StartSafely(nameof(IEncryptionService), () => _serviceProvider.GetRequiredService<IEncryptionService>().OnStarted(cancellationToken));
+                await StartSafely(nameof(IStorageTelemetryService), () => _serviceProvider.GetRequiredService<IStorageTelemetryService>().OnStarted(cancellationToken));
             });
             await Task.CompletedTask;
+        }
+        private static async Task StartSafely(string serviceName, Func<Task> start)
+        {
+            try
+            {
+                await start();
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "{Service} failed to start", serviceName);
+            }
         }
         public async Task StopAsync(CancellationToken cancellationToken)
         {
