@@ -33,7 +33,7 @@ internal sealed class AddScanPoolValidationPipeline : IAddScanPoolValidationPipe
 
         // On failure, the publisher's message, key and parameters are passed on so the caller can
         // show them.
-        if (publisherResponse.Result != RpcResponse.ResultType.Succeeded)
+        if (publisherResponse.Result != RpcResponse.ResultType.Success)
         {
             return new AddScanPoolValidationPipelineResponse
             {
@@ -47,7 +47,7 @@ internal sealed class AddScanPoolValidationPipeline : IAddScanPoolValidationPipe
 
         return new AddScanPoolValidationPipelineResponse
         {
-            Result = jalridex.mdcs.common.HandlerResponse.ResultType.Succeeded,
+            Result = jalridex.mdcs.common.HandlerResponse.ResultType.Success,
             ScanPoolResponse = JsonSerializer.Serialize(publisherResponse)
         };
     }
