@@ -23,7 +23,7 @@ internal class DeleteScheduledScanCommandHandler : IRequestHandler<
         cancellationToken.ThrowIfCancellationRequested();
 
         return await _scheduledScanRepository.DeleteScanSchedules(request.ScheduledScanIds, cancellationToken)
-            ? new DeleteScheduledScanCommandResponse { Result = mdcs.common.HandlerResponse.ResultType.Success }
+            ? new DeleteScheduledScanCommandResponse { Result = mdcs.common.HandlerResponse.ResultType.Ok }
             : new DeleteScheduledScanCommandResponse
             {
                 Result = mdcs.common.HandlerResponse.ResultType.Error,
