@@ -19,7 +19,7 @@ internal class FiltersEntityTypeConfiguration : IEntityTypeConfiguration<Filters
 
 		builder.HasKey(f => f.Id);
 
-		builder.Property(f => f.MinimumSize).HasDefaultValue(0).IsRequired();
+		builder.Property(f => f.MinimumSize).HasDefaultValue(0L).IsRequired();
 		builder.Property(f => f.MaximumSize).HasDefaultValue(DefaultMaxSize).IsRequired();
 		builder.Property(f => f.MinimumDateTime).HasDefaultValue(DateTime.MinValue).IsRequired();
 		builder.Property(f => f.MaximumDateTime).HasDefaultValue(DateTime.MaxValue).IsRequired();
