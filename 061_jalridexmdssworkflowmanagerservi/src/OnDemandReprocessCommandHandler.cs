@@ -54,8 +54,20 @@ internal partial class OnDemandReprocessCommandHandler : IRequestHandler<OnDeman
             return cloudPollingLimitValidationResult;
         }
 
-        // The scan is persisted as running before the request type is validated, so a null FileIds
-        // or null filter below returns an error with the scan already marked running.
+        // The request type is validated before the scan is persisted as running, so a null FileIds
+        // or null filter returns an error without marking the scan running.
+        if (request.ReprocessType == OnDemandReprocessType.MultiSelectFileReprocess && request.FileIds == null)
+        {
+            LogFileIdsNull();
+            return new OnDemandReprocessCommandResponse() { Result = HandlerResponse.ResultType.Error };
+        }
+
+        if (request.ReprocessType != OnDemandReprocessType.MultiSelectFileReprocess && request.FileEnumerationFilter == null)
+        {
+            LogFileEnumerationFilterNull();
+            return new OnDemandReprocessCommandResponse() { Result = HandlerResponse.ResultType.Error };
+        }
+
         scan = await MarkScanRunningAndSetWorkflowId(request, scan, cancellationToken);
 
         if (request.ReprocessType == OnDemandReprocessType.MultiSelectFileReprocess)
