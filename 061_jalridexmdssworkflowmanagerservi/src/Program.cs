@@ -99,7 +99,7 @@ namespace jalridex.mdss.workflowmanager.service
                     .Build();
 
                 // Ctrl+C and process exit both lead to Shutdown, which ends with
-                // Environment.Exit(0). These handlers are async void, so the event does not wait
+                // Environment.Exit(Environment.ExitCode). These handlers are async void, so the event does not wait
                 // for them to finish.
                 Console.CancelKeyPress += async (_, _) =>
                 {
@@ -127,7 +127,8 @@ namespace jalridex.mdss.workflowmanager.service
                     "Microsoft.EntityFrameworkCore.Design", StringComparison.Ordinal))
             {
                 Log.Fatal(ex, "Unable to start Workflow Manager service");
-                // A failed start also goes through Shutdown, which exits the process with code 0.
+                // A failed start also goes through Shutdown, which exits the process with code 1.
+                Environment.ExitCode = 1;
                 await Shutdown();
             }
         }
@@ -357,7 +358,7 @@ namespace jalridex.mdss.workflowmanager.service
             // The log is flushed before Environment.Exit, because exiting ends the process and
             // unflushed Serilog sinks would lose their last entries.
             await Log.CloseAndFlushAsync();
-            Environment.Exit(0);
+            Environment.Exit(Environment.ExitCode);
         }
     }
 }
