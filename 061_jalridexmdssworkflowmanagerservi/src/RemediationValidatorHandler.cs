@@ -53,7 +53,9 @@ internal class RemediationValidatorHandler(ICachedProviderFactory cachedProvider
 	{
 		return request.Type switch
 		{
-			RemediationType.DeepCdr => IsValidDeepCdr(workflow.WorkflowSupportedTechnologies!.DeepCdr, workflow),
+			RemediationType.DeepCdr => workflow.WorkflowSupportedTechnologies is null
+				? CreateErrorResponse("REST_API_MSG_DEEP_CDR_NOT_ENABLED", "Can not configure DeepCdr Remediation. Workflow technology DeepCdr is not enabled.")
+				: IsValidDeepCdr(workflow.WorkflowSupportedTechnologies.DeepCdr, workflow),
 			RemediationType.StoreAzureBlob or RemediationType.StoreS3 => CreateSuccessfulResponse(),
 			RemediationType.StoreMetadefender => IsValidSanitizedRemediation(workflow),
 			RemediationType.StoreLocal => IsValidSanitizedRemediation(workflow),
