@@ -115,6 +115,7 @@ internal sealed partial class ScanCompletedCommandHandler : IRequestHandler<Scan
                 updates = updates.Combine(ScanUpdateDefinitions.RtpStatus(false));
                 await _scanLogService.LogRtpAction(scan, null, RtpScanLog.RtpScanAction.Disabled, request.UserInfo, new StorageDto(storage), AuditLogLevel.Forensics, cancellationToken);
                 await _eventBusService.PublishGraphSubscriptionEvent(new GraphSubscriptionEvent { ScanId = scan.Id, ActionType = GraphSubscriptionActionType.Delete, TenantId = _eventBusTenantProvider.TenantId }, cancellationToken);
+                scan.RealTimeIsEnabled = false;
             }
 
             updates = updates.Combine(ScanUpdateDefinitions.DiscoveryState(DiscoveryState.Stopped));
