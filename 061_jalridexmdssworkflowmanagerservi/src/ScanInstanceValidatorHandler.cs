@@ -47,7 +47,7 @@ internal sealed class ScanInstanceValidatorHandler(IMediator mediator,
         // empty string, which the whitespace filter then drops, so it adds nothing to the rule
         // list.
         var workflowRules = workflowsResponse.Workflows
-            .Select(workflow => workflow.Rules?.First() ?? string.Empty)
+            .Select(workflow => workflow.Rules?.FirstOrDefault() ?? string.Empty)
             .Distinct()
             .Where(rule => !string.IsNullOrWhiteSpace(rule))
             .ToList();
@@ -232,7 +232,7 @@ internal sealed class ScanInstanceValidatorHandler(IMediator mediator,
     /// </summary>
     private static ScanInstanceValidatorResponse CreateErrorResponse(HandlerResponse response) => new()
     {
-        Result = response.Result,
+        Result = response.Result == HandlerResponse.ResultType.Succeeded ? HandlerResponse.ResultType.Failed : response.Result,
         ResponseMessage = response.ResponseMessage,
         ResponseKey = response.ResponseKey,
         Exception = response.Exception,
