@@ -84,7 +84,19 @@ internal sealed class ScanWorkflowSnapshotCachedProvider : IExtendedCachedProvid
 		// Clears the per-scan list so the next GetByScanId call includes the new entry.
 		await InvalidateEntryByScanId(entry.Id, cancellationToken);
 
-		return await _scanWorkflowSnapshotRepository.Add(entry, cancellationToken);
+		var added = false;
+		try
+		{
+			added = await _scanWorkflowSnapshotRepository.Add(entry, cancellationToken);
+			return added;
+		}
+		finally
+		{
+			if (!added)
+			{
+				await InvalidateEntry(entry.Id, CancellationToken.None);
+			}
+		}
 	}
 
 	public async Task<bool> ExecuteDeleteCommand(string id, CancellationToken cancellationToken = default)
