@@ -94,6 +94,13 @@ internal sealed partial class StatisticsOrchestratorEventHandler : IEventHandler
                 return;
             }
 
+            // Ignore a repeated acknowledgement of a type that was already counted
+            var alreadyAcknowledged = await cacheHashService.HashGet<bool>(cacheKey, acknowledgedField, cancellationToken);
+            if (alreadyAcknowledged)
+            {
+                return;
+            }
+
             // Mark this acknowledgement as received
             await cacheHashService.HashSet(cacheKey, acknowledgedField, true, new CacheOptions
             {
