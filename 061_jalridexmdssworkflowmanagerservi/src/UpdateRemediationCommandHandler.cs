@@ -113,13 +113,13 @@ internal sealed partial class UpdateRemediationCommandHandler : IRequestHandler<
     /// </summary>
     private async Task ResetRemediationsForReplaceOriginalFile(Remediation remediation, UpdateRemediationDto sanitizedDto, CancellationToken cancellationToken)
     {
-        if (sanitizedDto.Type != RemediationType.DeepCdr)
+        if ((sanitizedDto.Type ?? remediation.Type) != RemediationType.DeepCdr || sanitizedDto.Configuration == null)
         {
             return;
         }
 
-        // Configuration is asserted non-null; a DeepCdr type without configuration would make the
-        // parser receive null. Unparsable JSON counts as not replacing.
+        // Configuration is non-null here, since the check above returns early without it.
+        // Unparsable JSON counts as not replacing.
         var replaceOriginal = JsonParser<DeepCdrRemediationConfigDto>.Deserialize(sanitizedDto.Configuration!)?.ReplaceOriginalObject;
         if (replaceOriginal != true)
         {
