@@ -116,8 +116,7 @@ namespace jalridex.mdss.workflowmanager.service
                 });
             }
 
-            // Checked last because its failure response reuses the result from the workflow
-            // validation.
+            // Checked last, after the workflow validation has succeeded.
             var (isValid, response) = await ValidateStoragePartition(request, existingScanSchedule, workflowScanStartValidation, cancellationToken);
             if (!isValid)
             {
@@ -135,9 +134,10 @@ namespace jalridex.mdss.workflowmanager.service
         {
             if (request.ScheduledScanDto != null)
             {
-                // Looks up the stored schedule's storage, not the one in the request, so the
-                // partition is checked against the existing storage.
-                var storage = await GetStorage(existingScanSchedule.StorageId, cancellationToken);
+                // Looks up the storage from the request, falling back to the stored schedule's
+                // storage, so the partition is checked against the storage being saved.
+                var storageId = request.ScheduledScanDto.StorageId ?? existingScanSchedule.StorageId;
+                var storage = await GetStorage(storageId, cancellationToken);
                 // A storage missing from the cache gives the generic error rather than not-found.
                 if (storage == null)
                 {
@@ -146,7 +146,7 @@ namespace jalridex.mdss.workflowmanager.service
 
                 var validatePartitionResponse = await _eventBusService.PublishValidateStoragePartitionEvent(new ValidateStoragePartitionEvent
                 {
-                    StorageId = existingScanSchedule.StorageId,
+                    StorageId = storageId,
                     StoragePartition = request.ScheduledScanDto.ScanPartition,
                     ExistingStoragePartitions = [],
                     ProtocolType = storage.StorageType.ProtocolType,
@@ -165,7 +165,7 @@ namespace jalridex.mdss.workflowmanager.service
 
                     return (false, new UpdateScheduledScanCommandResponse
                     {
-                        Result = workflowScanStartValidation.Result,
+                        Result = ResultType.Fail,
                         ResponseMessage = showResponse ? validatePartitionResponse.ResponseMessage : "Failed to start scan. The storage partition is not valid.",
                         ResponseKey = showResponse ? validatePartitionResponse.ResponseKey : "REST_API_MSG_START_SCAN_FAILED_INVALID_PARTITION",
                     });
