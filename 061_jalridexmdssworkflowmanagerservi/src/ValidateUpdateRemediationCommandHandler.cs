@@ -64,8 +64,8 @@ internal class ValidateUpdateRemediationCommandHandler(
 			return configErrors;
 		}
 
-		// Conflict checks only run when Type is supplied; an update that omits Type skips them
-		// entirely.
+		// Conflict checks only run when Type or HandlingType is supplied; an update that omits both
+		// skips them entirely.
 		var conflictResult = await ValidateTypeAndConflicts(currentRemediation, updateDto, cancellationToken);
 		if (conflictResult is not null)
 		{
@@ -152,7 +152,7 @@ internal class ValidateUpdateRemediationCommandHandler(
 
 	private async Task<ValidateUpdateRemediationCommandResponse?> ValidateTypeAndConflicts(Remediation remediation, UpdateRemediationDto updateRemediationDto, CancellationToken cancellationToken)
 	{
-		if (!updateRemediationDto.Type.HasValue)
+		if (!updateRemediationDto.Type.HasValue && !updateRemediationDto.HandlingType.HasValue)
 		{
 			return null;
 		}
@@ -161,7 +161,7 @@ internal class ValidateUpdateRemediationCommandHandler(
 
 		// Only one remediation of each type may exist per workflow; the remediation being updated
 		// is excluded by ordinal id comparison.
-		if (existingRemediations.Any(o => !string.Equals(o.Id, remediation.Id, StringComparison.Ordinal) && o.Type == updateRemediationDto.Type.Value))
+		if (updateRemediationDto.Type.HasValue && existingRemediations.Any(o => !string.Equals(o.Id, remediation.Id, StringComparison.Ordinal) && o.Type == updateRemediationDto.Type.Value))
 		{
 			return new ValidateUpdateRemediationCommandResponse
 			{
