@@ -273,7 +273,7 @@ internal class WorkflowScanStartValidatorHandler : IRequestHandler<WorkflowScanS
         // accepted here.
         return remediation.Type switch
         {
-            RemediationType.DeepCdr => IsValid(remediation, supportedTechnologies.DeepCdr),
+            RemediationType.DeepCdr => supportedTechnologies == null ? !remediation.IsEnabled : IsValid(remediation, supportedTechnologies.DeepCdr),
             RemediationType.ApplyWatermark or RemediationType.FileSanitization => true,
             RemediationType.PasswordDecryption => true,
             _ => true,
