@@ -109,12 +109,13 @@ internal sealed class AzureBlobFileInformationBuilder : IFileInformationBuilder
 
 	/// <summary>
 	/// Removes the first occurrence of the container name plus one following character (the
-	/// separator). For example, "box1/dir/a.txt" with container "box1" becomes "dir/a.txt". The
+	/// separator), if any. For example, "box1/dir/a.txt" with container "box1" becomes "dir/a.txt". The
 	/// container name must appear in the path, otherwise IndexOf returns -1 and Remove throws.
 	/// </summary>
 	private static string RemoveContainerFromPath(string path, string containerName)
 	{
-		return string.IsNullOrWhiteSpace(containerName) ? path : path.Remove(path.IndexOf(containerName, System.StringComparison.Ordinal), containerName.Length + 1);
+		return string.IsNullOrWhiteSpace(containerName) ? path : path.Remove(path.IndexOf(containerName, System.StringComparison.Ordinal),
+			System.Math.Min(containerName.Length + 1, path.Length - path.IndexOf(containerName, System.StringComparison.Ordinal)));
 	}
 
 	private static string GetBlobNameWithFolderStructure(StorageSource storageSource, FileBase file)
