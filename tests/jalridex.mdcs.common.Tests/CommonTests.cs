@@ -1,3 +1,4 @@
+using System.Net.Security;
 using System.Security.Cryptography;
 using System.Text.Json;
 using jalridex.mdcs.common;
@@ -119,6 +120,24 @@ public class ValidatorTests
     {
         Assert.Equal("y/f", PathHelper.RemoveSubPath("x/data/y/f", "data"));
         Assert.Equal("x/f", PathHelper.RemoveSubPath("/x/f", "missing"));
+    }
+
+    [Fact]
+    public void IgnoringChainErrorsStillRejectsACertificateForAnotherHost()
+    {
+        Environment.SetEnvironmentVariable("MD_CORE_CERTIFICATE_VALIDATION", "IgnoreChainErrors");
+        try
+        {
+            var validate = new CertificateValidationHandler().ServerCertificateCustomValidationCallback!;
+
+            Assert.True(validate(new HttpRequestMessage(), null, null, SslPolicyErrors.RemoteCertificateChainErrors));
+            Assert.False(validate(new HttpRequestMessage(), null, null,
+                SslPolicyErrors.RemoteCertificateChainErrors | SslPolicyErrors.RemoteCertificateNameMismatch));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("MD_CORE_CERTIFICATE_VALIDATION", null);
+        }
     }
 
     [Fact]
