@@ -82,6 +82,38 @@ public class BlobRequestsTests
     }
 
     [Fact]
+    public async Task RenameBlob_OverwritesAnUnleasedDestination()
+    {
+        var (container, content) = await Upload("old.bin", BlobType.Block, 100);
+        await _azurite.GetBlobClient(Azurite.Credentials, container, "new.bin").UploadAsync(new BinaryData("older"u8.ToArray()));
+
+        await Requests.RenameBlob(new BlobRenameParameters
+        {
+            AzureBlobCredentials = Azurite.Credentials, ContainerName = container, OldFileName = "old.bin", NewFileName = "new.bin"
+        });
+
+        Assert.Equal(content, await Download(container, "new.bin"));
+        Assert.False(await _azurite.GetBlobClient(Azurite.Credentials, container, "old.bin").ExistsAsync());
+    }
+
+    [Fact]
+    public async Task RenameBlob_OntoALeasedDestination_LeavesTheSourceUnleased()
+    {
+        var (container, _) = await Upload("old.bin", BlobType.Block, 100);
+        var destination = _azurite.GetBlobClient(Azurite.Credentials, container, "new.bin");
+        await destination.UploadAsync(new BinaryData("taken"u8.ToArray()));
+        await destination.GetBlobLeaseClient().AcquireAsync(TimeSpan.FromSeconds(60));
+
+        await Assert.ThrowsAnyAsync<Exception>(() => Requests.RenameBlob(new BlobRenameParameters
+        {
+            AzureBlobCredentials = Azurite.Credentials, ContainerName = container, OldFileName = "old.bin", NewFileName = "new.bin"
+        }));
+
+        var source = await _azurite.GetBlobClient(Azurite.Credentials, container, "old.bin").GetPropertiesAsync();
+        Assert.Equal(LeaseState.Available, source.Value.LeaseState);
+    }
+
+    [Fact]
     public async Task DeleteBlob_RemovesTheBlob()
     {
         var (container, _) = await Upload("gone.bin", BlobType.Append, 10);
