@@ -104,6 +104,19 @@ public class AmazonS3FileOperationsTests
     }
 
     [Fact]
+    public async Task RenameFile_ChangesOnlyTheLastSegmentWhenAFolderHasTheSameName()
+    {
+        var storage = await NewStorage();
+        var file = NewFile("dir/a/a");
+        await Upload(storage, file, "content");
+
+        var result = await _service.RenameFile(storage, file, "b");
+
+        Assert.Equal("dir/a/b", result.Path);
+        Assert.Equal("content", await Read(storage, NewFile("dir/a/b")));
+    }
+
+    [Fact]
     public async Task DeleteFile_RemovesTheObject()
     {
         var storage = await NewStorage();
