@@ -172,7 +172,7 @@ public sealed class StatisticsGenerator : IStatisticsGenerator
         finally
         {
             // Always release the lock, even if generation fails
-            await ReleaseLockAsync(scan.Id, scan.TenantId, cancellationToken);
+            await ReleaseLockAsync(scan.Id, scan.TenantId, CancellationToken.None);
         }
     }
 
