@@ -31,7 +31,7 @@ public sealed class DatabaseRuleTests(DatabaseFixture fx)
     }
 
     [Fact]
-    public async Task FilePage_EscapesLikeWildcards_AndSortsFilesWithoutResultLastOnlyAfterTheFirstKey()
+    public async Task FilePage_EscapesLikeWildcards_AndSortsFilesWithoutResultLast()
     {
         const string tenant = "files-t";
         var scanId = NewId();
@@ -52,7 +52,7 @@ public sealed class DatabaseRuleTests(DatabaseFixture fx)
         }
 
         Assert.Equal(["a_b.txt"], await Page(new CustomFileFilter { ScanIdFilter = [scanId], SearchFilter = "a_b" }, [], []));
-        Assert.Equal(["axb.txt", "a_b.txt"],
+        Assert.Equal(["axb.txt", "a_b.txt", "none.txt"],
             await Page(new CustomFileFilter { ScanIdFilter = [scanId] }, [FileSortOption.Result], [SortingOrder.Asc]));
         Assert.Equal(["a_b.txt", "axb.txt", "none.txt"],
             await Page(new CustomFileFilter { ScanIdFilter = [scanId] }, [FileSortOption.ScanId, FileSortOption.Result], [SortingOrder.Asc, SortingOrder.Desc]));
