@@ -94,6 +94,63 @@ public sealed class DatabaseRuleTests(DatabaseFixture fx)
     }
 
     [Fact]
+    public async Task DailyProjection_CountsAFileStampedOnAnHourBoundaryOnce()
+    {
+        const string tenant = "boundary-t";
+        var scanId = NewId();
+        var identity = await AddIdentityAsync(tenant);
+        var allowed = await AddResultAsync(tenant, identity, ResultI.Allowed);
+        await AddFilesAsync(tenant,
+            NewFile(scanId, identity, "on-the-hour.txt", Day.AddHours(1), ProcessingState.Available, allowed, FileTypeCategory.Text, size: 10),
+            NewFile(scanId, identity, "failed-on-the-hour.bin", DateTimeHelper.MinValueUtc, ProcessingState.Failed, size: 5, failed: Day.AddHours(2)));
+
+        var services = new ServiceCollection().AddScoped(_ => fx.Files(tenant)).BuildServiceProvider();
+        var projection = await new DailyScanStatsProjectionHelper(services.GetRequiredService<IServiceScopeFactory>(), DatabaseFixture.Tenant(tenant))
+            .BuildProjection(scanId, Day);
+
+        Assert.Equal((1L, 10L), (projection.TotalFilesCount, projection.TotalFilesSize));
+        Assert.Equal((1L, 1L), (projection.ScanResultProcessInfoAllowedFilesCountProjection, projection.ScanFilesDistribution.TextFilesCount!.Value));
+        Assert.Equal((1L, 5L), (projection.ProcessingStateFailedCount, projection.ProcessingStateFailedSize));
+    }
+
+    [Fact]
+    public async Task FileIteration_ReturnsFilesSharingADiscoveryTimeAcrossPages_AndUploadProgressAt100IsKept()
+    {
+        const string tenant = "keyset-t";
+        var scanId = NewId();
+        var identity = await AddIdentityAsync(tenant);
+        var files = new[] { "same-1.txt", "same-2.txt", "same-3.txt" }.Select(name => NewFile(scanId, identity, name, Day, ProcessingState.Available)).ToArray();
+        files[0].ProgressUpload = 100;
+        await AddFilesAsync(tenant, files);
+
+        await using var db = fx.Files(tenant);
+        var repository = new FileRepository(db, null!, null!, DatabaseFixture.Tenant(tenant));
+        var seen = new List<string>();
+        await foreach (var page in repository.GetPaginatedFilesIteration(new FileEnumerationFilter(0, 2, new CustomFileFilter { ScanIdFilter = [scanId] }, new CustomFileSort([], []))))
+            seen.AddRange(page.Select(f => f.Name));
+        Assert.Equal(["same-1.txt", "same-2.txt", "same-3.txt"], seen.Order());
+
+        await repository.UpdateProgressUploadIfLessThan100(files[0].Id, 50);
+        Assert.Equal(100, (await db.Files.AsNoTracking().SingleAsync(f => f.Id == files[0].Id)).ProgressUpload);
+    }
+
+    [Fact]
+    public async Task TelemetryConfig_SavedByTwoTenants_IsOneSharedSetting()
+    {
+        static TelemetryConfig Config(bool enabled) => new() { IsEnabled = enabled, AutoInstrumentation = false, OptelCollectors = [] };
+        await using (var tenantA = fx.Common("telemetry-a"))
+        await using (var crossA = fx.CrossTenant())
+            await new SettingsRepository(tenantA, crossA).UpdateTelemetryConfig(Config(false));
+        await using (var tenantB = fx.Common("telemetry-b"))
+        await using (var crossB = fx.CrossTenant())
+            await new SettingsRepository(tenantB, crossB).UpdateTelemetryConfig(Config(true));
+
+        await using var tenantAAgain = fx.Common("telemetry-a");
+        await using var cross = fx.CrossTenant();
+        Assert.True((await new SettingsRepository(tenantAAgain, cross).GetTelemetryConfig()).IsEnabled);
+    }
+
+    [Fact]
     public async Task OldActionCleanup_DeletesOnlyTheCurrentTenantsOldActions_AndOrphanCleanupKeepsIdentitiesWithFiles()
     {
         var identityA = await AddIdentityAsync("actions-a");
