@@ -81,6 +81,23 @@ public class CacheTests
     }
 
     [Fact]
+    public async Task SortedSetPages_ReturnEveryEntryOnce_HighestScoreFirst()
+    {
+        var key = NewKey();
+        var db = Redis.Value.GetDatabase();
+        for (var i = 0; i < 5; i++)
+            await db.SortedSetAddAsync(key, $"folder-{i}", i * 10);
+
+        var pages = new List<List<string>>();
+        await foreach (var page in await Factory(Redis.Value).CreateListService().GetPaginatedSortedSet(key, 2))
+            pages.Add(page.ToList());
+        await db.KeyDeleteAsync(key);
+
+        Assert.Equal(["folder-4", "folder-3", "folder-2", "folder-1", "folder-0"], pages.SelectMany(page => page));
+        Assert.All(pages, page => Assert.True(page.Count <= 2));
+    }
+
+    [Fact]
     public async Task LogAggregator_SuppressesOnlyARepeatOfTheLastValue()
     {
         var aggregator = new CommonLogAggregator(Factory(Redis.Value));
