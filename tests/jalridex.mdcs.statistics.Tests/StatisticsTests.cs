@@ -1,9 +1,12 @@
 using jalridex.mdcs.common;
+using jalridex.mdss.caching;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.database.common;
+using jalridex.mdss.optel;
 using Microsoft.EntityFrameworkCore;
 using Moq;
 using Npgsql;
+using StackExchange.Redis;
 using Xunit;
 
 namespace jalridex.mdcs.statistics.Tests;
@@ -78,6 +81,26 @@ public sealed class StatisticsTests : IAsyncLifetime
         var refreshed = await Run(refresh: true);
         Assert.Equal(4, projections);
         Assert.Equal([3L, 4L], refreshed.Select(r => r.TotalFilesCount!.Value));
+    }
+
+    [Fact]
+    public async Task StatisticsGeneration_CancelledWhileRunning_ReleasesItsLock()
+    {
+        var running = new CancellationTokenSource();
+        var manager = new Mock<IScanStatsManager>();
+        manager.Setup(m => m.CreateScanStats(It.IsAny<ScanDto>(), It.IsAny<bool>(), It.IsAny<CancellationToken>()))
+            .Returns(() => running.CancelAsync());
+        await using var redis = await ConnectionMultiplexer.ConnectAsync(CacheServerSettings.GetCacheConnectionString());
+        var generator = new StatisticsGenerator(manager.Object, Mock.Of<ITraceService>(),
+            new CacheServiceFactory(new CacheWrapper(redis), new CacheServiceRetryPolicy()));
+        var scan = new ScanDto { Id = Guid.NewGuid().ToString("N"), TenantId = Tenant };
+
+        Assert.True(await generator.GenerateStatistics(scan, running.Token));
+        running = new CancellationTokenSource();
+        await generator.GenerateStatisticsOnDemand(scan, cancellationToken: running.Token);
+
+        Assert.True(await generator.GenerateStatistics(scan));
+        Assert.Equal(3, manager.Invocations.Count);
     }
 
     private static DailyScanStats Row(string scanId, DateTime day, long allowed, long blocked, long total) => new()
