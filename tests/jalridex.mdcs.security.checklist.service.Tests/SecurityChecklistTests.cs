@@ -95,6 +95,19 @@ public sealed class SecurityChecklistTests(SecurityChecklistFixture fixture) : I
     }
 
     [Fact]
+    public async Task StorageAdded_AgainForAStorageWithAChecklist_KeepsOneChecklist()
+    {
+        var storageId = await fixture.AddStorage();
+        for (var i = 0; i < 2; i++)
+            Assert.Equal(RpcResponse.ResultType.Success, (await fixture.Rpc(new StorageAddedEvent { StorageId = storageId, TenantId = "" }, Events.StorageAdded)).Result);
+
+        await fixture.Driver.Publish(new StorageDeletedEvent { StorageId = storageId, TenantId = "" }, Events.GetOptions(Events.StorageDeleted));
+        for (var i = 0; i < 50 && await fixture.Checklist(storageId) is not null; i++) await Task.Delay(100);
+
+        Assert.Null(await fixture.Checklist(storageId));
+    }
+
+    [Fact]
     public async Task StorageAdded_ForAMissingStorage_Fails()
     {
         var response = await fixture.Rpc(new StorageAddedEvent { StorageId = ObjectId.GenerateNewId().ToString(), TenantId = "" }, Events.StorageAdded);
@@ -114,6 +127,21 @@ public sealed class SecurityChecklistTests(SecurityChecklistFixture fixture) : I
         Assert.Equal(SecurityChecklistItemStatus.Passed, checklist.Items.Single(i => i.Title == SecurityChecklistItemTitle.BucketVersion).Status);
         Assert.Equal(new SecurityChecklistScoreCalculator().GetScore(checklist), checklist.Score);
         Assert.True(checklist.Score > 0);
+    }
+
+    [Fact]
+    public void Score_LeavesOutPassedItemsThatAreDisabled()
+    {
+        var checklist = new SecurityChecklist
+        {
+            Items =
+            [
+                new SecurityChecklistItem { Priority = SecurityChecklistPriority.Critical, IsEnabled = true, Status = SecurityChecklistItemStatus.Failed },
+                new SecurityChecklistItem { Priority = SecurityChecklistPriority.Critical, IsEnabled = false, Status = SecurityChecklistItemStatus.Passed }
+            ]
+        };
+
+        Assert.Equal(0, new SecurityChecklistScoreCalculator().GetScore(checklist));
     }
 
     [Fact]
