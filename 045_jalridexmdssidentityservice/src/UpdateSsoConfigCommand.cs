@@ -46,6 +46,7 @@ public class UpdateSsoConfigCommandHandler : IRequestHandler<UpdateSsoConfigComm
             var ssoConfig = new SsoConfig
             {
                 Id = existingSsoConfig?.Id ?? Guid.CreateVersion7().ToString(),
+                TenantId = existingSsoConfig?.TenantId,
                 IsEnabled = request.IsEnabled,
                 SsoType = (jalridex.mdss.core.infrastructure.SingleSignOnType)request.SsoType,
                 SsoProvider = (jalridex.mdss.core.infrastructure.SingleSignOnProvider)request.SsoProvider,
