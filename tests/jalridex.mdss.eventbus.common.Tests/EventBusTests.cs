@@ -52,6 +52,20 @@ public class EventBusTests
     }
 
     [Fact]
+    public async Task ReceivedEvent_KeepsTheIdItWasSentWith()
+    {
+        var bus = await Bus();
+        var options = NewDirectOptions(out _);
+        var sent = new TextEvent { TenantId = "t", Text = "id", MessagePriority = MessagePriority.Low };
+
+        var received = new TaskCompletionSource<Guid>();
+        await bus.Subscribe<TextEvent>(options, (e, _) => { received.TrySetResult(e.Id); return Task.CompletedTask; });
+        await bus.Publish(sent, options);
+
+        Assert.Equal(sent.Id, await received.Task.WaitAsync(Wait));
+    }
+
+    [Fact]
     public async Task QueueDepth_IsCountedAgain_AfterAMissingQueueAppears()
     {
         var bus = await Bus();
