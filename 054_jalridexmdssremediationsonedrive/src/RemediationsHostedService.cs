@@ -31,12 +31,56 @@ namespace jalridex.mdss.remediations.onedrive.service
 
             Serilog.Log.Information("Started");
             // Each callback is an async lambda run as async void, so registration is started
-            // without being awaited and an exception in it is not seen by the host. The token
-            // captured here is the startup token.
-            _appLifetime.ApplicationStarted.Register(async () => await _remediationActionsService.OnStarted(cancellationToken));
-            _appLifetime.ApplicationStarted.Register(async () => await _triggeredActionsService.OnStarted(cancellationToken));
-            _appLifetime.ApplicationStarted.Register(async () => await _preProcessRemediationActionsService.OnStarted(cancellationToken));
-            _appLifetime.ApplicationStarted.Register(async () => await _postProcessRemediationActionsService.OnStarted(cancellationToken));
+            // without being awaited and each one catches its own exception and stops the host. The
+            // token captured here is the startup token.
+            _appLifetime.ApplicationStarted.Register(async () =>
+            {
+                try
+                {
+                    await _remediationActionsService.OnStarted(cancellationToken);
+                }
+                catch (Exception ex)
+                {
+                    Serilog.Log.Fatal(ex, "Remediation actions service failed to start");
+                    _appLifetime.StopApplication();
+                }
+            });
+            _appLifetime.ApplicationStarted.Register(async () =>
+            {
+                try
+                {
+                    await _triggeredActionsService.OnStarted(cancellationToken);
+                }
+                catch (Exception ex)
+                {
+                    Serilog.Log.Fatal(ex, "Triggered actions service failed to start");
+                    _appLifetime.StopApplication();
+                }
+            });
+            _appLifetime.ApplicationStarted.Register(async () =>
+            {
+                try
+                {
+                    await _preProcessRemediationActionsService.OnStarted(cancellationToken);
+                }
+                catch (Exception ex)
+                {
+                    Serilog.Log.Fatal(ex, "Pre-process remediation actions service failed to start");
+                    _appLifetime.StopApplication();
+                }
+            });
+            _appLifetime.ApplicationStarted.Register(async () =>
+            {
+                try
+                {
+                    await _postProcessRemediationActionsService.OnStarted(cancellationToken);
+                }
+                catch (Exception ex)
+                {
+                    Serilog.Log.Fatal(ex, "Post-process remediation actions service failed to start");
+                    _appLifetime.StopApplication();
+                }
+            });
 
             await Task.CompletedTask;
         }
