@@ -37,17 +37,57 @@ internal sealed class RemediationsHostedService : IHostedService
         // are async void lambdas, so an exception thrown in OnStarted is not observed by
         // StartAsync. They also capture the StartAsync token, which can already be cancelled by
         // the time they run.
-        _appLifetime.ApplicationStarted.Register(async ()
-            => await _remediationActionsService.OnStarted(cancellationToken));
+        _appLifetime.ApplicationStarted.Register(async () =>
+        {
+            try
+            {
+                await _remediationActionsService.OnStarted(cancellationToken);
+            }
+            catch (Exception ex)
+            {
+                Log.Fatal(ex, "Remediation actions service failed to start");
+                _appLifetime.StopApplication();
+            }
+        });
 
-        _appLifetime.ApplicationStarted.Register(async ()
-            => await _triggeredActionsService.OnStarted(cancellationToken));
+        _appLifetime.ApplicationStarted.Register(async () =>
+        {
+            try
+            {
+                await _triggeredActionsService.OnStarted(cancellationToken);
+            }
+            catch (Exception ex)
+            {
+                Log.Fatal(ex, "Triggered actions service failed to start");
+                _appLifetime.StopApplication();
+            }
+        });
 
-        _appLifetime.ApplicationStarted.Register(async ()
-            => await _preProcessRemediationActionsService.OnStarted(cancellationToken));
+        _appLifetime.ApplicationStarted.Register(async () =>
+        {
+            try
+            {
+                await _preProcessRemediationActionsService.OnStarted(cancellationToken);
+            }
+            catch (Exception ex)
+            {
+                Log.Fatal(ex, "Pre-process remediation actions service failed to start");
+                _appLifetime.StopApplication();
+            }
+        });
 
-        _appLifetime.ApplicationStarted.Register(async ()
-            => await _postProcessRemediationActionsService.OnStarted(cancellationToken));
+        _appLifetime.ApplicationStarted.Register(async () =>
+        {
+            try
+            {
+                await _postProcessRemediationActionsService.OnStarted(cancellationToken);
+            }
+            catch (Exception ex)
+            {
+                Log.Fatal(ex, "Post-process remediation actions service failed to start");
+                _appLifetime.StopApplication();
+            }
+        });
 
         // StartAsync does no asynchronous work itself; it returns as soon as the callbacks are
         // registered.
