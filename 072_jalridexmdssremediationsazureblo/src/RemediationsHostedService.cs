@@ -16,10 +16,18 @@ namespace jalridex.mdss.remediations.azureblob.service
             Log.Information("Started");
             appLifetime.ApplicationStarted.Register(async () =>
             {
-                await remediationActionsService.OnStarted(cancellationToken);
-                await triggeredActionsService.OnStarted(cancellationToken);
-                await preProcessRemediationActionsService.OnStarted(cancellationToken);
-                await postProcessRemediationActionsService.OnStarted(cancellationToken);
+                try
+                {
+                    await remediationActionsService.OnStarted(cancellationToken);
+                    await triggeredActionsService.OnStarted(cancellationToken);
+                    await preProcessRemediationActionsService.OnStarted(cancellationToken);
+                    await postProcessRemediationActionsService.OnStarted(cancellationToken);
+                }
+                catch (Exception ex)
+                {
+                    Log.Fatal(ex, "Unable to subscribe the remediation services");
+                    appLifetime.StopApplication();
+                }
             });
             return Task.CompletedTask;
         }
