@@ -40,19 +40,51 @@ namespace jalridex.mdss.remediations.googlecloud.service
             {
                 // This async lambda is fire-and-forget as a callback, so an exception from
                 // OnStarted is not observed by StartAsync.
-                await _remediationActionsService.OnStarted(cancellationToken);
+                try
+                {
+                    await _remediationActionsService.OnStarted(cancellationToken);
+                }
+                catch (Exception ex)
+                {
+                    Log.Fatal(ex, "Remediation actions service failed to start");
+                    _appLifetime.StopApplication();
+                }
             });
             _ = _appLifetime.ApplicationStarted.Register(async () =>
             {
-                await _triggeredActionsService.OnStarted(cancellationToken);
+                try
+                {
+                    await _triggeredActionsService.OnStarted(cancellationToken);
+                }
+                catch (Exception ex)
+                {
+                    Log.Fatal(ex, "Triggered actions service failed to start");
+                    _appLifetime.StopApplication();
+                }
             });
             _ = _appLifetime.ApplicationStarted.Register(async () =>
             {
-                await _preProcessRemediationActionsService.OnStarted(cancellationToken);
+                try
+                {
+                    await _preProcessRemediationActionsService.OnStarted(cancellationToken);
+                }
+                catch (Exception ex)
+                {
+                    Log.Fatal(ex, "Pre-process remediation actions service failed to start");
+                    _appLifetime.StopApplication();
+                }
             });
             _ = _appLifetime.ApplicationStarted.Register(async () =>
             {
-                await _postProcessRemediationActionsService.OnStarted(cancellationToken);
+                try
+                {
+                    await _postProcessRemediationActionsService.OnStarted(cancellationToken);
+                }
+                catch (Exception ex)
+                {
+                    Log.Fatal(ex, "Post-process remediation actions service failed to start");
+                    _appLifetime.StopApplication();
+                }
             });
             await Task.CompletedTask;
         }
