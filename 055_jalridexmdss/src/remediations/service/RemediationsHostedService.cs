@@ -27,18 +27,25 @@ internal sealed class RemediationsHostedService : IHostedService
         // only after the previous one's OnStarted has completed.
         _appLifetime.ApplicationStarted.Register(async () =>
         {
-            IRemediationsService remediationService = _serviceProvider.GetRequiredService<IRemediationsService>();
-            await remediationService.OnStarted(cancellationToken);
+            try
+            {
+                IRemediationsService remediationService = _serviceProvider.GetRequiredService<IRemediationsService>();
+                await remediationService.OnStarted(cancellationToken);
 
-            IDatabaseOperationsService databaseOperations = _serviceProvider.GetRequiredService<IDatabaseOperationsService>();
-            await databaseOperations.OnStarted(cancellationToken);
+                IDatabaseOperationsService databaseOperations = _serviceProvider.GetRequiredService<IDatabaseOperationsService>();
+                await databaseOperations.OnStarted(cancellationToken);
 
-            IRemediationCompletedService remediationCompletedService = _serviceProvider.GetRequiredService<IRemediationCompletedService>();
-            await remediationCompletedService.OnStarted(cancellationToken);
+                IRemediationCompletedService remediationCompletedService = _serviceProvider.GetRequiredService<IRemediationCompletedService>();
+                await remediationCompletedService.OnStarted(cancellationToken);
 
-            IRemediationTelemetryService remediationTelemetryService = _serviceProvider.GetRequiredService<IRemediationTelemetryService>();
-            await remediationTelemetryService.OnStarted(cancellationToken);
-
+                IRemediationTelemetryService remediationTelemetryService = _serviceProvider.GetRequiredService<IRemediationTelemetryService>();
+                await remediationTelemetryService.OnStarted(cancellationToken);
+            }
+            catch (Exception ex)
+            {
+                Log.Fatal(ex, "Unable to subscribe the remediations services");
+                _appLifetime.StopApplication();
+            }
         });
         await Task.CompletedTask;
     }
