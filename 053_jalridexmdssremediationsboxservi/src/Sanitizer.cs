@@ -131,6 +131,16 @@ namespace jalridex.mdss.remediations.box.service
                             ), MessagePriority.Medium) { TenantId = null },
                         cancellationToken).ConfigureAwait(false);
 
+                if (createObjectIdentityDbEventRpcResponse.Result != RpcResponse.ResultType.Success)
+                {
+                    Serilog.Log.Error("ObjectIdentity cannot be created for the sanitized object {sanitizedObjectName}", sanitizerData.SanitizedObject.Name);
+                    return new SanitizationResult
+                    {
+                        RemediationResult = RemediationResult.Failed,
+                        Exception = new SanitizationException($"ObjectIdentity cannot be created for the sanitized object {sanitizerData.SanitizedObject.Name}")
+                    };
+                }
+
                 // When the copy went to a different storage, a Move action is also recorded
                 // against the newly created identity, stamped with the current UTC time.
                 if (!IsUploadedToTheSameStorage(sanitizerData))
