@@ -55,6 +55,11 @@ internal sealed class Sanitizer(IMediator mediator, IEventBusService eventBusSer
                 JsonParser<CreateAndLinkObjectIdentityDbRequest>.Serialize(new CreateAndLinkObjectIdentityDbRequest(original.ObjectIdentityId,
                     new CreateAndLinkObjectIdentityData(upload.UploadObjectResult!.Etag, upload.UploadObjectResult.Path, sanitizerData.SourceStorage.Id, processingType,
                         ObjectIdentityType.Clean, IdentityActionRemediationType.Sanitized, upload.UploadObjectResult.LastModifiedTime)))), cancellationToken).ConfigureAwait(false);
+            if (sanitized.Result != RpcResponse.ResultType.Success)
+            {
+                Log.Error("ObjectIdentity cannot be created for the sanitized object {sanitizedObjectName}", sanitizerData.SanitizedObject.Name);
+                return new SanitizationResult { RemediationResult = RemediationResult.Failed, Exception = new SanitizationException($"ObjectIdentity cannot be created for the sanitized object {sanitizerData.SanitizedObject.Name}") };
+            }
             if (!sanitizerData.SourceStorage.Id.Equals(sanitizerData.StorageToUploadSanitizedObject.Id))
             {
                 await eventBusService.PublishRpc<ObjectIdentityDbEventRpcResponse>(new ObjectIdentityDbRpcEvent(ObjectIdentityDbEventType.UpdateActions, JsonParser<UpdateObjectIdentityActionsDbRequest>.Serialize(
