@@ -72,6 +72,12 @@ namespace jalridex.mdss.remediations.azureblob.service
                             upload.UploadObjectResult.LastModifiedTime)
                     }), MessagePriority.Medium) { TenantId = null }, cancellationToken).ConfigureAwait(false);
 
+                if (created.Result != RpcResponse.ResultType.Success)
+                {
+                    Log.Error("ObjectIdentity cannot be created for the sanitized object {sanitizedObjectName}", sanitizerData.SanitizedObject.Name);
+                    return new SanitizationResult { RemediationResult = RemediationResult.Failed, Exception = new SanitizationException($"ObjectIdentity cannot be created for the sanitized object {sanitizerData.SanitizedObject.Name}") };
+                }
+
                 // Action details are added only when the copy went to another storage.
                 if (!sanitizerData.SourceStorage.Id.Equals(sanitizerData.StorageToUploadSanitizedObject.Id))
                 {
