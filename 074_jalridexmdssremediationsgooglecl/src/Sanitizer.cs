@@ -128,6 +128,16 @@ namespace jalridex.mdss.remediations.googlecloud.service
                             IdentityActionRemediationType.Sanitized,
                             uploadObjectResponse.UploadObjectResult.LastModifiedTime) }), MessagePriority.Medium) { TenantId = null }, cancellationToken).ConfigureAwait(false);
 
+                if (objectIdentityInfoResponse.Result != RpcResponse.ResultType.Success)
+                {
+                    Log.Error("ObjectIdentity cannot be created for the sanitized object {sanitizedObjectName}", sanitizerData.SanitizedObject.Name);
+                    return new SanitizationResult
+                    {
+                        RemediationResult = RemediationResult.Failed,
+                        Exception = new SanitizationException($"ObjectIdentity cannot be created for the sanitized object {sanitizerData.SanitizedObject.Name}")
+                    };
+                }
+
                 // Action details are added only when the copy went to a different storage. In that
                 // case the new identity records the upload path with RemediationType.None.
                 if (!IsUploadedToTheSameStorage(sanitizerData))
