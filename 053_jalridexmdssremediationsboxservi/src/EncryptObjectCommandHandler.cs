@@ -24,18 +24,22 @@ namespace jalridex.mdss.remediations.box.service
 
             IManagedAes managedAes = _managedAesFactory.CreateManagedAes();
             Action? cleanup = null;
+            Stream? encryptedObjectStream = null;
+            bool copied = false;
+            bool handedOff = false;
 
             try
             {
                 // Opened with FileMode.Open, so the file must already exist. This stream is
                 // returned on success rather than disposed.
-                Stream encryptedObjectStream = _fileApi.CreateFileStream(request.TempObjectPath, FileMode.Open, FileAccess.ReadWrite);
+                encryptedObjectStream = _fileApi.CreateFileStream(request.TempObjectPath, FileMode.Open, FileAccess.ReadWrite);
                 
                 var cryptoStream = managedAes.EncryptStream(request.ObjectStream, out cleanup);
 
                 try
                 {
                     await cryptoStream.CopyToAsync(encryptedObjectStream, cancellationToken).ConfigureAwait(false);
+                    copied = true;
 
                     return new EncryptObjectCommandResponse
                     {
@@ -52,6 +56,7 @@ namespace jalridex.mdss.remediations.box.service
                     {
                         await cryptoStream.DisposeAsync();
                     }
+                    handedOff = copied;
                 }
             }
             catch (IOException ex)
@@ -65,6 +70,10 @@ namespace jalridex.mdss.remediations.box.service
             finally
             {
                 cleanup?.Invoke();
+                if (!handedOff)
+                {
+                    encryptedObjectStream?.Dispose();
+                }
             }
         }
     }
