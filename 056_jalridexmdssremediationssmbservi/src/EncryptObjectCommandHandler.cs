@@ -46,6 +46,7 @@ using System.Threading.Tasks;
 			cancellationToken.ThrowIfCancellationRequested();
 			var managedAes = _managedAesFactory.CreateManagedAes();
 			Action? cleanup = null;
+			IDisposable? openedStream = null;
 
 			try
 			{
@@ -53,17 +54,20 @@ using System.Threading.Tasks;
 					request.TempObjectPath,
 					FileMode.Open,
 					FileAccess.ReadWrite);
+				openedStream = encryptedObjectStream;
 
 				// EncryptStream assigns cleanup, which runs in the finally block after the copy
 				// whether it completes or throws.
 				await using var cryptoStream = managedAes.EncryptStream(request.ObjectStream, out cleanup);
 				await cryptoStream.CopyToAsync(encryptedObjectStream, cancellationToken).ConfigureAwait(false);
+				var encryptedObjectStreamLength = encryptedObjectStream.Length;
+				openedStream = null;
 
 				return new EncryptObjectCommandResponse
 				{
 					RemediationResult = RemediationResult.Success,
 					EncryptedObjectStream = encryptedObjectStream,
-					EncryptedObjectStreamLength = encryptedObjectStream.Length
+					EncryptedObjectStreamLength = encryptedObjectStreamLength
 				};
 			}
 			catch (IOException ex)
@@ -79,6 +83,7 @@ using System.Threading.Tasks;
 			}
 			finally
 			{
+				openedStream?.Dispose();
 				cleanup?.Invoke();
 			}
 		}
