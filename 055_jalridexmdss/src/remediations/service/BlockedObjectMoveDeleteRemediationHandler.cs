@@ -116,14 +116,14 @@ internal sealed class BlockedObjectMoveDeleteRemediationHandler : RemediationHan
                     }
 
                     var name = file.Name;
-                    // The path is taken from the bare name before any folder-structure rename, the
-                    // same as in the allowed-file move.
-                    var objectPath = GetObjectPathInDestinationStorage(destinationStorage, name);
+                    // The path is taken after any folder-structure rename, the same as in the
+                    // allowed-file move.
 
                     if(storage.ScanConfig.PostActionsScanConfig.MoveDeleteRemediationConfig.BlockedFileRemediationConfig.MoveRemediationStorageConfig.KeepFolderStructure)
                     {
                         name = GetObjectNameWithFolderStructure(storage.Source, file.Path);
                     }
+                    var objectPath = GetObjectPathInDestinationStorage(destinationStorage, name);
                    
                     var newObjectState = file.CloneToFileBase(name, objectPath);
                     await _eventBusService.PublishRemediationActionStartEvent(new RemediationActionStartEvent(
@@ -152,13 +152,25 @@ internal sealed class BlockedObjectMoveDeleteRemediationHandler : RemediationHan
         catch (Exception ex)
         {
             // The recorded action type follows the current config. If the config changed after
-            // scheduling, this may not match the planned action's type.
-            file.ObjectRemediationActions.Add(new ObjectRemediationAction
+            // scheduling, this may not match the planned action's type. The failure replaces the
+            // Pending action of that type when one exists; otherwise it is appended.
+            var actionType = GetObjectActionType(storage);
+            var pendingAction = file.ObjectRemediationActions.FirstOrDefault(o =>
+                o.ObjectActionType == actionType && o.ObjectActionState == ObjectActionState.Pending);
+            if (pendingAction != null)
             {
-                ObjectActionType = GetObjectActionType(storage),
-                ObjectActionState = ObjectActionState.Failed,
-                Exceptions = new List<string> { ex.ToString() }
-            });
+                pendingAction.ObjectActionState = ObjectActionState.Failed;
+                pendingAction.Exceptions = new List<string> { ex.ToString() };
+            }
+            else
+            {
+                file.ObjectRemediationActions.Add(new ObjectRemediationAction
+                {
+                    ObjectActionType = actionType,
+                    ObjectActionState = ObjectActionState.Failed,
+                    Exceptions = new List<string> { ex.ToString() }
+                });
+            }
             await _fileProvider.Update(file.Id, FileUpdateDefinitions.UpdateObjectRemediationActions(file.ObjectRemediationActions), cancellationToken).ConfigureAwait(false);
             throw new RemediationHandlerException($"BlockedObjectMoveDeleteRemediationHandler error", ex);
         }
