@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Diagnostics.Metrics;
 using jalridex.mdcs.common;
 using jalridex.optel;
 using Microsoft.Extensions.DependencyInjection;
@@ -45,5 +46,30 @@ public class OptelTests
 
         manager.Reconfigure(new TelemetryConfig { IsEnabled = false, AutoInstrumentation = false, OptelCollectors = collectors });
         Assert.IsType<EmptyScope>(traces.StartActiveSpan("operation"));
+    }
+
+    [Fact]
+    public void ScanningQueueSize_GoesBackDownWhenAFileLeavesTheQueue()
+    {
+        var services = new ServiceCollection();
+        services.AddMdssTelemetry();
+        using var provider = services.BuildServiceProvider();
+        var endpoint = new OptelCollectorEndpoint { EndpointUrl = "http://127.0.0.1:4318", Protocol = OptelCollectorEndpointProtocol.HTTP };
+        provider.GetRequiredService<IMdssTelemetryManager>().Reconfigure(new TelemetryConfig
+            { IsEnabled = true, AutoInstrumentation = false, OptelCollectors = [new OptelCollector { TraceEndpoint = endpoint, MetricEndpoint = endpoint }] });
+        var queueSize = 0;
+        using var listener = new MeterListener();
+        listener.InstrumentPublished = (instrument, l) =>
+        {
+            if (instrument.Name.StartsWith("scanning_process_queue")) l.EnableMeasurementEvents(instrument);
+        };
+        listener.SetMeasurementEventCallback<int>((_, value, _, _) => queueSize += value);
+        listener.Start();
+        var metrics = provider.GetRequiredService<IMetricsService>();
+
+        metrics.FileAddedInScanningProcessQueue();
+        metrics.FileRemovedFromScanningProcessQueue(DateTime.UtcNow);
+
+        Assert.Equal(0, queueSize);
     }
 }
