@@ -53,6 +53,7 @@ public sealed class ReEncryptionCliTests : IAsyncLifetime
             CREATE TABLE smtp ("Id" text PRIMARY KEY, "Password" text);
             INSERT INTO accounts VALUES ('a1', '{"Id":"x","ClientSecret":"{{legacy.EncryptUtf8ToBase64("account-secret")}}"}');
             INSERT INTO accounts VALUES ('a2', '{{legacy.EncryptUtf8ToBase64("{\"Secret\":\"whole\"}")}}');
+            INSERT INTO accounts VALUES ('a3', '{"Secret":"{{legacy.EncryptUtf8ToBase64("secret")}}","JwtPrivateKeyPassword":"{{legacy.EncryptUtf8ToBase64("key-password")}}","ClientSecret":"{{legacy.EncryptUtf8ToBase64("client-secret")}}"}');
             INSERT INTO api_keys VALUES ('k1', '{{legacy.EncryptUtf8ToBase64("api-key")}}');
             INSERT INTO tokens VALUES ('t1');
             """);
@@ -68,6 +69,10 @@ public sealed class ReEncryptionCliTests : IAsyncLifetime
         Assert.NotEqual("api-key", TryDecrypt(legacy, apiKey));
         Assert.Equal("account-secret", newAes.DecryptUtf8FromBase64(credentials.GetProperty("Secret").GetString()!));
         Assert.False(credentials.TryGetProperty("ClientSecret", out _));
+        // Secrets beside the main one stay encrypted, under the new key.
+        var jwtCredentials = JsonDocument.Parse(await ScalarAsync("""SELECT "Credentials" FROM accounts WHERE "Id" = 'a3'""")).RootElement;
+        Assert.Equal(("key-password", "client-secret"), (newAes.DecryptUtf8FromBase64(jwtCredentials.GetProperty("JwtPrivateKeyPassword").GetString()!),
+            newAes.DecryptUtf8FromBase64(jwtCredentials.GetProperty("ClientSecret").GetString()!)));
         Assert.Equal("0", await ScalarAsync("SELECT count(*)::text FROM tokens"));
         Assert.Equal("1", await ScalarAsync("""SELECT count(*)::text FROM "__EFMigrationsHistory" WHERE "MigrationId" = 'Z_ReencryptionCli_Completed'"""));
     }
