@@ -96,12 +96,18 @@ internal sealed class FileProcessingCompletionService : IFileProcessingCompletio
         // Cancellation reuses ProcessingFailedTime as its timestamp.
         file.FileProcessingDetails.ProcessingFailedTime = DateTime.UtcNow;
 
-        await _fileCachedProvider.WriteToCacheAndFlushAsync(file.Id, cachedFile =>
+        bool flushed = await _fileCachedProvider.WriteToCacheAndFlushAsync(file.Id, cachedFile =>
         {
             cachedFile.ProcessingState = file.ProcessingState;
             cachedFile.ExceptionDetails = file.ExceptionDetails;
             cachedFile.FileProcessingDetails.ProcessingFailedTime = file.FileProcessingDetails.ProcessingFailedTime;
         }, cancellationToken);
+
+        if (!flushed)
+        {
+            Log.Warning("Could not flush the cancelled processing state for file {FileId}; the cache entries are kept and no event is published", file.Id);
+            return;
+        }
 
         await _remediationStatusCachedProvider.CleanupFileCache(file.Id, cancellationToken);
 
@@ -133,10 +139,16 @@ internal sealed class FileProcessingCompletionService : IFileProcessingCompletio
             ? ProcessingState.ProcessingAvailableWithRemediationFailures
             : ProcessingState.ProcessingAvailable;
 
-        await _fileCachedProvider.WriteToCacheAndFlushAsync(file.Id, cachedFile =>
+        bool flushed = await _fileCachedProvider.WriteToCacheAndFlushAsync(file.Id, cachedFile =>
         {
             cachedFile.ProcessingState = file.ProcessingState;
         }, cancellationToken);
+
+        if (!flushed)
+        {
+            Log.Warning("Could not flush the available processing state for file {FileId}; the cache entries are kept and no event is published", file.Id);
+            return;
+        }
 
         await _remediationStatusCachedProvider.CleanupFileCache(file.Id, cancellationToken);
 
