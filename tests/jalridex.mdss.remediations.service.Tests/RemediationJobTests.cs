@@ -294,6 +294,26 @@ public sealed class RemediationJobTests(ServiceFixture fixture) : IClassFixture<
     }
 
     [Fact]
+    public async Task Delete_empty_folders_sends_every_page_of_the_scan_folders()
+    {
+        var fileId = await fixture.AddScannedFile("Allowed");
+        var scan = fixture.Scans["scan" + fileId];
+        var folders = Enumerable.Range(0, 250).Select(i => $"/empty{i}").ToArray();
+        using (var redis = await StackExchange.Redis.ConnectionMultiplexer.ConnectAsync(
+                   (Environment.GetEnvironmentVariable("REDIS_HOST") ?? "127.0.0.1") + ":6379"))
+            await redis.GetDatabase().SortedSetAddAsync($"EmptyFolders-Scan-{scan.Id}",
+                folders.Select(f => new StackExchange.Redis.SortedSetEntry(f, 1)).ToArray());
+
+        var response = await fixture.Bus.PublishRpc<DeleteEmptyFoldersEvent, DeleteEmptyFoldersRpcResponse>(
+            new DeleteEmptyFoldersEvent { Scan = scan, Storage = fixture.Storages[scan.StorageId], ShouldDeleteEntries = true, TenantId = "" },
+            RemediationsEvents.GetOptions(RemediationsEvents.DeleteFolders));
+
+        Assert.Equal(RpcResponse.ResultType.Success, response.Result);
+        var sent = fixture.FolderDeletes.Where(e => e.StorageMetadata.Contains(scan.StorageId)).SelectMany(e => e.FolderPaths);
+        Assert.Equal(folders.Order(), sent.Order());
+    }
+
+    [Fact]
     public async Task Cancel_file_clears_the_files_remediation_status_in_redis()
     {
         var fileId = await fixture.AddScannedFile("Blocked",
