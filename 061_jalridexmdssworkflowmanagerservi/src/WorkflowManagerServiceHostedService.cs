@@ -33,23 +33,29 @@ internal sealed class WorkflowManagerServiceHostedService : IHostedService
 		Log.Information("Started");
 		// Startup work is deferred until the host has fully started, so StartAsync returns at once
 		// and does not block other hosted services. The services run in order: workflow manager,
-		// then encryption, then telemetry. The callback is async void, so an exception thrown here
-		// is not observed by StartAsync. It captures the startup token, which may already be
-		// cancelled by the time the callback runs.
+		// then encryption, then telemetry; if one fails, the failure is logged and the later ones
+		// still start. It captures the startup token, which may already be cancelled by the time
+		// the callback runs.
 		_appLifetime.ApplicationStarted.Register(async () =>
 		{
-			// IWorkflowManagerService
-			var workflowManagerService = _serviceProvider.GetRequiredService<IWorkflowManagerService>();
-			await workflowManagerService.OnStarted(cancellationToken);
-
-			var encryptionService = _serviceProvider.GetRequiredService<IEncryptionService>();
-			await encryptionService.OnStarted(cancellationToken);
-
-			var telemetryService = _serviceProvider.GetRequiredService<IWorkflowManagerTelemetryService>();
-			await telemetryService.OnStarted(cancellationToken);
+			await StartSafely(nameof(IWorkflowManagerService), () => _serviceProvider.GetRequiredService<IWorkflowManagerService>().OnStarted(cancellationToken));
+			await StartSafely(nameof(IEncryptionService), () => _serviceProvider.GetRequiredService<IEncryptionService>().OnStarted(cancellationToken));
+			await StartSafely(nameof(IWorkflowManagerTelemetryService), () => _serviceProvider.GetRequiredService<IWorkflowManagerTelemetryService>().OnStarted(cancellationToken));
 		});
 
 		await Task.CompletedTask;
+	}
+
+	private static async Task StartSafely(string serviceName, Func<Task> start)
+	{
+		try
+		{
+			await start();
+		}
+		catch (Exception ex)
+		{
+			Log.Error(ex, "{Service} failed to start", serviceName);
+		}
 	}
 
 	/// <inheritdoc/>
