@@ -30,7 +30,19 @@ internal sealed class WorkflowCachedProvider : IExtendedCachedProvider<WorkflowC
 			return false;
 		}
 
-		return await _workflowRepository.Add(entry, cancellationToken);
+		var added = false;
+		try
+		{
+			added = await _workflowRepository.Add(entry, cancellationToken);
+			return added;
+		}
+		finally
+		{
+			if (!added)
+			{
+				await InvalidateEntry(entry.Id, CancellationToken.None);
+			}
+		}
 	}
 
 	public async Task<bool> ExecuteDeleteCommand(string id, CancellationToken cancellationToken = default)
