@@ -212,6 +212,19 @@ public sealed partial class WorkflowManagerJobTests
     }
 
     [Fact]
+    public async Task Multi_select_reprocess_without_file_ids_is_refused_and_leaves_the_scan_not_running()
+    {
+        var workflowId = await AddWorkflow("reprocess-" + Guid.NewGuid().ToString("N")[..8]);
+        var (_, scanId) = await AddRtpScan(workflowId);
+
+        var response = await fixture.Rpc<OnDemandReprocessEvent, OnDemandReprocessRpcResponse>(new OnDemandReprocessEvent
+            { ScanId = scanId, WorkflowId = workflowId, ReprocessType = OnDemandReprocessType.MultiSelectFileReprocess, UserInfo = User, TenantId = "" });
+
+        Assert.Equal(RpcResponse.ResultType.Error, response.Result);
+        Assert.NotEqual(ScanningState.Running, Assert.Single(await Scans(scanId)).ScanningState);
+    }
+
+    [Fact]
     public async Task Move_destinations_given_as_an_object_get_the_invalid_configuration_reply()
     {
         var workflowId = await AddWorkflow("move-" + Guid.NewGuid().ToString("N")[..8]);
