@@ -104,7 +104,7 @@ namespace jalridex.mdcs.api.gateway
         // The folder location is fetched as an object key, so the check depends on an object
         // existing at exactly that key.
         var objectRequest = new GetObjectRequest { BucketName = _storageSource.BucketName, Key = _storageSource.FolderLocation };
-        await _amazonS3Client.GetObjectAsync(objectRequest, cancellationToken).ConfigureAwait(false);
+        using var _ = await _amazonS3Client.GetObjectAsync(objectRequest, cancellationToken).ConfigureAwait(false);
         return true;
       }
       catch (AmazonServiceException e)
