@@ -59,10 +59,10 @@ internal sealed class ImportCorePoolsCommandHandler : IRequestHandler<ImportCore
         if (corePoolsToAdd.Any())
         {
             await _corePoolProvider.AddMany(corePoolsToAdd, cancellationToken).ConfigureAwait(false);
-            // The async lambda runs as async void, so publishing is not awaited and its exceptions
-            // are not seen by this method.
-            corePoolsToAdd.ForEach(async e => await _corePoolEventPublisher.PublishCorePoolAddedEvent(e.Id, cancellationToken)
-                .ConfigureAwait(false));
+            // Each publish is awaited in turn.
+            foreach (var e in corePoolsToAdd)
+                await _corePoolEventPublisher.PublishCorePoolAddedEvent(e.Id, cancellationToken)
+                    .ConfigureAwait(false);
         }
 
         return new ImportCorePoolsCommandResponse
