@@ -141,9 +141,9 @@ internal sealed class Cm10HeartbeatJob(
         catch (Exception ex)
         {
             Log.Error(ex, "{JobName}: Unexpected error during heartbeat cycle", JobName);
-            // Any other failure is also stored as InvalidToken, and the row is still saved with
+            // Any other failure is stored as Disconnected, and the row is still saved with
             // whatever changes were made before the throw.
-            ocmInformation.ConnectionStatus = ConnectionStatus.InvalidToken;
+            ocmInformation.ConnectionStatus = ConnectionStatus.Disconnected;
         }
 
         await ocmInformationRepository.Update(ocmInformation, cancellationToken);
