@@ -40,12 +40,12 @@ internal sealed class Cm8SyncConfigJob(
     if (ocmInformation is null)
       return;
 
+    var apiKey = ocmInformation.ApiKey;
+    var serverApi = ocmInformation.ServerApi;
+    var deploymentId = ocmInformation.DeploymentId;
+
     try
     {
-      var apiKey = ocmInformation.ApiKey;
-      var serverApi = ocmInformation.ServerApi;
-      var deploymentId = ocmInformation.DeploymentId;
-
       apiKey = await Cm8JobHelpers.PushCm8LicenseStatusAsync(
         mediator, cm8ApiClient, serverApi, apiKey, deploymentId, JobName, cancellationToken);
 
@@ -71,6 +71,8 @@ internal sealed class Cm8SyncConfigJob(
       // An error in any config type leaves later types unsynced for this cycle, and hashes already
       // updated in memory are still saved below.
       ocmInformation.ConnectionStatus = ConnectionStatus.Disconnected;
+      if (!string.Equals(apiKey, ocmInformation.ApiKey, StringComparison.Ordinal))
+        ocmInformation.ApiKey = apiKey;
     }
 
     await ocmInformationRepository.Update(ocmInformation, cancellationToken);
