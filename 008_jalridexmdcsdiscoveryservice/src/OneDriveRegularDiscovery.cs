@@ -35,7 +35,9 @@ namespace jalridex.mdcs.discovery.service
             cancellationToken.ThrowIfCancellationRequested();
 
             var fileDiscoveredHandler = new OneDriveBatchFilesDiscoveredHandler();
-            fileDiscoveredHandler.OneDriveBatchFilesDiscoveredEventHandler += OnBatchFilesDiscovered;
+            var batches = new List<Task>();
+            EventHandler<OneDriveBatchFilesDiscoveredHandlerArgs> onBatchFilesDiscovered = (_, e) => batches.Add(OnBatchFilesDiscovered(e));
+            fileDiscoveredHandler.OneDriveBatchFilesDiscoveredEventHandler += onBatchFilesDiscovered;
             try
             {
                 // Only null or empty means a full scan; a whitespace-only name is looked up as a
@@ -58,11 +60,14 @@ namespace jalridex.mdcs.discovery.service
             }
             finally
             {
-                fileDiscoveredHandler.OneDriveBatchFilesDiscoveredEventHandler -= OnBatchFilesDiscovered;
+                fileDiscoveredHandler.OneDriveBatchFilesDiscoveredEventHandler -= onBatchFilesDiscovered;
+                // The discovery ends only when the batches already handed on are done, and a
+                // batch's failure or cancellation reaches the caller here.
+                await Task.WhenAll(batches).ConfigureAwait(false);
             }
         }
 
-        private async void OnBatchFilesDiscovered(object s, OneDriveBatchFilesDiscoveredHandlerArgs e)
+        private async Task OnBatchFilesDiscovered(OneDriveBatchFilesDiscoveredHandlerArgs e)
         {
             e.CancellationToken.ThrowIfCancellationRequested();
             // Unlike real-time mode, all files are processed with no date or seen-before filter,
