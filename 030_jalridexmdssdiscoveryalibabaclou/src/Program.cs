@@ -64,6 +64,7 @@ internal static class Program
         catch (Exception e)
         {
             Log.Fatal(e, "Unable to start alibabacloud discovery service!");
+            Environment.ExitCode = 1;
         }
         finally
         {
