@@ -67,6 +67,7 @@ internal static class Program
         catch (Exception ex)
         {
             Log.Fatal(ex, "Unable to start Amazon SDK Discovery service");
+            Environment.ExitCode = 1;
         }
         finally
         {
