@@ -62,6 +62,7 @@ namespace jalridex.mdss.discovery.azureblob.service
             catch (Exception e)
             {
                 Log.Fatal(e, "Unable to start Azure Blob Discovery service");
+                Environment.ExitCode = 1;
             }
             finally
             {
