@@ -59,6 +59,7 @@ namespace jalridex.mdss.discovery.azurefiles.service
             catch (Exception ex)
             {
                 Log.Fatal(ex, "Unable to start azure files discovery service!");
+                Environment.ExitCode = 1;
             }
             finally
             {
