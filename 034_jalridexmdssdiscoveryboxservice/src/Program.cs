@@ -69,6 +69,7 @@ namespace jalridex.mdss.discovery.box.service
 			catch (Exception exception)
 			{
 				Log.Fatal(exception, "Unable to start Box Discovery service");
+				Environment.ExitCode = 1;
 			}
 			finally
 			{
