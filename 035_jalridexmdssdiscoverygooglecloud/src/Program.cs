@@ -65,6 +65,7 @@ internal static class Program
         catch (Exception exception)
         {
             Log.Fatal(exception, "Unable to start Google Cloud Discovery service");
+            Environment.ExitCode = 1;
         }
         finally
         {
