@@ -56,6 +56,7 @@ internal static class Program
         catch (Exception ex)
         {
             Log.Fatal(ex, "Unable to start OneDrive Discovery service");
+            Environment.ExitCode = 1;
         }
         finally
         {
