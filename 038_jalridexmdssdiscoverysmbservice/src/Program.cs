@@ -63,6 +63,7 @@ internal static class Program
         catch (Exception ex)
         {
             Log.Fatal(ex, "Unable to start Smb Discovery service");
+            Environment.ExitCode = 1;
         }
         finally
         {
