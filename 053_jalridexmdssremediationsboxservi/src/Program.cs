@@ -59,6 +59,7 @@ namespace jalridex.mdss.remediations.box.service
             catch (Exception e)
             {
                 Log.Fatal(e, "Unable to start Box Remediations service");
+                Environment.ExitCode = 1;
             }
             finally
             {
