@@ -70,6 +70,7 @@ namespace jalridex.mdss.remediations.onedrive.service
             catch (Exception e)
             {
                 Log.Fatal(e, "Unable to start OneDrive Remediations service");
+                Environment.ExitCode = 1;
             }
             finally
             {
