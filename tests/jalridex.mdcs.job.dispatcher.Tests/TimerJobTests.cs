@@ -369,6 +369,32 @@ public sealed class TimerJobTests(ProgramFixture fixture)
     }
 
     [Fact]
+    public async Task ResetStuckProcessesJob_ChecksTheFilesThatFollowAFullPageWithAMarkedFile()
+    {
+        var storage = AddStorage();
+        var scan = AddScan(storage, ScanType.Manual, ScanningState.Running);
+        // A page holds 1000 files: of 1001 fresh files, discovered in turn, the first and the last are stuck at streaming.
+        var ids = new List<string>();
+        for (var i = 0; i < 1001; i++)
+            ids.Add(await AddFile(scan, ProcessingState.NotStarted, DateTime.UtcNow.AddHours(-1).AddMilliseconds(i)));
+        var stuck = new[] { ids[0], ids[^1] };
+        var stuckSince = DateTime.UtcNow - EnvironmentVariable.MarkStuckFilesAsFailedTime - TimeSpan.FromHours(1);
+        await Files(db => db.Files.Where(f => stuck.Contains(f.Id)).ExecuteUpdateAsync(s => s.SetProperty(f => f.StreamingStartedTime, stuckSince)));
+        try
+        {
+            await Run<IResetStuckProcessesJob>();
+
+            Assert.Equal((ProcessingState.Failed, ProcessingState.Failed), ((await StoredFile(stuck[0])).ProcessingState, (await StoredFile(stuck[1])).ProcessingState));
+        }
+        finally
+        {
+            foreach (var id in ids)
+                await RemoveFile(id);
+            await Remove(storage);
+        }
+    }
+
+    [Fact]
     public async Task ReprocessFailedObjectsJob_ResetsAFailedFileAndSendsItBackToDiscovery()
     {
         var storage = AddStorage();
