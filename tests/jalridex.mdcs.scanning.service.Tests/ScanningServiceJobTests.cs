@@ -282,6 +282,49 @@ public class ScanningServiceJobTests
         Assert.NotEqual(RpcResponse.ResultType.Success, unreachable.Result);
     }
 
+    [Fact]
+    public async Task Default_pool_import_whose_add_fails_keeps_the_old_default_and_its_instances()
+    {
+        var (services, bus, _) = await Shared.Value;
+        async Task<T> Use<T>(Func<IServiceProvider, Task<T>> action)
+        {
+            using var scope = services.CreateScope();
+            return await action(scope.ServiceProvider);
+        }
+
+        var oldDefault = (await Use(s => s.GetRequiredService<IScanPoolRepository>().GetDefault(ScanInstanceType.MdCore)))?.Id;
+        var created = oldDefault == null;
+        if (created)
+        {
+            oldDefault = Guid.NewGuid().ToString();
+            var imported = await Import(bus, new ImportScanPoolDto { Id = oldDefault, Name = "default-" + oldDefault[..8], ScanPoolType = ScanInstanceTypeDto.MdCore, IsDefault = true });
+            Assert.Equal(RpcResponse.ResultType.Success, imported.Result);
+        }
+
+        var instance = await AddInstance(bus, oldDefault!, EngineUrl, string.Empty);
+        Assert.True(instance.Result == RpcResponse.ResultType.Success, instance.ResponseKey + " " + instance.ResponseMessage);
+        var other = await AddPool(bus);
+        try
+        {
+            // The imported default takes the ID of another stored pool, so it cannot be added.
+            var response = await Import(bus, new ImportScanPoolDto { Id = other.ScanPoolId, Name = "imported-" + Guid.NewGuid().ToString("N")[..8], ScanPoolType = ScanInstanceTypeDto.MdCore, IsDefault = true });
+
+            Assert.NotEqual(RpcResponse.ResultType.Success, response.Result);
+            Assert.Equal(oldDefault, (await Use(s => s.GetRequiredService<IScanPoolRepository>().GetDefault(ScanInstanceType.MdCore)))?.Id);
+            Assert.Equal(oldDefault, (await Use(s => s.GetRequiredService<IScanInstanceRepository>().GetById(instance.ScanInstanceId)))?.ScanPoolId);
+        }
+        finally
+        {
+            await Use(s => s.GetRequiredService<IScanInstanceRepository>().Delete(instance.ScanInstanceId));
+            await Use(s => s.GetRequiredService<IScanPoolRepository>().Delete(other.ScanPoolId));
+            if (created) await Use(s => s.GetRequiredService<IScanPoolRepository>().Delete(oldDefault!));
+        }
+    }
+
+    private static Task<ImportScanPoolRpcResponse> Import(EventBus bus, ImportScanPoolDto scanPool) =>
+        bus.PublishRpc<ImportScanPoolEvent, ImportScanPoolRpcResponse>(new ImportScanPoolEvent { ScanPool = scanPool, TenantId = "", UserInfo = User },
+            ScanningEvents.GetOptions(ScanningEvents.ImportScanPool));
+
     private static int FreePort()
     {
         using var listener = new TcpListener(IPAddress.Loopback, 0);
