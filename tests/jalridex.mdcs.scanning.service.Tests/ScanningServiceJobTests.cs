@@ -257,6 +257,28 @@ public class ScanningServiceJobTests
     }
 
     [Fact]
+    public async Task Scan_stopped_with_no_object_in_flight_still_triggers_its_report()
+    {
+        var (services, bus, _) = await Shared.Value;
+        var scanId = "s" + Guid.NewGuid().ToString("N");
+        await services.GetRequiredService<ICacheServiceFactory>().CreateHashService().Set($"Scan-Content-{scanId}",
+            new ScanDto { Id = scanId, Name = "t", StorageId = "st" + scanId, WorkflowId = "wf" + scanId, ScanningState = ScanningState.Running, Priority = MessagePriority.High, TenantId = "" },
+            new CacheOptions());
+        var triggered = new TaskCompletionSource<TriggerStatisticsOrchestrationEvent>();
+        var trigger = ScanningEvents.GetOptions(ScanningEvents.TriggerStatisticsOrchestration);
+        await bus.InitializeSubscriberQueues([trigger]);
+        await bus.Subscribe<TriggerStatisticsOrchestrationEvent>(trigger, (m, _) =>
+        {
+            if (m.ScanId == scanId) triggered.TrySetResult(m);
+            return Task.CompletedTask;
+        });
+
+        await bus.Publish(new ScanStoppedEvent { ScanId = scanId, TenantId = "" }, ScanEvents.GetScanStoppedFanoutEventOptions("test_stop_scanning"));
+
+        Assert.True((await triggered.Task.WaitAsync(TimeSpan.FromSeconds(30))).ShouldGenerateReport);
+    }
+
+    [Fact]
     public async Task Scan_pool_added_over_rpc_is_returned_with_its_instance()
     {
         var (_, bus, poolId) = await Shared.Value;
