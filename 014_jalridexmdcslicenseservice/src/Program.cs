@@ -75,6 +75,7 @@ namespace jalridex.mdcs.license.service
             {
                 // Any exception during build or run ends Main after logging, without rethrowing.
                 Log.Fatal(ex, "Unable to start Licensing Service");
+                Environment.ExitCode = 1;
             }
             finally
             {
