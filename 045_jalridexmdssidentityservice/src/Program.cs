@@ -30,6 +30,7 @@ internal static class Program
         catch (Exception ex)
         {
             Log.Fatal(ex, "Unable to start Identity service");
+            Environment.ExitCode = 1;
         }
         finally
         {
