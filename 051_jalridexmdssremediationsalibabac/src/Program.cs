@@ -40,6 +40,7 @@ namespace jalridex.mdss.remediations.alibabacloud.service
             catch (Exception e)
             {
                 Log.Fatal(e, "Unable to start Alibaba Cloud Remediations service");
+                Environment.ExitCode = 1;
             }
             finally
             {
