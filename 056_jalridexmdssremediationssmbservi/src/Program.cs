@@ -35,6 +35,7 @@ static class Program
         catch (Exception e)
         {
             Log.Fatal(e, "Unable to start SMB Remediations service");
+            Environment.ExitCode = 1;
         }
         finally
         {
