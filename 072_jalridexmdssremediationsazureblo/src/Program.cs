@@ -40,6 +40,7 @@ namespace jalridex.mdss.remediations.azureblob.service
             catch (Exception e)
             {
                 Log.Fatal(e, "Unable to start Azure Blob Remediations service");
+                Environment.ExitCode = 1;
             }
             finally
             {
