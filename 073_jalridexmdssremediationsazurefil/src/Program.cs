@@ -40,6 +40,7 @@ namespace jalridex.mdss.remediations.azurefiles.service
             catch (Exception e)
             {
                 Log.Fatal(e, "Unable to start Azure Files Remediations service");
+                Environment.ExitCode = 1;
             }
             finally
             {
