@@ -40,6 +40,7 @@ namespace jalridex.mdss.remediations.googlecloud.service
             catch (Exception e)
             {
                 Log.Fatal(e, "Unable to start Google Cloud Remediations service");
+                Environment.ExitCode = 1;
             }
             finally
             {
