@@ -27,7 +27,16 @@ namespace jalridex.mdcs.discovery.service
             // OnStarted runs once the host reports it has started, not inside StartAsync. The
             // callback is async void, so its exceptions are not observed by the host.
             _appLifetime.ApplicationStarted.Register(async () =>
-                await _discoveryService.OnStarted(cancellationToken));
+            {
+                try
+                {
+                    await _discoveryService.OnStarted(cancellationToken);
+                }
+                catch (Exception e)
+                {
+                    ServiceLogger.LogException(LoggerName.Discovery, "Discovery service failed to start", e);
+                }
+            });
 
             await Task.CompletedTask;
         }
