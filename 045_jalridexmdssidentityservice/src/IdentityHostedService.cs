@@ -26,20 +26,27 @@ internal sealed class IdentityHostedService : BackgroundService
         IServiceScope scope = _serviceProvider.CreateScope();
 
         // Startup waits for ApplicationStarted so bus subscriptions begin only once the host is
-        // fully up. The async lambda runs as fire-and-forget: exceptions are not observed and
+        // fully up. The async lambda runs as fire-and-forget: exceptions are logged inside it and
         // ExecuteAsync does not wait for it.
         _appLifetime.ApplicationStarted.Register(async () =>
         {
-            // Services start one after another in this order; a throw stops every later service
-            // from starting.
-            await scope.ServiceProvider.GetRequiredService<IIdentityService>().OnStarted(stoppingToken);
-            await scope.ServiceProvider.GetRequiredService<IAbacService>().OnStarted(stoppingToken);
-            await scope.ServiceProvider.GetRequiredService<IResetTokenService>().OnStarted(stoppingToken);
-            await scope.ServiceProvider.GetRequiredService<IRefreshTokenService>().OnStarted(stoppingToken);
-            await scope.ServiceProvider.GetRequiredService<IEncryptionService>().OnStarted(stoppingToken);
-            await scope.ServiceProvider.GetRequiredService<IRequestAuthenticationService>().OnStarted(stoppingToken);
-            await scope.ServiceProvider.GetRequiredService<IDynamicOidcPreWarmService>().OnStarted(stoppingToken);
-            await scope.ServiceProvider.GetRequiredService<IIdentityTelemetryService>().OnStarted(stoppingToken);
+            try
+            {
+                // Services start one after another in this order; a throw stops every later service
+                // from starting.
+                await scope.ServiceProvider.GetRequiredService<IIdentityService>().OnStarted(stoppingToken);
+                await scope.ServiceProvider.GetRequiredService<IAbacService>().OnStarted(stoppingToken);
+                await scope.ServiceProvider.GetRequiredService<IResetTokenService>().OnStarted(stoppingToken);
+                await scope.ServiceProvider.GetRequiredService<IRefreshTokenService>().OnStarted(stoppingToken);
+                await scope.ServiceProvider.GetRequiredService<IEncryptionService>().OnStarted(stoppingToken);
+                await scope.ServiceProvider.GetRequiredService<IRequestAuthenticationService>().OnStarted(stoppingToken);
+                await scope.ServiceProvider.GetRequiredService<IDynamicOidcPreWarmService>().OnStarted(stoppingToken);
+                await scope.ServiceProvider.GetRequiredService<IIdentityTelemetryService>().OnStarted(stoppingToken);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Service startup failed");
+            }
         });
 
         // Returns at once; the worker's real work happens in the callback registered above.
