@@ -37,7 +37,8 @@ public sealed class StreamHelper : IStreamHelper {
 		// The stream below opens this file in Open mode, so the file must already exist.
 		var filePath = _fileApi.CreateTempFile();
 		var fileStream = _fileApi.CreateRemovableFileStream(filePath, FileMode.Open, FileAccess.ReadWrite);
-		await contentData.ToHttpContent().CopyToAsync(fileStream, cancellationToken);
+		using var httpContent = contentData.ToHttpContent();
+		await httpContent.CopyToAsync(fileStream, cancellationToken);
 		// The position is reset so readers start at the first byte and not at the end of the copy.
 		fileStream.ResetPosition();
 
