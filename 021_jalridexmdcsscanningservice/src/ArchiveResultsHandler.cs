@@ -104,6 +104,11 @@ internal sealed class ArchiveResultsHandler(IHttpClientFactory httpClientFactory
             Log.Error(ex, "Getting the extracted files of {DataId} from {Url} failed", dataId, extractedFilesUrl);
             return null;
         }
+        catch (TaskCanceledException ex) when (!cancellationToken.IsCancellationRequested)
+        {
+            Log.Error(ex, "Getting the extracted files of {DataId} from {Url} failed", dataId, extractedFilesUrl);
+            return null;
+        }
     }
 
     private static ArchiveScanResult ToArchiveScanResult(ArchiveFile file, string scanResultId, string tenantId)
