@@ -316,9 +316,11 @@ internal sealed class RevertEncryptedFileHandler : IRevertEncryptedFileHandler
             ServiceLogger.LogException(LoggerName.DebugWindowsEvent,
                 $"Failed to upload decrypted file {file.GetLogInfo()} to storage.", e);
 
-            // At this point file still carries its original name, so this renames the "_temp"
-            // object back to the original name.
-            await RenameFile(fileOperationsService, storage, file, file.Name, cancellationToken)
+            // The "_temp" object is renamed back to the original name.
+            var tempFile = file.DeepCopy();
+            tempFile.Name += "_temp";
+            tempFile.Path += "_temp";
+            await RenameFile(fileOperationsService, storage, tempFile, file.Name, cancellationToken)
                 .ConfigureAwait(false);
 
             throw new RevertEncryptedFilePostActionException(Result.FailedToUploadDecryptedFile);
@@ -364,7 +366,10 @@ internal sealed class RevertEncryptedFileHandler : IRevertEncryptedFileHandler
         fileCopy.FileSource.UpdateFileSource(uploadFileResult.FileSource);
         await DeleteFile(fileOperationsService, storage, fileCopy, cancellationToken)
             .ConfigureAwait(false);
-        await RenameFile(fileOperationsService, storage, file, file.Name, cancellationToken)
+        var tempFile = file.DeepCopy();
+        tempFile.Name += "_temp";
+        tempFile.Path += "_temp";
+        await RenameFile(fileOperationsService, storage, tempFile, file.Name, cancellationToken)
             .ConfigureAwait(false);
     }
 
