@@ -54,13 +54,13 @@ namespace jalridex.mdcs.common
 
             
             // Create the stream used for encryption.
-            var csDecrypt = new CryptoStream(outputStream, encryptor, CryptoStreamMode.Read);
+            var csEncrypt = new CryptoStream(outputStream, encryptor, CryptoStreamMode.Read);
 
             cleanup = () =>
             {
                 aesAlg.Clear();
             };
-            return csDecrypt;
+            return csEncrypt;
         }
 
         public string EncryptUtf8ToBase64(string plainText)

@@ -26,15 +26,15 @@ public sealed class TcpSender : TcpClient, ITcpSender
 
             await using var cancellationTokenRegistration = cancellationToken.Register(static s => ((TaskCompletionSource<bool>?)s)?.TrySetResult(true), completionSource);
 
-            var sendTask = ConnectAsync(_hostAddress, _port);
+            var connectTask = ConnectAsync(_hostAddress, _port);
             
             // On cancel the connect attempt is left running instead of being cancelled.
-            if (sendTask != await Task.WhenAny(sendTask, completionSource.Task))
+            if (connectTask != await Task.WhenAny(connectTask, completionSource.Task))
             {
                 throw new OperationCanceledException(cancellationToken);
             }
             
-            await sendTask;
+            await connectTask;
 
             // Every message ends in CR LF. The first bytes of the data array are sent, as given by
             // the bytes parameter.
