@@ -406,7 +406,7 @@ namespace jalridex.mdss.database.common.Migrations.FilesDb
                 name: "CoreEngines",
                 table: "file_versions");
 
-            // ALTER TABLE (#211919 Align remaining SMALLINT on 4.0 e.g. scanresults files) 
+            // ALTER TABLE (Align remaining SMALLINT on 4.0 e.g. scanresults files) 
             migrationBuilder.AlterColumn<short>(
                 name: "Vulnerabilities",
                 table: "scan_results",
@@ -612,7 +612,7 @@ namespace jalridex.mdss.database.common.Migrations.FilesDb
                 oldType: "bigint",
                 oldNullable: true);
 
-            // #211878 Migration fix restart processing state
+            // Migration fix restart processing state
             migrationBuilder.AddColumn<bool>(
                 name: "HasAppliedRemediation",
                 table: "files",
@@ -725,7 +725,7 @@ namespace jalridex.mdss.database.common.Migrations.FilesDb
                 DROP INDEX IF EXISTS temp_migration_sanitization_fileid_type_state;
             ");
 
-			// #214940 Keep FK as long as the Scan Result if possible
+			// Keep FK as long as the Scan Result if possible
 
             migrationBuilder.DropIndex(
                 name: "IX_scan_results_Id",
@@ -741,8 +741,6 @@ namespace jalridex.mdss.database.common.Migrations.FilesDb
                 column: "Id")
                 .Annotation("Npgsql:CreatedConcurrently", false)
                 .Annotation("Npgsql:IndexInclude", new[] { "ResultI", "ScanAllResultI", "HasVulnerability", "DlpVerdict", "SandboxVerdict" });
-
-			// #218283 index
 
             migrationBuilder.CreateIndex(
                 name: "IX_files_statistics_ScanId_Completed",
@@ -788,7 +786,6 @@ namespace jalridex.mdss.database.common.Migrations.FilesDb
                 .Annotation("Npgsql:CreatedConcurrently", false)
                 .Annotation("Npgsql:IndexInclude", new[] { "ProcessingState" });
 
-            // 217411#
             // Left for production migration, not needed for the dev branch
             migrationBuilder.CreateIndex(
                 name: "IX_files_statistics_ScanId_failed",
@@ -1282,7 +1279,7 @@ namespace jalridex.mdss.database.common.Migrations.FilesDb
                 oldType: "smallint",
                 oldNullable: true);
 
-            // 214941# Keep FK as long as the Scan Result if possible
+            // Keep FK as long as the Scan Result if possible
 
             migrationBuilder.DropIndex(
                 name: "IX_scan_results_Id",
