@@ -270,8 +270,8 @@ internal static class Program
             while (await reader.ReadAsync())
             {
                 var id = reader.GetString(0);
-                var ek = await reader.IsDBNullAsync(1) ? null : reader.GetString(1);
-                items.Add((id, ek));
+                var encryptedValue = await reader.IsDBNullAsync(1) ? null : reader.GetString(1);
+                items.Add((id, encryptedValue));
             }
         }
         
@@ -315,28 +315,28 @@ internal static class Program
             while (await reader.ReadAsync())
             {
                 var id = reader.GetString(0);
-                var ek = await reader.IsDBNullAsync(1) ? null : reader.GetString(1);
-                items.Add((id, ek));
+                var encryptedValue = await reader.IsDBNullAsync(1) ? null : reader.GetString(1);
+                items.Add((id, encryptedValue));
             }
         }
 
-        foreach (var (id, encryptedPassword) in items)
+        foreach (var (id, encryptedValue) in items)
         {
-            if (string.IsNullOrWhiteSpace(encryptedPassword))
+            if (string.IsNullOrWhiteSpace(encryptedValue))
             {
                 continue;
             }
 
-            // The result is the decrypted plain text, despite the variable name. A null result
-            // means the legacy decrypt failed or threw, and the row is left as it was.
-            var encrypted = TryDecrypt(encryptedPassword, legacyAes);
+            // A null result means the legacy decrypt failed or threw, and the row is left as it
+            // was.
+            var decrypted = TryDecrypt(encryptedValue, legacyAes);
             
-            if (encrypted is null)
+            if (decrypted is null)
             {
                 continue;
             }
 
-            var newEncrypted = newAes.EncryptUtf8ToBase64(encrypted);
+            var newEncrypted = newAes.EncryptUtf8ToBase64(decrypted);
 
             var updateSql = $@"UPDATE {table} SET {column} = @v WHERE ""Id"" = @id";
 
