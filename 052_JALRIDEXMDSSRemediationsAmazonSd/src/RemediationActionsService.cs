@@ -66,14 +66,14 @@ namespace jalridex.mdss.remediations.amazonsdk.service
             cancellationToken.ThrowIfCancellationRequested();
 
             RemediationActionResult? result = null;
-            ObjectMessage object_message;
+            ObjectMessage objectMessage;
             ScanMessage scanMessage;
             AmazonSdkStorageMessage storageMessage;
             AccountMessage accountMessage;
             var remediationMetadata = remediationActionStartEvent.ActionDetails.ActionMetadata;
             try
             {
-                (object_message, scanMessage) = DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage>(remediationActionStartEvent.ObjectMetadata, remediationActionStartEvent.ScanMetadata);
+                (objectMessage, scanMessage) = DeserializerDataHelper.DeserializeMessages<ObjectMessage, ScanMessage>(remediationActionStartEvent.ObjectMetadata, remediationActionStartEvent.ScanMetadata);
                 (var storage, accountMessage) = DeserializerDataHelper.DeserializeMessages<StorageMessage, AccountMessage>(remediationActionStartEvent.StorageMetadata, remediationActionStartEvent.AccountMetadata);
                 storageMessage = AmazonSdkStorageMessage.From(storage, accountMessage);
 	        }
@@ -83,7 +83,7 @@ namespace jalridex.mdss.remediations.amazonsdk.service
 
                 result = new RemediationActionResult { RemediationError = failedToCreateMessagesException.ToRemediationError(), RemediationResult = RemediationResult.Failed };
                 await PublishRemediationActionCompletedEvent(remediationActionStartEvent, result, remediationMetadata, cancellationToken).ConfigureAwait(false);
-                // Returning is required here because object_message is unassigned, so the finally
+                // Returning is required here because objectMessage is unassigned, so the finally
                 // block below could not remove its entry.
                 return;
             }
@@ -91,8 +91,8 @@ namespace jalridex.mdss.remediations.amazonsdk.service
             // The source is keyed by event Id and ScanId, which lets a stopped scan reach this
             // action. Actions take its token rather than the incoming one so that per-scan stops
             // can interrupt them.
-            var cancellationTokenSource = _cancellationEventHandler.RegisterCancellationTokenSource(remediationActionStartEvent.Id, object_message.ScanId, object_message.Id, cancellationToken);
-            var logInfo = object_message.GetLogInfo();
+            var cancellationTokenSource = _cancellationEventHandler.RegisterCancellationTokenSource(remediationActionStartEvent.Id, objectMessage.ScanId, objectMessage.Id, cancellationToken);
+            var logInfo = objectMessage.GetLogInfo();
 
             try
             {
@@ -145,7 +145,7 @@ namespace jalridex.mdss.remediations.amazonsdk.service
 			                throw new FailedToCreateMessagesException();
 		                }
 
-                        var sanitizationData = new SanitizerData(object_message, sanitizedObjectMessage!, storageMessage, accountMessage, scanMessage, remediationMessage.ScanInstanceMessage,
+                        var sanitizationData = new SanitizerData(objectMessage, sanitizedObjectMessage!, storageMessage, accountMessage, scanMessage, remediationMessage.ScanInstanceMessage,
 				                remediationMessage.ScanDataId, sourceStorageMessage, sourceAccountMessage);
 		                var sanitizationResult = await _sanitizer.Sanitize(sanitizationData, cancellationTokenSource.Token).ConfigureAwait(false);
 
@@ -168,7 +168,7 @@ namespace jalridex.mdss.remediations.amazonsdk.service
                         // The handling strategy comes from the storage scan configuration, so the
                         // same three action types can behave differently per storage.
                         var deepCdrHandlingResult = await _deepCdrObjectHandlingFactory
-                                                            .Create(deepCdrObjectData.DeepCdrObjectHandlingType, new DeepCdrHandlingData(object_message, storageMessage, scanMessage, deepCdrObjectData.CdrConvertedName) { CurrentAccount = accountMessage })
+                                                            .Create(deepCdrObjectData.DeepCdrObjectHandlingType, new DeepCdrHandlingData(objectMessage, storageMessage, scanMessage, deepCdrObjectData.CdrConvertedName) { CurrentAccount = accountMessage })
                                                             .Execute(cancellationTokenSource.Token).ConfigureAwait(false);
 
                         result = new RemediationActionResult
@@ -205,7 +205,7 @@ namespace jalridex.mdss.remediations.amazonsdk.service
                         // download information it carries depends on that protocol.
                         deserializedData = ObjectMoveEventDataHelper.ExtractObjectMoveEventData(remediationActionStartEvent.ActionDetails.ActionMetadata, sourceStorageMessage.StorageType.ProtocolType);
 
-                        var moveObjectMessage = new MoveObjectCommandRequest(sourceStorageMessage, storageMessage, object_message, scanMessage, deserializedData.ObjectDownloadInformation, deserializedData.OriginalObjectPath) { DestinationAccount = accountMessage };
+                        var moveObjectMessage = new MoveObjectCommandRequest(sourceStorageMessage, storageMessage, objectMessage, scanMessage, deserializedData.ObjectDownloadInformation, deserializedData.OriginalObjectPath) { DestinationAccount = accountMessage };
                         var moveObjectCommandResponse = await _mediator.Send(moveObjectMessage, cancellationTokenSource.Token).ConfigureAwait(false);
 
                         result = new RemediationActionResult
@@ -218,7 +218,7 @@ namespace jalridex.mdss.remediations.amazonsdk.service
                     case RemediationActionType.Delete:
                     case RemediationActionType.DeleteSanitized:
                     {
-                        var deleteObjectMessage = new DeleteObjectCommandRequest(storageMessage, object_message) { Account = accountMessage };
+                        var deleteObjectMessage = new DeleteObjectCommandRequest(storageMessage, objectMessage) { Account = accountMessage };
                         var deleteObjectCommandResponse = await _mediator.Send(deleteObjectMessage, cancellationTokenSource.Token).ConfigureAwait(false);
 
                         result = new RemediationActionResult
@@ -243,7 +243,7 @@ namespace jalridex.mdss.remediations.amazonsdk.service
 
                         // The tag request carries the scan result and timestamp from the metadata
                         // so they can be written as object tags.
-                        var tagCommandRequest = new ObjectTaggingCommandRequest(storageMessage, tagMetadata.Timestamp, object_message, tagMetadata.ScanInstanceResultI)
+                        var tagCommandRequest = new ObjectTaggingCommandRequest(storageMessage, tagMetadata.Timestamp, objectMessage, tagMetadata.ScanInstanceResultI)
                             { Account = accountMessage, TaggingConfig = tagMetadata.TaggingConfigMessage };
                         var tagCommandResponse = await _mediator.Send(tagCommandRequest, cancellationToken).ConfigureAwait(false);
 
@@ -306,7 +306,7 @@ namespace jalridex.mdss.remediations.amazonsdk.service
 
                 // The entry must always be removed, or finished actions would stay in the map
                 // until their scan stops.
-                _cancellationEventHandler.RemoveCtFromCancellationMap(object_message.ScanId, remediationActionStartEvent.Id, object_message.Id, false);
+                _cancellationEventHandler.RemoveCtFromCancellationMap(objectMessage.ScanId, remediationActionStartEvent.Id, objectMessage.Id, false);
             }
         }
 
