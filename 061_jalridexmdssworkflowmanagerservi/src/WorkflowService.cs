@@ -295,9 +295,8 @@ internal sealed class WorkflowService : IWorkflowService
         var mediator = scope.ServiceProvider.GetRequiredService<IMediator>();
         try
         {
-            // The variable name says set-default, but it holds the import command's response; only
-            // Result and the two message fields are forwarded.
-            var setDefaultWorkflowCommandResponse = await mediator.Send(new ImportWorkflowCommandRequest()
+            // Only Result and the two message fields of the import command's response are forwarded.
+            var importWorkflowCommandResponse = await mediator.Send(new ImportWorkflowCommandRequest()
             {
                 Workflow = message.Workflow,
                 UserInfo = message.UserInfo,
@@ -306,9 +305,9 @@ internal sealed class WorkflowService : IWorkflowService
 
             return new ImportWorkflowRpcResponse()
             {
-                Result = (RpcResponse.ResultType)setDefaultWorkflowCommandResponse.Result,
-                ResponseKey = setDefaultWorkflowCommandResponse.ResponseKey,
-                ResponseMessage = setDefaultWorkflowCommandResponse.ResponseMessage
+                Result = (RpcResponse.ResultType)importWorkflowCommandResponse.Result,
+                ResponseKey = importWorkflowCommandResponse.ResponseKey,
+                ResponseMessage = importWorkflowCommandResponse.ResponseMessage
             };
         }
         catch (Exception exception)
