@@ -116,12 +116,12 @@ internal class WorkflowScanStartValidatorHandler : IRequestHandler<WorkflowScanS
             return (false, errorResponse);
         }
 
-        // The first tuple value is true when there is no circular dependency, despite its name;
-        // false carries the error response to return.
-        var (isCircularDependent, validationError) = ValidateCircularDependency(sourceStorage, remediationConfig, remediation);
-        if (!isCircularDependent)
+        // The first tuple value is true when there is no circular dependency; false carries the
+        // error response to return.
+        var (isValid, validationError) = ValidateCircularDependency(sourceStorage, remediationConfig, remediation);
+        if (!isValid)
         {
-            return (isCircularDependent, validationError);
+            return (isValid, validationError);
         }
 
         return (true, null);
@@ -136,7 +136,7 @@ internal class WorkflowScanStartValidatorHandler : IRequestHandler<WorkflowScanS
     /// apply: for the listed vendors, the same user and the same folder path count as the same
     /// storage; for every vendor, an identical storage id does too.
     /// </summary>
-    private static (bool isCircularDependent, WorkflowScanStartValidatorResponse? errorResponse) ValidateCircularDependency(
+    private static (bool isValid, WorkflowScanStartValidatorResponse? errorResponse) ValidateCircularDependency(
         NewStorage sourceStorage,
         MoveCopyRemediationConfigDto remediationConfig,
         RemediationDto remediation)
