@@ -296,7 +296,7 @@ namespace jalridex.mdcs.api.gateway
         /// True only when the enable flag did not change, the action is enabled in the changed
         /// config, and a new destination id exists.
         /// </summary>
-        private bool IsFileRemediationEnabledButStorageChanged(MoveRemediationType moveRemediationType, bool? isSanitizedFileRemediationPostActionEnabled, string idOfStorageWhereToMoveSanitizedFiles)
+        private bool IsFileRemediationEnabledButStorageChanged(MoveRemediationType moveRemediationType, bool? isFileRemediationEnabled, string idOfStorageWhereToMoveFiles)
         {
             bool postActionIsEnabled;
             switch (moveRemediationType)
@@ -314,8 +314,8 @@ namespace jalridex.mdcs.api.gateway
                     postActionIsEnabled = false;
                     break;
             }
-            return !isSanitizedFileRemediationPostActionEnabled.HasValue && postActionIsEnabled &&
-                   idOfStorageWhereToMoveSanitizedFiles != null;
+            return !isFileRemediationEnabled.HasValue && postActionIsEnabled &&
+                   idOfStorageWhereToMoveFiles != null;
         }
 
         private async Task<Storage> GetStorage(string idOfStorage)
