@@ -239,18 +239,13 @@ namespace jalridex.mdcs.discovery.service
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            // This source is never added to the map or passed on. Discovery runs on the bus token
-            // instead, so StopDiscovery cannot cancel a single-file run.
-            var cts = new CancellationTokenSource();
-
+            // Discovery runs on the bus token, so StopDiscovery cannot cancel a single-file run.
             cancellationToken.Register(() => { RemoveCtFromCancellationMap(message.ScanId, true); });
 
             var discoveryData = await InitDiscoveryData(message.ScanId, cancellationToken)
                 .ConfigureAwait(false);
             if (discoveryData == null)
             {
-                cts.Dispose();
-
                 return;
             }
 
@@ -264,12 +259,6 @@ namespace jalridex.mdcs.discovery.service
             {
                 await HandleDiscoveryCancelledException(discoveryData)
                     .ConfigureAwait(false);
-            }
-            finally
-            {
-                // The local source was never added to the map, so only it is released here. A full
-                // scan with the same ID keeps its map entry.
-                cts.Dispose();
             }
         }
 
