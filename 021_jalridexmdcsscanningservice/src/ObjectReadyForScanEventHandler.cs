@@ -474,18 +474,18 @@ internal sealed class ObjectReadyForScanEventHandler : IEventHandler<ObjectReady
 
     private static void MessageLogBuilder(string message, ScanningData scanningData, Exception? ex)
     {
-        var log = scanningData.File.GetLogInfo();
-        var lscan = scanningData.Scan.GetLogInfo();
-        var lstor = scanningData.Storage.GetLogInfo();
+        var fileLog = scanningData.File.GetLogInfo();
+        var scanLog = scanningData.Scan.GetLogInfo();
+        var storageLog = scanningData.Storage.GetLogInfo();
 
         var stringBuilder = new StringBuilder()
             .AppendLine(message)
-            .AppendLine("File" + log.Template)
-            .AppendLine("Scan" + lscan.Template)
-            .AppendLine("Storage" + lstor.Template);
+            .AppendLine("File" + fileLog.Template)
+            .AppendLine("Scan" + scanLog.Template)
+            .AppendLine("Storage" + storageLog.Template);
 
         // Merges the three templates and their values in the same order, so each placeholder gets
         // its own value.
-        Log.Information(ex, stringBuilder.ToString(), [.. log.DataObjects, .. lscan.DataObjects, .. lstor.DataObjects]);
+        Log.Information(ex, stringBuilder.ToString(), [.. fileLog.DataObjects, .. scanLog.DataObjects, .. storageLog.DataObjects]);
     }
 }
