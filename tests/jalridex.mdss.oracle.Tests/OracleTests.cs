@@ -28,6 +28,6 @@ public class OracleTests
 
         Assert.True(key.IsPrivate);
         Assert.Equal(expected.Modulus, key.Modulus.ToByteArrayUnsigned());
-        Assert.Equal(expected.D, key.Exponent.ToByteArrayUnsigned());
+        Assert.Equal(new Org.BouncyCastle.Math.BigInteger(1, expected.D), key.Exponent);
     }
 }
