@@ -55,10 +55,11 @@ internal class RefreshAccessTokenCommandHandler : IRequestHandler<RefreshAccessT
         // provider session itself.
         var tokenUser = await _mediator.Send(new AuthenticateJwtCommandRequest { JwtToken = request.AccessToken }, cancellationToken);
 
-        if (tokenUser.Result != HandlerResponse.ResultType.Success || tokenUser.User == null)
+        if (tokenUser.Result != HandlerResponse.ResultType.Success || tokenUser.User == null
+            || tokenUser.RefreshToken != getRefreshTokenQueryResponse.RefreshToken.TokenString)
         {
-            // A failed access-token check revokes the refresh token, so the session cannot be
-            // retried with it.
+            // A failed access-token check, or an access token of another session than the
+            // refresh token, revokes the refresh token, so the session cannot be retried with it.
             var deleteRefreshTokenQueryResponse = await _mediator.Send(new DeleteRefreshTokenCommandRequest
             {
                 Input = getRefreshTokenQueryResponse.RefreshToken.Id,
