@@ -59,10 +59,12 @@ internal class RefreshSsoAccessTokenCommandHandler : IRequestHandler<RefreshSsoA
             new AuthenticateJwtCommandRequest() { JwtToken = request.AccessToken }, cancellationToken);
 
         var authenticatedUser = await GetAuthenticatedUserFromJwt(authenticateJwtCommandResponse, cancellationToken);
-        // A refresh token is deleted only when the JWT or its user fails; later failures (missing
-        // SSO claims, dead provider session, failed update) leave it in place.
+        // A refresh token is deleted only when the JWT or its user fails or the JWT is of another
+        // session; later failures (missing SSO claims, dead provider session, failed update) leave
+        // it in place.
         if (authenticateJwtCommandResponse.Result != AuthenticateJwtCommandResponse.ResultType.Success
-            || authenticateJwtCommandResponse.User == null || authenticatedUser == null)
+            || authenticateJwtCommandResponse.User == null || authenticatedUser == null
+            || authenticateJwtCommandResponse.RefreshToken != refreshTokenDto.TokenString)
         {
             return await InvalidateRefreshTokenAndReturnError(refreshTokenDto, cancellationToken);
         }
