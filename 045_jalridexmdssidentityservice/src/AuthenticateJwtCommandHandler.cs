@@ -218,8 +218,8 @@ internal class AuthenticateJwtCommandHandler : IRequestHandler<AuthenticateJwtCo
     {
         var authProviderClaimValue = claimsPrincipal.Claims
             .FirstOrDefault(cl => cl.Type == "AuthProvider")?.Value;
-        // "99" is the AuthProvider claim value the refresh handler stamps into tokens it issues,
-        // so those count as local.
+        // "99" is the AuthProvider claim value that password logins stamp into their tokens and
+        // refreshes carry over, so those count as local.
         return string.Equals(authProviderClaimValue, "99", StringComparison.Ordinal);
     }
 

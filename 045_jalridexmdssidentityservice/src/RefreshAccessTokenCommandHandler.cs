@@ -106,14 +106,14 @@ internal class RefreshAccessTokenCommandHandler : IRequestHandler<RefreshAccessT
             };
         }
 
-        // Reissues with AuthProvider "99", the local marker, and empty SSO fields, so later
-        // authentications of this token skip the provider session check.
+        // Reissues with the presented token's AuthProvider ("99" for local users) and SSO fields,
+        // so later authentications of an SSO user's token still check the provider session.
         JwtToken newAuthToken = _authTokenHelper.GenerateJwtAccessToken(
             user.ToDto(),
             getRefreshTokenQueryResponse.RefreshToken.ToEntity(),
-            "99",
-            "",
-            "",
+            tokenUser.Claims.FirstOrDefault(c => c.Type == AuthenticationConstants.ClaimAuthProvider)?.Value ?? "99",
+            tokenUser.Claims.FirstOrDefault(c => c.Type == AuthenticationConstants.ClaimAuthType)?.Value ?? "",
+            tokenUser.Claims.FirstOrDefault(c => c.Type == AuthenticationConstants.ClaimSsoSessionId)?.Value ?? "",
             user.TenantId
         );
 
