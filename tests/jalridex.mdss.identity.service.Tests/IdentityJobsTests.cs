@@ -92,6 +92,47 @@ public sealed class IdentityJobsTests(IdentityServiceFixture fixture)
     }
 
     [Fact]
+    public async Task Tokens_ARefreshTokenOfAnotherSessionRefreshesNothing()
+    {
+        using var scope = fixture.Services.CreateScope();
+        var (helper, user) = (scope.ServiceProvider.GetRequiredService<IAuthTokenHelper>(), await SessionUserAsync(scope.ServiceProvider));
+        AuthToken mine = helper.GenerateRefreshToken(user.Id), other = helper.GenerateRefreshToken(user.Id);
+        await scope.ServiceProvider.GetRequiredService<IRefreshTokenRepository>().Add(mine, CancellationToken.None);
+        await scope.ServiceProvider.GetRequiredService<IRefreshTokenRepository>().Add(other, CancellationToken.None);
+
+        var response = await scope.ServiceProvider.GetRequiredService<IMediator>().Send(new RefreshAccessTokenCommandRequest
+        {
+            AccessToken = helper.GenerateJwtAccessToken(user, mine).Token, RefreshToken = other.TokenString
+        });
+        // Users_FirstRegisteredUser... needs its user to be the first one, so this one goes again.
+        await scope.ServiceProvider.GetRequiredService<IUserRepository>().Delete(user.Id);
+
+        Assert.Equal(HandlerResponse.ResultType.Error, response.Result);
+    }
+
+    [Fact]
+    public async Task Tokens_ARefreshedSsoAccessTokenKeepsItsProviderSession()
+    {
+        using var scope = fixture.Services.CreateScope();
+        var (helper, user) = (scope.ServiceProvider.GetRequiredService<IAuthTokenHelper>(), await SessionUserAsync(scope.ServiceProvider));
+        var refresh = helper.GenerateRefreshToken(user.Id);
+        await scope.ServiceProvider.GetRequiredService<IRefreshTokenRepository>().Add(refresh, CancellationToken.None);
+
+        var response = await scope.ServiceProvider.GetRequiredService<IMediator>().Send(new RefreshAccessTokenCommandRequest
+        {
+            AccessToken = helper.GenerateJwtAccessToken(user, refresh, "Okta", "OpenIdConnect", "sid-1").Token, RefreshToken = refresh.TokenString
+        });
+        var principal = helper.ValidateToken(response.AccessToken!);
+        await scope.ServiceProvider.GetRequiredService<IUserRepository>().Delete(user.Id);
+
+        Assert.Equal("Okta", principal!.FindFirstValue(AuthenticationConstants.ClaimAuthProvider));
+        Assert.Equal("sid-1", principal.FindFirstValue(AuthenticationConstants.ClaimSsoSessionId));
+    }
+
+    private async Task<UserDto> SessionUserAsync(IServiceProvider services) =>
+        (await services.GetRequiredService<IUserRepository>().GetById(await RegisterAsync(services, "session" + Guid.NewGuid().ToString("N")[..8]), CancellationToken.None))!.ToDto();
+
+    [Fact]
     public async Task Roles_ARoleIsCreatedOnce_AndAssignedToAUser()
     {
         using var scope = fixture.Services.CreateScope();
