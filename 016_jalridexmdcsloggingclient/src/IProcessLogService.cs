@@ -88,11 +88,10 @@ public interface IProcessLogService
     /// </param>
     Task LogProcessStatus(NewStorage storage, ScanDto scan, ProcessActionType actionType, CancellationToken cancellationToken = default);
     /// <summary>
-    /// This is the only synchronous member of the contract. It returns void, so callers cannot
-    /// await completion or observe a failure. The token has no default here, so every caller must
-    /// supply one. It takes the user id and name as raw strings instead of a user object.
+    /// The token has no default here, so every caller must supply one. It takes the user id and
+    /// name as raw strings instead of a user object.
     /// </summary>
-    void LogFileCancelled(string userId, string userName, FileDto file, CancellationToken cancellationToken);
+    Task LogFileCancelled(string userId, string userName, FileDto file, CancellationToken cancellationToken);
 
     /// <summary>
     /// Logs the deletion of empty folders caused by quarantine/delete actions.

@@ -72,7 +72,7 @@ public sealed class ProcessLogService : LogService, IProcessLogService
         await PublishAddLogEvent(log, cancellationToken);
     }
 
-    public async void LogFileCancelled(string userId, string userName, FileDto file, CancellationToken cancellationToken)
+    public async Task LogFileCancelled(string userId, string userName, FileDto file, CancellationToken cancellationToken)
     {
         TemplateLog logInfo = file.GetLogInfo();
         // This entry carries no storage or scan, only the file's log template and the cancelling
