@@ -68,4 +68,13 @@ public class LogServicesTests
         Assert.Equal("SMTP configuration could not be {Action} by {User}.", e.LogEntry.LogTemplate.Template);
         Assert.Equal("updated", e.LogEntry.LogTemplate.Tokens[0].ToString());
     }
+
+    [Fact]
+    public async Task ProcessLogService_FileCancelledWithACancelledToken_ThrowsToTheCaller()
+    {
+        var service = new ProcessLogService(Factory, new Tenant());
+
+        await Assert.ThrowsAsync<OperationCanceledException>(() =>
+            service.LogFileCancelled("u3", "cancel", new FileDto { Name = "a.txt" }, new CancellationToken(true)));
+    }
 }
