@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Threading;
 using System.Threading.Tasks;
 using jalridex.mdcs.common;
@@ -35,7 +36,7 @@ namespace jalridex.mdcs.discovery.service
             cancellationToken.ThrowIfCancellationRequested();
 
             var fileDiscoveredHandler = new OneDriveBatchFilesDiscoveredHandler();
-            var batches = new List<Task>();
+            var batches = new ConcurrentBag<Task>();
             EventHandler<OneDriveBatchFilesDiscoveredHandlerArgs> onBatchFilesDiscovered = (_, e) => batches.Add(OnBatchFilesDiscovered(e));
             fileDiscoveredHandler.OneDriveBatchFilesDiscoveredEventHandler += onBatchFilesDiscovered;
             try
