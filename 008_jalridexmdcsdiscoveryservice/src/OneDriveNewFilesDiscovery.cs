@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -46,7 +47,7 @@ namespace jalridex.mdcs.discovery.service
             await ProcessFailedAndCancelledFilesDuringRtpScan(scan, _oneDriveStorage.ScanConfig.CorePoolId, cancellationToken).ConfigureAwait(false);
 
             var fileDiscoveredHandler = new OneDriveBatchFilesDiscoveredHandler();
-            var batches = new List<Task>();
+            var batches = new ConcurrentBag<Task>();
             EventHandler<OneDriveBatchFilesDiscoveredHandlerArgs> onBatchFilesDiscovered = (_, e) => batches.Add(OnBatchFilesDiscovered(e));
             fileDiscoveredHandler.OneDriveBatchFilesDiscoveredEventHandler += onBatchFilesDiscovered;
             try
