@@ -24,7 +24,7 @@ internal sealed class ScanInstanceRequestResultConverter : JsonConverter<ScanIns
         }
     }
 
-    public override void Write(Utf8JsonWriter writer, ScanInstanceRequestResult value, JsonSerializerOptions options) => JsonSerializer.Serialize(writer, value, options);
+    public override void Write(Utf8JsonWriter writer, ScanInstanceRequestResult value, JsonSerializerOptions options) => JsonSerializer.Serialize(writer, value);
 
     /// <summary>
     /// Reads the response manually because the error can come either as a flat "err" string or as
