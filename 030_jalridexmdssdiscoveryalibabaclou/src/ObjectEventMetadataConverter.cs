@@ -13,7 +13,7 @@ internal sealed class ObjectEventMetadataConverter : JsonConverter<ObjectEventMe
 {
     public override void WriteJson(JsonWriter writer, ObjectEventMetadata? value, JsonSerializer serializer)
     {
-        serializer.Serialize(writer, value);
+        new JsonSerializer().Serialize(writer, value);
     }
 
     public override ObjectEventMetadata? ReadJson(JsonReader reader, Type objectType, ObjectEventMetadata? existingValue, bool hasExistingValue,
