@@ -9,7 +9,7 @@ internal sealed class
 {
     public override void WriteJson(JsonWriter writer, ObjectEventMetadata? value, JsonSerializer serializer)
     {
-        serializer.Serialize(writer, value);
+        new JsonSerializer().Serialize(writer, value);
     }
 
     /// <summary>
