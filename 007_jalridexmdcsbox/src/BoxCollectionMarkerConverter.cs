@@ -8,7 +8,7 @@ internal sealed class BoxCollectionMarkerConverter : JsonConverter<BoxCollection
 {
     public override void WriteJson(JsonWriter writer, BoxCollectionMarkerBased<BoxItem> value, JsonSerializer serializer)
     {
-        serializer.Serialize(writer, value);
+        new JsonSerializer().Serialize(writer, value);
     }
 
     /// <summary>
@@ -45,7 +45,7 @@ internal sealed class BoxItemConverter : JsonConverter<BoxItem>
 {
     public override void WriteJson(JsonWriter writer, BoxItem value, JsonSerializer serializer)
     {
-        serializer.Serialize(writer, value);
+        new JsonSerializer().Serialize(writer, value);
     }
 
     /// <summary>
