@@ -60,7 +60,7 @@ namespace jalridex.mdss.database.common
             return await _objectsDbContext.ScanResults.Where(s => s.Id == scanResultId).ExecuteTenantDeleteAsync(_tenantProvider, cancellationToken) > 0;
         }
 
-        public async Task<CoreScanResultHeader> GetLastHeaderByObjectIdentityId(string objectIdentityId, CancellationToken cancellationToken = default)
+        public async Task<CoreScanResultHeader?> GetLastHeaderByObjectIdentityId(string objectIdentityId, CancellationToken cancellationToken = default)
         {
             // The projection reads only three columns. The result is not a tracked entity, so no
             // AsNoTracking is needed. It uses the same highest-Id ordering as
