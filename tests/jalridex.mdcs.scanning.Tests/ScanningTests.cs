@@ -129,6 +129,14 @@ public sealed class ScanningTests(EngineFixture engine)
             (response.Technologies!.DeepCdr.Status, response.Technologies.Metascan.Status, response.Technologies.Dlp.Status, response.Technologies.SandBox.Status));
     }
 
+    [Fact]
+    public void ScanInstanceRequestResult_IsWrittenThroughItsConverter()
+    {
+        var options = new System.Text.Json.JsonSerializerOptions { Converters = { new ScanInstanceRequestResultConverter() } };
+
+        Assert.Contains("\"DataId\":\"d1\"", System.Text.Json.JsonSerializer.Serialize(new ScanInstanceRequestResult { DataId = "d1" }, options));
+    }
+
     private static ScanRequest NewScanRequest(string url, byte[] content, string fileName) => new()
     {
         ScanUrl = url,
