@@ -89,10 +89,6 @@ internal sealed class BlockedFileRemediationHandler(
             if (await RemediationHandlerHelpers.IsDestinationStorageDisabled(remediationDataContext, StorageCachedProvider, RemediationTypeString, cancellationToken))
             {
                 await UpdateRemediationActions(remediationDataContext, cancellationToken);
-                // A disabled destination resets the result, so the method returns false when the
-                // last context processed has a disabled destination, even if an earlier context
-                // was scheduled.
-                isRemediationScheduled = false;
                 continue;
             }
 
