@@ -103,6 +103,22 @@ public sealed class RemediationJobTests(ServiceFixture fixture) : IClassFixture<
         await ServiceFixture.Next(fixture.PostProcessed, e => e.ObjectId == fileId);
     }
 
+    [Fact]
+    public async Task Blocked_delete_is_started_when_a_later_blocked_move_has_no_destination_storage()
+    {
+        var move = Remediation(RemediationType.BlockedFileRemediation, RemediationHandlingType.Move);
+        var gone = fixture.AddStorage("gone" + move.Id);
+        fixture.Storages.TryRemove(gone.Id, out _);
+        move.Configuration = JsonParser<MoveCopyRemediationConfigDto>.Serialize(new MoveCopyRemediationConfigDto
+            { DestinationStorageInformation = gone, DestinationAccountInformation = new AccountDto { Id = gone.AccountId } });
+        var fileId = await fixture.AddScannedFile("Blocked", Remediation(RemediationType.BlockedFileRemediation, RemediationHandlingType.Delete), move);
+
+        await PublishScanned(fileId);
+
+        var start = await ServiceFixture.Next(fixture.Started, e => e.ObjectId == fileId);
+        Assert.Equal(RemediationActionType.DeleteOriginal, start.ActionDetails.ActionType);
+    }
+
     [Theory]
     [InlineData(RemediationType.BlockedFileRemediation, RemediationHandlingType.Copy, RemediationActionType.CopyBlocked, ObjectActionType.BlockedCopied)]
     [InlineData(RemediationType.Sanitize, RemediationHandlingType.Keep, RemediationActionType.KeepSanitized, ObjectActionType.CdrAcknowledge)]
