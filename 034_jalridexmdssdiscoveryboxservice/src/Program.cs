@@ -53,18 +53,15 @@ namespace jalridex.mdss.discovery.box.service
 									 .Build();
 
 				// RunAsync returns only after the host stops, so the two handlers below are
-				// attached during shutdown, not at startup.
-				await _host.RunAsync(Cts.Token).ConfigureAwait(false);
-
+				// attached before it starts.
 				Console.CancelKeyPress += async (_, _) =>
 										  {
 											  await Shutdown().ConfigureAwait(false);
 										  };
 
-				AppDomain.CurrentDomain.ProcessExit += async (_, _) =>
-													   {
-														   await Shutdown().ConfigureAwait(false);
-													   };
+				AppDomain.CurrentDomain.ProcessExit += (_, _) => Cts.Cancel();
+
+				await _host.RunAsync(Cts.Token).ConfigureAwait(false);
 			}
 			catch (Exception exception)
 			{
