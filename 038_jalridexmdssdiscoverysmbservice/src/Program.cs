@@ -52,13 +52,13 @@ internal static class Program
                 .UseConsoleLifetime()
                 .Build();
 
+            Console.CancelKeyPress += async (_, _) => { await Shutdown().ConfigureAwait(false); };
+
+            AppDomain.CurrentDomain.ProcessExit += (_, _) => Cts.Cancel();
+
             // This waits until the host stops, either through the console lifetime or through
             // cancellation of Cts.
             await _host.RunAsync(Cts.Token).ConfigureAwait(false);
-
-            Console.CancelKeyPress += async (_, _) => { await Shutdown().ConfigureAwait(false); };
-
-            AppDomain.CurrentDomain.ProcessExit += async (_, _) => { await Shutdown().ConfigureAwait(false); };
         }
         catch (Exception ex)
         {
