@@ -50,19 +50,16 @@ internal static class Program
                 .UseConsoleLifetime()
                 .Build();
 
-            // Blocks until the host stops, either through the console lifetime or through
-            // cancellation of Cts.
-            await _host.RunAsync(Cts.Token).ConfigureAwait(false);
-
             Console.CancelKeyPress += async (_, _) =>
             {
                 await Shutdown().ConfigureAwait(false);
             };
 
-            AppDomain.CurrentDomain.ProcessExit += async (_, _) =>
-            {
-                await Shutdown().ConfigureAwait(false);
-            };
+            AppDomain.CurrentDomain.ProcessExit += (_, _) => Cts.Cancel();
+
+            // Blocks until the host stops, either through the console lifetime or through
+            // cancellation of Cts.
+            await _host.RunAsync(Cts.Token).ConfigureAwait(false);
         }
         catch (Exception ex)
         {
