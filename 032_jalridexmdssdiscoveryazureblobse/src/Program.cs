@@ -54,10 +54,10 @@ namespace jalridex.mdss.discovery.azureblob.service
                     .UseConsoleLifetime()
                     .Build();
 
-                await _host.RunAsync(Cts.Token).ConfigureAwait(false);
-
                 Console.CancelKeyPress += async (o, a) => { await Shutdown().ConfigureAwait(false); };
-                AppDomain.CurrentDomain.ProcessExit += async (o, a) => { await Shutdown().ConfigureAwait(false); };
+                AppDomain.CurrentDomain.ProcessExit += (o, a) => Cts.Cancel();
+
+                await _host.RunAsync(Cts.Token).ConfigureAwait(false);
             }
             catch (Exception e)
             {
