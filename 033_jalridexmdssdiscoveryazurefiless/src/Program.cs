@@ -43,18 +43,14 @@ namespace jalridex.mdss.discovery.azurefiles.service
                     services.AddHostedService<StorageRequestsHandler>();
                 }).UseConsoleLifetime().Build();
 
-                // This await returns only after the host has stopped. Everything after it runs
-                // once the host is already down.
-                await _host.RunAsync(Cts.Token).ConfigureAwait(false);
-
                 Console.CancelKeyPress += async (_, _) =>
                 {
                     await Shutdown().ConfigureAwait(false);
                 };
-                AppDomain.CurrentDomain.ProcessExit += async (_, _) =>
-                {
-                    await Shutdown().ConfigureAwait(false);
-                };
+                AppDomain.CurrentDomain.ProcessExit += (_, _) => Cts.Cancel();
+
+                // This await returns only after the host has stopped.
+                await _host.RunAsync(Cts.Token).ConfigureAwait(false);
             }
             catch (Exception ex)
             {
