@@ -50,17 +50,14 @@ internal static class Program
                 .UseConsoleLifetime()
                 .Build();
 
-            await _host.RunAsync(Cts.Token).ConfigureAwait(false);
-
             Console.CancelKeyPress += async (_, _) =>
             {
                 await Shutdown().ConfigureAwait(false);
             };
 
-            AppDomain.CurrentDomain.ProcessExit += async (_, _) =>
-            {
-                await Shutdown().ConfigureAwait(false);
-            };
+            AppDomain.CurrentDomain.ProcessExit += (_, _) => Cts.Cancel();
+
+            await _host.RunAsync(Cts.Token).ConfigureAwait(false);
         }
         catch (Exception exception)
         {
