@@ -46,12 +46,12 @@ internal static class Program
             }).UseConsoleLifetime().Build();
 
             // RunAsync returns only after the host stops, so the two handlers registered below are
-            // attached only after shutdown has already happened.
-            await _host.RunAsync(Cts.Token).ConfigureAwait(false);
-
+            // attached before it starts.
             Console.CancelKeyPress += async (_, _) => { await Shutdown().ConfigureAwait(false); };
 
-            AppDomain.CurrentDomain.ProcessExit += async (_, _) => { await Shutdown().ConfigureAwait(false); };
+            AppDomain.CurrentDomain.ProcessExit += (_, _) => Cts.Cancel();
+
+            await _host.RunAsync(Cts.Token).ConfigureAwait(false);
         }
         catch (Exception ex)
         {
