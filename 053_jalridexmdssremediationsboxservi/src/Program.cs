@@ -48,13 +48,12 @@ namespace jalridex.mdss.remediations.box.service
                     .ConfigureServices((_, services) => ConfigureHost(services, _eventBusFactory))
                     .UseConsoleLifetime()
                     .Build();
-                // RunAsync returns only after the host has stopped, so the handlers below are
-                // attached after shutdown and never take part in it; any code that must run on
+                // RunAsync returns only after the host has stopped, so any code that must run on
                 // Ctrl+C or process exit has to be in place before this await.
-                await _host.RunAsync(Cts.Token).ConfigureAwait(false);
-
                 Console.CancelKeyPress += async (_,_) => await Shutdown().ConfigureAwait(false);
-                AppDomain.CurrentDomain.ProcessExit += async (_,_) => await Shutdown().ConfigureAwait(false);
+                AppDomain.CurrentDomain.ProcessExit += (_,_) => Cts.Cancel();
+
+                await _host.RunAsync(Cts.Token).ConfigureAwait(false);
             }
             catch (Exception e)
             {
