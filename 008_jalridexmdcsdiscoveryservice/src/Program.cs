@@ -60,10 +60,6 @@ namespace jalridex.mdcs.discovery.service
                 .UseConsoleLifetime()
                 .Build();
 
-            // RunAsync returns only after the host has stopped, so the handlers below are attached
-            // during shutdown, not while the service is running. Cancelling Cts ends this wait.
-            await _host.RunAsync(Cts.Token).ConfigureAwait(false);
-
             // Handlers are async void. The process does not wait for Shutdown to finish before it
             // exits.
             Console.CancelKeyPress += async (_, _) =>
@@ -74,6 +70,10 @@ namespace jalridex.mdcs.discovery.service
             // Environment.Exit inside ProcessExit would wait for the exit already under way, so this
             // path does the shutdown work without it.
             AppDomain.CurrentDomain.ProcessExit += async (_, _) => { await Shutdown(false).ConfigureAwait(false); };
+
+            // RunAsync returns only after the host has stopped, so the handlers above are attached
+            // before it. Cancelling Cts ends this wait.
+            await _host.RunAsync(Cts.Token).ConfigureAwait(false);
         }
 
         private static void ConfigureDiscoveryFactories(IServiceCollection services)
