@@ -36,10 +36,9 @@ namespace jalridex.mdcs.load.balancer.service
                 ConfigureLoadBalancers(services);
                 ConfigureUtils(services);
             }).UseConsoleLifetime().Build();
-            await _host.RunAsync(Cts.Token).ConfigureAwait(false);
-
             Console.CancelKeyPress += async (_, _) => { await Shutdown().ConfigureAwait(false); };
             AppDomain.CurrentDomain.ProcessExit += async (_, _) => { await Shutdown().ConfigureAwait(false); };
+            await _host.RunAsync(Cts.Token).ConfigureAwait(false);
         }
 
         internal static void ConfigureCache(IServiceCollection services)
@@ -78,8 +77,8 @@ namespace jalridex.mdcs.load.balancer.service
             services.AddTransient<IGenericProviderRetryPolicy, GenericProviderRetryPolicy>();
         }
 
-        // Reached only from the handlers above, once the process is exiting: Environment.Exit there would
-        // wait for that exit, so none is called.
+        // Reached from the handlers above; once the process is exiting, Environment.Exit there would
+        // wait for that exit, so none is called (cancelling Cts ends RunAsync in Main).
         private static async Task Shutdown()
         {
             Log.Information("Initiated shut down...");
