@@ -38,12 +38,12 @@ internal static class Program
             .Build();
 
         // RunAsync returns only once the host has stopped, so the two handlers below are attached
-        // after shutdown; until then Ctrl+C and process exit go through UseConsoleLifetime.
-        await _host.RunAsync(Cts.Token).ConfigureAwait(false);
+        // before it.
         Console.CancelKeyPress += async (_, _) => { await Shutdown().ConfigureAwait(false); };
         // Environment.Exit inside ProcessExit would wait for the exit already under way, so this
         // path does the shutdown work without it.
         AppDomain.CurrentDomain.ProcessExit += async (_, _) => { await Shutdown(false).ConfigureAwait(false); };
+        await _host.RunAsync(Cts.Token).ConfigureAwait(false);
     }
 
     private static void ConfigureAuditServices(IServiceCollection services)
