@@ -42,17 +42,14 @@ namespace jalridex.mdcs.security.checklist.service
                 .UseConsoleLifetime()
                 .Build();
 
-            await _host.RunAsync(Cts.Token).ConfigureAwait(false);
-
             Console.CancelKeyPress += async (_, _) =>
             {
                 await Shutdown().ConfigureAwait(false);
             };
 
-            AppDomain.CurrentDomain.ProcessExit += async (_, _) =>
-            {
-                await Shutdown().ConfigureAwait(false);
-            };
+            AppDomain.CurrentDomain.ProcessExit += (_, _) => Cts.Cancel();
+
+            await _host.RunAsync(Cts.Token).ConfigureAwait(false);
         }
 
         internal static void ConfigureSecurityChecklistServices(IServiceCollection services)
