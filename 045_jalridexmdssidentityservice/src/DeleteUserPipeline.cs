@@ -135,7 +135,7 @@ internal sealed class DeleteUserPipeline : IDeleteUserPipeline
     }
 
     /// <summary>
-    /// Passes isNewUser true because it is only called for users still in the new state.
+    /// Tells of a processed, not activated request (the decline mail), because it is only called for users still in the new state.
     /// </summary>
     private async Task PublishEvent(User removedUser, DeleteUserPipelineRequest request, CancellationToken cancellationToken)
     {
