@@ -4,7 +4,7 @@ using jalridex.mdcs.models;
 namespace jalridex.mdcs.api.gateway
 {
     /// <summary>
-    /// Null configs turn into disabled flags, but the recipients type has no default.
+    /// Null configs turn into disabled flags with the recipients type's zero value, all registered users.
     /// </summary>
     internal static class BlockedFileNotificationsConfigConverter
     {
@@ -15,7 +15,7 @@ namespace jalridex.mdcs.api.gateway
                 IsEnabled = blockedFileNotificationsConfigDto?.IsEnabled ?? false,
                 RecipientsType = blockedFileNotificationsConfigDto?.RecipientsType switch
                 {
-                    BlockedFileNotificationsRecipientsTypeDto.AllRegisteredUsers => BlockedFileNotificationsRecipientsType.AllRegisteredUsers,
+                    null or BlockedFileNotificationsRecipientsTypeDto.AllRegisteredUsers => BlockedFileNotificationsRecipientsType.AllRegisteredUsers,
                     BlockedFileNotificationsRecipientsTypeDto.FileOwnerAndAllRegisteredUsers => BlockedFileNotificationsRecipientsType.FileOwnerAndAllRegisteredUsers,
                     BlockedFileNotificationsRecipientsTypeDto.FileOwner => BlockedFileNotificationsRecipientsType.FileOwner,
                     _ => throw new ArgumentOutOfRangeException(nameof(BlockedFileNotificationsConfigDto.RecipientsType))
@@ -24,8 +24,7 @@ namespace jalridex.mdcs.api.gateway
         }
 
         /// <summary>
-        /// Same rule in reverse: a null model throws on RecipientsType even though IsEnabled would
-        /// default to false.
+        /// Same rule in reverse: a null model gives a disabled config for all registered users.
         /// </summary>
         internal static BlockedFileNotificationsConfigDto ToBlockedFileNotificationsConfigDto(BlockedFileNotificationsConfig blockedFileNotificationsConfig)
         {
@@ -34,7 +33,7 @@ namespace jalridex.mdcs.api.gateway
                 IsEnabled = blockedFileNotificationsConfig?.IsEnabled ?? false,
                 RecipientsType = blockedFileNotificationsConfig?.RecipientsType switch
                 {
-                    BlockedFileNotificationsRecipientsType.AllRegisteredUsers => BlockedFileNotificationsRecipientsTypeDto.AllRegisteredUsers,
+                    null or BlockedFileNotificationsRecipientsType.AllRegisteredUsers => BlockedFileNotificationsRecipientsTypeDto.AllRegisteredUsers,
                     BlockedFileNotificationsRecipientsType.FileOwnerAndAllRegisteredUsers => BlockedFileNotificationsRecipientsTypeDto.FileOwnerAndAllRegisteredUsers,
                     BlockedFileNotificationsRecipientsType.FileOwner => BlockedFileNotificationsRecipientsTypeDto.FileOwner,
                     _ => throw new ArgumentOutOfRangeException(nameof(BlockedFileNotificationsConfigDto.RecipientsType))
