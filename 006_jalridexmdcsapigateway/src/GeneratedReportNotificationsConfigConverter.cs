@@ -15,7 +15,7 @@ namespace jalridex.mdcs.api.gateway
                 IsEnabled = generatedReportNotificationsConfigDto?.IsEnabled ?? false,
                 RecipientsType = generatedReportNotificationsConfigDto?.RecipientsType switch
                 {
-                    GeneratedReportNotificationsRecipientsTypeDto.OwnerOnly => GeneratedReportNotificationsRecipientsType.OwnerOnly,
+                    null or GeneratedReportNotificationsRecipientsTypeDto.OwnerOnly => GeneratedReportNotificationsRecipientsType.OwnerOnly,
                     GeneratedReportNotificationsRecipientsTypeDto.AllRegisteredUsers => GeneratedReportNotificationsRecipientsType.AllRegisteredUsers,
                     _ => throw new ArgumentOutOfRangeException(nameof(GeneratedReportNotificationsConfigDto.RecipientsType))
                 }
@@ -29,7 +29,7 @@ namespace jalridex.mdcs.api.gateway
                 IsEnabled = generatedReportNotificationsConfig?.IsEnabled ?? false,
                 RecipientsType = generatedReportNotificationsConfig?.RecipientsType switch
                 {
-                    GeneratedReportNotificationsRecipientsType.OwnerOnly => GeneratedReportNotificationsRecipientsTypeDto.OwnerOnly,
+                    null or GeneratedReportNotificationsRecipientsType.OwnerOnly => GeneratedReportNotificationsRecipientsTypeDto.OwnerOnly,
                     GeneratedReportNotificationsRecipientsType.AllRegisteredUsers => GeneratedReportNotificationsRecipientsTypeDto.AllRegisteredUsers,
                     _ => throw new ArgumentOutOfRangeException(nameof(GeneratedReportNotificationsConfigDto.RecipientsType))
                 }
