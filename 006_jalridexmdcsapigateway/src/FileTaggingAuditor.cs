@@ -102,9 +102,8 @@ namespace jalridex.mdcs.api.gateway
 						: FileTaggingLog.FileTaggingAction.Disabled, cancellationToken).ConfigureAwait(false);
 			}
 
-			// The lambda passed to ForEach is async, so these per-tag log calls are started here
-			// rather than awaited by this method.
-			fileTaggingConfig.FileTags.ForEach(async fileTag =>
+			// The per-tag log calls are awaited one tag after another.
+			await fileTaggingConfig.FileTags.ForEachAsync(async (fileTag, _) =>
 			{
 				if (fileTag.ChangeStatus is not ChangeStatus.NotChanged)
 				{
@@ -134,7 +133,7 @@ namespace jalridex.mdcs.api.gateway
 						FileTaggingLog.FileTaggingAction.TagValuesChanged,
 						fileTag.FileTagType, cancellationToken).ConfigureAwait(false);
 				}
-			});
+			}, cancellationToken).ConfigureAwait(false);
 		}
 
 		private static FileTaggingAuditConfig CreateFileTaggingAuditConfig(PostActionsScanConfigChangeDetector postActionsScanConfigChangeDetector)
