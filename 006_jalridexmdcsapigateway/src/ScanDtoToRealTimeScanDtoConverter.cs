@@ -19,7 +19,7 @@ namespace jalridex.mdcs.api.gateway
         /// </remarks>
         public static RealTimeScanDto Convert(ScanDto scanDto, bool isRealTimeEnabled)
         {
-            // Status and stats DTOs are passed by reference, so both DTOs share the same
+            // Status, stats and sequence DTOs are passed by reference, so both DTOs share the same
             // instances.
             return new RealTimeScanDto
             {
@@ -31,6 +31,7 @@ namespace jalridex.mdcs.api.gateway
                 ScanningState = scanDto.ScanningState,
                 ScanStatusDto = scanDto.ScanStatusDto,
                 ScanStatsDto = scanDto.ScanStatsDto,
+                ScanSequenceDto = scanDto.ScanSequenceDto,
                 IsRealTimeEnabled = isRealTimeEnabled
             };
         }
