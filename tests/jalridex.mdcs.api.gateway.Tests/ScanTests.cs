@@ -112,4 +112,11 @@ public sealed class ScanTests(GatewayFixture fixture)
         Assert.Equal(HttpStatusCode.BadRequest, revert.StatusCode);
         Assert.Equal("REST_API_MSG_REVERT_ENCRYPTED_FILE_FAILED_FILE_NOT_FOUND", (await revert.JsonAsync()).GetProperty("responseKey").GetString());
     }
+
+    [Fact]
+    public void Real_Time_Scan_Keeps_The_Neighbouring_Scan_Ids()
+    {
+        var scan = new ScanDto { ScanSequenceDto = new ScanSequenceDto { PreviousScanId = "a", NextScanId = "b" } };
+        Assert.Equal("b", ScanDtoToRealTimeScanDtoConverter.Convert(scan, true).ScanSequenceDto?.NextScanId);
+    }
 }

@@ -62,6 +62,16 @@ public sealed class SettingsTests(GatewayFixture fixture)
     }
 
     [Fact]
+    public async Task Notifications_Saved_Without_Report_And_Blocked_File_Configs_Read_Back_Disabled()
+    {
+        var admin = await fixture.AdminClientAsync();
+        Assert.Equal(HttpStatusCode.OK, (await admin.PutAsJsonAsync("/api/settings/notifications",
+            new { UserRequestNotificationsConfig = new { IsEnabled = true } })).StatusCode);
+        var read = await (await admin.GetAsync("/api/settings/notifications")).JsonAsync();
+        Assert.False(read.GetProperty("blockedFileNotificationsConfig").GetProperty("isEnabled").GetBoolean());
+    }
+
+    [Fact]
     public async Task Smtp_Update_Is_Validated_Then_Stored()
     {
         await SeedSmtpAsync(fixture, enabled: false);

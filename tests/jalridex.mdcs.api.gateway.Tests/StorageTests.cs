@@ -1,5 +1,9 @@
 using System.Net;
 using System.Net.Http.Json;
+using jalridex.mdcs.data.layer;
+using jalridex.mdcs.logging.client;
+using jalridex.mdcs.models;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace jalridex.mdcs.api.gateway.Tests;
@@ -106,5 +110,32 @@ public sealed class StorageTests(GatewayFixture fixture)
             { Content = JsonContent.Create(new[] { scheduleId }) });
         Assert.True(delete.IsSuccessStatusCode, await delete.Content.ReadAsStringAsync());
         Assert.DoesNotContain("weekly", await client.GetStringAsync($"/api/storage/scan_schedules/{id}/Ascending/0/10"));
+    }
+
+    [Fact]
+    public async Task File_Tagging_Audit_Of_A_Changed_Tag_Is_Written_Before_It_Returns()
+    {
+        var modified = FileTaggingConfig.CreateDefault();
+        modified.FileTags.First().IsEnabled = false;
+        var log = new SlowFileTaggingLog();
+        await new FileTaggingAuditor(log, fixture.Factory.Services.GetRequiredService<IStorageProvider>(), new User()).LogFileTagging(new UpdateScanConfigDto
+        {
+            UpdateScanConfigResult = UpdateScanConfigDto.UpdateScanConfigResultType.Success,
+            InitialPostActionsScanConfig = new PostActionsScanConfig { FileTaggingConfig = FileTaggingConfig.CreateDefault() },
+            ModifiedPostActionsScanConfig = new PostActionsScanConfig { FileTaggingConfig = modified }
+        });
+        Assert.Equal(1, log.TagUpdates);
+    }
+
+    private sealed class SlowFileTaggingLog : IFileTaggingLogService
+    {
+        public int TagUpdates;
+        public Task LogSuccessfulEnableDisable(FileTaggingConfig c, User u, Storage s, FileTaggingLog.FileTaggingAction a, CancellationToken t) => Task.CompletedTask;
+        public Task LogFailedUpdate(FileTaggingConfig c, User u, Storage s, FileTaggingLog.UpdateScanConfigLogResult r, CancellationToken t) => Task.CompletedTask;
+        public async Task LogSuccessfulTagUpdate(FileTaggingConfig c, User u, Storage s, FileTaggingLog.FileTaggingAction a, FileTagType f, CancellationToken t)
+        {
+            await Task.Delay(200, t);
+            Interlocked.Increment(ref TagUpdates);
+        }
     }
 }
