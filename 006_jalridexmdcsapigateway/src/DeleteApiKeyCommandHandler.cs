@@ -49,7 +49,8 @@ namespace jalridex.mdcs.api.gateway
                 {
                     Result = DeleteApiKeyCommandResponse.ResultType.FailedToDeleteApiKey,
                     ResponseKey = "REST_API_MSG_FAILED_TO_UPDATE_API_KEY",
-                    ResponseMessage = "We were unable to delete the requested API Key."
+                    ResponseMessage = "We were unable to delete the requested API Key.",
+                    ApiKey = apiKey
                 };
 
             // Return success.

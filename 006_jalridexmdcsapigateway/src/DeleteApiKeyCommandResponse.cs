@@ -5,7 +5,7 @@ using jalridex.mdcs.models;
 namespace jalridex.mdcs.api.gateway
 {
     /// <summary>
-    /// ApiKey is set only on success and holds the record before deletion.
+    /// ApiKey is set on success and on a failed delete and holds the record before deletion.
     /// </summary>
     public sealed class DeleteApiKeyCommandResponse : RestResponse
     {
