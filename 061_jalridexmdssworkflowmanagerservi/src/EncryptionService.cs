@@ -657,8 +657,8 @@ internal sealed class EncryptionService : IEncryptionService
             var remediations = workflowSnapshot.WorkflowSnapshot!.Remediations;
             var updatedRemediations = new List<RemediationDto>();
 
-            // The list is rebuilt rather than edited in place. Only the remediations that
-            // ProcessRemediations adds survive into the serialized snapshot.
+            // The list is rebuilt rather than edited in place. ProcessRemediations adds every
+            // remediation, re-encrypted where it can be, so the serialized snapshot keeps them all.
             ProcessRemediations(remediations, updatedRemediations, workflowSnapshot, oldAes, newAes);
 
             // Assign back to the workflow object
@@ -697,13 +697,13 @@ internal sealed class EncryptionService : IEncryptionService
                 continue;
             }
 
-            // A configuration that cannot be deserialized is logged and skipped. It is not added
-            // to updatedRemediations, so that remediation is absent from the snapshot written to
-            // the temporary column.
+            // A configuration that cannot be deserialized is logged and kept unchanged, so the
+            // snapshot written to the temporary column still holds that remediation.
             var config = JsonParser<MoveCopyRemediationConfigDto>.Deserialize(remediation.Configuration!);
             if (config == null)
             {
                 Serilog.Log.Error("Failed to deserialize configuration for remediation {WorkflowSnapshotId}", workflowSnapshot.Id);
+                updatedRemediations.Add(remediation);
                 continue;
             }
 
@@ -712,11 +712,12 @@ internal sealed class EncryptionService : IEncryptionService
             config.DestinationAccountInformation.Credentials = updatedCredentials;
             var updatedConfigJson = JsonParser<MoveCopyRemediationConfigDto>.Serialize(config);
 
-            // When serialization returns null the remediation is also dropped from the list
-            // written back for this snapshot.
+            // When serialization returns null the remediation is also kept with its configuration
+            // unchanged in the list written back for this snapshot.
             if (updatedConfigJson == null)
             {
                 Serilog.Log.Error("Failed to deserialize the updated configuration for remediation {WorkflowSnapshotId}", workflowSnapshot.Id);
+                updatedRemediations.Add(remediation);
                 continue;
             }
 
