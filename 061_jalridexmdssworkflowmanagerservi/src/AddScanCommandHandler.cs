@@ -105,8 +105,8 @@ internal class AddScanCommandHandler : IRequestHandler<AddScanCommandRequest, Ad
             };
         }
 
-        // The scan is persisted before the snapshot, so a failed snapshot below leaves a stored
-        // scan without a snapshot.
+        // The scan is persisted before the snapshot, because the snapshot handler reads it back;
+        // a failed snapshot below deletes it again.
         var result = await _scanRepository.Add(scan, cancellationToken);
         if (!result)
         {
@@ -142,10 +142,13 @@ internal class AddScanCommandHandler : IRequestHandler<AddScanCommandRequest, Ad
             Account = account
         }, cancellationToken);
 
-        // The snapshot handler's result, key and message are passed through unchanged, and no
-        // ScanId is returned even though the scan was stored.
+        // The snapshot handler's result, key and message are passed through unchanged, and the
+        // stored scan is deleted again with any snapshot stored before the failure, so a failed
+        // add leaves no scan behind.
         if (snapshotResult.Result != HandlerResponse.ResultType.Success)
         {
+            await _mediator.Send(new DeleteScanWorkflowSnapshotCommandRequest { ScanId = scan.Id, KeepLatest = false }, cancellationToken);
+            await _scanRepository.Delete(scan.Id, cancellationToken);
             return new AddScanCommandResponse
             {
                 Result = snapshotResult.Result,
