@@ -7,8 +7,8 @@ using Serilog;
 namespace jalridex.mdss.workflowmanager.service;
 
 /// <summary>
-/// Imports one workflow, then each of its remediations; remediation failures are only logged and do
-/// not change the returned result.
+/// Imports one workflow, then, if that succeeded, each of its remediations; remediation failures are
+/// only logged and do not change the returned result.
 /// </summary>
 internal class ImportWorkflowCommandHandler : IRequestHandler<ImportWorkflowCommandRequest, ImportWorkflowCommandResponse>
 {
@@ -31,9 +31,9 @@ internal class ImportWorkflowCommandHandler : IRequestHandler<ImportWorkflowComm
         cancellationToken.ThrowIfCancellationRequested();
 
         var executeResponse = await Execute(request.Workflow, cancellationToken);
-        // Remediations are imported even when the workflow import failed, since this loop runs
-        // regardless of executeResponse.
-        foreach (var remediation in request.Workflow.Remediations)
+        // Remediations are imported only when the workflow import succeeded, so a rejected import
+        // adds none of them.
+        foreach (var remediation in executeResponse.Result == HandlerResponse.ResultType.OK ? request.Workflow.Remediations : [])
         {
             // The full remediation list and the target storages go with every request so each
             // remediation can be resolved against its siblings.
