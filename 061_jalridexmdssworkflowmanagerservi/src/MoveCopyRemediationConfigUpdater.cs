@@ -5,8 +5,8 @@ using jalridex.mdss.core.infrastructure;
 namespace jalridex.mdss.workflowmanager.service
 {
     /// <summary>
-    /// Rewrites MoveCopy remediation configurations in one workflow and invalidates the affected
-    /// cache entries.
+    /// Rewrites the MoveCopy remediation configurations that point at an updated storage or account,
+    /// in every workflow, and invalidates the affected cache entries.
     /// </summary>
     internal sealed class MoveCopyRemediationConfigUpdater(
         IRemediationsRepository remediationsRepository,
@@ -23,9 +23,9 @@ namespace jalridex.mdss.workflowmanager.service
         #region Methods
 
         /// <summary>
-        /// Updates MoveCopy remediation configurations within a workflow using the provided predicate and transform functions.
+        /// Updates MoveCopy remediation configurations of all workflows using the provided predicate and transform functions.
         /// </summary>
-        /// <param name="targetId">The target workflow ID.</param>
+        /// <param name="targetId">The ID of the updated storage or account.</param>
         /// <param name="shouldUpdate">Predicate to determine if a config should be updated.</param>
         /// <param name="createUpdatedConfig">Function to create the updated configuration.</param>
         /// <param name="targetName">Name of the target being updated.</param>
@@ -41,10 +41,10 @@ namespace jalridex.mdss.workflowmanager.service
 
             var cacheHashService = _cacheServiceFactory.CreateHashService();
 
-            var remediations = await remediationsRepository.GetByWorkflowId(targetId, cancellationToken);
+            var remediations = await remediationsRepository.GetAll(cancellationToken);
 
-            // Only move or copy remediations with a configuration are considered; others are left
-            // untouched.
+            // Only move or copy remediations with a configuration are considered, whichever
+            // workflow holds them; others are left untouched.
             var moveCopyRemediations = remediations
                 .Where(r => r.Configuration is not null && r.HandlingType.IsTypeMoveOrCopy())
                 .ToList();
