@@ -60,9 +60,9 @@ namespace jalridex.mdss.workflowmanager.service
                     continue;
                 }
 
-                // The id is queued before transforming, so a null transform result still
-                // invalidates the entry without saving anything.
-                hashedIdsToInvalidate.Add(moveCopyRemediation.Id);
+                // The id of the workflow holding the remediation is queued before transforming, so a
+                // null transform result still invalidates that cached workflow without saving anything.
+                hashedIdsToInvalidate.Add(moveCopyRemediation.WorkflowId);
 
                 var updatedConfig = createUpdatedConfig(config);
                 if (updatedConfig is null)
@@ -77,7 +77,8 @@ namespace jalridex.mdss.workflowmanager.service
                 await remediationsRepository.Update(moveCopyRemediation.Id, calls => calls.SetProperty(r => r.Configuration, moveCopyRemediation.Configuration), cancellationToken);
             }
 
-            // The workflow entry is invalidated only when at least one configuration matched.
+            // The cached workflows holding the matched configurations are invalidated only when at
+            // least one configuration matched.
             if (hashedIdsToInvalidate.Count > 0)
             {
                 foreach (var id in hashedIdsToInvalidate)
