@@ -231,4 +231,97 @@ public sealed partial class WorkflowManagerJobTests
         var response = await AddBlockedFileRemediation(workflowId, "{\"DestinationStorageId\":\"s1\"}", RemediationHandlingType.Move);
         Assert.Equal("REST_API_MSG_INVALID_REMEDIATION_CONFIGURATION", response.ResponseKey);
     }
+
+    [Fact]
+    public async Task Import_of_a_workflow_id_that_exists_is_refused_without_adding_its_remediations()
+    {
+        var workflowId = await AddWorkflow("imp-" + Guid.NewGuid().ToString("N")[..8]);
+        var remediationId = Guid.NewGuid().ToString();
+        var imported = await fixture.Rpc<ImportWorkflowEvent, ImportWorkflowRpcResponse>(new ImportWorkflowEvent
+        {
+            Workflow = new ImportWorkflowDto
+            {
+                Id = workflowId, Name = "imported", Rules = ["rule"], ScanProcessFlow = ScanProcessFlowDto.WithoutScanning, Filters = new FiltersDto(),
+                Remediations = [new RemediationDto { Id = remediationId, WorkflowId = workflowId, IsEnabled = true, Configuration = "{}", Type = RemediationType.BlockedFileRemediation, HandlingType = RemediationHandlingType.Delete }]
+            },
+            Storages = [], UserInfo = User, TenantId = ""
+        });
+
+        Assert.NotEqual(RpcResponse.ResultType.Success, imported.Result);
+        var read = await fixture.Rpc<GetRemediationsEvent, GetRemediationsResponse>(new GetRemediationsEvent
+            { QueryType = GetRemediationQueryType.ByWorkflowId, WorkflowId = workflowId, TenantId = "" });
+        Assert.DoesNotContain(read.Entries!, r => r.Id == remediationId);
+    }
+
+    /// <summary>
+    /// The workflow's failover pool is gone (the fixture serves no pool), so the scan's snapshot can't be taken.
+    /// </summary>
+    [Fact]
+    public async Task Scan_whose_snapshot_fails_is_not_kept()
+    {
+        var storageId = AddStorage(StorageProtocolType.Smb);
+        var workflowId = await AddWorkflow("snap-" + Guid.NewGuid().ToString("N")[..8]);
+        var poolId = Guid.NewGuid().ToString();
+        await using var db = NpgsqlDataSource.Create(Environment.GetEnvironmentVariable("POSTGRESQL_URL")!);
+        await using (var update = db.CreateCommand("UPDATE scan_workflows SET \"ScanProcessFlow\" = 0, \"ScanPoolId\" = $1, \"FailOverScanPoolId\" = $2 WHERE \"Id\" = $3"))
+        {
+            foreach (var value in new[] { poolId, Guid.NewGuid().ToString(), workflowId }) update.Parameters.Add(new NpgsqlParameter { Value = value });
+            await update.ExecuteNonQueryAsync();
+        }
+        using var redis = await StackExchange.Redis.ConnectionMultiplexer.ConnectAsync(jalridex.mdss.caching.CacheServerSettings.GetCacheConnectionString());
+        await redis.GetDatabase().KeyDeleteAsync("Workflow-" + workflowId);
+        await redis.GetDatabase().StringSetAsync("ScanPool-" + poolId, jalridex.mdcs.common.JsonParser<ScanPoolDto>.Serialize(new ScanPoolDto { Id = poolId, Name = "pool", ScanInstances = [] }), TimeSpan.FromMinutes(5));
+
+        var started = await fixture.Rpc<StartScanEvent, StartScanRpcResponse>(new StartScanEvent
+            { StorageId = storageId, Name = "scan", WorkflowId = workflowId, ScanType = ScanType.Instant, ScanConfigDto = new ScanConfigDto(), UserInfo = User, TenantId = "" });
+
+        Assert.NotEqual(RpcResponse.ResultType.Success, started.Result);
+        await using var count = db.CreateCommand("SELECT count(*) FROM scans WHERE \"StorageId\" = $1");
+        count.Parameters.Add(new NpgsqlParameter { Value = storageId });
+        Assert.Equal(0L, await count.ExecuteScalarAsync());
+    }
+
+    [Fact]
+    public async Task Storage_update_reaches_the_move_remediation_of_a_cached_workflow()
+    {
+        var storageId = AddStorage(StorageProtocolType.AwsSdk);
+        var workflowId = await AddWorkflow("upd-" + Guid.NewGuid().ToString("N")[..8]);
+        Assert.Equal(RpcResponse.ResultType.Success, (await AddBlockedFileRemediation(workflowId, $"[{{\"DestinationStorageId\":\"{storageId}\"}}]", RemediationHandlingType.Move)).Result);
+        Task<GetSingleWorkflowRpcResponse> Read() => fixture.Rpc<GetSingleWorkflowEvent, GetSingleWorkflowRpcResponse>(new GetSingleWorkflowEvent
+            { SingleWorkflowFilter = new SingleWorkflowFilter { WorkflowId = workflowId }, TenantId = "" });
+        await Read(); // caches the workflow with its Move
+
+        var renamed = fixture.Storages[storageId];
+        renamed.Name = "renamed-" + storageId;
+        await fixture.Bus.Publish(new StorageUpdatedEvent { StorageId = storageId, Storage = renamed, TenantId = "" },
+            WorkflowManagerEvents.GetOptions(WorkflowManagerEvents.StorageUpdatedEvent));
+
+        for (var i = 0; !(await Read()).Workflow.Remediations!.Any(r => r.HandlingType == RemediationHandlingType.Move && r.Configuration.Contains(renamed.Name)); i++)
+        {
+            Assert.True(i < 50, "the cached workflow kept the old destination storage");
+            await Task.Delay(200);
+        }
+    }
+
+    [Fact]
+    public async Task Snapshot_re_encryption_keeps_a_move_remediation_whose_configuration_is_empty()
+    {
+        var storageId = AddStorage(StorageProtocolType.Smb);
+        var workflowId = await AddWorkflow("snaprem-" + Guid.NewGuid().ToString("N")[..8]);
+        var started = await fixture.Rpc<StartScanEvent, StartScanRpcResponse>(new StartScanEvent
+            { StorageId = storageId, Name = "scan", WorkflowId = workflowId, ScanType = ScanType.Instant, ScanConfigDto = new ScanConfigDto(), UserInfo = User, TenantId = "" });
+        var remediationId = Guid.NewGuid().ToString();
+        await using var db = NpgsqlDataSource.Create(Environment.GetEnvironmentVariable("POSTGRESQL_URL")!);
+        await Sql(db, "UPDATE scan_workflow_snapshots SET \"WorkflowSnapshot\" = jsonb_set(\"WorkflowSnapshot\", '{Remediations}', \"WorkflowSnapshot\"->'Remediations' || jsonb_build_array(jsonb_build_object("
+            + $"'Id', '{remediationId}', 'WorkflowId', \"WorkflowId\", 'IsEnabled', true, 'Configuration', '', 'Type', {(int)RemediationType.BlockedFileRemediation}, 'HandlingType', {(int)RemediationHandlingType.Move}))) WHERE \"ScanId\" = $1", started.ScanId!);
+
+        var sagaId = Guid.NewGuid().ToString();
+        await fixture.Bus.Publish(new ReEncryptScanWorkflowSnapshotRemediationsEvent { Id = sagaId, SagaId = sagaId, NewKey = "key", TenantId = "" },
+            WorkflowManagerEvents.GetOptions(WorkflowManagerEvents.ReEncryptWorkflowSnapshotRemediationsEvent));
+        Assert.True((await ServiceFixture.Next(fixture.Acknowledgements, a => a.SagaId == sagaId)).IsSuccess);
+
+        await using var read = db.CreateCommand("SELECT \"WorkflowSnapshot_reencrypted_temp\" FROM scan_workflow_snapshots WHERE \"ScanId\" = $1");
+        read.Parameters.Add(new NpgsqlParameter { Value = started.ScanId! });
+        Assert.Contains(remediationId, (string)(await read.ExecuteScalarAsync())!);
+    }
 }
