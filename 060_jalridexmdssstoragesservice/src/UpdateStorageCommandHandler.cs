@@ -54,9 +54,9 @@ internal sealed class UpdateStorageCommandHandler : IRequestHandler<UpdateStorag
         if (oldStorageSql == null)
             return HandleStorageNotFound(request, logInfo);
 
-        // Shortcut taken only when no account ID is sent and a non-blank group ID differs from the
-        // stored one. It skips the protocol check, the name check, the remote validation and the
-        // workflow-destination check, and writes only the group.
+        // Shortcut taken only when no account ID is sent, a non-blank group ID differs from the
+        // stored one and nothing else is asked to change. It skips the protocol check, the name
+        // check, the remote validation and the workflow-destination check, and writes only the group.
         if (IsOnlyGroupIdUpdateRequested(request, oldStorageSql))
         {
             var onlyGroupUpdated = await _storageRepository.Update(request.StorageId, StorageUpdateDefinitions.UpdateGroup(request.StorageInformation.GroupId!), cancellationToken);
@@ -149,10 +149,15 @@ internal sealed class UpdateStorageCommandHandler : IRequestHandler<UpdateStorag
     private static bool IsOnlyGroupIdUpdateRequested(UpdateStorageCommandRequest request, StorageSql oldStorageSql)
     {
         // string.Equals here is ordinal, so a group ID that differs only by case counts as a
-        // change.
+        // change. A null name, source or workflow keeps the stored one; any other change takes the
+        // full, validated update.
         return string.IsNullOrWhiteSpace(request.StorageInformation.AccountId)
                && !string.IsNullOrWhiteSpace(request.StorageInformation.GroupId)
-               && !string.Equals(request.StorageInformation.GroupId, oldStorageSql.GroupId);
+               && !string.Equals(request.StorageInformation.GroupId, oldStorageSql.GroupId)
+               && (request.StorageInformation.Name == null || request.StorageInformation.Name == oldStorageSql.Name)
+               && (request.StorageInformation.Source == null || request.StorageInformation.Source == oldStorageSql.Source)
+               && (request.StorageInformation.WorkflowId == null || request.StorageInformation.WorkflowId == oldStorageSql.DefaultWorkflowId)
+               && request.StorageInformation.StorageFunctionality == oldStorageSql.StorageFunctionality;
     }
 
     private static UpdateStorageCommandResponse HandleStorageNotFound(UpdateStorageCommandRequest request, TemplateLog logInfo)
