@@ -114,6 +114,9 @@ public abstract class StoragesRpcService(EventBusServiceBase eventBusService, IT
         storage.StorageFunctionality = information.StorageFunctionality;
         storage.StorageStatus = information.StorageStatus;
         storage.WorkflowId = information.WorkflowId;
+        // A blank group or account keeps the stored one, as the storages service reads it.
+        storage.GroupId = string.IsNullOrWhiteSpace(information.GroupId) ? storage.GroupId : information.GroupId;
+        storage.AccountId = string.IsNullOrWhiteSpace(information.AccountId) ? storage.AccountId : information.AccountId;
         return new Storages.EditStorageRpcResponse { Result = RpcResponse.ResultType.Success, UpdatedStorage = storage };
     }
 
