@@ -305,6 +305,38 @@ public class StoragesServiceTests(ServiceFixture service) : IClassFixture<Servic
         Assert.Equal(RpcResponse.ResultType.Success, edited.Result);
     }
 
+    [Fact]
+    public async Task EditedName_WithANewGroupAndNoAccount_IsValidatedAndSavedWithTheGroup()
+    {
+        var (group, other) = (await service.AddGroup(Unique("group")), await service.AddGroup(Unique("group")));
+        var accountId = await service.AddAccount(group.Id, $$"""{"Username":"{{Guid.NewGuid():N}}","Secret":"s"}""");
+        var storageId = await InsertStorage(group.Id, accountId, ProtocolType.AwsSdk, VendorType.AmazonS3);
+        // The protocol service takes the requested name and group, as 029's responder does.
+        await service.Bus.SubscribeRpc<EditStorageEvent, EditStorageRpcResponse>(
+            StoragesEvents.GetDirectEventBusOptions("edit_storage_AwsSdk_queue", "storages_specific_storage", "edit_storage_AwsSdk"),
+            (e, _) => { (e.Storage.Name, e.Storage.GroupId) = (e.StorageInformation.Name, e.StorageInformation.GroupId!);
+                return Task.FromResult(new EditStorageRpcResponse { Result = RpcResponse.ResultType.Success, UpdatedStorage = e.Storage }); });
+        var name = Unique("renamed");
+
+        var edited = await service.Rpc<UpdateStorageEvent, UpdateStorageRpcResponse>(new UpdateStorageEvent
+        {
+            TenantId = null, UserInfo = service.User, StorageId = storageId,
+            StorageInformation = new StorageInformation
+            {
+                Name = name, GroupId = other.Id, StorageFunctionality = "{}", VendorType = VendorType.AmazonS3, ProtocolType = ProtocolType.AwsSdk,
+                StorageStatus = new StorageStatus { StatusType = 0 }
+            }
+        }, StoragesEvents.GetOptions(StoragesEvents.UpdateStorageEvent));
+
+        Assert.Equal(RpcResponse.ResultType.Success, edited.Result);
+        await using var db = NpgsqlDataSource.Create(Environment.GetEnvironmentVariable("POSTGRESQL_URL")!);
+        await using var read = db.CreateCommand("SELECT \"Name\", \"GroupId\" FROM storages WHERE \"Id\" = $1");
+        read.Parameters.Add(new NpgsqlParameter { Value = storageId });
+        await using var row = await read.ExecuteReaderAsync();
+        Assert.True(await row.ReadAsync());
+        Assert.Equal((name, other.Id), (row.GetString(0), row.GetString(1)));
+    }
+
     private static async Task<string> InsertStorage(string groupId, string accountId, ProtocolType protocolType = ProtocolType.Smb, VendorType vendorType = VendorType.SmbCompatible)
     {
         var storageId = Guid.NewGuid().ToString();
