@@ -66,8 +66,8 @@ public partial class WebHookDiscoveryObjectHandler(IServiceScopeFactory serviceS
             return;
         }
 
-        // Unlike the on-demand handler, failures here are only logged and the scan state is not
-        // set to failed.
+        // As in the on-demand handler, a failure other than cancellation sets the scan that was set
+        // running to failed.
         try
         {
             // The scan is set to running before the process status is logged and the request is
@@ -84,6 +84,7 @@ public partial class WebHookDiscoveryObjectHandler(IServiceScopeFactory serviceS
         }
         catch (Exception ex)
         {
+            await SetDiscoveryAndScanState(eventMessage.ScanId, eventMessage.TenantId, DiscoveryState.Failed, ScanningState.Failed, cancellationToken);
             LogDiscoveryFailed(ex);
             return;
         }
