@@ -247,6 +247,36 @@ public class DiscoveryServiceJobTests
     }
 
     [Fact]
+    public async Task Webhook_object_whose_discovery_cannot_be_started_fails_the_scan_it_set_running()
+    {
+        var (services, _) = await Start();
+        var id = await Seed(services);
+        var handler = new WebHookDiscoveryObjectHandler(new LoggingDown(services), services.GetRequiredService<jalridex.mdss.discovery.service.IEventBusService>(),
+            Microsoft.Extensions.Logging.Abstractions.NullLogger<WebHookDiscoveryObjectHandler>.Instance);
+
+        await handler.Handle(new WebHookDiscoveryObjectEvent { ScanId = id, TenantId = "t1", MessagePriority = MessagePriority.High,
+            DiscoveryInformation = new ObjectDiscoveryInformation { ObjectMetadata = "{}", StorageProtocolType = StorageProtocolType.Smb, DiscoveryMode = DiscoveryMode.WebHookObject } });
+
+        Assert.Equal((DiscoveryState.Failed, ScanningState.Failed), (Updates.Last(u => u.Scan.ScanId == id).Scan.DiscoveryState, Updates.Last(u => u.Scan.ScanId == id).Scan.ScanningState));
+    }
+
+    /// <summary>The program's scopes while the audit log can't be written: every process log call fails.</summary>
+    private sealed class LoggingDown(IServiceProvider services) : IServiceScopeFactory, IServiceScope, IServiceProvider
+    {
+        private readonly IServiceScope _scope = services.CreateScope();
+        public IServiceScope CreateScope() => this;
+        public IServiceProvider ServiceProvider => this;
+        public object? GetService(Type type) => type == typeof(jalridex.mdcs.logging.client.IProcessLogService)
+            ? DispatchProxy.Create<jalridex.mdcs.logging.client.IProcessLogService, Failing>() : _scope.ServiceProvider.GetService(type);
+        public void Dispose() => _scope.Dispose();
+    }
+
+    public class Failing : DispatchProxy
+    {
+        protected override object? Invoke(MethodInfo? method, object?[]? args) => Task.FromException(new InvalidOperationException("audit log unreachable"));
+    }
+
+    [Fact]
     public async Task Download_information_request_is_answered_by_the_storages_protocol_worker()
     {
         var (services, bus) = await Start();
