@@ -243,10 +243,18 @@ internal class DiscoveredFileRemediationHandler(
             }
             catch (Exception ex) when (ex is not OperationCanceledException)
             {
-                // Cancellation is let through untouched; any other error is logged, the action is
-                // marked Failed, and the loop stops, leaving later contexts untriggered.
-                await objectRemediationLogService.LogAction(file, storage, scan, AuditLogLevel.Error, remediationDataContext.Remediation, "", cancellationToken);
-                await HandleRemediationException(file, remediationDataContext, ex, ObjectActionState.Failed, cancellationToken);
+                // Cancellation is let through untouched; any other error marks the action Failed
+                // (whatever the token), is audit-logged, and the loop stops, leaving later contexts
+                // untriggered. An audit entry that cannot be written does not replace the error.
+                await HandleRemediationException(file, remediationDataContext, ex, ObjectActionState.Failed, CancellationToken.None);
+                try
+                {
+                    await objectRemediationLogService.LogAction(file, storage, scan, AuditLogLevel.Error, remediationDataContext.Remediation, "", cancellationToken);
+                }
+                catch (Exception logException) when (logException is not OperationCanceledException)
+                {
+                    Serilog.Log.Error(logException, "The audit entry of the failed remediation of file {FileId} could not be written", file.Id);
+                }
                 throw new RemediationHandlerException($"{nameof(DiscoveredFileRemediationHandler)} error", ex);
             }
         }
