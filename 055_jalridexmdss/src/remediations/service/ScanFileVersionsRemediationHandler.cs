@@ -148,10 +148,18 @@ internal sealed class ScanFileVersionsRemediationHandler(
             }
             catch (Exception ex) when (ex is not OperationCanceledException)
             {
-                // Any failure other than cancellation is audit-logged at Error level, then the
-                // action is marked ActionFailed.
-                await _objectRemediationLogService.LogAction(file, storage, scan, AuditLogLevel.Error, remediationDataContext.Remediation, "", cancellationToken);
-                await HandleRemediationException(file, remediationDataContext, ex, ObjectActionState.ActionFailed, cancellationToken);
+                // Any failure other than cancellation marks the action ActionFailed (whatever the
+                // token), then is audit-logged at Error level; an audit entry that cannot be
+                // written does not replace the error.
+                await HandleRemediationException(file, remediationDataContext, ex, ObjectActionState.ActionFailed, CancellationToken.None);
+                try
+                {
+                    await _objectRemediationLogService.LogAction(file, storage, scan, AuditLogLevel.Error, remediationDataContext.Remediation, "", cancellationToken);
+                }
+                catch (Exception logException) when (logException is not OperationCanceledException)
+                {
+                    Serilog.Log.Error(logException, "The audit entry of the failed file-version scan of file {FileId} could not be written", file.Id);
+                }
                 // The rethrow ends the loop, so the remaining contexts publish no event.
                 // Cancellation is not caught and leaves the action state unchanged.
                 throw new RemediationHandlerException($"{nameof(ScanFileVersionsRemediationHandler)} error", ex);
