@@ -62,4 +62,10 @@ internal sealed class FileIdentityService<T> : IFileIdentityService<T>
         }, cancellationToken).ConfigureAwait(false);
         return true;
     }
+
+    public async Task DeleteFileIdentity(T item, string storageId, bool isFromRealTime, CancellationToken cancellationToken = default)
+    {
+        var (path, _, hash) = _identityOf(item);
+        await _fileIdentityProvider.DeleteByPathAndHash(path, hash, storageId, isFromRealTime, cancellationToken).ConfigureAwait(false);
+    }
 }

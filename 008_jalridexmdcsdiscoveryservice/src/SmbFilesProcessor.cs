@@ -76,7 +76,8 @@ internal sealed class SmbFilesProcessor : DiscoveredFilesProcessorBase<SmbFile>,
 
     /// <summary>
     /// Order matters: identity creation decides whether the file is new. Files already known, or
-    /// older than the start date, are logged at most and never published.
+    /// older than the start date, are logged at most and never published. A file whose storing or
+    /// publishing fails loses its identity again.
     /// </summary>
     private async Task ProcessFileFromRealTimeDiscovery(SmbProcessorInput o, SmbFile smbFile)
     {
@@ -100,7 +101,17 @@ internal sealed class SmbFilesProcessor : DiscoveredFilesProcessorBase<SmbFile>,
             return;
         }
 
-        await ProcessDiscoveredFile(smbFile, o.Scan, o.CancellationToken).ConfigureAwait(false);
+        try
+        {
+            await ProcessDiscoveredFile(smbFile, o.Scan, o.CancellationToken).ConfigureAwait(false);
+        }
+        catch
+        {
+            // The identity is removed again, so a later real-time scan stores and publishes the
+            // file instead of taking it as already processed.
+            await CreateFileIdentityService().DeleteFileIdentity(smbFile, o.Scan.StorageId, o.IsFromRealTime).ConfigureAwait(false);
+            throw;
+        }
     }
 
     /// <summary>
