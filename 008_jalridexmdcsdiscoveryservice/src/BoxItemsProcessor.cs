@@ -117,7 +117,17 @@ internal sealed class BoxItemsProcessor : DiscoveredFilesProcessorBase<BoxFile>,
                 return;
             }
 
-            await ProcessDiscoveredFile(boxFile, o.BoxUser, o.Scan, o.CancellationToken).ConfigureAwait(false);
+            try
+            {
+                await ProcessDiscoveredFile(boxFile, o.BoxUser, o.Scan, o.CancellationToken).ConfigureAwait(false);
+            }
+            catch
+            {
+                // The identity is removed again, so a later real-time scan stores and publishes
+                // the file instead of taking it as already processed.
+                await CreateFileIdentityService().DeleteFileIdentity(boxFile, o.Scan.StorageId, o.IsFromRealTime).ConfigureAwait(false);
+                throw;
+            }
         }
         else
         {
