@@ -2,7 +2,8 @@ namespace jalridex.mdcs.logging.service;
 
 /// <summary>
 /// The JSON held in a Kafka logger's Configuration: security protocol ("PLAINTEXT", "SSL",
-/// "SASL_PLAINTEXT", "SASL_SSL") and, for SASL, the mechanism and credentials.
+/// "SASL_PLAINTEXT", "SASL_SSL"), for SASL the mechanism and credentials, and for SSL the CA
+/// location and the client certificate, key and key password.
 /// </summary>
 internal sealed class KafkaConfigurationSettings
 {
@@ -13,4 +14,12 @@ internal sealed class KafkaConfigurationSettings
     public string? SaslUsername { get; init; }
 
     public string? SaslPassword { get; init; }
+
+    public string? SslCaLocation { get; init; }
+
+    public string? SslCertificateLocation { get; init; }
+
+    public string? SslKeyLocation { get; init; }
+
+    public string? SslKeyPassword { get; init; }
 }

@@ -32,7 +32,7 @@ internal sealed class KafkaConnectionSettings : ExternalLoggerConnectionSettings
     /// </summary>
     /// <remarks>
     /// Optional, it can include the following properties:
-    /// Security:BootstrapServers, Security:Protocol, Security:SslCaLocation, Security:SslCertificateLocation, Security:SslKeyLocation, Security:SslKeyPassword.
+    /// SecurityProtocol, SaslMechanism, SaslUsername, SaslPassword, SslCaLocation, SslCertificateLocation, SslKeyLocation, SslKeyPassword.
     /// </remarks>
     public required string Configuration
     {

@@ -60,7 +60,10 @@ public sealed class KafkaConnectionTester : IExternalLoggerConnectionTester, IDi
                 SaslMechanism = ExternalLoggerConfigConverter.GetKafkaSaslMechanism(kafkaConfiguration),
                 SaslUsername = kafkaConfiguration.SaslUsername,
                 SaslPassword = kafkaConfiguration.SaslPassword,
-                SslCaLocation = null,
+                SslCaLocation = kafkaConfiguration.SslCaLocation,
+                SslCertificateLocation = kafkaConfiguration.SslCertificateLocation,
+                SslKeyLocation = kafkaConfiguration.SslKeyLocation,
+                SslKeyPassword = kafkaConfiguration.SslKeyPassword,
                 MessageTimeoutMs = 5000
             };
 
