@@ -26,6 +26,9 @@ public static class LoggerConfigurationExtensions
         string? saslUsername = null,
         string? saslPassword = null,
         string? sslCaLocation = null,
+        string? sslCertificateLocation = null,
+        string? sslKeyLocation = null,
+        string? sslKeyPassword = null,
         string? messageKey = null,
         Action<IProducer<string, byte[]>, Error>? errorHandler = null,
         Action<IProducer<string, byte[]>, LogMessage>? internalLogHandler = null,
@@ -35,7 +38,8 @@ public static class LoggerConfigurationExtensions
         // overload must keep this order in step.
         return KafkaDisposableSink(loggerConfiguration, bootstrapServers, batchSizeLimit, period, securityProtocol,
             saslMechanism,
-            saslUsername, saslPassword, sslCaLocation, topic, null, messageKey, errorHandler, internalLogHandler,
+            saslUsername, saslPassword, sslCaLocation, sslCertificateLocation, sslKeyLocation, sslKeyPassword, topic, null,
+            messageKey, errorHandler, internalLogHandler,
             formatter);
     }
 
@@ -48,6 +52,9 @@ public static class LoggerConfigurationExtensions
         string? saslUsername,
         string? saslPassword,
         string? sslCaLocation,
+        string? sslCertificateLocation,
+        string? sslKeyLocation,
+        string? sslKeyPassword,
         string? topic,
         Func<LogEvent, string?>? topicDecider,
         string? messageKey,
@@ -64,7 +71,10 @@ public static class LoggerConfigurationExtensions
                 SaslMechanism = saslMechanism,
                 SaslUsername = saslUsername,
                 SaslPassword = saslPassword,
-                SslCaLocation = sslCaLocation
+                SslCaLocation = sslCaLocation,
+                SslCertificateLocation = sslCertificateLocation,
+                SslKeyLocation = sslKeyLocation,
+                SslKeyPassword = sslKeyPassword
             }, topic, batchSizeLimit,
             period, topicDecider, messageKey, errorHandler, internalLogHandler, formatter);
         return sink;

@@ -331,7 +331,10 @@ internal sealed class SerilogLoggerBuilder : ISerilogLoggerBuilder
             topic: connectionSettings.Topic,
             saslUsername: kafkaConfiguration.SaslUsername ?? string.Empty,
             saslPassword: kafkaConfiguration.SaslPassword ?? string.Empty,
-            sslCaLocation: string.Empty,
+            sslCaLocation: kafkaConfiguration.SslCaLocation,
+            sslCertificateLocation: kafkaConfiguration.SslCertificateLocation,
+            sslKeyLocation: kafkaConfiguration.SslKeyLocation,
+            sslKeyPassword: kafkaConfiguration.SslKeyPassword,
             messageKey: "EventTimestamp");
     }
 }
