@@ -35,12 +35,15 @@ internal class DeleteScanSchedulesCommandHandler : IRequestHandler<DeleteScanSch
             return _validationResultService.GetResult(validationResult);
         }
 
+        // Only the requested ids that are schedules of this storage are removed from it.
+        var storage = await _storageProvider.GetById(request.StorageId, cancellationToken).ConfigureAwait(false);
+        var deletedIds = request.ScanScheduleIds.Where(id => storage?.ScanConfig?.ScanSchedules?.Any(s => s.Id == id) == true).ToArray();
         // AreAllDeleted is returned to the caller rather than treated as a failure, so partial
         // deletion still yields Success.
         var areAllDeleted = await _storageProvider.DeleteScanSchedules(request.StorageId, request.ScanScheduleIds, cancellationToken).ConfigureAwait(false);
-        // Publishes every requested id, including ones that were not deleted, after the storage
-        // update completes.
-        await _eventBusService.Publish(new RemoveScansFromSchedulerEvent { ScanScheduleIds = request.ScanScheduleIds }, cancellationToken).ConfigureAwait(false);
+        // Publishes only the ids removed from the storage, after the storage update completes, so
+        // the scheduler keeps the schedules whose records remain.
+        await _eventBusService.Publish(new RemoveScansFromSchedulerEvent { ScanScheduleIds = deletedIds }, cancellationToken).ConfigureAwait(false);
 
         return new DeleteScanSchedulesCommandResponse() { Result = DeleteScanSchedulesCommandResponse.ResultType.Success, AreAllDeleted = areAllDeleted };
     }
