@@ -113,6 +113,30 @@ public sealed class StorageTests(GatewayFixture fixture)
     }
 
     [Fact]
+    public async Task Scan_Schedule_Named_Under_Another_Storage_Stays_With_The_Scheduler()
+    {
+        var client = await fixture.AdminClientAsync();
+        var id = await StorageSeed.AddS3Async(fixture, StorageSeed.Unique("s3"));
+        var other = await StorageSeed.AddS3Async(fixture, StorageSeed.Unique("s3"));
+        await client.PutAsJsonAsync($"/api/storage/{id}/scan_schedule",
+            new { Name = "nightly", RecurrencePattern = new { Type = "Daily", DailyRecurrence = new { EveryNumberOfDays = 1 } } });
+        var scheduleId = (await (await client.GetAsync($"/api/storage/scan_schedules/{id}/Ascending/0/10")).JsonAsync())
+            .GetProperty("entries")[0].GetProperty("id").GetString()!;
+        var unknownId = MongoDB.Bson.ObjectId.GenerateNewId().ToString();
+        await using var scheduler = await BusProbe.BindAsync("gateway_dispatcher", "delete_scan_schedule");
+
+        await client.SendAsync(new HttpRequestMessage(HttpMethod.Delete, $"/api/storage/scan_schedule/{other}")
+            { Content = JsonContent.Create(new[] { scheduleId, unknownId }) });
+        await client.SendAsync(new HttpRequestMessage(HttpMethod.Delete, $"/api/storage/scan_schedule/{id}")
+            { Content = JsonContent.Create(new[] { scheduleId }) });
+
+        // The first removal the scheduler is told of is the one through the schedule's own storage.
+        var removal = await scheduler.ReceiveAsync(scheduleId);
+        Assert.NotNull(removal);
+        Assert.DoesNotContain(unknownId, removal);
+    }
+
+    [Fact]
     public async Task File_Tagging_Audit_Of_A_Changed_Tag_Is_Written_Before_It_Returns()
     {
         var modified = FileTaggingConfig.CreateDefault();
