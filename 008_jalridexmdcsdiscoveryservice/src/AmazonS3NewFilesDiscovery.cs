@@ -48,7 +48,17 @@ internal sealed class AmazonS3NewFilesDiscovery : AmazonS3Discovery
                 continue;
             }
 
-            await ProcessDiscoveredFile(s3Object, scan, cancellationToken).ConfigureAwait(false);
+            try
+            {
+                await ProcessDiscoveredFile(s3Object, scan, cancellationToken).ConfigureAwait(false);
+            }
+            catch
+            {
+                // The identity is removed again, so a later real-time scan stores and publishes
+                // the file instead of taking it as already processed.
+                await FileIdentityServiceFactory.CreateAmazonS3FileIdentityService().DeleteFileIdentity(s3Object, scan.StorageId, true).ConfigureAwait(false);
+                throw;
+            }
         }
     }
 
