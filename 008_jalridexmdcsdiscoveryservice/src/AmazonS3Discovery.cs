@@ -77,7 +77,17 @@ internal abstract class AmazonS3Discovery : StorageDiscovery
                 return;
             }
 
-            await ProcessDiscoveredFile(s3Object, scan, cancellationToken).ConfigureAwait(false);
+            try
+            {
+                await ProcessDiscoveredFile(s3Object, scan, cancellationToken).ConfigureAwait(false);
+            }
+            catch
+            {
+                // The identity is removed again, so the retried event stores and publishes the
+                // object instead of taking it as already processed.
+                await FileIdentityServiceFactory.CreateAmazonS3FileIdentityService().DeleteFileIdentity(s3Object, scan.StorageId, true).ConfigureAwait(false);
+                throw;
+            }
         }
         catch (Exception exception) when (exception is not OperationCanceledException)
         {
