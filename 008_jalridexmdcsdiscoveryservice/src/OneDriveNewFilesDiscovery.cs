@@ -111,7 +111,17 @@ namespace jalridex.mdcs.discovery.service
                         continue;
                     }
 
-                    await ProcessDiscoveredFile(newOneDriveFile, e.Scan, e.CancellationToken).ConfigureAwait(false);
+                    try
+                    {
+                        await ProcessDiscoveredFile(newOneDriveFile, e.Scan, e.CancellationToken).ConfigureAwait(false);
+                    }
+                    catch
+                    {
+                        // The identity is removed again, so a later real-time scan stores and
+                        // publishes the file instead of taking it as already processed.
+                        await FileIdentityServiceFactory.CreateOneDriveFileIdentityService().DeleteFileIdentity(newOneDriveFile, e.Scan.StorageId, true).ConfigureAwait(false);
+                        throw;
+                    }
                 }
             }
             catch (System.OperationCanceledException)
