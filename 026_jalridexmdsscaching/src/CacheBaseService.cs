@@ -97,6 +97,53 @@ internal abstract class CacheBaseService
       return false;
    }
 
+   public async Task<bool> RemoveCacheItemIfValue<T>(string key, T value, CancellationToken cancellationToken = default)
+   {
+      cancellationToken.ThrowIfCancellationRequested();
+
+      try
+      {
+         // False covers a key that is gone or holds another value, and a failed or cancelled call.
+         return await CacheServiceRetryPolicy.CreateRetryPolicy().ExecuteAsync(async _ =>
+         {
+            return await CacheWrapper.CacheItemDeleteIfValue(key, JsonParser<T>.Serialize(value, null));
+         }, cancellationToken);
+      }
+      catch (OperationCanceledException)
+      {
+         LogOperationCanceled(nameof(RemoveCacheItemIfValue));
+      }
+      catch (Exception ex)
+      {
+         LogError(ex);
+      }
+
+      return false;
+   }
+
+   public async Task<bool> SetCacheItemExpirationIfValue<T>(string key, T value, TimeSpan timeSpan, CancellationToken cancellationToken = default)
+   {
+      cancellationToken.ThrowIfCancellationRequested();
+
+      try
+      {
+         return await CacheServiceRetryPolicy.CreateRetryPolicy().ExecuteAsync(async _ =>
+         {
+            return await CacheWrapper.CacheItemKeyExpireIfValue(key, JsonParser<T>.Serialize(value, null), timeSpan);
+         }, cancellationToken);
+      }
+      catch (OperationCanceledException)
+      {
+         LogOperationCanceled(nameof(SetCacheItemExpirationIfValue));
+      }
+      catch (Exception ex)
+      {
+         LogError(ex);
+      }
+
+      return false;
+   }
+
    public async Task<bool> RemoveHashCacheItem(string key, string name, CancellationToken cancellationToken = default)
    {
       cancellationToken.ThrowIfCancellationRequested();

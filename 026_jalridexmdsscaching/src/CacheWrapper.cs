@@ -43,6 +43,16 @@ public sealed class CacheWrapper : ICacheWrapper
     {
         return await _db.KeyDeleteAsync(key);
     }
+
+    public async Task<bool> CacheItemDeleteIfValue(string key, string value)
+    {
+        return await _db.LockReleaseAsync(key, value);
+    }
+
+    public async Task<bool> CacheItemKeyExpireIfValue(string key, string value, TimeSpan expiry)
+    {
+        return await _db.LockExtendAsync(key, value, expiry);
+    }
     
     public async Task<bool> CacheItemKeyExists(string key)
     {

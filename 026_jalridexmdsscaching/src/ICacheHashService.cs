@@ -8,6 +8,12 @@ public interface ICacheHashService
 {
     Task<bool> CacheItemKeyExists(string key, CancellationToken cancellationToken = default);
     Task<bool> RemoveCacheItem(string key, CancellationToken cancellationToken = default);
+    /// <summary>
+    /// Remove the key, or renew its expiry, only while it still holds this value (as Set stored
+    /// it), so a caller cannot touch a key that expired and was written again by someone else.
+    /// </summary>
+    Task<bool> RemoveCacheItemIfValue<T>(string key, T value, CancellationToken cancellationToken = default);
+    Task<bool> SetCacheItemExpirationIfValue<T>(string key, T value, TimeSpan timeSpan, CancellationToken cancellationToken = default);
     Task<bool> RemoveHashCacheItem(string key, string name, CancellationToken cancellationToken = default);
     Task<bool> Set<T>(string key, T value, CacheOptions cacheOptions, CancellationToken cancellationToken = default);
     Task<bool> HashSet<T>(string key, string name, T value, CacheOptions cacheOptions, CancellationToken cancellationToken = default);

@@ -18,6 +18,14 @@ namespace jalridex.mdss.caching
 
         Task<bool> CacheItemDelete(string key);
 
+        /// <summary>
+        /// Deletes the key, or sets its expiry, only while it still holds the given value; the
+        /// check and the change are one step on the server.
+        /// </summary>
+        Task<bool> CacheItemDeleteIfValue(string key, string value);
+
+        Task<bool> CacheItemKeyExpireIfValue(string key, string value, TimeSpan expiry);
+
         Task<bool> CacheItemKeyExists(string key);
 
         Task<bool> HashCacheItemKeyExists(string key, string name);

@@ -3,8 +3,9 @@ using Serilog;
 namespace jalridex.mdss.caching;
 
 /// <summary>
-/// Only one holder at a time per key: acquisition is set-if-absent, and a 30-second expiry frees
-/// the key if the holder dies.
+/// Only one holder at a time per key: acquisition is set-if-absent with a value of this holder's
+/// own, and a 30-second expiry frees the key if the holder dies. Renewal and release touch the key
+/// only while it still holds that value.
 /// </summary>
 public sealed class RedisDistributedLock
 {
@@ -22,12 +23,6 @@ public sealed class RedisDistributedLock
       SetIfNotExists = true
    };
 
-   private static readonly CacheOptions RenewOptions = new CacheOptions
-   {
-      ExpirationType = ExpirationType.Absolute,
-      ExpirationTimeSpan = HeartbeatTtl
-   };
-
    private readonly ICacheHashService _cache;
 
    public RedisDistributedLock(ICacheServiceFactory cacheServiceFactory)
@@ -39,7 +34,8 @@ public sealed class RedisDistributedLock
    /// </summary>
    public async Task<bool> RunExclusiveAsync(string lockKey, Func<CancellationToken, Task> work, CancellationToken cancellationToken)
    {
-      var acquired = await _cache.Set(lockKey, true, AcquireOptions, cancellationToken);
+      var holder = Guid.NewGuid().ToString("N");
+      var acquired = await _cache.Set(lockKey, holder, AcquireOptions, cancellationToken);
       if (!acquired)
       {
          Log.Information("Distributed lock '{LockKey}' already held by another instance; skipping.", lockKey);
@@ -48,45 +44,46 @@ public sealed class RedisDistributedLock
 
       try
       {
-         await RunWithHeartbeat(lockKey, work, cancellationToken);
+         await RunWithHeartbeat(lockKey, holder, work, cancellationToken);
       }
       finally
       {
-         // Uses None so the key is still removed when the caller is cancelled; the removal does
-         // not check ownership.
-         await _cache.RemoveCacheItem(lockKey, CancellationToken.None);
+         // Uses None so the key is still removed when the caller is cancelled; a key that expired
+         // and was taken by another holder is left to that holder.
+         await _cache.RemoveCacheItemIfValue(lockKey, holder, CancellationToken.None);
       }
 
       return true;
    }
 
-   private async Task RunWithHeartbeat(string lockKey, Func<CancellationToken, Task> work, CancellationToken cancellationToken)
+   private async Task RunWithHeartbeat(string lockKey, string holder, Func<CancellationToken, Task> work, CancellationToken cancellationToken)
    {
       using var heartbeatCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
-      var heartbeatTask = RenewHeartbeatAsync(lockKey, heartbeatCts.Token);
+      var heartbeatTask = RenewHeartbeatAsync(lockKey, holder, heartbeatCts.Token);
       try
       {
          await work(cancellationToken);
       }
       finally
       {
-         // Stop the renewal loop before returning, or it could recreate the key after it is
-         // removed.
+         // Stop the renewal loop before returning, so no renewal is still running when the key
+         // is removed.
          await heartbeatCts.CancelAsync();
          await heartbeatTask;
       }
    }
 
-   private async Task RenewHeartbeatAsync(string lockKey, CancellationToken cancellationToken)
+   private async Task RenewHeartbeatAsync(string lockKey, string holder, CancellationToken cancellationToken)
    {
       while (!cancellationToken.IsCancellationRequested)
       {
          try
          {
             await Task.Delay(RenewalInterval, cancellationToken);
-            // Plain set with no ownership check, refreshing the TTL to 30 seconds; None so a
-            // renewal in progress is not aborted partway.
-            await _cache.Set(lockKey, true, RenewOptions, CancellationToken.None);
+            // Refreshes the TTL to 30 seconds only while the key still holds this holder's value,
+            // so it never recreates or overwrites another holder's key; None so a renewal in
+            // progress is not aborted partway.
+            await _cache.SetCacheItemExpirationIfValue(lockKey, holder, HeartbeatTtl, CancellationToken.None);
          }
          catch (OperationCanceledException)
          {
