@@ -81,6 +81,28 @@ public class CacheTests
     }
 
     [Fact]
+    public async Task DistributedLock_WhoseKeyExpiredUnderItsWork_LeavesTheNextHoldersKey()
+    {
+        var factory = Factory(Redis.Value);
+        var key = NewKey();
+        var secondHolds = new TaskCompletionSource();
+        var firstDone = new TaskCompletionSource();
+        Task<bool> second = Task.FromResult(false);
+
+        await new RedisDistributedLock(factory).RunExclusiveAsync(key, async _ =>
+        {
+            await Redis.Value.GetDatabase().KeyDeleteAsync(key); // the key expires while the work runs
+            second = new RedisDistributedLock(factory).RunExclusiveAsync(key, _ => { secondHolds.SetResult(); return firstDone.Task; }, CancellationToken.None);
+            await secondHolds.Task;
+        }, CancellationToken.None);
+
+        var stillHeld = await factory.CreateHashService().CacheItemKeyExists(key);
+        firstDone.SetResult();
+        Assert.True(await second);
+        Assert.True(stillHeld);
+    }
+
+    [Fact]
     public async Task SortedSetPages_ReturnEveryEntryOnce_HighestScoreFirst()
     {
         var key = NewKey();
