@@ -1,4 +1,5 @@
 using System.Text.Json;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using jalridex.mdcs.common;
 using jalridex.mdss.eventbus.common;
@@ -95,10 +96,18 @@ public static class EncryptionEventRecoveryHelper
             };
 
             // First delete the original event, than add the new event with the same key, and then publish
-            await eventsRepository.Delete(options.EventId, cancellationToken);
-            // Delete must come first: adding with the same id while the original row exists would
-            // hit the key conflict.
-            await eventsRepository.Add(eventSql, cancellationToken);
+            // Both run in one transaction, so a failed Add rolls the delete back and the original
+            // event stays stored.
+            var dbContext = scope.ServiceProvider.GetRequiredService<CommonDbContext>();
+            await dbContext.Database.CreateExecutionStrategy().ExecuteAsync(async () =>
+            {
+                await using var transaction = await dbContext.Database.BeginTransactionAsync(cancellationToken);
+                await eventsRepository.Delete(options.EventId, cancellationToken);
+                // Delete must come first: adding with the same id while the original row exists would
+                // hit the key conflict.
+                await eventsRepository.Add(eventSql, cancellationToken);
+                await transaction.CommitAsync(cancellationToken);
+            });
             // Publishing after the row is stored means a failed publish still leaves the event for
             // the recovery pass to resend.
             await publishEventFunc(acknowledgmentEvent, cancellationToken);
