@@ -193,6 +193,39 @@ public sealed class DatabaseRuleTests(DatabaseFixture fx)
         Assert.Contains(DatabaseSchema.FilesStartPartition, partitions);
     }
 
+    [Fact]
+    public async Task ReEncryptionAcknowledgment_WhoseStoreFails_KeepsTheOriginalEvent()
+    {
+        const string tenant = "ack-t";
+        var id = NewId();
+        await using (var db = fx.Common(tenant))
+            Assert.True(await new EventsRepository(db, DatabaseFixture.Tenant(tenant)).Add(new MdssEvent { Id = id, EventName = "Command", Properties = "{}", TenantId = tenant }));
+
+        var services = new ServiceCollection().AddScoped(_ => fx.Common(tenant))
+            .AddScoped<IEventsRepository>(sp => new FailingAdd(new EventsRepository(sp.GetRequiredService<CommonDbContext>(), DatabaseFixture.Tenant(tenant))))
+            .BuildServiceProvider();
+        using (var scope = services.CreateScope())
+            await EncryptionEventRecoveryHelper.SendDataReEncryptionAcknowledgment(scope,
+                new SendDataReEncryptionAcknowledgmentOptions { EventId = id, SagaId = "saga", TenantId = tenant, IsSuccess = true, ServiceName = "svc" },
+                () => new Acknowledgment { TenantId = tenant }, (_, _) => Task.CompletedTask);
+
+        await using var check = fx.Common(tenant);
+        Assert.Equal("Command", (await new EventsRepository(check, DatabaseFixture.Tenant(tenant)).GetById(id))?.EventName);
+    }
+
+    private sealed class Acknowledgment : jalridex.mdss.eventbus.common.EventBusInternalMessage;
+
+    /// <summary>The store fails after the delete went through, as a dropped connection would.</summary>
+    private sealed class FailingAdd(IEventsRepository inner) : IEventsRepository
+    {
+        public Task<IEnumerable<MdssEvent>> GetAll(CancellationToken cancellationToken = default) => inner.GetAll(cancellationToken);
+        public Task<IEnumerable<MdssEvent>> GetByEventName(string eventName, CancellationToken cancellationToken = default) => inner.GetByEventName(eventName, cancellationToken);
+        public Task<bool> Add(MdssEvent eventSql, CancellationToken cancellationToken = default) => throw new TimeoutException();
+        public Task<bool> AddRange(IEnumerable<MdssEvent> eventSqls, CancellationToken cancellationToken = default) => inner.AddRange(eventSqls, cancellationToken);
+        public Task<MdssEvent> GetById(string id, CancellationToken cancellationToken = default) => inner.GetById(id, cancellationToken);
+        public Task<bool> Delete(string id, CancellationToken cancellationToken = default) => inner.Delete(id, cancellationToken);
+    }
+
     private static string NewId() => Guid.NewGuid().ToString();
 
     private async Task<ObjectIdentity> AddIdentityAsync(string tenant)
