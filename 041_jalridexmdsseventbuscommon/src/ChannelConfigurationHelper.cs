@@ -139,6 +139,8 @@ namespace jalridex.mdss.eventbus.common
         }
 
 
+        internal Task<IChannel> CreateChannelAsync() => _connection.CreateChannelAsync();
+
         public void SetQueueInitialized(string queueName, bool isInitialized)
         {
             _queueInitializationStatus[queueName] = isInitialized;

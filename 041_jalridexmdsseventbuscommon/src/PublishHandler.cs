@@ -139,6 +139,12 @@ public sealed class PublishHandler : IAsyncDisposable
                     }
                 }
 
+                // A channel the broker closed (the 404 above closes it) is replaced, so the next
+                // attempt and later publishes of that priority do not reuse it.
+                if (_publishChannelLow.IsClosed) _publishChannelLow = await _channelConfigurationHelper.CreateChannelAsync();
+                if (_publishChannelMed.IsClosed) _publishChannelMed = await _channelConfigurationHelper.CreateChannelAsync();
+                if (_publishChannelHigh.IsClosed) _publishChannelHigh = await _channelConfigurationHelper.CreateChannelAsync();
+
                 Log.Warning(ex, "{MethodName} has timed out. Retry {Attempt}, waiting {Seconds} seconds",
                     nameof(PublishHandler), retryAttempt, span.TotalSeconds);
             });
