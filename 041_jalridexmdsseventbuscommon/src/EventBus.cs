@@ -1,6 +1,7 @@
 using System.Text;
 using jalridex.mdcs.common;
 using RabbitMQ.Client;
+using RabbitMQ.Client.Exceptions;
 using Serilog;
 
 namespace jalridex.mdss.eventbus.common;
@@ -154,7 +155,7 @@ public sealed class EventBus : IEventBus, IEventBusReconfigurable
             var result = await channel.MessageCountAsync($"{queue}_{priority}");
             return (int)result;
         }
-        catch (Exception exception)
+        catch (OperationInterruptedException exception) when (exception.ShutdownReason?.ReplyCode == 404)
         {
             Log.Error(exception, "There was a problem retrieving the number of messages in queue: {QueueName}", queue);
         }
@@ -163,8 +164,8 @@ public sealed class EventBus : IEventBus, IEventBusReconfigurable
             _semaphoreInternalChannel.Release();
         }
 
-        // This is reached only when the query failed, so callers see 0 both for an empty queue and
-        // for an error.
+        // This is reached only for a queue that does not exist, which holds no messages; any other
+        // failure reaches the caller instead of passing for an empty queue.
         return 0;
     }
 
