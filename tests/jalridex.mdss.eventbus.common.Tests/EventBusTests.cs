@@ -79,6 +79,19 @@ public class EventBusTests
     }
 
     [Fact]
+    public async Task QueueDepth_OfAQueueItMayNotRead_IsAnError_NotZero()
+    {
+        var bus = await Bus();
+        await using var other = await new RabbitMQ.Client.ConnectionFactory { Uri = new EventBusConfig().RabbitMqUri }.CreateConnectionAsync();
+        await using var channel = await other.CreateChannelAsync();
+        var queue = "test_" + Guid.NewGuid().ToString("N");
+        // Another connection's exclusive queue, as every bus's RPC reply queues are.
+        await channel.QueueDeclareAsync(queue + "_High", durable: false, exclusive: true, autoDelete: true);
+
+        await Assert.ThrowsAnyAsync<RabbitMQ.Client.Exceptions.OperationInterruptedException>(() => bus.GetNumberOfMessagesInQueue(queue, MessagePriority.High));
+    }
+
+    [Fact]
     public async Task RpcRequest_GetsTheSubscribersResponse()
     {
         var bus = await Bus();
