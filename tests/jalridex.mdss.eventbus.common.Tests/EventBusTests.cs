@@ -92,6 +92,29 @@ public class EventBusTests
     }
 
     [Fact]
+    public async Task Publish_AfterItsExchangeWasDeleted_IsDeliveredOnTheRetry()
+    {
+        var bus = await Bus();
+        var exchange = "test_" + Guid.NewGuid().ToString("N");
+        // The queue outlives the one-minute wait before the retry.
+        var options = new EventBusOptions(exchange + "_queue", exchange, "direct", exchange,
+            new QueueOptions(durable: false, arguments: new Dictionary<string, object> { ["x-expires"] = 300_000 }));
+        var sent = (string text) => bus.Publish(new TextEvent { TenantId = "t", Text = text, MessagePriority = MessagePriority.Low }, options);
+        await sent("first");
+        await using (var other = await new RabbitMQ.Client.ConnectionFactory { Uri = new EventBusConfig().RabbitMqUri }.CreateConnectionAsync())
+        await using (var channel = await other.CreateChannelAsync())
+            await channel.ExchangeDeleteAsync(exchange);
+        await sent("lost"); // the broker closes the publishing channel with a 404
+        await Task.Delay(500);
+
+        await sent("retried").WaitAsync(TimeSpan.FromSeconds(90));
+
+        var received = new TaskCompletionSource<string>();
+        await bus.Subscribe<TextEvent>(options, (e, _) => { if (e.Text == "retried") received.TrySetResult(e.Text); return Task.CompletedTask; });
+        Assert.Equal("retried", await received.Task.WaitAsync(Wait));
+    }
+
+    [Fact]
     public async Task RpcRequest_GetsTheSubscribersResponse()
     {
         var bus = await Bus();
