@@ -125,6 +125,12 @@ public sealed class PublishRpcHandler : IAsyncDisposable
     {
         cancellationToken.ThrowIfCancellationRequested();
 
+        // A channel the broker closed (a request to a missing exchange closes it with a 404) is
+        // replaced, so this attempt and later requests of that priority do not reuse it.
+        if (_rpcPublishChannelLow.IsClosed) _rpcPublishChannelLow = await _queueHelper.CreateChannelAsync();
+        if (_rpcPublishChannelMed.IsClosed) _rpcPublishChannelMed = await _queueHelper.CreateChannelAsync();
+        if (_rpcPublishChannelHigh.IsClosed) _rpcPublishChannelHigh = await _queueHelper.CreateChannelAsync();
+
         IChannel rpcPublishChannel = GetChannelFromMessage(message);
         var consumer = new AsyncEventingBasicConsumer(channel: rpcPublishChannel);
         consumer.ReceivedAsync += Consumer_ReceivedAsync;
