@@ -147,6 +147,31 @@ public class EventBusTests
     }
 
     [Fact]
+    public async Task RpcRequest_AfterItsExchangeWasDeletedAndMadeAgain_GetsItsResponse()
+    {
+        var bus = await Bus();
+        var options = NewDirectOptions(out var queue);
+        var exchange = queue[..^"_queue".Length];
+        await bus.SubscribeRpc<TextEvent, TextResponse>(options,
+            (e, _) => Task.FromResult(new TextResponse { Result = RpcResponse.ResultType.Success, Text = e.Text + "!" }));
+        TextEvent Request(string text) => new() { TenantId = "t", Text = text, MessagePriority = MessagePriority.High };
+        await using var other = await new RabbitMQ.Client.ConnectionFactory { Uri = new EventBusConfig().RabbitMqUri }.CreateConnectionAsync();
+        await using var channel = await other.CreateChannelAsync();
+
+        await bus.PublishRpc<TextEvent, TextResponse>(Request("first"), options);
+        await channel.ExchangeDeleteAsync(exchange);
+        using var cancel = new CancellationTokenSource(TimeSpan.FromSeconds(2));
+        _ = bus.PublishRpc<TextEvent, TextResponse>(Request("lost"), options, cancel.Token); // the broker closes the request channel with a 404
+        await Task.Delay(3000);
+        // The subscriber's service declares its exchange again, as it does when it restarts.
+        await channel.ExchangeDeclareAsync(exchange, "direct", durable: false, autoDelete: false, arguments: new Dictionary<string, object?> { ["x-expires"] = 60_000 });
+        await channel.QueueBindAsync(queue + "_High", exchange, exchange + "_High");
+
+        var response = await bus.PublishRpc<TextEvent, TextResponse>(Request("again"), options).WaitAsync(Wait);
+        Assert.Equal("again!", response.Text);
+    }
+
+    [Fact]
     public async Task RequeueException_HasTheEventDeliveredAgain()
     {
         var bus = await Bus();
