@@ -193,8 +193,16 @@ internal sealed class GraphSubscriptionJob(
             return;
         }
         
-        // Delete old subscription
-        await graphClient.Subscriptions[item.SubscriptionId].DeleteAsync(cancellationToken: cancellationToken);
+        // Delete old subscription (it may have expired or been deleted already; the new one is stored all the same)
+        try
+        {
+            await graphClient.Subscriptions[item.SubscriptionId].DeleteAsync(cancellationToken: cancellationToken);
+        }
+        catch (ODataError odataError)
+        {
+            Serilog.Log.Warning(odataError, "Failed to delete subscription {SubscriptionId} for ScanId: {ScanId} from Graph API",
+                item.SubscriptionId, item.ScanId);
+        }
         // The delta link renewal that follows in the same run then keeps the new subscription.
         (item.SubscriptionId, item.SubscriptionExpiryUtc) = (subscriptionId, subscriptionExpiry);
 
