@@ -610,7 +610,7 @@ internal sealed class GraphSubscriptionJob(
             return (siteId, libraryListIds!);
         }
 
-        var docLibName = string.IsNullOrWhiteSpace(storageSource.Member.NameUrl) ? storageSource.Member.NameUrl : storageSource.Member.Name;
+        var docLibName = !string.IsNullOrWhiteSpace(storageSource.Member.NameUrl) ? storageSource.Member.NameUrl : storageSource.Member.Name;
 
         Serilog.Log.Debug("Retrieving specified document library {LibraryName} for site {SiteId}", docLibName, siteId);
         try
