@@ -68,9 +68,9 @@ internal sealed class ScheduledScansJob(IEventBusService eventBusService, ICache
             return;
         }
 
-        // A null next fire time fails this comparison. So the last firing of a trigger starts no
-        // scan and does not update the stored time.
-        if (nextFireTime > DateTime.UtcNow)
+        // A null next fire time means this is the trigger's last firing: its scan starts too, and
+        // the stored time is not updated.
+        if (nextFireTime == null || nextFireTime > DateTime.UtcNow)
         {
             var workflowResponse = await _eventBusService.PublishRpc<GetSingleWorkflowEvent, GetWorkflowRpcResponse>(new GetSingleWorkflowEvent()
             {
