@@ -41,12 +41,13 @@ internal sealed class TriggerBuilder : ITriggerBuilder
             throw new ArgumentException($"Minutely recurrence pattern is not set");
         }
 
-        TimeSpan diff = DateTime.UtcNow - scanSchedule.CreatedAt;
-        // Elapsed minutes are rounded to the nearest minute, not truncated. Created 10:00:00, now
-        // 10:07:40, every 5: 7.67 rounds to 8, mod is 3, and the next run is 2 minutes after the
-        // start date, or after now if there is none. An interval of zero throws
-        // DivideByZeroException here.
-        int mod = (int)Math.Round(diff.TotalMinutes) % scanSchedule.RecurrencePattern.MinutelyRecurrence.EveryNumberOfMinutes;
+        TimeSpan diff = DateTime.UtcNow - scanSchedule.CreatedAt.AddTicks(-(scanSchedule.CreatedAt.Ticks % TimeSpan.TicksPerMinute));
+        // Elapsed minutes are counted whole from the start of the creation minute, so an unfinished
+        // minute is not counted before it begins on the clock. Created 10:00:00, now 10:07:40,
+        // every 5: 7 minutes, mod is 2, and the next run is 3 minutes after the start date, or
+        // after now if there is none, at the creation second (10:10:00). An interval of zero
+        // throws DivideByZeroException here.
+        int mod = (int)diff.TotalMinutes % scanSchedule.RecurrencePattern.MinutelyRecurrence.EveryNumberOfMinutes;
         if (mod == 0)
         {
             // On an interval boundary whose creation second has not yet passed this minute, the
@@ -60,7 +61,7 @@ internal sealed class TriggerBuilder : ITriggerBuilder
         var minutesToNextRun = scanSchedule.RecurrencePattern.MinutelyRecurrence.EveryNumberOfMinutes - mod;
         var nextRun = GetStartDate(scanSchedule.RecurrencePattern.StartDate).AddMinutes(minutesToNextRun);
 
-        return new DateTime(nextRun.Year, nextRun.Month, nextRun.Day, nextRun.Hour, nextRun.Minute, nextRun.Second, DateTimeKind.Utc);
+        return new DateTime(nextRun.Year, nextRun.Month, nextRun.Day, nextRun.Hour, nextRun.Minute, scanSchedule.CreatedAt.Second, DateTimeKind.Utc);
     }
     private static DateTime GetHourlyStartTime(ScheduledScanDto scanSchedule)
     {
@@ -69,10 +70,11 @@ internal sealed class TriggerBuilder : ITriggerBuilder
             throw new ArgumentException($"Hourly recurrence pattern is not set");
         }
 
-        TimeSpan diff = DateTime.UtcNow - scanSchedule.CreatedAt;
-        // Same rounding as the minutely case, in hours. Created 08:00, now 13:20, every 3: 5.33
-        // rounds to 5, mod is 2, and the run is 1 hour ahead.
-        int mod = (int)Math.Round(diff.TotalHours) % scanSchedule.RecurrencePattern.HourlyRecurrence.EveryNumberOfHours;
+        TimeSpan diff = DateTime.UtcNow - scanSchedule.CreatedAt.AddTicks(-(scanSchedule.CreatedAt.Ticks % TimeSpan.TicksPerHour));
+        // Same count as the minutely case, in hours. Created 08:00, now 13:40, every 3: 5 hours,
+        // mod is 2, and the run is 1 hour ahead at the creation minute (14:00); created 08:30,
+        // now 14:10: 6 hours, mod is 0, and the run is at 14:30.
+        int mod = (int)diff.TotalHours % scanSchedule.RecurrencePattern.HourlyRecurrence.EveryNumberOfHours;
         if (mod == 0)
         {
             if (DateTime.UtcNow.Minute < scanSchedule.CreatedAt.Minute)
@@ -84,7 +86,7 @@ internal sealed class TriggerBuilder : ITriggerBuilder
         var hoursToNextRun = scanSchedule.RecurrencePattern.HourlyRecurrence.EveryNumberOfHours - mod;
         var nextRun = GetStartDate(scanSchedule.RecurrencePattern.StartDate).AddHours(hoursToNextRun);
 
-        return new DateTime(nextRun.Year, nextRun.Month, nextRun.Day, nextRun.Hour, nextRun.Minute, 0, DateTimeKind.Utc);
+        return new DateTime(nextRun.Year, nextRun.Month, nextRun.Day, nextRun.Hour, scanSchedule.CreatedAt.Minute, 0, DateTimeKind.Utc);
     }
     private static DateTime GetDailyStartTime(ScheduledScanDto scanSchedule)
     {
