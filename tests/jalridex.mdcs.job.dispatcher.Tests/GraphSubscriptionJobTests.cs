@@ -24,11 +24,11 @@ public sealed class GraphSubscriptionJobTests(ProgramFixture fixture)
         return Path.Combine(root, ".local", "graph");
     }
 
-    private Task<GraphSubscriptionRpcResponse> Subscription(GraphSubscriptionActionType action, string scanId, string group, string accountId) =>
+    private Task<GraphSubscriptionRpcResponse> Subscription(GraphSubscriptionActionType action, string scanId, string group, string accountId, StorageMemberDto? member = null) =>
         fixture.Bus.PublishRpc<GraphSubscriptionEvent, GraphSubscriptionRpcResponse>(new GraphSubscriptionEvent
         {
             ActionType = action, ScanId = scanId, AccountId = accountId, ClientId = "client", MdssBaseUrl = "https://mdss.local.test",
-            StorageSource = JsonParser<GraphSource>.Serialize(new GraphSource { Group = group }), TenantId = ""
+            StorageSource = JsonParser<GraphSource>.Serialize(new GraphSource { Group = group, Member = member }), TenantId = ""
         }, JobDispatcherEvents.GetOptions(nameof(GraphSubscriptionEvent))).WaitAsync(TimeSpan.FromMinutes(1));
 
     private List<GraphSubscriptionCacheItem> Stored(string scanId) =>
@@ -107,6 +107,42 @@ public sealed class GraphSubscriptionJobTests(ProgramFixture fixture)
             fixture.Scans.TryRemove(scanId, out _);
             fixture.Storages.TryRemove(storageId, out _);
             foreach (var library in new[] { "Documents", "Reports" }) Directory.Delete(Path.Combine(GraphRoot(), $"{group}~{library}"), true);
+        }
+    }
+
+    [Fact]
+    public async Task A_named_library_is_found_by_its_url_name_and_a_subscription_gone_from_graph_is_still_replaced_on_renewal()
+    {
+        var group = "g" + Guid.NewGuid().ToString("N")[..8];
+        foreach (var library in new[] { "Docs", "Reports" }) Directory.CreateDirectory(Path.Combine(GraphRoot(), $"{group}~{library}"));
+        var credentials = Credentials("local-tenant", "local-client");
+        var (scanId, storageId, accountId) = Seed(group, credentials);
+        try
+        {
+            // The library's display name differs from its URL name, as SharePoint's often do.
+            var created = await Subscription(GraphSubscriptionActionType.Create, scanId, group, accountId, new StorageMemberDto { Id = "m1", Name = "Team Documents", NameUrl = "Docs" });
+
+            Assert.Equal(RpcResponse.ResultType.Success, created.Result);
+            var subscription = Assert.Single(Stored(scanId));
+            Assert.Equal($"{group}~Docs", subscription.ListId);
+
+            // The subscription has gone from Graph (deleted there) by the time it is due for renewal.
+            await fixture.Services.GetRequiredService<IGraphServiceClientFactory>().Create(credentials).Subscriptions[subscription.SubscriptionId].DeleteAsync();
+            subscription.SubscriptionExpiryUtc = DateTime.UtcNow.AddDays(1);
+            await fixture.Services.GetRequiredService<IWriteThroughCachedProvider<ScanDto>>().WriteToCacheAndFlushAsync(scanId,
+                s => s.AdditionalProperties = JsonParser<List<GraphSubscriptionCacheItem>>.Serialize([subscription]), CancellationToken.None);
+            using (var scope = fixture.Services.CreateScope()) await scope.ServiceProvider.GetRequiredService<IGraphSubscriptionJob>().StartJob();
+
+            var renewed = Assert.Single(Stored(scanId));
+            Assert.NotEqual(subscription.SubscriptionId, renewed.SubscriptionId);
+            Assert.True(renewed.SubscriptionExpiryUtc > DateTime.UtcNow.AddDays(29));
+            await Subscription(GraphSubscriptionActionType.Delete, scanId, group, accountId);
+        }
+        finally
+        {
+            fixture.Scans.TryRemove(scanId, out _);
+            fixture.Storages.TryRemove(storageId, out _);
+            foreach (var library in new[] { "Docs", "Reports" }) Directory.Delete(Path.Combine(GraphRoot(), $"{group}~{library}"), true);
         }
     }
 
