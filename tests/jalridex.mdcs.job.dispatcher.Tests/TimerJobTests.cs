@@ -489,6 +489,52 @@ public sealed class TimerJobTests(ProgramFixture fixture)
         Assert.NotEmpty((await cache.Get<List<jalridex.mdcs.scanning.CoreWorkflowRule>>($"WorkflowRules-{instance.Id}"))!);
     }
 
+    [Fact]
+    public async Task ScheduledScansJob_StartsTheScanOfATriggersLastFiring()
+    {
+        var start = await Answer<StartScanEvent, StartScanRpcResponse>(JobDispatcherEvents.GetOptions(JobDispatcherEvents.StartScan),
+            new StartScanRpcResponse { Result = RpcResponse.ResultType.Success });
+        await Answer<GetSingleWorkflowEvent, GetWorkflowRpcResponse>(JobDispatcherEvents.GetOptions(nameof(GetSingleWorkflowEvent)),
+            new GetWorkflowRpcResponse { Result = RpcResponse.ResultType.Success });
+        await fixture.Services.GetRequiredService<ICacheServiceFactory>().CreateHashService().Set("MDSS-Cache-License-Validation-Status", true,
+            new CacheOptions { ExpirationType = ExpirationType.Absolute, ExpirationTimeSpan = TimeSpan.FromMinutes(1) });
+        var scheduleId = "sched-" + Guid.NewGuid().ToString("N")[..8];
+
+        // A trigger that fires once: its only firing is its last, with no next fire time.
+        await fixture.Scheduler.ScheduleJob(Quartz.JobBuilder.Create<ScheduledScansJob>().WithIdentity($"{scheduleId} Minutely ").Build(),
+            Quartz.TriggerBuilder.Create().StartNow().Build());
+
+        Assert.Equal(scheduleId, (await start.Task.WaitAsync(Wait)).ScanScheduleId);
+    }
+
+    [Theory]
+    [InlineData(RecurrencePatternDto.RecurrencePatternType.Hourly)]
+    [InlineData(RecurrencePatternDto.RecurrencePatternType.Minutely)]
+    public void TriggerBuilder_StartsAnHourlyOrMinutelyScheduleAtItsNextRun(RecurrencePatternDto.RecurrencePatternType type)
+    {
+        var unit = type == RecurrencePatternDto.RecurrencePatternType.Hourly ? TimeSpan.FromHours(1) : TimeSpan.FromMinutes(1);
+        // Hourly runs fall on the creation minute, minutely ones on the creation second.
+        var tick = unit / 60;
+        DateTime ToTick(DateTime time) => new(time.Ticks - time.Ticks % tick.Ticks, DateTimeKind.Utc);
+        for (var part = 1; part < 60; part++)
+        {
+            // Every 3 units, created 5 units and part sixtieths of one ago: the next run is 6 units after creation.
+            var now = DateTime.UtcNow;
+            var schedule = new ScheduledScanDto
+            {
+                Id = "s1", Name = "Test schedule", StorageId = "storage-1", UserId = "u1", WorkflowId = "wf-1", CreatedAt = now - 5 * unit - part * tick,
+                RecurrencePattern = new RecurrencePatternDto
+                {
+                    Type = type, HourlyRecurrence = new HourlyRecurrenceDto { EveryNumberOfHours = 3 }, MinutelyRecurrence = new MinutelyRecurrenceDto { EveryNumberOfMinutes = 3 }
+                }
+            };
+            var start = new TriggerBuilder().Build(new ScheduleBuilder().BuildSchedule(schedule), schedule, now.DayOfWeek).StartTimeUtc.UtcDateTime;
+            // Not checked when the clock passed a tick while the trigger was built.
+            if (DateTime.UtcNow.Ticks / tick.Ticks == now.Ticks / tick.Ticks)
+                Assert.Equal(ToTick(schedule.CreatedAt + 6 * unit), ToTick(start));
+        }
+    }
+
     private static readonly Lazy<Task<string>> Engine = new(async () =>
     {
         var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
