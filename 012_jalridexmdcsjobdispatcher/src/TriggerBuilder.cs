@@ -110,8 +110,9 @@ internal sealed class TriggerBuilder : ITriggerBuilder
             throw new ArgumentException($"Daily recurrence pattern is not set");
         }
 
-        TimeSpan diff = DateTime.UtcNow - scanSchedule.CreatedAt;
-        // TimeSpan.Days counts whole days only, so a partial day does not advance the cycle.
+        TimeSpan diff = DateTime.UtcNow - scanSchedule.CreatedAt.Date;
+        // Whole days are counted from the start of the creation day, so a day counts once it has
+        // begun on the clock, and ItCanRunToday decides whether its run is still ahead.
         int mod = diff.Days % scanSchedule.RecurrencePattern.DailyRecurrence.EveryNumberOfDays;
 
         if (mod == 0 && ItCanRunToday(scanSchedule))
