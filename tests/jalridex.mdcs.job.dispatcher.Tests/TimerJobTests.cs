@@ -510,11 +510,12 @@ public sealed class TimerJobTests(ProgramFixture fixture)
     [Theory]
     [InlineData(RecurrencePatternDto.RecurrencePatternType.Hourly)]
     [InlineData(RecurrencePatternDto.RecurrencePatternType.Minutely)]
-    public void TriggerBuilder_StartsAnHourlyOrMinutelyScheduleAtItsNextRun(RecurrencePatternDto.RecurrencePatternType type)
+    [InlineData(RecurrencePatternDto.RecurrencePatternType.Daily)]
+    public void TriggerBuilder_StartsAnHourlyMinutelyOrDailyScheduleAtItsNextRun(RecurrencePatternDto.RecurrencePatternType type)
     {
-        var unit = type == RecurrencePatternDto.RecurrencePatternType.Hourly ? TimeSpan.FromHours(1) : TimeSpan.FromMinutes(1);
-        // Hourly runs fall on the creation minute, minutely ones on the creation second.
-        var tick = unit / 60;
+        var unit = type switch { RecurrencePatternDto.RecurrencePatternType.Hourly => TimeSpan.FromHours(1), RecurrencePatternDto.RecurrencePatternType.Minutely => TimeSpan.FromMinutes(1), _ => TimeSpan.FromDays(1) };
+        // Hourly and daily runs fall on the creation minute, minutely ones on the creation second.
+        var tick = type == RecurrencePatternDto.RecurrencePatternType.Minutely ? TimeSpan.FromSeconds(1) : TimeSpan.FromMinutes(1);
         DateTime ToTick(DateTime time) => new(time.Ticks - time.Ticks % tick.Ticks, DateTimeKind.Utc);
         for (var part = 1; part < 60; part++)
         {
@@ -522,10 +523,11 @@ public sealed class TimerJobTests(ProgramFixture fixture)
             var now = DateTime.UtcNow;
             var schedule = new ScheduledScanDto
             {
-                Id = "s1", Name = "Test schedule", StorageId = "storage-1", UserId = "u1", WorkflowId = "wf-1", CreatedAt = now - 5 * unit - part * tick,
+                Id = "s1", Name = "Test schedule", StorageId = "storage-1", UserId = "u1", WorkflowId = "wf-1", CreatedAt = now - 5 * unit - part * unit / 60,
                 RecurrencePattern = new RecurrencePatternDto
                 {
-                    Type = type, HourlyRecurrence = new HourlyRecurrenceDto { EveryNumberOfHours = 3 }, MinutelyRecurrence = new MinutelyRecurrenceDto { EveryNumberOfMinutes = 3 }
+                    Type = type, HourlyRecurrence = new HourlyRecurrenceDto { EveryNumberOfHours = 3 }, MinutelyRecurrence = new MinutelyRecurrenceDto { EveryNumberOfMinutes = 3 },
+                    DailyRecurrence = new DailyRecurrenceDto { EveryNumberOfDays = 3 }
                 }
             };
             var start = new TriggerBuilder().Build(new ScheduleBuilder().BuildSchedule(schedule), schedule, now.DayOfWeek).StartTimeUtc.UtcDateTime;
