@@ -127,15 +127,8 @@ internal abstract class AllowedBlockedFileRemediationHandlerBase : RemediationHa
             {
                 // Marked Failed before the audit entry, whatever the token; an audit entry that
                 // cannot be written neither replaces the error nor stops the other actions.
-                await HandleRemediationException(file, remediationDataContext, ex, ObjectActionState.Failed, CancellationToken.None);
-                try
-                {
-                    await ObjectRemediationLogService.LogAction(file, storage, scan, AuditLogLevel.Warning, remediationDataContext.Remediation, "", cancellationToken);
-                }
-                catch (Exception logException) when (logException is not OperationCanceledException)
-                {
-                    Serilog.Log.Error(logException, "The audit entry of the failed remediation of file {FileId} could not be written", file.Id);
-                }
+                await HandleRemediationFailure(file, storage, scan, remediationDataContext, ex, ObjectActionState.Failed,
+                    ObjectRemediationLogService, AuditLogLevel.Warning, cancellationToken);
                 exceptions.Add(ex);
             }
         }

@@ -246,15 +246,8 @@ internal class DiscoveredFileRemediationHandler(
                 // Cancellation is let through untouched; any other error marks the action Failed
                 // (whatever the token), is audit-logged, and the loop stops, leaving later contexts
                 // untriggered. An audit entry that cannot be written does not replace the error.
-                await HandleRemediationException(file, remediationDataContext, ex, ObjectActionState.Failed, CancellationToken.None);
-                try
-                {
-                    await objectRemediationLogService.LogAction(file, storage, scan, AuditLogLevel.Error, remediationDataContext.Remediation, "", cancellationToken);
-                }
-                catch (Exception logException) when (logException is not OperationCanceledException)
-                {
-                    Serilog.Log.Error(logException, "The audit entry of the failed remediation of file {FileId} could not be written", file.Id);
-                }
+                await HandleRemediationFailure(file, storage, scan, remediationDataContext, ex, ObjectActionState.Failed,
+                    objectRemediationLogService, AuditLogLevel.Error, cancellationToken);
                 throw new RemediationHandlerException($"{nameof(DiscoveredFileRemediationHandler)} error", ex);
             }
         }

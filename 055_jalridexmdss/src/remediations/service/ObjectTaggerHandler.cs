@@ -123,17 +123,8 @@ namespace jalridex.mdss.remediations.service
                 {
                     // The action is marked Failed before the audit entry is written, whatever the
                     // token, and an audit entry that cannot be written does not replace the error.
-                    await HandleRemediationException(file, remediationDataContext, ex, ObjectActionState.Failed,
-                        CancellationToken.None);
-                    try
-                    {
-                        await _objectRemediationLogService.LogAction(file, storage, scan, AuditLogLevel.Error,
-                            remediationDataContext.Remediation, string.Empty, cancellationToken);
-                    }
-                    catch (Exception logException) when (logException is not OperationCanceledException)
-                    {
-                        Log.Error(logException, "The audit entry of the failed tagging of file {FileId} could not be written", file.Id);
-                    }
+                    await HandleRemediationFailure(file, storage, scan, remediationDataContext, ex, ObjectActionState.Failed,
+                        _objectRemediationLogService, AuditLogLevel.Error, cancellationToken);
 
                     // Wraps the cause so callers see one handler-specific exception type, with the
                     // original kept as the inner exception.

@@ -52,6 +52,25 @@ internal abstract class RemediationHandler(IRemediationStatusCachedProvider reme
             remediationDataContext.ObjectRemediationAction, cancellationToken);
     }
 
+    /// <summary>
+    /// Records the failure whatever the token, then writes its audit entry; an audit entry that
+    /// cannot be written is logged and does not replace the failure.
+    /// </summary>
+    protected async Task HandleRemediationFailure(FileDto file, NewStorage storage, ScanDto scan,
+        RemediationDataContextBase remediationDataContext, Exception exception, ObjectActionState state,
+        IObjectRemediationLogService objectRemediationLogService, AuditLogLevel auditLogLevel, CancellationToken cancellationToken)
+    {
+        await HandleRemediationException(file, remediationDataContext, exception, state, CancellationToken.None);
+        try
+        {
+            await objectRemediationLogService.LogAction(file, storage, scan, auditLogLevel, remediationDataContext.Remediation, "", cancellationToken);
+        }
+        catch (Exception logException) when (logException is not OperationCanceledException)
+        {
+            Serilog.Log.Error(logException, "The audit entry of the failed remediation of file {FileId} could not be written", file.Id);
+        }
+    }
+
     protected static string CreateRemediationMetadata(FileDto file, NewStorage storage,
         GetObjectInformationResponse objectInformationResponse, string objectName,
         string destinationStorageMetadata, string destinationAccountMetadata,

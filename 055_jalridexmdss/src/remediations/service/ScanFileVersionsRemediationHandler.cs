@@ -151,15 +151,8 @@ internal sealed class ScanFileVersionsRemediationHandler(
                 // Any failure other than cancellation marks the action ActionFailed (whatever the
                 // token), then is audit-logged at Error level; an audit entry that cannot be
                 // written does not replace the error.
-                await HandleRemediationException(file, remediationDataContext, ex, ObjectActionState.ActionFailed, CancellationToken.None);
-                try
-                {
-                    await _objectRemediationLogService.LogAction(file, storage, scan, AuditLogLevel.Error, remediationDataContext.Remediation, "", cancellationToken);
-                }
-                catch (Exception logException) when (logException is not OperationCanceledException)
-                {
-                    Serilog.Log.Error(logException, "The audit entry of the failed file-version scan of file {FileId} could not be written", file.Id);
-                }
+                await HandleRemediationFailure(file, storage, scan, remediationDataContext, ex, ObjectActionState.ActionFailed,
+                    _objectRemediationLogService, AuditLogLevel.Error, cancellationToken);
                 // The rethrow ends the loop, so the remaining contexts publish no event.
                 // Cancellation is not caught and leaves the action state unchanged.
                 throw new RemediationHandlerException($"{nameof(ScanFileVersionsRemediationHandler)} error", ex);
