@@ -109,6 +109,10 @@ internal static class ConsumerScalingHelper
 
     internal static Task OnChannelShutdown(object? sender, ShutdownEventArgs e, string channelLabel)
     {
+        // A close the program itself started (its bus is disposed on stop) is expected.
+        if (e.Initiator == ShutdownInitiator.Application)
+            return Task.CompletedTask;
+
         Serilog.Log.Fatal(e.Exception,
             "({LibraryName}) RabbitMq {ChannelLabel} has been closed unexpectedly (ReplyCode: {ReplyCode}, ReplyText: {ReplyText}).",
             LoggerName.EventBusProcessor, channelLabel, e.ReplyCode, e.ReplyText);
